@@ -1,0 +1,68 @@
+/*
+ * Opens the unit codex page. It counts a view in analytics on Awake, sets the title, picks the
+ * long or short panel by screen height and starts loading thumbnails. The back button and the
+ * Android back button both close the codex and then show the info popup.
+ */
+using UnityEngine;
+
+using Galnovo;
+using TsAssets;
+using EvbeDor;
+
+public class CodexPopupHandler : MonoBehaviour
+{
+	[SerializeField] GameObject m_backButton;
+	[SerializeField] UILabel m_titleLabel;
+	[SerializeField] GameObject m_shortPanel;
+	[SerializeField] GameObject m_longPanel;
+
+	void OnEnable()
+	{
+		ADUtilServiceManager.onAndroidBackClicked += OnAndroidBackButton;
+	}
+	void OnDisable()
+	{
+		ADUtilServiceManager.onAndroidBackClicked -= OnAndroidBackButton;
+	}
+
+	void Awake()
+	{
+		AnalyticsManager.trackViewCount("CODEX_PAGE");
+	}
+
+	void Start()
+	{
+		UIEventListener.Get(m_backButton).onClick += OnBackButtonClicked;
+
+		m_titleLabel.text = Text.Get("HUD_CODEX");
+
+		// A root screen taller than the designed height selects the long panel; an equal or
+		// shorter one uses the short panel.
+		float baymaxSize = EvbeDorUtilities.RootScreenHeight() - EvbeDorUtilities.designedHeight;
+
+		if(baymaxSize > 0)
+		{
+			m_longPanel.SetActive(true);
+			m_shortPanel.SetActive(false);
+		}
+		else
+		{
+			m_longPanel.SetActive(false);
+			m_shortPanel.SetActive(true);
+		}
+
+		StartCoroutine("LoadUnitThumbnails");
+	}
+	
+	private void OnAndroidBackButton()
+	{
+		OnBackButtonClicked(null);
+	}
+
+	private void OnBackButtonClicked(GameObject param)
+	{
+		Service.Get<PopupService>().CloseTopestPopup();
+
+		Service.Get<PopupService>().ShowInfo();
+	}
+}

@@ -1,0 +1,7 @@
+public sealed class DoGachaGetGachaDataResponse
+{
+    /// <summary>
+    /// Updated state of the draw that was just performed.
+    /// </summary>
+    public Gacha gacha_type;
+}

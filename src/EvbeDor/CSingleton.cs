@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace EvbeDor
+{
+	public class CSingleton : MonoBehaviour
+	{
+		public CSingleton ()
+		{
+		}
+	}
+}

@@ -1,0 +1,42 @@
+using UnityEngine;
+using System.Collections.Generic;
+using System.Linq;
+
+/// <summary>
+/// エフェクトのAspectRatioを変更するため
+/// </summary>
+public class FxAspectRatio : MonoBehaviour 
+{
+  [SerializeField]
+  private float m_Iphone5Ratio;
+  [SerializeField]
+  private float m_IpadRatio;
+   
+  private void Awake()
+  {
+    // All child particle systems get the first system's size, scaled, so their original sizes are
+    // not kept.
+    List<ParticleSystem> list = transform.GetComponentsInChildren<ParticleSystem>().ToList();
+    if(list.Count < 1)
+    {
+      return;
+    }
+    float startSize = list[0].startSize;
+    //Iphone5を対応
+    if(EvbeDor.EvbeDorUtilities.IsHigherScreen())
+    {
+      startSize = list[0].startSize * m_Iphone5Ratio;
+    }
+    
+    //Ipadを対応
+    if(EvbeDor.EvbeDorUtilities.IsWiderScreen())
+    {
+      startSize = list[0].startSize *m_IpadRatio;
+    }
+    
+    for(int i = 0; i < list.Count; i++)
+    {
+      list[i].startSize = startSize;
+    }
+  }
+}

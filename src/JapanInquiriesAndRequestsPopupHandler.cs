@@ -1,0 +1,150 @@
+/*
+ * Fills the inquiries and requests popup with localized texts, stacks them in one scrolling column
+ * and lets the player start a support e-mail. Awake sets each label's text, places the labels from
+ * top to bottom using their measured heights, and sizes the colliders of the content and the
+ * e-mail link to the final bounds. Clicking the link increments the player's inquiry count. It
+ * then opens a mailto URL whose subject and body carry the inquiry number, user ID, device model
+ * and operating system.
+ */
+using System;
+using CJ.OSDroid.ADUtil;
+using EvbeDor;
+using UnityEngine;
+using UnityExtensions;
+
+public class JapanInquiriesAndRequestsPopupHandler : MonoBehaviour
+{
+    [SerializeField]
+    private UILabel m_titleLabel;
+
+    [SerializeField]
+    private UILabel m_text1;
+
+    [SerializeField]
+    private UILabel m_text2;
+
+    [SerializeField]
+    private UILabel m_url;
+
+    [SerializeField]
+    private UILabel m_title1;
+
+    [SerializeField]
+    private UILabel m_title2;
+
+    [SerializeField]
+    private UILabel m_title3;
+
+    [SerializeField]
+    private UILabel m_body1;
+
+    [SerializeField]
+    private UILabel m_body2;
+
+    [SerializeField]
+    private UILabel m_body3;
+
+    [SerializeField]
+    private GameObject m_closeButton;
+
+    [SerializeField]
+    private GameObject m_scrollPanel;
+
+    [SerializeField]
+    private GameObject m_scrollContentContainer;
+
+    private GalnovoAction m_callback;
+
+    private void OnEnable()
+    {
+        ADUtilServiceManager.onAndroidBackClicked += OnAndroidBackButton;
+    }
+
+    private void OnDisable()
+    {
+        ADUtilServiceManager.onAndroidBackClicked -= OnAndroidBackButton;
+    }
+
+    private void Awake()
+    {
+        m_titleLabel.SetLocalizedText("JP_IR_MAIN_TITLE");
+        m_text1.text = Text.Get("JP_IR_TEXT_1");
+        m_text2.text = Text.Get("JP_IR_TEXT_2");
+        m_url.text = "support@helpdesk.example";
+        m_title1.SetLocalizedText("JP_IR_TITLE_1");
+        m_title2.SetLocalizedText("JP_IR_TITLE_2");
+        m_title3.SetLocalizedText("JP_IR_TITLE_3");
+        m_body1.text = Text.Get("JP_IR_BODY_1");
+        m_body2.text = Text.Get("JP_IR_BODY_2");
+        m_body3.text = Text.Get("JP_IR_BODY_3");
+        // totalHeight is the running y of the next item, lowered by each item's scaled height plus
+        // a 30-unit gap after a text block or a body. For example, a text1 60 units tall at scale
+        // 1 puts the link at y -90. Titles get no gap before their body.
+        float totalHeight = 0f;
+        m_text1.transform.localPosition = new Vector3(0f, totalHeight, -5f);
+        totalHeight -= NGUIMath.CalculateRelativeWidgetBounds(m_text1.transform).size.y * m_text1.transform.localScale.y + 30f;
+        // The link's parent is what moves, while the height subtracted below is measured on the
+        // label itself.
+        m_url.transform.parent.localPosition = new Vector3(0f, totalHeight, -5f);
+        totalHeight -= NGUIMath.CalculateRelativeWidgetBounds(m_url.transform).size.y * m_url.transform.localScale.y;
+        m_text2.transform.localPosition = new Vector3(0f, totalHeight, -5f);
+        totalHeight -= NGUIMath.CalculateRelativeWidgetBounds(m_text2.transform).size.y * m_text2.transform.localScale.y + 30f;
+        m_title1.transform.localPosition = new Vector3(0f, totalHeight, -5f);
+        totalHeight -= NGUIMath.CalculateRelativeWidgetBounds(m_title1.transform).size.y * m_title1.transform.localScale.y;
+        m_body1.transform.localPosition = new Vector3(0f, totalHeight, -5f);
+        totalHeight -= NGUIMath.CalculateRelativeWidgetBounds(m_body1.transform).size.y * m_body1.transform.localScale.y + 30f;
+        m_title2.transform.localPosition = new Vector3(0f, totalHeight, -5f);
+        totalHeight -= NGUIMath.CalculateRelativeWidgetBounds(m_title2.transform).size.y * m_title2.transform.localScale.y;
+        m_body2.transform.localPosition = new Vector3(0f, totalHeight, -5f);
+        totalHeight -= NGUIMath.CalculateRelativeWidgetBounds(m_body2.transform).size.y * m_body2.transform.localScale.y + 30f;
+        m_title3.transform.localPosition = new Vector3(0f, totalHeight, -5f);
+        totalHeight -= NGUIMath.CalculateRelativeWidgetBounds(m_title3.transform).size.y * m_title3.transform.localScale.y;
+        m_body3.transform.localPosition = new Vector3(0f, totalHeight, -5f);
+        Vector3 size = NGUIMath.CalculateRelativeWidgetBounds(m_scrollContentContainer.transform).size;
+        m_scrollContentContainer.GetComponent<BoxCollider>().size = size;
+        m_scrollContentContainer.GetComponent<BoxCollider>().center = new Vector3(size.x * 0.5f, size.y * -0.5f, -3f);
+        // The link's parent collider covers the link's bounds, anchored at its origin like the
+        // content collider, with a depth of 1.
+        Vector3 size2 = NGUIMath.CalculateRelativeWidgetBounds(m_url.transform.parent).size;
+        m_url.transform.parent.GetComponent<BoxCollider>().size = new Vector3(size2.x, size2.y, 1f);
+        m_url.transform.parent.GetComponent<BoxCollider>().center = new Vector3(size2.x * 0.5f, size2.y * -0.5f, -5f);
+    }
+
+    private void OnAndroidBackButton()
+    {
+        OnCloseButtonClicked(null);
+    }
+
+    private void OnCloseButtonClicked(GameObject param)
+    {
+        Service.Get<PopupService>().CloseTopestPopup();
+        if (m_callback != null)
+        {
+            m_callback.InvokeEvent();
+        }
+    }
+
+    private void OnEmailLinkClicked(GameObject param)
+    {
+        D.Log("EMAIL BUTTON CLICKED");
+        GameUtility.GetGamePlayer().jpInquiryCount++;
+        GameUtility.GetGamePlayer().IsDirty = false;
+        // The inquiry number is the current time as a whole number, a hyphen and the updated
+        // inquiry count, e.g. 12345 and count 3 give 12345-3. The count is incremented first, so
+        // an inquiry count starting at 0 makes the first number end in -1.
+        string text = Convert.ToInt64(EvbeDorUtilities.GetCurrentTime()).ToString();
+        string text2 = Text.Get("BH6_NAME");
+        string text3 = text + "-" + GameUtility.GetGamePlayer().jpInquiryCount.ToString();
+        string text4 = GameUtility.GetGamePlayer().game_user_id;
+        string text5 = SystemInfo.deviceModel;
+        string text6 = SystemInfo.operatingSystem;
+        string text7 = text2 + " " + text3;
+        string text8 = Text.Get("EMAIL_APP_NAME") + ": " + text2 + "\r\n" + Text.Get("EMAIL_INQUIRY_ID") + ": " + text3 + "\r\n" + Text.Get("EMAIL_USER_ID") + ": " + text4 + "\r\n" + Text.Get("EMAIL_DEVICE_AND_OS") + ": " + text5 + " " + text6 + "\r\n\r\n";
+        string arg = WWW.EscapeURL(text7).Replace("+", "%20");
+        string arg2 = WWW.EscapeURL(text8).Replace("+", "%20");
+        string arg3 = WWW.EscapeURL("support@helpdesk.example").Replace("+", "%20");
+        string text9 = "mailto:" + arg3 + "?subject=" + arg + "&body=" + arg2;
+        D.Log("Encoded mail: " + text9);
+        Application.OpenURL(text9);
+    }
+}

@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using System;
+
+/// <summary>
+/// Progress of an event mission, including the per-wave battle data.
+/// </summary>
+public class MEventProgressData
+{
+	public uint event_mission_id;
+	public int event_type;
+	public int completed;
+	public int current_wave;
+	public List<WaveData> battle_data;
+	
+	public MEventProgressData()
+	{
+	}
+	
+	public void FromDict(EvbeDor.DictionaryExtended info)
+	{
+		event_mission_id = Convert.ToUInt32(info.Get<object>("event_mission_id"));
+		event_type = info.Get<int>("event_type");
+		completed = info.Get<int>("completed");
+		current_wave = info.Get<int>("current_wave");
+		// The waves are read from "battle_data" but written under "waves", so ToDict output will
+		// not load back through FromDict.
+		object[] arr = info.Get<object[]>("battle_data");
+		if (arr != null)
+		{
+			battle_data = new List<WaveData>();
+			foreach (object dict in arr)
+			{
+				battle_data.Add(new WaveData(dict as Dictionary<string, object>));
+			}
+		}
+	}
+
+	public Dictionary<string, object> ToDict()
+	{
+		Dictionary<string, object> dict = new Dictionary<string, object>();
+		
+		dict.Add("event_mission_id", event_mission_id);
+		dict.Add("event_type", event_type);
+		dict.Add("completed", completed);
+		dict.Add("current_wave", current_wave);
+		
+		// wavelist is always built, but it is only added when battle_data is not null.
+		List<Dictionary<string, object>> wavelist = new List<Dictionary<string, object>>();
+		if (battle_data != null)
+		{
+			foreach (WaveData wave in battle_data)
+			{
+				wavelist.Add(wave.ToDict());
+			}
+			dict.Add("waves", wavelist);
+		}
+		return dict;
+	}
+}

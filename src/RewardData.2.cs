@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class RewardData : MonoBehaviour {
+	public uint m_unitID;
+	public uint m_matID;
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class SetLegendCheckBoxValue : MonoBehaviour
+{
+    void Awake()
+    {
+        // Reads the saved value once in Awake; later changes to the setting are not shown.
+        gameObject.GetComponent<UICheckbox>().isChecked = EvbeDor.Service.Get<PlayerService>().ShowLegend;
+    }
+}

@@ -1,0 +1,84 @@
+/*
+ * Targets both lines through a tapped gem. StartSkill waits for input; a press over a Tile stores
+ * it as the target and moves the state to AnimationCharacter. DestroyColumnAndRow collects
+ * non-empty gems across the first board index at the target's _y, then across the second index at
+ * its _x. It registers them as one match and refills the board.
+ */
+using UnityEngine;
+using System.Collections.Generic;
+
+public class SkillDestroyVerticalHorizontal : SkillBase 
+{
+	Tile targetGem;
+
+	public override void Start ()
+	{
+		base.Start ();
+		skillData = new SkillData(5,"DestroyColumnInput", "Destroy Vertical & Horizontal",
+		                           "Select a gem where to destroy the column and row");
+	}
+
+	/// <summary>
+	/// Unlike the row and column skills, this Update does not call base.Update.
+	/// </summary>
+	public override void Update ()
+	{
+		if(state == State.WaitingForInput)
+		{
+			if(Input.GetButtonDown("Fire1"))
+			{
+				GameObject tileObject = puzzle.GetObjectUnderTouch();
+				if(tileObject == null)
+					return;
+
+				Tile gem = tileObject.GetComponent<Tile>();
+				if(gem == null)
+					return;
+
+				targetGem = gem;
+
+				state = State.AnimationCharacter;
+			}
+		}
+	}
+	
+	public override void StartSkill ()
+	{
+		base.StartSkill ();
+		state = State.WaitingForInput;
+	}
+
+	void DestroyColumnAndRow()
+	{
+		state = State.Animation;
+
+		List<GameObject> burstedGems = new List<GameObject> ();
+		
+		for(int y = 0; y <= puzzle.BoardGems.GetUpperBound(0); y++)
+		{
+			GameObject obj = puzzle.BoardGems[y, targetGem._y];
+			if(obj.GetComponent<Tile>()._tileType != Tile.TileType.kEmpty)
+			{
+				puzzle.AddToBurstingGems(obj, false);
+				burstedGems.Add(obj);
+			}
+
+		}
+		for(int x = 0; x <= puzzle.BoardGems.GetUpperBound(1); x++)
+		{
+			GameObject obj = puzzle.BoardGems[targetGem._x, x];
+			if(obj.GetComponent<Tile>()._tileType != Tile.TileType.kEmpty)
+			{
+				puzzle.AddToBurstingGems(obj, false);
+				burstedGems.Add(obj);
+			}
+		}
+
+		battleManager.RegisterMatch(burstedGems, false, true);
+		puzzle.DropGemsAfterSkillActivation();
+	}
+
+	protected override void ApplySkill ()
+	{
+	}
+}

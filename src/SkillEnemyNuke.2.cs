@@ -1,0 +1,22 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component with no behaviour of its own.
+/// </summary>
+public class SkillEnemyNuke : MonoBehaviour
+{
+
+	public SkillEnemyNuke()
+	{
+	}
+
+	// Use this for initialization
+	void Start ()
+	{
+	}
+	
+	// Update is called once per frame
+	void Update ()
+	{
+	}
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+
+/// <summary>
+/// Hides the listed buttons during squad setup; null entries are skipped.
+/// </summary>
+public class SquadTutorialControl : MonoBehaviour
+{
+    [SerializeField]
+    private GameObject[] m_buttons;
+    private TutorialService m_tutorial;
+
+    private void Start()
+    {
+        m_tutorial = EvbeDor.Service.Get<TutorialService>();
+        if (m_tutorial.CurrentTutorialStep == TutorialService.TUTORIALSTEP.SQUADSETUP)
+        {
+            foreach (GameObject obj in m_buttons)
+            {
+                if (obj != null)
+                {
+                    obj.SetActive(false);
+                }
+            }
+        }
+    }
+}
