@@ -10,10 +10,9 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using EvbeDor.Gameplay.Types;
 using EvbeDor.Analytics;
-using Zombie.MapTypes;
 using Cytera.DMOAnalytics;
+using EvbeDor;
 
 public static class AnalyticsManager
 {
@@ -501,6 +500,14 @@ public static class AnalyticsManager
             DMOAnalytics.SharedAnalytics.LogAnalyticsEventWithContext("payment_action", parameters);
         }
     }
+
+	/// <summary>
+	/// Overload from AnalyticsManager.2.cs for callers with no sub type: DEFAULT, all of earnValue earned.
+	/// </summary>
+	public static void trackResourceEarning(TrackingConstants.EARN_EVENT eventEarned, TrackingConstants.RESOURCE_TYPE resourceType, int earnValue, bool bought)
+	{
+		trackResourceEarning(eventEarned, resourceType, TrackingConstants.RESOURCE_SUB_TYPE.DEFAULT, earnValue, bought, earnValue);
+	}
 
     /// <summary>
     /// The shortest overload fills the promo and purchase fields with zero or empty values and uses

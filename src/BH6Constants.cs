@@ -30,7 +30,7 @@ public static class BH6Constants
 	{
 		get
 		{	    
-            return "https://api.game-server.example/";
+            return System.Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "http://127.0.0.1:8642/";
 		}
 	}
 

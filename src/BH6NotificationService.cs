@@ -9,7 +9,6 @@ using System;
 using UnityEngine;
 using EvbeDor;
 using UnityExtensions;
-using INTERLINK_GAME.Assets.Scripts.Widget.Logic.Interlink;
 
 public class BH6NotificationService : EvbeDor.CSingleton
 {

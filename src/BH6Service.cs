@@ -1,6 +1,5 @@
 using System;
 using EvbeDor;
-using EvbeDor.Http;
 using UnityEngine;
 using UnityExtensions;
 using System.Collections;

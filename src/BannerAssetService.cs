@@ -12,7 +12,6 @@ using System.Collections;
 using EvbeDor;
 using System.IO;
 using System.Collections.Generic;
-using EvbeDor.Core;
 using UnityExtensions;
 public class BannerAssetService : EvbeDor.CSingleton, IDownloader
 {

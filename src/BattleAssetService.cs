@@ -9,7 +9,6 @@ using System.Collections;
 using System.Collections.Generic;
 using EvbeDor;
 using UnityExtensions;
-using INTERLINK_GAME.Assets.Scripts.Widget.Logic.Interlink;
 
 public class BattleAssetService : CSingleton
 {

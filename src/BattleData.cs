@@ -683,7 +683,7 @@ public class BattleData : StateObject
     /// <summary>
     /// Entry point at the end of an event battle: records the outcome, then grades and reports.
     /// </summary>
-    public void EventCompleted(bool bWin, GameObject _hud)
+    public void EventCompleted(bool bWin, GameObject _hud = null)
     {
         victory = bWin;
         EventCompleted();
@@ -1471,7 +1471,7 @@ public class BattleData : StateObject
 
                 // Knowledge is checked before AddUnit, so it reflects the player's state before
                 // this payout.
-                if(player.GetPlayerUnitKnowledge(uni.ID) == PLAYER_UNIT_KNOWLEDGE.NONE)
+                if(player.GetPlayerUnitKnowledge(uni.ID) == UnitKnowledgeType.Unknown)
                 {
                     show_units.Add(u.getMetaUnit().ID);
                     isNew = true;
@@ -1498,7 +1498,7 @@ public class BattleData : StateObject
                 bool isNew = false;
                 MUnit uni = u.getMetaUnit();
 
-                if(player.GetPlayerUnitKnowledge(uni.ID) == PLAYER_UNIT_KNOWLEDGE.NONE)
+                if(player.GetPlayerUnitKnowledge(uni.ID) == UnitKnowledgeType.Unknown)
                 {
                     show_units.Add(u.getMetaUnit().ID);
                     isNew = true;

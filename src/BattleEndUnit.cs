@@ -6,6 +6,7 @@
  */
 using UnityEngine;
 using System.Collections;
+using UnityExtensions;
 
 public class BattleEndUnit : MonoBehaviour
 {

@@ -208,7 +208,7 @@ public class BattleManager : MonoBehaviour
 	/// least three tiles adds one combo and notifies status effects on all cards and on every enemy
 	/// in the current wave. For example, 4 red, 3 blue and 2 green tiles add two combos.
 	/// </summary>
-	public void RegisterMatch(List<GameObject> matchedTiles, bool allowAOE, bool updateLabel = true)
+	public void RegisterMatch(List<GameObject> matchedTiles, bool allowAOE = true, bool updateLabel = true)
 	{
 		int width = _puzzleObject._gridWidth;
 		int height = _puzzleObject._gridHeight;

@@ -9,6 +9,7 @@ using Random = System.Random;
 using System;
 using System.Security.Cryptography;
 using UnityEngine;
+using EvbeDor;
 
 public class BossUnit : MobUnit
 {

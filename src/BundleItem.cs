@@ -6,6 +6,7 @@
 using UnityEngine;
 using System.Collections;
 using EvbeDor;
+using UnityExtensions;
 
 public class BundleItem : MonoBehaviour {
     [SerializeField] private UITexture m_icon;

@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using EvbeDor;
-using EvbeDor.Server;
 
 [Serializable]
 public class BundleItemEvoMaterial : StateObject

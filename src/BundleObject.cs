@@ -11,7 +11,6 @@
 using System;
 using System.Collections.Generic;
 using EvbeDor;
-using EvbeDor.Server;
 using EvbeDor.Analytics;
 
 /// <summary>

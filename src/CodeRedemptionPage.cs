@@ -7,7 +7,6 @@
  */
 using UnityEngine;
 using System.Collections.Generic;
-using EvbeDor.Meta;
 using EvbeDor;
 using UnityExtensions;
 using JsonFx.Json;

@@ -5,8 +5,6 @@
  */
 using UnityEngine;
 
-using Galnovo;
-using TsAssets;
 using EvbeDor;
 
 public class CodexPopupHandler : MonoBehaviour

@@ -8,6 +8,7 @@
  */
 using UnityEngine;
 using Holoville.HOTween;
+using Holoville.HOTween.Plugins.Core;
 
 public class ComboCounter : MonoBehaviour {
 	

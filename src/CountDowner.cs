@@ -6,6 +6,7 @@
  */
 using UnityEngine;
 using Holoville.HOTween;
+using Holoville.HOTween.Plugins.Core;
 
 public class CountDowner : MonoBehaviour {
 		

@@ -8,6 +8,7 @@
  */
 using UnityEngine;
 using System.Collections;
+using UnityExtensions;
 
 public class DailyClick : MonoBehaviour
 {

@@ -1,4 +1,3 @@
-using Gamelogic.Grids;
 using System;
 using System.Collections.Generic;
 
@@ -10,11 +9,9 @@ using BattleServerModel = System.Collections.Generic.Dictionary<string, object>;
 using FieldTypeLookupMap = System.Collections.Generic.Dictionary<string, object>;
 
 using EvbeDor;
-using EvbeDor.UtilityCollection;
 using System.Collections;
 using JsonFx.Json;
 using UnityExtensions;
-using UTIL;
 
 public class DailyLogin {
 

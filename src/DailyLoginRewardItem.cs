@@ -7,6 +7,7 @@
  */
 using UnityEngine;
 using System.Collections;
+using UnityExtensions;
 
 public class DailyLoginRewardItem : MonoBehaviour {
 

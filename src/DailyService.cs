@@ -13,6 +13,7 @@ using System.Collections;
 using System.Collections.Generic;
 using JsonFx.Json;
 using EvbeDor;
+using UnityExtensions;
 
 public class DailyService : EvbeDor.CSingleton {
 

@@ -4,10 +4,8 @@
  */
 using UnityEngine;
 
-using ExitGames.Client.Photon.Lite;
 
 using EvbeDor;
-using Galnovo;
 
 public class DeveloperHackHandler : MonoBehaviour
 {

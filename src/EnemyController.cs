@@ -14,6 +14,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Holoville.HOTween;
 using EvbeDor;
+using Holoville.HOTween.Plugins.Core;
 
 public class EnemyController : MonoBehaviour
 {

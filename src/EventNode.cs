@@ -134,7 +134,7 @@ public class EventNode : MonoBehaviour
 		if(data.UnitIDBanner > 0 )
 		{
 			//Bot Prefabs
-			MUnit unit_banner = (MUnit) GameLoader.Instance.MetaDataManager.GetMetaObject(data.UnitIDBanner, MetaDataManager.FileNames.unit_stats);
+			MUnit unit_banner = (MUnit) GameLoader.Instance.MetaDataManager.GetMetaObject(data.UnitIDBanner, GameConstant.TABLE_UNITS);
 			if(unit_banner != null)
 			{
 				GameObject infoPrefab1 = unit_banner.GetFullUnitPrefab();	

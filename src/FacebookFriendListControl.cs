@@ -8,7 +8,6 @@
  */
 using System.Collections.Generic;
 using UnityEngine;
-using EvbeDor.Meta;
 using EvbeDor;
 using UnityExtensions;
 

@@ -135,7 +135,7 @@ public class FacebookFriend : System.Runtime.Serialization.ISerializable
 			D.Log("SearchFriendBySocialKeyResponse failed");
 			Service.Get<PopupService>().ShowErrorPopup(Text.Get("FRIEND_DIFF_VER_TITLE"),
 			                                           Text.Get("FRIEND_DIFF_VER_BODY"),
-			                                           EvbeDor.ErrorType.OtherErrors,
+			                                           ErrorType.OtherErrors,
 			                                           Text.Get("BUTTON_OK"),
 			                                           null,
 			                                           true,
@@ -176,7 +176,7 @@ public static class FacebookHelper
 			FB.API("/me/friends?fields=id,first_name,picture.width(320).height(320).type(square),scores&limit=100", Facebook.HttpMethod.GET, callback);
 		}
 	}
-	public static void PostScoreToFB(int score, FacebookDelegate callback)
+	public static void PostScoreToFB(int score, FacebookDelegate callback = null)
 	{
 		if(FB.IsLoggedIn)
 		{

@@ -8,6 +8,9 @@ public class FiniteState {
 	protected FSMManager	m_FSM;
 	protected int			m_iId = -1;
 
+	/// <summary>A disabled state is neither entered nor updated by StateMachine.</summary>
+	public bool				enabled = true;
+
   public FiniteState(int id, FSMManager FSM)
 	{
 		m_iId = id;

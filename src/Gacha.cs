@@ -7,7 +7,7 @@
  */
 using System;
 using System.Collections.Generic;
-using BH6Constants;
+using static BH6Constants;
 using EvbeDor;
 
 

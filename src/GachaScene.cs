@@ -1022,39 +1022,21 @@ public class GachaScene : MonoBehaviour
     }
     
     /// <summary>
-    /// Waits each frame until the unit asset service is ready. For each obtained unit whose data is
-    /// not yet available, it loads the bundle, waits until the bundle is ready, caches its icon and
-    /// unloads the bundle by path. The path is built with "D3" padding, so unit_id 33 gives
-    /// "Unit_033". Only then does the reveal start, so it always has icons for every unit.
+    /// For each obtained unit whose thumbnail is not loaded yet, loads it through UnitAssetService
+    /// and waits for it. Only then does the reveal start, so it always has icons for every unit.
     /// </summary>
     IEnumerator LoadNewUnits(GachaType type)
     {
-
-        while (UnitAssetService.IsReady() == false)
-        {
-            // Yielding 0 resumes the coroutine on the next frame.
-            yield return 0;
-        }
-        
         UnitAssetService uas = Service.Get<UnitAssetService>();
         
         // disable notification dot in hudservice
-        Service.Get<HUDService>().DisableGachaNotification();
+        Service.Get<HUDService>().EnableGachaTutorialNotification(false);
         
         foreach (Unit u in m_obtainedUnitList)
         {
-            if (GameUtility.GetUnitForUnitId((int) u.unit_id) == null)
+            if (!uas.isUnitLoaded(u.unit_id, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB))
             {
-                uas.LoadUnitBundle(u.unit_id);
-                
-                while (uas.IsUnitBundleReady(u.unit_id) == false)
-                {
-                    yield return 0;
-                }
-                
-                
-                Service.Get<UnitIconCache>().AddCustomIcon(uas.GetUnitBundle(u.unit_id), u.unit_id);
-                BundleManager.Unload("Assets/_Unit/Data/Unit_" + u.unit_id.ToString("D3") + ".unity3d");
+                yield return this.StartTask(uas.loadSingleUnitFlow(u.unit_id, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB)).UntilDone;
             }
         }
 

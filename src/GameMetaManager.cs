@@ -208,6 +208,10 @@ public class GameMetaManager : MetaManager
 		return tables [tableName];
 	}
 
+	public MetaTable<T> GetMetaTable<T>(string tableName) where T : MBaseObject, new() {
+		return (MetaTable<T>)tables [tableName];
+	}
+
 	/// <summary>
 	/// The table is looked up by name first, so an unknown name throws before any object lookup.
 	/// </summary>

@@ -1295,8 +1295,8 @@ public class GamePlayer : Player
 	public BattleData ContinueBattleForEvent(MEventStartData data, uint _location_id = 0u)
 	{
 		QuestStatus.m_currentaID = battleData.ally;
-		QuestStatus.m_currenthID = battleData.heroID;
-		QuestStatus.m_currentlID = data.location_id;
+		QuestStatus.m_currenthID = (uint)battleData.heroID;
+		QuestStatus.m_currentlID = (uint)data.location_id;
 		battleData = new BattleData(data, _location_id);
 		return battleData;
 	}
@@ -2214,13 +2214,18 @@ public class GamePlayer : Player
 	}
 
 	/// <summary>
-	/// A fixed base friend capacity of 10.
+	/// Extra friend slots from the FriendSlotLimit talent, set by TalentManager.
+	/// </summary>
+	public int friend_capacity_bonus;
+
+	/// <summary>
+	/// A fixed base friend capacity of 10, plus the talent's bonus slots.
 	/// </summary>
 	public override int friend_capacity_cap
 	{
 		get
 		{
-			return 10;
+			return 10 + friend_capacity_bonus;
 		}
 	}
 

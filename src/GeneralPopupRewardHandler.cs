@@ -29,6 +29,15 @@ public struct CustomReward
 		this.m_data = data;
 		this.m_amt=amt;
 	}
+
+	/// <summary>Reward cell codes of GeneralRewardItem.</summary>
+	public enum CustomRewardType { PREMIUM_CURRENCY = 1, SOCIAL_CURRENCY, GOLD, BATTLE_ENERGY, DEPLOY_ENERGY, UNIT, EVO }
+
+	public CustomReward(CustomRewardType type, int amt, object data = null) : this((int)type, amt, data) {}
+
+	public CustomReward(CustomRewardId type, int amt, object data = null) : this((int)type, amt, data) {}
+
+	public CustomReward(BundleItemType type, int amt, object data = null) : this((int)type, amt, data) {}
 }
 
 //==============================================================================

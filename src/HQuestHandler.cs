@@ -11,6 +11,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Facebook.MiniJSON;
+using UnityExtensions;
 
 public partial class HQuestHandler : MonoBehaviour {
 	/// <summary>
@@ -808,6 +809,35 @@ public partial class HQuestHandler : MonoBehaviour {
 	}
 	#endregion Callbacks
 	#region Slider and Clicks
+
+	/// <summary>
+	/// Unlock sequence (from HQuestHandler.2.cs, taking every node to reveal): hold on the last
+	/// played node, fade in its stars, pan to the new node, then unlock each revealed node in turn.
+	/// </summary>
+	private IEnumerator NewUnlockNodeTransit(Vector3 from, Vector3 to, GameObject prev_node, List<GameObject> cur_nodes)
+	{
+		InputEnabled(false);
+		m_transiting = true;
+		m_slider.GetComponent<Collider>().enabled = false;
+		gameObject.GetComponent<Collider>().enabled = false;
+		HQuestNode prev_quest = prev_node.transform.Find(QUEST_NODE_NAME).GetComponent<HQuestNode>();
+		if (prev_quest != null)
+		{
+			yield return this.StartTask(MapMove(from, from, 1.0f)).UntilDone;
+			yield return this.StartTask(prev_quest.StarsFadeIn()).UntilDone;
+		}
+		yield return this.StartTask(MapMove(from, to, 1.0f)).UntilDone;
+		foreach (GameObject cur_node in cur_nodes)
+		{
+			HQuestNode cur_quest = cur_node.transform.Find(QUEST_NODE_NAME).GetComponent<HQuestNode>();
+			if (cur_quest != null)
+			{
+				yield return this.StartTask(cur_quest.Unlock()).UntilDone;
+			}
+		}
+		m_transiting = false;
+		InputEnabled(true);
+	}
 
 	/// <summary>
 	/// Eases the front layer's x from from to to. Time runs at speed per second through a double

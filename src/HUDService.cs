@@ -80,7 +80,7 @@ public class HUDService : CSingleton
         }
     }
 
-    public void OpenHUD( bool bOpen, HUDType type )
+    public void OpenHUD( bool bOpen, HUDType type = HUDType.Both )
     {
         if( m_handler == null )
             return;

@@ -269,7 +269,7 @@ public class IAPScrollPanel : MonoBehaviour
 		// 0.77 ≈ -88.9.
 		foreach(MInAppPurchasePackData data in Service.Get<IAPService>().IAPPackDataList)
 		{
-			if((IAP_TYPE)data.type == IAP_TYPE.NEW_GUEST_SURVEY)
+			if((CASH_BUNDLE_PACK_TYPE)data.type == CASH_BUNDLE_PACK_TYPE.NEW_GUEST_SURVEY)
 				continue;
 			
 			GameObject IAPItem = NGUITools.AddChild(gameObject, Resources.Load("Shop/IAPItem") as GameObject);

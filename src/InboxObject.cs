@@ -24,6 +24,18 @@ public class InboxObject : StateObject
     public List<InboxGiftObject> gift;
     public bool is_viewed;
     public bool is_claimed;
+    public int type;
+    public int weight;
+
+    /// <summary>Kind of message, from type: a plain message, or one whose OK unlocks the tutorial skip or a Facebook sync.</summary>
+    public enum INBOX_TYPE { DEFAULT, SKIP_TUTORIAL, SYNC_FACEBOOK }
+
+    public INBOX_TYPE InboxType { get { return (INBOX_TYPE)type; } }
+
+    public string url;
+
+    /// <summary>The web page a Web link opens; empty when there is none.</summary>
+    public string URL { get { return url ?? string.Empty; } }
 
     public InboxObject() {}
 
@@ -162,7 +174,11 @@ public class InboxObject : StateObject
     /// </summary>
     public bool IsExpire()
     {
-        double currentTime = EvbeDorUtilities.GetCurrentTime();
+        return IsExpire(EvbeDorUtilities.GetCurrentTime());
+    }
+
+    public bool IsExpire(double currentTime)
+    {
         double timeLeft = ExpiryTime - currentTime;
 
         if( timeLeft <= 0 )
@@ -274,6 +290,24 @@ public class InboxObject : StateObject
     /// <summary>
     /// A null or empty URL means no banner.
     /// </summary>
+    /// <summary>Whether the gifts include premium currency (prisms), which the server hands out itself.</summary>
+    public bool HasPrism()
+    {
+        return gift != null && gift.Exists(g => g.type == "premium_currency");
+    }
+
+    /// <summary>
+    /// Drops a link this version can't follow: a link type ProcessLink does not know, or a Web link
+    /// without a URL.
+    /// </summary>
+    public void CheckLink()
+    {
+        if (!Enum.IsDefined(typeof(InboxBroadcastLinkType), link) || (link == (int)InboxBroadcastLinkType.Web && URL.Length == 0))
+        {
+            link = 0;
+        }
+    }
+
     public bool HasBanner()
     {
         if(string.IsNullOrEmpty(BannerURL)) {

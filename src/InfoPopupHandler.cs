@@ -6,7 +6,6 @@
  * instead. While enabled, it also listens for the Android back button, which returns to the quest
  * view.
  */
-using CJ.OSDroid.ADUtil;
 using EvbeDor;
 using UnityEngine;
 using UnityExtensions;

@@ -18,9 +18,9 @@ public class InitScene : MonoBehaviour
 		    logService.enableLogging = true;
 			
 			// hook up the delegates
-			D.Log = logService.Log;
-			D.Warn = logService.LogWarning;
-			D.Error = logService.LogError;
+			D.Log = (message, debug) => logService.Log(message);
+			D.Warn = (message, debug) => logService.LogWarning(message);
+			D.Error = (message, debug) => logService.LogError(message);
 			D.Exception = logService.LogException;
 			
 			// set the values

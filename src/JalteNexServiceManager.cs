@@ -42,14 +42,14 @@ public class JalteNexServiceManager : CSingleton {
 		UIInterface Orientation
 	 */
 	public static ADUIInterfaceOrientation GetStatusBarOrientation() {
-		return JalteNexServiceBinding.getStatusBarOrientation();
+		return ADUtilServiceBinding.getStatusBarOrientation();
 	}
 
 	/*
 		Misc Optimizers
 	 */
 	public static void CreateMIOptimizer() {
-		JalteNexServiceBinding.CreateMIOptimizer();
+		ADUtilServiceBinding.CreateMIOptimizer();
 	}
 
 	/*
@@ -57,56 +57,56 @@ public class JalteNexServiceManager : CSingleton {
 	 */	
 	public static void RegisterForRemoteNotifcations(ADRemoteNotificationType types) 
 	{	
-		JalteNexServiceBinding.registerForRemoteNotifcations(types);
+		ADUtilServiceBinding.registerForRemoteNotifcations(types);
 	}
 	
 	public static void UnRegisterForRemoteNotifcations() {
-		JalteNexServiceBinding.unregisterForRemoteNotifcations();
+		ADUtilServiceBinding.unregisterForRemoteNotifcations();
 	}
 
 	public static ADRemoteNotificationType getEnabledRemoteNotificationTypes()
 	{
-		return JalteNexServiceBinding.getEnabledRemoteNotificationTypes();
+		return ADUtilServiceBinding.getEnabledRemoteNotificationTypes();
 	}
 
 	public static int getBadgeCount() {
-		return JalteNexServiceBinding.getBadgeCount();	
+		return ADUtilServiceBinding.getBadgeCount();	
 	}
 
 	public static void setBadgeCount(int badgeCount) {
-		JalteNexServiceBinding.setBadgeCount(badgeCount);
+		ADUtilServiceBinding.setBadgeCount(badgeCount);
 	}
 
 	public static void RegisterLocalNotifications(string content, int afterSeconds) {
-		JalteNexServiceBinding.registerForLocalNotifications(content, afterSeconds);
+		ADUtilServiceBinding.registerForLocalNotifications(content, afterSeconds);
 	}
 	
 	public static void UnRegisterLocalNotificatinos() {
-		JalteNexServiceBinding.unregisterForLocalNotifications();
+		ADUtilServiceBinding.unregisterForLocalNotifications();
 	}
 
 	/*
 		Time Zone util
 	*/
 	public static int GetCurrentTimeZone() {
-		return JalteNexServiceBinding.getCurrentTimeZone();
+		return ADUtilServiceBinding.getCurrentTimeZone();
 	}
 
 	/*
 		locale
 	*/
 	public static string GetCurrentLocale() {
-		return JalteNexServiceBinding.getCurrentLocale();
+		return ADUtilServiceBinding.getCurrentLocale();
 	}
 
 	public static string GetCurrentDeviceLocale() {
-		return JalteNexServiceBinding.getCurrentDeviceLocale();
+		return ADUtilServiceBinding.getCurrentDeviceLocale();
 	}
 	/*
 		AppReview util
 	 */
 	public static bool NeedToShowReview() {
-		return JalteNexServiceBinding.needToShowReview();
+		return ADUtilServiceBinding.needToShowReview();
 	}
 	
 	public static void AskForReview(string p_Url, string p_Title
@@ -114,7 +114,7 @@ public class JalteNexServiceManager : CSingleton {
 		GameStatus.RatingApp = true;
 		
 		
-		JalteNexServiceBinding.askForReview(p_Url, p_Title
+		ADUtilServiceBinding.askForReview(p_Url, p_Title
 		                                  , p_Body, p_Btn1, p_Btn2, p_Btn3);
 		
 	}
@@ -123,7 +123,7 @@ public class JalteNexServiceManager : CSingleton {
 		Zip Log File
 	 */
 	public static void ZipLogFile() {
-		JalteNexServiceBinding.zipLogFile();
+		ADUtilServiceBinding.zipLogFile();
 	}
 
 	public void OnRemoteRegistrationDidSucceed(string deviceToken) {
@@ -210,13 +210,13 @@ public class JalteNexServiceManager : CSingleton {
 	#region AD Tracker
 	public static void SetUserData(string userId, int level, int friendCount) {
 
-		JalteNexServiceBinding.setUserData(userId, level, friendCount);
+		ADUtilServiceBinding.setUserData(userId, level, friendCount);
 	}
 	
 	//currency : The ISO 4217 currency code for the actual transaction-currency used. For example EUR, USD, CAD.
 	public static void TrackPruchase(string productId, string currency, double price) {
 		
-		JalteNexServiceBinding.trackPurchase(productId, currency, price);
+		ADUtilServiceBinding.trackPurchase(productId, currency, price);
 	}
 
 	#endregion AD Tracker

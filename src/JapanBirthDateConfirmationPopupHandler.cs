@@ -5,7 +5,6 @@
  * player, marks the player dirty, closes and invokes the agree callback. Back and close both close
  * the popup and invoke the close callback.
  */
-using CJ.OSDroid.ADUtil;
 using EvbeDor;
 using UnityEngine;
 using UnityExtensions;

@@ -7,7 +7,6 @@
  * and operating system.
  */
 using System;
-using CJ.OSDroid.ADUtil;
 using EvbeDor;
 using UnityEngine;
 using UnityExtensions;

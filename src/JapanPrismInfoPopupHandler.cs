@@ -3,7 +3,6 @@
  * itself through the popup service on the Android back button or the close button.
  */
 using UnityEngine;
-using Gameplay;
 
 using EvbeDor;
 using UnityExtensions;

@@ -4,7 +4,6 @@
  * Closing runs only the close callback.
  */
 using UnityEngine;
-using Gameplay;
 
 using EvbeDor;
 using UnityExtensions;

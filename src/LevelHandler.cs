@@ -3,10 +3,7 @@
  * service. A cleared level shows up to three yellow stars, a reached level shows the new marker,
  * and a level that is neither hides the whole row.
  */
-using GameDatabase;
-using GameDatabase.DBModel;
 using UnityEngine;
-using Gameplay;
 using EvbeDor;
 using UnityExtensions;
 

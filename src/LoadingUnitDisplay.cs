@@ -209,27 +209,27 @@ public class LoadingUnitDisplay : MonoBehaviour
 			// five leaves all three as they were for the previous unit.
 			switch(m_displayunit.getMetaUnit().UnitElement)
 			{
-				case UnitBasicElementType.Light:
+				case MUnit.enumUnitElement.eGREEN:
 					m_unitElement.spriteName = "green_orbs";
 					currentElement = 0;
 					m_infoFrame.color = Color.green;
 					break;
-				case UnitBasicElementType.Fire:
+				case MUnit.enumUnitElement.eRED:
 					m_unitElement.spriteName = "red_orbs";
 					currentElement = 1;
 					m_infoFrame.color = Color.red;
 					break;
-				case UnitBasicElementType.Water:
+				case MUnit.enumUnitElement.eBLUE:
 					m_unitElement.spriteName = "blue_orbs";
 					currentElement = 2;
 					m_infoFrame.color = new Color(0f, 0.1765f, 0.902f);
 					break;
-				case UnitBasicElementType.Wind:
+				case MUnit.enumUnitElement.eYELLOW:
 					m_unitElement.spriteName = "yellow_orbs";
 					currentElement = 3;
 					m_infoFrame.color = Color.yellow;
 					break;
-				case UnitBasicElementType.Shadow:
+				case MUnit.enumUnitElement.ePURPLE:
 					m_unitElement.spriteName = "purple_orbs";
 					currentElement = 4;
 					m_infoFrame.color = new Color(0.5f, 0.5f, 0.5f);

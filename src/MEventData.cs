@@ -27,6 +27,9 @@ public class MEventData : MBaseObject
     /// </summary>
     public Dictionary<string, object> ple;	// player location event data
 	
+	/// <summary>Event type (t) of an XP bonus event, which has no end date.</summary>
+	public const int ES_EXP_BONUS = 2;
+
 	public MEventData() : base() {}
 
 	public override void FromDict(DictionaryExtended info)

@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using EvbeDor;
 using EvbeDor.Analytics;
-using EvbeDor.Analytics.Wrapper;
 using UnityEngine;
 
 

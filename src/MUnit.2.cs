@@ -778,7 +778,7 @@ public class MUnit : MBaseObject
         // as cast gives null when nothing comes back or the asset is not a Texture.
         var assetService = Service.Get<UnitAssetService>();
 
-        Texture retVal = assetService.getAsset((int)ID, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB) as Texture;
+        Texture retVal = assetService.getAsset(ID, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB) as Texture;
         return retVal;
     }
 
@@ -927,7 +927,7 @@ public class MUnit : MBaseObject
 
         // Same asset service lookup as GetIconThumbnailTexture with the PREFAB type. The as cast
         // gives null unless the asset is a GameObject.
-        GameObject prefab = assetService.getAsset((int)ID, UnitBundleLoader.UNIT_ASSET_TYPE.PREFAB) as GameObject;
+        GameObject prefab = assetService.getAsset(ID, UnitBundleLoader.UNIT_ASSET_TYPE.PREFAB) as GameObject;
         return prefab;
     }
 
@@ -939,7 +939,7 @@ public class MUnit : MBaseObject
         var assetService = Service.Get<UnitAssetService>();
 
         // The CIRCLE asset of the same unit; null if it is missing or not a Texture.
-        Texture retVal = assetService.getAsset((int)ID, UnitBundleLoader.UNIT_ASSET_TYPE.CIRCLE) as Texture;
+        Texture retVal = assetService.getAsset(ID, UnitBundleLoader.UNIT_ASSET_TYPE.CIRCLE) as Texture;
         return retVal;
     }
 

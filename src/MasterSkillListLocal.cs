@@ -40,7 +40,7 @@ public class MUnitMasterSkillLocal : MUnitMasterSkill {
         {
             // FindObjectOfType searches the whole scene on every call, so getting a slot costs a
             // full scene search.
-            LocalSubSkillList subList = FindObjectOfType(typeof(LocalSubSkillList)) as LocalSubSkillList;
+            LocalSubSkillList subList = Object.FindObjectOfType(typeof(LocalSubSkillList)) as LocalSubSkillList;
             return subList.GetSkillSubGroup(sk1);
         }
         return null;
@@ -55,7 +55,7 @@ public class MUnitMasterSkillLocal : MUnitMasterSkill {
         
         if (sk2 > 0)
         {
-            LocalSubSkillList subList = FindObjectOfType(typeof(LocalSubSkillList)) as LocalSubSkillList;
+            LocalSubSkillList subList = Object.FindObjectOfType(typeof(LocalSubSkillList)) as LocalSubSkillList;
             return subList.GetSkillSubGroup(sk2);
         }
         return null;
@@ -69,7 +69,7 @@ public class MUnitMasterSkillLocal : MUnitMasterSkill {
         
         if (sk3 > 0)
         {
-            LocalSubSkillList subList = FindObjectOfType(typeof(LocalSubSkillList)) as LocalSubSkillList;
+            LocalSubSkillList subList = Object.FindObjectOfType(typeof(LocalSubSkillList)) as LocalSubSkillList;
             return subList.GetSkillSubGroup(sk3);
         }
         return null;
@@ -83,7 +83,7 @@ public class MUnitMasterSkillLocal : MUnitMasterSkill {
         
         if (sk4 > 0)
         {
-            LocalSubSkillList subList = FindObjectOfType(typeof(LocalSubSkillList)) as LocalSubSkillList;
+            LocalSubSkillList subList = Object.FindObjectOfType(typeof(LocalSubSkillList)) as LocalSubSkillList;
             return subList.GetSkillSubGroup(sk4);
         }
         return null;
@@ -97,7 +97,7 @@ public class MUnitMasterSkillLocal : MUnitMasterSkill {
         
         if (sk5 > 0)
         {
-            LocalSubSkillList subList = FindObjectOfType(typeof(LocalSubSkillList)) as LocalSubSkillList;
+            LocalSubSkillList subList = Object.FindObjectOfType(typeof(LocalSubSkillList)) as LocalSubSkillList;
             return subList.GetSkillSubGroup(sk5);
         }
         return null;

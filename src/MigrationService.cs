@@ -16,6 +16,7 @@ using EvbeDor;
 using JsonFx.Json;
 using System.IO;
 using System.Text;
+using UnityExtensions;
 
 public class MigrationService : CSingleton {
 	public enum MigrationType {

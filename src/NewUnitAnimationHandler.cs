@@ -5,8 +5,6 @@
  */
 using UnityEngine;
 using System.Collections;
-using Gameplay;
-using GameDatabase.DBModel;
 
 using UnityExtensions;
 using EvbeDor;

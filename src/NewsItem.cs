@@ -4,7 +4,6 @@
  * the loading text.
  */
 using UnityEngine;
-using GameDatabase;
 using EvbeDor;
 using UnityExtensions;
 

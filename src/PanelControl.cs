@@ -287,7 +287,7 @@ public class PanelControl : MonoBehaviour
 		m_Layers[0].SetActive(true);
 
 		if(ACTIVATE_SCREEN != null) ACTIVATE_SCREEN.InvokeEvent(1);
-		StartTask(_EvolveDisplay());
+		this.StartTask(_EvolveDisplay());
 
 		// In the EVOLVE step the HUD tabs are locked with the tutorial's key; m_service and
 		// m_tutorial are only set in Awake, which is why both are checked first.
@@ -314,7 +314,7 @@ public class PanelControl : MonoBehaviour
 		
 		if(m_tutorial.AddXpUnits())
 		{
-			StartTask(_EnhanceDisplay());
+			this.StartTask(_EnhanceDisplay());
 		}
 		else
 		{
@@ -364,7 +364,7 @@ public class PanelControl : MonoBehaviour
 		
 		UnitAssetService unit_loader = EvbeDor.Service.Get<UnitAssetService>();
 		if(!unit_loader.isUnitLoaded(m_tutorial.ExpUnit, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB))
-			yield return StartTask(unit_loader.loadSingleUnitFlow(m_tutorial.ExpUnit, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB, false)).UntilDone;
+			yield return this.StartTask(unit_loader.loadSingleUnitFlow(m_tutorial.ExpUnit, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB, false)).UntilDone;
 		
 		EvbeDor.Service.Get<PopupService>().HidePolling();
 		
@@ -384,7 +384,7 @@ public class PanelControl : MonoBehaviour
 		// The single reward entry is the XP unit with type TASTE and amount 1, built after its
 		// thumbnail was loaded above; the OK callback only calls ShowHiroPrompt(false).
 		CustomReward[] reward = new CustomReward[1];
-		reward[0] = new CustomReward(Reward.REWARD_TYPE.TASTE, 1, new Unit(m_tutorial.ExpUnit));
+		reward[0] = new CustomReward(CustomReward.CustomRewardType.UNIT, 1, new Unit(m_tutorial.ExpUnit));
 		EvbeDor.Service.Get<PopupService>().ShowGeneralPopupReward(
 			Text.Get("POPUP_REWARD_TITLE", TextSubjectVerbAgreement.SINGULAR), 
 			Text.Get("POPUP_REWARD_DESC", TextSubjectVerbAgreement.SINGULAR),
@@ -486,7 +486,7 @@ public class PanelControl : MonoBehaviour
 
 		if(EvbeDor.Service.Get<TutorialService>().CurrentTutorialStep == TutorialService.TUTORIALSTEP.SQUADSETUP)
 		{
-			StartTask(TeamSetupTutorial());
+			this.StartTask(TeamSetupTutorial());
 			AnalyticsManager.trackFirstTimeUserTeamExperience(2, "edit_team_selected");
 		}
 	}
@@ -505,14 +505,14 @@ public class PanelControl : MonoBehaviour
 		
 		UnitAssetService unit_loader = EvbeDor.Service.Get<UnitAssetService>();
 		if(!unit_loader.isUnitLoaded(rewardUnitID, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB))
-			yield return StartTask(unit_loader.loadSingleUnitFlow(rewardUnitID, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB, false)).UntilDone;
+			yield return this.StartTask(unit_loader.loadSingleUnitFlow(rewardUnitID, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB, false)).UntilDone;
 		
 		EvbeDor.Service.Get<PopupService>().HidePolling();
 
 		yield return null;
 
 		CustomReward[] reward = new CustomReward[1];
-		reward[0] = new CustomReward(Reward.REWARD_TYPE.TASTE, 1, new Unit(rewardUnitID));
+		reward[0] = new CustomReward(CustomReward.CustomRewardType.UNIT, 1, new Unit(rewardUnitID));
 		EvbeDor.Service.Get<PopupService>().ShowGeneralPopupReward(
 			Text.Get("POPUP_REWARD_TITLE", TextSubjectVerbAgreement.SINGULAR), 
 			Text.Get("POPUP_REWARD_DESC", TextSubjectVerbAgreement.SINGULAR),

@@ -14,6 +14,11 @@ public class ParentZone : StateObject
     public uint prev_reached_quest_id; // prev reached ended quest id
     public bool b_reached_quest_clicked;
     public uint end_of_node_seen;
+    /// <summary>
+    /// The furthest node reached on each path of the zone as "path,node;" pairs; a path is named by
+    /// its first node, so a fork's target starts a path of its own.
+    /// </summary>
+    public string reached_forked_nodes = string.Empty;
 
     public ParentZone() {}
 
@@ -36,6 +41,7 @@ public class ParentZone : StateObject
         b_reached_quest_clicked = System.Convert.ToBoolean(info.Get<object>("b_reached_quest_clicked"));
         end_of_node_seen = System.Convert.ToUInt32(info.Get<object>("end_of_node_seen"));
         last_played_quest_id = System.Convert.ToUInt32(info.Get<object>("last_played_quest_id"));
+        reached_forked_nodes = info.Get<string>("reached_forked_nodes") ?? string.Empty;
     }
 
     public override Dictionary<string, object> ToDict()
@@ -47,6 +53,7 @@ public class ParentZone : StateObject
         dictionary.Add("b_reached_quest_clicked", b_reached_quest_clicked);
         dictionary.Add("end_of_node_seen", end_of_node_seen);
         dictionary.Add("last_played_quest_id", last_played_quest_id);
+        dictionary.Add("reached_forked_nodes", reached_forked_nodes);
 
         return dictionary;
     }
@@ -87,6 +94,45 @@ public class ParentZone : StateObject
         int levelId = allQuest? -1 : GetLevelStats().LevelId;
         List<MLevelStats> result = GetMParentZone().GetQuests(levelId);
         return result;
+    }
+
+    List<KeyValuePair<uint, uint>> ReachedNodes()
+    {
+        var list = new List<KeyValuePair<uint, uint>>();
+        foreach (string pair in reached_forked_nodes.Split(new[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries))
+        {
+            string[] ids = pair.Split(',');
+            list.Add(new KeyValuePair<uint, uint>(uint.Parse(ids[0]), uint.Parse(ids[1])));
+        }
+        return list;
+    }
+
+    /// <summary>Moves the reached node of the path to locationID, starting the path if it is new.</summary>
+    public void UnlockNewLocation(uint pathID, uint locationID)
+    {
+        var nodes = ReachedNodes();
+        int index = nodes.FindIndex(n => n.Key == pathID);
+        if (index >= 0) nodes[index] = new KeyValuePair<uint, uint>(pathID, locationID);
+        else nodes.Add(new KeyValuePair<uint, uint>(pathID, locationID));
+        reached_forked_nodes = string.Join("", nodes.ConvertAll(n => n.Key + "," + n.Value + ";").ToArray());
+    }
+
+    /// <summary>The path whose reached node is locationID, or 0.</summary>
+    public uint GetPathFromLocationID(uint locationID)
+    {
+        return ReachedNodes().Find(n => n.Value == locationID).Key;
+    }
+
+    /// <summary>The reached node of the path that starts at pathID, or 0 when it is not started.</summary>
+    public uint GetReachedForkedNode(uint pathID)
+    {
+        return ReachedNodes().Find(n => n.Key == pathID).Value;
+    }
+
+    /// <summary>Whether locationID is the reached node of one of the paths.</summary>
+    public bool IsLocationReached(uint locationID)
+    {
+        return ReachedNodes().Exists(n => n.Value == locationID);
     }
 
     public override string GetFileName()

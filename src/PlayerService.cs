@@ -9,6 +9,7 @@ using System;
 using UnityEngine;
 using EvbeDor;
 using JsonFx.Json;
+using UnityExtensions;
 
 public class PlayerService : CSingleton 
 {

@@ -25,7 +25,7 @@ public class PopulateLossAversion : MonoBehaviour
 		if(battleData == null)
 			return;
 
-		if(battleData.coins_gained > 0)
+		if(battleData.coins_gained > 0u)
 		{
 			goldCount.text = battleData.coins_gained.ToString();
 		}else{

@@ -904,7 +904,7 @@ public class PopupService : CSingleton
     /// aboveEverything selects the depth range; the social player and both button definitions go to
     /// the handler.
     /// </summary>
-    public void ShowGenericSocialPopup(string title, SocialPlayer player, string okButtonName, GalnovoAction okAction, string cancelButtonName, GalnovoAction cancelAction, bool aboveEverything = false)
+    public void ShowGenericSocialPopup(string title, SocialPlayer player, string okButtonName, GalnovoAction okAction, string cancelButtonName, GalnovoAction cancelAction = null, bool aboveEverything = false)
     {
         GameObject obj = CreatePopup("GenericSocialPopup", aboveEverything);
 
@@ -1554,7 +1554,7 @@ public class PopupService : CSingleton
     /// neither pushed nor recorded. Clear flags set to Nothing make this camera draw over the
     /// previous image without clearing colour or depth.
     /// </summary>
-    private GameObject CreateUiLayerOnTargetLayer(string uilayerName, GameLayer targetLayer)
+    private GameObject CreateUiLayerOnTargetLayer(string uilayerName, BH6Constants.GameLayer targetLayer)
     {
         GameObject uilayer = GameObject.Instantiate(Service.Get<AssetService>().LoadFromResource("UiLayers", uilayerName)) as GameObject;
         

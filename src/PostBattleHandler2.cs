@@ -312,11 +312,11 @@ public partial class PostBattleHandler2 : MonoBehaviour
 		InitScreen3();
         InitScreenDiamond();
 
-        lcl_victory.text = Text.Get(TextCategory.QUEST, "POSB_VICTORY");
-        lcl_levelup.text = Text.Get(TextCategory.QUEST, "POSB_UNIT_LEVELUP");
+        lcl_victory.text = Text.Get("POSB_VICTORY");
+        lcl_levelup.text = Text.Get("POSB_UNIT_LEVELUP");
 
-        m_achievement_title.text = Text.Get(TextCategory.QUEST, "POSB_ACHIEVEMENT");
-        m_gain_title.text = Text.Get(TextCategory.QUEST, "POSB_GAINED");
+        m_achievement_title.text = Text.Get("POSB_ACHIEVEMENT");
+        m_gain_title.text = Text.Get("POSB_GAINED");
 
         lcl_victory.ConstraintSize(0, 0);
         lcl_levelup.ConstraintSize(0, 0);
@@ -473,8 +473,8 @@ public partial class PostBattleHandler2 : MonoBehaviour
     /// </summary>
     private void InitScreen2()
     {
-        uint star2Req = m_battle.star_grade.m_starReq2;
-        uint star3Req = m_battle.star_grade.m_starReq3;
+        uint star2Req = (uint)(int)m_battle.star_grade.m_starReq2;
+        uint star3Req = (uint)(int)m_battle.star_grade.m_starReq3;
 
         MLevelStats lvlStats = m_battle.GetLevelStats();
 
@@ -764,6 +764,61 @@ public partial class PostBattleHandler2 : MonoBehaviour
     private IEnumerator LaunchDefeat()
     {
         yield return null;
+    }
+
+    /// <summary>
+    /// Squad experience page (from PostBattleHandler2.2.cs): every unit bar and the coin count
+    /// run up while the player bar fills from where InitLevelUp left it; a full bar shows the
+    /// level-up screen.
+    /// </summary>
+    private IEnumerator LaunchScreen1()
+    {
+        foreach (PostBattleUnit pbu in m_units_levelup)
+        {
+            pbu.StartLevelUp();
+        }
+        this.StartTask(this.CoinUp());
+        yield return null;
+        float dest = (progress + (int)m_battle.exp_gained) / slider_max;
+        while (m_level_slider.sliderValue < dest && m_level_slider.sliderValue < 1.0f)
+        {
+            m_level_slider.sliderValue += Time.deltaTime * 5.0f * Mathf.Max(1.0f, progress + (int)m_battle.exp_gained) / slider_max;
+            yield return null;
+        }
+        if (dest >= 1.0f)
+        {
+            this.StartTask(LaunchLevelUp());
+        }
+    }
+
+    /// <summary>
+    /// Gains page (from PostBattleHandler2.2.cs): starts the ally page, plays the panels in and
+    /// brings in each reward panel 0.1 s after the one before, then sets them all idling.
+    /// </summary>
+    private IEnumerator LaunchScreen2()
+    {
+        this.StartTask(LaunchScreen3());
+        foreach (string panel in new string[] { "control_ingameitem_1", "Reward_Panel", "button_talk_advice_1" })
+        {
+            m_gain_group.transform.Find(panel).GetComponent<ChangeAlpha>().m_alpha = 1.0f;
+        }
+        m_gain_group.transform.Find("control_ingameitem_1").GetComponent<Animation>().PlayAnimationToEnd("in", true, this);
+        m_gain_group.transform.Find("Reward_Panel").GetComponent<Animation>().PlayAnimationToEnd("reward_in", true, this);
+        m_gain_group.transform.Find("button_talk_advice_1").GetComponent<Animation>().PlayAnimationToEnd("buttontalk_in", true, this);
+        for (int i = 0; i < m_daruma_list.Count; ++i)
+        {
+            m_daruma_list[i].GetComponent<Animation>().PlayAnimationToEnd("in", true, this);
+            float wait = i * 0.1f;
+            while (wait > 0)
+            {
+                wait -= Time.deltaTime * 1.5f;
+                yield return null;
+            }
+        }
+        for (int i = 0; i < m_daruma_list.Count; ++i)
+        {
+            m_daruma_list[i].GetComponent<Animation>().PlayAnimationToEnd("idle", true, this);
+        }
     }
 
     /// <summary>

@@ -13,8 +13,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using EvbeDor;
-using Code.Jalvibex.DataAccess;
-using GameDefines;
 using Holoville.HOTween;
 
 

@@ -15,7 +15,6 @@ using Holoville.HOTween;
 using Holoville.HOTween.Core;
 using Holoville.HOTween.Plugins;
 using EvbeDor;
-using AppCore;
 
 public partial class PuzzleMain : MonoBehaviour
 {

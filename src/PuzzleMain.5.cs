@@ -649,7 +649,7 @@ public partial class PuzzleMain : MonoBehaviour {
 				// Progress is curr_wave / MaxBattleWaveCount as floats, so wave 2 of 5 reports
 				// 0.4. The first squad member's unit_id is read, so the formation must not be
 				// empty.
-				AnalyticsManager.trackMissionFailed(QuestStatus.isEvent, levelStats, squad[0].unit_id, (float)battleData.curr_wave/(float)levelStats.MaxBattleWaveCount, is_custom:true);
+				AnalyticsManager.trackMissionFailed(QuestStatus.isEvent, levelStats, squad[0].unit_id, (float)battleData.curr_wave/(float)levelStats.MaxBattleWaveCount, false, 0u);
 			}
 			
 			// Event battles pass the result to EventCompleted, and only a loss changes scene here.

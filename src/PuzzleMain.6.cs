@@ -7,14 +7,13 @@
  * delegates on the shared update and transition function lists. Board passes walk gemArray with
  * the first index as X and the second as Y.
  */
-using Gacha;
+using static Gacha;
 using EvbeDor;
 using Holoville.HOTween;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using UI.Battle.Menu;
 using UnityEngine;
 using UnityExtensions;
 
@@ -429,6 +428,177 @@ public partial class PuzzleMain : MonoBehaviour
 		if (!this.allEnemiesWillDie && !this.interruptCombo && !this.disableInputOnBoard)
 		{
 			this.AddFunctionToUpdateFunctionList(new PuzzleDelegate(this.UpdatePuzzleWaitForMove), false);
+		}
+	}
+
+	/// <summary>
+	/// Input poll while waiting for a move. If all enemies are already dead it locks the board and
+	/// goes to the win check. Otherwise it handles swipes first and then tap-tap selection. A valid
+	/// pair starts the swap tween, and in normal play it stops polling until the swap resolves. In
+	/// blitz mode outside a tutorial sequence, polling continues so the next swap can begin during
+	/// animations.
+	/// </summary>
+	public void UpdatePuzzleWaitForMove()
+	{
+		if (this.waveManager.AreAllEnemiesDead())
+		{
+			this.SetGemState(false);
+			this.RemoveFunctionFromUpdateFunctionList(new PuzzleMain.PuzzleDelegate(this.UpdatePuzzleWaitForMove));
+			this.AddFunctionToTransitionFunctionList(new PuzzleMain.PuzzleDelegate(this.TransitionCheckWin), false);
+		}
+		else
+		{
+			if (this.disableInputOnBoard)
+			{
+				return;
+			}
+			Vector2 swipeDir = this.swipeController.GetMouseSwipeDirection();
+			bool specialGemTriggered = false;
+			if (swipeDir.x != 0f || swipeDir.y != 0f)
+			{
+				if (this._puzzleHint != null && this._puzzleHint.enabled)
+				{
+					this._puzzleHint.DisplayMatchHint(false);
+				}
+				UnityEngine.Object.Destroy(this._currentIndicator);
+				// The raycast uses the swipe's start point, not the current pointer, so the gem
+				// swapped is the one where the drag began.
+				RaycastHit2D hit2D = Physics2D.Raycast(this.gemCamera.ScreenToWorldPoint(this.swipeController.swipeStart), Vector2.zero);
+				if (hit2D.transform != null)
+				{
+					Tile firstTile = (hit2D.transform.gameObject.GetComponent(typeof(Tile)) as Tile);
+					if (firstTile && !firstTile.IsAnimating() && firstTile.Type != Tile.TileType.kBlocker && firstTile.IsEnabled && !firstTile.InTransition)
+					{
+						// The swipe direction is added to grid indices, so a unit direction picks
+						// one of the four neighbours. Targets off the board return without a swap.
+						int currX = (int)swipeDir.x + firstTile._x;
+						int currY = (int)swipeDir.y + firstTile._y;
+						if (currY < 0 || currY > this.gemArray.GetUpperBound(1))
+						{
+							return;
+						}
+						if (currX < 0 || currX > this.gemArray.GetUpperBound(0))
+						{
+							return;
+						}
+						// Gems already queued to burst cannot be swapped, since their cells are
+						// about to be emptied.
+						if (this.IsInAttackingBots(hit2D.transform.gameObject) || this.IsInAttackingBots(this.gemArray[currX, currY]))
+						{
+							return;
+						}
+						if (this.gemArray[currX, currY] == null)
+						{
+							return;
+						}
+						Tile secondTile = (this.gemArray[currX, currY].GetComponent(typeof(Tile)) as Tile);
+						if (!secondTile.IsAnimating() && secondTile.Type != Tile.TileType.kBlocker && !secondTile.InTransition && secondTile.IsEnabled)
+						{
+							if (this._enableMatching)
+							{
+								this.selectedGemA = null;
+								this.selectedGemB = null;
+								this.DoSwapMotionWithCheck(firstTile, secondTile, true);
+								if ((this.tutorialController && this.tutorialController.IsTutorialHasSequence()) || !this.enableBlitz)
+								{
+									this.RemoveFunctionFromUpdateFunctionList(new PuzzleMain.PuzzleDelegate(this.UpdatePuzzleWaitForMove));
+								}
+							}
+							else
+							{
+								this.DoSwapMotion(firstTile, secondTile);
+							}
+							return;
+						}
+					}
+				}
+			}
+			if (Input.GetButtonDown("Fire1"))
+			{
+				RaycastHit2D hit2D3 = Physics2D.Raycast(this.gemCamera.ScreenToWorldPoint(Input.mousePosition), Vector2.zero);
+				if (hit2D3.transform != null)
+				{
+					Tile tempTile1 = (hit2D3.transform.gameObject.GetComponent(typeof(Tile)) as Tile);
+					if (tempTile1 && !tempTile1.IsAnimating() && tempTile1.Type != Tile.TileType.kBlocker && tempTile1.IsEnabled && !tempTile1.InTransition)
+					{
+						if (this._puzzleHint != null && this._puzzleHint.enabled)
+						{
+							this._puzzleHint.DisplayMatchHint(false);
+						}
+						UnityEngine.Object.Destroy(this._currentIndicator);
+						// A first tap, or a tap that is not next to the selected gem, becomes the
+						// new selection. A tap next to the selection attempts the swap.
+						if (this.selectedGemA == null || !this.selectedGemA.GetComponent<Tile>().IsAdjacent(hit2D3.transform.gameObject))
+						{
+							this.selectedGemA = hit2D3.transform.gameObject;
+							this._currentIndicator = (UnityEngine.Object.Instantiate(this._indicator, new UnityEngine.Vector3(hit2D3.transform.gameObject.transform.position.x, hit2D3.transform.gameObject.transform.position.y, -10f), base.transform.rotation) as UnityEngine.GameObject);
+							if (this._puzzleHint != null && this._puzzleHint.enabled)
+							{
+								this._puzzleHint.TimerEnabled = true;
+							}
+						}
+						else
+						{
+							this.selectedGemB = hit2D3.transform.gameObject;
+							Tile tempTile2 = (this.selectedGemB.GetComponent(typeof(Tile)) as Tile);
+							bool secondGemIsEnabled = !tempTile2.IsAnimating() && tempTile2.Type != Tile.TileType.kBlocker && !tempTile2.InTransition;
+							if (this.IsInAttackingBots(this.selectedGemA) || this.IsInAttackingBots(this.selectedGemB) || this.selectedGemA == this.selectedGemB)
+							{
+								this.selectedGemA = null;
+								this.selectedGemB = null;
+								if (this._puzzleHint != null && this._puzzleHint.enabled)
+								{
+									this._puzzleHint.TimerEnabled = true;
+								}
+								return;
+							}
+							if (secondGemIsEnabled)
+							{
+								Tile t1 = (this.selectedGemA.GetComponent(typeof(Tile)) as Tile);
+								Tile t2 = (this.selectedGemB.GetComponent(typeof(Tile)) as Tile);
+								if (t1.IsAdjacent(t2))
+								{
+									specialGemTriggered = this.IsMatchingHyperTile(ref this.selectedGemA, ref this.selectedGemB);
+									if (specialGemTriggered)
+									{
+										this.player.ChargeSkills();
+									}
+									else if (this.IsSpecialGemsCombined(ref this.selectedGemA, ref this.selectedGemB))
+									{
+										this.player.ChargeSkills();
+									}
+									if (this._enableMatching)
+									{
+										if ((this.tutorialController && this.tutorialController.IsTutorialHasSequence()) || !this.enableBlitz)
+										{
+											this.RemoveFunctionFromUpdateFunctionList(new PuzzleMain.PuzzleDelegate(this.UpdatePuzzleWaitForMove));
+										}
+										this.DoSwapMotionWithCheck(t1, t2, true);
+									}
+									else
+									{
+										this.DoSwapMotion(t1, t2);
+									}
+									this.selectedGemA = null;
+									this.selectedGemB = null;
+								}
+								UnityEngine.Object.Destroy(this._currentIndicator);
+							}
+							else if (this._puzzleHint != null && this._puzzleHint.enabled)
+							{
+								this._puzzleHint.TimerEnabled = true;
+							}
+						}
+					}
+				}
+				// A tap also hits enemies through the enemy camera, setting the next attack target
+				// even on a frame spent on gems.
+				RaycastHit2D hit2D2 = Physics2D.Raycast(this.enemyCamera.ScreenToWorldPoint(Input.mousePosition), Vector2.zero);
+				if (hit2D2.transform != null)
+				{
+					this._targetManager.SetAsNextTarget(hit2D2.transform.gameObject);
+				}
+			}
 		}
 	}
 

@@ -84,11 +84,6 @@ public partial class PuzzleMain : MonoBehaviour
     }
 
     /// <summary>
-    /// A callback with no arguments, such as the callOnEnd of AddToAttackingBotSpecial.
-    /// </summary>
-    public delegate void PuzzleDelegate();
-
-    /// <summary>
     /// Pairs a gem's colour type with its special power.
     /// </summary>
     public struct TypeAndPower //Small structure I use to pass data around

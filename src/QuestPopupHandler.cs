@@ -5,6 +5,7 @@
  * event and closes the popup without loading a scene.
  */
 using UnityEngine;
+using EvbeDor;
 using UnityExtensions;
 
 public class QuestPopupHandler : MonoBehaviour

@@ -60,6 +60,13 @@ public static class QuestStatus
 		get;
 		set;
 	}
+	/// <summary>
+	/// Set once the player has been told that a battle finished offline pays out without its reward.
+	/// </summary>
+	public static bool m_warn_user {
+		get;
+		set;
+	}
     
     //          時空ステージ情報のクリア
 	public static void ClearQuestInfo(){

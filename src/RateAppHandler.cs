@@ -4,6 +4,7 @@
  * never mark the player dirty before closing.
  */
 using UnityEngine;
+using EvbeDor;
 using UnityExtensions;
 
 public class RateAppHandler : MonoBehaviour

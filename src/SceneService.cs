@@ -10,9 +10,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using EvbeDor;
-using EvbeDor.MetaModules;
-using EvbeDor.MetaData;
-using EvbeDor.Meta;
 using UnityExtensions;
 
 public partial class SceneService : CSingleton {
@@ -294,6 +291,16 @@ public partial class SceneService : CSingleton {
 	}
 	
 	private IEnumerator InitStartScene() {
+		isTransitioning = false;
+		yield break;
+	}
+	
+	private IEnumerator InitQuestScene() {
+		isTransitioning = false;
+		yield break;
+	}
+	
+	private IEnumerator InitPuzzleScene() {
 		isTransitioning = false;
 		yield break;
 	}

@@ -2,6 +2,7 @@
  * Sets the HUD title to the options text key when the settings popup starts; Init does nothing.
  */
 using UnityEngine;
+using EvbeDor;
 using UnityExtensions;
 
 public class SettingsPopupHandler : MonoBehaviour

@@ -3,6 +3,7 @@
  * button or from Android back.
  */
 using UnityEngine;
+using EvbeDor;
 using UnityExtensions;
 
 public class ShopBuyHeroPowerPopupHandler : MonoBehaviour

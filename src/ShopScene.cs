@@ -451,7 +451,7 @@ public class ShopScene : MonoBehaviour {
     /// leaves the timer to a later step: SwitchToIAPList for diamonds, SwitchToHeroPowerList for
     /// hero power.
     /// </summary>
-    public void OnShopItemClicked(object[] param) {
+    public void OnShopItemClicked(params object[] param) {
         if (m_buttonBlock) {
             return;
         }
@@ -627,7 +627,7 @@ public class ShopScene : MonoBehaviour {
             Service.Get<PopupService>().ShowNetworkUnAvailable(null);
             return;
         }
-        if (bundleObject.Type == BundleObject.BundleType.BundleTypeLocal) {
+        if (bundleObject.Type == BundleType.BundleTypeLocal) {
             Service.Get<ShopService>().PurchaseBundle(bundleObject, 0, OnPurchaseBundleSuccess, OnPurchaseBundleFailure);
         } else {
             Service.Get<PopupService>().ShowPolling(string.Empty);
@@ -998,13 +998,13 @@ public class ShopScene : MonoBehaviour {
     private IEnumerator LoadUnitThumbnailsForBundlePopup(BundleObject bundleObject) {
         UnitAssetService unitAssetService = Service.Get<UnitAssetService>();
 
-        if (bundleObject.Content != null) {
-            List<uint> unitIDList = bundleObject.GetUnitIDList();
+        if (bundleObject.ItemUnit != null) {
+            List<uint> unitIDList = bundleObject.GetRewardUnitList();
 
             foreach (uint unitID in unitIDList) {
-                unitAssetService.LoadThumbnailAndData(unitID);
+                StartCoroutine(unitAssetService.loadSingleUnitFlow(unitID, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB));
 
-                while (!unitAssetService.IsThumbLoaded(unitID)) {
+                while (!unitAssetService.isUnitLoaded(unitID, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB)) {
                     yield return null;
                 }
             }
@@ -1035,7 +1035,7 @@ public class ShopScene : MonoBehaviour {
         {
             GameObject BundleItem = NGUITools.AddChild(BundleGrid.gameObject, Resources.Load("Shop/BundleItem") as GameObject);
             BundleItem.transform.localPosition = new Vector3(0, currentHeight, 0);
-            BundleItem.GetComponent<BundleItemObject>().Init(bundleObject);
+            BundleItem.GetComponent<BundleTab>().Init(bundleObject);
             BundleItem.transform.localPosition = new Vector3(0, currentHeight, 0);
             currentHeight -= NGUIMath.CalculateRelativeWidgetBounds(BundleItem.transform).size.y + 1f;
         }
@@ -1053,8 +1053,8 @@ public class ShopScene : MonoBehaviour {
 
         foreach(BundleObject bundleObject in Service.Get<ShopService>().BundleList) {
             
-            foreach (BundleItemUnit item in bundleObject.units) {
-                unitAssetService.LoadThumbnailAndData(item.id);
+            foreach (BundleItemUnit item in bundleObject.ItemUnit) {
+                StartCoroutine(unitAssetService.loadSingleUnitFlow((uint)item.UnitID, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB));
 
                 yield return null;
             }

@@ -9,7 +9,7 @@
  * so a second request of the same kind sent before the first answers overwrites it.
  */
 using EvbeDor;
-using HUDHandler;
+using static HUDHandler;
 using JsonFx.Json;
 
 

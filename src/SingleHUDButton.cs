@@ -57,7 +57,7 @@ public class SingleHUDButton : MonoBehaviour
 				buttonTypeString = "unselected";
             }
 
-            if(m_buttonType == HUDHandler.HUDTabs.HomeTab)
+            if(m_buttonType == HUDHandler.HUDTabs.QuestTab)
             {
                 gameObject.GetComponent<UIImageButton>().normalSprite = "fight_" + buttonTypeString;
             }

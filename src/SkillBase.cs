@@ -179,7 +179,7 @@ public abstract class SkillBase : MonoBehaviour
         // A tap counts only when the board accepts actions, the skill is FullyCharged, Fire1 went
         // down this frame, and the SkillManager is waiting for a match.
         if (puzzle && puzzle.CanPerformAction() && state == State.FullyCharged && Input.GetButtonDown("Fire1")
-            && skillManager.CurrentState == SkillManager.State.WaitForMatch)
+            && skillManager.CurrentState == SkillManager.SkillState.None)
         {
             // A zero-direction 2D raycast at the pointer's world position returns the collider
             // under the pointer; only a hit on this skill's own object opens the popup.
@@ -248,7 +248,7 @@ public abstract class SkillBase : MonoBehaviour
     {
         // Remembered so CancelSkill can refuse to cancel a hero skill during a tutorial sequence.
         tempIsHeroSkill = isHeroSkill;
-        Service.Get<SoundService>().Play(EvbeDor.Sound.ButtonClick, SoundOpt.None, string.Empty, true, 1f, 1f, 128, 0f, false);
+        Service.Get<SoundService>().Play(Sound.ButtonClick, SoundOpt.None, string.Empty, true, 1f, 1f, 128, 0f, false);
 
         BattlePrefabsManager instance = FindObjectOfType(typeof(BattlePrefabsManager)) as BattlePrefabsManager;
         if( instance == null ) return;

@@ -10,7 +10,6 @@
  */
 using UnityEngine;
 using System.Collections.Generic;
-using Gnetwork;
 using Holoville.HOTween;
 
 public class SkillManager : MonoBehaviour

@@ -3,16 +3,6 @@ using System.Collections.Generic;
 
 using EvbeDor;
 
-public sealed class GetStrangersResponse
-{
-    public List<SocialPlayer> stranger;
-}
-
-public sealed class UpdateFriendsResponse
-{
-    public List<SocialPlayer> friend_info;
-}
-
 public class SocialPlayer
 {
     public string playerKey;
@@ -206,67 +196,4 @@ public class SocialPlayer
         }
     }
 
-}
-
-
-class SortSocialPlayerByAtk : IComparer<SocialPlayer>
-{
-    #region IComparer<SocialPlayer> Members
-
-    /// <summary>
-    /// Orders by descending total attack, e.g. 500 sorts before 300.
-    /// </summary>
-    public int Compare(SocialPlayer lhs, SocialPlayer rhs)
-    {
-        // A null leader compares equal to everything, which breaks transitivity; mixing
-        // null-leader players with others can give an inconsistent order.
-        if (lhs.leader == null || rhs.leader == null)
-        {
-            return 0;
-        }
-        if (lhs.leader.GetTotalAttack() < rhs.leader.GetTotalAttack())
-        {
-            return 1;
-        }
-        else if (lhs.leader.GetTotalAttack() > rhs.leader.GetTotalAttack())
-        {
-            return -1;
-        }
-        else
-        {
-            return 0;
-        }
-    }
-
-    #endregion
-}
-
-class SortSocialPlayerByRecovery : IComparer<SocialPlayer>
-{
-    #region IComparer<SocialPlayer> Members
-
-    /// <summary>
-    /// Orders by descending total recovery, with the same null-leader rule as the attack comparer.
-    /// </summary>
-    public int Compare(SocialPlayer lhs, SocialPlayer rhs)
-    {
-        if (lhs.leader == null || rhs.leader == null)
-        {
-            return 0;
-        }
-        if (lhs.leader.GetTotalRecovery() < rhs.leader.GetTotalRecovery())
-        {
-            return 1;
-        }
-        else if (lhs.leader.GetTotalRecovery() > rhs.leader.GetTotalRecovery())
-        {
-            return -1;
-        }
-        else
-        {
-            return 0;
-        }
-    }
-
-    #endregion
 }

@@ -379,7 +379,7 @@ public class SocialPlayerListItem : MonoBehaviour {
 
     #region Sort
     public void ShowFriendLastLogin() {
-        lastLoginLabel.text = GameUtility.ConvertLongToDateText(m_SocialPlayer.lastLoginTime, isLast: true);
+        lastLoginLabel.text = GameUtility.ConvertLongToDateText(m_SocialPlayer.lastLoginTime, login_time: true);
     }
 
     public void ShowFriendLeaderCardElement() {

@@ -10,6 +10,7 @@
 using System;
 using UnityEngine;
 using EvbeDor;
+using UnityExtensions;
 
 public class SocialScene : MonoBehaviour
 {

@@ -6,7 +6,6 @@
  * SquadDynamicListHandler.UPDATE_UNIT fires.
  */
 using UnityEngine;
-using EvbeDor.Json;
 
 
 public class SquadDragContent : DragContent

@@ -52,8 +52,8 @@ public class SquadEditControl : MonoBehaviour
 		DragContent.OnUnitHold += OnUnitHold;
 
         DynamicListItem<Unit>.GetDataFromControlLayer += SendDataToListItem;
-        SquadEditScrollListItem.RefreshToSelected += RefreshToSelected;
-		SquadEditScrollListItem.RefreshToUnselected += RefreshToUnselected; 
+        UnitScrollListItem.RefreshToSelected += RefreshToSelected;
+		UnitScrollListItem.RefreshToUnselected += RefreshToUnselected; 
         GamePlayer player = GameUtility.GetGamePlayer();
 
         if (m_teamcap != null)
@@ -70,8 +70,8 @@ public class SquadEditControl : MonoBehaviour
 		DragContent.OnUnitHold -= OnUnitHold;
 
         DynamicListItem<Unit>.GetDataFromControlLayer -= SendDataToListItem;
-        SquadEditScrollListItem.RefreshToSelected -= RefreshToSelected;
-		SquadEditScrollListItem.RefreshToUnselected -= RefreshToUnselected; 
+        UnitScrollListItem.RefreshToSelected -= RefreshToSelected;
+		UnitScrollListItem.RefreshToUnselected -= RefreshToUnselected; 
 
 		ClearList();
     }
@@ -94,7 +94,7 @@ public class SquadEditControl : MonoBehaviour
 	/// </summary>
 	void RefreshToUnselected(object[] param)
 	{
-		SquadEditDragContent udc = ((SquadEditScrollListItem)param[0]).GetComponent<SquadEditDragContent>();
+		SquadEditDragContent udc = ((UnitScrollListItem)param[0]).GetComponent<SquadEditDragContent>();
 		SetUsed(udc, false);
 		
 		if(udc.m_label != null)
@@ -108,7 +108,7 @@ public class SquadEditControl : MonoBehaviour
 	/// </summary>
 	void RefreshToSelected(object[] param)
 	{
-		SquadEditDragContent udc = ((SquadEditScrollListItem)param[0]).GetComponent<SquadEditDragContent>();
+		SquadEditDragContent udc = ((UnitScrollListItem)param[0]).GetComponent<SquadEditDragContent>();
 		
 		Unit unit = (Unit)param[1];
 

@@ -1,7 +1,7 @@
 /*
  * Draggable list item for squad editing that carries a Unit and stops the panel from scrolling
  * past either end of a non-looping vertical list. Its unit is read from the sibling
- * SquadEditScrollListItem on Start and again each time SquadEditDynamicListHandler raises
+ * UnitScrollListItem on Start and again each time SquadEditDynamicListHandler raises
  * UPDATE_UNIT after a re-sort. The list position and size come through InitDragContent and
  * UpdateIndex.
  */
@@ -52,7 +52,7 @@ public class SquadEditDragContent : DragContent
 			m_clipRange = new Vector4(panel.clipRange.x, panel.clipRange.y, panel.clipRange.z, panel.clipRange.w);
 		}
 		
-        SquadEditScrollListItem temp = GetComponent<SquadEditScrollListItem>();
+        UnitScrollListItem temp = GetComponent<UnitScrollListItem>();
         if (temp != null)
 		{
             m_objectData = temp.UnitData;
@@ -63,7 +63,7 @@ public class SquadEditDragContent : DragContent
 
     public void UpdateObjectData(params object[] data)
     {
-        SquadEditScrollListItem temp = GetComponent<SquadEditScrollListItem>();
+        UnitScrollListItem temp = GetComponent<UnitScrollListItem>();
         if (temp != null)
         {
             m_objectData = temp.UnitData;

@@ -231,7 +231,7 @@ public class SquadScrollListItem : DynamicListItem<Unit>
 		m_sortType = type;
 		// Orders whose value is the level itself need no flashing, so the label is shown solid and
 		// white with the level.
-		if(type == OrderType.LEVEL || type == OrderType.NONE || type == OrderType.ELEMENT)
+		if(type == OrderType.LEVEL || type == OrderType.NEW || type == OrderType.ELEMENT)
 		{
 			m_sortlabel.alpha = 1.0f;
 			StopCoroutine("Flash");

@@ -9,8 +9,6 @@
  * on.
  */
 using System.Collections.Generic;
-using STENUM = Status.STENUM;
-using SUENUM = Status.SUENUM;
 using STAR_OBJECTIVE = BattleData.STAR_OBJECTIVE;
 
 public class StarGrading

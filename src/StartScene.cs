@@ -12,8 +12,6 @@
  */
 using UnityEngine;
 using EvbeDor;
-using BH6;
-using D = GameData;
 using System;
 using System.IO;
 using System.Collections;
@@ -149,9 +147,9 @@ public class StartScene : MonoBehaviour, IGameLoader, IMultiDownloader
 		{
 			m_log.logSavePath = LocalPath.LogPath + "logs.txt";
 			m_log.enableLogging = true;
-			D.Log = m_log.Log;
-			D.Warn = m_log.LogWarning;
-			D.Error = m_log.LogError;
+			D.Log = (message, debug) => m_log.Log(message);
+			D.Warn = (message, debug) => m_log.LogWarning(message);
+			D.Error = (message, debug) => m_log.LogError(message);
 			D.Exception = m_log.LogException;
 			m_log.strippingLevel = LogType.Warning;
 			m_log.printToConsole = false;
@@ -631,7 +629,7 @@ public class StartScene : MonoBehaviour, IGameLoader, IMultiDownloader
 	{
 		// After a migration, the quest and player services are re-initialized, cached friends are
 		// dropped, and the publisher and language defaults set in Awake are written again.
-		if ( Service.Get<MigrationService>().mMigrationType != MigrationService.MigrationType.eNONE )
+		if ( Service.Get<MigrationService>().mMigrationType != MigrationService.MigrationType.eNONE_MIGRATION )
 		{
 			Service.Get<QuestService>().ReInit();
 			Service.Get<PlayerService>().ReInit();
@@ -662,7 +660,7 @@ public class StartScene : MonoBehaviour, IGameLoader, IMultiDownloader
 			// Missing content is checked only while online, and only after the gacha tutorial is
 			// complete or when the player came here from another scene (LastScene set). A started
 			// download returns early, and the starter pack begins only when nothing is missing.
-			if(EvbeDor.Service.Get<EvbeDor.TutorialService>().HasCompleteGachaTutorial() && (!EvbeDor.EvbeDorUtilities.IsNetworkNotAvailable()))
+			if(EvbeDor.Service.Get<TutorialService>().HasCompleteGachaTutorial() && (!EvbeDor.EvbeDorUtilities.IsNetworkNotAvailable()))
 			{
 				//download if any unit prefab is missing
 				if(CheckAndDownloadDLC())

@@ -115,7 +115,7 @@ public class StateMachine : MonoBehaviour
     {
         if (currentState != null)
         {
-            currentState.OnExit();
+            currentState.EndState();
 
             if (logStateChange)
             {
@@ -128,7 +128,7 @@ public class StateMachine : MonoBehaviour
 
         if (currentState != null)
         {
-            currentState.OnEnter();
+            currentState.BeginState();
         }
 
         if (logStateChange)
@@ -139,17 +139,17 @@ public class StateMachine : MonoBehaviour
 
     public bool IsPreviousState(int id)
     {
-        return prevState != null && prevState.stateID == id;
+        return prevState != null && prevState.GetId() == id;
     }
 
     public bool IsCurrentState(int id)
     {
-        return currentState != null && currentState.stateID == id;
+        return currentState != null && currentState.GetId() == id;
     }
 
     public bool IsNextState(int id)
     {
-        return nextState != null && nextState.stateID == id;
+        return nextState != null && nextState.GetId() == id;
     }
 
     /// <summary>
@@ -173,12 +173,12 @@ public class StateMachine : MonoBehaviour
 
         // States are keyed by stateID, so a second state with the same id replaces the first after
         // this warning.
-        if (m_states.ContainsKey(state.stateID))
+        if (m_states.ContainsKey(state.GetId()))
         {
-            D.Warn(string.Format("State with the specified ID {0} was already registered.", state.stateID));
+            D.Warn(string.Format("State with the specified ID {0} was already registered.", state.GetId()));
         }
 
-        m_states[state.stateID] = state;
+        m_states[state.GetId()] = state;
     }
 
     /// <summary>

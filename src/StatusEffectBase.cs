@@ -376,7 +376,7 @@ public abstract class StatusEffectBase : MonoBehaviour
     /// <summary>
     /// With withProcChance, a roll against skillChancePercentage is added to the turn check.
     /// </summary>
-    public virtual bool IsEffectActive(bool withProcChance)
+    public virtual bool IsEffectActive(bool withProcChance = true)
     {        
         if (withProcChance)
         {

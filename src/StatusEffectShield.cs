@@ -112,7 +112,7 @@ public class StatusEffectShield : StatusEffectIncreaseStats
 				}
 		}
 
-		public override void AddIconOnTray (string iconName)
+		public override void AddIconOnTray (string iconName = "")
 		{
 				// The iconName argument is not used; the colour-shield prefab is always loaded.
 				statusIcon = Instantiate (Resources.Load ("Puzzle/StatusIconColorShield")) as GameObject;

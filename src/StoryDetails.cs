@@ -9,9 +9,8 @@
  */
 using UnityEngine;
 using System.Collections;
-using GameDataEditor;
 using System.Collections.Generic;
-using GameParameters;
+using UnityExtensions;
 
 public class StoryDetails : MonoBehaviour 
 {
@@ -150,6 +149,12 @@ public class StoryDetails : MonoBehaviour
 		GameObject itemObject = NGUITools.AddChild(m_rewardContainerGrid, Resources.Load("Shop/BundleItem") as GameObject);
 		BundleItem bundleItem = itemObject.GetComponent<BundleItem>();
 		bundleItem.Init(type, quantity, key);
+	}
+
+	public void Init(int chapter)
+	{
+		m_chapter = chapter;
+		Refresh();
 	}
 
 	// Getting story info here...

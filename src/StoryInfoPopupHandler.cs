@@ -11,7 +11,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using EvbeDor;
-using GameDataEditor;
 using UnityExtensions;
 
 public class StoryInfoPopupHandler : MonoBehaviour
@@ -130,12 +129,10 @@ public class StoryInfoPopupHandler : MonoBehaviour
     {
         List<KeyValuePair<string,string>> preloadList = new List<KeyValuePair<string,string>>();
 		
-        MStory currentStory = GameDataUtility.GetStoryData(chapter);
+        MStory currentStory = Service.Get<QuestService>().GetStory((uint)chapter);
         
-        preloadList.Add(new KeyValuePair<string,string>(currentStory.monster1_key, currentStory.monster1_id));
-        preloadList.Add(new KeyValuePair<string,string>(currentStory.monster2_key, currentStory.monster2_id));
-        preloadList.Add(new KeyValuePair<string,string>(currentStory.monster3_key, currentStory.monster3_id));
-        preloadList.Add(new KeyValuePair<string,string>(currentStory.monster4_key, currentStory.monster4_id));
+        foreach (uint rewardUnitId in currentStory.RewardUnits.Keys)
+            preloadList.Add(new KeyValuePair<string,string>(rewardUnitId.ToString(), rewardUnitId.ToString()));
 		
 		UnitAssetService unitLoader = Service.Get<UnitAssetService>();
 		
@@ -148,11 +145,11 @@ public class StoryInfoPopupHandler : MonoBehaviour
                 // 123; a non-numeric segment makes uint.Parse throw and ends the coroutine.
                 string[] keyParts       = pair.Key.Split('.');
                 uint trueUnitId         = uint.Parse(keyParts[keyParts.Length - 1]);
-                if(!unitLoader.isUnitLoaded(trueUnitId, UnitBundleLoader.UNIT_ASSET_TYPE.THUMBNAIL_TEXTURE))
+                if(!unitLoader.isUnitLoaded(trueUnitId, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB))
                 {
                     // Thumbnails load one after another, each awaited before the next, and ones
                     // already loaded are skipped.
-                    yield return this.StartTask(unitLoader.loadSingleUnitFlow(trueUnitId, UnitBundleLoader.UNIT_ASSET_TYPE.THUMBNAIL_TEXTURE, false, false)).UntilDone;
+                    yield return this.StartTask(unitLoader.loadSingleUnitFlow(trueUnitId, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB, false, false)).UntilDone;
                 }
             }
         }

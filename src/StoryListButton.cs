@@ -6,6 +6,7 @@
  */
 using System;
 using UnityEngine;
+using UnityExtensions;
 
 public class StoryListButton : MonoBehaviour
 {
@@ -40,7 +41,7 @@ public class StoryListButton : MonoBehaviour
 		// it as it was.
 		if (GameUtility.GetGamePlayer().missionLogDict.ContainsKey( chapter ))
 		{
-			if (GameUtility.GetGamePlayer().missionLogDict[chapter] == StoryDisplayStatus.NEW)
+			if (GameUtility.GetGamePlayer().missionLogDict[chapter] == MissionLogStatus.NEW)
 			{
 				m_readIndicator.SetActive(true);
 			}

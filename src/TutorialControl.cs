@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityExtensions;
 
 /// <summary>
 /// Enables or greys out buttons depending on the tutorial step and on which screen this is.

@@ -211,7 +211,7 @@ public class TutorialController : MonoBehaviour
             foreach( var go in puzzle.gemArray )
             {
                 var tile = go.GetComponent< Tile >();
-                tile.SetGemEnabled( true, sendAnalytics: false );
+                tile.SetGemEnabled( true );
             }
 
             if ( !permanentlyDisableHud )
@@ -233,7 +233,7 @@ public class TutorialController : MonoBehaviour
             foreach( var go in puzzle.gemArray )
             {
                 var tile = go.GetComponent< Tile >();
-                tile.SetGemEnabled( true, sendAnalytics: false );
+                tile.SetGemEnabled( true );
             }
 
             if ( !permanentlyDisableHud )
@@ -378,7 +378,7 @@ public class TutorialController : MonoBehaviour
         foreach( var go in puzzle.gemArray )
         {
             var tile = go.GetComponent< Tile >();
-            tile.SetGemEnabled( false, sendAnalytics: false );
+            tile.SetGemEnabled( false );
         }
 
         if ( currentTutorialSequence.enabledTiles.Length > 0 )
@@ -386,7 +386,7 @@ public class TutorialController : MonoBehaviour
             foreach ( var vec in currentTutorialSequence.enabledTiles )
             {
                 puzzle.gemArray[ (int)vec.x, (int)vec.y ].GetComponent< Tile >()
-                    .SetGemEnabled( true, sendAnalytics: false );
+                    .SetGemEnabled( true );
             }
         }
 

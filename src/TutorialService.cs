@@ -30,7 +30,8 @@ public class TutorialService : EvbeDor.CSingleton {
         EVOLVE_COMPLETE,
         GACHA,
         GACHA_COMPLETE,
-        TOTAL_STEPS
+        TOTAL_STEPS,
+        PUZZLE_INTERACTION = START	// the battle tutorial, played while the player's tutorialStep is still 0
     };
     
     private EventsVortexHandler m_vortex_delegate = null;

@@ -12,9 +12,8 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
+using UnityExtensions;
 
-using UnityEngine.GameCenter;
-using Raltero;
 
 public class UnitAllControlLayer : MonoBehaviour 
 {

@@ -10,8 +10,8 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using System;
+using UnityExtensions;
 
-using UnityEngine.GameCenter;
 
 public class UnitControlLayer : MonoBehaviour 
 {

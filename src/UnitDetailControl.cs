@@ -5,7 +5,6 @@
  */
 using UnityEngine;
 
-using UnityEngine.GameCenter;
 
 public class UnitDetailControl : MonoBehaviour
 {

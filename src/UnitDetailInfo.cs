@@ -74,19 +74,19 @@ public class UnitDetailInfo : MonoBehaviour {
 	{
 		if (m_logo != null) {
 			switch (m_unitData.getMetaUnit ().UnitElement) {
-			case BH6Constants.UnitElementType.LIGHT01:
+			case MUnit.enumUnitElement.eGREEN:
 				m_logo.spriteName = "green_orbs";
 				break;
-			case BH6Constants.UnitElementType.FIRE01:
+			case MUnit.enumUnitElement.eRED:
 				m_logo.spriteName = "red_orbs";
 				break;
-			case BH6Constants.UnitElementType.WATER01:
+			case MUnit.enumUnitElement.eBLUE:
 				m_logo.spriteName = "blue_orbs";
 				break;
-			case BH6Constants.UnitElementType.THUNDER01:
+			case MUnit.enumUnitElement.eYELLOW:
 				m_logo.spriteName = "yellow_orbs";
 				break;
-			case BH6Constants.UnitElementType.DARK01:
+			case MUnit.enumUnitElement.ePURPLE:
 				m_logo.spriteName = "purple_orbs";
 				break;
 			}

@@ -60,7 +60,7 @@ public class UnitDetailListControl : MonoBehaviour {
 	void Awake()
 	{
 		TutorialService tutorial_service = Service.Get<TutorialService>();
-		if(tutorial_service.CurrentTutorialStep <= TutorialStep.BH3_TOP){
+		if(tutorial_service.CurrentTutorialStep <= TutorialService.TUTORIALSTEP.EVOLVE){
 			m_lockaction.gameObject.SetActive (false);
 		}
 	}

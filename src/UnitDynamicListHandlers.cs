@@ -10,7 +10,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using EvbeDor.Json;
 using UnityExtensions;
 
 /// <summary>

@@ -10,6 +10,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityExtensions;
 
 public class UnitEnhanceControlLayer : UnitControlLayer
 {

@@ -10,6 +10,7 @@
 using UnityEngine;
 using EvbeDor;
 using System.Collections.Generic;
+using UnityExtensions;
 
 public class UnitEvolve : MonoBehaviour
 {

@@ -8,6 +8,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using EvbeDor;
+using UnityExtensions;
 
 public class UnitEvolveAnimationPanel : MonoBehaviour
 {

@@ -11,6 +11,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using UnityExtensions;
 
 public class UnitScrollListItem : DynamicListItem<Unit>
 {

@@ -201,7 +201,7 @@ public class UnitSellDynamicListHandler : DynamicListHandler<Unit> {
 		// Moves to the next sort order, wrapping from the last to 0 when it reaches
 		// OrderType.AMOUNT.
 		m_lastChoice++;
-		if(m_lastChoice == (int)OrderType.AMOUNT) {
+		if(m_lastChoice == (int)OrderType.COUNT) {
 			m_lastChoice = 0;
 		}
 		SortListOrder(m_lastChoice);

@@ -228,19 +228,19 @@ public class UnitSoloDisplay : MonoBehaviour
             // Elements with no case here leave the previous sprite in place.
             switch ((int)m_displayunit.getMetaUnit().UnitElement)
             {
-                case (int)Elements.Ice:
+                case (int)MUnit.enumUnitElement.eGREEN:
                     m_logo.spriteName = "green_orbs";
                     break;
-                case (int)Elements.Fire:
+                case (int)MUnit.enumUnitElement.eRED:
                     m_logo.spriteName = "red_orbs";
                     break;
-                case (int)Elements.Water:
+                case (int)MUnit.enumUnitElement.eBLUE:
                     m_logo.spriteName = "blue_orbs";
                     break;
-                case (int)Elements.Thunder:
+                case (int)MUnit.enumUnitElement.eYELLOW:
                     m_logo.spriteName = "yellow_orbs";
                     break;
-                case (int)Elements.Evil:
+                case (int)MUnit.enumUnitElement.ePURPLE:
                     m_logo.spriteName = "purple_orbs";
                     break;
             }

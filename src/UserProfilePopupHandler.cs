@@ -10,7 +10,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-using GameDataEditor;
 
 using EvbeDor;
 using UnityExtensions;

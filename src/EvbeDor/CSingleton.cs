@@ -8,4 +8,11 @@ namespace EvbeDor
 		{
 		}
 	}
+
+	/// <summary>
+	/// Typed form of the same service base; the services Service.Get finds derive from either.
+	/// </summary>
+	public class CSingleton<T> : CSingleton where T : CSingleton<T>
+	{
+	}
 }

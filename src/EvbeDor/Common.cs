@@ -6,18 +6,13 @@ using System.Xml.Serialization;
 using UnityEngine;
 
 using JsonFx.Json;
-using JsonFx.IO;
-using JsonFx.Serialization;
 
 
-namespace EvbeDor
-{
     #region Delegate
 
     /// <summary>
-    /// Callback type for every request; it receives the response as a dictionary.
+    /// Callback type for every request and event; a request passes its response, tag and task.
     /// </summary>
-    public delegate void GalnovoAction(Dictionary<string, object> response);
+    public delegate void GalnovoAction(params object[] data);
 
     #endregion
-}

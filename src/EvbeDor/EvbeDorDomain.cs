@@ -6,8 +6,8 @@ namespace EvbeDor
 	{
 		private static ServerType s_serverType = ServerType.Live;
 		
-		private static string s_urlGalnovoLiveDevelopment = "http://live-dev.platform.example/";
-		private static string s_urlGalnovoLiveProduction = "https://api.platform.example/";
+		private static string s_urlGalnovoLiveDevelopment = BH6Constants.GAME_SERVER_URL;
+		private static string s_urlGalnovoLiveProduction = BH6Constants.GAME_SERVER_URL;
 		
 		private static string s_clientAppKey = string.Empty;
 		
@@ -341,5 +341,26 @@ namespace EvbeDor
 			get{return "base/daily_login/main/?";}
 		}
 		
+		//--------------------------
+		// Session, quest, purchase and talent URLS
+		//--------------------------
+		public static string SessionUrl { get{return "base/player/session/?";} }
+		public static string QuestCompleteUrl { get{return "base/quest/complete/?";} }
+		public static string GetQuestEnergyRefillUrl { get{return "base/quest/refill_energy/?";} }
+		public static string GetRetryBattleUrl { get{return "base/quest/retry_battle/?";} }
+		public static string DoGachaOnlineUrl { get{return "base/gacha/do_online/?";} }
+		public static string ClaimInboxGemUrl { get{return "base/inbox/claim_gem/?";} }
+		public static string GetIAPPackagesUrl { get{return "base/shop/iap_packages/?";} }
+		public static string VerifyPaymentUrl { get{return "base/shop/verify_payment/?";} }
+		public static string GetSubscriptionAckUrl { get{return "base/shop/subscription_ack/?";} }
+		public static string GetInventoryExtensionPurchaseUrl { get{return "base/shop/inventory_extension/?";} }
+		public static string GetFriendExtensionPurchaseUrl { get{return "base/shop/friend_extension/?";} }
+		public static string GetItemExtensionPurchaseUrl { get{return "base/shop/item_extension/?";} }
+		public static string GetHeroPurchaseUrl { get{return "base/shop/hero_power/?";} }
+		public static string GetBundlePurchaseUrl { get{return "base/bundle/purchase/?";} }
+		public static string GetPlayerTalentUrl { get{return "base/talent/main/?";} }
+		public static string UpgradePlayerTalentUrl { get{return "base/talent/upgrade/?";} }
+		public static string GetPlayerTalentRefillUrl { get{return "base/talent/refill/?";} }
+		public static string CheatAddGemUrl { get{return "base/cheat/add_gem/?";} }
 	}
 }

@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.IO;
-using GalnovoUtility;
 using Facebook.MiniJSON;
 using UnityEngine;
 using System.Security.Cryptography;
 
 using JsonFx.Json;
 using UnityExtensions;
-using SRDebugger;
 
 namespace EvbeDor
 {
@@ -397,6 +395,25 @@ namespace EvbeDor
                 }
 
                 return hex.ToString();
+        }
+
+        /// <summary>
+        /// Seconds the server clock is ahead of this device, as the player last learnt it.
+        /// </summary>
+        public static double
+        GetCurrentServerTimeDiff() {
+            Player player = GameLoader.Instance.GameStateManager.GamePlayer;
+            return player != null ? player.server_time_difference : 0;
+        }
+
+        /// <summary>
+        /// The MD5 of the data in Base64, as a Content-MD5 header carries it.
+        /// </summary>
+        public static string
+        calculateMD5Checksum(byte[] data) {
+            using (var md5 = MD5.Create()) {
+                return Convert.ToBase64String(md5.ComputeHash(data));
+            }
         }
 
         public static double

@@ -11,7 +11,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
-using Boomlagoon.JSON;
 using Ionic.Zlib;
 using JetBrains.Annotations;
 using JsonFx.Json;

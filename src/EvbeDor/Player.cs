@@ -75,6 +75,11 @@ namespace EvbeDor
 		public int max_exp { get { return _max_exp; } set { _max_exp = (SecureInt)value; } }
 		public int level { get { return _level; } set { _level = (SecureInt)value; } }
 		public int premium_currency { get { return _premium_currency; } set { _premium_currency = (SecureInt)value; } }
+		// premium_currency is the balance; these count what of it was bought and what was given
+		public enum PremiumCurrencyType { PremiumCurrencyTypeFree, PremiumCurrencyTypePaid }
+		public int premium_currency_paid;
+		public int premium_currency_free;
+		public int premium_currency_total { get { return premium_currency; } }
 		public int social_currency { get { return _social_currency; } set { _social_currency = (SecureInt)value; } }
 		
 		public int unit_inventory_capacity_cap { get { return _unit_inventory_capacity_cap; } set { _unit_inventory_capacity_cap = (SecureInt)value; } }
@@ -123,6 +128,8 @@ namespace EvbeDor
 			dict.Add("mexp", max_exp);
 			dict.Add("lvl", level);
 			dict.Add("pc", premium_currency);
+			dict.Add("pcp", premium_currency_paid);
+			dict.Add("pcf", premium_currency_free);
 			dict.Add("sc", social_currency);
 			dict.Add("imi", increase_max_inventory);
 			dict.Add("mi", max_id);
@@ -164,6 +171,8 @@ namespace EvbeDor
 			max_exp = info.Get<int>("mexp");
 			level = info.Get<int>("lvl");
 			premium_currency = info.Get<int>("pc");
+			premium_currency_paid = info.Get<int>("pcp");
+			premium_currency_free = info.Get<int>("pcf");
 			social_currency = info.Get<int>("sc");
       increase_max_inventory = info.Get<int>("imi");
 			// These fields are read as object and converted because the loaded numeric type can
@@ -398,6 +407,13 @@ namespace EvbeDor
 		public void AddPremiumCurrency(int amount) {
 			this.premium_currency += amount;
 			this.IsDirty = true;
+		}
+		public void AddPremiumCurrency(int amount, PremiumCurrencyType type) {
+			if (type == PremiumCurrencyType.PremiumCurrencyTypePaid)
+				this.premium_currency_paid += amount;
+			else
+				this.premium_currency_free += amount;
+			this.AddPremiumCurrency(amount);
 		}
 		public void AddSocialCurrency(int amount) {
 			this.social_currency += amount;

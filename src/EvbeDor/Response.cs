@@ -99,6 +99,7 @@ namespace EvbeDor
 	{
 		private T data;
 		public Dictionary<string, object> files_data;
+		public PlayerSyncInfo sync_data;
 
 		public GameServerResponse()
 		{
@@ -120,6 +121,21 @@ namespace EvbeDor
 			return false;
 		}
 		
+		/// <summary>
+		/// The server's premium currency counts replace the player's.
+		/// </summary>
+		public void CheckSyncData()
+		{
+			Player player = GameLoader.Instance.GameStateManager.GamePlayer;
+			if (sync_data != null && player != null)
+			{
+				player.premium_currency = sync_data.primary_currency;
+				player.premium_currency_free = sync_data.primary_currency_free;
+				player.premium_currency_paid = sync_data.primary_currency_purchased;
+				player.IsDirty = true;
+			}
+		}
+
 		public override string GetDecodedResponse() 
 		{
 			byte[] bytes = System.Convert.FromBase64String(call_data);

@@ -289,7 +289,7 @@ namespace EvbeDor
 		/// Registers a push device token. All values travel inside the URL built by string.Format,
 		/// and the POST body is an empty string.
 		/// </summary>
-		public HttpTask RegisterGalnovoLiveDeviceToken (string deviceToken, int tag, GalnovoAction callback= null)
+		public HttpTask RegisterGalnovoLiveDeviceToken (string deviceToken, int tag = 0, GalnovoAction callback= null)
 		{
 			Dictionary<string, object> accessInfoDict = EvbeDorUtilities.GetGalnovoAccessInfo();
 			// An empty access-info dictionary gives a null token, which string.Format writes as an
@@ -361,7 +361,7 @@ namespace EvbeDor
 		/// pass a third trailing true to POST, the same slot that QuestComplete and GetEventData
 		/// fill from bWaitMeta.
 		/// </summary>
-		public HttpTask Connect(int tag, GalnovoAction callback = null)
+		public HttpTask Connect(int tag = 0, GalnovoAction callback = null)
 		{
 			string url = EvbeDorDomain.GameServerBaseUrl +
 				EvbeDorDomain.ConnectUrl;
@@ -402,7 +402,7 @@ namespace EvbeDor
 		/// <summary>
 		/// Links a social account to the current player by name, social id and social type.
 		/// </summary>
-		public HttpTask MapSocial(string name, string social_id, CSocial.TYPE_SOCIAL social_type, int tag, GalnovoAction callback = null)
+		public HttpTask MapSocial(string name, string social_id, TYPE_SOCIAL social_type, int tag, GalnovoAction callback = null)
 		{
 			string url = EvbeDorDomain.GameServerBaseUrl +
 				EvbeDorDomain.MapSocialUrl;
@@ -428,7 +428,7 @@ namespace EvbeDor
 		/// Same three fields as MapSocial, but built with the default GetPostData overload and sent
 		/// to the migrate endpoint.
 		/// </summary>
-		public HttpTask MigrateSocial(string name, string social_id, CSocial.TYPE_SOCIAL social_type, int tag, GalnovoAction callback = null)
+		public HttpTask MigrateSocial(string name, string social_id, TYPE_SOCIAL social_type, int tag, GalnovoAction callback = null)
 		{
 			string url = EvbeDorDomain.GameServerBaseUrl +
 				EvbeDorDomain.MigrateSocialUrl;
@@ -449,7 +449,7 @@ namespace EvbeDor
 		/// <summary>
 		/// Looks a player up by social id and type; only those two fields go into the body.
 		/// </summary>
-		public HttpTask GetBySocial(string name, string social_id, CSocial.TYPE_SOCIAL social_type, int tag, GalnovoAction callback = null)
+		public HttpTask GetBySocial(string name, string social_id, TYPE_SOCIAL social_type, int tag, GalnovoAction callback = null)
 		{
 			string url = EvbeDorDomain.GameServerBaseUrl +
 				EvbeDorDomain.GetBySocialUrl;
@@ -577,7 +577,7 @@ namespace EvbeDor
 		/// <summary>
 		/// Searches by social id and type, with the type cast to byte as in MapSocial.
 		/// </summary>
-		public HttpTask SearchFriendBySocialID(string socialId, CSocial.TYPE_SOCIAL social_type, int tag, GalnovoAction callback = null)
+		public HttpTask SearchFriendBySocialID(string socialId, TYPE_SOCIAL social_type, int tag, GalnovoAction callback = null)
 		{
 			string url = EvbeDorDomain.GameServerBaseUrl +
 				EvbeDorDomain.GetFriendSearchSocialIdUrl;
@@ -841,6 +841,11 @@ namespace EvbeDor
 			                false, false, bWaitMeta);
 			return task;
 		}
+
+		/// <summary>
+		/// Tags of GetEventData requests.
+		/// </summary>
+		public enum EventDataType { ALL_EVENTS }
 
 		/// <summary>
 		/// Fetches event data with default post data and forwards bWaitMeta like QuestComplete.
@@ -1228,7 +1233,7 @@ namespace EvbeDor
 
 
 		//***NA_DailyBonus - added code
-		public HttpTask GetDailyLoginReward(int tag, GalnovoAction callback = null)
+		public HttpTask GetDailyLoginReward(int tag = 0, GalnovoAction callback = null)
 		{
 			string url = EvbeDorDomain.GameServerBaseUrl +
 				EvbeDorDomain.GetDailyLoginUrl;

@@ -345,7 +345,7 @@ namespace EvbeDor.Analytics
 		/// forceRefresh is passed to the server call unchanged; while a request is pending this
 		/// call does nothing.
 		/// </summary>
-		public static void GetS3AuthenticationDetails(bool forceRefresh)
+		public static void GetS3AuthenticationDetails(bool forceRefresh = false)
 		{
 			if (!_gettingCredentials)
 			{
