@@ -72,21 +72,41 @@ namespace GameServer
 	{
 		public static void Main(string[] args)
 		{
+			HttpListener[] listeners = Start(Settings.GamePort, Settings.S3Port, Settings.DataDir);
+			Console.WriteLine("game server stand-in on http://127.0.0.1:" + Settings.GamePort + "/, S3 stand-in on http://127.0.0.1:" + Settings.S3Port + ", meta " + Settings.MetaDir + ", state " + Settings.DataDir);
+			while (listeners[0].IsListening && listeners[1].IsListening)
+				System.Threading.Thread.Sleep(500);
+		}
+
+		/// <summary>
+		/// Starts both listeners (in this process, e.g. for tests; the settings are read from the environment
+		/// once, so the first call's ports and folder hold); closing the returned listeners stops them.
+		/// </summary>
+		public static HttpListener[] Start(int gamePort, int s3Port, string dataDir)
+		{
+			Environment.SetEnvironmentVariable("GAME_SERVER_PORT", gamePort.ToString());
+			Environment.SetEnvironmentVariable("GAME_S3_PORT", s3Port.ToString());
+			Environment.SetEnvironmentVariable("GAME_SERVER_DATA", dataDir);
 			Directory.CreateDirectory(Settings.DataDir);
 			Game game = new Game(new Meta(Settings.MetaDir), Path.Combine(Settings.DataDir, "players"));
 			S3Store s3 = new S3Store(Path.Combine(Settings.DataDir, "s3"));
-			Task gameLoop = Serve(Settings.GamePort, game.Handle);
-			Task s3Loop = Serve(Settings.S3Port, s3.Handle);
-			Console.WriteLine("game server stand-in on http://127.0.0.1:" + Settings.GamePort + "/, S3 stand-in on http://127.0.0.1:" + Settings.S3Port + ", meta " + Settings.MetaDir + ", state " + Settings.DataDir);
-			Task.WaitAny(gameLoop, s3Loop);
+			HttpListener[] listeners = { Listen(Settings.GamePort), Listen(Settings.S3Port) };
+			_ = Serve(listeners[0], Settings.GamePort, game.Handle);
+			_ = Serve(listeners[1], Settings.S3Port, s3.Handle);
+			return listeners;
 		}
 
-		static async Task Serve(int port, Func<HttpListenerContext, string> handler)
+		static HttpListener Listen(int port)
 		{
 			HttpListener listener = new HttpListener();
 			listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 			listener.Start();
-			while (true)
+			return listener;
+		}
+
+		static async Task Serve(HttpListener listener, int port, Func<HttpListenerContext, string> handler)
+		{
+			while (listener.IsListening)
 			{
 				HttpListenerContext context = await listener.GetContextAsync();
 				_ = Task.Run(() =>

@@ -219,7 +219,7 @@ namespace UnityEngine
 			{
 				sb.Append(Escape(kv.Key)).Append('\t').Append(Escape(kv.Value)).Append('\n');
 			}
-			File.WriteAllText(s_File, sb.ToString(), Encoding.UTF8);
+			File.WriteAllText(s_File, sb.ToString());
 		}
 	}
 

@@ -2,8 +2,11 @@
  * Stand-in for the Unity engine: scenes, prefabs and Resources. No scene or prefab file exists; data/assets.txt
  * names each scene and prefab with its root script(s):  <name><TAB><Script>[,<Script2>...]  (a child object as
  * <name>/<childPath><TAB><Script>; a non-component type such as TextAsset or Texture2D makes the name an asset of
- * that type). Built objects get what a scene would give their serialized fields: empty arrays, lists and strings
- * and blank placeholder objects. Instantiate clones a GameObject tree with its serialized fields.
+ * that type; a token Script.field=path[;path...] sets a script's reference field to objects of the same scene or
+ * prefab, paths from its root, "." the root). Built objects get what a scene would give their other serialized
+ * fields: empty arrays, lists and strings, the scene's script of the field's type when it has one, else blank
+ * placeholder objects. Instantiate clones a GameObject tree with
+ * its serialized fields.
  */
 using System;
 using System.Collections;
@@ -20,6 +23,8 @@ namespace UnityEngine
 		static List<string> s_Order;
 		static string s_Loaded;
 		static string s_Found;
+		// the scripts of the scene or prefab being built: a reference to a game script that it holds once gets that one
+		static List<Component> s_Built;
 		static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
 
 		internal static string FilePath
@@ -137,6 +142,8 @@ namespace UnityEngine
 			{
 				return root;
 			}
+			List<Component> added = new List<Component>();
+			List<KeyValuePair<GameObject, string>> wires = new List<KeyValuePair<GameObject, string>>();
 			foreach (KeyValuePair<string, string[]> e in entries)
 			{
 				GameObject target = root;
@@ -155,6 +162,11 @@ namespace UnityEngine
 				}
 				foreach (string script in e.Value)
 				{
+					if (script.Contains("="))
+					{
+						wires.Add(new KeyValuePair<GameObject, string>(target, script));
+						continue;
+					}
 					Type type = EngineHost.FindType(script);
 					if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
 					{
@@ -164,10 +176,62 @@ namespace UnityEngine
 						}
 						continue;
 					}
-					Fill(target.AddComponentRaw(type), true);
+					added.Add(target.AddComponentRaw(type));
 				}
 			}
+			foreach (KeyValuePair<GameObject, string> w in wires)
+			{
+				Wire(root, w.Key, w.Value);
+			}
+			s_Built = added;
+			foreach (Component c in added)
+			{
+				Fill(c, true);
+			}
+			s_Built = null;
 			return root;
+		}
+
+		// "Script.field=path[;path...]": the scene's reference from a script's field to objects of this scene or
+		// prefab (paths from its root object, "." the root itself), one per element for an array or list
+		static void Wire(GameObject root, GameObject target, string spec)
+		{
+			int eq = spec.IndexOf('=');
+			int dot = spec.LastIndexOf('.', eq);
+			Component owner = dot < 0 ? null : target.m_Components.FirstOrDefault((c) => c.GetType().Name == spec.Substring(0, dot) || c.GetType().FullName == spec.Substring(0, dot));
+			FieldInfo f = owner == null ? null : SerializedFields(owner.GetType()).FirstOrDefault((x) => x.Name == spec.Substring(dot + 1, eq - dot - 1));
+			if (f == null)
+			{
+				Debug.LogWarning("data/assets.txt: no field " + spec.Substring(0, eq) + " on " + target.name);
+				return;
+			}
+			Type ft = f.FieldType;
+			Type et = ft.IsArray ? ft.GetElementType() : ft.IsGenericType ? ft.GetGenericArguments()[0] : ft;
+			List<object> values = new List<object>();
+			foreach (string path in spec.Substring(eq + 1).Split(';'))
+			{
+				Transform t = path == "." ? root.transform : root.transform.Find(path);
+				values.Add(t == null ? null : et == typeof(GameObject) ? t.gameObject : et == typeof(Transform) ? t : (object)t.gameObject.GetComponent(et));
+			}
+			if (ft.IsArray)
+			{
+				Array a = Array.CreateInstance(et, values.Count);
+				for (int i = 0; i < values.Count; i++)
+				{
+					a.SetValue(values[i], i);
+				}
+				f.SetValue(owner, a);
+			}
+			else if (ft != et)
+			{
+				IList l = (IList)Activator.CreateInstance(ft);
+				values.ForEach((v) => l.Add(v));
+				f.SetValue(owner, l);
+			}
+			else
+			{
+				f.SetValue(owner, values[0]);
+			}
 		}
 
 		// ---- Resources ----
@@ -358,6 +422,10 @@ namespace UnityEngine
 				else if (!placeholders || ft.IsAbstract)
 				{
 					continue;
+				}
+				else if (s_Built != null && ft.Assembly != typeof(Object).Assembly && s_Built.Count((c) => ft.IsInstanceOfType(c)) == 1)
+				{
+					value = s_Built.First((c) => ft.IsInstanceOfType(c));
 				}
 				else if ((ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) && owner != null)
 				{

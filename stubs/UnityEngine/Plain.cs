@@ -267,6 +267,7 @@ namespace UnityEngine
 		public void Play(string stateName, int layer) { m_State = StringToHash(stateName); }
 		public void Play(int stateNameHash) { m_State = stateNameHash; }
 		public void SetTrigger(string name) { m_Triggers.Add(StringToHash(name)); }
+		public void SetTrigger(int id) { m_Triggers.Add(id); }
 
 		// the played state, finished at once (playback is plain)
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
@@ -436,7 +437,6 @@ namespace UnityEngine
 	public static class Physics2D
 	{
 		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) { return Raycast(origin, direction, float.PositiveInfinity, ~4); }
-		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) { return Raycast(origin, direction, distance, ~4); }
 
 		// the nearest enabled 2D collider on an active object of the mask's layers that the ray meets
 		// (a zero direction tests the origin point)
@@ -480,9 +480,8 @@ namespace UnityEngine
 
 	public static class GUI
 	{
-		// immediate-mode GUI: nothing is drawn and nothing is clicked
-		public static bool Button(Rect position, string text) { return false; }
-		public static string TextField(Rect position, string text) { return text; }
+		// immediate-mode GUI: nothing is drawn or typed
+		public static string TextField(Rect position, string text, int maxLength) { return text; }
 		public static void SetNextControlName(string name) { }
 	}
 

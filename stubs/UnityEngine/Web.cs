@@ -108,10 +108,35 @@ namespace UnityEngine
 		public Dictionary<string, string> responseHeaders { get; private set; }
 		public byte[] bytes { get { return m_Bytes; } }
 		public string text { get { return Encoding.UTF8.GetString(m_Bytes); } }
-		public Texture2D texture { get { return m_Texture ??= new Texture2D(2, 2) { name = url }; } }
+		public Texture2D texture { get { return m_Texture ??= ImageSize(m_Bytes, url); } }
 		public AssetBundle assetBundle { get { return m_AssetBundle ??= new AssetBundle { name = url }; } }
 
 		public void Dispose() { }
+
+		// a blank texture the size of the downloaded PNG or JPEG; other data gives Unity's 8x8 question-mark texture
+		static Texture2D ImageSize(byte[] b, string name)
+		{
+			int w = 8, h = 8;
+			if (b.Length > 24 && b[0] == 0x89 && b[1] == (byte)'P' && b[2] == (byte)'N' && b[3] == (byte)'G')
+			{
+				w = (b[16] << 24) | (b[17] << 16) | (b[18] << 8) | b[19];
+				h = (b[20] << 24) | (b[21] << 16) | (b[22] << 8) | b[23];
+			}
+			else if (b.Length > 4 && b[0] == 0xFF && b[1] == 0xD8)
+			{
+				for (int i = 2; i + 9 < b.Length && b[i] == 0xFF; i += 2 + ((b[i + 2] << 8) | b[i + 3]))
+				{
+					byte marker = b[i + 1];
+					if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
+					{
+						h = (b[i + 5] << 8) | b[i + 6];
+						w = (b[i + 7] << 8) | b[i + 8];
+						break;
+					}
+				}
+			}
+			return new Texture2D(w, h) { name = name };
+		}
 
 		public static string EscapeURL(string s) { return Uri.EscapeDataString(s ?? "").Replace("%20", "+"); }
 	}

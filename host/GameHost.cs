@@ -1,0 +1,191 @@
+/*
+ * The host's part of the Unity player: sets the engine stand-in's paths and the game-server setting, loads
+ * InitScene, runs the player loop for a number of frames, delivers clicks and messages to named objects at given
+ * frames (as an NGUI tap does, through SendMessage), and at the end prints the scene's active objects with the
+ * text of their labels.
+ *   dotnet run --project host -- [--frames N] [--data DIR] [--fresh] [--click F:PATH]... [--send F:PATH:METHOD[:VALUE]]...
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+
+namespace Host
+{
+	public class HostInput
+	{
+		public int frame;
+		public string path;
+		public string method;
+		public string value;
+	}
+
+	public class HostOptions
+	{
+		public int frames = 300;
+		public string dataDir = Path.Combine("run", "data");
+		public bool fresh;
+		public List<HostInput> inputs = new List<HostInput>();
+
+		public static HostOptions Parse(string[] args)
+		{
+			HostOptions o = new HostOptions();
+			for (int i = 0; i < args.Length; i++)
+			{
+				switch (args[i])
+				{
+					case "--frames": o.frames = int.Parse(args[++i]); break;
+					case "--data": o.dataDir = args[++i]; break;
+					case "--fresh": o.fresh = true; break;
+					case "--click": o.inputs.Add(Input(args[++i] + ":OnClick")); break;
+					case "--send": o.inputs.Add(Input(args[++i])); break;
+					default: throw new ArgumentException("unknown argument " + args[i] + "; usage: [--frames N] [--data DIR] [--fresh] [--click F:PATH]... [--send F:PATH:METHOD[:VALUE]]...");
+				}
+			}
+			return o;
+		}
+
+		// "F:PATH:METHOD[:VALUE]"
+		static HostInput Input(string spec)
+		{
+			string[] p = spec.Split(new[] { ':' }, 4);
+			if (p.Length < 3)
+			{
+				throw new ArgumentException("expected F:PATH:METHOD[:VALUE], got " + spec);
+			}
+			return new HostInput { frame = int.Parse(p[0]), path = p[1], method = p[2], value = p.Length > 3 ? p[3] : null };
+		}
+	}
+
+	public static class GameHost
+	{
+		public static int Main(string[] args)
+		{
+			HostOptions o;
+			try
+			{
+				o = HostOptions.Parse(args);
+			}
+			catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException)
+			{
+				Console.Error.WriteLine(e.Message);
+				return 2;
+			}
+			Run(o, Console.Out);
+			return 0;
+		}
+
+		// Runs the game as the player does and writes the log and, at the end, the scene to the writer; returns the scene.
+		public static string Run(HostOptions o, TextWriter output)
+		{
+			string data = Path.GetFullPath(o.dataDir);
+			string parent = Path.GetDirectoryName(data);
+			if (o.fresh && Directory.Exists(data))
+			{
+				Directory.Delete(data, true);
+			}
+			Application.persistentDataPath = data;
+			Application.temporaryCachePath = Path.Combine(parent, "cache");
+			Application.dataPath = Path.Combine(parent, "app");
+			if (Environment.GetEnvironmentVariable("GAME_SERVER_URL") == null)
+			{
+				Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:8642/");
+			}
+			if (Environment.GetEnvironmentVariable("GAME_S3_URL") == null)
+			{
+				Environment.SetEnvironmentVariable("GAME_S3_URL", "http://127.0.0.1:8643");
+			}
+			TextWriter console = Console.Out;
+			Console.SetOut(output);
+			string scene;
+			try
+			{
+				EngineHost.Reset();
+				Application.LoadLevel("InitScene");
+				for (int f = 0; f < o.frames && !EngineHost.quitRequested; f++)
+				{
+					foreach (HostInput i in o.inputs.Where((x) => x.frame == f))
+					{
+						GameObject go = Find(i.path);
+						output.WriteLine("[Host] frame " + f + ": " + i.method + (i.value != null ? "(" + i.value + ")" : "") + " to " + i.path + (go == null ? ": no such active object" : ""));
+						if (go != null)
+						{
+							go.SendMessage(i.method, i.value, SendMessageOptions.DontRequireReceiver);
+						}
+					}
+					EngineHost.Frame();
+				}
+				scene = Scene();
+				output.WriteLine("[Host] scene " + Application.loadedLevelName + " after " + Time.frameCount + " frames:");
+				output.Write(scene);
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			return scene;
+		}
+
+		// the first active object whose name is the path's last part and whose parents carry the parts before it
+		public static GameObject Find(string path)
+		{
+			string[] parts = path.Split('/');
+			foreach (GameObject go in Active())
+			{
+				Transform t = go.transform;
+				int k = parts.Length - 1;
+				while (k >= 0 && t != null && t.name == parts[k])
+				{
+					t = t.parent;
+					k--;
+				}
+				if (k < 0)
+				{
+					return go;
+				}
+			}
+			return null;
+		}
+
+		static IEnumerable<GameObject> Active()
+		{
+			Stack<Transform> todo = new Stack<Transform>(EngineHost.Roots().Where((g) => g.activeInHierarchy).Select((g) => g.transform).Reverse());
+			while (todo.Count > 0)
+			{
+				Transform t = todo.Pop();
+				yield return t.gameObject;
+				for (int c = t.childCount - 1; c >= 0; c--)
+				{
+					if (t.GetChild(c).gameObject.activeInHierarchy)
+					{
+						todo.Push(t.GetChild(c));
+					}
+				}
+			}
+		}
+
+		// one line per active object, indented by depth: its name, then the text of its label if it has one
+		public static string Scene()
+		{
+			StringBuilder sb = new StringBuilder();
+			foreach (GameObject go in Active())
+			{
+				int depth = 0;
+				for (Transform p = go.transform.parent; p != null; p = p.parent)
+				{
+					depth++;
+				}
+				UILabel label = go.GetComponent<UILabel>();
+				sb.Append(' ', 2 * depth).Append(go.name);
+				if (label != null && !string.IsNullOrEmpty(label.text))
+				{
+					sb.Append(": \"").Append(label.text.Replace("\n", "\\n")).Append('"');
+				}
+				sb.Append('\n');
+			}
+			return sb.ToString();
+		}
+	}
+}
