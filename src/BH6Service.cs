@@ -14,6 +14,7 @@ public class BH6Service : Service
 		HttpTask.security_salt = "YOUR_SECURITY_SALT";
 		HttpTask.e_token = "YOUR_E_TOKEN";
 		Service.Init ();
+		Service.Add <BH6Service>();
 		Service.Add <SoundService>();
 		Service.Add <PlayerService>();
 		Service.Add <BH6NotificationService>();

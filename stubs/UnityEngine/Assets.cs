@@ -3,10 +3,9 @@
  * names each scene and prefab with its root script(s):  <name><TAB><Script>[,<Script2>...]  (a child object as
  * <name>/<childPath><TAB><Script>; a non-component type such as TextAsset or Texture2D makes the name an asset of
  * that type; a token Script.field=path[;path...] sets a script's reference field to objects of the same scene or
- * prefab, paths from its root, "." the root). Built objects get what a scene would give their other serialized
- * fields: empty arrays, lists and strings, the scene's script of the field's type when it has one, else blank
- * placeholder objects. Instantiate clones a GameObject tree with
- * its serialized fields.
+ * prefab, paths from its root, "." the root, or a field of values to the values). Built objects get what a scene
+ * would give their other serialized fields: empty arrays, lists and strings, the scene's script of the field's type
+ * when it holds one, else blank placeholder objects. Instantiate clones a GameObject tree with its serialized fields.
  */
 using System;
 using System.Collections;
@@ -193,7 +192,8 @@ namespace UnityEngine
 		}
 
 		// "Script.field=path[;path...]": the scene's reference from a script's field to objects of this scene or
-		// prefab (paths from its root object, "." the root itself), one per element for an array or list
+		// prefab (paths from its root object, "." the root itself), one per element for an array or list; for a
+		// field of strings, numbers or an enum the values themselves
 		static void Wire(GameObject root, GameObject target, string spec)
 		{
 			int eq = spec.IndexOf('=');
@@ -210,6 +210,11 @@ namespace UnityEngine
 			List<object> values = new List<object>();
 			foreach (string path in spec.Substring(eq + 1).Split(';'))
 			{
+				if (et == typeof(string) || et.IsPrimitive || et.IsEnum)
+				{
+					values.Add(et == typeof(string) ? path : et.IsEnum ? Enum.Parse(et, path) : Convert.ChangeType(path, et, System.Globalization.CultureInfo.InvariantCulture));
+					continue;
+				}
 				Transform t = path == "." ? root.transform : root.transform.Find(path);
 				values.Add(t == null ? null : et == typeof(GameObject) ? t.gameObject : et == typeof(Transform) ? t : (object)t.gameObject.GetComponent(et));
 			}

@@ -492,7 +492,23 @@ namespace UnityEngine
 		}
 
 		public void Call(string methodName, params object[] args) { }
-		public T Call<T>(string methodName, params object[] args) { return default(T); }
+		// the device's answers to the game's binding calls: its id (made once per data folder) and the app's version
+		// (GAME_APP_VERSION, default 1.0.0); any other call answers the default
+		public T Call<T>(string methodName, params object[] args)
+		{
+			object answer = methodName == "getUUID" ? DeviceId() : methodName == "getAppVersionName" ? (Environment.GetEnvironmentVariable("GAME_APP_VERSION") ?? "1.0.0") : null;
+			return answer is T t ? t : default(T);
+		}
+
+		static string DeviceId()
+		{
+			string file = System.IO.Path.Combine(Application.persistentDataPath, "device-id");
+			if (!System.IO.File.Exists(file))
+			{
+				System.IO.File.WriteAllText(file, Guid.NewGuid().ToString("N"));
+			}
+			return System.IO.File.ReadAllText(file);
+		}
 		public T GetStatic<T>(string fieldName) { return default(T); }
 		public void Dispose() { }
 	}
