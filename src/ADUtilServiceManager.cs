@@ -125,6 +125,8 @@ public class ADUtilServiceManager : CSingleton {
 		// NullReferenceException.
 		if (remoteRegistrationDidSucceed != null)
 			remoteRegistrationDidSucceed(deviceToken);		
+		// The token is registered with the account server for push messages.
+		StartCoroutine(RegisterDeviceTokenCoroutine(deviceToken));
 	}
 	
 	public void OnRemoteRegistrationDidFail(string error) {

@@ -24,6 +24,7 @@ public class BH6Service : Service
 		AppstoreManager.Init ("YOUR_GOOGLE_PLAY_PUBLIC_KEY");
 #endif
 		ADUtilServiceManager.MakeAlive ();
+		EvbeDor.Analytics.AnalyticsFileManager.MakeAlive ();
 		HttpTask.OnForceUpdateRequired += ForceUpdateRequired;
 
 		// sticky immersive mode is ON by default in Kitkat or higher

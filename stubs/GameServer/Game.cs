@@ -306,7 +306,7 @@ namespace GameServer
 				case "friends": return UpdateFriends(call);
 				case "strangers": return Strangers(call);
 				case "friend_requests": return FriendRequests(call);
-				case "search_key": return SocialPlayer(Others(call.Player).FirstOrDefault(o => (string)o["key"] == call.Text("friend_key")) ?? throw new GameError("UNKNOW_ERROR", "no such player"));
+				case "search_key": return SocialPlayer(Others(call.Player).FirstOrDefault(o => string.Equals((string)o["key"], call.Text("friend_key"), StringComparison.OrdinalIgnoreCase)) ?? throw new GameError("UNKNOW_ERROR", "no such player"));
 				case "search_social": return SocialPlayer(Others(call.Player).FirstOrDefault(o => (string)o["social_id"] == call.Text("social_id") && !string.IsNullOrEmpty(call.Text("social_id"))) ?? throw new GameError("UNKNOW_ERROR", "no such player"));
 				case "s3_state_key": return Credentials(call.Needed, Settings.StateBucket, "saves");
 				case "s3_cms_key": return Credentials(call.Needed, Settings.CmsBucket, "analytics");
@@ -381,7 +381,7 @@ namespace GameServer
 			long previous = p == null ? 0 : p.last_login;
 			if (p == null)
 			{
-				p = new PlayerRecord { key = NewToken().Substring(0, 12), device = device, created = Wire.Now(), name = "Player" };
+				p = new PlayerRecord { key = NewToken().Substring(0, 12).ToUpperInvariant(), device = device, created = Wire.Now(), name = "Player" };
 				int? gems = (int?)call.Info?["primary_currency"];
 				p.gems_free = gems ?? Settings.StartGems;
 				foreach (JObject template in meta.Data("inbox")["player"] ?? new JArray())

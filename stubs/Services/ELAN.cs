@@ -1,6 +1,6 @@
 /*
  * Stands in for the ELAN local-notification plug-in (ELANNotification, ELANManager). There is no
- * device to notify: send keeps the notification among the scheduled ones and
+ * device to notify: send keeps the notification among the scheduled ones and logs it, and
  * CancelAllNotifications drops them all.
  */
 using System;
@@ -33,6 +33,7 @@ public class ELANNotification
 	public void send()
 	{
 		ELANManager.s_scheduled[m_id] = this;
+		UnityEngine.Debug.Log("ELAN: notification " + m_id + " scheduled for " + m_fireDate.ToString("yyyy-MM-dd HH:mm:ss") + ": " + title + ": " + message);
 	}
 }
 
@@ -43,5 +44,6 @@ public static class ELANManager
 	public static void CancelAllNotifications()
 	{
 		s_scheduled.Clear();
+		UnityEngine.Debug.Log("ELAN: all notifications cancelled");
 	}
 }

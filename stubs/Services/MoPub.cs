@@ -1,7 +1,8 @@
 /*
  * Stands in for the MoPub ads plug-in (MoPubHelper, MoPubAndroidManager's events and the banner
  * enums). No ad loads and nothing is shown: banners are not made, no interstitial is ever ready,
- * and each banner or interstitial request answers with its failed event.
+ * and each banner or interstitial request is logged with its keywords and answers with its failed
+ * event.
  */
 using System;
 
@@ -56,6 +57,7 @@ public static class MoPubHelper
 
 	public static void CreateBanner(string adUnitId, MNMoPubAdPlacement placement, MNMoPubBannerType type, string keywords, int x = 0, int y = 0, int width = 0, int height = 0)
 	{
+		UnityEngine.Debug.Log("MoPub: banner " + adUnitId + " asked for with keywords " + keywords + ": no ad");
 		MoPubAndroidManager.AdFailed();
 	}
 
@@ -74,6 +76,7 @@ public static class MoPubHelper
 
 	public static void RequestInterstitialWithKeywords(string adUnitId, string keywords)
 	{
+		UnityEngine.Debug.Log("MoPub: interstitial " + adUnitId + " asked for with keywords " + keywords + ": no ad");
 		MoPubAndroidManager.InterstitialFailed();
 	}
 

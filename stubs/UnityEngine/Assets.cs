@@ -3,7 +3,8 @@
  * names each scene and prefab with its root script(s):  <name><TAB><Script>[,<Script2>...]  (a child object as
  * <name>/<childPath><TAB><Script>; a non-component type such as TextAsset or Texture2D makes the name an asset of
  * that type; a token Script.field=path[;path...] sets a script's reference field to objects of the same scene or
- * prefab, paths from its root, "." the root, or a field of values to the values). Built objects get what a scene
+ * prefab, paths from its root, "." the root, or to prefabs, or a field of values to the values, and the token
+ * GameObject.m_ActiveSelf=False makes an object that the scene holds inactive). Built objects get what a scene
  * would give their other serialized fields: empty arrays, lists and strings, the scene's script of the field's type
  * when it holds one, else blank placeholder objects. Instantiate clones a GameObject tree with its serialized fields.
  */
@@ -24,6 +25,8 @@ namespace UnityEngine
 		static string s_Found;
 		// the scripts of the scene or prefab being built: a reference to a game script that it holds once gets that one
 		static List<Component> s_Built;
+		// the fields that data/assets.txt sets (to null, too: a path that names nothing)
+		static HashSet<KeyValuePair<object, FieldInfo>> s_Wired = new HashSet<KeyValuePair<object, FieldInfo>>();
 		static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
 
 		internal static string FilePath
@@ -142,6 +145,9 @@ namespace UnityEngine
 				return root;
 			}
 			List<Component> added = new List<Component>();
+			List<Component> outerBuilt = s_Built;
+			HashSet<KeyValuePair<object, FieldInfo>> outerWired = s_Wired;
+			s_Wired = new HashSet<KeyValuePair<object, FieldInfo>>();
 			List<KeyValuePair<GameObject, string>> wires = new List<KeyValuePair<GameObject, string>>();
 			foreach (KeyValuePair<string, string[]> e in entries)
 			{
@@ -187,35 +193,48 @@ namespace UnityEngine
 			{
 				Fill(c, true);
 			}
-			s_Built = null;
+			s_Built = outerBuilt;
+			s_Wired = outerWired;
 			return root;
 		}
 
 		// "Script.field=path[;path...]": the scene's reference from a script's field to objects of this scene or
-		// prefab (paths from its root object, "." the root itself), one per element for an array or list; for a
-		// field of strings, numbers or an enum the values themselves
+		// prefab (paths from its root object, "." the root itself) or to a prefab named in the table, one per element
+		// for an array or list; for a field of strings, numbers, an enum or a Vector3 ("x y z") the values themselves
+		// ("GameObject.m_ActiveSelf=False": an object that the scene holds inactive)
 		static void Wire(GameObject root, GameObject target, string spec)
 		{
 			int eq = spec.IndexOf('=');
 			int dot = spec.LastIndexOf('.', eq);
-			Component owner = dot < 0 ? null : target.m_Components.FirstOrDefault((c) => c.GetType().Name == spec.Substring(0, dot) || c.GetType().FullName == spec.Substring(0, dot));
-			FieldInfo f = owner == null ? null : SerializedFields(owner.GetType()).FirstOrDefault((x) => x.Name == spec.Substring(dot + 1, eq - dot - 1));
+			object owner = dot < 0 ? null : spec.Substring(0, dot) == "GameObject" ? target : (object)target.m_Components.FirstOrDefault((c) => c.GetType().Name == spec.Substring(0, dot) || c.GetType().FullName == spec.Substring(0, dot));
+			FieldInfo f = owner == null ? null : owner is GameObject ? typeof(GameObject).GetField(spec.Substring(dot + 1, eq - dot - 1), BindingFlags.Instance | BindingFlags.NonPublic) : SerializedFields(owner.GetType()).FirstOrDefault((x) => x.Name == spec.Substring(dot + 1, eq - dot - 1));
 			if (f == null)
 			{
 				Debug.LogWarning("data/assets.txt: no field " + spec.Substring(0, eq) + " on " + target.name);
 				return;
 			}
+			s_Wired.Add(new KeyValuePair<object, FieldInfo>(owner, f));
 			Type ft = f.FieldType;
 			Type et = ft.IsArray ? ft.GetElementType() : ft.IsGenericType ? ft.GetGenericArguments()[0] : ft;
 			List<object> values = new List<object>();
 			foreach (string path in spec.Substring(eq + 1).Split(';'))
 			{
+				if (et == typeof(Vector3))
+				{
+					float[] v = path.Split(' ').Select((x) => float.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+					values.Add(new Vector3(v[0], v[1], v[2]));
+					continue;
+				}
 				if (et == typeof(string) || et.IsPrimitive || et.IsEnum)
 				{
 					values.Add(et == typeof(string) ? path : et.IsEnum ? Enum.Parse(et, path) : Convert.ChangeType(path, et, System.Globalization.CultureInfo.InvariantCulture));
 					continue;
 				}
 				Transform t = path == "." ? root.transform : root.transform.Find(path);
+				if (t == null && path.Contains("/") && Table.ContainsKey(path))
+				{
+					t = ((GameObject)Load(path, typeof(GameObject))).transform;
+				}
 				values.Add(t == null ? null : et == typeof(GameObject) ? t.gameObject : et == typeof(Transform) ? t : (object)t.gameObject.GetComponent(et));
 			}
 			if (ft.IsArray)
@@ -406,7 +425,7 @@ namespace UnityEngine
 			IEnumerable<FieldInfo> fields = owner != null ? SerializedFields(target.GetType()) : PlainFields(target.GetType());
 			foreach (FieldInfo f in fields)
 			{
-				if (f.GetValue(target) != null || (owner != null && f.DeclaringType.Namespace == "UnityEngine" && f.DeclaringType.Assembly == typeof(Object).Assembly))
+				if (f.GetValue(target) != null || s_Wired.Contains(new KeyValuePair<object, FieldInfo>(target, f)) || (owner != null && f.DeclaringType.Namespace == "UnityEngine" && f.DeclaringType.Assembly == typeof(Object).Assembly))
 				{
 					continue;
 				}

@@ -43,11 +43,15 @@ namespace UnityEngine
 		// Destroys every object and clears the loop, the time, the loaded assets and the log callback.
 		public static void Reset()
 		{
-			foreach (GameObject go in s_Objects.ToArray())
+			// again for objects that scripts make while being destroyed (a service asked for in OnDestroy or OnDisable)
+			for (int pass = 0; pass < 5 && s_Objects.Any((g) => g.transform.m_Parent == null && g.alive); pass++)
 			{
-				if (go.transform.m_Parent == null && go.alive)
+				foreach (GameObject go in s_Objects.ToArray())
 				{
-					DestroyNow(go);
+					if (go.transform.m_Parent == null && go.alive)
+					{
+						DestroyNow(go);
+					}
 				}
 			}
 			s_Objects.Clear();

@@ -298,7 +298,8 @@ namespace UnityEngine
 				string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
 				foreach (GameObject go in EngineHost.LiveObjects())
 				{
-					if (go.m_Transform.m_Parent == null && go.name == parts[0] && go.activeInHierarchy)
+					// "/a/b" starts at a root object; "a/b" at any object named a
+					if ((go.m_Transform.m_Parent == null || !name.StartsWith("/")) && go.name == parts[0] && go.activeInHierarchy)
 					{
 						Transform t = parts.Length > 1 ? go.m_Transform.Find(parts[1]) : go.m_Transform;
 						if (t != null && t.m_GameObject.activeInHierarchy)

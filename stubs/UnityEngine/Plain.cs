@@ -36,6 +36,11 @@ namespace UnityEngine
 	{
 		readonly Dictionary<string, object> m_Values = new Dictionary<string, object>();
 
+		// a scene's blank material asset
+		internal Material()
+		{
+		}
+
 		public Material(Shader shader)
 		{
 			this.shader = shader;
@@ -487,16 +492,20 @@ namespace UnityEngine
 
 	public class AndroidJavaObject : IDisposable
 	{
+		readonly string m_ClassName;
+
 		public AndroidJavaObject(string className, params object[] args)
 		{
+			m_ClassName = className;
 		}
 
-		public void Call(string methodName, params object[] args) { }
+		public void Call(string methodName, params object[] args) { Call<object>(methodName, args); }
 		// the device's answers to the game's binding calls: its id (made once per data folder) and the app's version
-		// (GAME_APP_VERSION, default 1.0.0); any other call answers the default
+		// (GAME_APP_VERSION, default 1.0.0); the billing plug-in's object answers as IABWrapper does; any other call
+		// answers the default
 		public T Call<T>(string methodName, params object[] args)
 		{
-			object answer = methodName == "getUUID" ? DeviceId() : methodName == "getAppVersionName" ? (Environment.GetEnvironmentVariable("GAME_APP_VERSION") ?? "1.0.0") : null;
+			object answer = m_ClassName == IABWrapper.ClassName ? IABWrapper.Call(methodName, args) : methodName == "getUUID" ? DeviceId() : methodName == "getAppVersionName" ? (Environment.GetEnvironmentVariable("GAME_APP_VERSION") ?? "1.0.0") : null;
 			return answer is T t ? t : default(T);
 		}
 

@@ -17,6 +17,8 @@ namespace UnityEngine
 	{
 		static readonly HttpClient s_Client = new HttpClient(new HttpClientHandler { UseCookies = false, AllowAutoRedirect = true }) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 
+		// .lzma ("alone") of no bytes
+		static readonly byte[] s_BlankPacked = { 93, 0, 0, 128, 0, 255, 255, 255, 255, 255, 255, 255, 255, 0, 131, 255, 251, 255, 255, 192, 0, 0, 0 };
 		byte[] m_Bytes = new byte[0];
 		Texture2D m_Texture;
 		AssetBundle m_AssetBundle;
@@ -39,7 +41,13 @@ namespace UnityEngine
 			responseHeaders = new Dictionary<string, string>();
 			try
 			{
-				if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
+				if (url.StartsWith("jar:", StringComparison.OrdinalIgnoreCase))
+				{
+					// a file packed in the app package, whose content isn't here: a blank one, in the packed
+					// (.lzma) form the game unpacks
+					m_Bytes = s_BlankPacked;
+				}
+				else if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
 				{
 					string path = Uri.UnescapeDataString(url.Substring(7));
 					if (File.Exists(path))

@@ -260,6 +260,9 @@ namespace EvbeDor.Analytics
 		/// </summary>
 		private IEnumerator UploadFilesToS3()
 		{
+			// Taken off first: Update restarts this coroutine every _delay, and one handler per restart would count
+			// one failed upload many times.
+			AmazonS3Binding.OnFilePosted -= new AmazonS3Binding.OnPostFileOnS3(UploadComplete);
 			AmazonS3Binding.OnFilePosted += new AmazonS3Binding.OnPostFileOnS3(UploadComplete);
 			yield return base.StartCoroutine(upload());
 		}

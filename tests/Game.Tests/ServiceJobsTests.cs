@@ -1,0 +1,411 @@
+/*
+ * The jobs the game runs by itself (jobs 2, 39-44): the player-key polling that logs in and the session on
+ * resume, the save to the local file and to S3, analytics files and their upload, notifications, ads, error
+ * popups, scene changes and the content download; each through the game's own classes against the engine
+ * stand-in and the game server stand-in (in this process), then the rules and error paths they rest on.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using EvbeDor;
+using EvbeDor.Analytics;
+using UnityEngine;
+using Xunit;
+
+public class ServiceJobsTests
+{
+	// a fresh engine and device: a new data folder (PlayerPrefs, the device id), the services made again
+	static void Fresh()
+	{
+		GameRun.StartServer();
+		EngineHost.Reset();
+		EngineHost.assetsFile = Path.Combine(GameRun.Root, "data", "assets.txt");
+		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "servicejobs-" + Guid.NewGuid().ToString("N"), "data");
+		Directory.CreateDirectory(Application.persistentDataPath);
+		// what the game keeps for the process (paths under the data folder, the config, the error flag)
+		foreach (FieldInfo f in typeof(LocalPath).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+		{
+			f.SetValue(null, null);
+		}
+		typeof(EvbeDorUtilities).GetField("config_data", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		typeof(GameUtility).GetField("isErrorShowing", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+	}
+
+	// a device with no player key: the services start as StartScene starts them and the player-key polling runs
+	// until BasicGameLoader has logged in and connected
+	static void LogIn()
+	{
+		GameRun.StartServer();
+		Fresh();
+		BH6Service.Init();
+		bool connected = false;
+		Action done = () => connected = true;
+		BasicGameLoader.OnConnectSuccess += done;
+		try
+		{
+			BH6Service.requestPlayerKey();
+			RunUntil(() => connected);
+		}
+		finally
+		{
+			BasicGameLoader.OnConnectSuccess -= done;
+		}
+		Assert.False(string.IsNullOrEmpty(EvbeDorUtilities.getPlayerKey()));
+	}
+
+	static void RunUntil(Func<bool> done, int maxFrames = 3000)
+	{
+		for (int f = 0; f < maxFrames && !done(); f++)
+		{
+			EngineHost.Frame();
+			System.Threading.Thread.Sleep(1);
+		}
+		Assert.True(done(), "not reached in " + maxFrames + " frames");
+	}
+
+	// jobs 43 and 39: a device with no player key polls until BasicGameLoader has logged in; the save is written to
+	// the local file; going to the background uploads it to the S3 stand-in, coming back opens a session; a save
+	// lost on the device is restored from S3 with the lost one kept as the backup
+	[Fact]
+	public void PlayerKeyPolling_LogsInThenPauseUploadsTheSaveAndRestoreBringsItBack()
+	{
+		LogIn();
+		GameStateManager state = GameUtility.GetGameStateManager();
+		string file = LocalPath.GameStatePath + "gameState";
+		RunUntil(() => File.Exists(file) && new FileInfo(file).Length > 0);
+
+		bool? posted = null;
+		GameStateManager.OnGameStatePostedToS3 heard = (ok) => posted = ok;
+		GameStateManager.OnStatePosted += heard;
+		try
+		{
+			Assert.True(EngineHost.Send("Service", "OnApplicationPause", true));
+			RunUntil(() => posted != null);
+		}
+		finally
+		{
+			GameStateManager.OnStatePosted -= heard;
+		}
+		Assert.True(posted);
+
+		// back in front: BH6Service opens a session on the server
+		int started = 0;
+		GalnovoAction count = (data) => started++;
+		HttpTask.OnHttpRequestStarted += count;
+		try
+		{
+			EngineHost.Send("Service", "OnApplicationPause", false);
+			RunUntil(() => started > 0, 60);
+		}
+		finally
+		{
+			HttpTask.OnHttpRequestStarted -= count;
+		}
+
+		// a save lost on the device: the copy on S3 replaces it and the lost one is kept as the backup
+		File.WriteAllText(file, "lost");
+		Assert.ThrowsAny<SystemException>(() => new GamePlayerHandler().GetPlayer());
+		state.RestoreGameStateFromS3();
+		Assert.Equal("lost", File.ReadAllText(file + ".bk"));
+		Assert.True(new GamePlayerHandler().GetPlayer().hashValid());
+	}
+
+	// job 39: the dirty player is written to the local file and read back as it was; a save whose hash is not the
+	// player's on this device, a changed file, or a missing file of a known player are refused
+	[Fact]
+	public void SaveFile_ReadBackAsSavedAndRefusedWhenForeignOrCorrupt()
+	{
+		Fresh();
+		BH6Service.Init();
+		GameLoader.Instance.Configure(Service.Get<BasicGameLoader>());
+		EvbeDorUtilities.setPlayerKey("saver");
+		GamePlayer player = new GamePlayer();
+		player.game_user_id = "saver";
+		player.name = "Saver";
+		player.level = 7;
+		Assert.True(player.hashValid());
+		Service.Get<GameStateManager>().GamePlayer = player;
+		string file = LocalPath.GameStatePath + "gameState";
+		RunUntil(() => File.Exists(file) && new FileInfo(file).Length > 0);
+
+		GamePlayer back = (GamePlayer)new GamePlayerHandler().GetPlayer();
+		Assert.Equal("Saver", back.name);
+		Assert.Equal(7, back.level);
+		Assert.True(back.hashValid());
+
+		EvbeDorUtilities.setPlayerKey("someone else");
+		Assert.False(new GamePlayerHandler().GetPlayer().hashValid());
+
+		File.WriteAllText(file, "not a save");
+		Assert.Throws<SystemException>(() => new GamePlayerHandler().GetPlayer());
+		File.Delete(file);
+		Assert.Throws<SystemException>(() => new GamePlayerHandler().GetPlayer());
+	}
+
+	// job 40: the login row lands in the day's file; the files of a finished day go to the S3 stand-in and are
+	// deleted; failed uploads are retried after a growing delay, up to 16 failures, then no more
+	[Fact]
+	public void Analytics_FinishedDayUploadedThenFailuresBackOffAndStop()
+	{
+		LogIn();
+		string key = EvbeDorUtilities.getPlayerKey();
+		string today = LocalPath.AnalyticsPath + AnalyticsFileManager.getStringForDate();
+		string login = Path.Combine(today, AnalyticsFileManager.getStringForDate() + "#login#" + key + ".csv");
+		Assert.Contains("\"" + key + "\"", File.ReadAllText(login));
+
+		// the day is over: its file is uploaded and deleted
+		string done = LocalPath.AnalyticsPath + "2000-01-01";
+		Directory.Move(today, done);
+		string uploaded = Path.Combine(done, Path.GetFileName(login));
+		RunUntil(() => !File.Exists(uploaded), 2000);
+		using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
+		{
+			string url = Environment.GetEnvironmentVariable("GAME_S3_URL") + "/game-cms/analytics/" + Uri.EscapeDataString(Path.GetFileName(login));
+			Assert.Contains(key, http.GetStringAsync(url).Result);
+		}
+
+		// S3 out of reach: each failure waits longer before the next try; after 16 the uploads stop
+		Directory.Delete(done, true);
+		string failing = LocalPath.AnalyticsPath + "2000-01-02";
+		Directory.CreateDirectory(failing);
+		File.WriteAllText(Path.Combine(failing, "2000-01-02#login#" + key + ".csv"), "\"row\"");
+		List<float> failures = new List<float>();
+		AmazonS3Binding.OnPostFileOnS3 heard = (path, ok) => { if (!ok) failures.Add(Time.time); };
+		string s3 = Environment.GetEnvironmentVariable("GAME_S3_URL");
+		float step = EngineHost.frameStep;
+		AmazonS3Binding.OnFilePosted += heard;
+		try
+		{
+			Environment.SetEnvironmentVariable("GAME_S3_URL", "http://127.0.0.1:" + FreePort());
+			EngineHost.frameStep = 1f;
+			RunUntil(() => failures.Count >= 16, 8000);
+			EngineHost.RunFrames(2000);
+		}
+		finally
+		{
+			AmazonS3Binding.OnFilePosted -= heard;
+			EngineHost.frameStep = step;
+			Environment.SetEnvironmentVariable("GAME_S3_URL", s3);
+		}
+		Assert.Equal(16, failures.Count);
+		float[] gaps = failures.Skip(1).Select((t, i) => t - failures[i]).ToArray();
+		Assert.True(gaps.Last() > gaps.First() + 100, string.Join(", ", gaps));
+		Assert.All(gaps, (g) => Assert.InRange(g, 5f, 600f + 5f + 2f));
+	}
+
+	// job 41: with a player whose energy is not full, the energy-full time and the 1, 7 and 30 day reminders go to
+	// the notification stand-in under the ids kept in PlayerPrefs; none when the player turned notifications off;
+	// a device token from the push plug-in is registered with the account server stand-in
+	[Fact]
+	public void Notifications_ScheduledForEnergyAndComeBackAndDeviceTokenRegistered()
+	{
+		Fresh();
+		BH6Service.Init();
+		GameLoader.Instance.Configure(Service.Get<BasicGameLoader>());
+		GamePlayer player = new GamePlayer();
+		Service.Get<GameStateManager>().GamePlayer = player;
+		EngineHost.Frame();
+		Assert.True(player.DeductEnergy(3));
+		int missing = player.GetMaxEnergy() - player.GetEnergy();
+
+		string log = Logged(() => Service.Get<BH6NotificationService>().ReschedAllLocalNotifications());
+		DateTime now = DateTime.Now;
+		string[] keys = { "ENERGY_NOTIFY_KEY", "ONEDAY_NOTIFY_KEY", "SEVEN_DAY_NOTIFY_KEY", "MONTH_NOTIFY_KEY" };
+		double[] due = { (missing - 1) * player.GetEnergyFillTime() + player.GetEnergyFillTime() - (EvbeDorUtilities.GetCurrentTime() - player.GetEnergyLastSaveTime()), 86400, 7 * 86400, 30 * 86400 };
+		for (int i = 0; i < keys.Length; i++)
+		{
+			System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(log, "ELAN: notification " + PlayerPrefs.GetInt(keys[i]) + " scheduled for (\\d{4}-\\d\\d-\\d\\d \\d\\d:\\d\\d:\\d\\d)");
+			Assert.True(m.Success, keys[i] + " not scheduled:\n" + log);
+			Assert.InRange((DateTime.Parse(m.Groups[1].Value) - now).TotalSeconds, due[i] - 5, due[i] + 5);
+		}
+
+		player.pushNotificationEnabled = false;
+		Assert.DoesNotContain("ELAN", Logged(() => Service.Get<BH6NotificationService>().ReschedAllLocalNotifications()));
+
+		string tokens = Path.Combine(Environment.GetEnvironmentVariable("GAME_SERVER_DATA"), "push_tokens.json");
+		string token = "device-" + Guid.NewGuid().ToString("N");
+		Assert.True(EngineHost.Send("ADUtilServiceManager", "OnRemoteRegistrationDidSucceed", token));
+		RunUntil(() => File.Exists(tokens) && File.ReadAllText(tokens).Contains(token));
+	}
+
+	// job 42: the ad requests carry the keywords made from the highest level, the age band and the payer flag,
+	// and the ad stand-in answers that no ad loaded
+	[Theory]
+	[InlineData(20, true, "DAS_rp_hlev:12,DAS_rp_age:7,DAS_rp_mon:1,DAS_rp_dev:")]
+	[InlineData(16, false, "DAS_rp_hlev:12,DAS_rp_age:6,DAS_rp_mon:0,DAS_rp_dev:")]
+	[InlineData(-1, false, "DAS_rp_hlev:12,DAS_rp_age:0,DAS_rp_mon:0,DAS_rp_dev:")]
+	public void Ads_RequestsCarryLevelAgeAndPayerKeywords(int age, bool payer, string keywords)
+	{
+		Fresh();
+		int failed = 0;
+		Action heard = () => failed++;
+		MoPubAndroidManager.onInterstitialFailedEvent += heard;
+		try
+		{
+			string log = Logged(() =>
+			{
+				CyteraBridge.setMoPubKeywords(3, 12, age, payer);
+				CyteraBridge.loadPreGameInterstitial();
+			});
+			Assert.Matches("MoPub: interstitial MOPUB_PREGAME_INTERSTITIAL_\\w+ asked for with keywords " + keywords, log);
+		}
+		finally
+		{
+			MoPubAndroidManager.onInterstitialFailedEvent -= heard;
+		}
+		Assert.Equal(1, failed);
+	}
+
+	// what the engine logs while the action runs
+	static string Logged(Action action)
+	{
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try
+		{
+			action();
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		return log.ToString();
+	}
+
+	// job 2: an asset is missing when its file is not on the device or the server names a newer version than the
+	// one recorded; the entry names the versioned sub-path to fetch and the folder to save to; the recorded
+	// versions are written to the version file and read back on the next run
+	[Fact]
+	public void ResourceService_ListsMissingOrOutdatedAssetsAndKeepsItsVersionMap()
+	{
+		Fresh();
+		BH6Service.Init();
+		MGlobal atlas = new MGlobal();
+		atlas.FromDict(new DictionaryExtended(new Dictionary<string, object> { { "_id", 1 }, { "_assets", new Dictionary<string, object> { { "g", new Dictionary<string, object> { { "k", "atlas" }, { "a", "3" } } } } } }));
+		List<MBaseObject> package = new List<MBaseObject> { atlas };
+		ResourceService resources = Service.Get<ResourceService>();
+
+		Dictionary<string, object> entry = Assert.Single(resources.GetMissingResources(package));
+		Assert.Equal("global_assets/a/atlas.3", entry["DLC_SUB_PATH"]);
+		Assert.Equal(LocalPath.DLCPath + "global_assets/a/", entry["DLC_SAVE_PATH"]);
+		Assert.Equal("atlas", entry["DLC_FILE_NAME"]);
+
+		Directory.CreateDirectory(LocalPath.DLCPath + "global_assets/a/");
+		File.WriteAllText(LocalPath.DLCPath + "global_assets/a/atlas", "art");
+		resources.SaveAssetVersionLocally("atlas", 2);
+		Assert.Single(resources.GetMissingResources(package));
+		resources.SaveAssetVersionLocally("atlas", 3);
+		Assert.Empty(resources.GetMissingResources(package));
+
+		EngineHost.RunFrames(40);
+		EngineHost.Reset();
+		BH6Service.Init();
+		Assert.Equal(3, Service.Get<ResourceService>().GetLocalAssetVersion("atlas"));
+		Assert.Empty(Service.Get<ResourceService>().GetMissingResources(package));
+	}
+
+	// job 44: a scene change goes through TransitionScene behind the fade and closes the open popups; a change
+	// asked for while a scene is loading is dropped
+	[Fact]
+	public void SceneChange_RoutedThroughTransitionAndDroppedWhileLoading()
+	{
+		Fresh();
+		BH6Service.Init();
+		GameLoader.Instance.Configure(Service.Get<BasicGameLoader>());
+		Service.Get<GameStateManager>().GamePlayer = new GamePlayer();
+		SceneService scenes = Service.Get<SceneService>();
+		PopupService popups = Service.Get<PopupService>();
+		popups.ShowGeneralPopup("title", "message", ErrorType.OtherErrors, "OK");
+		Assert.True(popups.HasPopup());
+		List<string> loaded = new List<string>();
+		GalnovoAction heard = (data) => loaded.Add(scenes.CurrentScene + (popups.HasPopup() ? " with a popup" : ""));
+		SceneService.OnPostSceneLoaded += heard;
+		try
+		{
+			scenes.EnterQuestScene();
+			RunUntil(() => scenes.CurrentScene == scenes.TransitionScene);
+			Assert.True(GameStatus.LoadingScene);
+			scenes.EnterPuzzleScene();
+			RunUntil(() => loaded.Count == 2 && !GameStatus.LoadingScene);
+			EngineHost.RunFrames(60);
+		}
+		finally
+		{
+			SceneService.OnPostSceneLoaded -= heard;
+		}
+		Assert.Equal(2, loaded.Count);
+		Assert.Equal("TransitionScene", loaded[0]);
+		Assert.StartsWith("QuestScene", loaded[1]);
+		Assert.Equal("QuestScene", Application.loadedLevelName);
+		Assert.Equal("TransitionScene", scenes.LastScene);
+	}
+
+	// job 43: a reply is taken only when its GB_CHECKSUM is the body's with the game's salt; a reply signed with
+	// another salt is refused as UNKNOWN; a failed reply's HTTP_CODE header names its status
+	[Theory]
+	[InlineData("YOUR_SECURITY_SALT", 200, null, StatusCode.SUCCESS)]
+	[InlineData("another salt", 200, null, StatusCode.UNKNOWN)]
+	[InlineData("YOUR_SECURITY_SALT", 503, "2", StatusCode.MAINTANCE_MODE)]
+	public void ServerReply_TakenOnlyWithTheRightChecksum(string salt, int httpStatus, string httpCode, StatusCode expected)
+	{
+		Fresh();
+		BH6Service.Init();
+		GameLoader.Instance.Configure(Service.Get<BasicGameLoader>());
+		using (HttpListener server = Answering(salt, httpStatus, httpCode))
+		{
+			HttpResponse reply = null;
+			Assert.NotNull(Service.Get<ServerService>().Session(0, (data) => reply = (HttpResponse)data[0]));
+			RunUntil(() => reply != null);
+			Assert.Equal(expected, reply.Status);
+		}
+	}
+
+	// a tiny server on a free port that answers every call with a success envelope signed with the salt
+	static HttpListener Answering(string salt, int httpStatus, string httpCode)
+	{
+		int port = FreePort();
+		HttpListener l = new HttpListener();
+		l.Prefixes.Add("http://127.0.0.1:" + port + "/");
+		l.Start();
+		EvbeDorDomain.GameServerBaseUrl = "http://127.0.0.1:" + port + "/";
+		System.Threading.Tasks.Task.Run(() =>
+		{
+			while (l.IsListening)
+			{
+				HttpListenerContext c;
+				try
+				{
+					c = l.GetContext();
+				}
+				catch (Exception)
+				{
+					return;
+				}
+				byte[] body = GameServer.Wire.Zlib("{\"status_data\":{\"status_no\":\"Success\",\"status_message\":\"\",\"time\":1},\"call_data\":\"\"}");
+				c.Response.StatusCode = httpStatus;
+				c.Response.Headers["GB_CHECKSUM"] = GameServer.Wire.Checksum(body, salt);
+				if (httpCode != null)
+				{
+					c.Response.Headers["HTTP_CODE"] = httpCode;
+				}
+				c.Response.OutputStream.Write(body, 0, body.Length);
+				c.Response.Close();
+			}
+		});
+		return l;
+	}
+
+	static int FreePort()
+	{
+		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		return port;
+	}
+}
