@@ -80,6 +80,8 @@ namespace Host
 		// Runs the game as the player does and writes the log and, at the end, the scene to the writer; returns the scene.
 		public static string Run(HostOptions o, TextWriter output)
 		{
+			// the last run's objects go first (a new player process)
+			EngineHost.Reset();
 			string data = Path.GetFullPath(o.dataDir);
 			string parent = Path.GetDirectoryName(data);
 			if (o.fresh && Directory.Exists(data))
@@ -102,7 +104,6 @@ namespace Host
 			string scene;
 			try
 			{
-				EngineHost.Reset();
 				Application.LoadLevel("InitScene");
 				for (int f = 0; f < o.frames && !EngineHost.quitRequested; f++)
 				{

@@ -170,7 +170,7 @@ public class CodeRedemptionPage : MonoBehaviour
 							
 							rewardList[i] = new CustomReward((int)CustomRewardType.GetItem, unitAmount, new Unit(unitId));
 						}
-						else if (kvp.Key.Equals("evo_mat", System.StringComparison.Ordinal))
+						else if (kvp.Key.Equals("evo_material", System.StringComparison.Ordinal))
 						{
 							string[] temp = kvp.Value.Split(':');
 							uint itemId = uint.Parse(temp[0]);

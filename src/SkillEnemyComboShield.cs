@@ -71,6 +71,7 @@ public class SkillEnemyComboShield : SkillEnemyBase
 			ShieldComboStatusEffect = this.gameObject.AddComponent<StatusEffectComboShield>();
 			ShieldComboStatusEffect.InitWithMobSkill(_mobSpecialSkill);
 			ShieldComboStatusEffect.SkillEnemyCaster = this;
+			ShieldComboStatusEffect.SkillCaster = this;
 		}
 		
 		this.gameObject.GetComponent<EnemyController>().ResetUnitActionCounter();

@@ -70,6 +70,7 @@ public class SkillEnemyShield : SkillEnemyBase
 			ShieldStatusEffect = this.gameObject.AddComponent<StatusEffectShield>();
 			ShieldStatusEffect.InitWithMobSkill(this._mobSpecialSkill, this.shieldType);
 			ShieldStatusEffect.SkillEnemyCaster = this;
+			ShieldStatusEffect.SkillCaster = this;
 		}
 		
 		this.gameObject.GetComponent<EnemyController>().ResetUnitActionCounter();

@@ -65,7 +65,7 @@ public class StatusEffectDOT : StatusEffectBase
         if(pc != null)
         {       
             // Example: AP 200 with attackPercentage 50 gives (1 + 0.5) × 200 = 300 total.
-            totalDotDamage = playerCardAssignee.GetActualAP();
+            totalDotDamage = pc.GetActualAP();
             totalDotDamage = (int)((1f + attackPercentage / 100f) * totalDotDamage);
         }
         else

@@ -391,9 +391,13 @@ namespace GameServer
 					message.Remove("days");
 					p.inbox.Add(message);
 				}
+				// the seeded players marked so ask every new player to be friends
+				foreach (JObject seed in meta.Data("players").Where(o => (bool?)o["asks_new_players"] == true))
+					p.requests.Add(new FriendRequestRecord { from = (string)seed["key"], expiry = p.created + 7 * 86400 });
 				players[p.key] = p;
 			}
-			p.token = NewToken();
+			// the player token names the player's save folder on S3, so it stays the same across logins
+			p.token = p.token ?? NewToken();
 			p.session = NewToken();
 			p.language = (int?)call.Default["language"] ?? 0;
 			p.last_login = Wire.Now();
@@ -839,7 +843,9 @@ namespace GameServer
 					if (p.cleared.Contains((string)location["li"]))
 						cleared[(string)location["li"]] = 1;
 				}
-				row["pcl"] = p.evt != null && (int)p.evt["event_type"] == (int)row["t"] ? p.evt["location_id"] : 0;
+				// the player's location: the one under way, else the first not cleared (the last when all are)
+				JToken open = row["li"].FirstOrDefault(l => !p.cleared.Contains((string)l["li"])) ?? row["li"].Last;
+				row["pcl"] = p.evt != null && (int)p.evt["event_type"] == (int)row["t"] ? p.evt["location_id"] : open["li"];
 				row["ple"] = new JObject { ["li"] = cleared };
 				list.Add(row);
 			}

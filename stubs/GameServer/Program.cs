@@ -39,8 +39,9 @@ namespace GameServer
 		public static readonly string StateBucket = Get("GAME_S3_BUCKET", "game-state");
 		public static readonly string CmsBucket = Get("GAME_S3_CMS_BUCKET", "game-cms");
 		public static readonly string DlcBaseUrl = Get("GAME_DLC_BASE_URL", "http://127.0.0.1:" + Get("GAME_S3_PORT", "8643") + "/dlc/");
-		// TextDownloader reads "<path>/<name>.<version>.<ext>"; version 0 asks for no download.
-		public static readonly string LocalizationFile = Get("GAME_LOCALIZATION_FILE", "lang/strings.0.zip");
+		// TextDownloader reads "<path>/<name>.<version>.<ext>" and saves <name> where Text reads it (localized.csv);
+		// version 0 asks for no download.
+		public static readonly string LocalizationFile = Get("GAME_LOCALIZATION_FILE", "lang/localized.csv.0.zip");
 		public static readonly string LiveVersion = Get("GAME_LIVE_VERSION", "");
 		public static readonly int StartGems = int.Parse(Get("GAME_START_GEMS", "10"));
 		public static readonly int PriceEnergy = int.Parse(Get("GAME_PRICE_ENERGY", "1"));
@@ -90,6 +91,14 @@ namespace GameServer
 			Directory.CreateDirectory(Settings.DataDir);
 			Game game = new Game(new Meta(Settings.MetaDir), Path.Combine(Settings.DataDir, "players"));
 			S3Store s3 = new S3Store(Path.Combine(Settings.DataDir, "s3"));
+			// The content the game downloads from dlc_base_url ships in data/dlc and is served from the "dlc" bucket.
+			string dlc = Path.Combine(Path.GetDirectoryName(Settings.MetaDir.TrimEnd('/', '\\')), "dlc");
+			foreach (string file in Directory.Exists(dlc) ? Directory.GetFiles(dlc, "*", SearchOption.AllDirectories) : new string[0])
+			{
+				string to = Path.Combine(Settings.DataDir, "s3", "dlc", Path.GetRelativePath(dlc, file));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				File.Copy(file, to, true);
+			}
 			HttpListener[] listeners = { Listen(Settings.GamePort), Listen(Settings.S3Port) };
 			_ = Serve(listeners[0], Settings.GamePort, game.Handle);
 			_ = Serve(listeners[1], Settings.S3Port, s3.Handle);

@@ -196,6 +196,9 @@ namespace UnityEngine
 			return sb.ToString();
 		}
 
+		// a new player process reads the file again
+		internal static void Reset() { s_Values = null; }
+
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
 		public static void DeleteKey(string key) { Values.Remove(key); Save(); }
 

@@ -63,6 +63,7 @@ namespace UnityEngine
 			quitRequested = false;
 			Time.Reset();
 			Assets.Reset();
+			PlayerPrefs.Reset();
 			Application.loadedLevelName = "";
 			Application.RegisterLogCallback(null);
 		}

@@ -156,6 +156,8 @@ public class BattleJobsTests
 		Assert.Equal(30, puzzle.gemArray.Cast<GameObject>().Count((g) => g != null));
 		List<EnemyController> first = waves.CurrentWave.ToList();
 		Assert.NotEmpty(first);
+		// monsters too weak to end the squad first
+		first.ForEach((e) => e._baseAP = 1);
 
 		int swipes = Play(puzzle, () => player.battleData.victory, 6000);
 
@@ -176,7 +178,7 @@ public class BattleJobsTests
 		// monsters far stronger than the squad: their first hit ends it
 		foreach (EnemyController e in puzzle.waveManager.CurrentWave)
 		{
-			e._AP = 1000000;
+			e._baseAP = 1000000;
 			e._HP = e._baseHP = 1000000;
 			e.TurnsBeforeAttack = 1;
 		}
@@ -194,8 +196,383 @@ public class BattleJobsTests
 
 		// nothing earned yet: giving up asks no loss-aversion question and leaves the battle
 		EngineHost.Send("RetryPopup/Anchor Bottom/Buttons/No", "OnClick");
-		EngineHost.RunFrames(5);
-		Assert.False(puzzle._lossAversionPopup.activeSelf);
+		EngineHost.RunFrames(120);
+		Assert.False(puzzle && puzzle._lossAversionPopup.activeSelf);
 		Assert.NotEqual("PuzzleScene", Application.loadedLevelName);
+	}
+
+	// the cells named by rows of letters, top row first (R red, G green, B blue), the rest filled so that
+	// they line up nothing
+	static GameObject[,] Board(params string[] rows)
+	{
+		Tile.TileType[] filler = { Tile.TileType.kYellow, Tile.TileType.kPurple, Tile.TileType.kHealing };
+		GameObject[,] cells = new GameObject[6, 5];
+		for (int x = 0; x < 6; x++)
+		{
+			for (int y = 0; y < 5; y++)
+			{
+				char c = rows[4 - y][x];
+				Tile.TileType type = c == 'R' ? Tile.TileType.kRed : c == 'G' ? Tile.TileType.kGreen : c == 'B' ? Tile.TileType.kBlue : filler[(x + y) % 3];
+				cells[x, y] = GemFactory.instance.InstantiateNewGem(Vector3.zero, x, y, type).gameObject;
+			}
+		}
+		return cells;
+	}
+
+	static List<PuzzleMain.MatchClass> FindMatch(PuzzleMain puzzle, GameObject[,] cells)
+	{
+		return (List<PuzzleMain.MatchClass>)typeof(PuzzleMain).GetMethod("FindMatch", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(puzzle, new object[] { cells });
+	}
+
+	[Fact]
+	public void Matches_RunsOfThreeGroupAndTouchingRunsMerge()
+	{
+		PuzzleMain puzzle = EnterBattle(Quest);
+		EngineHost.RunFrames(60);
+
+		List<PuzzleMain.MatchClass> none = FindMatch(puzzle, Board("......", "......", "......", "......", "RRGRR."));
+		List<PuzzleMain.MatchClass> row = FindMatch(puzzle, Board("......", "......", "......", "......", "RRR..."));
+		List<PuzzleMain.MatchClass> four = FindMatch(puzzle, Board("......", "R.....", "R.....", "R.....", "R....."));
+		List<PuzzleMain.MatchClass> ell = FindMatch(puzzle, Board("......", "......", "R.....", "R.....", "RRR..."));
+		List<PuzzleMain.MatchClass> two = FindMatch(puzzle, Board("...BBB", "......", "......", "......", "RRR..."));
+
+		Assert.Empty(none);
+		Assert.Equal(new[] { 3 }, row.Select((m) => m.tileList.Count));
+		Assert.Equal(3, row[0].width);
+		Assert.Equal(new[] { 4 }, four.Select((m) => m.tileList.Count));
+		Assert.Equal(new[] { 5 }, ell.Select((m) => m.tileList.Count));
+		Assert.Equal(3, ell[0].width);
+		Assert.Equal(3, ell[0].height);
+		Assert.Equal(new[] { 3, 3 }, two.Select((m) => m.tileList.Count));
+	}
+
+	[Fact]
+	public void Combos_EachColourOfThreeOrMoreInOneMatchCountsOnce()
+	{
+		PuzzleMain puzzle = EnterBattle(Quest);
+		EngineHost.RunFrames(60);
+		BattleManager battle = puzzle.battleManager;
+		battle.ResetForNextTurn();
+		GameObject[,] cells = Board("......", "......", "......", "BBB...", "RRRRGG");
+		List<GameObject> red = Enumerable.Range(0, 4).Select((x) => cells[x, 0]).ToList();
+		List<GameObject> blue = Enumerable.Range(0, 3).Select((x) => cells[x, 1]).ToList();
+		List<GameObject> green = new List<GameObject> { cells[4, 0], cells[5, 0] };
+
+		battle.RegisterMatch(red.Concat(blue).Concat(green).ToList());
+		Assert.Equal(2, battle._currentBonusCount);
+		// the same colour split over two matches of two is no combo
+		battle.RegisterMatch(red.Take(2).ToList());
+		battle.RegisterMatch(red.Skip(2).ToList());
+		Assert.Equal(2, battle._currentBonusCount);
+		Assert.True(battle.GetComboMultiplier() >= 100f);
+
+		battle.ResetForNextTurn();
+		Assert.Equal(0, battle._currentBonusCount);
+	}
+
+	[Fact]
+	public void Damage_ElementMultiplierMinimumOneAndColourShield()
+	{
+		PuzzleMain puzzle = EnterBattle(Quest);
+		EngineHost.RunFrames(60);
+		BattleManager battle = puzzle.battleManager;
+		Assert.Equal(2f, battle.GetAttackElementMultiplier(Tile.TileType.kRed, Tile.TileType.kGreen));
+		Assert.Equal(0.5f, battle.GetAttackElementMultiplier(Tile.TileType.kRed, Tile.TileType.kBlue));
+		Assert.Equal(2f, battle.GetAttackElementMultiplier(Tile.TileType.kBlue, Tile.TileType.kRed));
+		Assert.Equal(2f, battle.GetAttackElementMultiplier(Tile.TileType.kYellow, Tile.TileType.kPurple));
+		Assert.Equal(1f, battle.GetAttackElementMultiplier(Tile.TileType.kRed, Tile.TileType.kRed));
+
+		EnemyController enemy = puzzle.waveManager.CurrentWave[0];
+		enemy.Type = Tile.TileType.kGreen;
+		enemy._HP = 1000;
+		enemy.ReceiveDamage(new Damage(100, false, Tile.TileType.kRed));
+		Assert.Equal(800, enemy._HP);
+		enemy.ReceiveDamage(new Damage(101, false, Tile.TileType.kBlue));
+		Assert.Equal(750, enemy._HP);
+		enemy.ReceiveDamage(new Damage(0, false, Tile.TileType.kGreen));
+		Assert.Equal(749, enemy._HP);
+
+		// the enemy's red shield skill, of one charge: the red hit does 1, then the shield is gone
+		SkillEnemyShield skill = enemy.gameObject.AddComponent<SkillEnemyShield>();
+		skill.initWithMMobSpecialSkill(new MMobSpecialSkill { noc = 1 }, Tile.TileType.kRed);
+		EngineHost.Frame();
+		skill.StartSkill();
+		EngineHost.RunFrames(60);
+		Assert.NotNull(enemy.GetComponent<StatusEffectShield>());
+		enemy.ReceiveDamage(new Damage(100, false, Tile.TileType.kBlue));
+		Assert.Equal(749 - 50, enemy._HP);
+		enemy.ReceiveDamage(new Damage(100, false, Tile.TileType.kRed));
+		Assert.Equal(698, enemy._HP);
+		EngineHost.Frame();
+		enemy.ReceiveDamage(new Damage(100, false, Tile.TileType.kRed));
+		Assert.Equal(498, enemy._HP);
+	}
+
+	static MMasterLoot RollForLoot(WaveManager waves, List<MMasterLoot> table)
+	{
+		return (MMasterLoot)typeof(WaveManager).GetMethod("RollForLoot", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(waves, new object[] { table, null, false });
+	}
+
+	[Fact]
+	public void Loot_RollIsWeightedByMobChanceAndRepeatsWithTheSeed()
+	{
+		PuzzleMain puzzle = EnterBattle(Quest);
+		EngineHost.RunFrames(5);
+		MMasterLoot coins = new MMasterLoot { li = 1, rt = 1, mc = 3 };
+		MMasterLoot part = new MMasterLoot { li = 2, rt = 2, mc = 1 };
+		MMasterLoot never = new MMasterLoot { li = 3, rt = 3, mc = 0, bc = 50 };
+		List<MMasterLoot> table = new List<MMasterLoot> { coins, part, never };
+
+		UnityEngine.Random.seed = 7;
+		List<MMasterLoot> first = Enumerable.Range(0, 400).Select((i) => RollForLoot(puzzle.waveManager, table)).ToList();
+		UnityEngine.Random.seed = 7;
+		List<MMasterLoot> again = Enumerable.Range(0, 400).Select((i) => RollForLoot(puzzle.waveManager, table)).ToList();
+
+		Assert.Equal(first, again);
+		Assert.DoesNotContain(never, first);
+		Assert.InRange(first.Count((l) => l == coins), 260, 340);
+		Assert.Null(RollForLoot(puzzle.waveManager, new List<MMasterLoot> { never }));
+	}
+
+	[Fact]
+	public void Resume_BattleDataRoundTripRebuildsTheWaveStartBoard()
+	{
+		PuzzleMain puzzle = EnterBattle(Quest);
+		GamePlayer player = GameUtility.GetGamePlayer();
+		EngineHost.RunFrames(60);
+		BattleData saved = player.battleData;
+		Assert.Equal(30, saved.boardStateAtStartofWave.Count);
+
+		// the save as GamePlayer writes it and reads it back
+		string json = JsonFx.Json.JsonWriter.Serialize(saved.ToDict());
+		BattleData back = new BattleData(JsonFx.Json.JsonReader.Deserialize<Dictionary<string, object>>(json));
+		Assert.Equal(saved.qid, back.qid);
+		Assert.Equal(saved.curr_wave, back.curr_wave);
+		Assert.Equal(saved.waveList.Select((w) => string.Join(",", w.mobUnits.Select((m) => m.unit_id))), back.waveList.Select((w) => string.Join(",", w.mobUnits.Select((m) => m.unit_id))));
+		Assert.Equal(saved.boardStateAtStartofWave.Select((c) => c.x + ":" + c.y + ":" + c.type), back.boardStateAtStartofWave.Select((c) => c.x + ":" + c.y + ":" + c.type));
+		Assert.Equal(saved.cardEnergy, back.cardEnergy);
+		Assert.False(back.finished);
+
+		// the start's resume branch: the quest battle goes on from the start of its wave
+		int wave = puzzle.waveManager.CurrentWaveId;
+		player.battleData = back;
+		back.resumingQuestBattle = true;
+		Application.LoadLevel("PuzzleScene");
+		EngineHost.RunFrames(60);
+		PuzzleMain resumed = (PuzzleMain)UnityEngine.Object.FindObjectOfType(typeof(PuzzleMain));
+		Assert.NotSame(puzzle, resumed);
+		Assert.Equal(wave, resumed.waveManager.CurrentWaveId);
+		Assert.Equal(back.boardStateAtStartofWave.Select((c) => c.type), back.boardStateAtStartofWave.Select((c) => (int)resumed.gemArray[c.x, c.y].GetComponent<Tile>().Type));
+	}
+
+	[Fact]
+	public void Stars_GoalsGradeOnTheBattleCountsAndEarnedStarsStay()
+	{
+		EnterBattle(Quest);
+		EngineHost.RunFrames(5);
+		GamePlayer player = GameUtility.GetGamePlayer();
+		BattleAchievementTracker.Instance.GemBurstRed = 12;
+		BattleAchievementTracker.Instance.ComboCount = 2;
+
+		StarGrading grade = new StarGrading(player.battleData.GetLevelStats());
+		grade.InitData(Quest, BattleData.STAR_OBJECTIVE.BURST_RED_GEMS, 10, BattleData.STAR_OBJECTIVE.BURST_COMBO, 3);
+		Assert.True(grade.STAR_TWO);
+		Assert.False(grade.STAR_THREE);
+		Assert.Equal(new[] { 10, 2 }, grade.m_starProgress);
+
+		grade = new StarGrading(player.battleData.GetLevelStats());
+		grade.InitData(Quest, BattleData.STAR_OBJECTIVE.WIN_WITHIN_MOVES, 5, BattleData.STAR_OBJECTIVE.DO_NOT_USE_UNIT_SKILLS, 0);
+		Assert.True(grade.STAR_TWO);
+
+		// a star earned before stays earned
+		player.node_rewards[Quest] = new Rewards(Quest, true, false, true);
+		grade = new StarGrading(player.battleData.GetLevelStats());
+		grade.InitData(Quest, BattleData.STAR_OBJECTIVE.BURST_RED_GEMS, 100, BattleData.STAR_OBJECTIVE.BURST_COMBO, 3);
+		Assert.False(grade.STAR_TWO);
+		Assert.True(grade.STAR_THREE);
+	}
+
+	static MSkillSubGroup SubSkill(int turns, int affect = 99, int others = 0, int hp = 0)
+	{
+		MSkillSubGroup sub = new MSkillSubGroup();
+		sub.FromDict(new DictionaryExtended(new Dictionary<string, object> { { "_id", 1 }, { "tr", turns }, { "afi", affect }, { "ot", others }, { "hp", hp }, { "skc", 100 }, { "sci", "" } }));
+		return sub;
+	}
+
+	// the card whose skill lays the effect
+	static SkillBase Caster(PuzzleMain puzzle)
+	{
+		PlayerCard card = puzzle.battleManager.PlayerCardsList[0];
+		return card.GetComponent<SkillBase>() ?? puzzle.GetComponent<SkillManager>().AttachSkillToCaster(1, card.gameObject, false);
+	}
+
+	[Fact]
+	public void StatusDamageOverTime_SplitsTheCardsAttackOverItsTurns()
+	{
+		PuzzleMain puzzle = EnterBattle(Quest);
+		EngineHost.RunFrames(60);
+		EnemyController enemy = puzzle.waveManager.CurrentWave[0];
+		enemy._HP = enemy._baseHP = 100000;
+		enemy.DisableTurns = true;
+		SkillBase caster = Caster(puzzle);
+		int ap = caster.GetComponent<PlayerCard>().GetActualAP();
+		Assert.True(ap > 1);
+		// the card's own colour against the enemy: no element bonus
+		enemy.Type = caster.GetComponent<PlayerCard>().Type;
+
+		caster.ApplyStatusEffectToEnemy(new SkillData(0, "StatusEffectDOT", "", ""), SubSkill(2), enemy);
+		EngineHost.Frame();
+		enemy.UpdateCounters();
+		EngineHost.RunFrames(40);
+		Assert.Equal(100000 - ap / 2, enemy._HP);
+		enemy.UpdateCounters();
+		EngineHost.RunFrames(40);
+		Assert.Equal(100000 - 2 * (ap / 2), enemy._HP);
+		enemy.UpdateCounters();
+		EngineHost.RunFrames(40);
+		Assert.Null(enemy.GetComponent<StatusEffectDOT>());
+		Assert.Equal(100000 - 2 * (ap / 2), enemy._HP);
+	}
+
+	[Fact]
+	public void StatusStun_HoldsTheEnemysCountdown()
+	{
+		PuzzleMain puzzle = EnterBattle(Quest);
+		EngineHost.RunFrames(60);
+		EnemyController stunned = puzzle.waveManager.CurrentWave[0];
+		EnemyController free = puzzle.waveManager.CurrentWave[1];
+		stunned.TurnsBeforeAttack = free.TurnsBeforeAttack = 5;
+
+		Caster(puzzle).ApplyStatusEffectToEnemy(new SkillData(0, "StatusEffectStun", "", ""), SubSkill(2), stunned);
+		EngineHost.Frame();
+		stunned.UpdateCounters();
+		free.UpdateCounters();
+
+		Assert.True(stunned.DisableTurns);
+		Assert.Equal(5, stunned.TurnsBeforeAttack);
+		Assert.Equal(4, free.TurnsBeforeAttack);
+	}
+
+	[Fact]
+	public void StatusConvertGems_TurnsEveryGemOfOneColourIntoAnother()
+	{
+		PuzzleMain puzzle = EnterBattle(Quest);
+		EngineHost.RunFrames(60);
+		int red = puzzle.gemArray.Cast<GameObject>().Count((g) => g.GetComponent<Tile>().Type == Tile.TileType.kRed);
+		int blue = puzzle.gemArray.Cast<GameObject>().Count((g) => g.GetComponent<Tile>().Type == Tile.TileType.kBlue);
+		Assert.True(red > 0);
+
+		Caster(puzzle).ApplyStatusEffectToBoard(new SkillData(0, "StatusEffectConvertGems", "", ""), SubSkill(0, (int)SkillManager.TargetEffectType.enumTargetEffectTypeRed, (int)SkillManager.TargetEffectType.enumTargetEffectTypeBlue));
+		EngineHost.RunFrames(60);
+
+		Assert.Equal(0, puzzle.gemArray.Cast<GameObject>().Count((g) => g.GetComponent<Tile>().Type == Tile.TileType.kRed));
+		Assert.Equal(red + blue, puzzle.gemArray.Cast<GameObject>().Count((g) => g.GetComponent<Tile>().Type == Tile.TileType.kBlue));
+		Assert.Null(puzzle.GetComponent<StatusEffectConvertGems>());
+	}
+
+	[Fact]
+	public void StatusPreventDeath_LeavesOneHPAboveTheThresholdOnly()
+	{
+		PuzzleMain puzzle = EnterBattle(Quest);
+		EngineHost.RunFrames(60);
+		PlayerController player = puzzle.player;
+		EnemyController enemy = puzzle.waveManager.CurrentWave[0];
+
+		Caster(puzzle).ApplyStatusEffectToPlayerController(new SkillData(0, "StatusEffectPreventDeath", "", ""), SubSkill(3, hp: 20));
+		EngineHost.Frame();
+		player.DealDamage(1000000, enemy.gameObject);
+		Assert.Equal(1, player.GetCurrentHP());
+		// at 1 HP the player is below 20 percent: the next lethal hit goes through
+		player.DealDamage(1000000, enemy.gameObject);
+		Assert.True(player.GetCurrentHP() <= 0);
+	}
+
+	// a card's skill of this kind, cast: it then waits for the player's touch
+	static T CastSkill<T>(PuzzleMain puzzle) where T : SkillBase
+	{
+		T skill = puzzle.battleManager.PlayerCardsList[0].gameObject.AddComponent<T>();
+		EngineHost.Frame();
+		skill.StartSkill();
+		EngineHost.Frame();
+		return skill;
+	}
+
+	static void Touch(Camera camera, GameObject target, bool down)
+	{
+		Input.mousePosition = camera.WorldToScreenPoint(target.transform.position);
+		Input.SetButton("Fire1", down);
+		EngineHost.Frame();
+	}
+
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void SkillRowOrColumn_BurstsTheLineOfTheTouchedGem(bool row)
+	{
+		PuzzleMain puzzle = EnterBattle(Quest);
+		EngineHost.RunFrames(60);
+		GameObject touched = puzzle.gemArray[2, 3];
+		List<GameObject> line = row ? Enumerable.Range(0, 6).Select((x) => puzzle.gemArray[x, 3]).ToList() : Enumerable.Range(0, 5).Select((y) => puzzle.gemArray[2, y]).ToList();
+		List<GameObject> rest = puzzle.gemArray.Cast<GameObject>().Except(line).ToList();
+
+		if (row)
+		{
+			CastSkill<SkillDestroyRow>(puzzle);
+		}
+		else
+		{
+			CastSkill<SkillDestroyColumn>(puzzle);
+		}
+		Touch(puzzle.gemCamera, touched, true);
+		Touch(puzzle.gemCamera, touched, false);
+		EngineHost.RunFrames(40);
+
+		Assert.All(line, (g) => Assert.False(g));
+		Assert.Contains(rest, (g) => g);
+	}
+
+	[Fact]
+	public void SkillConnected_BurstsTheTracedPathOfEightGems()
+	{
+		PuzzleMain puzzle = EnterBattle(Quest);
+		EngineHost.RunFrames(60);
+		List<GameObject> path = new List<GameObject>();
+		for (int x = 0; x < 6; x++)
+		{
+			path.Add(puzzle.gemArray[x, 0]);
+		}
+		path.Add(puzzle.gemArray[5, 1]);
+		path.Add(puzzle.gemArray[4, 1]);
+		GameObject apart = puzzle.gemArray[0, 4];
+
+		CastSkill<SkillDestroyConnected>(puzzle);
+		Touch(puzzle.gemCamera, path[0], true);
+		foreach (GameObject g in path.Skip(1).Take(6))
+		{
+			Touch(puzzle.gemCamera, g, true);
+		}
+		// seven traced: nothing bursts yet
+		Assert.All(path, (g) => Assert.True(g));
+		Touch(puzzle.gemCamera, path[7], true);
+		Touch(puzzle.gemCamera, path[7], false);
+		EngineHost.RunFrames(40);
+
+		Assert.All(path, (g) => Assert.False(g));
+	}
+
+	[Fact]
+	public void SkillDirectDamage_HitsTheTouchedEnemy()
+	{
+		PuzzleMain puzzle = EnterBattle(Quest);
+		EngineHost.RunFrames(60);
+		EnemyController enemy = puzzle.waveManager.CurrentWave[0];
+		enemy._HP = enemy._baseHP = 100000;
+
+		SkillDirectDamage skill = CastSkill<SkillDirectDamage>(puzzle);
+		Touch(puzzle.gemCamera, enemy.gameObject, true);
+		Touch(puzzle.gemCamera, enemy.gameObject, false);
+		EngineHost.RunFrames(60);
+
+		Assert.True(enemy._HP <= 100000 - 500);
 	}
 }

@@ -1,9 +1,10 @@
 /*
  * Runs the game for the job tests as the host program does: the game server stand-in in this process on free
  * ports with a fresh state folder (once per test run), then the host from InitScene with a fresh data folder.
- *   GameRun.Play(frames, "120:PlayButton", "200:Shop:OnClick", "210:Input:OnSubmit:abc")
+ *   GameRun.Play(400, "150:playButton", "300:Shop:OnClick", "310:Input:OnInput:abc")
  * An input "F:PATH" is a click at frame F; "F:PATH:METHOD[:VALUE]" a message. Returns what the host prints
- * (the engine's log, then the scene's active objects with their label texts).
+ * (the engine's log, then the scene's active objects with their label texts); Scene holds the scene alone.
+ * NewPlayer makes a player who has been here before: to the quest hub, run PlayAgain(N, GameRun.ToHub).
  */
 using System;
 using System.Collections.Generic;
@@ -18,13 +19,18 @@ using UnityEngine;
 public static class GameRun
 {
 	public static readonly string Root = FindRoot();
+	// a new player's first run: the age asked for at the title (frame 150), then the title buttons
+	public static readonly string[] Age = { "150:ageInput:OnInput:15", "151:ageInput/okButton" };
+	// a returning player's run: Play on the title, the quest hub is up some 150 frames later
+	public static readonly string[] ToHub = { "150:playButton" };
+	// set: the game server stand-in is not reachable during the runs
+	public static bool Offline;
 	static HttpListener[] s_Server;
 	static int s_GamePort, s_S3Port;
 	static string s_State;
 
-	// the scene printed at the end of the last run
 	public static string Scene { get; private set; }
-	// the data folder (persistentDataPath) of the last run; a run with keepData reuses it
+	// the data folder (persistentDataPath) of the runs
 	public static string DataDir { get; private set; }
 
 	static string FindRoot([CallerFilePath] string file = "")
@@ -41,28 +47,28 @@ public static class GameRun
 		return port;
 	}
 
+	// starts the server stand-in (once) and sets GAME_SERVER_URL/GAME_S3_URL, for a test that calls the game's code itself
 	public static void StartServer()
 	{
-		if (s_Server != null)
-		{
-			return;
-		}
-		if (s_State == null)
-		{
-			s_GamePort = FreePort();
-			s_S3Port = FreePort();
-			s_State = Path.Combine(Path.GetTempPath(), "gamerun-" + Guid.NewGuid().ToString("N"), "server");
-			Environment.SetEnvironmentVariable("GAME_META_DIR", Path.Combine(Root, "data", "meta"));
-			Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + s_GamePort + "/");
-			Environment.SetEnvironmentVariable("GAME_S3_URL", "http://127.0.0.1:" + s_S3Port);
-		}
-		s_Server = GameServer.Program.Start(s_GamePort, s_S3Port, s_State);
+		Server(true);
 	}
 
-	// closes the server stand-in (a later Play starts it again with the same state)
-	public static void StopServer()
+	static void Server(bool up)
 	{
-		if (s_Server != null)
+		if (up && s_Server == null)
+		{
+			if (s_State == null)
+			{
+				s_GamePort = FreePort();
+				s_S3Port = FreePort();
+				s_State = Path.Combine(Path.GetTempPath(), "gamerun-" + Guid.NewGuid().ToString("N"), "server");
+				Environment.SetEnvironmentVariable("GAME_META_DIR", Path.Combine(Root, "data", "meta"));
+				Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + s_GamePort + "/");
+				Environment.SetEnvironmentVariable("GAME_S3_URL", "http://127.0.0.1:" + s_S3Port);
+			}
+			s_Server = GameServer.Program.Start(s_GamePort, s_S3Port, s_State);
+		}
+		else if (!up && s_Server != null)
 		{
 			foreach (HttpListener l in s_Server)
 			{
@@ -72,35 +78,41 @@ public static class GameRun
 		}
 	}
 
+	// a new player (the data folder emptied)
 	public static string Play(int frames, params string[] inputs)
 	{
-		StartServer();
 		return Run(frames, false, inputs);
 	}
 
-	// the run with the server stand-in not reachable
-	public static string PlayOffline(int frames, params string[] inputs)
-	{
-		StartServer();
-		StopServer();
-		return Run(frames, false, inputs);
-	}
-
-	// the same player again (its data folder kept from the last run)
+	// the same player again (the data folder kept)
 	public static string PlayAgain(int frames, params string[] inputs)
 	{
-		StartServer();
 		return Run(frames, true, inputs);
+	}
+
+	// A player who has been here before: a first run to the title buttons, then the player as shape leaves it
+	// (by default past the first battle, as the tutorial's end leaves it), saved by the game; returns the first run.
+	public static string NewPlayer(Action<GamePlayer> shape = null)
+	{
+		string output = Play(200, Age);
+		GamePlayer player = GameUtility.GetGamePlayer();
+		(shape ?? ((p) => p.tutorialStep = (int)TutorialService.TUTORIALSTEP.SQUADSETUP))(player);
+		player.IsDirty = true;
+		EngineHost.RunFrames(60);
+		return output;
 	}
 
 	static string Run(int frames, bool keepData, string[] inputs)
 	{
+		Server(!Offline);
 		EngineHost.assetsFile = Path.Combine(Root, "data", "assets.txt");
-		if (!keepData || DataDir == null)
-		{
-			DataDir = Path.Combine(Path.GetTempPath(), "gamerun-" + Guid.NewGuid().ToString("N"), "data");
-		}
+		// one data folder, as on a device (the game keeps its paths for the process); emptied for a new player
+		DataDir ??= Path.Combine(Path.GetTempPath(), "gamerun-" + Guid.NewGuid().ToString("N"), "data");
 		List<string> args = new List<string> { "--frames", frames.ToString(), "--data", DataDir };
+		if (!keepData)
+		{
+			args.Add("--fresh");
+		}
 		foreach (string i in inputs)
 		{
 			args.Add(i.Count((c) => c == ':') == 1 ? "--click" : "--send");

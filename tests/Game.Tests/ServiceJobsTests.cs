@@ -21,12 +21,22 @@ public class ServiceJobsTests
 	// a fresh engine and device: a new data folder (PlayerPrefs, the device id), the services made again
 	static void Fresh()
 	{
-		GameRun.StartServer();
+		ServerUp();
 		EngineHost.Reset();
 		EngineHost.assetsFile = Path.Combine(GameRun.Root, "data", "assets.txt");
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "servicejobs-" + Guid.NewGuid().ToString("N"), "data");
 		Directory.CreateDirectory(Application.persistentDataPath);
-		// what the game keeps for the process (paths under the data folder, the config, the error flag)
+		Forget();
+	}
+
+	// what the game keeps for the process (paths under the data folder, the config, the error flag, the log hooks
+	// of a LogService gone with its run); the next run or test makes them again for its own data folder
+	static void Forget()
+	{
+		D.Log = (message, debug) => Debug.Log(message);
+		D.Warn = (message, debug) => Debug.LogWarning(message);
+		D.Error = (message, debug) => Debug.LogError(message);
+		D.Exception = Debug.LogException;
 		foreach (FieldInfo f in typeof(LocalPath).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
 		{
 			f.SetValue(null, null);
@@ -39,7 +49,6 @@ public class ServiceJobsTests
 	// until BasicGameLoader has logged in and connected
 	static void LogIn()
 	{
-		GameRun.StartServer();
 		Fresh();
 		BH6Service.Init();
 		bool connected = false;
@@ -57,6 +66,15 @@ public class ServiceJobsTests
 		Assert.False(string.IsNullOrEmpty(EvbeDorUtilities.getPlayerKey()));
 	}
 
+	// the game server stand-in, in this process: GameRun starts it with its first run
+	static void ServerUp()
+	{
+		if (Environment.GetEnvironmentVariable("GAME_SERVER_DATA") == null)
+		{
+			GameRun.Play(0);
+		}
+	}
+
 	static void RunUntil(Func<bool> done, int maxFrames = 3000)
 	{
 		for (int f = 0; f < maxFrames && !done(); f++)
@@ -65,6 +83,72 @@ public class ServiceJobsTests
 			System.Threading.Thread.Sleep(1);
 		}
 		Assert.True(done(), "not reached in " + maxFrames + " frames");
+	}
+
+	// jobs 39 and 43 as the host runs them: a player at the title goes to the background (its save is uploaded to
+	// the S3 stand-in with the day's copy) and comes back (a session is opened on the game server stand-in)
+	[Fact]
+	public void Run_PauseUploadsTheSaveAndResumeOpensASession()
+	{
+		ServerUp();
+		Forget();
+		GameRun.NewPlayer();
+		string run = GameRun.PlayAgain(260, "150:Service:OnApplicationPause:true", "200:Service:OnApplicationPause:false");
+		Assert.DoesNotMatch("PUT /game-state/(.*\\n)*.*frame 150", run);
+		Assert.Matches("frame 200: OnApplicationPause\\(false\\) to Service\n(.*\n)*.* POST /base/player/session/.* session Success", run);
+		string token = UtilityBinding.getPlayerToken(EvbeDorUtilities.getPlayerKey());
+		string saved = Environment.GetEnvironmentVariable("GAME_S3_URL") + "/game-state/saves/" + token + "/" + token;
+		using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
+		{
+			Assert.True(http.GetAsync(saved).Result.IsSuccessStatusCode, run);
+			Assert.True(http.GetAsync(saved + "_" + DateTime.UtcNow.ToString("yyyyMMdd")).Result.IsSuccessStatusCode);
+		}
+	}
+
+	// jobs 40, 41, 42 and 44 as the host runs them: the title's login row is in the day's analytics file and its ad
+	// requests carry the player's keywords (age 15); Play goes through TransitionScene to the quest hub, whose HUD
+	// schedules the come-back reminders (energy is full: no energy notification)
+	[Fact]
+	public void Run_TitleTracksAndAsksForAdsThenHubSchedulesReminders()
+	{
+		ServerUp();
+		Forget();
+		string title = GameRun.NewPlayer();
+		string key = EvbeDorUtilities.getPlayerKey();
+		string day = AnalyticsFileManager.getStringForDate();
+		Assert.Contains("\"" + key + "\"", File.ReadAllText(Path.Combine(GameRun.DataDir, "Analytics", day, day + "#login#" + key + ".csv")));
+		Assert.Matches("MoPub: interstitial MOPUB_PREGAME_INTERSTITIAL_\\w+ asked for with keywords DAS_rp_hlev:\\d+,DAS_rp_age:5,DAS_rp_mon:0,", title);
+
+		string hub = GameRun.PlayAgain(350, GameRun.ToHub);
+		Assert.Contains("[Host] scene QuestScene", hub);
+		Assert.Equal("TransitionScene", Service.Get<SceneService>().LastScene);
+		foreach (string k in new[] { "ONEDAY_NOTIFY_KEY", "SEVEN_DAY_NOTIFY_KEY", "MONTH_NOTIFY_KEY" })
+		{
+			Assert.Contains("ELAN: notification " + PlayerPrefs.GetInt(k) + " scheduled", hub);
+		}
+		Assert.DoesNotContain("ELAN: notification " + PlayerPrefs.GetInt("ENERGY_NOTIFY_KEY") + " ", hub);
+	}
+
+	// job 2 as the host runs it: a returning player past the gacha tutorial lacks the battle music the level meta
+	// names: StartScene offers the download, its button fetches the LZMA files from the dlc_base_url the server
+	// named (the S3 stand-in), unpacks them into the DLC folder, records their versions and goes on to the title
+	[Fact]
+	public void Run_StartDownloadsMissingContentFromTheDlcUrl()
+	{
+		ServerUp();
+		Forget();
+		GameRun.NewPlayer((p) =>
+		{
+			p.tutorialStep = (int)TutorialService.TUTORIALSTEP.SQUADSETUP;
+			p.hasCompletedGachaTutorial = true;
+		});
+		Assert.True(GameUtility.HasMissingResource());
+
+		string run = GameRun.PlayAgain(300, "150:General_Popup(Clone)/Button1");
+		Assert.Contains("GET /dlc/sounds/a/BGM_NORMAL_BATTLE -> 200", run);
+		Assert.True(File.Exists(LocalPath.DLCPath + "sounds/a/BGM_NORMAL_BATTLE"));
+		Assert.False(GameUtility.HasMissingResource());
+		Assert.Contains("Label: \"BUTTON_PLAY\"", GameRun.Scene);
 	}
 
 	// jobs 43 and 39: a device with no player key polls until BasicGameLoader has logged in; the save is written to
@@ -309,6 +393,32 @@ public class ServiceJobsTests
 		Assert.Empty(Service.Get<ResourceService>().GetMissingResources(package));
 	}
 
+	// job 2 (localized text): the server's connect names its dlc_base_url; a text file of a newer version there is
+	// fetched by TextDownloader from the S3 stand-in, unpacked where Text reads it, and its version recorded
+	[Fact]
+	public void LocalizedText_NewerFileFetchedFromTheServersDlcUrl()
+	{
+		LogIn();
+		ConfigData config = EvbeDorUtilities.getConfigData();
+		Assert.StartsWith(Environment.GetEnvironmentVariable("GAME_S3_URL"), config.dlc_base_url);
+		string sheet = "KEY,EN\nDOWNLOADED_KEY,Downloaded text\n";
+		MemoryStream packed = new MemoryStream();
+		using (System.IO.Compression.GZipStream gzip = new System.IO.Compression.GZipStream(packed, System.IO.Compression.CompressionLevel.Optimal, true))
+		{
+			byte[] bytes = System.Text.Encoding.UTF8.GetBytes(sheet);
+			gzip.Write(bytes, 0, bytes.Length);
+		}
+		using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
+		{
+			Assert.True(http.PutAsync(config.dlc_base_url + "lang/localized.csv.1.zip", new System.Net.Http.ByteArrayContent(packed.ToArray())).Result.IsSuccessStatusCode);
+		}
+
+		EvbeDor.Task fetch = EvbeDor.Task.Create(new TextDownloader().CheckAndDownloadLocalization(config.dlc_base_url, "lang/localized.csv.1.zip"));
+		RunUntil(() => !fetch.Running);
+		Assert.Equal(sheet, File.ReadAllText(LocalPath.DLCPath + "localized.csv"));
+		Assert.Equal(1, Service.Get<ResourceService>().GetLocalAssetVersion("localized.csv"));
+	}
+
 	// job 44: a scene change goes through TransitionScene behind the fade and closes the open popups; a change
 	// asked for while a scene is loading is dropped
 	[Fact]
@@ -343,6 +453,54 @@ public class ServiceJobsTests
 		Assert.StartsWith("QuestScene", loaded[1]);
 		Assert.Equal("QuestScene", Application.loadedLevelName);
 		Assert.Equal("TransitionScene", scenes.LastScene);
+	}
+
+	// job 43: an error status is shown as the game's popup, the connection or the maintenance one; while it shows,
+	// another error adds none; its button closes it and the next error shows again
+	[Fact]
+	public void ErrorStatus_ShownAsOnePopupAtATime()
+	{
+		Fresh();
+		BH6Service.Init();
+		Assert.True(GameUtility.HandleErrorMessage(StatusCode.UNKNOWN));
+		Assert.Equal(Text.Get("ERRORMSG_CONNECTIONTITLE_01").ToUpper(), Assert.Single(Popups()));
+		Assert.True(GameUtility.HandleErrorMessage(StatusCode.MAINTANCE_MODE));
+		Assert.False(GameUtility.HandleErrorMessage(StatusCode.NOT_ENOUGH_GEMS));
+		Assert.Single(Popups());
+
+		Host.GameHost.Find("General_Popup(Clone)/Button1").SendMessage("OnClick");
+		EngineHost.RunFrames(5);
+		Assert.Empty(Popups());
+		Assert.True(GameUtility.HandleErrorMessage(StatusCode.MAINTANCE_MODE));
+		Assert.Equal(Text.Get("SERVER_ERROR_TITLE").ToUpper(), Assert.Single(Popups()));
+	}
+
+	// job 43: once the stored config names a live version above the app's, the next reply raises the forced-update
+	// popup, once
+	[Fact]
+	public void ForcedUpdate_PopupWhenTheLiveVersionIsNewer()
+	{
+		Fresh();
+		BH6Service.Init();
+		GameLoader.Instance.Configure(Service.Get<BasicGameLoader>());
+		EvbeDorUtilities.setConfigData(new ConfigData { live_version = "99.0" });
+		using (HttpListener server = Answering("YOUR_SECURITY_SALT", 200, null))
+		{
+			for (int i = 0; i < 2; i++)
+			{
+				HttpResponse reply = null;
+				Service.Get<ServerService>().Session(0, (data) => reply = (HttpResponse)data[0]);
+				RunUntil(() => reply != null);
+			}
+		}
+		Assert.True(BH6Service.IsForceUpdateShown());
+		Assert.Equal(Text.Get("NEW_UPDATE_TITLE").ToUpper(), Assert.Single(Popups()));
+	}
+
+	// the titles of the general popups on screen
+	static List<string> Popups()
+	{
+		return UnityEngine.Object.FindObjectsOfType(typeof(GeneralPopupHandler)).Cast<GeneralPopupHandler>().Select((p) => Host.GameHost.Find(p.gameObject.name + "/Title")?.GetComponent<UILabel>().text).ToList();
 	}
 
 	// job 43: a reply is taken only when its GB_CHECKSUM is the body's with the game's salt; a reply signed with

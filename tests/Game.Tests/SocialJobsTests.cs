@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EvbeDor;
+using Host;
 using UnityEngine;
 using Xunit;
 
@@ -15,15 +16,108 @@ public class SocialJobsTests
 	// the game started and connected (its player and meta tables loaded), as GameUtility.GetGamePlayer finds it
 	static GamePlayer Started()
 	{
-		System.IO.File.AppendAllText("/tmp/social/dbg2.txt", "=== run\n" + GameRun.Play(StartFrames));
+		GameRun.Play(StartFrames);
 		return GameUtility.GetGamePlayer();
 	}
 
 	const int StartFrames = 300;
 
+	// a player past the tutorial, as the inbox's skip-tutorial message leaves one
+	static void Skipped(GamePlayer player)
+	{
+		Service.Get<TutorialService>().SkipTutorial();
+	}
+
 	static SocialPlayer Other(string key)
 	{
 		return new SocialPlayer(key, key.ToUpper(), 5, null, EvbeDorUtilities.CurrentTimeStamp(), null);
+	}
+
+	// ---- jobs ----
+
+	// the hub for a player past the tutorial: Play on the title, the hub some 150 frames later
+	static string Hub(int frames, params string[] inputs)
+	{
+		GameRun.NewPlayer(Skipped);
+		return GameRun.PlayAgain(frames, new[] { "150:playButton" }.Concat(inputs).ToArray());
+	}
+
+	static void NoExceptions(string run)
+	{
+		Assert.DoesNotContain("[Exception]", run);
+		Assert.DoesNotContain("no such active object", run);
+	}
+
+	// job 24: the Social tab; the requests the server holds, one accepted and one refused; a search by ID and the
+	// player added; the friend list with both
+	[Fact]
+	public void FriendsJob()
+	{
+		string run = Hub(700, "330:HUD/BottomHUD/Social",
+			"360:mainPage/FriendRequestsButton", "370:npc-bram/Accept", "380:GenericSocialPopup(Clone)/OK",
+			"390:npc-cleo/Reject", "400:GenericSocialPopup(Clone)/OK", "410:requestsPage/Back",
+			"420:mainPage/SearchButton", "430:searchField:OnInput:npc-aria", "431:searchField:OnSelect:False", "432:searchPage/searchButton",
+			"480:GenericSocialPopup(Clone)/OK", "490:searchPage/Back", "500:mainPage/FriendListButton");
+		System.IO.File.WriteAllText("/tmp/social/friends.txt", run);
+		NoExceptions(run);
+		Assert.Contains("FRIEND_REQUEST_ACCEPTED_TITLE", GameRun.Scene);
+		Assert.Contains("FRIEND_REQUEST_REJECTED_TITLE", GameRun.Scene);
+		Assert.Contains("FRIEND_ADDED_TITLE", GameRun.Scene);
+		Assert.Contains("AmountLabel: \"FRIEND_LIST 2/10\"", GameRun.Scene);
+		Assert.Contains("nameLabel: \"npc-aria\"", GameRun.Scene);
+		Assert.Contains("nameLabel: \"npc-bram\"", GameRun.Scene);
+		Assert.DoesNotContain("nameLabel: \"npc-cleo\"", GameRun.Scene);
+	}
+
+	// job 25: not signed in to Facebook (the stand-in never signs in): the search page offers no Facebook list,
+	// and the inbox's link-account message asks Facebook to sign in, which fails, so no account is linked
+	[Fact]
+	public void FacebookJobNotSignedIn()
+	{
+		string run = Hub(700, "330:HUD/BottomHUD/Social", "360:mainPage/SearchButton", "370:searchPage/Back",
+			"380:mainPage/InboxButton", "390:Grid/InboxObject(Clone)/Detail");
+		System.IO.File.WriteAllText("/tmp/social/fb.txt", run);
+		NoExceptions(run);
+	}
+
+	// job 26: a promo code typed on the Social tab's redemption page; the server's reward is credited
+	[Fact]
+	public void RedeemCodeJob()
+	{
+		string run = Hub(600, "330:HUD/BottomHUD/Social", "360:mainPage/CodeRedemptionButton",
+			"370:redemptionPage/inputField:OnInput:welcome2026", "371:redemptionPage/inputField:OnSelect:False", "372:redemptionPage/redeemButton",
+			"420:General_Popup_Reward(Clone)/Button");
+		System.IO.File.WriteAllText("/tmp/social/code.txt", run);
+		NoExceptions(run);
+		Assert.Contains("CoinsCurrentLabel: \"2000\"", GameRun.Scene);
+	}
+
+	// job 27: the inbox from the Social tab: the welcome gift claimed (2 gems from the server)
+	[Fact]
+	public void InboxJob()
+	{
+		string run = Hub(700, "330:HUD/BottomHUD/Social", "400:mainPage/InboxButton", "410:Grid/InboxObject(Clone)/Detail",
+			"420:Details/ScrollPanel/Claim", "470:General_Popup_Reward(Clone)/Button");
+		System.IO.File.WriteAllText("/tmp/social/inbox.txt", run);
+		NoExceptions(run);
+	}
+
+	// job 28: the daily login chests at the hub; the chest clicked holds the server's prize; claim, then the news
+	[Fact]
+	public void DailyLoginJob()
+	{
+		string run = Hub(700, "400:List/2", "520:Daily_Loging_Popup_v2(Clone)/Claim");
+		System.IO.File.WriteAllText("/tmp/social/daily.txt", run);
+		NoExceptions(run);
+	}
+
+	// job 29: the events button at the hub, the open event's stages, the first stage to the battle select
+	[Fact]
+	public void EventsJob()
+	{
+		string run = Hub(800, "330:HUD/Events/Button", "380:List/1", "400:25000101/Enter/Button");
+		System.IO.File.WriteAllText("/tmp/social/events.txt", run);
+		NoExceptions(run);
 	}
 
 	// ---- rules ----
@@ -103,24 +197,96 @@ public class SocialJobsTests
 		{
 			EngineHost.Frame();
 		}
- string st = ""; Service.Get<ServerService>().GetInboxData(0, (a) => st = ((HttpResponse)a[0]).Status + " " + ((HttpResponse)a[0]).ResponseData); for (int i = 0; i < 30; i++) EngineHost.Frame();
-		System.IO.File.WriteAllText("/tmp/social/dbg.txt", st + "net=" + EvbeDorUtilities.IsNetworkNotAvailable() + " busy=" + inbox.m_get_inbox_data + "\n" + GameRun.Scene);
+
 		Assert.True(loaded);
 		Assert.Equal(new[] { 1 }, inbox.InboxBroadcastObjectList.Select((m) => m.MessageID));
-		Assert.Equal(2, inbox.InboxPlayerObjectList.Count);
-		Assert.Equal(3, inbox.GetInboxCount());
-		Assert.Equal(3, inbox.GetUnreadInboxCount());
+		Assert.Equal(new[] { 11, 12, 13 }, inbox.InboxPlayerObjectList.Select((m) => m.MessageID));
+		Assert.Equal(4, inbox.GetInboxCount());
+		Assert.Equal(4, inbox.GetUnreadInboxCount());
 
 		inbox.InboxBroadcastObjectList[0].SetIsRead();
-		Assert.Equal(2, inbox.GetUnreadInboxCount());
-		InboxObject gift = inbox.GetInboxObject(false, 1);
+		Assert.Equal(3, inbox.GetUnreadInboxCount());
+		InboxObject gift = inbox.GetInboxObject(false, 11);
 		gift.SetRewardClaimed();
-		Assert.Equal(2, inbox.GetInboxCount());
-		Assert.Equal(2, inbox.GetUnreadInboxCount());
+		Assert.Equal(3, inbox.GetInboxCount());
+		Assert.Equal(3, inbox.GetUnreadInboxCount());
 		Assert.DoesNotContain(gift, inbox.GetAllInboxObject());
 
 		double expiry = gift.ExpiryTime;
 		Assert.False(gift.IsExpire(expiry - 1));
 		Assert.True(gift.IsExpire(expiry));
+	}
+
+	// the daily chests: whichever chest is clicked, after the shuffle it holds the prize the server chose, and the
+	// chests still hold the day's items once each
+	[Theory]
+	[InlineData(0, 1)]
+	[InlineData(3, 1)]
+	[InlineData(2, 3)]
+	[InlineData(1, 4)]
+	public void DailyChestClickedHoldsTheServersPrize(int chest, int prize)
+	{
+		Started();
+		Service.Get<PopupService>().ShowDailyLogin(1, prize);
+		DailyLoginRewardList list = Service.Get<PopupService>().GetTopestPopup().GetComponentInChildren<DailyLoginRewardList>();
+		List<int> items = list.m_objectList.Select((o) => o.m_id).OrderBy((i) => i).ToList();
+		Assert.Equal(4, items.Count);
+		list.ItemList[chest].SendMessage("OnClick");
+		Assert.Equal(prize, list.m_objectList[chest].m_id);
+		Assert.Equal(items, list.m_objectList.Select((o) => o.m_id).OrderBy((i) => i));
+	}
+
+	// an event is locked before its start and expired from its end on, against the server's time
+	[Theory]
+	[InlineData(-1, false, false)]
+	[InlineData(0, false, false)]
+	[InlineData(99, false, false)]
+	[InlineData(100, false, true)]
+	[InlineData(-2, true, false)]
+	public void EventTimeWindow(long now, bool locked, bool expired)
+	{
+		GamePlayer player = Started();
+		long start = 1000;
+		MEventData data = new MEventData();
+		data.FromDict(new DictionaryExtended(new Dictionary<string, object> { { "_id", 1 }, { "sd", start }, { "ed", start + 100 }, { "t", 1 } }));
+		player.server_time = now == -2 ? start - 1 : start + Math.Max(now, 0);
+		Assert.Equal(locked, data.IsEventLocked());
+		Assert.Equal(expired, data.IsEventExpired());
+	}
+
+	// the redemption page refuses an empty code itself, and shows the server's refusal of an unknown code and of
+	// a code already redeemed; a good code credits the player
+	[Fact]
+	public void RedeemCodeRefused()
+	{
+		GamePlayer player = Started();
+		uint coins = player.GetCoins();
+		CodeRedemptionPage page = null;
+		void Open()
+		{
+			Service.Get<PopupService>().CloseAllPopups();
+			Service.Get<PopupService>().ShowSocialPopup();
+			Service.Get<PopupService>().GetTopestPopup().GetComponentInChildren<SocialScene>().CodeRedemptionButtonPressed();
+			EngineHost.RunFrames(2);
+			page = Service.Get<PopupService>().GetTopestPopup().GetComponentInChildren<CodeRedemptionPage>();
+		}
+		Open();
+		string Redeem(string code)
+		{
+			page.inputField.text = code;
+			page.RedeemButtonPressed();
+			EngineHost.RunFrames(60);
+			return GameHost.Scene();
+		}
+		Assert.Contains("ERROR_REDEMPTION_CODE_INPUT_FIELD_BLANK_TITLE", Redeem(""));
+		Assert.Contains("ERROR_REDEMPTION_CODE_INVALID_CODE_TITLE", Redeem("NOSUCHCODE"));
+		Assert.Equal(coins, player.GetCoins());
+		string reward = Redeem("WELCOME2026");
+		Assert.Contains("POPUP_REWARD_TITLE", reward);
+		Assert.Contains("Label: \"2\"", reward.Substring(reward.IndexOf("General_Popup_Reward")));
+		Assert.Equal(coins + 1000, player.GetCoins());
+		Open();
+		Assert.Contains("ERROR_REDEMPTION_CODE_INVALID_CODE_TITLE", Redeem("WELCOME2026"));
+		Assert.Equal(coins + 1000, player.GetCoins());
 	}
 }

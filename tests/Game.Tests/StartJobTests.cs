@@ -1,0 +1,44 @@
+/*
+ * Job 1, the start: InitScene, StartScene (services, login and connect against the server stand-in), the title,
+ * Play through TransitionScene to the quest hub with its HUD; and the failed login.
+ */
+using Xunit;
+
+public class StartJobTests
+{
+	[Fact]
+	public void StartReachesTheQuestHubWithThePlayersValues()
+	{
+		string first = GameRun.NewPlayer();
+		Assert.DoesNotContain("[Exception]", first);
+		Assert.Contains("[Host] frame 150: OnInput(15) to ageInput\n", first);
+		Assert.Contains("Label: \"BUTTON_PLAY\"", GameRun.Scene);
+
+		string run = GameRun.PlayAgain(350, GameRun.ToHub);
+		Assert.DoesNotContain("[Exception]", run);
+		Assert.Contains("[Host] scene QuestScene", run);
+		Assert.Contains("PlayerCurrentLevelLabel: \"1\"", GameRun.Scene);
+		Assert.Contains("EnergyLabel: \"15/15\"", GameRun.Scene);
+		Assert.Contains("CoinsCurrentLabel: \"1000\"", GameRun.Scene);
+		Assert.Contains("DiamondCurrentLabel: \"0\"", GameRun.Scene);
+	}
+
+	[Fact]
+	public void FailedLoginEndsOnTheTitleWithTheErrorPopup()
+	{
+		GameRun.NewPlayer();
+		GameRun.Offline = true;
+		try
+		{
+			string run = GameRun.PlayAgain(200);
+			Assert.DoesNotContain("[Exception]", run);
+			Assert.Contains("[Host] scene StartScene", run);
+			Assert.Contains("General_Popup(Clone)", GameRun.Scene);
+			Assert.Contains("Label: \"BUTTON_PLAY\"", GameRun.Scene);
+		}
+		finally
+		{
+			GameRun.Offline = false;
+		}
+	}
+}

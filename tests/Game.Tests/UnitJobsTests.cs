@@ -1,0 +1,243 @@
+/*
+ * The Team tab's jobs (14-19): browse units, level up by fusion, evolve, sell, edit squads and research; the rules
+ * they rest on through the game's own classes, for a player logged in to the game server stand-in (in this
+ * process) with the meta tables it sends.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using EvbeDor;
+using UnityEngine;
+using Xunit;
+
+public class UnitJobsTests
+{
+	// a fresh device logged in through the player-key polling, with the server's meta tables in place
+	static GamePlayer LogIn()
+	{
+		GameRun.StartServer();
+		EngineHost.Reset();
+		EngineHost.assetsFile = Path.Combine(GameRun.Root, "data", "assets.txt");
+		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "unitjobs-" + Guid.NewGuid().ToString("N"), "data");
+		Directory.CreateDirectory(Application.persistentDataPath);
+		foreach (FieldInfo f in typeof(LocalPath).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+		{
+			f.SetValue(null, null);
+		}
+		UnitSelectedList.ClearList();
+		BH6Service.Init();
+		bool connected = false;
+		Action done = () => connected = true;
+		BasicGameLoader.OnConnectSuccess += done;
+		try
+		{
+			BH6Service.requestPlayerKey();
+			RunUntil(() => connected && GameUtility.GetMetaManager().GetMetaTable<MUnit>("unit_stats").data?.ContainsKey("13") == true);
+		}
+		finally
+		{
+			BasicGameLoader.OnConnectSuccess -= done;
+		}
+		return GameUtility.GetGamePlayer();
+	}
+
+	static void RunUntil(Func<bool> done, int maxFrames = 3000)
+	{
+		for (int f = 0; f < maxFrames && !done(); f++)
+		{
+			EngineHost.Frame();
+			System.Threading.Thread.Sleep(1);
+		}
+		Assert.True(done(), "not reached in " + maxFrames + " frames");
+	}
+
+	// a screen's script on an object not yet shown (as a prefab holds it before it opens)
+	static T Script<T>() where T : Component
+	{
+		GameObject go = new GameObject(typeof(T).Name);
+		go.SetActive(false);
+		return go.AddComponent<T>();
+	}
+
+	// job 15: each material costs the target's level × 100 coins; it gives level × 100 × tier × 2 experience, the
+	// 205-219 training units a flat amount, ×1.5 for the target's element; too few coins fuses nothing
+	[Fact]
+	public void Fusion_CostAndExperienceFromTheMaterials_TooFewCoinsFusesNothing()
+	{
+		GamePlayer player = LogIn();
+		Unit target = player.AddUnit(13);
+		target.AddEXP((int)target.GetXPForLevel(2));
+		Assert.Equal(3, target.GetCurrentLevel());
+		Unit sameElement = player.AddUnit(901);
+		Unit otherElement = player.AddUnit(902);
+		Unit trainer = player.AddUnit(213);
+		UnitSoloDisplay.unitdata = target;
+		UnitMaterialList list = Script<UnitMaterialList>();
+		foreach (Unit u in new[] { sameElement, otherElement, trainer })
+		{
+			UnitSelectedList.AddUnitToList(u);
+		}
+		list.ComputeCost();
+		Assert.Equal(3u * 3 * 100, list.Cost);
+		Assert.Equal((uint)(300 + 200 + 37500), list.Exp);
+
+		player.DeductCoins(player.GetCoins());
+		player.AddCoins(list.Cost - 1);
+		Assert.False(list.FuseUnitInList());
+		Assert.Equal(list.Cost - 1, player.GetCoins());
+		Assert.Same(trainer, player.GetUnit(trainer.ID));
+		Assert.Equal(3, target.GetCurrentLevel());
+		Assert.StartsWith("Error_Popup", Service.Get<PopupService>().GetTopestPopup().name);
+	}
+
+	// job 15: experience raises the level by the unit_xp table with each crossed level's stat gains, stops at the
+	// unit's max level (20 here) however much is given, and a negative amount is refused
+	[Fact]
+	public void UnitExperience_LevelsByTheTableUpToTheMaxLevel()
+	{
+		GamePlayer player = LogIn();
+		Unit unit = player.AddUnit(13);
+		Assert.False(player.AddUnitExp(unit, -5));
+		Assert.False(player.AddUnitExp(unit, 69));
+		Assert.Equal(1, unit.GetCurrentLevel());
+		Assert.True(player.AddUnitExp(unit, 1));
+		Assert.Equal(2, unit.GetCurrentLevel());
+		Assert.Equal(12, unit.attack_gained);
+		Assert.True(player.AddUnitExp(unit, 10000000));
+		Assert.Equal(20, unit.GetCurrentLevel());
+		Assert.Equal(19 * 12, unit.attack_gained);
+		Assert.Equal(19 * 30, unit.hp_gained);
+		Assert.Equal(0u, unit.GetNextLevelXP());
+		Assert.False(player.AddUnitExp(unit, 5000));
+		Assert.Equal(20, unit.GetCurrentLevel());
+	}
+
+	// job 16: a unit evolves only with every material its tier and element ask for (tier 1 fire: 2 of item 101);
+	// one short leaves unit and stock alone; evolving spends them and starts the next form at level 1
+	[Fact]
+	public void Evolution_NeedsEveryMaterial_ThenSpendsThemAndBecomesTheNextForm()
+	{
+		GamePlayer player = LogIn();
+		Unit unit = player.AddUnit(13);
+		player.AddUnitExp(unit, 10000000);
+		player.AddEvolutionItem(101, 1);
+		Assert.False(unit.EvolveUnit());
+		Assert.Equal(13u, unit.unit_id);
+		Assert.Equal(1, player.GetEvolutionItemFromInventory(101).amount);
+
+		player.AddEvolutionItem(101, 1);
+		Assert.True(unit.EvolveUnit());
+		Assert.Equal(14u, unit.unit_id);
+		Assert.Equal("Ember Knight", unit.getMetaUnit().UnitName);
+		Assert.Equal(1, unit.GetCurrentLevel());
+		Assert.Equal(0, unit.exp);
+		Assert.Null(player.GetEvolutionItemFromInventory(101));
+	}
+
+	// job 16: the evolve screen refuses a unit below its max level before any coin or material is looked at
+	[Fact]
+	public void EvolveScreen_RefusesAUnitBelowMaxLevel()
+	{
+		GamePlayer player = LogIn();
+		UnitSoloDisplay.unitdata = player.AddUnit(13);
+		player.AddEvolutionItem(101, 2);
+		uint coins = player.GetCoins();
+		Script<UnitEvolve>().gameObject.SendMessage("Evolve");
+		Assert.Equal(13u, UnitSoloDisplay.unitdata.unit_id);
+		Assert.Equal(coins, player.GetCoins());
+		Assert.Equal(2, player.GetEvolutionItemFromInventory(101).amount);
+		Assert.StartsWith("General_Popup", Service.Get<PopupService>().GetTopestPopup().name);
+	}
+
+	// job 17: each sold unit pays level × 50 × its rarity tier; the units leave the box and the selection empties
+	[Fact]
+	public void Selling_PaysLevelTimes50TimesTier_AndRemovesTheUnits()
+	{
+		GamePlayer player = LogIn();
+		Unit a = player.AddUnit(13);
+		player.AddUnitExp(a, 180);
+		Unit b = player.AddUnit(68);
+		Unit c = player.AddUnit(14);
+		foreach (Unit u in new[] { a, b, c })
+		{
+			UnitSelectedList.AddUnitToList(u);
+		}
+		UnitSellList sell = Script<UnitSellList>();
+		sell.ComputeSale();
+		Assert.Equal(3u * 50 * 1 + 1 * 50 * 3 + 1 * 50 * 2, sell.SalePrice);
+		uint coins = player.GetCoins();
+		sell.SellUnitsInList();
+		Assert.Equal(coins + 400, player.GetCoins());
+		Assert.Null(player.GetUnit(a.ID));
+		Assert.Null(player.GetUnit(b.ID));
+		Assert.Null(player.GetUnit(c.ID));
+		Assert.Empty(UnitSelectedList.selectedList);
+	}
+
+	// job 18: a team may cost up to the player level's cap (22 at level 1) and no more; a team with units but no
+	// leader is refused, an all-empty team is allowed, and a saved team marks its units as in a squad
+	[Fact]
+	public void Squads_CostCapAndLeaderRules()
+	{
+		GamePlayer player = LogIn();
+		Assert.Equal(22, player.getMetaPlayerLevel(player.level).team_capacity_cap);
+		Unit cheap = player.AddUnit(13), mid = player.AddUnit(14), dear = player.AddUnit(68);
+		MethodInfo validity = typeof(SquadEditControl).GetMethod("ValidityCheck", BindingFlags.NonPublic | BindingFlags.Instance);
+		SquadEditControl edit = Script<SquadEditControl>();
+		Assert.True((bool)validity.Invoke(edit, new object[] { new List<Unit> { dear, mid } }));
+		Assert.False((bool)validity.Invoke(edit, new object[] { new List<Unit> { dear, mid, cheap } }));
+
+		MethodInfo save = typeof(SquadEditHandler).GetMethod("CheckAndSaveData", BindingFlags.NonPublic | BindingFlags.Instance);
+		SquadEditHandler squads = Script<SquadEditHandler>();
+		player.ChangeFormation(1, new List<int> { 0, (int)cheap.ID, 0, 0, 0 });
+		Assert.False((bool)save.Invoke(squads, null));
+		Assert.False(cheap.isInSquad);
+		Assert.StartsWith("Error_Popup", Service.Get<PopupService>().GetTopestPopup().name);
+
+		player.ChangeFormation(1, new List<int> { (int)cheap.ID, (int)mid.ID, 0, 0, 0 });
+		player.ChangeFormation(2, new List<int> { 0, 0, 0, 0, 0 });
+		Assert.True((bool)save.Invoke(squads, null));
+		Assert.True(cheap.isInSquad && mid.isInSquad);
+		Assert.False(dear.isInSquad);
+		Assert.Equal(5 + 8, player.GetFormationCost(1));
+	}
+
+	// job 19: research levels come from the server stand-in; a level-up spends the talent's point and gold cost
+	// (1, 1, 2, ... points; 100, 200, 400 ... gold) and the server agrees; with too few points nothing is spent and
+	// the refill offer opens
+	[Fact]
+	public void Research_UpgradeSpendsPointsAndGold_TooFewPointsChangesNothing()
+	{
+		GamePlayer player = LogIn();
+		player.RetrieveTalentLevel();
+		RunUntil(() => player.GetMaxResearchPoint() > 0);
+		Assert.Equal(5, player.GetResearchPoint());
+		Assert.Equal(0, player.GetTalentLevel(1));
+		player.AddCoins(10000);
+		TalentManager talents = Script<TalentManager>();
+		talents.InitTalentManager();
+		List<int> points = talents.GetTalentData(1).PointCost, gold = talents.GetTalentData(1).GoldCost;
+		for (int level = 0; level < 3; level++)
+		{
+			uint coins = player.GetCoins();
+			player.LevelUpTalent(1, gold[level], points[level]);
+			Assert.Equal(coins - (uint)gold[level], player.GetCoins());
+		}
+		Assert.Equal(3, player.GetTalentLevel(1));
+		Assert.Equal(1, player.GetResearchPoint());
+
+		uint before = player.GetCoins();
+		player.LevelUpTalent(1, gold[3], points[3]);
+		Assert.Equal(3, player.GetTalentLevel(1));
+		Assert.Equal(1, player.GetResearchPoint());
+		Assert.Equal(before, player.GetCoins());
+		Assert.StartsWith("ShopConfirmationPopup", Service.Get<PopupService>().GetTopestPopup().name);
+
+		// the server's own count: the local pool refilled, then the server's answer puts it back
+		player.AddResearchPoint(4);
+		player.RetrieveTalentLevel();
+		RunUntil(() => player.GetResearchPoint() == 1, 600);
+		Assert.Equal(3, player.GetTalentLevel(1));
+	}
+}
