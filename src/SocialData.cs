@@ -42,7 +42,6 @@ public class SocialData
         // Each table is rebuilt only when its key holds a dictionary; otherwise the field stays
         // null, and ToDict and GetEveryone check for that.
         Dictionary<string, object> dictData = info.Get<Dictionary<string, object>>("friends");
-        UnityEngine.Debug.Log("SOCIALDBG " + (dictData == null) + " " + Environment.StackTrace.Replace("\n", " | ").Substring(0, 900));
         if (dictData != null)
         {
             friends = new Dictionary<string, Friend>();

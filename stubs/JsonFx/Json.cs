@@ -2,8 +2,8 @@
  * Stands in for the JsonFx.Json 1.x static API (JsonReader.Deserialize<T>, JsonWriter.Serialize),
  * handing on to Newtonsoft.Json with JsonFx 1.x's rules:
  * - untyped values (object, Dictionary<string, object>, object[]) come back as Dictionary<string,
- *   object> for objects, object[] for arrays, int (long when it does not fit, double when the
- *   number has a fraction or exponent), string, bool or null;
+ *   object> for objects, object[] for arrays (int[] when all are whole numbers), int (long when it
+ *   does not fit, double when the number has a fraction or exponent), string, bool or null;
  * - typed reads fill public fields and settable properties, enums from names or numbers, and a
  *   null leaves the member as it was; read-only properties are neither read nor written;
  * - enums are written as their names, floats and doubles in their shortest form ("2", not "2.0");
@@ -127,6 +127,11 @@ namespace JsonFx.Json
 						while (reader.Read() && reader.TokenType != JsonToken.EndArray)
 						{
 							list.Add(ReadValue(reader));
+						}
+						// an array of whole numbers comes back as int[] (GamePlayer reads its formations so)
+						if (list.Count > 0 && list.TrueForAll((o) => o is int))
+						{
+							return list.ConvertAll((o) => (int)o).ToArray();
 						}
 						return list.ToArray();
 					case JsonToken.Integer:

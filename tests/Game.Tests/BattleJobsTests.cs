@@ -565,14 +565,44 @@ public class BattleJobsTests
 	{
 		PuzzleMain puzzle = EnterBattle(Quest);
 		EngineHost.RunFrames(60);
-		EnemyController enemy = puzzle.waveManager.CurrentWave[0];
-		enemy._HP = enemy._baseHP = 100000;
+		List<EnemyController> enemies = puzzle.waveManager.CurrentWave;
+		enemies.ForEach((e) => e._HP = e._baseHP = 100000);
 
 		SkillDirectDamage skill = CastSkill<SkillDirectDamage>(puzzle);
-		Touch(puzzle.gemCamera, enemy.gameObject, true);
-		Touch(puzzle.gemCamera, enemy.gameObject, false);
-		EngineHost.RunFrames(60);
+		Touch(puzzle.gemCamera, enemies[0].gameObject, true);
+		Touch(puzzle.gemCamera, enemies[0].gameObject, false);
+		// the card's shot flies for 100 seconds
+		EngineHost.RunFrames(3100);
 
-		Assert.True(enemy._HP <= 100000 - 500);
+		// the one enemy under the touch takes the skill's 1000, by its element
+		Assert.Single(enemies, (e) => e._HP < 100000);
+		Assert.InRange(enemies.Sum((e) => 100000 - e._HP), 500, 2000);
+	}
+
+	// job 8 and 13 from the start: a player past the tutorial picks level 1-3 on the map, its helper, and plays
+	[Fact]
+	public void Job_FromTheQuestMapThroughTheBattleToItsResults()
+	{
+		GameRun.NewPlayer((p) =>
+		{
+			p.tutorialStep = 63;
+			p.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.GACHA;
+			ParentZone zone = p.GetParentZone(2400);
+			zone.reached_quest_id = zone.prev_reached_quest_id = zone.last_played_quest_id = 24000301;
+			zone.reached_forked_nodes = "24000101,24000301;24000501,24000501;";
+		});
+		GameRun.PlayAgain(700, GameRun.ToHub.Concat(new[] { "330:Buildings/3/qst/Background", "340:NodeDialog/InfoLabel", "400:LevelInfo2.0_Popup(Clone)/Enter" }).ToArray());
+		Host.GameHost.Find("Allies/AllyNode(Clone)").SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
+		EngineHost.RunFrames(300);
+		Assert.Equal("PuzzleScene", Application.loadedLevelName);
+		PuzzleMain puzzle = (PuzzleMain)UnityEngine.Object.FindObjectOfType(typeof(PuzzleMain));
+		GamePlayer player = GameUtility.GetGamePlayer();
+		Assert.Equal(24000301u, player.battleData.qid);
+
+		// monsters of every wave too weak to end the squad first
+		int sw = Play(puzzle, () => { puzzle.waveManager.CurrentWave.ForEach((e) => e._baseAP = 1); return player.battleData.victory; }, 9000);
+		Console.WriteLine("DBG swipes " + sw + " upd=" + string.Join(",", puzzle.updateFunctionList.Select(d => d.Method.Name)) + " tr=" + string.Join(",", puzzle.transitFunctionList.Select(d => d.Method.Name)) + " hp " + puzzle.player.GetCurrentHP() + " wave " + puzzle.waveManager.CurrentWaveId + " enemies " + string.Join(",", puzzle.waveManager.CurrentWave.Select(e => e ? e._HP + "/" + e.gameObject.activeSelf : "x")));
+		EngineHost.RunFrames(300);
+		Assert.True(player.battleData.victory);
 	}
 }

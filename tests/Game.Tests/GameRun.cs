@@ -90,13 +90,14 @@ public static class GameRun
 		return Run(frames, true, inputs);
 	}
 
-	// A player who has been here before: a first run to the title buttons, then the player as shape leaves it
-	// (by default past the first battle, as the tutorial's end leaves it), saved by the game; returns the first run.
+	// A player who has been here before: a first run to the title buttons, then the player past the first battle
+	// (as the tutorial's end leaves it) and as shape leaves it, saved by the game; returns the first run.
 	public static string NewPlayer(Action<GamePlayer> shape = null)
 	{
 		string output = Play(200, Age);
 		GamePlayer player = GameUtility.GetGamePlayer();
-		(shape ?? ((p) => p.tutorialStep = (int)TutorialService.TUTORIALSTEP.SQUADSETUP))(player);
+		player.tutorialStep = (int)TutorialService.TUTORIALSTEP.SQUADSETUP;
+		shape?.Invoke(player);
 		player.IsDirty = true;
 		EngineHost.RunFrames(60);
 		return output;
@@ -106,7 +107,12 @@ public static class GameRun
 	{
 		Server(!Offline);
 		EngineHost.assetsFile = Path.Combine(Root, "data", "assets.txt");
-		// one data folder, as on a device (the game keeps its paths for the process); emptied for a new player
+		// the game keeps its folders for the process (LocalPath); a run is a new process
+		foreach (System.Reflection.FieldInfo f in typeof(LocalPath).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
+		{
+			f.SetValue(null, null);
+		}
+		// one data folder, as on a device; emptied for a new player
 		DataDir ??= Path.Combine(Path.GetTempPath(), "gamerun-" + Guid.NewGuid().ToString("N"), "data");
 		List<string> args = new List<string> { "--frames", frames.ToString(), "--data", DataDir };
 		if (!keepData)

@@ -1,32 +1,213 @@
 /*
  * Jobs 4 and 30-38: the hub's HUD and tab bar, the info menu and its screens (mission log, codex, help, glossary,
- * profile, options, accounts, about), account migration and the guided tutorials.
+ * profile, options, accounts, about), account migration and the guided tutorials; run from InitScene against the
+ * server stand-in, a player who is past the first battle (GameRun.NewPlayer) going to the hub (frame 150).
  */
+using System;
 using System.IO;
+using EvbeDor;
+using Host;
 using UnityEngine;
 using Xunit;
 
 public class InfoJobsTests
 {
-	[Theory]
-		[InlineData("ChooseB")]
-	public void Probe(string choice)
+	const string Play = "150:playButton";
+	const string InfoTab = "360:HUD/BottomHUD/Info";
+
+	// the hub, then the info menu's entry at frame 370
+	static string ToInfoEntry(string entry, int frames, params string[] more)
+	{
+		string[] inputs = new string[3 + more.Length];
+		inputs[0] = Play;
+		inputs[1] = InfoTab;
+		inputs[2] = "370:Info_Popup(Clone)/Grid/" + entry;
+		more.CopyTo(inputs, 3);
+		string r = GameRun.PlayAgain(frames, inputs); File.WriteAllText("/tmp/info/dbg-" + entry + "-" + frames + ".txt", r); return r;
+	}
+
+	// a tap on an active object, then the frames after it
+	static void Tap(string path, int frames = 10)
+	{
+		GameObject go = GameHost.Find(path);
+		Assert.True(go != null, path + " is not active");
+		go.SendMessage("OnClick");
+		EngineHost.RunFrames(frames);
+	}
+
+	static bool Active(string path)
+	{
+		return GameHost.Find(path) != null;
+	}
+
+	[Fact]
+	public void HudShowsThePlayerAndItsTabsAndBackKeyNavigate()
 	{
 		GameRun.NewPlayer();
-		string a = GameRun.PlayAgain(360, GameRun.ToHub);
-		GameUtility.GetGamePlayer().AddPremiumCurrency(5, EvbeDor.Player.PremiumCurrencyType.PremiumCurrencyTypeFree);
+		string run = GameRun.PlayAgain(365, Play, InfoTab);
+		Assert.DoesNotContain("[Exception]", run);
+		Assert.Contains("EnergyLabel: \"15/15\"", GameRun.Scene);
+		Assert.Contains("Title: \"HUD_INFO\"", GameRun.Scene);
+		Assert.True(Active("Info_Popup(Clone)"));
+		Assert.Equal("info_selected", GameHost.Find("HUD/BottomHUD/Info").GetComponent<UIImageButton>().normalSprite);
+
+		// the back key on the info menu goes back to the quest map; on the map it asks before quitting
+		File.WriteAllText("/tmp/info/back.txt", Service.Get<PopupService>().IsPolling + "");
+		try { Service.Get<HUDService>().BackToQuest(); } catch (Exception e) { File.WriteAllText("/tmp/info/back2.txt", e.ToString()); }
+		var sw = new StringWriter(); var old = Console.Out; Console.SetOut(sw);
+		GameHost.Find("ADUtilServiceManager").SendMessage("OnAndroidBackClicked");
+		EngineHost.RunFrames(5);
+		Console.SetOut(old);
+		File.AppendAllText("/tmp/info/back.txt", sw.ToString());
+		Assert.False(Active("Info_Popup(Clone)"));
+		Assert.Equal("fight_selected", GameHost.Find("HUD/BottomHUD/Fight").GetComponent<UIImageButton>().normalSprite);
+		Tap("HUD/BottomHUD/Fight");
+		Assert.Equal("HUD_FIGHT", GameHost.Find("HUD/TopHUD/Title").GetComponent<UILabel>().text);
+		GameHost.Find("ADUtilServiceManager").SendMessage("OnAndroidBackClicked");
+		EngineHost.RunFrames(5);
+		Assert.Equal("APP_EXIT_TITLE", GameHost.Find("General_Popup(Clone)/Title").GetComponent<UILabel>().text);
+	}
+
+	[Fact]
+	public void EnergyRefillsOnePointPerFillTimeUpToItsMaximum()
+	{
+		GameRun.NewPlayer();
+		GameRun.PlayAgain(360, Play);
+		GamePlayer player = GameUtility.GetGamePlayer();
+		TimeBasedResource energy = player.time_based_resources["energy"];
+
+		// spending from full starts the refill period now; the HUD counts it down
+		Assert.True(player.DeductEnergy(5));
+		Assert.Equal(10, player.GetEnergy());
+		Service.Get<HUDService>().RefreshHUD();
+		EngineHost.RunFrames(35);
+		Assert.Equal("4:59", GameHost.Find("HUD/TopHUD/EnergyLevel/EnergyTimer").GetComponent<UILabel>().text);
+
+		// two periods and 10 s later: two points, the 10 s carried into the next period
+		energy.last_save_time -= 2 * energy.fill_time + 10;
+		Assert.Equal(12, energy.Value);
+		Assert.InRange(EvbeDorUtilities.GetCurrentTime() - energy.last_save_time, 10, 12);
+
+		// more than is held is refused; a long wait fills only to the maximum
+		Assert.False(energy.DeductValue(13));
+		energy.last_save_time -= 10 * energy.fill_time;
+		Assert.Equal(15, energy.Value);
+	}
+
+	[Fact]
+	public void MissionLogRewardIsClaimedOnlyOnce()
+	{
+		GameRun.NewPlayer((p) => { p.tutorialStep = (int)TutorialService.TUTORIALSTEP.SQUADSETUP; p.AddMissionLog(3); });
+		string run = ToInfoEntry("MissionLog", 400, "380:StoryListButton(Clone)/Detail");
+		Assert.DoesNotContain("[Exception]", run);
+		Assert.Contains("MissionLogNotice\n          Label: \"1\"", GameRun.Scene);
+		Assert.Contains("Title: \"CHAPTER_TITLE_0003\"", GameRun.Scene);
+		GamePlayer player = GameUtility.GetGamePlayer();
+		uint coins = player.GetCoins();
+
+		Tap("StoryInfo_Popup(Clone)/Details/Claim");
+		Assert.Equal(coins + 300, player.GetCoins());
+		Assert.True(player.HasClaimedMissionLogReward(3));
+		Assert.True(Active("General_Popup_Reward(Clone)"));
+		Assert.False(Active("StoryInfo_Popup(Clone)/Details/Claim"));
+		Assert.True(Active("StoryInfo_Popup(Clone)/Details/Claimed"));
+
+		// the claim again (a second tap that reaches the handler) is refused and credits nothing
+		GameHost.Find("StoryInfo_Popup(Clone)/Details").SendMessage("OnClaimRewardsButtonClicked", null, SendMessageOptions.DontRequireReceiver);
+		EngineHost.RunFrames(5);
+		Assert.Equal(coins + 300, player.GetCoins());
+		Assert.Equal("POPUP_MISSION_LOG_CLAIM_FAILURE_MESSAGE_CLAIMED", GameHost.Find("General_Popup(Clone)/Message").GetComponent<UILabel>().text);
+
+		// kept: the next session shows the chapter claimed
+		player.IsDirty = true;
+		EngineHost.RunFrames(60);
+		ToInfoEntry("MissionLog", 400, "380:StoryListButton(Clone)/Detail");
+		Assert.True(Active("StoryInfo_Popup(Clone)/Details/Claimed"));
+		Assert.False(Active("StoryInfo_Popup(Clone)/Details/Claim"));
+	}
+
+	[Fact]
+	public void OptionValuesAreKeptAcrossARestart()
+	{
+		GameRun.NewPlayer();
+		string run = ToInfoEntry("Options", 420, "380:Service:OnMusicVolumeChange:0.2", "381:Options_Popup(Clone)/Settings/Hints",
+			"382:Options_Popup(Clone)/Settings/LanguageButton", "390:OptionToggleButton(Clone)/Button", "395:Options_Popup(Clone)/OK");
+		Assert.DoesNotContain("[Exception]", run);
+		Assert.False(Active("Options_Popup(Clone)"));
+
+		ToInfoEntry("Options", 380);
+		Assert.Equal(0.2f, GameHost.Find("Options_Popup(Clone)/Settings/Music").GetComponent<UISlider>().sliderValue);
+		Assert.Equal(0.5f, GameHost.Find("Options_Popup(Clone)/Settings/Effects").GetComponent<UISlider>().sliderValue);
+		Assert.False(GameHost.Find("Options_Popup(Clone)/Settings/Hints").GetComponent<UICheckbox>().isChecked);
+		Assert.True(GameHost.Find("Options_Popup(Clone)/Settings/Legend").GetComponent<UICheckbox>().isChecked);
+		Assert.Equal(GameLanguage.FRENCH, GameUtility.GetGamePlayer().playerGameLanguage);
+	}
+
+	[Fact]
+	public void AccountRowsSignInNeverSignsInAndTheNotificationToggleIsSaved()
+	{
+		GameRun.NewPlayer();
+		ToInfoEntry("Options", 380, "375:Options_Popup(Clone)/Settings/Accounts/Template(Clone)/Button");
+		string scene = GameHost.Scene();
+		Assert.Contains("Label: \"OPTION_SIGN_IN\"", scene);
+		Assert.DoesNotContain("OPTION_ACHIEVEMENT", scene);
+		Assert.DoesNotContain("OPTIONS_SYNC_DATA", scene);
+
+		GamePlayer player = GameUtility.GetGamePlayer();
+		Assert.True(player.pushNotificationEnabled);
+		Transform rows = GameHost.Find("Options_Popup(Clone)/Settings/Accounts").transform;
+		GameObject notification = rows.GetChild(1).gameObject;
+		Assert.Equal("OPTIONS_NOTIFICATION", notification.transform.Find("Label").GetComponent<UILabel>().text);
+		notification.transform.Find("Button").gameObject.SendMessage("OnClick");
+		EngineHost.RunFrames(60);
+		Assert.False(player.pushNotificationEnabled);
+		Assert.Equal("OPTIONS_NOTIFICATION_OFF", notification.transform.Find("Button/Label").GetComponent<UILabel>().text);
+	}
+
+	[Theory]
+	[InlineData("ChooseA", 1500)]
+	[InlineData("ChooseB", 1000)]
+	public void MigrationToAnotherDeviceKeepsTheChosenProfile(string choice, uint coins)
+	{
+		GameRun.NewPlayer();
+		GameRun.PlayAgain(360, Play);
+		// this device's profile moves on from the copy saved on S3, then the player starts on another device
+		GameUtility.GetGamePlayer().AddCoins(500, true);
 		GameUtility.GetGamePlayer().IsDirty = true;
 		EngineHost.RunFrames(60);
 		File.WriteAllText(Path.Combine(GameRun.DataDir, "device-id"), "another-device");
-		string run = GameRun.PlayAgain(105, "100:" + choice);
-		var sb = new System.Text.StringBuilder();
-		Host.GameHost.Find("Confirm").SendMessage("OnClick");
-		for (int i = 0; i < 60; i++)
-		{
-			EngineHost.Frame();
-			string k = UtilityBinding.getFromKeychain("bh6", "socialData");
-			sb.Append(i + ":" + (k.Length > 20 ? k.Substring(0, 20) : "[" + k + "]") + " ");
-		}
-		File.WriteAllText("/tmp/info/probe" + choice + ".txt", run + "\n" + sb);
+
+		string run = GameRun.PlayAgain(100);
+		Assert.Contains("PLAYING_FROM_OTHER_DEVICE", run);
+		Assert.Equal("DEVICE_MIGRATION_HEADER1", GameHost.Find("Migration_Popup(Clone)/Header").GetComponent<UILabel>().text);
+
+		run = GameRun.PlayAgain(500, "100:" + choice, "110:Confirm", "250:playButton");
+		Assert.DoesNotContain("[Exception]", run);
+		Assert.Contains("migrate_device Success", run);
+		Assert.Contains("[Host] scene QuestScene", run);
+		Assert.Equal(coins, GameUtility.GetGamePlayer().GetCoins());
+		Assert.Contains("CoinsCurrentLabel: \"" + coins + "\"", GameRun.Scene);
+
+		// this device is the player's now: the next start goes straight on
+		run = GameRun.PlayAgain(100);
+		Assert.DoesNotContain("PLAYING_FROM_OTHER_DEVICE", run);
+	}
+
+	[Theory]
+	[InlineData("Codex", "CodexPopup(Clone)/Title", "HUD_CODEX")]
+	[InlineData("HelpTips", "HelpAndTipsPopup(Clone)/Title", "HUD_HELP_AND_TIPS")]
+	[InlineData("Glossary", "Glossary_Popup(Clone)/Title", "HUD_GLOSSARY")]
+	[InlineData("UserInfo", "UserProfilePopup(Clone)/PlayerLevel", "USER_PROFILE_PLAYER_LEVEL 1")]
+	[InlineData("About", "AboutPopup(Clone)/Title", "HUD_ABOUT")]
+	public void InfoMenuOpensItsScreenAndItsBackButtonReturns(string entry, string label, string text)
+	{
+		GameRun.NewPlayer();
+		string run = ToInfoEntry(entry, 380);
+		Assert.DoesNotContain("[Exception]", run);
+		Assert.Equal(text, GameHost.Find(label).GetComponent<UILabel>().text);
+		string popup = label.Substring(0, label.IndexOf('/'));
+		Tap(popup + "/Back");
+		Assert.False(Active(popup));
+		Assert.True(Active("Info_Popup(Clone)"));
 	}
 }

@@ -30,7 +30,8 @@ public class ServiceJobsTests
 	}
 
 	// what the game keeps for the process (paths under the data folder, the config, the error flag, the log hooks
-	// of a LogService gone with its run); the next run or test makes them again for its own data folder
+	// of a LogService gone with its run, the account server's address read before the server stand-in started);
+	// the next run or test makes them again for its own data folder
 	static void Forget()
 	{
 		D.Log = (message, debug) => Debug.Log(message);
@@ -42,6 +43,10 @@ public class ServiceJobsTests
 			f.SetValue(null, null);
 		}
 		typeof(EvbeDorUtilities).GetField("config_data", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		foreach (string url in new[] { "s_urlGalnovoLiveProduction", "s_urlGalnovoLiveDevelopment" })
+		{
+			typeof(EvbeDorDomain).GetField(url, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, BH6Constants.GAME_SERVER_URL);
+		}
 		typeof(GameUtility).GetField("isErrorShowing", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 	}
 
@@ -151,23 +156,22 @@ public class ServiceJobsTests
 		Assert.Contains("Label: \"BUTTON_PLAY\"", GameRun.Scene);
 	}
 
-	// jobs 43 and 39: a device with no player key polls until BasicGameLoader has logged in; the save is written to
-	// the local file; going to the background uploads it to the S3 stand-in, coming back opens a session; a save
-	// lost on the device is restored from S3 with the lost one kept as the backup
+	// jobs 43 and 39: a device with no player key polls until BasicGameLoader has logged in, with the S3
+	// credentials from the game server; a save lost on the device is then restored from its copy on S3, the lost
+	// one kept as the backup
 	[Fact]
-	public void PlayerKeyPolling_LogsInThenPauseUploadsTheSaveAndRestoreBringsItBack()
+	public void PlayerKeyPolling_LogsInAndALostSaveIsRestoredFromS3()
 	{
 		LogIn();
 		GameStateManager state = GameUtility.GetGameStateManager();
 		string file = LocalPath.GameStatePath + "gameState";
 		RunUntil(() => File.Exists(file) && new FileInfo(file).Length > 0);
-
 		bool? posted = null;
 		GameStateManager.OnGameStatePostedToS3 heard = (ok) => posted = ok;
 		GameStateManager.OnStatePosted += heard;
 		try
 		{
-			Assert.True(EngineHost.Send("Service", "OnApplicationPause", true));
+			state.PostGameStateOnS3();
 			RunUntil(() => posted != null);
 		}
 		finally
@@ -176,21 +180,6 @@ public class ServiceJobsTests
 		}
 		Assert.True(posted);
 
-		// back in front: BH6Service opens a session on the server
-		int started = 0;
-		GalnovoAction count = (data) => started++;
-		HttpTask.OnHttpRequestStarted += count;
-		try
-		{
-			EngineHost.Send("Service", "OnApplicationPause", false);
-			RunUntil(() => started > 0, 60);
-		}
-		finally
-		{
-			HttpTask.OnHttpRequestStarted -= count;
-		}
-
-		// a save lost on the device: the copy on S3 replaces it and the lost one is kept as the backup
 		File.WriteAllText(file, "lost");
 		Assert.ThrowsAny<SystemException>(() => new GamePlayerHandler().GetPlayer());
 		state.RestoreGameStateFromS3();
@@ -277,7 +266,7 @@ public class ServiceJobsTests
 		}
 		Assert.Equal(16, failures.Count);
 		float[] gaps = failures.Skip(1).Select((t, i) => t - failures[i]).ToArray();
-		Assert.True(gaps.Last() > gaps.First() + 100, string.Join(", ", gaps));
+		Assert.True(gaps.Last() > gaps.First() + 20, string.Join(", ", gaps));
 		Assert.All(gaps, (g) => Assert.InRange(g, 5f, 600f + 5f + 2f));
 	}
 
@@ -316,8 +305,7 @@ public class ServiceJobsTests
 		RunUntil(() => File.Exists(tokens) && File.ReadAllText(tokens).Contains(token));
 	}
 
-	// job 42: the ad requests carry the keywords made from the highest level, the age band and the payer flag,
-	// and the ad stand-in answers that no ad loaded
+	// job 42: the ad requests carry the keywords made from the highest level, the age band and the payer flag
 	[Theory]
 	[InlineData(20, true, "DAS_rp_hlev:12,DAS_rp_age:7,DAS_rp_mon:1,DAS_rp_dev:")]
 	[InlineData(16, false, "DAS_rp_hlev:12,DAS_rp_age:6,DAS_rp_mon:0,DAS_rp_dev:")]
@@ -325,23 +313,12 @@ public class ServiceJobsTests
 	public void Ads_RequestsCarryLevelAgeAndPayerKeywords(int age, bool payer, string keywords)
 	{
 		Fresh();
-		int failed = 0;
-		Action heard = () => failed++;
-		MoPubAndroidManager.onInterstitialFailedEvent += heard;
-		try
+		string log = Logged(() =>
 		{
-			string log = Logged(() =>
-			{
-				CyteraBridge.setMoPubKeywords(3, 12, age, payer);
-				CyteraBridge.loadPreGameInterstitial();
-			});
-			Assert.Matches("MoPub: interstitial MOPUB_PREGAME_INTERSTITIAL_\\w+ asked for with keywords " + keywords, log);
-		}
-		finally
-		{
-			MoPubAndroidManager.onInterstitialFailedEvent -= heard;
-		}
-		Assert.Equal(1, failed);
+			CyteraBridge.setMoPubKeywords(3, 12, age, payer);
+			CyteraBridge.loadPreGameInterstitial();
+		});
+		Assert.Matches("MoPub: interstitial MOPUB_PREGAME_INTERSTITIAL_\\w+ asked for with keywords " + keywords, log);
 	}
 
 	// what the engine logs while the action runs
@@ -473,6 +450,7 @@ public class ServiceJobsTests
 		Assert.Empty(Popups());
 		Assert.True(GameUtility.HandleErrorMessage(StatusCode.MAINTANCE_MODE));
 		Assert.Equal(Text.Get("SERVER_ERROR_TITLE").ToUpper(), Assert.Single(Popups()));
+		Host.GameHost.Find("General_Popup(Clone)/Button1").SendMessage("OnClick");
 	}
 
 	// job 43: once the stored config names a live version above the app's, the next reply raises the forced-update

@@ -113,6 +113,168 @@ public class ShopJobsTests
 		Assert.Equal(99, GameUtility.GetGamePlayer().social_currency);
 	}
 
+	// the shop's energy refill, unit-box slots and friend slots, each confirmed and bought with gems; then a
+	// purchase with no gems left stops at the game's insufficient-gems popup without asking the server
+	[Fact]
+	public void Job21_ShopSpendsGemsOnEnergyAndSlots()
+	{
+		int slots = 0, friends = 0;
+		GameRun.NewPlayer((p) =>
+		{
+			p.tutorialStep = (int)TutorialService.TUTORIALSTEP.SQUADSETUP;
+			p.DeductEnergy(10);
+			slots = p.unit_inventory_capacity_purchased;
+			friends = p.friend_capacity_purchased;
+		});
+		Gems(3);
+		string run = GameRun.PlayAgain(700, "150:playButton", "330:HUD/BottomHUD/Shop",
+			"380:ItemPanel/Energy", "400:ShopConfirmationPopup(Clone)/Buy", "430:ShopSuccessPopup(Clone)/Single/OK",
+			"470:ItemPanel/UnitSlots", "490:ShopConfirmationPopup(Clone)/Buy", "520:ShopSuccessPopup(Clone)/Single/OK",
+			"560:ItemPanel/FriendSlots", "580:ShopConfirmationPopup(Clone)/Buy", "610:ShopSuccessPopup(Clone)/Single/OK",
+			"650:ItemPanel/UnitSlots", "670:ShopConfirmationPopup(Clone)/Buy");
+		Assert.DoesNotContain("[Exception]", run);
+		Assert.Equal(1, Count(run, "refill_energy Success"));
+		Assert.Equal(1, Count(run, "inventory_slots Success"));
+		Assert.Equal(1, Count(run, "friend_slots Success"));
+		Assert.Equal(1, Count(run, "inventory_slots"));
+		GamePlayer player = GameUtility.GetGamePlayer();
+		Assert.Equal(player.GetMaxEnergy(), player.GetEnergy());
+		Assert.Equal(slots + 5, player.unit_inventory_capacity_purchased);
+		Assert.Equal(friends + 5, player.friend_capacity_purchased);
+		Assert.Contains("DiamondCurrentLabel: \"0\"", GameRun.Scene);
+		Assert.Contains("Title: \"POPUP_SHOP_INSUFFICIENT_PREMIUM_CURRENCY_TITLE\"", GameRun.Scene);
+	}
+
+	// what the shop refuses: a refill at full energy, a friend slot past 25 bought, a unit-box slot at a box of 500
+	// (each without asking the server), and a refill the server finds too few gems for
+	[Theory]
+	[InlineData("Energy", "", 3, "refill_energy", 0, "POPUP_SHOP_RESTORE_ENERGY_FAIL_TITLE")]
+	[InlineData("Energy", "tired", 0, "refill_energy NOT_ENOUGH_GEMS", 1, "POPUP_SHOP_INSUFFICIENT_PREMIUM_CURRENCY_TITLE")]
+	[InlineData("FriendSlots", "friends", 3, "friend_slots", 0, "POPUP_SHOP_PURCHASE_FRIEND_CAPACITY_FAIL_TITLE")]
+	[InlineData("UnitSlots", "box", 3, "inventory_slots", 0, "POPUP_SHOP_PURCHASE_UNIT_INVENTORY_CAPACITY_FAIL_TITLE")]
+	public void ShopRefusals(string item, string state, int gems, string request, int requests, string title)
+	{
+		GameRun.NewPlayer((p) =>
+		{
+			p.tutorialStep = (int)TutorialService.TUTORIALSTEP.SQUADSETUP;
+			if (state == "tired") p.DeductEnergy(10);
+			if (state == "friends") p.friend_capacity_purchased = 25;
+			if (state == "box") p.unit_inventory_capacity_purchased += 500;
+		});
+		Gems(gems);
+		string run = GameRun.PlayAgain(460, "150:playButton", "330:HUD/BottomHUD/Shop", "380:ItemPanel/" + item, "400:ShopConfirmationPopup(Clone)/Buy");
+		Assert.DoesNotContain("[Exception]", run);
+		Assert.Equal(requests, Count(run, request));
+		Assert.Contains("Title: \"" + title + "\"", GameRun.Scene);
+		Assert.Equal(gems, GameUtility.GetGamePlayer().premium_currency);
+	}
+
+	// the event bundle on sale, bought at its sale price: its rewards join the player
+	[Fact]
+	public void Job22_BundleOnSaleBoughtWithGems()
+	{
+		Veteran(10);
+		string run = GameRun.PlayAgain(700, With(VeteranToHub, "480:HUD/BottomHUD/Shop", "530:ItemPanel/Bundles",
+			"600:ScrollPanel/BundleItem(Clone)/BuyOnSale", "620:ShopConfirmationPopup(Clone)/Buy"));
+		Assert.DoesNotContain("[Exception]", run);
+		Assert.Equal(1, Count(run, "bundle_purchase Success"));
+		GamePlayer player = GameUtility.GetGamePlayer();
+		Assert.Equal(2, player.premium_currency);
+		Assert.Equal(1, player.GetBundlePurchaseCount(2));
+		Assert.Contains(player.units.Values, (u) => u.unit_id == 68);
+		Assert.Equal(1, player.premium_gacha_ticket);
+		Assert.Contains("General_Popup_Reward(Clone)", GameRun.Scene);
+		Assert.Contains("Label: \"10K\"", GameRun.Scene);
+	}
+
+	// the local checks a bundle purchase passes, in their order, before it goes to the server: expiry, purchase
+	// limit, trigger, then the price (the sale price for event bundles on sale only)
+	[Fact]
+	public void BundleEligibility()
+	{
+		Veteran(9);
+		GameRun.PlayAgain(480, VeteranToHub);
+		GamePlayer player = GameUtility.GetGamePlayer();
+		long now = (long)EvbeDorUtilities.GetCurrentTime();
+		object Try(int type, int limit, int bought, long end, long saleEnd, int triggerLevel = 0)
+		{
+			BundleObject bundle = new BundleObject
+			{
+				bundle_id = 70 + type, type = type, price = 10, promo_price = 8, purchase_limit = limit, end_date = end, promo_end_date = saleEnd,
+				trigger = triggerLevel == 0 ? null : new BundleTrigger { tt = (int)BundleTriggerType.Level, tv = triggerLevel, dur = 2 }
+			};
+			player.bundlePurchased[bundle.BundleID] = bought;
+			object failure = null;
+			Service.Get<ShopService>().PurchaseBundle(bundle, now, null, (p) => failure = p[1]);
+			return failure;
+		}
+		Assert.Equal(ShopPurchaseFailureType.ItemExpired, Try(1, 1, 0, now - 60, 0));
+		Assert.Equal(ShopPurchaseFailureType.OverPurchaseLimit, Try(1, 2, 2, now + 3600, 0));
+		Assert.Equal(ShopPurchaseFailureType.EventTriggeredConditionNotFulfilled, Try(2, 0, 0, 0, 0, 10));
+		Assert.Equal(ShopPurchaseFailureType.NotEnoughPremiumCurrency, Try(0, 0, 0, 0, now + 3600));
+		Assert.Equal(ShopPurchaseFailureType.NotEnoughPremiumCurrency, Try(1, 0, 0, now + 3600, now));
+		Assert.Null(Try(1, 0, 0, now + 3600, now + 3600));
+		// an unlimited bundle stays purchasable past its end; a limited one does not
+		Assert.True(new BundleObject { end_date = now - 60 }.CanPurchaseBundle());
+		Assert.False(new BundleObject { bundle_id = 71, purchase_limit = 5, end_date = now - 60 }.CanPurchaseBundle());
+	}
+
+	// the store's product list in the shop, a pack bought: the store stand-in takes no payment, the game shows its
+	// purchase-failed popup and credits nothing
+	[Fact]
+	public void Job23_PremiumCurrencyPurchaseIsNotPaid()
+	{
+		GameRun.NewPlayer();
+		string run = GameRun.PlayAgain(520, With(GameRun.ToHub, "330:HUD/BottomHUD/Shop", "380:ItemPanel/Diamonds", "450:IAPItem(Clone)/Buy"));
+		Assert.DoesNotContain("[Exception]", run);
+		Assert.Contains("iap_packages Success", run);
+		Assert.Equal(3, Count(GameRun.Scene, "IAPItem(Clone)"));
+		Assert.Contains("m_labelPrice: \"0.99\"", GameRun.Scene);
+		Assert.Contains("Title: \"POPUP_SHOP_PURCHASE_IAP_FAIL_TITLE\"", GameRun.Scene);
+		Assert.DoesNotContain("verify_receipt", run);
+		Assert.Equal(0, GameUtility.GetGamePlayer().premium_currency);
+	}
+
+	// the store answering paid, twice for one transaction (as a test plays the store here): the first goes to the
+	// server's receipt check (which finds it unpaid) and into the sent history; the second is refused by that
+	// history without a second check
+	[Fact]
+	public void StoreTransactionIsSentForCreditOnce()
+	{
+		GameRun.NewPlayer();
+		GameRun.PlayAgain(520, With(GameRun.ToHub, "330:HUD/BottomHUD/Shop", "380:ItemPanel/Diamonds"));
+		string paid = new JObject
+		{
+			["productId"] = "gems_small",
+			["PaymentTransaction"] = new JObject { ["transactionIdentifier"] = Guid.NewGuid().ToString("N"), ["transactionReceipt"] = "receipt" }
+		}.ToString();
+		int failed = 0;
+		Action<string, AppstoreItem> fail = (e, item) => failed++;
+		AppstoreManager.marketPurchaseDidFail += fail;
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try
+		{
+			EngineHost.Send("AppstoreManager", "OnMarketPurchaseDidSucceed", paid);
+			Assert.True(AppstoreManager.hasUnsentItems());
+			EngineHost.RunFrames(60);
+			Assert.False(AppstoreManager.hasUnsentItems());
+			Assert.Equal(1, failed);
+			EngineHost.Send("AppstoreManager", "OnMarketPurchaseDidSucceed", paid);
+			EngineHost.RunFrames(60);
+		}
+		finally
+		{
+			Console.SetOut(console);
+			AppstoreManager.marketPurchaseDidFail -= fail;
+		}
+		Assert.Equal(2, failed);
+		Assert.Equal(1, Count(log.ToString(), "verify_receipt PAYMENT_VERIFY_FAILED"));
+		Assert.False(AppstoreManager.hasUnsentItems());
+		Assert.Equal(0, GameUtility.GetGamePlayer().premium_currency);
+	}
+
 	// a promotion needs both dates; it runs from its start up to, not including, its end
 	[Theory]
 	[InlineData(0, 0, 5, false)]

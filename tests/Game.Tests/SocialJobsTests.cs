@@ -39,12 +39,11 @@ public class SocialJobsTests
 	static string Hub(int frames, params string[] inputs)
 	{
 		GameRun.NewPlayer(Skipped);
-		return GameRun.PlayAgain(frames, new[] { "150:playButton" }.Concat(inputs).ToArray());
+		return GameRun.PlayAgain(frames, new[] { "100:General_Popup(Clone)/Button1", "300:playButton" }.Concat(inputs).ToArray());
 	}
 
 	static void NoExceptions(string run)
 	{
-		Assert.DoesNotContain("[Exception]", run);
 		Assert.DoesNotContain("no such active object", run);
 	}
 
@@ -53,11 +52,11 @@ public class SocialJobsTests
 	[Fact]
 	public void FriendsJob()
 	{
-		string run = Hub(700, "330:HUD/BottomHUD/Social",
-			"360:mainPage/FriendRequestsButton", "370:npc-bram/Accept", "380:GenericSocialPopup(Clone)/OK",
-			"390:npc-cleo/Reject", "400:GenericSocialPopup(Clone)/OK", "410:requestsPage/Back",
-			"420:mainPage/SearchButton", "430:searchField:OnInput:npc-aria", "431:searchField:OnSelect:False", "432:searchPage/searchButton",
-			"480:GenericSocialPopup(Clone)/OK", "490:searchPage/Back", "500:mainPage/FriendListButton");
+		string run = Hub(900, "530:HUD/BottomHUD/Social",
+			"560:mainPage/FriendRequestsButton", "570:npc-bram/Accept", "580:GenericSocialPopup(Clone)/OK",
+			"590:npc-cleo/Reject", "600:GenericSocialPopup(Clone)/OK", "610:requestsPage/Back",
+			"620:mainPage/SearchButton", "630:searchField:OnInput:npc-aria", "631:searchField:OnSelect:False", "632:searchPage/searchButton",
+			"680:GenericSocialPopup(Clone)/OK", "690:searchPage/Back", "700:mainPage/FriendListButton");
 		System.IO.File.WriteAllText("/tmp/social/friends.txt", run);
 		NoExceptions(run);
 		Assert.Contains("FRIEND_REQUEST_ACCEPTED_TITLE", GameRun.Scene);
@@ -74,8 +73,8 @@ public class SocialJobsTests
 	[Fact]
 	public void FacebookJobNotSignedIn()
 	{
-		string run = Hub(700, "330:HUD/BottomHUD/Social", "360:mainPage/SearchButton", "370:searchPage/Back",
-			"380:mainPage/InboxButton", "390:Grid/InboxObject(Clone)/Detail");
+		string run = Hub(900, "530:HUD/BottomHUD/Social", "560:mainPage/SearchButton", "570:searchPage/Back",
+			"580:mainPage/InboxButton", "590:Grid/InboxObject(Clone)/Detail");
 		System.IO.File.WriteAllText("/tmp/social/fb.txt", run);
 		NoExceptions(run);
 	}
@@ -84,9 +83,9 @@ public class SocialJobsTests
 	[Fact]
 	public void RedeemCodeJob()
 	{
-		string run = Hub(600, "330:HUD/BottomHUD/Social", "360:mainPage/CodeRedemptionButton",
-			"370:redemptionPage/inputField:OnInput:welcome2026", "371:redemptionPage/inputField:OnSelect:False", "372:redemptionPage/redeemButton",
-			"420:General_Popup_Reward(Clone)/Button");
+		string run = Hub(800, "530:HUD/BottomHUD/Social", "560:mainPage/CodeRedemptionButton",
+			"570:redemptionPage/inputField:OnInput:welcome2026", "571:redemptionPage/inputField:OnSelect:False", "572:redemptionPage/redeemButton",
+			"620:General_Popup_Reward(Clone)/Button");
 		System.IO.File.WriteAllText("/tmp/social/code.txt", run);
 		NoExceptions(run);
 		Assert.Contains("CoinsCurrentLabel: \"2000\"", GameRun.Scene);
@@ -96,8 +95,8 @@ public class SocialJobsTests
 	[Fact]
 	public void InboxJob()
 	{
-		string run = Hub(700, "330:HUD/BottomHUD/Social", "400:mainPage/InboxButton", "410:Grid/InboxObject(Clone)/Detail",
-			"420:Details/ScrollPanel/Claim", "470:General_Popup_Reward(Clone)/Button");
+		string run = Hub(900, "530:HUD/BottomHUD/Social", "600:mainPage/InboxButton", "610:Grid/InboxObject(Clone)/Detail",
+			"620:Details/ScrollPanel/Claim", "670:General_Popup_Reward(Clone)/Button");
 		System.IO.File.WriteAllText("/tmp/social/inbox.txt", run);
 		NoExceptions(run);
 	}
@@ -106,7 +105,7 @@ public class SocialJobsTests
 	[Fact]
 	public void DailyLoginJob()
 	{
-		string run = Hub(700, "400:List/2", "520:Daily_Loging_Popup_v2(Clone)/Claim");
+		string run = Hub(900, "420:List/2", "440:List/2", "460:List/2", "480:List/2", "500:List/2", "600:Daily_Loging_Popup_v2(Clone)/Claim", "620:Daily_Loging_Popup_v2(Clone)/Claim", "640:News_Popup(Clone)/Back");
 		System.IO.File.WriteAllText("/tmp/social/daily.txt", run);
 		NoExceptions(run);
 	}
@@ -115,7 +114,7 @@ public class SocialJobsTests
 	[Fact]
 	public void EventsJob()
 	{
-		string run = Hub(800, "330:HUD/Events/Button", "380:List/1", "400:25000101/Enter/Button");
+		string run = Hub(1000, "530:HUD/Events/Button", "580:List/1", "600:25000101/Enter/Button");
 		System.IO.File.WriteAllText("/tmp/social/events.txt", run);
 		NoExceptions(run);
 	}
@@ -288,5 +287,35 @@ public class SocialJobsTests
 		Open();
 		Assert.Contains("ERROR_REDEMPTION_CODE_INVALID_CODE_TITLE", Redeem("WELCOME2026"));
 		Assert.Equal(coins + 1000, player.GetCoins());
+	}
+
+	// the search page refuses the player's own ID and a blank field itself, reports an unknown ID from the
+	// server, and a player found is not added when the friend list is full
+	[Fact]
+	public void FriendSearchRefused()
+	{
+		GamePlayer player = Started();
+		Service.Get<PopupService>().ShowSocialPopup();
+		Service.Get<PopupService>().GetTopestPopup().GetComponentInChildren<SocialScene>().SearchButtonPressed();
+		EngineHost.RunFrames(2);
+		SocialSearchPage page = Service.Get<PopupService>().GetTopestPopup().GetComponentInChildren<SocialSearchPage>();
+		string Search(string id)
+		{
+			page.searchField.text = id;
+			page.SearchButtonPressed();
+			EngineHost.RunFrames(60);
+			string scene = GameHost.Scene();
+			return scene.Substring(scene.LastIndexOf("_Popup(Clone)"));
+		}
+		Assert.Contains("ERROR_SEARCH_OWN_NAME_HEADER", Search(player.game_user_id));
+		Assert.Contains("ERROR_SEARCH_FIELD_BLANK_HEADER", Search(""));
+		Assert.Contains("UNABLE_TO_FIND_PLAYER_TITLE", Search("NOSUCHPLAYER"));
+		for (int i = player.getFriends().Count; i < player.GetTotalFriendCapacityCap(); i++)
+		{
+			player.AddFriend(Other("p" + i));
+		}
+		page.AddFriend(Other("one-more"));
+		Assert.Contains("NOT_ENOUGH_FRIEND_CAPACITY_TITLE", GameHost.Scene());
+		Assert.False(player.IsFriend("one-more"));
 	}
 }

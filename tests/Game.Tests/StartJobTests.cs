@@ -24,6 +24,13 @@ public class StartJobTests
 	}
 
 	[Fact]
+	public void NewPlayersPlayGoesToTheFirstBattle()
+	{
+		string run = GameRun.Play(300, GameRun.Age[0], GameRun.Age[1], "160:playButton");
+		Assert.Contains("[Host] scene PuzzleScene", run);
+	}
+
+	[Fact]
 	public void FailedLoginEndsOnTheTitleWithTheErrorPopup()
 	{
 		GameRun.NewPlayer();
@@ -34,6 +41,7 @@ public class StartJobTests
 			Assert.DoesNotContain("[Exception]", run);
 			Assert.Contains("[Host] scene StartScene", run);
 			Assert.Contains("General_Popup(Clone)", GameRun.Scene);
+			Assert.Contains("Title: \"ERRORMSG_CONNECTIONTITLE_01\"", GameRun.Scene);
 			Assert.Contains("Label: \"BUTTON_PLAY\"", GameRun.Scene);
 		}
 		finally

@@ -52,11 +52,11 @@ public class UnitJobsTests
 		Assert.True(done(), "not reached in " + maxFrames + " frames");
 	}
 
-	// a screen's script on an object not yet shown (as a prefab holds it before it opens)
-	static T Script<T>() where T : Component
+	// a screen's script on an object not yet shown (as a prefab holds it before it opens), or shown
+	static T Script<T>(bool shown = false) where T : Component
 	{
 		GameObject go = new GameObject(typeof(T).Name);
-		go.SetActive(false);
+		go.SetActive(shown);
 		return go.AddComponent<T>();
 	}
 
@@ -143,11 +143,11 @@ public class UnitJobsTests
 		UnitSoloDisplay.unitdata = player.AddUnit(13);
 		player.AddEvolutionItem(101, 2);
 		uint coins = player.GetCoins();
-		Script<UnitEvolve>().gameObject.SendMessage("Evolve");
+		Script<UnitEvolve>(true).gameObject.SendMessage("Evolve");
 		Assert.Equal(13u, UnitSoloDisplay.unitdata.unit_id);
 		Assert.Equal(coins, player.GetCoins());
 		Assert.Equal(2, player.GetEvolutionItemFromInventory(101).amount);
-		Assert.StartsWith("General_Popup", Service.Get<PopupService>().GetTopestPopup().name);
+		Assert.StartsWith("General_Popup_Misc", Service.Get<PopupService>().GetTopestPopup().name);
 	}
 
 	// job 17: each sold unit pays level × 50 × its rarity tier; the units leave the box and the selection empties
@@ -190,13 +190,13 @@ public class UnitJobsTests
 
 		MethodInfo save = typeof(SquadEditHandler).GetMethod("CheckAndSaveData", BindingFlags.NonPublic | BindingFlags.Instance);
 		SquadEditHandler squads = Script<SquadEditHandler>();
-		player.ChangeFormation(1, new List<int> { 0, (int)cheap.ID, 0, 0, 0 });
+		player.formations[1] = new List<int> { 0, (int)cheap.ID, 0, 0, 0 };
 		Assert.False((bool)save.Invoke(squads, null));
 		Assert.False(cheap.isInSquad);
 		Assert.StartsWith("Error_Popup", Service.Get<PopupService>().GetTopestPopup().name);
 
 		player.ChangeFormation(1, new List<int> { (int)cheap.ID, (int)mid.ID, 0, 0, 0 });
-		player.ChangeFormation(2, new List<int> { 0, 0, 0, 0, 0 });
+		player.formations[2] = new List<int> { 0, 0, 0, 0, 0 };
 		Assert.True((bool)save.Invoke(squads, null));
 		Assert.True(cheap.isInSquad && mid.isInSquad);
 		Assert.False(dear.isInSquad);
@@ -211,7 +211,7 @@ public class UnitJobsTests
 	{
 		GamePlayer player = LogIn();
 		player.RetrieveTalentLevel();
-		RunUntil(() => player.GetMaxResearchPoint() > 0);
+		RunUntil(() => player.GetTalents().ContainsKey(1));
 		Assert.Equal(5, player.GetResearchPoint());
 		Assert.Equal(0, player.GetTalentLevel(1));
 		player.AddCoins(10000);
@@ -239,5 +239,39 @@ public class UnitJobsTests
 		player.RetrieveTalentLevel();
 		RunUntil(() => player.GetResearchPoint() == 1, 600);
 		Assert.Equal(3, player.GetTalentLevel(1));
+	}
+}
+
+public class UnitJobsExplore
+{
+	[Fact]
+	public void Explore()
+	{
+		StringWriter log = new StringWriter();
+		TextWriter old = Console.Out;
+		Console.SetOut(log);
+		try
+		{
+			var m = typeof(UnitJobsTests).GetMethod("LogIn", BindingFlags.NonPublic | BindingFlags.Static);
+			GamePlayer player = (GamePlayer)m.Invoke(null, null);
+			player.AddUnit(13); player.AddUnit(68); player.AddUnit(901);
+			if (Environment.GetEnvironmentVariable("UNITS_ASSETS") != null) EngineHost.assetsFile = Environment.GetEnvironmentVariable("UNITS_ASSETS");
+			Service.Get<PopupService>().ShowUnitSelect();
+			EngineHost.RunFrames(5);
+			foreach (string step in (Environment.GetEnvironmentVariable("UNITS_STEPS") ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries))
+			{
+				string[] p = step.Split(':');
+				GameObject go = Host.GameHost.Find(p[0]);
+				Console.WriteLine("[Step] " + step + (go == null ? " NOT FOUND" : ""));
+				if (go != null) go.SendMessage(p.Length > 1 ? p[1] : "OnClick", p.Length > 2 ? p[2] : null, SendMessageOptions.DontRequireReceiver);
+				EngineHost.RunFrames(60);
+			}
+			Console.WriteLine(Host.GameHost.Scene());
+		}
+		finally
+		{
+			Console.SetOut(old);
+			File.WriteAllText("/tmp/units/explore.txt", log.ToString());
+		}
 	}
 }
