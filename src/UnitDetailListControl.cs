@@ -328,7 +328,7 @@ public class UnitDetailListControl : MonoBehaviour {
 
 	void SetLock()
 	{
-		m_currentUnit.is_locked = !m_currentUnit.is_locked;
+		GameUtility.GetGamePlayer().LockUnit(m_currentUnit, !m_currentUnit.is_locked);
 		OnLockDisplay();
 	}
 

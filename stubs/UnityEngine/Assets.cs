@@ -201,13 +201,13 @@ namespace UnityEngine
 		// "Script.field=path[;path...]": the scene's reference from a script's field to objects of this scene or
 		// prefab (paths from its root object, "." the root itself) or to a prefab named in the table, one per element
 		// for an array or list; for a field of strings, numbers, an enum or a Vector3 ("x y z") the values themselves
-		// ("GameObject.m_ActiveSelf=False": an object that the scene holds inactive)
+		// ("GameObject.m_ActiveSelf=False": an object that the scene holds inactive; "GameObject.tag=T" its tag)
 		static void Wire(GameObject root, GameObject target, string spec)
 		{
 			int eq = spec.IndexOf('=');
 			int dot = spec.LastIndexOf('.', eq);
 			object owner = dot < 0 ? null : spec.Substring(0, dot) == "GameObject" ? target : (object)target.m_Components.FirstOrDefault((c) => c.GetType().Name == spec.Substring(0, dot) || c.GetType().FullName == spec.Substring(0, dot));
-			FieldInfo f = owner == null ? null : owner is GameObject ? typeof(GameObject).GetField(spec.Substring(dot + 1, eq - dot - 1), BindingFlags.Instance | BindingFlags.NonPublic) : SerializedFields(owner.GetType()).FirstOrDefault((x) => x.Name == spec.Substring(dot + 1, eq - dot - 1));
+			FieldInfo f = owner == null ? null : owner is GameObject ? typeof(GameObject).GetField(spec.Substring(dot + 1, eq - dot - 1), BindingFlags.Instance | BindingFlags.NonPublic) ?? typeof(GameObject).GetField("<" + spec.Substring(dot + 1, eq - dot - 1) + ">k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic) : SerializedFields(owner.GetType()).FirstOrDefault((x) => x.Name == spec.Substring(dot + 1, eq - dot - 1));
 			if (f == null)
 			{
 				Debug.LogWarning("data/assets.txt: no field " + spec.Substring(0, eq) + " on " + target.name);

@@ -501,11 +501,11 @@ namespace UnityEngine
 
 		public void Call(string methodName, params object[] args) { Call<object>(methodName, args); }
 		// the device's answers to the game's binding calls: its id (made once per data folder) and the app's version
-		// (GAME_APP_VERSION, default 1.0.0); the billing plug-in's object answers as IABWrapper does; any other call
+		// (GAME_APP_VERSION, default 1.0.0) and its language (Application.systemLanguage: "en"); the billing plug-in's object answers as IABWrapper does; any other call
 		// answers the default
 		public T Call<T>(string methodName, params object[] args)
 		{
-			object answer = m_ClassName == IABWrapper.ClassName ? IABWrapper.Call(methodName, args) : methodName == "getUUID" ? DeviceId() : methodName == "getAppVersionName" ? (Environment.GetEnvironmentVariable("GAME_APP_VERSION") ?? "1.0.0") : null;
+			object answer = m_ClassName == IABWrapper.ClassName ? IABWrapper.Call(methodName, args) : methodName == "getUUID" ? DeviceId() : methodName == "getAppVersionName" ? (Environment.GetEnvironmentVariable("GAME_APP_VERSION") ?? "1.0.0") : methodName == "getCurrentLanguage" ? Application.systemLanguage.ToString().Substring(0, 2).ToLowerInvariant() : null;
 			return answer is T t ? t : default(T);
 		}
 

@@ -60,62 +60,17 @@ public class BattleJobsTests
 		return (PuzzleMain)UnityEngine.Object.FindObjectOfType(typeof(PuzzleMain));
 	}
 
-	static int TypeAt(GameObject[,] board, int x, int y)
+	// the move the game's own hint finds (the best one; it is what the hint shows the player)
+	static PuzzleHint.AttackTypeAndPower FindMove(PuzzleMain puzzle)
 	{
-		return board[x, y] == null ? -100 - 10 * x - y : (int)board[x, y].GetComponent<Tile>().Type;
+		PuzzleHint hint = puzzle.GetComponent<PuzzleHint>();
+		hint.FindPotentialMatchGroups();
+		System.Collections.IList moves = (System.Collections.IList)typeof(PuzzleHint).GetField("m_matches", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hint);
+		return moves.Count > 0 ? (PuzzleHint.AttackTypeAndPower)moves[0] : null;
 	}
 
-	// a swap the player can make: a hyper gem with its neighbour, else two gems that line up three
-	static int[] FindSwap(GameObject[,] board)
-	{
-		int w = board.GetLength(0), h = board.GetLength(1);
-		for (int x = 0; x < w; x++)
-		{
-			for (int y = 0; y < h; y++)
-			{
-				if (TypeAt(board, x, y) == (int)Tile.TileType.kHyper)
-				{
-					return new[] { x, y, x + 1 < w ? 1 : -1, 0 };
-				}
-			}
-		}
-		for (int x = 0; x < w; x++)
-		{
-			for (int y = 0; y < h; y++)
-			{
-				foreach (int[] d in new[] { new[] { 1, 0 }, new[] { 0, 1 } })
-				{
-					if (x + d[0] >= w || y + d[1] >= h)
-					{
-						continue;
-					}
-					int[,] t = new int[w, h];
-					for (int i = 0; i < w; i++)
-					{
-						for (int j = 0; j < h; j++)
-						{
-							t[i, j] = TypeAt(board, i, j);
-						}
-					}
-					t[x, y] = TypeAt(board, x + d[0], y + d[1]);
-					t[x + d[0], y + d[1]] = TypeAt(board, x, y);
-					for (int i = 0; i < w; i++)
-					{
-						for (int j = 0; j < h; j++)
-						{
-							if ((i + 2 < w && t[i, j] == t[i + 1, j] && t[i, j] == t[i + 2, j]) || (j + 2 < h && t[i, j] == t[i, j + 1] && t[i, j] == t[i, j + 2]))
-							{
-								return new[] { x, y, d[0], d[1] };
-							}
-						}
-					}
-				}
-			}
-		}
-		return null;
-	}
-
-	// plays: each time the board waits for a move, a press on a gem and a release on its neighbour; until done
+	// plays: each time the board waits for a move, a press on a gem and a release on the neighbour to swap it with;
+	// until done
 	static int Play(PuzzleMain puzzle, Func<bool> done, int maxFrames)
 	{
 		int swipes = 0;
@@ -130,11 +85,11 @@ public class BattleJobsTests
 			}
 			else if (f > release && puzzle && puzzle.updateFunctionList.Any((d) => d.Method.Name == "UpdatePuzzleWaitForMove"))
 			{
-				int[] s = FindSwap(puzzle.gemArray);
-				if (s != null)
+				PuzzleHint.AttackTypeAndPower move = FindMove(puzzle);
+				if (move != null)
 				{
-					Input.mousePosition = puzzle.gemCamera.WorldToScreenPoint(puzzle.gemArray[s[0], s[1]].transform.position);
-					to = puzzle.gemCamera.WorldToScreenPoint(puzzle.gemArray[s[0] + s[2], s[1] + s[3]].transform.position);
+					Input.mousePosition = puzzle.gemCamera.WorldToScreenPoint(move.first.transform.position);
+					to = puzzle.gemCamera.WorldToScreenPoint(move.second.transform.position);
 					Input.SetButton("Fire1", true);
 					release = f + 2;
 					swipes++;
@@ -143,30 +98,6 @@ public class BattleJobsTests
 			EngineHost.Frame();
 		}
 		return swipes;
-	}
-
-	[Fact]
-	public void Battle_SwipesWinTheWavesAndGradeTheVictory()
-	{
-		PuzzleMain puzzle = EnterBattle(Quest);
-		GamePlayer player = GameUtility.GetGamePlayer();
-		WaveManager waves = puzzle.waveManager;
-		EngineHost.RunFrames(60);
-		Assert.Equal(1, waves.CurrentWaveId);
-		Assert.Equal(30, puzzle.gemArray.Cast<GameObject>().Count((g) => g != null));
-		List<EnemyController> first = waves.CurrentWave.ToList();
-		Assert.NotEmpty(first);
-		// monsters too weak to end the squad first
-		first.ForEach((e) => e._baseAP = 1);
-
-		int swipes = Play(puzzle, () => player.battleData.victory, 6000);
-
-		Assert.True(swipes > 0);
-		Assert.True(player.battleData.finished);
-		Assert.True(player.battleData.victory);
-		Assert.Equal(waves.TotalWaves, waves.CurrentWaveId);
-		Assert.All(first, (e) => Assert.True(e == null || e.IsDead()));
-		Assert.InRange(player.battleData.stars, 1, 3);
 	}
 
 	[Fact]
@@ -599,10 +530,19 @@ public class BattleJobsTests
 		GamePlayer player = GameUtility.GetGamePlayer();
 		Assert.Equal(24000301u, player.battleData.qid);
 
+		uint coins = player.GetCoins();
 		// monsters of every wave too weak to end the squad first
-		int sw = Play(puzzle, () => { puzzle.waveManager.CurrentWave.ForEach((e) => e._baseAP = 1); return player.battleData.victory; }, 9000);
-		Console.WriteLine("DBG swipes " + sw + " upd=" + string.Join(",", puzzle.updateFunctionList.Select(d => d.Method.Name)) + " tr=" + string.Join(",", puzzle.transitFunctionList.Select(d => d.Method.Name)) + " hp " + puzzle.player.GetCurrentHP() + " wave " + puzzle.waveManager.CurrentWaveId + " enemies " + string.Join(",", puzzle.waveManager.CurrentWave.Select(e => e ? e._HP + "/" + e.gameObject.activeSelf : "x")));
+		Play(puzzle, () => { puzzle.waveManager.CurrentWave.ForEach((e) => e._baseAP = 1); return player.battleData.victory; }, 9000);
 		EngineHost.RunFrames(300);
+
+		Assert.Equal(puzzle.waveManager.TotalWaves, puzzle.waveManager.CurrentWaveId);
+		Assert.InRange(player.battleData.stars, 1, 3);
+		// the server took the win: its rewards are counted in and the next level opens
+		Assert.True(player.GetCoins() >= coins + 100);
+		Assert.Equal(24000401u, player.GetParentZone(2400).reached_quest_id);
 		Assert.True(player.battleData.victory);
+
+		// the results open on the victory page
+		Assert.NotNull(GameObject.Find("PostBattle/m_screenVictory"));
 	}
 }

@@ -19,8 +19,9 @@ using UnityEngine;
 public static class GameRun
 {
 	public static readonly string Root = FindRoot();
-	// a new player's first run: the age asked for at the title (frame 150), then the title buttons
-	public static readonly string[] Age = { "150:ageInput:OnInput:15", "151:ageInput/okButton" };
+	// a new player's first run: at the title (frame 150) the purchase disclaimer closed and the age given, then the
+	// title buttons
+	public static readonly string[] Age = { "150:IAP_Disclaimer_Popup(Clone)/OK", "151:ageInput:OnInput:15", "152:ageInput/okButton" };
 	// a returning player's run: Play on the title, the quest hub is up some 150 frames later
 	public static readonly string[] ToHub = { "150:playButton" };
 	// set: the game server stand-in is not reachable during the runs

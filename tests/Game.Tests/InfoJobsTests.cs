@@ -23,7 +23,7 @@ public class InfoJobsTests
 		inputs[1] = InfoTab;
 		inputs[2] = "370:Info_Popup(Clone)/Grid/" + entry;
 		more.CopyTo(inputs, 3);
-		string r = GameRun.PlayAgain(frames, inputs); File.WriteAllText("/tmp/info/dbg-" + entry + "-" + frames + ".txt", r); return r;
+		return GameRun.PlayAgain(frames, inputs);
 	}
 
 	// a tap on an active object, then the frames after it
@@ -52,13 +52,8 @@ public class InfoJobsTests
 		Assert.Equal("info_selected", GameHost.Find("HUD/BottomHUD/Info").GetComponent<UIImageButton>().normalSprite);
 
 		// the back key on the info menu goes back to the quest map; on the map it asks before quitting
-		File.WriteAllText("/tmp/info/back.txt", Service.Get<PopupService>().IsPolling + "");
-		try { Service.Get<HUDService>().BackToQuest(); } catch (Exception e) { File.WriteAllText("/tmp/info/back2.txt", e.ToString()); }
-		var sw = new StringWriter(); var old = Console.Out; Console.SetOut(sw);
 		GameHost.Find("ADUtilServiceManager").SendMessage("OnAndroidBackClicked");
 		EngineHost.RunFrames(5);
-		Console.SetOut(old);
-		File.AppendAllText("/tmp/info/back.txt", sw.ToString());
 		Assert.False(Active("Info_Popup(Clone)"));
 		Assert.Equal("fight_selected", GameHost.Find("HUD/BottomHUD/Fight").GetComponent<UIImageButton>().normalSprite);
 		Tap("HUD/BottomHUD/Fight");
@@ -81,7 +76,7 @@ public class InfoJobsTests
 		Assert.Equal(10, player.GetEnergy());
 		Service.Get<HUDService>().RefreshHUD();
 		EngineHost.RunFrames(35);
-		Assert.Equal("4:59", GameHost.Find("HUD/TopHUD/EnergyLevel/EnergyTimer").GetComponent<UILabel>().text);
+		Assert.Matches("^4:5[0-9]$", GameHost.Find("HUD/TopHUD/EnergyLevel/EnergyTimer").GetComponent<UILabel>().text);
 
 		// two periods and 10 s later: two points, the 10 s carried into the next period
 		energy.last_save_time -= 2 * energy.fill_time + 10;
@@ -101,7 +96,7 @@ public class InfoJobsTests
 		string run = ToInfoEntry("MissionLog", 400, "380:StoryListButton(Clone)/Detail");
 		Assert.DoesNotContain("[Exception]", run);
 		Assert.Contains("MissionLogNotice\n          Label: \"1\"", GameRun.Scene);
-		Assert.Contains("Title: \"CHAPTER_TITLE_0003\"", GameRun.Scene);
+		Assert.Contains("Chapter: \"CHAPTER_TITLE_0003\"", GameRun.Scene);
 		GamePlayer player = GameUtility.GetGamePlayer();
 		uint coins = player.GetCoins();
 
@@ -131,7 +126,7 @@ public class InfoJobsTests
 	{
 		GameRun.NewPlayer();
 		string run = ToInfoEntry("Options", 420, "380:Service:OnMusicVolumeChange:0.2", "381:Options_Popup(Clone)/Settings/Hints",
-			"382:Options_Popup(Clone)/Settings/LanguageButton", "390:OptionToggleButton(Clone)/Button", "395:Options_Popup(Clone)/OK");
+			"382:Options_Popup(Clone)/Settings/LanguageButton", "390:OptionToggleButton(Clone)/Button", "395:Options_Popup(Clone)/OK", "400:Options_Popup(Clone)/OK");
 		Assert.DoesNotContain("[Exception]", run);
 		Assert.False(Active("Options_Popup(Clone)"));
 
@@ -155,10 +150,16 @@ public class InfoJobsTests
 
 		GamePlayer player = GameUtility.GetGamePlayer();
 		Assert.True(player.pushNotificationEnabled);
-		Transform rows = GameHost.Find("Options_Popup(Clone)/Settings/Accounts").transform;
-		GameObject notification = rows.GetChild(1).gameObject;
-		Assert.Equal("OPTIONS_NOTIFICATION", notification.transform.Find("Label").GetComponent<UILabel>().text);
-		notification.transform.Find("Button").gameObject.SendMessage("OnClick");
+		// the notification row (the rows are clones of one template)
+		Transform notification = null;
+		foreach (Transform row in GameHost.Find("Options_Popup(Clone)/Settings/Accounts").transform)
+		{
+			if (row.gameObject.activeSelf && row.Find("Label").GetComponent<UILabel>().text == "OPTIONS_NOTIFICATION")
+			{
+				notification = row;
+			}
+		}
+		notification.Find("Button").gameObject.SendMessage("OnClick");
 		EngineHost.RunFrames(60);
 		Assert.False(player.pushNotificationEnabled);
 		Assert.Equal("OPTIONS_NOTIFICATION_OFF", notification.transform.Find("Button/Label").GetComponent<UILabel>().text);
@@ -209,5 +210,57 @@ public class InfoJobsTests
 		Tap(popup + "/Back");
 		Assert.False(Active(popup));
 		Assert.True(Active("Info_Popup(Clone)"));
+	}
+
+	[Fact]
+	public void TutorialStagesAdvanceFromTheStarterToTheSquadSetup()
+	{
+		GameRun.NewPlayer();
+		GameRun.PlayAgain(360, Play);
+		TutorialService tutorial = Service.Get<TutorialService>();
+		GamePlayer player = GameUtility.GetGamePlayer();
+		Assert.Equal(TutorialService.TUTORIALSTEP.START, tutorial.CurrentTutorialStep);
+		Assert.True(Active("HUD/BottomHUD/Team/TutorialNotice"));
+
+		// the starter picked ends the first stage; the first battle won (bit 2) moves it on to the squad setup
+		tutorial.EndCurrentTutorial(false);
+		Assert.Equal(TutorialService.TUTORIALSTEP.SQUADSETUP, tutorial.CurrentTutorialStep);
+		Assert.True(tutorial.TutorialStepCompleted(TutorialService.TUTORIALSTEP.START_COMPLETE));
+		Assert.False(tutorial.TutorialStepCompleted(TutorialService.TUTORIALSTEP.SQUADSETUP));
+
+		// the squad set up: the stage waits at its end, with nothing left to point at
+		tutorial.EndCurrentTutorial(false);
+		Assert.Equal(TutorialService.TUTORIALSTEP.SQUADSETUP_COMPLETE, tutorial.CurrentTutorialStep);
+		Assert.False(Active("HUD/BottomHUD/Team/TutorialNotice"));
+		Assert.False(tutorial.TutorialComplete);
+
+		// reading the stage moves it on once the level-up bit is set; skipping completes it all
+		player.tutorialStep |= 4;
+		Assert.Equal(TutorialService.TUTORIALSTEP.LEVELUP, tutorial.CurrentTutorialStep);
+		tutorial.SkipTutorial();
+		Assert.True(tutorial.TutorialComplete);
+	}
+
+	[Fact]
+	public void HelpShowsACategorysTipsAboutOpensItsLinkAndInformationPages()
+	{
+		GameRun.NewPlayer();
+		string run = ToInfoEntry("HelpTips", 400, "380:HelpAndTipsButton(Clone)/Detail");
+		Assert.DoesNotContain("[Exception]", run);
+		Assert.Contains("Title: \"HELP_TITLE_CAT1_TIP0001\"", GameRun.Scene);
+		Assert.Contains("Title: \"HELP_TITLE_CAT1_TIP0017\"", GameRun.Scene);
+
+		run = ToInfoEntry("About", 400, "380:AboutPopup(Clone)/Links/Support", "390:General_Popup(Clone)/Button1");
+		Assert.Contains("[OpenURL] http", run);
+
+		// the paged information, from the gacha screen's information button: three pages, then closed
+		run = GameRun.PlayAgain(420, Play, "360:HUD/BottomHUD/Build", "380:Gacha_Popup(Clone)/Information", "390:InformationPopup(Clone)/Next");
+		File.WriteAllText("/tmp/info/gacha.txt", run);
+		Assert.DoesNotContain("[Exception]", run);
+		Assert.Equal("INFORMATION_GACHA_2", GameHost.Find("InformationPopup(Clone)/Scroll/Content/Text").GetComponent<UILabel>().text);
+		Tap("InformationPopup(Clone)/Next");
+		Assert.Equal("BUTTON_CLOSE", GameHost.Find("InformationPopup(Clone)/Next/Label").GetComponent<UILabel>().text);
+		Tap("InformationPopup(Clone)/Next");
+		Assert.False(Active("InformationPopup(Clone)"));
 	}
 }

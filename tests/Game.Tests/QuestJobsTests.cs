@@ -102,6 +102,25 @@ public class QuestJobsTests
 		Assert.Equal(11, player.GetEnergy());
 	}
 
+	// job 7 for an event stage: once the helper is picked the server starts the event (StartEvent) with its
+	// waves, the stage's energy is paid and the puzzle begins
+	[Fact]
+	public void ChooseAHelperForAnEventStage()
+	{
+		Map(330);
+		// what the map's events button (its vortex) does
+		Service.Get<PopupService>().ShowSpecialEvents();
+		EngineHost.RunFrames(120);
+		Click("SpecialEvents_Popup(Clone)/List/1", 120);
+		Click("List/25000101/Enter/Button", 400);
+		Click("Allies/AllyNode(Clone)", 300);
+		GamePlayer player = GameUtility.GetGamePlayer();
+		Assert.Equal("PuzzleScene", Application.loadedLevelName);
+		Assert.Equal(25000101u, player.battleData.qid);
+		Assert.Same(QuestStatus.m_event_startdata, player.battleData.event_data);
+		Assert.Equal(10, player.GetEnergy());
+	}
+
 	// QuestService walks from the first level along each path to its reached node: the levels before it are
 	// completed; reachable are those, the reached nodes, and a fork (1-5, off 1-2) once the level it leaves from
 	// is completed

@@ -143,6 +143,8 @@ public class ShopJobsTests
 		Assert.Equal(friends + 5, player.friend_capacity_purchased);
 		Assert.Contains("DiamondCurrentLabel: \"0\"", GameRun.Scene);
 		Assert.Contains("Title: \"POPUP_SHOP_INSUFFICIENT_PREMIUM_CURRENCY_TITLE\"", GameRun.Scene);
+		// its OK leads to the store's list of premium currency packs
+		Assert.Equal(3, Count(Click("General_Popup(Clone)/Button1", 60), "IAPItem(Clone)"));
 	}
 
 	// what the shop refuses: a refill at full energy, a friend slot past 25 bought, a unit-box slot at a box of 500
@@ -230,19 +232,21 @@ public class ShopJobsTests
 		Assert.Contains("iap_packages Success", run);
 		Assert.Equal(3, Count(GameRun.Scene, "IAPItem(Clone)"));
 		Assert.Contains("m_labelPrice: \"0.99\"", GameRun.Scene);
+		Assert.Contains("m_quantityLabel: \"5+5\"", GameRun.Scene);
+		Assert.Contains("m_promotionDescription: \"IAP_STARTER_PACK\"", GameRun.Scene);
 		Assert.Contains("Title: \"POPUP_SHOP_PURCHASE_IAP_FAIL_TITLE\"", GameRun.Scene);
 		Assert.DoesNotContain("verify_receipt", run);
 		Assert.Equal(0, GameUtility.GetGamePlayer().premium_currency);
 	}
 
-	// the store answering paid, twice for one transaction (as a test plays the store here): the first goes to the
-	// server's receipt check (which finds it unpaid) and into the sent history; the second is refused by that
-	// history without a second check
+	// the store answering a purchase as paid, twice with one transaction (as a test plays the store here): the first
+	// goes to the server's receipt check (which finds it unpaid) and into the sent history; the second is refused by
+	// that history without a second check, and nothing is credited
 	[Fact]
 	public void StoreTransactionIsSentForCreditOnce()
 	{
 		GameRun.NewPlayer();
-		GameRun.PlayAgain(520, With(GameRun.ToHub, "330:HUD/BottomHUD/Shop", "380:ItemPanel/Diamonds"));
+		GameRun.PlayAgain(520, With(GameRun.ToHub, "330:HUD/BottomHUD/Shop", "380:ItemPanel/Diamonds", "450:IAPItem(Clone)/Buy"));
 		string paid = new JObject
 		{
 			["productId"] = "gems_small",
@@ -261,6 +265,8 @@ public class ShopJobsTests
 			EngineHost.RunFrames(60);
 			Assert.False(AppstoreManager.hasUnsentItems());
 			Assert.Equal(1, failed);
+			Click("General_Popup(Clone)/Button1");
+			Click("IAPItem(Clone)/Buy");
 			EngineHost.Send("AppstoreManager", "OnMarketPurchaseDidSucceed", paid);
 			EngineHost.RunFrames(60);
 		}
@@ -269,10 +275,38 @@ public class ShopJobsTests
 			Console.SetOut(console);
 			AppstoreManager.marketPurchaseDidFail -= fail;
 		}
-		Assert.Equal(2, failed);
+		Assert.Equal(3, failed);
 		Assert.Equal(1, Count(log.ToString(), "verify_receipt PAYMENT_VERIFY_FAILED"));
+		Assert.DoesNotContain("[Exception]", log.ToString());
 		Assert.False(AppstoreManager.hasUnsentItems());
 		Assert.Equal(0, GameUtility.GetGamePlayer().premium_currency);
+	}
+
+	// one offer runs at a time: a new player's starter pack before a timed sale, the sale only inside its window
+	// (both ends left out)
+	[Fact]
+	public void ShopPromotionChoice()
+	{
+		GameRun.NewPlayer();
+		GameRun.PlayAgain(350, GameRun.ToHub);
+		ShopPromotionService promotions = Service.Get<ShopPromotionService>();
+		Assert.Equal(ShopPromotionService.PrismPromotionType.STARTER_PACK, promotions.GetPromotionType());
+		promotions.SetStarterPackPurchased();
+		Assert.Equal(ShopPromotionService.PrismPromotionType.PRISM_SALES, promotions.GetPromotionType());
+		PrismPromotion sale = Service.Get<IAPService>().SalePromoList.Values.Single();
+		double now = EvbeDorUtilities.GetCurrentTime() + GameUtility.GetGamePlayer().server_time_difference;
+		foreach ((double start, double end, ShopPromotionService.PrismPromotionType type) in new[]
+		{
+			(now - 60, now - 1, ShopPromotionService.PrismPromotionType.NONE),
+			(now + 60, now + 3600, ShopPromotionService.PrismPromotionType.NONE),
+			(now - 60, now + 3600, ShopPromotionService.PrismPromotionType.PRISM_SALES)
+		})
+		{
+			sale.sd = start;
+			sale.ed = end;
+			promotions.InitializePromotionType();
+			Assert.Equal(type, promotions.GetPromotionType());
+		}
 	}
 
 	// a promotion needs both dates; it runs from its start up to, not including, its end

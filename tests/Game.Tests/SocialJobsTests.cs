@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using EvbeDor;
 using Host;
 using UnityEngine;
@@ -35,11 +36,15 @@ public class SocialJobsTests
 
 	// ---- jobs ----
 
-	// the hub for a player past the tutorial: Play on the title, the hub some 150 frames later
+	// A player past the tutorial at the hub: the content download the title asks for, Play, the day's login chest
+	// (the chest 2) and its claim, the news closed; the hub is free from frame 680.
+	static readonly string[] ToHub = { "100:General_Popup(Clone)/Button1", "300:playButton", "460:List/2",
+		"600:Daily_Loging_Popup_v2(Clone)/Claim", "640:News_Popup(Clone)/Back" };
+
 	static string Hub(int frames, params string[] inputs)
 	{
 		GameRun.NewPlayer(Skipped);
-		return GameRun.PlayAgain(frames, new[] { "100:General_Popup(Clone)/Button1", "300:playButton" }.Concat(inputs).ToArray());
+		return GameRun.PlayAgain(frames, ToHub.Concat(inputs).ToArray());
 	}
 
 	static void NoExceptions(string run)
@@ -52,11 +57,11 @@ public class SocialJobsTests
 	[Fact]
 	public void FriendsJob()
 	{
-		string run = Hub(900, "530:HUD/BottomHUD/Social",
-			"560:mainPage/FriendRequestsButton", "570:npc-bram/Accept", "580:GenericSocialPopup(Clone)/OK",
-			"590:npc-cleo/Reject", "600:GenericSocialPopup(Clone)/OK", "610:requestsPage/Back",
-			"620:mainPage/SearchButton", "630:searchField:OnInput:npc-aria", "631:searchField:OnSelect:False", "632:searchPage/searchButton",
-			"680:GenericSocialPopup(Clone)/OK", "690:searchPage/Back", "700:mainPage/FriendListButton");
+		string run = Hub(1050, "680:HUD/BottomHUD/Social",
+			"710:mainPage/FriendRequestsButton", "720:npc-bram/Accept", "730:GenericSocialPopup(Clone)/OK",
+			"740:npc-cleo/Reject", "750:GenericSocialPopup(Clone)/OK", "760:requestsPage/Back",
+			"770:mainPage/SearchButton", "780:searchField:OnInput:npc-aria", "781:searchField:OnSelect:False", "782:searchPage/searchButton",
+			"830:GenericSocialPopup(Clone)/OK", "840:searchPage/Back", "850:mainPage/FriendListButton");
 		System.IO.File.WriteAllText("/tmp/social/friends.txt", run);
 		NoExceptions(run);
 		Assert.Contains("FRIEND_REQUEST_ACCEPTED_TITLE", GameRun.Scene);
@@ -68,55 +73,152 @@ public class SocialJobsTests
 		Assert.DoesNotContain("nameLabel: \"npc-cleo\"", GameRun.Scene);
 	}
 
-	// job 25: not signed in to Facebook (the stand-in never signs in): the search page offers no Facebook list,
-	// and the inbox's link-account message asks Facebook to sign in, which fails, so no account is linked
+	// job 25: not signed in to Facebook (the stand-in never signs in): the search page offers no Facebook friends,
+	// and the inbox's link-account message asks Facebook to sign in, which fails, so nothing is linked
 	[Fact]
 	public void FacebookJobNotSignedIn()
 	{
-		string run = Hub(900, "530:HUD/BottomHUD/Social", "560:mainPage/SearchButton", "570:searchPage/Back",
-			"580:mainPage/InboxButton", "590:Grid/InboxObject(Clone)/Detail");
+		string run = Hub(950, "680:HUD/BottomHUD/Social", "710:mainPage/SearchButton");
 		System.IO.File.WriteAllText("/tmp/social/fb.txt", run);
 		NoExceptions(run);
+		Assert.Contains("playerKeyLabel", GameRun.Scene);
+		Assert.DoesNotContain("facebookButton", GameRun.Scene);
+		Assert.Empty(FacebookHelper.fbFriends);
+
+		EngineHost.Send("searchPage/Back", "OnClick");
+		EngineHost.Send("mainPage/InboxButton", "OnClick");
+		EngineHost.RunFrames(10);
+		string log = ClaimInRow(13);
+		Assert.Contains("Facebook sign-in is not available", log);
+		Assert.True(Service.Get<InboxService>().HasRewardBeenClaimedBefore(false, 13));
+		Assert.NotEqual(TYPE_SOCIAL.FACEBOOK, GameUtility.GetGamePlayer().social_type);
+	}
+
+	// opens the inbox row of this message and claims it, as the player's taps do; returns the log meanwhile
+	static string ClaimInRow(int messageId)
+	{
+		System.Text.StringBuilder log = new System.Text.StringBuilder();
+		Application.RegisterLogCallback((text, trace, type) => log.AppendLine(text));
+		InboxObjectScript row = UnityEngine.Object.FindObjectsOfType(typeof(InboxObjectScript)).Cast<InboxObjectScript>().First((r) => r.m_inboxObject.MessageID == messageId);
+		row.m_detailButton.SendMessage("OnClick");
+		EngineHost.RunFrames(10);
+		EngineHost.Send("Details/ScrollPanel/Claim", "OnClick");
+		EngineHost.RunFrames(60);
+		Application.RegisterLogCallback(null);
+		return log.ToString();
 	}
 
 	// job 26: a promo code typed on the Social tab's redemption page; the server's reward is credited
 	[Fact]
 	public void RedeemCodeJob()
 	{
-		string run = Hub(800, "530:HUD/BottomHUD/Social", "560:mainPage/CodeRedemptionButton",
-			"570:redemptionPage/inputField:OnInput:welcome2026", "571:redemptionPage/inputField:OnSelect:False", "572:redemptionPage/redeemButton",
-			"620:General_Popup_Reward(Clone)/Button");
+		string run = Hub(950, "680:HUD/BottomHUD/Social", "710:mainPage/CodeRedemptionButton",
+			"720:redemptionPage/inputField:OnInput:welcome2026", "721:redemptionPage/inputField:OnSelect:False", "722:redemptionPage/redeemButton",
+			"770:General_Popup_Reward(Clone)/Button");
 		System.IO.File.WriteAllText("/tmp/social/code.txt", run);
 		NoExceptions(run);
-		Assert.Contains("CoinsCurrentLabel: \"2000\"", GameRun.Scene);
+		Assert.Contains("[Log] RedeemCodeResponse Success", run);
+		Assert.DoesNotContain("General_Popup_Reward", GameRun.Scene);
+		Assert.Equal(2000u, GameUtility.GetGamePlayer().GetCoins());
 	}
 
-	// job 27: the inbox from the Social tab: the welcome gift claimed (2 gems from the server)
+	// job 27: the inbox from the Social tab: the welcome news's gift (gems, claimed on the server) and a player
+	// message's gift (coins and a unit) claimed; the claimed player message leaves the list, the news stays
 	[Fact]
 	public void InboxJob()
 	{
-		string run = Hub(900, "530:HUD/BottomHUD/Social", "600:mainPage/InboxButton", "610:Grid/InboxObject(Clone)/Detail",
-			"620:Details/ScrollPanel/Claim", "670:General_Popup_Reward(Clone)/Button");
+		string run = Hub(1050, "680:HUD/BottomHUD/Social", "750:mainPage/InboxButton", "760:Grid/InboxObject(Clone)/Detail",
+			"770:Details/ScrollPanel/Claim", "820:General_Popup_Reward(Clone)/Button", "830:Details/Close");
 		System.IO.File.WriteAllText("/tmp/social/inbox.txt", run);
 		NoExceptions(run);
+		InboxService inbox = Service.Get<InboxService>();
+		Assert.True(inbox.HasRewardBeenClaimedBefore(true, 1));
+		GamePlayer player = GameUtility.GetGamePlayer();
+		uint coins = player.GetCoins();
+		int units = player.units.Count;
+		ClaimInRow(11);
+		Assert.Equal(coins + 1000, player.GetCoins());
+		Assert.Equal(units + 1, player.units.Count);
+		Assert.True(inbox.HasRewardBeenClaimedBefore(false, 11));
+		Assert.DoesNotContain(11, UnityEngine.Object.FindObjectsOfType(typeof(InboxObjectScript)).Cast<InboxObjectScript>().Select((r) => r.m_inboxObject.MessageID));
+		Assert.Contains(1, UnityEngine.Object.FindObjectsOfType(typeof(InboxObjectScript)).Cast<InboxObjectScript>().Select((r) => r.m_inboxObject.MessageID));
 	}
 
-	// job 28: the daily login chests at the hub; the chest clicked holds the server's prize; claim, then the news
+	// job 28: the daily login at the hub: four chests, the one clicked opened with the rest after it, the claim,
+	// then the news (the unread broadcast); the same day's next start offers no chest
 	[Fact]
 	public void DailyLoginJob()
 	{
-		string run = Hub(900, "420:List/2", "440:List/2", "460:List/2", "480:List/2", "500:List/2", "600:Daily_Loging_Popup_v2(Clone)/Claim", "620:Daily_Loging_Popup_v2(Clone)/Claim", "640:News_Popup(Clone)/Back");
+		string run = Hub(700);
 		System.IO.File.WriteAllText("/tmp/social/daily.txt", run);
 		NoExceptions(run);
+		Assert.Contains("[Host] frame 640: OnClick to News_Popup(Clone)/Back\n", run);
+		Assert.DoesNotContain("Daily_Loging_Popup_v2", GameRun.Scene);
+		Assert.Contains("HUD", GameRun.Scene);
+		Assert.Contains("[Host] scene QuestScene", GameRun.PlayAgain(450, "150:playButton"));
+		Assert.DoesNotContain("Daily_Loging_Popup_v2", GameRun.Scene);
+		Assert.DoesNotContain("News_Popup", GameRun.Scene);
 	}
 
-	// job 29: the events button at the hub, the open event's stages, the first stage to the battle select
+	// job 29: the events button at the hub lists the open event and the one not yet open (locked); the open one's
+	// stages, the first stage and an ally start the event battle on the server (StartEvent), and the battle played
+	// to its end reports each wave (EventProgress) and the end (EventEnd)
 	[Fact]
 	public void EventsJob()
 	{
-		string run = Hub(1000, "530:HUD/Events/Button", "580:List/1", "600:25000101/Enter/Button");
+		string run = Hub(1400, "680:HUD/Events/Button", "730:List/1", "750:25000101/Enter/Button", "1000:Allies/AllyNode(Clone)");
 		System.IO.File.WriteAllText("/tmp/social/events.txt", run);
 		NoExceptions(run);
+		Assert.Contains("/event/start/", run);
+		Assert.Contains("[Host] scene PuzzleScene", run);
+		Assert.True(QuestStatus.isEvent);
+		PuzzleMain puzzle = (PuzzleMain)UnityEngine.Object.FindObjectOfType(typeof(PuzzleMain));
+		// the server stand-in logs each call it answers
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		System.IO.TextWriter console = Console.Out;
+		Console.SetOut(log);
+		try
+		{
+			Play(puzzle, () => log.ToString().Contains("/event/end/"), 20000);
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		System.IO.File.WriteAllText("/tmp/social/events2.txt", log.ToString() + "\nwave=" + GameUtility.GetGamePlayer().battleData.curr_wave + " fin=" + GameUtility.GetGamePlayer().battleData.finished + " vic=" + GameUtility.GetGamePlayer().battleData.victory + " hp=" + puzzle.player.GetCurrentHP() + " funcs=" + string.Join(",", puzzle.updateFunctionList.Select((d) => d.Method.Name)) + " scene=" + Application.loadedLevelName + "\n" + GameHost.Scene());
+		Assert.Contains("/event/progress/", log.ToString());
+		Assert.Contains("/event/end/", log.ToString());
+	}
+
+	// the player's swipes: each time the board waits for a move, a press on a gem and a release on the neighbour the
+	// game's own hint pairs it with
+	static void Play(PuzzleMain puzzle, Func<bool> done, int maxFrames)
+	{
+		int release = -1;
+		Vector3 to = Vector3.zero;
+		for (int f = 0; f < maxFrames && !done(); f++)
+		{
+			if (f == release)
+			{
+				Input.mousePosition = to;
+				Input.SetButton("Fire1", false);
+			}
+			else if (f > release && puzzle && puzzle.updateFunctionList.Any((d) => d.Method.Name == "UpdatePuzzleWaitForMove"))
+			{
+				PuzzleHint hint = puzzle.GetComponent<PuzzleHint>();
+				hint.FindPotentialMatchGroups();
+				System.Collections.IList moves = (System.Collections.IList)typeof(PuzzleHint).GetField("m_matches", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hint);
+				if (moves.Count > 0)
+				{
+					PuzzleHint.AttackTypeAndPower move = (PuzzleHint.AttackTypeAndPower)moves[0];
+					Input.mousePosition = puzzle.gemCamera.WorldToScreenPoint(move.first.transform.position);
+					to = puzzle.gemCamera.WorldToScreenPoint(move.second.transform.position);
+					Input.SetButton("Fire1", true);
+					release = f + 2;
+				}
+			}
+			EngineHost.Frame();
+		}
 	}
 
 	// ---- rules ----

@@ -2,6 +2,7 @@
  * Job 1, the start: InitScene, StartScene (services, login and connect against the server stand-in), the title,
  * Play through TransitionScene to the quest hub with its HUD; and the failed login.
  */
+using System.Linq;
 using Xunit;
 
 public class StartJobTests
@@ -11,7 +12,7 @@ public class StartJobTests
 	{
 		string first = GameRun.NewPlayer();
 		Assert.DoesNotContain("[Exception]", first);
-		Assert.Contains("[Host] frame 150: OnInput(15) to ageInput\n", first);
+		Assert.Contains("[Host] frame 151: OnInput(15) to ageInput\n", first);
 		Assert.Contains("Label: \"BUTTON_PLAY\"", GameRun.Scene);
 
 		string run = GameRun.PlayAgain(350, GameRun.ToHub);
@@ -26,7 +27,7 @@ public class StartJobTests
 	[Fact]
 	public void NewPlayersPlayGoesToTheFirstBattle()
 	{
-		string run = GameRun.Play(300, GameRun.Age[0], GameRun.Age[1], "160:playButton");
+		string run = GameRun.Play(300, GameRun.Age.Append("160:playButton").ToArray());
 		Assert.Contains("[Host] scene PuzzleScene", run);
 	}
 

@@ -60,6 +60,54 @@ public class UnitJobsTests
 		return go.AddComponent<T>();
 	}
 
+	// the player's tap on an object of the scene, as NGUI delivers it
+	static void Click(string path, int frames = 30)
+	{
+		GameObject go = Host.GameHost.Find(path);
+		Assert.True(go != null, path + " is not shown");
+		go.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
+		EngineHost.RunFrames(frames);
+	}
+
+	static string Label(string path)
+	{
+		GameObject go = Host.GameHost.Find(path);
+		Assert.True(go != null, path + " is not shown");
+		return go.GetComponent<UILabel>().text;
+	}
+
+	// job 14: the Team tab's unit screen (opened as the bottom HUD's Team button opens it): all units with the
+	// count over the box size, squad units first; Sort steps to the level order; a tap opens the unit's detail,
+	// where the lock button locks it for the save
+	[Fact]
+	public void BrowseUnits_ListSortDetailAndLock()
+	{
+		GamePlayer player = LogIn();
+		player.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.GACHA_COMPLETE;
+		Unit strong = player.AddUnit(13);
+		player.AddUnitExp(strong, 180);
+		player.AddUnit(68);
+		player.AddUnit(901);
+		Service.Get<PopupService>().ShowUnitSelect();
+		EngineHost.RunFrames(5);
+		Click("UnitScene_Popup(Clone)/Menu/Bots");
+		Assert.Equal("4/" + player.GetTotalUnitInventoryCapacityCap(), Label("AllBots/Count"));
+		UnitDynamicListHandler list = Host.GameHost.Find("AllBots/List").GetComponent<UnitDynamicListHandler>();
+		Assert.Equal(OrderType.NEW, list.LastSortOrder);
+
+		Click("AllBots/Sort");
+		Assert.Equal(OrderType.LEVEL, list.LastSortOrder);
+		Assert.True(list.ObjectList[0].isInSquad);
+		Assert.Same(strong, list.ObjectList[1]);
+
+		Click("AllBots/List/1", 60);
+		Assert.Equal("3/20", Label("UnitDetailPopupSwipe(Clone)/Detail/Info/Level"));
+		player.IsDirty = false;
+		Click("UnitDetailPopupSwipe(Clone)/Detail/Lock", 0);
+		Assert.True(strong.is_locked);
+		Assert.True(player.IsDirty);
+	}
+
 	// job 15: each material costs the target's level × 100 coins; it gives level × 100 × tier × 2 experience, the
 	// 205-219 training units a flat amount, ×1.5 for the target's element; too few coins fuses nothing
 	[Fact]
@@ -242,6 +290,7 @@ public class UnitJobsTests
 	}
 }
 
+
 public class UnitJobsExplore
 {
 	[Fact]
@@ -254,6 +303,7 @@ public class UnitJobsExplore
 		{
 			var m = typeof(UnitJobsTests).GetMethod("LogIn", BindingFlags.NonPublic | BindingFlags.Static);
 			GamePlayer player = (GamePlayer)m.Invoke(null, null);
+			player.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.GACHA_COMPLETE;
 			player.AddUnit(13); player.AddUnit(68); player.AddUnit(901);
 			if (Environment.GetEnvironmentVariable("UNITS_ASSETS") != null) EngineHost.assetsFile = Environment.GetEnvironmentVariable("UNITS_ASSETS");
 			Service.Get<PopupService>().ShowUnitSelect();
@@ -261,11 +311,19 @@ public class UnitJobsExplore
 			foreach (string step in (Environment.GetEnvironmentVariable("UNITS_STEPS") ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries))
 			{
 				string[] p = step.Split(':');
+				if (step.StartsWith("+"))
+				{
+					Host.GameHost.Find("UnitScene_Popup(Clone)").transform.Find(step.Substring(1)).gameObject.SetActive(true);
+					Console.WriteLine("[Step] " + step);
+					EngineHost.RunFrames(30);
+					continue;
+				}
 				GameObject go = Host.GameHost.Find(p[0]);
 				Console.WriteLine("[Step] " + step + (go == null ? " NOT FOUND" : ""));
 				if (go != null) go.SendMessage(p.Length > 1 ? p[1] : "OnClick", p.Length > 2 ? p[2] : null, SendMessageOptions.DontRequireReceiver);
 				EngineHost.RunFrames(60);
 			}
+			Console.WriteLine("coins " + player.GetCoins() + " units " + player.units.Count);
 			Console.WriteLine(Host.GameHost.Scene());
 		}
 		finally
