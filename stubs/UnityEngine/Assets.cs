@@ -215,7 +215,7 @@ namespace UnityEngine
 			}
 			s_Wired.Add(new KeyValuePair<object, FieldInfo>(owner, f));
 			Type ft = f.FieldType;
-			Type et = ft.IsArray ? ft.GetElementType() : ft.IsGenericType ? ft.GetGenericArguments()[0] : ft;
+			Type et = ft.IsArray ? ft.GetElementType() : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : ft;
 			List<object> values = new List<object>();
 			foreach (string path in spec.Substring(eq + 1).Split(';'))
 			{

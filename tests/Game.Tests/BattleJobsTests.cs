@@ -510,9 +510,8 @@ public class BattleJobsTests
 		Assert.InRange(enemies.Sum((e) => 100000 - e._HP), 500, 2000);
 	}
 
-	// job 8 and 13 from the start: a player past the tutorial picks level 1-3 on the map, its helper, and plays
-	[Fact]
-	public void Job_FromTheQuestMapThroughTheBattleToItsResults()
+	// from the start: a player past the tutorial picks level 1-3 on the map, its helper, and the battle begins
+	static PuzzleMain FromTheMap()
 	{
 		GameRun.NewPlayer((p) =>
 		{
@@ -526,7 +525,14 @@ public class BattleJobsTests
 		Host.GameHost.Find("Allies/AllyNode(Clone)").SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
 		EngineHost.RunFrames(300);
 		Assert.Equal("PuzzleScene", Application.loadedLevelName);
-		PuzzleMain puzzle = (PuzzleMain)UnityEngine.Object.FindObjectOfType(typeof(PuzzleMain));
+		return (PuzzleMain)UnityEngine.Object.FindObjectOfType(typeof(PuzzleMain));
+	}
+
+	// jobs 8 and 13: the battle played through its waves, the win sent to the server, its rewards, the results
+	[Fact]
+	public void Job_FromTheQuestMapThroughTheBattleToItsResults()
+	{
+		PuzzleMain puzzle = FromTheMap();
 		GamePlayer player = GameUtility.GetGamePlayer();
 		Assert.Equal(24000301u, player.battleData.qid);
 
@@ -544,5 +550,30 @@ public class BattleJobsTests
 
 		// the results open on the victory page
 		Assert.NotNull(GameObject.Find("PostBattle/m_screenVictory"));
+	}
+
+	// job 11: beaten, the player asks to continue; the server takes the retry and the continue begins
+	[Fact]
+	public void Job_DefeatedThePlayerContinues()
+	{
+		PuzzleMain puzzle = FromTheMap();
+		GamePlayer player = GameUtility.GetGamePlayer();
+		// monsters far stronger than the squad
+		Play(puzzle, () => { puzzle.waveManager.CurrentWave.ForEach((e) => { e._baseAP = 1000000; e._HP = e._baseHP = 1000000; }); return puzzle._retryPopup.activeSelf; }, 3000);
+		EngineHost.RunFrames(60);
+		Assert.True(puzzle._retryPopup.activeSelf);
+		Assert.Equal(0, puzzle.player.GetCurrentHP());
+
+		UILabel header = puzzle._retryPopup.transform.Find("Anchor Top/Title/Label").GetComponent<UILabel>();
+		Assert.True(EngineHost.Send("RetryPopup/Anchor Bottom/Buttons/Yes", "OnClick"));
+		// the server's answer takes real time
+		for (int f = 0; f < 600 && header.text == "RETRY_DIALOG_HEADER"; f++)
+		{
+			EngineHost.Frame();
+			System.Threading.Thread.Sleep(5);
+		}
+
+		Assert.Equal("CONTINUE_DIALOG_HEADER", header.text);
+		Assert.Equal("PuzzleScene", Application.loadedLevelName);
 	}
 }

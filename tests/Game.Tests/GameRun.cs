@@ -1,6 +1,7 @@
 /*
  * Runs the game for the job tests as the host program does: the game server stand-in in this process on free
- * ports with a fresh state folder (once per test run), then the host from InitScene with a fresh data folder.
+ * ports with a fresh state folder (once per test run), then the host from InitScene (a new player: the data folder
+ * emptied; PlayAgain: the same player).
  *   GameRun.Play(400, "150:playButton", "300:Shop:OnClick", "310:Input:OnInput:abc")
  * An input "F:PATH" is a click at frame F; "F:PATH:METHOD[:VALUE]" a message. Returns what the host prints
  * (the engine's log, then the scene's active objects with their label texts); Scene holds the scene alone.

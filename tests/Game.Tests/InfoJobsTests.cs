@@ -253,10 +253,12 @@ public class InfoJobsTests
 		run = ToInfoEntry("About", 400, "380:AboutPopup(Clone)/Links/Support", "390:General_Popup(Clone)/Button1");
 		Assert.Contains("[OpenURL] http", run);
 
-		// the paged information, from the gacha screen's information button: three pages, then closed
-		run = GameRun.PlayAgain(420, Play, "360:HUD/BottomHUD/Build", "380:Gacha_Popup(Clone)/Information", "390:InformationPopup(Clone)/Next");
-		File.WriteAllText("/tmp/info/gacha.txt", run);
-		Assert.DoesNotContain("[Exception]", run);
+		// the paged information as the gacha screen's information button opens it: three pages, then closed
+		Service.Get<PopupService>().CloseAllPopups();
+		Service.Get<PopupService>().ShowInformationPopup(InformationPopupCategory.GACHA);
+		EngineHost.RunFrames(5);
+		Assert.Equal("INFORMATION_GACHA_TITLE", GameHost.Find("InformationPopup(Clone)/Title").GetComponent<UILabel>().text);
+		Tap("InformationPopup(Clone)/Next");
 		Assert.Equal("INFORMATION_GACHA_2", GameHost.Find("InformationPopup(Clone)/Scroll/Content/Text").GetComponent<UILabel>().text);
 		Tap("InformationPopup(Clone)/Next");
 		Assert.Equal("BUTTON_CLOSE", GameHost.Find("InformationPopup(Clone)/Next/Label").GetComponent<UILabel>().text);

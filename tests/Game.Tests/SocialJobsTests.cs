@@ -173,13 +173,22 @@ public class SocialJobsTests
 		Assert.Contains("[Host] scene PuzzleScene", run);
 		Assert.True(QuestStatus.isEvent);
 		PuzzleMain puzzle = (PuzzleMain)UnityEngine.Object.FindObjectOfType(typeof(PuzzleMain));
+		System.IO.File.WriteAllText("/tmp/social/ev4.txt", "mid-after-run=" + GameUtility.GetGamePlayer().event_mission_id + " same=" + (puzzle.battleData == GameUtility.GetGamePlayer().battleData));
 		// the server stand-in logs each call it answers
 		System.IO.StringWriter log = new System.IO.StringWriter();
 		System.IO.TextWriter console = Console.Out;
 		Console.SetOut(log);
 		try
 		{
-			Play(puzzle, () => log.ToString().Contains("/event/end/"), 20000);
+			Play(puzzle, () => log.ToString().Contains("/event/end/") || puzzle._retryPopup.activeSelf, 20000);
+			// a defeat: the player gives up rather than retry, which ends the event battle as well
+			if (puzzle._retryPopup.activeSelf)
+			{
+				EngineHost.RunFrames(60);
+				System.IO.File.WriteAllText("/tmp/social/ev3.txt", "mid=" + GameUtility.GetGamePlayer().event_mission_id + " type=" + GameUtility.GetGamePlayer().event_type + " sd=" + (QuestStatus.m_event_startdata == null ? "null" : QuestStatus.m_event_startdata.event_mission_id + ""));
+				EngineHost.Send("RetryPopup/Anchor Bottom/Buttons/No", "OnClick");
+				EngineHost.RunFrames(300);
+			}
 		}
 		finally
 		{

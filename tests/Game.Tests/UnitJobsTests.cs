@@ -108,6 +108,46 @@ public class UnitJobsTests
 		Assert.True(player.IsDirty);
 	}
 
+	// what a screen's transition clip does to its layers (the engine stand-in plays no clip)
+	static void Layer(string path, bool shown)
+	{
+		GameObject.Find("UnitScene_Popup(Clone)").transform.Find(path).gameObject.SetActive(shown);
+		EngineHost.RunFrames(30);
+	}
+
+	// job 17: from the unit screen's Sell button: the squad's unit can't be picked; two picked units (tiers 1 and 3,
+	// level 1) show 200 gold; a rare unit asks for a confirmation; then they are sold and the done layer shows
+	[Fact]
+	public void SellUnits_PickConfirmAndSell()
+	{
+		GamePlayer player = LogIn();
+		player.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.GACHA_COMPLETE;
+		Unit starter = player.GetUnit((uint)player.formations[0][0]);
+		Unit common = player.AddUnit(901), rare = player.AddUnit(68);
+		Service.Get<PopupService>().ShowUnitSelect();
+		EngineHost.RunFrames(5);
+		Click("UnitScene_Popup(Clone)/Menu/Bots");
+		Click("UnitScene_Popup(Clone)/Menu/Sell");
+		Layer("AllBots", false);
+		Layer("Sell", true);
+		UnitSellDynamicListHandler list = Host.GameHost.Find("Sell/List").GetComponent<UnitSellDynamicListHandler>();
+		for (int i = 0; i < 3; i++)
+		{
+			Click("Sell/List/" + list.ObjectList.IndexOf(new[] { starter, common, rare }[i]));
+		}
+		Assert.Equal(new[] { common, rare }, UnitSelectedList.selectedList);
+		Assert.Equal("200", Label("Sell/Current/Total"));
+		uint coins = player.GetCoins();
+		Click("Sell/Current/SellButton");
+		Assert.Equal(coins, player.GetCoins());
+		Click("General_Popup(Clone)/Button1");
+		Assert.Equal(coins + 200, player.GetCoins());
+		Assert.Null(player.GetUnit(common.ID));
+		Assert.Null(player.GetUnit(rare.ID));
+		Assert.Same(starter, player.GetUnit(starter.ID));
+		Assert.NotNull(Host.GameHost.Find("Sell/Done/OK"));
+	}
+
 	// job 15: each material costs the target's level × 100 coins; it gives level × 100 × tier × 2 experience, the
 	// 205-219 training units a flat amount, ×1.5 for the target's element; too few coins fuses nothing
 	[Fact]
@@ -311,9 +351,9 @@ public class UnitJobsExplore
 			foreach (string step in (Environment.GetEnvironmentVariable("UNITS_STEPS") ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries))
 			{
 				string[] p = step.Split(':');
-				if (step.StartsWith("+"))
+				if (step.StartsWith("+") || step.StartsWith("-"))
 				{
-					Host.GameHost.Find("UnitScene_Popup(Clone)").transform.Find(step.Substring(1)).gameObject.SetActive(true);
+					GameObject.Find("UnitScene_Popup(Clone)").transform.Find(step.Substring(1)).gameObject.SetActive(step[0] == '+');
 					Console.WriteLine("[Step] " + step);
 					EngineHost.RunFrames(30);
 					continue;
