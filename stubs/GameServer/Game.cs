@@ -895,7 +895,8 @@ namespace GameServer
 		JObject EventEnd(Call call)
 		{
 			PlayerRecord p = call.Needed;
-			JObject evt = CurrentEvent(call);
+			// after a defeat the game has dropped the mission id (PuzzleMain clears it) and ends the one under way
+			JObject evt = call.Long("event_mission_id") == 0 && p.evt != null ? p.evt : CurrentEvent(call);
 			JObject level = Level((long)evt["location_id"]);
 			int waves = ((JArray)evt["battle_data"]).Count;
 			int wave = (int)Math.Min(call.Long("current_wave"), waves);

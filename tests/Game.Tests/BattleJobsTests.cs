@@ -552,28 +552,29 @@ public class BattleJobsTests
 		Assert.NotNull(GameObject.Find("PostBattle/m_screenVictory"));
 	}
 
-	// job 11: beaten, the player asks to continue; the server takes the retry and the continue begins
+	// job 11: beaten, the player asks to continue; a new player has no gems, so the server refuses the retry and
+	// the game offers the gem shop instead
 	[Fact]
-	public void Job_DefeatedThePlayerContinues()
+	public void Job_DefeatedWithoutGemsTheContinueOffersGems()
 	{
 		PuzzleMain puzzle = FromTheMap();
-		GamePlayer player = GameUtility.GetGamePlayer();
 		// monsters far stronger than the squad
 		Play(puzzle, () => { puzzle.waveManager.CurrentWave.ForEach((e) => { e._baseAP = 1000000; e._HP = e._baseHP = 1000000; }); return puzzle._retryPopup.activeSelf; }, 3000);
 		EngineHost.RunFrames(60);
 		Assert.True(puzzle._retryPopup.activeSelf);
 		Assert.Equal(0, puzzle.player.GetCurrentHP());
+		Assert.True(GameUtility.GetGamePlayer().battleData.finished);
 
-		UILabel header = puzzle._retryPopup.transform.Find("Anchor Top/Title/Label").GetComponent<UILabel>();
 		Assert.True(EngineHost.Send("RetryPopup/Anchor Bottom/Buttons/Yes", "OnClick"));
 		// the server's answer takes real time
-		for (int f = 0; f < 600 && header.text == "RETRY_DIALOG_HEADER"; f++)
+		for (int f = 0; f < 600 && GameObject.Find("General_Popup(Clone)") == null; f++)
 		{
 			EngineHost.Frame();
 			System.Threading.Thread.Sleep(5);
 		}
 
-		Assert.Equal("CONTINUE_DIALOG_HEADER", header.text);
-		Assert.Equal("PuzzleScene", Application.loadedLevelName);
+		Assert.Equal("POPUP_SHOP_INSUFFICIENT_PREMIUM_CURRENCY_TITLE", Host.GameHost.Find("General_Popup(Clone)/Title").GetComponent<UILabel>().text);
+		Assert.Equal("RETRY_DIALOG_HEADER", puzzle._retryPopup.transform.Find("Anchor Top/Title/Label").GetComponent<UILabel>().text);
+		Assert.Equal(0, puzzle.player.GetCurrentHP());
 	}
 }

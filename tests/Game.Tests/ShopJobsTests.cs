@@ -56,6 +56,16 @@ public class ShopJobsTests
 		return Regex.Matches(log, Regex.Escape(text)).Count;
 	}
 
+	// a click as the host delivers it, then the frames that follow; the scene after them
+	static string Click(string path, int frames = 30)
+	{
+		Assert.True(EngineHost.Send(path, "OnClick"), path);
+		EngineHost.RunFrames(frames);
+		return Host.GameHost.Scene();
+	}
+
+	// the Build tab, the premium single draw confirmed: the server draws a unit, its price leaves the gems, the unit
+	// joins the box and is revealed
 	[Fact]
 	public void Job20_GachaDrawRevealsTheUnitAndPutsItInTheBox()
 	{
@@ -80,14 +90,6 @@ public class ShopJobsTests
 		EngineHost.Send(reveal, "OnPress", false);
 		EngineHost.RunFrames(30);
 		Assert.DoesNotContain(reveal, Host.GameHost.Scene());
-	}
-
-	// a click as the host delivers it, then the frames that follow; the scene after them
-	static string Click(string path, int frames = 30)
-	{
-		Assert.True(EngineHost.Send(path, "OnClick"), path);
-		EngineHost.RunFrames(frames);
-		return Host.GameHost.Scene();
 	}
 
 	// too few gems: the popup that leads to the store, no draw asked of the server; too few social points: the

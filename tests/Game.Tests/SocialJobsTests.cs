@@ -173,11 +173,11 @@ public class SocialJobsTests
 		Assert.Contains("[Host] scene PuzzleScene", run);
 		Assert.True(QuestStatus.isEvent);
 		PuzzleMain puzzle = (PuzzleMain)UnityEngine.Object.FindObjectOfType(typeof(PuzzleMain));
-		System.IO.File.WriteAllText("/tmp/social/ev4.txt", "mid-after-run=" + GameUtility.GetGamePlayer().event_mission_id + " same=" + (puzzle.battleData == GameUtility.GetGamePlayer().battleData));
 		// the server stand-in logs each call it answers
 		System.IO.StringWriter log = new System.IO.StringWriter();
 		System.IO.TextWriter console = Console.Out;
 		Console.SetOut(log);
+		Application.RegisterLogCallback((text, trace, type) => log.WriteLine("[" + type + "] " + text + (type == LogType.Exception ? trace : "")));
 		try
 		{
 			Play(puzzle, () => log.ToString().Contains("/event/end/") || puzzle._retryPopup.activeSelf, 20000);
@@ -185,14 +185,17 @@ public class SocialJobsTests
 			if (puzzle._retryPopup.activeSelf)
 			{
 				EngineHost.RunFrames(60);
-				System.IO.File.WriteAllText("/tmp/social/ev3.txt", "mid=" + GameUtility.GetGamePlayer().event_mission_id + " type=" + GameUtility.GetGamePlayer().event_type + " sd=" + (QuestStatus.m_event_startdata == null ? "null" : QuestStatus.m_event_startdata.event_mission_id + ""));
 				EngineHost.Send("RetryPopup/Anchor Bottom/Buttons/No", "OnClick");
+				EngineHost.RunFrames(60);
+				// with loot won in the waves cleared, the game asks once more; the player quits
+				EngineHost.Send("LossAversionPopup/Quit", "OnClick");
 				EngineHost.RunFrames(300);
 			}
 		}
 		finally
 		{
 			Console.SetOut(console);
+			Application.RegisterLogCallback(null);
 		}
 		System.IO.File.WriteAllText("/tmp/social/events2.txt", log.ToString() + "\nwave=" + GameUtility.GetGamePlayer().battleData.curr_wave + " fin=" + GameUtility.GetGamePlayer().battleData.finished + " vic=" + GameUtility.GetGamePlayer().battleData.victory + " hp=" + puzzle.player.GetCurrentHP() + " funcs=" + string.Join(",", puzzle.updateFunctionList.Select((d) => d.Method.Name)) + " scene=" + Application.loadedLevelName + "\n" + GameHost.Scene());
 		Assert.Contains("/event/progress/", log.ToString());

@@ -351,6 +351,7 @@ public class UnitJobsExplore
 			foreach (string step in (Environment.GetEnvironmentVariable("UNITS_STEPS") ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries))
 			{
 				string[] p = step.Split(':');
+				if (step == "=2") { PanelControl.ACTIVATE_SCREEN.InvokeEvent(2); EngineHost.RunFrames(5); continue; }
 				if (step.StartsWith("+") || step.StartsWith("-"))
 				{
 					GameObject.Find("UnitScene_Popup(Clone)").transform.Find(step.Substring(1)).gameObject.SetActive(step[0] == '+');
