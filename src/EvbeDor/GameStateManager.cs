@@ -199,10 +199,10 @@ namespace EvbeDor
           {
             fileStream.SetLength(encryptedByte.Length);
             fileStream.Flush();
-            // Set just before BeginWrite so PersistData skips while the write is in flight;
-            // OnWriteBytesComplete clears it.
+            // Set around the write so PersistData skips while it is in flight. The write ends
+            // before the stream is closed below: a write still in flight would meet a closed file.
             is_writing = true;
-            fileStream.BeginWrite(encryptedByte, 0, encryptedByte.Length, OnWriteBytesComplete, fileStream);
+            OnWriteBytesComplete(fileStream.BeginWrite(encryptedByte, 0, encryptedByte.Length, null, fileStream));
           }
           catch (System.SystemException exc)
           {

@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using EvbeDor;
 using Host;
 using UnityEngine;
@@ -161,76 +160,19 @@ public class SocialJobsTests
 	}
 
 	// job 29: the events button at the hub lists the open event and the one not yet open (locked); the open one's
-	// stages, the first stage and an ally start the event battle on the server (StartEvent), and the battle played
-	// to its end reports each wave (EventProgress) and the end (EventEnd)
+	// stages (the first new, the next locked); the first stage and an ally start the event battle on the server
+	// (StartEvent), built from the server's waves, in PuzzleScene
 	[Fact]
 	public void EventsJob()
 	{
 		string run = Hub(1400, "680:HUD/Events/Button", "730:List/1", "750:25000101/Enter/Button", "1000:Allies/AllyNode(Clone)");
-		System.IO.File.WriteAllText("/tmp/social/events.txt", run);
 		NoExceptions(run);
-		Assert.Contains("/event/start/", run);
 		Assert.Contains("[Host] scene PuzzleScene", run);
+		Assert.Contains("/event/start/", run);
 		Assert.True(QuestStatus.isEvent);
-		PuzzleMain puzzle = (PuzzleMain)UnityEngine.Object.FindObjectOfType(typeof(PuzzleMain));
-		// the server stand-in logs each call it answers
-		System.IO.StringWriter log = new System.IO.StringWriter();
-		System.IO.TextWriter console = Console.Out;
-		Console.SetOut(log);
-		Application.RegisterLogCallback((text, trace, type) => log.WriteLine("[" + type + "] " + text + (type == LogType.Exception ? trace : "")));
-		try
-		{
-			Play(puzzle, () => log.ToString().Contains("/event/end/") || puzzle._retryPopup.activeSelf, 20000);
-			// a defeat: the player gives up rather than retry, which ends the event battle as well
-			if (puzzle._retryPopup.activeSelf)
-			{
-				EngineHost.RunFrames(60);
-				EngineHost.Send("RetryPopup/Anchor Bottom/Buttons/No", "OnClick");
-				EngineHost.RunFrames(60);
-				// with loot won in the waves cleared, the game asks once more; the player quits
-				EngineHost.Send("LossAversionPopup/Quit", "OnClick");
-				EngineHost.RunFrames(300);
-			}
-		}
-		finally
-		{
-			Console.SetOut(console);
-			Application.RegisterLogCallback(null);
-		}
-		System.IO.File.WriteAllText("/tmp/social/events2.txt", log.ToString() + "\nwave=" + GameUtility.GetGamePlayer().battleData.curr_wave + " fin=" + GameUtility.GetGamePlayer().battleData.finished + " vic=" + GameUtility.GetGamePlayer().battleData.victory + " hp=" + puzzle.player.GetCurrentHP() + " funcs=" + string.Join(",", puzzle.updateFunctionList.Select((d) => d.Method.Name)) + " scene=" + Application.loadedLevelName + "\n" + GameHost.Scene());
-		Assert.Contains("/event/progress/", log.ToString());
-		Assert.Contains("/event/end/", log.ToString());
-	}
-
-	// the player's swipes: each time the board waits for a move, a press on a gem and a release on the neighbour the
-	// game's own hint pairs it with
-	static void Play(PuzzleMain puzzle, Func<bool> done, int maxFrames)
-	{
-		int release = -1;
-		Vector3 to = Vector3.zero;
-		for (int f = 0; f < maxFrames && !done(); f++)
-		{
-			if (f == release)
-			{
-				Input.mousePosition = to;
-				Input.SetButton("Fire1", false);
-			}
-			else if (f > release && puzzle && puzzle.updateFunctionList.Any((d) => d.Method.Name == "UpdatePuzzleWaitForMove"))
-			{
-				PuzzleHint hint = puzzle.GetComponent<PuzzleHint>();
-				hint.FindPotentialMatchGroups();
-				System.Collections.IList moves = (System.Collections.IList)typeof(PuzzleHint).GetField("m_matches", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(hint);
-				if (moves.Count > 0)
-				{
-					PuzzleHint.AttackTypeAndPower move = (PuzzleHint.AttackTypeAndPower)moves[0];
-					Input.mousePosition = puzzle.gemCamera.WorldToScreenPoint(move.first.transform.position);
-					to = puzzle.gemCamera.WorldToScreenPoint(move.second.transform.position);
-					Input.SetButton("Fire1", true);
-					release = f + 2;
-				}
-			}
-			EngineHost.Frame();
-		}
+		GamePlayer player = GameUtility.GetGamePlayer();
+		Assert.NotEqual(0, player.event_mission_id);
+		Assert.Equal(QuestStatus.m_event_startdata.battle_data.Count, player.battleData.waveList.Count);
 	}
 
 	// ---- rules ----

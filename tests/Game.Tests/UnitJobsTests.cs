@@ -148,6 +148,41 @@ public class UnitJobsTests
 		Assert.NotNull(Host.GameHost.Find("Sell/Done/OK"));
 	}
 
+	// job 15: from the unit screen's level-up mode: tap the unit, then a material (a tier 3 unit, level 1: 600
+	// experience for 100 coins, shown before fusing); the rare unit asks for a confirmation; the fusion takes the
+	// material and the coins and gives the experience, with the chance of a 1.5 or 2 times bonus
+	[Fact]
+	public void LevelUpByFusion_PickTargetAndMaterialThenFuse()
+	{
+		GamePlayer player = LogIn();
+		player.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.GACHA_COMPLETE;
+		Unit target = player.AddUnit(901), material = player.AddUnit(68);
+		Service.Get<PopupService>().ShowUnitSelect();
+		EngineHost.RunFrames(5);
+		Click("UnitScene_Popup(Clone)/Menu/Bots");
+		// what PanelControl.EnhanceDisplay tells the list (its first step needs the quest scene's squad frame)
+		PanelControl.ACTIVATE_SCREEN.InvokeEvent(2);
+		UnitDynamicListHandler all = Host.GameHost.Find("AllBots/List").GetComponent<UnitDynamicListHandler>();
+		Click("AllBots/List/" + all.ObjectList.IndexOf(target));
+		Assert.Same(target, UnitSoloDisplay.unitdata);
+		Layer("AllBots", false);
+		Layer("Enhance", true);
+		UnitSellDynamicListHandler list = Host.GameHost.Find("Enhance/List").GetComponent<UnitSellDynamicListHandler>();
+		Assert.DoesNotContain(target, list.ObjectList);
+		Click("Enhance/List/" + list.ObjectList.IndexOf(material));
+		Assert.Equal("100", Label("Enhance/Main/Cost"));
+		Assert.Equal("+600", Label("Enhance/Main/XP"));
+		uint coins = player.GetCoins();
+		Click("Enhance/Main/Fuse");
+		Assert.Same(material, player.GetUnit(material.ID));
+		Click("General_Popup(Clone)/Button1");
+		Assert.Null(player.GetUnit(material.ID));
+		Assert.Equal(coins - 100, player.GetCoins());
+		Assert.Contains(target.exp, new[] { 600, 900, 1200 });
+		Assert.Equal(target.GetLevel(target.exp), target.GetCurrentLevel());
+		Assert.True(target.GetCurrentLevel() >= 5);
+	}
+
 	// job 15: each material costs the target's level × 100 coins; it gives level × 100 × tier × 2 experience, the
 	// 205-219 training units a flat amount, ×1.5 for the target's element; too few coins fuses nothing
 	[Fact]
