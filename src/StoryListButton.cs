@@ -1,8 +1,8 @@
 /*
  * Shows one chapter row in the story list. Init must run before use: it wires the click handler,
  * sets the title and button text, and turns on the read indicator when the player's mission log
- * marks the chapter NEW. A click broadcasts the chapter number through the static event and hides
- * the indicator.
+ * marks the chapter NEW. A click broadcasts the chapter number through the static event, hides
+ * the indicator and marks the chapter read.
  */
 using System;
 using UnityEngine;
@@ -56,5 +56,6 @@ public class StoryListButton : MonoBehaviour
 		OnStoryListButtonClicked.InvokeEvent( m_chapter );
 
 		m_readIndicator.SetActive (false);
+		GameUtility.GetGamePlayer().SetMissionLogRead(m_chapter);
 	}
 }

@@ -577,4 +577,21 @@ public class BattleJobsTests
 		Assert.Equal("RETRY_DIALOG_HEADER", puzzle._retryPopup.transform.Find("Anchor Top/Title/Label").GetComponent<UILabel>().text);
 		Assert.Equal(0, puzzle.player.GetCurrentHP());
 	}
+
+	// job 3: a brand-new player's Play goes straight to the first battle: the prologue plays until its animation
+	// ends, then the single prologue enemy comes in over a full board
+	[Fact]
+	public void Job_NewPlayerPrologueOpensTheFirstBattle()
+	{
+		string run = GameRun.Play(700, GameRun.Age.Concat(new[] { "160:playButton", "500:Prologue1_popup(Clone):OnAnimationEnd" }).ToArray());
+		Assert.Contains("[Host] scene PuzzleScene", run);
+		PuzzleMain puzzle = (PuzzleMain)UnityEngine.Object.FindObjectOfType(typeof(PuzzleMain));
+		Assert.Equal(0, GameUtility.GetGamePlayer().tutorialStep);
+		Assert.Equal(TutorialNode.Node0, puzzle.Tutorial.currentNode);
+		Assert.Null(GameObject.Find("Prologue1_popup(Clone)"));
+		EnemyController enemy = Assert.Single(puzzle.waveManager.CurrentWave);
+		Assert.Equal(4800, enemy._HP);
+		Assert.True(enemy.gameObject.activeSelf);
+		Assert.Equal(30, puzzle.gemArray.Cast<GameObject>().Count((g) => g != null));
+	}
 }

@@ -98,6 +98,7 @@ public class InfoJobsTests
 		Assert.Contains("MissionLogNotice\n          Label: \"1\"", GameRun.Scene);
 		Assert.Contains("Chapter: \"CHAPTER_TITLE_0003\"", GameRun.Scene);
 		GamePlayer player = GameUtility.GetGamePlayer();
+		Assert.Equal(0, player.GetNewMissionLogCount());
 		uint coins = player.GetCoins();
 
 		Tap("StoryInfo_Popup(Clone)/Details/Claim");
@@ -264,5 +265,36 @@ public class InfoJobsTests
 		Assert.Equal("BUTTON_CLOSE", GameHost.Find("InformationPopup(Clone)/Next/Label").GetComponent<UILabel>().text);
 		Tap("InformationPopup(Clone)/Next");
 		Assert.False(Active("InformationPopup(Clone)"));
+	}
+
+	[Fact]
+	public void CodexKnowledgeOfAUnitOnlyRisesAndIsKept()
+	{
+		GameRun.NewPlayer();
+		GameRun.PlayAgain(360, Play);
+		GamePlayer player = GameUtility.GetGamePlayer();
+		Assert.Equal(UnitKnowledgeType.Unknown, player.GetPlayerUnitKnowledge(13));
+		player.SetPlayerUnitKnowledge(13, UnitKnowledgeType.Seen);
+		player.SetPlayerUnitKnowledge(13, UnitKnowledgeType.Unknown);
+		Assert.Equal(UnitKnowledgeType.Seen, player.GetPlayerUnitKnowledge(13));
+		player.AddUnit(13);
+		player.SetPlayerUnitKnowledge(13, UnitKnowledgeType.Seen);
+		Assert.Equal(UnitKnowledgeType.Possess, player.GetPlayerUnitKnowledge(13));
+
+		EngineHost.RunFrames(60);
+		GameRun.PlayAgain(360, Play);
+		Assert.Equal(UnitKnowledgeType.Possess, GameUtility.GetGamePlayer().GetPlayerUnitKnowledge(13));
+	}
+
+	[Fact]
+	public void SquadSetupTutorialGivesItsUnitAndShowsTheGuide()
+	{
+		// past the starter pick, the first battle won: the squad setup stage, started from the team screen
+		GameRun.NewPlayer((p) => { p.tutorialStep = 2; p.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.START_COMPLETE; });
+		GameRun.PlayAgain(440, Play, "360:HUD/BottomHUD/Team", "380:UnitScene_Popup(Clone)/Menu/Squad", "420:General_Popup_Reward(Clone)/Button");
+		Assert.Equal(TutorialService.TUTORIALSTEP.SQUADSETUP, Service.Get<TutorialService>().CurrentTutorialStep);
+		Assert.Equal("SSP_SLOT", GameHost.Find("HiroPrompt_Popup(Clone)/Dialogue/Text").GetComponent<UILabel>().text);
+		Assert.True(Service.Get<TutorialService>().TutorialStarted);
+		Assert.True(Service.Get<HUDService>().IsLocked());
 	}
 }

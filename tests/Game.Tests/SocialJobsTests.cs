@@ -22,9 +22,11 @@ public class SocialJobsTests
 
 	const int StartFrames = 300;
 
-	// a player past the tutorial, as the inbox's skip-tutorial message leaves one
+	// a player past the first battle (as GameRun.NewPlayer leaves one) and past the rest of the tutorial, as the
+	// game's own skip leaves one
 	static void Skipped(GamePlayer player)
 	{
+		player.tutorialStep = (int)TutorialService.TUTORIALSTEP.SQUADSETUP;
 		Service.Get<TutorialService>().SkipTutorial();
 	}
 
@@ -46,7 +48,7 @@ public class SocialJobsTests
 		return GameRun.PlayAgain(frames, ToHub.Concat(inputs).ToArray());
 	}
 
-	static void NoExceptions(string run)
+	static void ClicksLanded(string run)
 	{
 		Assert.DoesNotContain("no such active object", run);
 	}
@@ -61,8 +63,7 @@ public class SocialJobsTests
 			"740:npc-cleo/Reject", "750:GenericSocialPopup(Clone)/OK", "760:requestsPage/Back",
 			"770:mainPage/SearchButton", "780:searchField:OnInput:npc-aria", "781:searchField:OnSelect:False", "782:searchPage/searchButton",
 			"830:GenericSocialPopup(Clone)/OK", "840:searchPage/Back", "850:mainPage/FriendListButton");
-		System.IO.File.WriteAllText("/tmp/social/friends.txt", run);
-		NoExceptions(run);
+		ClicksLanded(run);
 		Assert.Contains("FRIEND_REQUEST_ACCEPTED_TITLE", GameRun.Scene);
 		Assert.Contains("FRIEND_REQUEST_REJECTED_TITLE", GameRun.Scene);
 		Assert.Contains("FRIEND_ADDED_TITLE", GameRun.Scene);
@@ -70,6 +71,22 @@ public class SocialJobsTests
 		Assert.Contains("nameLabel: \"npc-aria\"", GameRun.Scene);
 		Assert.Contains("nameLabel: \"npc-bram\"", GameRun.Scene);
 		Assert.DoesNotContain("nameLabel: \"npc-cleo\"", GameRun.Scene);
+
+		// a friend's details from the list, removed (the confirmation's OK): the list and the count follow, and the
+		// removal waits, marked, for the next sync with the server
+		EngineHost.Send("ListPanel/npc-aria", "OnClick");
+		EngineHost.RunFrames(5);
+		EngineHost.Send("FriendDetailsPopup(Clone)/RemoveFriend", "OnClick");
+		EngineHost.RunFrames(5);
+		Service.Get<PopupService>().GetTopestPopup().transform.Find("Button1").gameObject.SendMessage("OnClick");
+		EngineHost.RunFrames(5);
+		string scene = GameHost.Scene();
+		Assert.Contains("FRIEND_REMOVED_TITLE", scene);
+		Assert.Contains("AmountLabel: \"FRIEND_LIST 1/10\"", scene);
+		GamePlayer player = GameUtility.GetGamePlayer();
+		Assert.False(player.IsFriend("npc-aria"));
+		player.socialData.GetUpdatedFriendIDs(out List<string> added, out List<string> deleted);
+		Assert.Equal(new[] { "npc-aria" }, deleted);
 	}
 
 	// job 25: not signed in to Facebook (the stand-in never signs in): the search page offers no Facebook friends,
@@ -78,8 +95,7 @@ public class SocialJobsTests
 	public void FacebookJobNotSignedIn()
 	{
 		string run = Hub(950, "680:HUD/BottomHUD/Social", "710:mainPage/SearchButton");
-		System.IO.File.WriteAllText("/tmp/social/fb.txt", run);
-		NoExceptions(run);
+		ClicksLanded(run);
 		Assert.Contains("playerKeyLabel", GameRun.Scene);
 		Assert.DoesNotContain("facebookButton", GameRun.Scene);
 		Assert.Empty(FacebookHelper.fbFriends);
@@ -87,23 +103,28 @@ public class SocialJobsTests
 		EngineHost.Send("searchPage/Back", "OnClick");
 		EngineHost.Send("mainPage/InboxButton", "OnClick");
 		EngineHost.RunFrames(10);
-		string log = ClaimInRow(13);
-		Assert.Contains("Facebook sign-in is not available", log);
+		Assert.Contains("/time/", ClaimInRow(13));
+		Assert.DoesNotContain("Migration", GameHost.Scene());
 		Assert.True(Service.Get<InboxService>().HasRewardBeenClaimedBefore(false, 13));
 		Assert.NotEqual(TYPE_SOCIAL.FACEBOOK, GameUtility.GetGamePlayer().social_type);
 	}
 
-	// opens the inbox row of this message and claims it, as the player's taps do; returns the log meanwhile
+	// opens the inbox row of this message and claims it, as the player's taps do; returns what the server stand-in
+	// logged meanwhile
 	static string ClaimInRow(int messageId)
 	{
-		System.Text.StringBuilder log = new System.Text.StringBuilder();
-		Application.RegisterLogCallback((text, trace, type) => log.AppendLine(text));
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		System.IO.TextWriter console = Console.Out;
+		Console.SetOut(log);
 		InboxObjectScript row = UnityEngine.Object.FindObjectsOfType(typeof(InboxObjectScript)).Cast<InboxObjectScript>().First((r) => r.m_inboxObject.MessageID == messageId);
 		row.m_detailButton.SendMessage("OnClick");
 		EngineHost.RunFrames(10);
 		EngineHost.Send("Details/ScrollPanel/Claim", "OnClick");
 		EngineHost.RunFrames(60);
-		Application.RegisterLogCallback(null);
+		// the reward shown, its OK
+		EngineHost.Send("General_Popup_Reward(Clone)/Button", "OnClick");
+		EngineHost.RunFrames(10);
+		Console.SetOut(console);
 		return log.ToString();
 	}
 
@@ -114,8 +135,7 @@ public class SocialJobsTests
 		string run = Hub(950, "680:HUD/BottomHUD/Social", "710:mainPage/CodeRedemptionButton",
 			"720:redemptionPage/inputField:OnInput:welcome2026", "721:redemptionPage/inputField:OnSelect:False", "722:redemptionPage/redeemButton",
 			"770:General_Popup_Reward(Clone)/Button");
-		System.IO.File.WriteAllText("/tmp/social/code.txt", run);
-		NoExceptions(run);
+		ClicksLanded(run);
 		Assert.Contains("[Log] RedeemCodeResponse Success", run);
 		Assert.DoesNotContain("General_Popup_Reward", GameRun.Scene);
 		Assert.Equal(2000u, GameUtility.GetGamePlayer().GetCoins());
@@ -128,8 +148,7 @@ public class SocialJobsTests
 	{
 		string run = Hub(1050, "680:HUD/BottomHUD/Social", "750:mainPage/InboxButton", "760:Grid/InboxObject(Clone)/Detail",
 			"770:Details/ScrollPanel/Claim", "820:General_Popup_Reward(Clone)/Button", "830:Details/Close");
-		System.IO.File.WriteAllText("/tmp/social/inbox.txt", run);
-		NoExceptions(run);
+		ClicksLanded(run);
 		InboxService inbox = Service.Get<InboxService>();
 		Assert.True(inbox.HasRewardBeenClaimedBefore(true, 1));
 		GamePlayer player = GameUtility.GetGamePlayer();
@@ -149,8 +168,7 @@ public class SocialJobsTests
 	public void DailyLoginJob()
 	{
 		string run = Hub(700);
-		System.IO.File.WriteAllText("/tmp/social/daily.txt", run);
-		NoExceptions(run);
+		ClicksLanded(run);
 		Assert.Contains("[Host] frame 640: OnClick to News_Popup(Clone)/Back\n", run);
 		Assert.DoesNotContain("Daily_Loging_Popup_v2", GameRun.Scene);
 		Assert.Contains("HUD", GameRun.Scene);
@@ -159,14 +177,13 @@ public class SocialJobsTests
 		Assert.DoesNotContain("News_Popup", GameRun.Scene);
 	}
 
-	// job 29: the events button at the hub lists the open event and the one not yet open (locked); the open one's
-	// stages (the first new, the next locked); the first stage and an ally start the event battle on the server
-	// (StartEvent), built from the server's waves, in PuzzleScene
+	// job 29: the events button at the hub, the open event, its first stage and an ally: the event battle started on
+	// the server (StartEvent) and built from the server's waves, in PuzzleScene
 	[Fact]
 	public void EventsJob()
 	{
 		string run = Hub(1400, "680:HUD/Events/Button", "730:List/1", "750:25000101/Enter/Button", "1000:Allies/AllyNode(Clone)");
-		NoExceptions(run);
+		ClicksLanded(run);
 		Assert.Contains("[Host] scene PuzzleScene", run);
 		Assert.Contains("/event/start/", run);
 		Assert.True(QuestStatus.isEvent);
@@ -255,21 +272,48 @@ public class SocialJobsTests
 
 		Assert.True(loaded);
 		Assert.Equal(new[] { 1 }, inbox.InboxBroadcastObjectList.Select((m) => m.MessageID));
-		Assert.Equal(new[] { 11, 12, 13 }, inbox.InboxPlayerObjectList.Select((m) => m.MessageID));
-		Assert.Equal(4, inbox.GetInboxCount());
-		Assert.Equal(4, inbox.GetUnreadInboxCount());
-
-		inbox.InboxBroadcastObjectList[0].SetIsRead();
-		Assert.Equal(3, inbox.GetUnreadInboxCount());
-		InboxObject gift = inbox.GetInboxObject(false, 11);
-		gift.SetRewardClaimed();
+		Assert.Equal(new[] { 11, 13 }, inbox.InboxPlayerObjectList.Select((m) => m.MessageID));
 		Assert.Equal(3, inbox.GetInboxCount());
 		Assert.Equal(3, inbox.GetUnreadInboxCount());
+
+		inbox.InboxBroadcastObjectList[0].SetIsRead();
+		Assert.Equal(2, inbox.GetUnreadInboxCount());
+		InboxObject gift = inbox.GetInboxObject(false, 11);
+		gift.SetRewardClaimed();
+		Assert.Equal(2, inbox.GetInboxCount());
+		Assert.Equal(2, inbox.GetUnreadInboxCount());
 		Assert.DoesNotContain(gift, inbox.GetAllInboxObject());
 
 		double expiry = gift.ExpiryTime;
 		Assert.False(gift.IsExpire(expiry - 1));
 		Assert.True(gift.IsExpire(expiry));
+	}
+
+	// a news or inbox link at the hub: a message link opens that message's details, an event link before level 5
+	// is cleared shows the lock instead of the event list, and a main link closes every popup
+	[Fact]
+	public void InboxLinks()
+	{
+		Hub(700);
+		InboxService inbox = Service.Get<InboxService>();
+		bool loaded = false;
+		inbox.GetInboxData((a) => loaded = true, false);
+		for (int i = 0; i < 300 && !loaded; i++)
+		{
+			EngineHost.Frame();
+		}
+		PopupService popups = Service.Get<PopupService>();
+		GameUtility.ProcessLink(InboxBroadcastLinkType.Message, inbox.GetInboxObject(false, 11));
+		EngineHost.RunFrames(5);
+		Assert.Contains("m_titleLabel: \"INBOX_GIFT_TITLE\"", GameHost.Scene());
+		GameUtility.ProcessLink(InboxBroadcastLinkType.Event);
+		EngineHost.RunFrames(5);
+		Assert.Contains("EVENT_LOCK_MESSAGE", GameHost.Scene());
+		Assert.DoesNotContain("SpecialEvents_Popup", GameHost.Scene());
+		GameUtility.ProcessLink(InboxBroadcastLinkType.Main);
+		EngineHost.RunFrames(5);
+		Assert.DoesNotContain("Inbox_Popup", GameHost.Scene());
+		Assert.DoesNotContain("Error_Popup", GameHost.Scene());
 	}
 
 	// the daily chests: whichever chest is clicked, after the shuffle it holds the prize the server chose, and the

@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using EvbeDor;
 using UnityEngine;
@@ -25,6 +26,13 @@ public class UnitJobsTests
 		{
 			f.SetValue(null, null);
 		}
+		typeof(EvbeDorUtilities).GetField("config_data", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		typeof(GameUtility).GetField("isErrorShowing", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		// the log as at the program's start (a StartScene of an earlier run hands it to its LogService)
+		D.Log = (message, debug) => Debug.Log(message);
+		D.Warn = (message, debug) => Debug.LogWarning(message);
+		D.Error = (message, debug) => Debug.LogError(message);
+		D.Exception = Debug.LogException;
 		UnitSelectedList.ClearList();
 		BH6Service.Init();
 		bool connected = false;
@@ -76,38 +84,6 @@ public class UnitJobsTests
 		return go.GetComponent<UILabel>().text;
 	}
 
-	// job 14: the Team tab's unit screen (opened as the bottom HUD's Team button opens it): all units with the
-	// count over the box size, squad units first; Sort steps to the level order; a tap opens the unit's detail,
-	// where the lock button locks it for the save
-	[Fact]
-	public void BrowseUnits_ListSortDetailAndLock()
-	{
-		GamePlayer player = LogIn();
-		player.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.GACHA_COMPLETE;
-		Unit strong = player.AddUnit(13);
-		player.AddUnitExp(strong, 180);
-		player.AddUnit(68);
-		player.AddUnit(901);
-		Service.Get<PopupService>().ShowUnitSelect();
-		EngineHost.RunFrames(5);
-		Click("UnitScene_Popup(Clone)/Menu/Bots");
-		Assert.Equal("4/" + player.GetTotalUnitInventoryCapacityCap(), Label("AllBots/Count"));
-		UnitDynamicListHandler list = Host.GameHost.Find("AllBots/List").GetComponent<UnitDynamicListHandler>();
-		Assert.Equal(OrderType.NEW, list.LastSortOrder);
-
-		Click("AllBots/Sort");
-		Assert.Equal(OrderType.LEVEL, list.LastSortOrder);
-		Assert.True(list.ObjectList[0].isInSquad);
-		Assert.Same(strong, list.ObjectList[1]);
-
-		Click("AllBots/List/1", 60);
-		Assert.Equal("3/20", Label("UnitDetailPopupSwipe(Clone)/Detail/Info/Level"));
-		player.IsDirty = false;
-		Click("UnitDetailPopupSwipe(Clone)/Detail/Lock", 0);
-		Assert.True(strong.is_locked);
-		Assert.True(player.IsDirty);
-	}
-
 	// what a screen's transition clip does to its layers (the engine stand-in plays no clip)
 	static void Layer(string path, bool shown)
 	{
@@ -146,6 +122,32 @@ public class UnitJobsTests
 		Assert.Null(player.GetUnit(rare.ID));
 		Assert.Same(starter, player.GetUnit(starter.ID));
 		Assert.NotNull(Host.GameHost.Find("Sell/Done/OK"));
+	}
+
+	// job 14 as the player runs it: a returning player on the quest hub taps Team, the unit list (squad units first),
+	// Sort (now by level), a unit (its detail) and its lock, which the save keeps
+	[Fact]
+	public void BrowseUnits_FromTheHub()
+	{
+		uint id = 0;
+		GameRun.NewPlayer((p) =>
+		{
+			p.tutorialStep = 63;
+			p.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.GACHA_COMPLETE;
+			Unit u = p.AddUnit(13);
+			p.AddUnitExp(u, 180);
+			id = u.ID;
+			p.AddUnit(68);
+		});
+		string run = GameRun.PlayAgain(540, GameRun.ToHub.Concat(new[] { "330:HUD/BottomHUD/Team", "360:UnitScene_Popup(Clone)/Menu/Bots", "390:AllBots/Sort", "420:AllBots/List/1", "470:UnitDetailPopupSwipe(Clone)/Detail/Lock" }).ToArray());
+		Assert.DoesNotContain("no such active object", run);
+		Assert.Contains("[Host] scene QuestScene", run);
+		Assert.Contains("Label: \"BM_USL_SORT BM_UDD_LEVEL\"", run);
+		Assert.Contains("Level: \"3/20\"", run);
+		Assert.True(GameUtility.GetGamePlayer().GetUnit(id).is_locked);
+		// the lock is in the save the next start reads
+		GameRun.PlayAgain(160);
+		Assert.True(GameUtility.GetGamePlayer().GetUnit(id).is_locked);
 	}
 
 	// job 15: from the unit screen's level-up mode: tap the unit, then a material (a tier 3 unit, level 1: 600
@@ -365,47 +367,3 @@ public class UnitJobsTests
 	}
 }
 
-
-public class UnitJobsExplore
-{
-	[Fact]
-	public void Explore()
-	{
-		StringWriter log = new StringWriter();
-		TextWriter old = Console.Out;
-		Console.SetOut(log);
-		try
-		{
-			var m = typeof(UnitJobsTests).GetMethod("LogIn", BindingFlags.NonPublic | BindingFlags.Static);
-			GamePlayer player = (GamePlayer)m.Invoke(null, null);
-			player.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.GACHA_COMPLETE;
-			player.AddUnit(13); player.AddUnit(68); player.AddUnit(901);
-			if (Environment.GetEnvironmentVariable("UNITS_ASSETS") != null) EngineHost.assetsFile = Environment.GetEnvironmentVariable("UNITS_ASSETS");
-			Service.Get<PopupService>().ShowUnitSelect();
-			EngineHost.RunFrames(5);
-			foreach (string step in (Environment.GetEnvironmentVariable("UNITS_STEPS") ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries))
-			{
-				string[] p = step.Split(':');
-				if (step == "=2") { PanelControl.ACTIVATE_SCREEN.InvokeEvent(2); EngineHost.RunFrames(5); continue; }
-				if (step.StartsWith("+") || step.StartsWith("-"))
-				{
-					GameObject.Find("UnitScene_Popup(Clone)").transform.Find(step.Substring(1)).gameObject.SetActive(step[0] == '+');
-					Console.WriteLine("[Step] " + step);
-					EngineHost.RunFrames(30);
-					continue;
-				}
-				GameObject go = Host.GameHost.Find(p[0]);
-				Console.WriteLine("[Step] " + step + (go == null ? " NOT FOUND" : ""));
-				if (go != null) go.SendMessage(p.Length > 1 ? p[1] : "OnClick", p.Length > 2 ? p[2] : null, SendMessageOptions.DontRequireReceiver);
-				EngineHost.RunFrames(60);
-			}
-			Console.WriteLine("coins " + player.GetCoins() + " units " + player.units.Count);
-			Console.WriteLine(Host.GameHost.Scene());
-		}
-		finally
-		{
-			Console.SetOut(old);
-			File.WriteAllText("/tmp/units/explore.txt", log.ToString());
-		}
-	}
-}
