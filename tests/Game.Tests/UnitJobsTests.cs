@@ -365,5 +365,31 @@ public class UnitJobsTests
 		RunUntil(() => player.GetResearchPoint() == 1, 600);
 		Assert.Equal(3, player.GetTalentLevel(1));
 	}
-}
 
+	// job 19: the unit screen's Research: a talent's detail with its gold and point price; Level up spends them and
+	// the server stand-in keeps the new level
+	[Fact]
+	public void Research_TalentDetailAndLevelUp()
+	{
+		GamePlayer player = LogIn();
+		player.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.GACHA_COMPLETE;
+		player.AddCoins(1000);
+		if (Environment.GetEnvironmentVariable("UNITS_ASSETS") != null) EngineHost.assetsFile = Environment.GetEnvironmentVariable("UNITS_ASSETS");
+		Service.Get<PopupService>().ShowUnitSelect();
+		EngineHost.RunFrames(5);
+		Click("UnitScene_Popup(Clone)/Menu/Research");
+		Layer("Research", true);
+		RunUntil(() => player.GetTalents().ContainsKey(1));
+		EngineHost.RunFrames(5);
+		Assert.Equal("5/5", Label("Research/Points"));
+		Click("Research/Talent1");
+		Assert.Equal("100", Label("Research/Detail/Price"));
+		Assert.Equal("0/1", Label("Research/Detail/From"));
+		uint coins = player.GetCoins();
+		Click("Research/Detail/LevelUp", 60);
+		Assert.Equal(coins - 100, player.GetCoins());
+		Assert.Equal(1, player.GetTalentLevel(1));
+		Assert.Equal("4/5", Label("Research/Points"));
+		File.WriteAllText("/tmp/units/res.txt", Host.GameHost.Scene());
+	}
+}
