@@ -3,7 +3,9 @@
  * InitScene, runs the player loop for a number of frames, delivers clicks and messages to named objects at given
  * frames (as an NGUI tap does, through SendMessage), and at the end prints the scene's active objects with the
  * text of their labels.
+ * A touch on the screen (a gem swipe) is a press and a release at screen points.
  *   dotnet run --project host -- [--frames N] [--data DIR] [--fresh] [--click F:PATH]... [--send F:PATH:METHOD[:VALUE]]...
+ *     [--press F:X,Y]... [--release F:X,Y]...
  */
 using System;
 using System.Collections.Generic;
@@ -20,6 +22,9 @@ namespace Host
 		public string path;
 		public string method;
 		public string value;
+		// a touch: the screen point and whether the finger goes down or up
+		public Vector3? touch;
+		public bool down;
 	}
 
 	public class HostOptions
@@ -41,7 +46,9 @@ namespace Host
 					case "--fresh": o.fresh = true; break;
 					case "--click": o.inputs.Add(Input(args[++i] + ":OnClick")); break;
 					case "--send": o.inputs.Add(Input(args[++i])); break;
-					default: throw new ArgumentException("unknown argument " + args[i] + "; usage: [--frames N] [--data DIR] [--fresh] [--click F:PATH]... [--send F:PATH:METHOD[:VALUE]]...");
+					case "--press": o.inputs.Add(Touch(args[++i], true)); break;
+					case "--release": o.inputs.Add(Touch(args[++i], false)); break;
+					default: throw new ArgumentException("unknown argument " + args[i] + "; usage: [--frames N] [--data DIR] [--fresh] [--click F:PATH]... [--send F:PATH:METHOD[:VALUE]]... [--press F:X,Y]... [--release F:X,Y]...");
 				}
 			}
 			return o;
@@ -56,6 +63,13 @@ namespace Host
 				throw new ArgumentException("expected F:PATH:METHOD[:VALUE], got " + spec);
 			}
 			return new HostInput { frame = int.Parse(p[0]), path = p[1], method = p[2], value = p.Length > 3 ? p[3] : null };
+		}
+
+		// "F:X,Y"
+		static HostInput Touch(string spec, bool down)
+		{
+			string[] p = spec.Split(':', ',');
+			return new HostInput { frame = int.Parse(p[0]), touch = new Vector3(float.Parse(p[1]), float.Parse(p[2]), 0f), down = down };
 		}
 	}
 
@@ -109,6 +123,13 @@ namespace Host
 				{
 					foreach (HostInput i in o.inputs.Where((x) => x.frame == f))
 					{
+						if (i.touch.HasValue)
+						{
+							output.WriteLine("[Host] frame " + f + ": " + (i.down ? "press" : "release") + " at " + i.touch.Value.x + "," + i.touch.Value.y);
+							Input.mousePosition = i.touch.Value;
+							Input.SetButton("Fire1", i.down);
+							continue;
+						}
 						GameObject go = Find(i.path);
 						output.WriteLine("[Host] frame " + f + ": " + i.method + (i.value != null ? "(" + i.value + ")" : "") + " to " + i.path + (go == null ? ": no such active object" : ""));
 						if (go != null)
