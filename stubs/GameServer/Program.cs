@@ -47,8 +47,8 @@ namespace GameServer
 		public static readonly int PriceEnergy = int.Parse(Get("GAME_PRICE_ENERGY", "1"));
 		public static readonly int PriceResearch = int.Parse(Get("GAME_PRICE_RESEARCH", "1"));
 		public static readonly int PriceRetry = int.Parse(Get("GAME_PRICE_RETRY", "1"));
-		public static readonly int TalentPointMax = int.Parse(Get("GAME_TALENT_POINT_MAX", "5"));
-		public static readonly int TalentPointSeconds = int.Parse(Get("GAME_TALENT_POINT_SECONDS", "600"));
+		public static readonly int TalentPointMax = int.Parse(Get("GAME_TALENT_POINT_MAX", "10"));
+		public static readonly int TalentPointSeconds = int.Parse(Get("GAME_TALENT_POINT_SECONDS", "300"));
 		public static readonly string MetaDir = FindMetaDir();
 
 		static string FindMetaDir()

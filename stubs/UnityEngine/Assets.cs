@@ -230,6 +230,19 @@ namespace UnityEngine
 					values.Add(et == typeof(string) ? path : et.IsEnum ? Enum.Parse(et, path) : Convert.ChangeType(path, et, System.Globalization.CultureInfo.InvariantCulture));
 					continue;
 				}
+				if (!typeof(Object).IsAssignableFrom(et))
+				{
+					// an element of a serializable class: "field:value field:value ..."; its other fields as a scene leaves them
+					object e = Activator.CreateInstance(et);
+					Fill(e, false);
+					foreach (string[] kv in path.Split(' ').Where((x) => x.Length > 0).Select((x) => x.Split(':')))
+					{
+						FieldInfo ef = et.GetField(kv[0]);
+						ef.SetValue(e, ef.FieldType == typeof(string) ? kv[1] : ef.FieldType.IsEnum ? Enum.Parse(ef.FieldType, kv[1]) : Convert.ChangeType(kv[1], ef.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+					}
+					values.Add(e);
+					continue;
+				}
 				Transform t = path == "." ? root.transform : root.transform.Find(path);
 				if (t == null && path.Contains("/") && Table.ContainsKey(path))
 				{

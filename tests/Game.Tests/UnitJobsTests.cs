@@ -107,9 +107,9 @@ public class UnitJobsTests
 		Layer("AllBots", false);
 		Layer("Sell", true);
 		UnitSellDynamicListHandler list = Host.GameHost.Find("Sell/List").GetComponent<UnitSellDynamicListHandler>();
-		for (int i = 0; i < 3; i++)
+		foreach (Unit u in new[] { starter, common, rare })
 		{
-			Click("Sell/List/" + list.ObjectList.IndexOf(new[] { starter, common, rare }[i]));
+			Click("Sell/List/" + list.ObjectList.IndexOf(u));
 		}
 		Assert.Equal(new[] { common, rare }, UnitSelectedList.selectedList);
 		Assert.Equal("200", Label("Sell/Current/Total"));
@@ -329,41 +329,44 @@ public class UnitJobsTests
 	}
 
 	// job 19: research levels come from the server stand-in; a level-up spends the talent's point and gold cost
-	// (1, 1, 2, ... points; 100, 200, 400 ... gold) and the server agrees; with too few points nothing is spent and
-	// the refill offer opens
+	// (1, 1, 2, 2, 3 points; 100, 200, 400, 800, 1600 gold) and the server agrees; with too few points nothing is
+	// spent and the refill offer opens
 	[Fact]
 	public void Research_UpgradeSpendsPointsAndGold_TooFewPointsChangesNothing()
 	{
 		GamePlayer player = LogIn();
 		player.RetrieveTalentLevel();
 		RunUntil(() => player.GetTalents().ContainsKey(1));
-		Assert.Equal(5, player.GetResearchPoint());
+		Assert.Equal(10, player.GetResearchPoint());
 		Assert.Equal(0, player.GetTalentLevel(1));
 		player.AddCoins(10000);
 		TalentManager talents = Script<TalentManager>();
 		talents.InitTalentManager();
 		List<int> points = talents.GetTalentData(1).PointCost, gold = talents.GetTalentData(1).GoldCost;
-		for (int level = 0; level < 3; level++)
+		// talent 1 to its top level 5 (9 points), then talent 2 to level 1 (the last point)
+		foreach (int talent in new[] { 1, 1, 1, 1, 1, 2 })
 		{
+			int level = player.GetTalentLevel(talent);
 			uint coins = player.GetCoins();
-			player.LevelUpTalent(1, gold[level], points[level]);
+			player.LevelUpTalent(talent, gold[level], points[level]);
 			Assert.Equal(coins - (uint)gold[level], player.GetCoins());
+			Assert.Equal(level + 1, player.GetTalentLevel(talent));
 		}
-		Assert.Equal(3, player.GetTalentLevel(1));
-		Assert.Equal(1, player.GetResearchPoint());
+		Assert.Equal(0, player.GetResearchPoint());
 
 		uint before = player.GetCoins();
-		player.LevelUpTalent(1, gold[3], points[3]);
-		Assert.Equal(3, player.GetTalentLevel(1));
-		Assert.Equal(1, player.GetResearchPoint());
+		player.LevelUpTalent(2, gold[1], points[1]);
+		Assert.Equal(1, player.GetTalentLevel(2));
+		Assert.Equal(0, player.GetResearchPoint());
 		Assert.Equal(before, player.GetCoins());
 		Assert.StartsWith("ShopConfirmationPopup", Service.Get<PopupService>().GetTopestPopup().name);
 
 		// the server's own count: the local pool refilled, then the server's answer puts it back
-		player.AddResearchPoint(4);
+		player.AddResearchPoint(9);
 		player.RetrieveTalentLevel();
-		RunUntil(() => player.GetResearchPoint() == 1, 600);
-		Assert.Equal(3, player.GetTalentLevel(1));
+		RunUntil(() => player.GetResearchPoint() == 0, 600);
+		Assert.Equal(5, player.GetTalentLevel(1));
+		Assert.Equal(1, player.GetTalentLevel(2));
 	}
 
 	// job 19: the unit screen's Research: a talent's detail with its gold and point price; Level up spends them and
@@ -374,14 +377,13 @@ public class UnitJobsTests
 		GamePlayer player = LogIn();
 		player.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.GACHA_COMPLETE;
 		player.AddCoins(1000);
-		if (Environment.GetEnvironmentVariable("UNITS_ASSETS") != null) EngineHost.assetsFile = Environment.GetEnvironmentVariable("UNITS_ASSETS");
 		Service.Get<PopupService>().ShowUnitSelect();
 		EngineHost.RunFrames(5);
 		Click("UnitScene_Popup(Clone)/Menu/Research");
 		Layer("Research", true);
 		RunUntil(() => player.GetTalents().ContainsKey(1));
 		EngineHost.RunFrames(5);
-		Assert.Equal("5/5", Label("Research/Points"));
+		Assert.Equal("10/10", Label("Research/Points"));
 		Click("Research/Talent1");
 		Assert.Equal("100", Label("Research/Detail/Price"));
 		Assert.Equal("0/1", Label("Research/Detail/From"));
@@ -389,7 +391,6 @@ public class UnitJobsTests
 		Click("Research/Detail/LevelUp", 60);
 		Assert.Equal(coins - 100, player.GetCoins());
 		Assert.Equal(1, player.GetTalentLevel(1));
-		Assert.Equal("4/5", Label("Research/Points"));
-		File.WriteAllText("/tmp/units/res.txt", Host.GameHost.Scene());
+		Assert.Equal("9/10", Label("Research/Points"));
 	}
 }
