@@ -96,6 +96,8 @@ namespace Host
 		{
 			// the last run's objects go first (a new player process)
 			EngineHost.Reset();
+			// the player's random numbers start the same each run, so that a command line's swipes meet the same board
+			UnityEngine.Random.seed = 1;
 			string data = Path.GetFullPath(o.dataDir);
 			string parent = Path.GetDirectoryName(data);
 			if (o.fresh && Directory.Exists(data))

@@ -286,17 +286,18 @@ public enum ShopActivityLocation
 	Social
 }
 
-/// <summary>The battle tutorial prefabs (Puzzle/Tutorial/TutorialNode*).</summary>
+/// <summary>The battle tutorial prefabs (Puzzle/Tutorial/TutorialNode*); one bit each, as GamePlayer.tutorialStep keeps
+/// the nodes done (TutorialService tests 2, 4, 8, 32).</summary>
 public enum TutorialNode
 {
-	Node0,
-	Node1,
-	Node2,
-	Node3,
-	Node4,
-	Node5,
-	Node11b,
-	Node16b
+	Node0 = 1,
+	Node1 = 2,
+	Node2 = 4,
+	Node3 = 8,
+	Node4 = 16,
+	Node5 = 32,
+	Node11b = 64,
+	Node16b = 128
 }
 
 /// <summary>Sort orders of the friend list, stepped through in this order until MAX.</summary>

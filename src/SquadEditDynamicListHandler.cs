@@ -39,7 +39,8 @@ public class SquadEditDynamicListHandler : DynamicListHandler<Unit>
 	{
 		for(int i = 0; i < m_objcount; i++)
 		{
-			InitItemData(i,i, m_objectList[i],(int)m_lastChoice);
+			// the item (UnitScrollListItem) also reads a disabled flag and the list's flags; none is disabled here
+			InitItemData(i,i, m_objectList[i],(int)m_lastChoice, false, m_objectList.ConvertAll((u) => false));
 		}
 	}
 	

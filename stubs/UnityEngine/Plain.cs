@@ -251,7 +251,7 @@ namespace UnityEngine
 
 	public class Animator : Behaviour
 	{
-		int m_State;
+		int m_State, m_Left, m_Played = -1;
 		readonly HashSet<int> m_Triggers = new HashSet<int>();
 
 		public static int StringToHash(string name)
@@ -269,14 +269,20 @@ namespace UnityEngine
 		}
 
 		public void Play(string stateName) { Play(stateName, -1); }
-		public void Play(string stateName, int layer) { m_State = StringToHash(stateName); }
-		public void Play(int stateNameHash) { m_State = stateNameHash; }
+		public void Play(string stateName, int layer) { Play(StringToHash(stateName)); }
+		public void Play(int stateNameHash) { m_Left = m_State; m_State = stateNameHash; m_Played = Time.frameCount; }
 		public void SetTrigger(string name) { m_Triggers.Add(StringToHash(name)); }
 		public void SetTrigger(int id) { m_Triggers.Add(id); }
 
-		// the played state, finished at once (playback is plain)
+		// the played state, finished at once (playback is plain): from the next frame the layer is back in the state
+		// it left, as the controller's transition at the clip's end takes it
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
+			if (m_Played >= 0 && Time.frameCount > m_Played)
+			{
+				m_State = m_Left;
+				m_Played = -1;
+			}
 			return new AnimatorStateInfo { nameHash = m_State, length = 0f, normalizedTime = 1f };
 		}
 	}

@@ -511,7 +511,7 @@ public class BattleJobsTests
 	}
 
 	// from the start: a player past the tutorial picks level 1-3 on the map, its helper, and the battle begins
-	static PuzzleMain FromTheMap()
+	static PuzzleMain FromTheMap(Action<GamePlayer> shape = null, int gems = 0)
 	{
 		GameRun.NewPlayer((p) =>
 		{
@@ -520,7 +520,19 @@ public class BattleJobsTests
 			ParentZone zone = p.GetParentZone(2400);
 			zone.reached_quest_id = zone.prev_reached_quest_id = zone.last_played_quest_id = 24000301;
 			zone.reached_forked_nodes = "24000101,24000301;24000501,24000501;";
+			shape?.Invoke(p);
 		});
+		if (gems > 0)
+		{
+			// what the server holds for the player (written while the server stand-in is stopped)
+			GameRun.Offline = true;
+			GameRun.PlayAgain(1);
+			GameRun.Offline = false;
+			string file = Path.Combine(Environment.GetEnvironmentVariable("GAME_SERVER_DATA"), "players", EvbeDorUtilities.getPlayerKey() + ".json");
+			Newtonsoft.Json.Linq.JObject record = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(file));
+			record["gems_free"] = gems;
+			File.WriteAllText(file, record.ToString());
+		}
 		GameRun.PlayAgain(700, GameRun.ToHub.Concat(new[] { "330:Buildings/3/qst/Background", "340:NodeDialog/InfoLabel", "400:LevelInfo2.0_Popup(Clone)/Enter" }).ToArray());
 		Host.GameHost.Find("Allies/AllyNode(Clone)").SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
 		EngineHost.RunFrames(300);
@@ -593,5 +605,67 @@ public class BattleJobsTests
 		Assert.Equal(4800, enemy._HP);
 		Assert.True(enemy.gameObject.activeSelf);
 		Assert.Equal(30, puzzle.gemArray.Cast<GameObject>().Count((g) => g != null));
+	}
+
+	// job 10: the hero panel shows the hero's power; the hero skill, confirmed, spends one and every card hits every
+	// enemy; with none left the panel opens the buy popup: a pack bought with the player's one gem through the
+	// server and cast; then, with no gems left, the server's refusal brings the game's too-few-gems popup, and its
+	// cancel gives the board back
+	[Fact]
+	public void Job10_HeroSkillSpendsHeroPowerAndThePopupBuysMoreWithGems()
+	{
+		PuzzleMain puzzle = FromTheMap((p) => p.hero_power = 1, 1);
+		GamePlayer player = GameUtility.GetGamePlayer();
+		List<EnemyController> enemies = puzzle.waveManager.CurrentWave;
+		enemies.ForEach((e) => e._HP = e._baseHP = 1000000);
+		UILabel power = Host.GameHost.Find("HUD/HeroSkill/Amount").GetComponent<UILabel>();
+		Assert.Equal("1", power.text);
+		Action cast = () =>
+		{
+			Assert.True(EngineHost.Send("HUD/HeroSkill", "OnClick"));
+			EngineHost.RunFrames(5);
+			Assert.True(EngineHost.Send("HeroSkillConfirmPopup/ContentContainer/ButtonUse", "OnClick"));
+			EngineHost.RunFrames(300);
+		};
+		Func<string, GameObject> buy = (answer) =>
+		{
+			Assert.True(EngineHost.Send("HUD/HeroSkill", "OnClick"));
+			EngineHost.RunFrames(30);
+			Assert.True(EngineHost.Send("ShopBuyHeroPowerPopup(Clone)/List/HeroPowerButton(Clone)/Button", "OnClick"));
+			EngineHost.RunFrames(10);
+			Assert.True(EngineHost.Send("ShopConfirmationPopup(Clone)/Buy", "OnClick"));
+			// the server's answer takes real time
+			for (int f = 0; f < 600 && GameObject.Find(answer) == null; f++)
+			{
+				EngineHost.Frame();
+				System.Threading.Thread.Sleep(5);
+			}
+			return GameObject.Find(answer);
+		};
+
+		cast();
+		Assert.Equal(0, player.hero_power);
+		Assert.Equal("0", power.text);
+		Assert.All(enemies, (e) => Assert.True(e._HP < 1000000));
+
+		Assert.NotNull(buy("ShopSuccessPopup(Clone)"));
+		Assert.Equal(1, player.hero_power);
+		Assert.Equal(0, player.premium_currency);
+		Assert.Equal("1", power.text);
+		Assert.Null(GameObject.Find("ShopBuyHeroPowerPopup(Clone)"));
+		Assert.True(EngineHost.Send("ShopSuccessPopup(Clone)/Single/OK", "OnClick"));
+		EngineHost.RunFrames(10);
+		cast();
+		Assert.Equal(0, player.hero_power);
+
+		GameObject refused = buy("General_Popup(Clone)");
+		Assert.Equal("POPUP_SHOP_INSUFFICIENT_PREMIUM_CURRENCY_TITLE", refused.transform.Find("Title").GetComponent<UILabel>().text);
+		Assert.Equal("0", Host.GameHost.Find("ShopBuyHeroPowerPopup(Clone)/Gems").GetComponent<UILabel>().text);
+		Assert.Equal(0, player.hero_power);
+		Assert.False(puzzle.areALLGemsEnabled);
+		Assert.True(EngineHost.Send("General_Popup(Clone)/Button2", "OnClick"));
+		EngineHost.RunFrames(10);
+		Assert.Null(GameObject.Find("ShopBuyHeroPowerPopup(Clone)"));
+		Assert.True(puzzle.areALLGemsEnabled);
 	}
 }

@@ -275,6 +275,42 @@ public class UnitJobsTests
 		Assert.StartsWith("General_Popup_Misc", Service.Get<PopupService>().GetTopestPopup().name);
 	}
 
+	// job 16 from the unit screen's Evolve: the unit's materials (1 of the 2 Red Shards) and its gold; Evolve with a
+	// shard short is refused with nothing spent; a tap on the shard opens where it drops
+	[Fact]
+	public void EvolveScreen_MaterialsAndWhereToGetThem()
+	{
+		GamePlayer player = LogIn();
+		player.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.GACHA_COMPLETE;
+		Unit unit = player.AddUnit(13);
+		player.AddUnitExp(unit, 10000000);
+		player.AddEvolutionItem(101, 1);
+		player.AddCoins(20000);
+		Service.Get<PopupService>().ShowUnitSelect();
+		EngineHost.RunFrames(5);
+		Click("UnitScene_Popup(Clone)/Menu/Bots");
+		// what PanelControl.EvolveDisplay tells the list (its first step needs the quest scene's squad frame)
+		PanelControl.ACTIVATE_SCREEN.InvokeEvent(1);
+		UnitDynamicListHandler all = Host.GameHost.Find("AllBots/List").GetComponent<UnitDynamicListHandler>();
+		Click("AllBots/List/" + all.ObjectList.IndexOf(unit));
+		Assert.Same(unit, UnitSoloDisplay.unitdata);
+		Layer("Evolve", true);
+		Assert.Equal("1 / 2", Label("Evolve/Materials/0/Count"));
+		Assert.Equal("10000", Label("Evolve/Cost"));
+		uint coins = player.GetCoins();
+		Click("Evolve/EvolveButton");
+		Assert.Equal(13u, unit.unit_id);
+		Assert.Equal(coins, player.GetCoins());
+		Assert.Equal(1, player.GetEvolutionItemFromInventory(101).amount);
+		Assert.StartsWith("Error_Popup", Service.Get<PopupService>().GetTopestPopup().name);
+		Click("Error_Popup(Clone)/Button");
+		Click("Evolve/Materials/0");
+		Assert.StartsWith("EvoMatWhere_Popup", Service.Get<PopupService>().GetTopestPopup().name);
+		Assert.Equal("1 / 2", Label("Evolve/Materials/0/Count"));
+		Assert.Equal("1", Label("EvoMatWhere_Popup(Clone)/Material/Count"));
+		Assert.Equal("Red Shard", Label("EvoMatWhere_Popup(Clone)/Material/Name"));
+	}
+
 	// job 17: each sold unit pays level × 50 × its rarity tier; the units leave the box and the selection empties
 	[Fact]
 	public void Selling_PaysLevelTimes50TimesTier_AndRemovesTheUnits()
@@ -326,6 +362,37 @@ public class UnitJobsTests
 		Assert.True(cheap.isInSquad && mid.isInSquad);
 		Assert.False(dear.isInSquad);
 		Assert.Equal(5 + 8, player.GetFormationCost(1));
+	}
+
+	// job 18 as the player runs it: Team, Squad; slot 1 of team 1 taps open the picker and gets the Shade Lord (the
+	// list: remove, then the squad, then by cost); Edit picks four units (30 > 22, refused), drops the Shade Lord and
+	// confirms; Close saves the teams, which the next start reads
+	[Fact]
+	public void EditSquad_FromTheHub()
+	{
+		int starter = 0, cheap = 0, dear = 0, mid = 0;
+		GameRun.NewPlayer((p) =>
+		{
+			p.tutorialStep = 63;
+			p.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.GACHA_COMPLETE;
+			starter = p.formations[0][0];
+			cheap = (int)p.AddUnit(13).ID;
+			dear = (int)p.AddUnit(68).ID;
+			mid = (int)p.AddUnit(14).ID;
+		});
+		string[] squad = GameRun.ToHub.Concat(new[] { "330:HUD/BottomHUD/Team", "360:UnitScene_Popup(Clone)/Menu/Squad" }).ToArray();
+		string run = GameRun.PlayAgain(520, squad.Concat(new[] { "400:Squads/0/1", "430:EditSquadSelectionPopup(Clone)/List/2", "460:Top/Close" }).ToArray());
+		Assert.DoesNotContain("no such active object", run);
+		Assert.Equal(new List<int> { starter, dear, 0, 0, 0 }, GameUtility.GetGamePlayer().formations[0]);
+		// the Edit page's list, newest first: 14 (cost 8), 68 (12), 13 (5), the starter (5)
+		run = GameRun.PlayAgain(600, squad.Concat(new[] { "400:Screen1/Edit", "420:Screen2/List/0", "425:Screen2/List/1", "430:Screen2/List/2", "435:Screen2/List/3", "450:Screen2/Confirm", "470:Error_Popup(Clone)/Button", "490:Screen2/List/1", "510:Screen2/Confirm", "540:Top/Close" }).ToArray());
+		Assert.DoesNotContain("no such active object", run);
+		Assert.DoesNotContain("SquadEdit2.0_Popup(Clone)", run);
+		GamePlayer player = GameUtility.GetGamePlayer();
+		Assert.False(player.GetUnit((uint)dear).isInSquad);
+		Assert.True(player.GetUnit((uint)mid).isInSquad);
+		GameRun.PlayAgain(160);
+		Assert.Equal(new List<int> { mid, cheap, starter, 0, 0 }, GameUtility.GetGamePlayer().formations[0]);
 	}
 
 	// job 19: research levels come from the server stand-in; a level-up spends the talent's point and gold cost
