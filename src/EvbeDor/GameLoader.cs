@@ -201,7 +201,13 @@ namespace EvbeDor
 		{
 			try
 			{
-				GameStateManager.GamePlayer = m_gameLoader.GetGamePlayerHandler().GetPlayer();
+				Player player = m_gameLoader.GetGamePlayerHandler().GetPlayer();
+				// a new player gets the (empty) battleData that GamePlayer(info) always builds for a saved one
+				if (player is GamePlayer newPlayer && newPlayer.battleData == null)
+				{
+					newPlayer.battleData = new BattleData((Dictionary<string, object>)null);
+				}
+				GameStateManager.GamePlayer = player;
 				return true;
 			}
 			catch (SystemException e)

@@ -591,12 +591,14 @@ public class BattleJobsTests
 	}
 
 	// job 3: a brand-new player's Play goes straight to the first battle: the prologue plays until its animation
-	// ends, then the single prologue enemy comes in over a full board
+	// ends, then the single prologue enemy comes in over a full board; the tutorial's step is tapped away, the
+	// battle won, the closing prologue leads to the quest map, and the player comes back as a returning one
 	[Fact]
 	public void Job_NewPlayerPrologueOpensTheFirstBattle()
 	{
-		string run = GameRun.Play(700, GameRun.Age.Concat(new[] { "160:playButton", "500:Prologue1_popup(Clone):OnAnimationEnd" }).ToArray());
+		string run = GameRun.Play(761, GameRun.Age.Concat(new[] { "160:playButton", "500:Prologue1_popup(Clone):OnAnimationEnd", "760:TutorialTapToContinue" }).ToArray());
 		Assert.Contains("[Host] scene PuzzleScene", run);
+		Assert.DoesNotContain("no such active object", run);
 		PuzzleMain puzzle = (PuzzleMain)UnityEngine.Object.FindObjectOfType(typeof(PuzzleMain));
 		Assert.Equal(0, GameUtility.GetGamePlayer().tutorialStep);
 		Assert.Equal(TutorialNode.Node0, puzzle.Tutorial.currentNode);
@@ -605,6 +607,23 @@ public class BattleJobsTests
 		Assert.Equal(4800, enemy._HP);
 		Assert.True(enemy.gameObject.activeSelf);
 		Assert.Equal(30, puzzle.gemArray.Cast<GameObject>().Count((g) => g != null));
+		// the one wave; the tutorial's last step tapped away frees the board
+		Assert.Equal(1, puzzle.waveManager.TotalWaves);
+		Assert.True(puzzle.Tutorial.tutorialIsDone);
+		Assert.Null(GameObject.Find("TutorialTapToContinue"));
+
+		Play(puzzle, () => puzzle.waveManager.AreAllEnemiesDead(), 600);
+		EngineHost.RunFrames(300);
+		Assert.True(EngineHost.Send("Prologue2_popup(Clone)", "OnAnimationEnd"));
+		EngineHost.RunFrames(300);
+		Assert.Equal("QuestScene", Application.loadedLevelName);
+		GamePlayer player = GameUtility.GetGamePlayer();
+		Assert.Equal((int)TutorialService.TUTORIALSTEP.SQUADSETUP, player.tutorialStep);
+		Assert.True(player.battleData.victory);
+
+		// saved: the next start is a returning player's, whose Play leads to the quest map
+		Assert.Contains("[Host] scene QuestScene", GameRun.PlayAgain(400, GameRun.ToHub));
+		Assert.Equal((int)TutorialService.TUTORIALSTEP.SQUADSETUP, GameUtility.GetGamePlayer().tutorialStep);
 	}
 
 	// job 10: the hero panel shows the hero's power; the hero skill, confirmed, spends one and every card hits every
