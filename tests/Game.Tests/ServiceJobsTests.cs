@@ -224,6 +224,11 @@ public class ServiceJobsTests
 	[Fact]
 	public void Analytics_FinishedDayUploadedThenFailuresBackOffAndStop()
 	{
+		// the uploader's back-off lives for the process: an earlier test's failures must not delay this one
+		foreach (var (name, value) in new (string, object)[] { ("_delay", 10f), ("_failCount", 0), ("_timer", 0f), ("_gettingCredentials", false), ("_credentials", null) })
+		{
+			typeof(AnalyticsFileManager).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, value);
+		}
 		LogIn();
 		string key = EvbeDorUtilities.getPlayerKey();
 		string today = LocalPath.AnalyticsPath + AnalyticsFileManager.getStringForDate();
