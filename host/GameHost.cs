@@ -3,7 +3,7 @@
  * InitScene, runs the player loop for a number of frames, delivers clicks and messages to named objects at given
  * frames (as an NGUI tap does, through SendMessage), and at the end prints the scene's active objects with the
  * text of their labels.
- * A touch on the screen (a gem swipe) is a press and a release at screen points.
+ * A touch on the screen (a gem swipe) is a press and a release at screen points (also NGUI's current touch).
  *   dotnet run --project host -- [--frames N] [--data DIR] [--fresh] [--click F:PATH]... [--send F:PATH:METHOD[:VALUE]]...
  *     [--press F:X,Y]... [--release F:X,Y]...
  */
@@ -130,6 +130,8 @@ namespace Host
 							output.WriteLine("[Host] frame " + f + ": " + (i.down ? "press" : "release") + " at " + i.touch.Value.x + "," + i.touch.Value.y);
 							Input.mousePosition = i.touch.Value;
 							Input.SetButton("Fire1", i.down);
+							// NGUI's touch, for an OnPress or OnDrag sent to the touched object at the same frame
+							UICamera.currentTouch.pos = i.touch.Value;
 							continue;
 						}
 						GameObject go = Find(i.path);
@@ -152,9 +154,20 @@ namespace Host
 			return scene;
 		}
 
-		// the first active object whose name is the path's last part and whose parents carry the parts before it
+		// the first active object whose name is the path's last part and whose parents carry the parts before it;
+		// "PATH#N" the N-th such object (the rows of a list share their names)
 		public static GameObject Find(string path)
 		{
+			int hash = path.LastIndexOf('#');
+			int n;
+			if (hash < 0 || !int.TryParse(path.Substring(hash + 1), out n))
+			{
+				n = 1;
+			}
+			else
+			{
+				path = path.Substring(0, hash);
+			}
 			string[] parts = path.Split('/');
 			foreach (GameObject go in Active())
 			{
@@ -165,7 +178,7 @@ namespace Host
 					t = t.parent;
 					k--;
 				}
-				if (k < 0)
+				if (k < 0 && --n == 0)
 				{
 					return go;
 				}

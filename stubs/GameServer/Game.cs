@@ -382,8 +382,8 @@ namespace GameServer
 			if (p == null)
 			{
 				p = new PlayerRecord { key = NewToken().Substring(0, 12).ToUpperInvariant(), device = device, created = Wire.Now(), name = "Player" };
-				int? gems = (int?)call.Info?["primary_currency"];
-				p.gems_free = gems ?? Settings.StartGems;
+				// the server gives a new player's gems (GAME_START_GEMS); the client's own count, sent at login, is 0 then
+				p.gems_free = Settings.StartGems;
 				foreach (JObject template in meta.Data("inbox")["player"] ?? new JArray())
 				{
 					JObject message = (JObject)template.DeepClone();

@@ -43,7 +43,7 @@ namespace GameServer
 		// version 0 asks for no download.
 		public static readonly string LocalizationFile = Get("GAME_LOCALIZATION_FILE", "lang/localized.csv.0.zip");
 		public static readonly string LiveVersion = Get("GAME_LIVE_VERSION", "");
-		public static readonly int StartGems = int.Parse(Get("GAME_START_GEMS", "10"));
+		public static readonly int StartGems = int.Parse(Get("GAME_START_GEMS", "0"));
 		public static readonly int PriceEnergy = int.Parse(Get("GAME_PRICE_ENERGY", "1"));
 		public static readonly int PriceResearch = int.Parse(Get("GAME_PRICE_RESEARCH", "1"));
 		public static readonly int PriceRetry = int.Parse(Get("GAME_PRICE_RETRY", "1"));

@@ -12,7 +12,6 @@ namespace Holoville.HOTween.Plugins.Core
 	{
 		internal object endValue;
 		internal EaseType? easeType;
-		internal bool isRelative;
 		internal Vector3[] path;
 	}
 
@@ -55,7 +54,6 @@ namespace Holoville.HOTween.Plugins
 		{
 			this.path = path;
 			this.easeType = easeType;
-			this.isRelative = isRelative;
 		}
 	}
 }

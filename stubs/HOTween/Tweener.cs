@@ -62,7 +62,6 @@ namespace Holoville.HOTween
 				if (plug != null)
 				{
 					prop.value = plug.endValue;
-					prop.isRelative = plug.isRelative;
 					prop.ease = plug.easeType ?? parms.ease;
 					prop.path = plug.path;
 				}
@@ -119,40 +118,25 @@ namespace Holoville.HOTween
 			}
 		}
 
+		// The end value in the member's type; the game gives relative ends only as Euler turns.
 		static object EndValue(PropTween prop)
 		{
-			object v = prop.value;
-			object s = prop.start;
-			if (prop.path != null || (prop.type == typeof(Quaternion) && v is Vector3))
-			{
-				return v;
-			}
 			if (prop.type == typeof(float))
 			{
-				return Convert.ToSingle(v) + (prop.isRelative ? (float)s : 0f);
+				return Convert.ToSingle(prop.value);
 			}
 			if (prop.type == typeof(int))
 			{
-				return Convert.ToInt32(v) + (prop.isRelative ? (int)s : 0);
+				return Convert.ToInt32(prop.value);
 			}
-			if (prop.isRelative && v is Vector3 dv)
-			{
-				Vector3 sv = (Vector3)s;
-				return new Vector3(sv.x + dv.x, sv.y + dv.y, sv.z + dv.z);
-			}
-			if (prop.isRelative && v is Color dc)
-			{
-				Color sc = (Color)s;
-				return new Color(sc.r + dc.r, sc.g + dc.g, sc.b + dc.b, sc.a + dc.a);
-			}
-			return v;
+			return prop.value;
 		}
 
 		static object Interpolate(PropTween prop, float e)
 		{
 			if (prop.path != null)
 			{
-				return PointOnPath(prop.path, prop.isRelative ? (Vector3)prop.start : new Vector3(0f, 0f, 0f), e);
+				return PointOnPath(prop.path, e);
 			}
 			if (prop.type == typeof(float))
 			{
@@ -198,7 +182,7 @@ namespace Holoville.HOTween
 		}
 
 		// The point at share e of the path's length, going straight from point to point.
-		static Vector3 PointOnPath(Vector3[] path, Vector3 offset, float e)
+		static Vector3 PointOnPath(Vector3[] path, float e)
 		{
 			float total = 0f;
 			for (int i = 1; i < path.Length; i++)
@@ -212,11 +196,11 @@ namespace Holoville.HOTween
 				if (distance <= length || i == path.Length - 1)
 				{
 					float share = length > 0f ? distance / length : 1f;
-					return offset + path[i - 1] + (path[i] - path[i - 1]) * share;
+					return path[i - 1] + (path[i] - path[i - 1]) * share;
 				}
 				distance -= length;
 			}
-			return offset + path[path.Length - 1];
+			return path[path.Length - 1];
 		}
 	}
 

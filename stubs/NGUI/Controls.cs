@@ -8,14 +8,14 @@ using UnityEngine;
 
 public class UICamera : MonoBehaviour
 {
-	public enum ClickNotification { None, Always, BasedOnDelta }
+	public enum ClickNotification { BasedOnDelta }
 
 	public class MouseOrTouch
 	{
 		public Vector2 pos;
 		public Vector2 delta;
 		public Vector2 totalDelta;
-		public ClickNotification clickNotification = ClickNotification.Always;
+		public ClickNotification clickNotification;
 	}
 
 	/// <summary>The touch being handled; the host fills it in before it delivers a press or drag.</summary>
@@ -98,7 +98,6 @@ public class UIImageButton : MonoBehaviour
 
 	void Awake () { if (target == null) target = GetComponentInChildren<UISprite>(); }
 	void OnEnable () { Show(normalSprite); }
-	void OnHover (bool isOver) { if (enabled) Show(isOver ? hoverSprite : normalSprite); }
 	void OnPress (bool pressed) { if (enabled) Show(pressed ? pressedSprite : normalSprite); }
 
 	void Show (string sprite)
@@ -221,7 +220,7 @@ public class UIScrollBar : MonoBehaviour
 public class UICheckbox : MonoBehaviour
 {
 	public GameObject eventReceiver;
-	public string functionName = "OnActivate";
+	public string functionName;
 
 	[SerializeField] bool mChecked = false;
 

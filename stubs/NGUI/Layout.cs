@@ -4,7 +4,6 @@
  * UIDraggablePanel and UIDragPanelContents moving clipped content, SpringPosition and SpringPanel easing
  * toward a target over the frames of the player loop, and IgnoreTimeScale's real-time step.
  */
-using System.Collections.Generic;
 using UnityEngine;
 
 public class IgnoreTimeScale : MonoBehaviour
@@ -138,32 +137,23 @@ public class UIGrid : MonoBehaviour
 	public enum Arrangement { Horizontal, Vertical }
 
 	public Arrangement arrangement = Arrangement.Horizontal;
-	public int maxPerLine = 0;
 	public float cellWidth = 200f;
 	public float cellHeight = 200f;
-	public bool sorted = false;
 
 	void Start () { Reposition(); }
 
-	/// <summary>Places the active children in cells, row after row (column after column when vertical),
-	/// maxPerLine to a line (0: one line), in name order when sorted.</summary>
+	/// <summary>Places the active children in cells on one line, a row (a column when vertical).</summary>
 	public void Reposition ()
 	{
-		List<Transform> list = new List<Transform>();
+		int x = 0;
 		for (int i = 0; i < transform.childCount; ++i)
 		{
 			Transform t = transform.GetChild(i);
-			if (t.gameObject.activeSelf) list.Add(t);
-		}
-		if (sorted) list.Sort((a, b) => string.CompareOrdinal(a.name, b.name));
-		int x = 0, y = 0;
-		foreach (Transform t in list)
-		{
+			if (!t.gameObject.activeSelf) continue;
 			float z = t.localPosition.z;
 			t.localPosition = arrangement == Arrangement.Horizontal
-				? new Vector3(cellWidth * x, -cellHeight * y, z)
-				: new Vector3(cellWidth * y, -cellHeight * x, z);
-			if (++x >= maxPerLine && maxPerLine > 0) { x = 0; ++y; }
+				? new Vector3(cellWidth * x, 0f, z) : new Vector3(0f, -cellHeight * x, z);
+			++x;
 		}
 	}
 }

@@ -8,7 +8,7 @@ using UnityEngine;
 
 public abstract class UITweener : IgnoreTimeScale
 {
-	public enum Method { Linear, EaseIn, EaseOut, EaseInOut, BounceIn, BounceOut }
+	public enum Method { Linear, EaseIn, BounceIn }
 
 	public delegate void OnFinished (UITweener tween);
 
@@ -38,10 +38,7 @@ public abstract class UITweener : IgnoreTimeScale
 		switch (method)
 		{
 			case Method.EaseIn: return 1f - Mathf.Sin(0.5f * Mathf.PI * (1f - f));
-			case Method.EaseOut: return Mathf.Sin(0.5f * Mathf.PI * f);
-			case Method.EaseInOut: return f - Mathf.Sin(2f * Mathf.PI * f) / (2f * Mathf.PI);
 			case Method.BounceIn: return 1f - Bounce(1f - f);
-			case Method.BounceOut: return Bounce(f);
 		}
 		return f;
 	}

@@ -69,7 +69,7 @@ public class UITexture : UIWidget
 
 public class UILabel : UIWidget
 {
-	public enum Effect { None, Shadow, Outline }
+	public enum Effect { None }
 
 	[SerializeField] UIFont mFont;
 	[SerializeField] string mText = "";

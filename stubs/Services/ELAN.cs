@@ -1,10 +1,8 @@
 /*
  * Stands in for the ELAN local-notification plug-in (ELANNotification, ELANManager). There is no
- * device to notify: send keeps the notification among the scheduled ones and logs it, and
- * CancelAllNotifications drops them all.
+ * device to notify: send and CancelAllNotifications log what they would do.
  */
 using System;
-using System.Collections.Generic;
 
 public class ELANNotification
 {
@@ -32,18 +30,14 @@ public class ELANNotification
 
 	public void send()
 	{
-		ELANManager.s_scheduled[m_id] = this;
 		UnityEngine.Debug.Log("ELAN: notification " + m_id + " scheduled for " + m_fireDate.ToString("yyyy-MM-dd HH:mm:ss") + ": " + title + ": " + message);
 	}
 }
 
 public static class ELANManager
 {
-	internal static readonly Dictionary<int, ELANNotification> s_scheduled = new Dictionary<int, ELANNotification>();
-
 	public static void CancelAllNotifications()
 	{
-		s_scheduled.Clear();
 		UnityEngine.Debug.Log("ELAN: all notifications cancelled");
 	}
 }

@@ -191,56 +191,6 @@ namespace UnityEngine
 		public void Stop() { isPlaying = false; }
 	}
 
-	public enum WrapMode
-	{
-		Loop = 2
-	}
-
-	public class AnimationClip : Object
-	{
-		public float length { get; set; }
-		public WrapMode wrapMode { get; set; }
-	}
-
-	public class AnimationState
-	{
-		public AnimationClip clip { get; internal set; }
-		public string name { get; internal set; }
-		public float speed { get; set; } = 1f;
-		public float time { get; set; }
-		public WrapMode wrapMode { get; set; }
-		public float length { get { return clip != null ? clip.length : 0f; } }
-	}
-
-	public class Animation : Behaviour, IEnumerable
-	{
-		readonly List<AnimationState> m_States = new List<AnimationState>();
-
-		public AnimationClip clip { get; set; }
-		public bool isPlaying { get { return false; } }
-
-		public AnimationState this[string name] { get { return State(name); } }
-
-		AnimationState State(string name)
-		{
-			foreach (AnimationState s in m_States)
-			{
-				if (s.name == name)
-				{
-					return s;
-				}
-			}
-			AnimationState n = new AnimationState { name = name, clip = new AnimationClip { name = name } };
-			m_States.Add(n);
-			return n;
-		}
-
-		public bool Play() { return clip != null; }
-		public bool Play(string animation) { State(animation); return true; }
-		public bool IsPlaying(string name) { return false; }
-		public IEnumerator GetEnumerator() { return m_States.ToArray().GetEnumerator(); }
-	}
-
 	public struct AnimatorStateInfo
 	{
 		public int nameHash { get; internal set; }
@@ -251,8 +201,13 @@ namespace UnityEngine
 
 	public class Animator : Behaviour
 	{
-		int m_State, m_Left, m_Played = -1;
+		int m_State, m_Left, m_Played = -1, m_Entered;
+		bool m_Started;
 		readonly HashSet<int> m_Triggers = new HashSet<int>();
+		// the controller, scene data (data/assets.txt): its default state first, then its transitions, "From>To" at
+		// the end of From's clip, "From>To:Trigger" when the trigger is set; none: each played state goes back to the
+		// state it left
+		string[] m_Controller = new string[0];
 
 		public static int StringToHash(string name)
 		{
@@ -270,20 +225,44 @@ namespace UnityEngine
 
 		public void Play(string stateName) { Play(stateName, -1); }
 		public void Play(string stateName, int layer) { Play(StringToHash(stateName)); }
-		public void Play(int stateNameHash) { m_Left = m_State; m_State = stateNameHash; m_Played = Time.frameCount; }
+		public void Play(int stateNameHash) { Current(); m_Left = m_State; m_State = stateNameHash; m_Played = Time.frameCount; m_Entered = Time.frameCount; }
 		public void SetTrigger(string name) { m_Triggers.Add(StringToHash(name)); }
 		public void SetTrigger(int id) { m_Triggers.Add(id); }
 
-		// the played state, finished at once (playback is plain): from the next frame the layer is back in the state
-		// it left, as the controller's transition at the clip's end takes it
+		// playback is plain: a clip ends the frame after its state is entered
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
-			if (m_Played >= 0 && Time.frameCount > m_Played)
-			{
-				m_State = m_Left;
-				m_Played = -1;
-			}
+			Current();
 			return new AnimatorStateInfo { nameHash = m_State, length = 0f, normalizedTime = 1f };
+		}
+
+		void Current()
+		{
+			if (m_Controller.Length == 0)
+			{
+				if (m_Played >= 0 && Time.frameCount > m_Played)
+				{
+					m_State = m_Left;
+					m_Played = -1;
+				}
+				return;
+			}
+			if (!m_Started)
+			{
+				m_Started = true;
+				m_State = StringToHash(m_Controller[0]);
+				m_Entered = Time.frameCount;
+			}
+			for (int i = 1; i < m_Controller.Length; i++)
+			{
+				string[] t = m_Controller[i].Split('>', ':');
+				if (StringToHash(t[0]) == m_State && (t.Length > 2 ? m_Triggers.Remove(StringToHash(t[2])) : Time.frameCount > m_Entered))
+				{
+					m_State = StringToHash(t[1]);
+					m_Entered = t.Length > 2 ? Time.frameCount : m_Entered + 1;
+					i = 0;
+				}
+			}
 		}
 	}
 

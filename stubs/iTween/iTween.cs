@@ -2,7 +2,7 @@
  * Stands in for the iTween animation plug-in: each MoveTo, MoveBy, ScaleTo, ScaleBy or
  * ShakePosition adds an iTween component to the object that moves, scales or shakes it over
  * "time" after "delay" with the given ease (looping back and forth for looptype pingPong), then
- * sends "oncomplete" with "oncompleteparams" to "oncompletetarget" (default: the object).
+ * sends "oncomplete" to "oncompletetarget" (default: the object).
  * Hash builds the argument table, StopByName ends tweens by "name", PathLength and PutOnPath
  * measure and place along a path of points (straight between them), and iTweenPath keeps the
  * named paths of the scene.
@@ -176,7 +176,7 @@ public class iTween : MonoBehaviour
 			case Kind.Move:
 				m_From = Position;
 				m_To = Arg("position") is Vector3 p ? p : m_From;
-				m_To = new Vector3(Convert.ToSingle(Arg("x") ?? m_To.x), Convert.ToSingle(Arg("y") ?? m_To.y), Convert.ToSingle(Arg("z") ?? m_To.z));
+				m_To = new Vector3(Convert.ToSingle(Arg("x") ?? m_To.x), Convert.ToSingle(Arg("y") ?? m_To.y), m_To.z);
 				break;
 			case Kind.MoveBy:
 				// The amount is along the object's own axes, in world units.
@@ -235,7 +235,7 @@ public class iTween : MonoBehaviour
 			if (message != null)
 			{
 				GameObject receiver = Arg("oncompletetarget") as GameObject ?? gameObject;
-				receiver.SendMessage(message, Arg("oncompleteparams"), SendMessageOptions.DontRequireReceiver);
+				receiver.SendMessage(message, null, SendMessageOptions.DontRequireReceiver);
 			}
 		}
 	}

@@ -621,9 +621,80 @@ public class BattleJobsTests
 		Assert.Equal((int)TutorialService.TUTORIALSTEP.SQUADSETUP, player.tutorialStep);
 		Assert.True(player.battleData.victory);
 
+		// the starter popup: the dial's first unit accepted, confirmed and revealed leads a new squad of three, the HUD
+		// is free and the squad setup stage is next
+		Assert.True(Service.Get<HUDService>().IsLocked());
+		Assert.True(EngineHost.Send("StarterDialMenu_Popup(Clone)/Accept", "OnClick"));
+		EngineHost.RunFrames(10);
+		Assert.True(EngineHost.Send("General_Popup(Clone)/Button1", "OnClick"));
+		EngineHost.RunFrames(100);
+		Assert.True(EngineHost.Send("NewUnitAnimationPopup(Clone)", "OnPress", true));
+		EngineHost.RunFrames(10);
+		Assert.Null(GameObject.Find("StarterDialMenu_Popup(Clone)"));
+		Assert.False(Service.Get<HUDService>().IsLocked());
+		Assert.Equal(new uint[] { 22, 25, 61 }, player.units.Values.Select((u) => u.unit_id).OrderBy((u) => u));
+		Assert.Equal(new uint[] { 61, 22, 25, 0, 0 }, player.GetSelectedFormation().Select((u) => u == null ? 0 : u.unit_id));
+		Assert.Equal(TutorialService.TUTORIALSTEP.SQUADSETUP, Service.Get<TutorialService>().CurrentTutorialStep);
+
 		// saved: the next start is a returning player's, whose Play leads to the quest map
 		Assert.Contains("[Host] scene QuestScene", GameRun.PlayAgain(400, GameRun.ToHub));
 		Assert.Equal((int)TutorialService.TUTORIALSTEP.SQUADSETUP, GameUtility.GetGamePlayer().tutorialStep);
+		Assert.Equal(TutorialService.TUTORIALSTEP.SQUADSETUP, Service.Get<TutorialService>().CurrentTutorialStep);
+	}
+
+	// job 4: beaten (no HP left) while the squad setup stage waits, the player is sent back to it: on the map the
+	// forced-tutorial popup points at the Team tab over a locked HUD; the stage played there lifts every lock
+	[Fact]
+	public void ForcedTutorial_ADefeatAtTheSquadSetupStagePointsTheMapAtTheTeamTab()
+	{
+		PuzzleMain puzzle = FromTheMap((p) => { p.tutorialStep = 2; p.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.START_COMPLETE; });
+		Play(puzzle, () => { puzzle.waveManager.CurrentWave.ForEach((e) => { e._baseAP = 1000000; e._HP = e._baseHP = 1000000; }); return puzzle._retryPopup.activeSelf; }, 3000);
+		EngineHost.RunFrames(60);
+		Assert.True(EngineHost.Send("RetryPopup/Anchor Bottom/Buttons/No", "OnClick"));
+		EngineHost.RunFrames(300);
+		Assert.Equal("QuestScene", Application.loadedLevelName);
+		TutorialService tutorial = Service.Get<TutorialService>();
+		Assert.True(tutorial.m_forceSquadTutorial);
+		Assert.Equal("FORCE_SQUAD_TUTORIAL_TITLE", Host.GameHost.Find("Baymax_Popup(Clone)/Panel/Container/Title").GetComponent<UILabel>().text);
+		Assert.True(Host.GameHost.Find("Baymax_Popup(Clone)/Panel/Arrow") != null);
+		Assert.True(Service.Get<HUDService>().IsLocked());
+
+		string[] stage = { "HUD/BottomHUD/Team", "UnitScene_Popup(Clone)/Menu/Squad", "General_Popup_Reward(Clone)/Button", "Squads/0/3" };
+		foreach (string tap in stage)
+		{
+			Assert.True(EngineHost.Send(tap, "OnClick"), tap);
+			EngineHost.RunFrames(40);
+		}
+		Assert.Null(GameObject.Find("Baymax_Popup(Clone)"));
+		Host.GameHost.Find("EditSquadSelectionPopup(Clone)/List").GetComponentsInChildren<SquadScrollListItem>().First((i) => i.UnitData != null && i.UnitData.unit_id == 7).gameObject.SendMessage("OnClick");
+		EngineHost.RunFrames(40);
+		Assert.True(EngineHost.Send("HUD/BottomHUD/Fight", "OnClick"));
+		EngineHost.RunFrames(40);
+		Assert.Equal(TutorialService.TUTORIALSTEP.SQUADSETUP_COMPLETE, tutorial.CurrentTutorialStep);
+		Assert.False(tutorial.IsForceTutorialEnabled());
+		Assert.False(Service.Get<HUDService>().IsLocked());
+	}
+
+	// job 4: beaten with no forced stage left (level-up stage done, the gacha one too), the map offers advice; its
+	// level-up banner opens the Team screen and, a second later, the level-up view
+	[Fact]
+	public void AfterDefeat_WithNoStageToForceTheAdviceLevelUpBannerOpensTheLevelUpView()
+	{
+		// (the gacha flag set in the battle: at the title it would bring the content download first)
+		PuzzleMain puzzle = FromTheMap((p) => { p.tutorialStep = 6; p.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.LEVELUP_COMPLETE; });
+		GameUtility.GetGamePlayer().hasCompletedGachaTutorial = true;
+		Play(puzzle, () => { puzzle.waveManager.CurrentWave.ForEach((e) => { e._baseAP = 1000000; e._HP = e._baseHP = 1000000; }); return puzzle._retryPopup.activeSelf; }, 3000);
+		EngineHost.RunFrames(60);
+		Assert.True(EngineHost.Send("RetryPopup/Anchor Bottom/Buttons/No", "OnClick"));
+		EngineHost.RunFrames(300);
+		Assert.True(Service.Get<TutorialService>().m_showPlayerLevelUpHintPopup);
+		Assert.True(EngineHost.Send("AfterDefeatPopup(Clone)/LevelUp", "OnClick"));
+		EngineHost.RunFrames(5);
+		Assert.True(Service.Get<TutorialService>().m_jumpToLevelup);
+		Assert.Null(GameObject.Find("AfterDefeatPopup(Clone)"));
+		EngineHost.RunFrames(60);
+		Assert.False(Service.Get<TutorialService>().m_jumpToLevelup);
+		Assert.Equal("BM_UEL_TITLE", Host.GameHost.Find("UnitScene_Popup(Clone)/AllBots/Title").GetComponent<UILabel>().text);
 	}
 
 	// job 10: the hero panel shows the hero's power; the hero skill, confirmed, spends one and every card hits every

@@ -99,6 +99,8 @@ public static class GameRun
 		string output = Play(200, Age);
 		GamePlayer player = GameUtility.GetGamePlayer();
 		player.tutorialStep = (int)TutorialService.TUTORIALSTEP.SQUADSETUP;
+		// and its starter unit picked (the starter popup's end): the squad setup stage is next
+		player.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.START_COMPLETE;
 		shape?.Invoke(player);
 		player.IsDirty = true;
 		EngineHost.RunFrames(60);

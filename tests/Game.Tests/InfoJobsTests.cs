@@ -216,7 +216,7 @@ public class InfoJobsTests
 	[Fact]
 	public void TutorialStagesAdvanceFromTheStarterToTheSquadSetup()
 	{
-		GameRun.NewPlayer();
+		GameRun.NewPlayer((p) => p.UNIT_MANAGEMENT_TUTORIAL = 0);
 		GameRun.PlayAgain(360, Play);
 		TutorialService tutorial = Service.Get<TutorialService>();
 		GamePlayer player = GameUtility.GetGamePlayer();
@@ -289,12 +289,30 @@ public class InfoJobsTests
 	[Fact]
 	public void SquadSetupTutorialGivesItsUnitAndShowsTheGuide()
 	{
-		// past the starter pick, the first battle won: the squad setup stage, started from the team screen
-		GameRun.NewPlayer((p) => { p.tutorialStep = 2; p.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.START_COMPLETE; });
+		// past the first battle and the starter pick: the squad setup stage, started from the team screen
+		GameRun.NewPlayer();
 		GameRun.PlayAgain(440, Play, "360:HUD/BottomHUD/Team", "380:UnitScene_Popup(Clone)/Menu/Squad", "420:General_Popup_Reward(Clone)/Button");
-		Assert.Equal(TutorialService.TUTORIALSTEP.SQUADSETUP, Service.Get<TutorialService>().CurrentTutorialStep);
-		Assert.Equal("SSP_SLOT", GameHost.Find("HiroPrompt_Popup(Clone)/Dialogue/Text").GetComponent<UILabel>().text);
-		Assert.True(Service.Get<TutorialService>().TutorialStarted);
+		TutorialService tutorial = Service.Get<TutorialService>();
+		UILabel guide = GameHost.Find("HiroPrompt_Popup(Clone)/Dialogue/Text").GetComponent<UILabel>();
+		Assert.Equal(TutorialService.TUTORIALSTEP.SQUADSETUP, tutorial.CurrentTutorialStep);
+		Assert.Equal("SSP_SLOT", guide.text);
+		Assert.True(tutorial.TutorialStarted);
 		Assert.True(Service.Get<HUDService>().IsLocked());
+
+		// the pointed slot gets the given unit from the list; the fight tab then ends the stage
+		Tap("Squads/0/3", 40);
+		Assert.Equal("SSP_SELECT", guide.text);
+		Unit given = tutorial.AddedSquadUnit;
+		Assert.Equal(7u, given.unit_id);
+		SquadScrollListItem item = Array.Find(GameHost.Find("EditSquadSelectionPopup(Clone)/List").GetComponentsInChildren<SquadScrollListItem>(), (i) => i.UnitData != null && i.UnitData.ID == given.ID);
+		item.gameObject.SendMessage("OnClick");
+		EngineHost.RunFrames(40);
+		Assert.Equal("SSP_MANAGE", guide.text);
+		Assert.Equal(given.ID, GameUtility.GetGamePlayer().GetSelectedFormation()[3].ID);
+		Tap("HUD/BottomHUD/Fight", 40);
+		Assert.Equal(TutorialService.TUTORIALSTEP.SQUADSETUP_COMPLETE, tutorial.CurrentTutorialStep);
+		Assert.False(tutorial.TutorialStarted);
+		Assert.False(Service.Get<HUDService>().IsLocked());
+		Assert.False(Active("HiroPrompt_Popup(Clone)"));
 	}
 }

@@ -177,6 +177,25 @@ public class SocialJobsTests
 		Assert.DoesNotContain("News_Popup", GameRun.Scene);
 	}
 
+	// the inbox's tutorial-skip message (job 27), as a player at the squad-setup stage reaches it: the Social tab's
+	// content download first, then the message's OK: every tutorial ends, the message leaves the list, and the next
+	// start is the day's first (the login chest)
+	[Fact]
+	public void InboxSkipTutorialMessageEndsTheTutorials()
+	{
+		GameRun.NewPlayer();
+		ClicksLanded(GameRun.PlayAgain(800, "150:playButton", "360:HUD/BottomHUD/Social", "380:General_Popup2(Clone)/Button1", "500:General_Popup(Clone)/Button1"));
+		Assert.False(Service.Get<TutorialService>().TutorialComplete);
+		string run = GameRun.PlayAgain(480, "150:playButton", "360:HUD/BottomHUD/Social", "400:mainPage/InboxButton",
+			"420:Grid/InboxObject(Clone)/Detail#3", "440:Details/ScrollPanel/Claim");
+		ClicksLanded(run);
+		Assert.True(Service.Get<TutorialService>().TutorialComplete);
+		Assert.True(Service.Get<InboxService>().HasRewardBeenClaimedBefore(false, 12));
+		Assert.DoesNotContain("INBOX_SKIP_TUTORIAL_TITLE", GameRun.Scene);
+		GameRun.PlayAgain(500, "150:playButton");
+		Assert.Contains("Daily_Loging_Popup_v2", GameRun.Scene);
+	}
+
 	// job 29: the events button at the hub, the open event, its first stage and an ally: the event battle started on
 	// the server (StartEvent) and built from the server's waves, in PuzzleScene
 	[Fact]
@@ -272,16 +291,16 @@ public class SocialJobsTests
 
 		Assert.True(loaded);
 		Assert.Equal(new[] { 1 }, inbox.InboxBroadcastObjectList.Select((m) => m.MessageID));
-		Assert.Equal(new[] { 11, 13 }, inbox.InboxPlayerObjectList.Select((m) => m.MessageID));
-		Assert.Equal(3, inbox.GetInboxCount());
-		Assert.Equal(3, inbox.GetUnreadInboxCount());
+		Assert.Equal(new[] { 11, 12, 13 }, inbox.InboxPlayerObjectList.Select((m) => m.MessageID));
+		Assert.Equal(4, inbox.GetInboxCount());
+		Assert.Equal(4, inbox.GetUnreadInboxCount());
 
 		inbox.InboxBroadcastObjectList[0].SetIsRead();
-		Assert.Equal(2, inbox.GetUnreadInboxCount());
+		Assert.Equal(3, inbox.GetUnreadInboxCount());
 		InboxObject gift = inbox.GetInboxObject(false, 11);
 		gift.SetRewardClaimed();
-		Assert.Equal(2, inbox.GetInboxCount());
-		Assert.Equal(2, inbox.GetUnreadInboxCount());
+		Assert.Equal(3, inbox.GetInboxCount());
+		Assert.Equal(3, inbox.GetUnreadInboxCount());
 		Assert.DoesNotContain(gift, inbox.GetAllInboxObject());
 
 		double expiry = gift.ExpiryTime;

@@ -84,13 +84,6 @@ public class UnitJobsTests
 		return go.GetComponent<UILabel>().text;
 	}
 
-	// what a screen's transition clip does to its layers (the engine stand-in plays no clip)
-	static void Layer(string path, bool shown)
-	{
-		GameObject.Find("UnitScene_Popup(Clone)").transform.Find(path).gameObject.SetActive(shown);
-		EngineHost.RunFrames(30);
-	}
-
 	// job 17: from the unit screen's Sell button: the squad's unit can't be picked; two picked units (tiers 1 and 3,
 	// level 1) show 200 gold; a rare unit asks for a confirmation; then they are sold and the done layer shows
 	[Fact]
@@ -104,8 +97,6 @@ public class UnitJobsTests
 		EngineHost.RunFrames(5);
 		Click("UnitScene_Popup(Clone)/Menu/Bots");
 		Click("UnitScene_Popup(Clone)/Menu/Sell");
-		Layer("AllBots", false);
-		Layer("Sell", true);
 		UnitSellDynamicListHandler list = Host.GameHost.Find("Sell/List").GetComponent<UnitSellDynamicListHandler>();
 		foreach (Unit u in new[] { starter, common, rare })
 		{
@@ -167,8 +158,6 @@ public class UnitJobsTests
 		UnitDynamicListHandler all = Host.GameHost.Find("AllBots/List").GetComponent<UnitDynamicListHandler>();
 		Click("AllBots/List/" + all.ObjectList.IndexOf(target));
 		Assert.Same(target, UnitSoloDisplay.unitdata);
-		Layer("AllBots", false);
-		Layer("Enhance", true);
 		UnitSellDynamicListHandler list = Host.GameHost.Find("Enhance/List").GetComponent<UnitSellDynamicListHandler>();
 		Assert.DoesNotContain(target, list.ObjectList);
 		Click("Enhance/List/" + list.ObjectList.IndexOf(material));
@@ -238,26 +227,27 @@ public class UnitJobsTests
 		Assert.Equal(20, unit.GetCurrentLevel());
 	}
 
-	// job 16: a unit evolves only with every material its tier and element ask for (tier 1 fire: 2 of item 101);
-	// one short leaves unit and stock alone; evolving spends them and starts the next form at level 1
+	// job 16: a unit evolves only with every material its tier and element ask for (tier 1 fire: 2 of item 101 and 1
+	// of item 102); one short leaves unit and stock alone; evolving spends them and starts the next form at level 1
 	[Fact]
 	public void Evolution_NeedsEveryMaterial_ThenSpendsThemAndBecomesTheNextForm()
 	{
 		GamePlayer player = LogIn();
 		Unit unit = player.AddUnit(13);
 		player.AddUnitExp(unit, 10000000);
-		player.AddEvolutionItem(101, 1);
+		player.AddEvolutionItem(101, 2);
 		Assert.False(unit.EvolveUnit());
 		Assert.Equal(13u, unit.unit_id);
-		Assert.Equal(1, player.GetEvolutionItemFromInventory(101).amount);
+		Assert.Equal(2, player.GetEvolutionItemFromInventory(101).amount);
 
-		player.AddEvolutionItem(101, 1);
+		player.AddEvolutionItem(102, 1);
 		Assert.True(unit.EvolveUnit());
 		Assert.Equal(14u, unit.unit_id);
 		Assert.Equal("Ember Knight", unit.getMetaUnit().UnitName);
 		Assert.Equal(1, unit.GetCurrentLevel());
 		Assert.Equal(0, unit.exp);
 		Assert.Null(player.GetEvolutionItemFromInventory(101));
+		Assert.Null(player.GetEvolutionItemFromInventory(102));
 	}
 
 	// job 16: the evolve screen refuses a unit below its max level before any coin or material is looked at
@@ -275,8 +265,9 @@ public class UnitJobsTests
 		Assert.StartsWith("General_Popup_Misc", Service.Get<PopupService>().GetTopestPopup().name);
 	}
 
-	// job 16 from the unit screen's Evolve: the unit's materials (1 of the 2 Red Shards) and its gold; Evolve with a
-	// shard short is refused with nothing spent; a tap on the shard opens where it drops
+	// job 16 from the unit screen's Evolve (the layer comes with its clip): the unit's materials (none of the Red
+	// Crystal, 1 of the 2 Red Shards) and its gold; Evolve with a shard short is refused with nothing spent; a tap on the shard opens where it
+	// drops; with every material the cutscene's clips (their events) play to the evolved unit, and a tap goes back
 	[Fact]
 	public void EvolveScreen_MaterialsAndWhereToGetThem()
 	{
@@ -294,8 +285,8 @@ public class UnitJobsTests
 		UnitDynamicListHandler all = Host.GameHost.Find("AllBots/List").GetComponent<UnitDynamicListHandler>();
 		Click("AllBots/List/" + all.ObjectList.IndexOf(unit));
 		Assert.Same(unit, UnitSoloDisplay.unitdata);
-		Layer("Evolve", true);
-		Assert.Equal("1 / 2", Label("Evolve/Materials/0/Count"));
+		Assert.Equal("0 / 1", Label("Evolve/Materials/0/Count"));
+		Assert.Equal("1 / 2", Label("Evolve/Materials/1/Count"));
 		Assert.Equal("10000", Label("Evolve/Cost"));
 		uint coins = player.GetCoins();
 		Click("Evolve/EvolveButton");
@@ -304,11 +295,24 @@ public class UnitJobsTests
 		Assert.Equal(1, player.GetEvolutionItemFromInventory(101).amount);
 		Assert.StartsWith("Error_Popup", Service.Get<PopupService>().GetTopestPopup().name);
 		Click("Error_Popup(Clone)/Button");
-		Click("Evolve/Materials/0");
+		Click("Evolve/Materials/1");
 		Assert.StartsWith("EvoMatWhere_Popup", Service.Get<PopupService>().GetTopestPopup().name);
-		Assert.Equal("1 / 2", Label("Evolve/Materials/0/Count"));
+		Assert.Equal("1 / 2", Label("Evolve/Materials/1/Count"));
 		Assert.Equal("1", Label("EvoMatWhere_Popup(Clone)/Material/Count"));
 		Assert.Equal("Red Shard", Label("EvoMatWhere_Popup(Clone)/Material/Name"));
+		Click("EvoMatWhere_Popup(Clone)/Cancel");
+		player.AddEvolutionItem(101, 1);
+		player.AddEvolutionItem(102, 1);
+		Click("Evolve/EvolveButton", 20);
+		Assert.Equal(coins - 10000, player.GetCoins());
+		Assert.Equal(13u, unit.unit_id);
+		RunUntil(() => unit.unit_id == 14, 300);
+		Assert.Null(player.GetEvolutionItemFromInventory(101));
+		EngineHost.RunFrames(30);
+		Assert.Equal("1/30", Label("EvolveAnimation/Info/Level"));
+		Click("EvolveAnimation");
+		Assert.Null(Host.GameHost.Find("EvolveAnimation"));
+		Assert.NotNull(Host.GameHost.Find("AllBots/List"));
 	}
 
 	// job 17: each sold unit pays level × 50 × its rarity tier; the units leave the box and the selection empties
@@ -447,7 +451,6 @@ public class UnitJobsTests
 		Service.Get<PopupService>().ShowUnitSelect();
 		EngineHost.RunFrames(5);
 		Click("UnitScene_Popup(Clone)/Menu/Research");
-		Layer("Research", true);
 		RunUntil(() => player.GetTalents().ContainsKey(1));
 		EngineHost.RunFrames(5);
 		Assert.Equal("10/10", Label("Research/Points"));
