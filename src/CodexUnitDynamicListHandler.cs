@@ -35,6 +35,7 @@ public class CodexUnitDynamicListHandler : DynamicListHandler<MUnit>
             {
             }
         }
+        Refresh();
     }
 
     protected override void LocalCreateList(Dictionary<string, MUnit> objTable, bool loop, ListType type)

@@ -23,7 +23,7 @@ namespace UnityEngine
 
 	public class AnimationClip : Object
 	{
-		public float length { get; set; }
+		public float length { get; internal set; }
 		public WrapMode wrapMode { get; set; }
 	}
 
@@ -66,14 +66,9 @@ namespace UnityEngine
 		// the scene's clips and their events (data/assets.txt)
 		List<ClipData> m_Clips;
 		List<EventData> m_Events;
-		AnimationClip m_Clip;
 		readonly List<AnimationState> m_States = new List<AnimationState>();
 
-		public AnimationClip clip
-		{
-			get { return m_Clip ?? (m_Clips != null && m_Clips.Count > 0 ? State(m_Clips[0].name).clip : null); }
-			set { m_Clip = value; }
-		}
+		public AnimationClip clip { get { return m_Clips != null && m_Clips.Count > 0 ? State(m_Clips[0].name).clip : null; } }
 
 		public bool isPlaying { get { return m_States.Any((s) => s.m_Playing); } }
 
@@ -89,7 +84,7 @@ namespace UnityEngine
 				}
 			}
 			ClipData d = m_Clips?.FirstOrDefault((c) => c.name == name);
-			AnimationClip c = m_Clip != null && m_Clip.name == name ? m_Clip : new AnimationClip { name = name, length = d != null ? d.length : 0f, wrapMode = d != null ? d.wrapMode : 0 };
+			AnimationClip c = new AnimationClip { name = name, length = d != null ? d.length : 0f, wrapMode = d != null ? d.wrapMode : 0 };
 			AnimationState n = new AnimationState { name = name, clip = c, wrapMode = c.wrapMode };
 			m_States.Add(n);
 			return n;

@@ -485,7 +485,7 @@ namespace UnityEngine
 		}
 
 		public void Call(string methodName, params object[] args) { Call<object>(methodName, args); }
-		// the device's answers to the game's binding calls: its id (made once per data folder) and the app's version
+		// the device's answers to the game's binding calls: its id (made once per data folder; GAME_DEVICE_ID: the same data on another device) and the app's version
 		// (GAME_APP_VERSION, default 1.0.0) and its language (Application.systemLanguage: "en"); the billing plug-in's object answers as IABWrapper does; any other call
 		// answers the default
 		public T Call<T>(string methodName, params object[] args)
@@ -496,6 +496,10 @@ namespace UnityEngine
 
 		static string DeviceId()
 		{
+			if (Environment.GetEnvironmentVariable("GAME_DEVICE_ID") != null)
+			{
+				return Environment.GetEnvironmentVariable("GAME_DEVICE_ID");
+			}
 			string file = System.IO.Path.Combine(Application.persistentDataPath, "device-id");
 			if (!System.IO.File.Exists(file))
 			{

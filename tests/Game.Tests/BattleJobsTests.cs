@@ -560,8 +560,38 @@ public class BattleJobsTests
 		Assert.Equal(24000401u, player.GetParentZone(2400).reached_quest_id);
 		Assert.True(player.battleData.victory);
 
-		// the results open on the victory page
+		// the results open on the victory page; a tap once the hero stands in its win loop turns to the squad's
+		// experience, the next to the gains and the ally's page, whose No leaves for the quest map
 		Assert.NotNull(GameObject.Find("PostBattle/m_screenVictory"));
+		Assert.True(EngineHost.Send("PostBattle/Collider", "OnClick"));
+		EngineHost.RunFrames(30);
+		Assert.True(EngineHost.Send("PostBattle/Collider", "OnClick"));
+		EngineHost.RunFrames(30);
+		Assert.NotNull(GameObject.Find("PostBattle/m_screen2"));
+		Assert.True(EngineHost.Send("PostBattle/Ally/No", "OnClick"));
+		EngineHost.RunFrames(300);
+		Assert.Equal("QuestScene", Application.loadedLevelName);
+	}
+
+	// job 12: an event battle left in mid-battle (the run ends after its wave-start save); the next start asks to
+	// resume it, and its continue brings the event's battle back
+	[Fact]
+	public void Job12_InterruptedEventBattleResumesFromTheTitle()
+	{
+		GameRun.NewPlayer((p) => Service.Get<TutorialService>().SkipTutorial());
+		GameRun.PlayAgain(1100, "100:General_Popup(Clone)/Button1", "300:playButton", "460:List/2", "600:Daily_Loging_Popup_v2(Clone)/Claim",
+			"640:News_Popup(Clone)/Back", "680:HUD/Events/Button", "730:List/1", "750:25000101/Enter/Button", "1000:Allies/AllyNode(Clone)");
+		Assert.Equal("PuzzleScene", Application.loadedLevelName);
+		int mission = GameUtility.GetGamePlayer().event_mission_id;
+		Assert.NotEqual(0, mission);
+
+		GameRun.PlayAgain(165, GameRun.ToHub);
+		Assert.Contains("Title: \"EVENT_RESUME\"", GameRun.Scene);
+		string run = GameRun.PlayAgain(400, "150:playButton", "170:General_Popup(Clone)/Button1");
+		Assert.Contains("[Host] scene PuzzleScene", run);
+		Assert.True(QuestStatus.isEvent);
+		Assert.Equal(mission, GameUtility.GetGamePlayer().event_mission_id);
+		Assert.Equal(QuestStatus.m_event_startdata.battle_data.Count, GameUtility.GetGamePlayer().battleData.waveList.Count);
 	}
 
 	// job 11: beaten, the player asks to continue; a new player has no gems, so the server refuses the retry and
@@ -588,6 +618,29 @@ public class BattleJobsTests
 		Assert.Equal("POPUP_SHOP_INSUFFICIENT_PREMIUM_CURRENCY_TITLE", Host.GameHost.Find("General_Popup(Clone)/Title").GetComponent<UILabel>().text);
 		Assert.Equal("RETRY_DIALOG_HEADER", puzzle._retryPopup.transform.Find("Anchor Top/Title/Label").GetComponent<UILabel>().text);
 		Assert.Equal(0, puzzle.player.GetCurrentHP());
+	}
+
+	// job 11: beaten with a gem, the continue is bought from the server: the hero's revive ends in its idle state,
+	// the popup goes and the squad fights on with its HP back
+	[Fact]
+	public void Job11_ContinueWithAGemRevivesTheSquad()
+	{
+		PuzzleMain puzzle = FromTheMap(null, 1);
+		Play(puzzle, () => { puzzle.waveManager.CurrentWave.ForEach((e) => { e._baseAP = 1000000; e._HP = e._baseHP = 1000000; }); return puzzle._retryPopup.activeSelf; }, 3000);
+		EngineHost.RunFrames(60);
+		Assert.Equal(0, puzzle.player.GetCurrentHP());
+
+		Assert.True(EngineHost.Send("RetryPopup/Anchor Bottom/Buttons/Yes", "OnClick"));
+		// the server's answer takes real time
+		for (int f = 0; f < 600 && puzzle._retryPopup.activeSelf; f++)
+		{
+			EngineHost.Frame();
+			System.Threading.Thread.Sleep(5);
+		}
+
+		Assert.False(puzzle._retryPopup.activeSelf);
+		Assert.Equal(puzzle.player.GetMaxHP(), puzzle.player.GetCurrentHP());
+		Assert.Equal(0, GameUtility.GetGamePlayer().premium_currency);
 	}
 
 	// job 3: a brand-new player's Play goes straight to the first battle: the prologue plays until its animation

@@ -287,6 +287,25 @@ public class InfoJobsTests
 	}
 
 	[Fact]
+	public void CodexListsTheUnitsInNumberOrderTheOwnedOnesInFullColour()
+	{
+		GameRun.NewPlayer((p) => p.AddUnit(13));
+		Assert.DoesNotContain("[Exception]", ToInfoEntry("Codex", 380));
+		uint last = 0;
+		foreach (Transform item in GameHost.Find("CodexPopup(Clone)/List").transform)
+		{
+			if (item.gameObject.activeSelf)
+			{
+				uint id = uint.Parse(item.Find("Number").GetComponent<UILabel>().text.Replace("CODEX_UNIT_NUMBER", ""));
+				Assert.True(id > last);
+				Assert.Equal(GameUtility.GetGamePlayer().GetPlayerUnitKnowledge(id) == UnitKnowledgeType.Possess ? Color.white : Color.grey, item.Find("Thumb").GetComponent<UITexture>().color);
+				last = id;
+			}
+		}
+		Assert.True(last > 13);
+	}
+
+	[Fact]
 	public void SquadSetupTutorialGivesItsUnitAndShowsTheGuide()
 	{
 		// past the first battle and the starter pick: the squad setup stage, started from the team screen
@@ -314,5 +333,36 @@ public class InfoJobsTests
 		Assert.False(tutorial.TutorialStarted);
 		Assert.False(Service.Get<HUDService>().IsLocked());
 		Assert.False(Active("HiroPrompt_Popup(Clone)"));
+	}
+
+	// job 4: the level-up stage, once its tutorial battle is won (tutorialStep bit 4; the squad setup done with unit #7):
+	// the training unit given, the guide through picking #7, the material and the fusion, a tap on the guide ends it
+	[Fact]
+	public void LevelUpStageGivesTheTrainingUnitAndGuidesThroughTheFusion()
+	{
+		// (the picked materials are a static list that another test's run may have left filled; a new process has none)
+		UnitSelectedList.selectedList.Clear();
+		GameRun.NewPlayer((p) => { p.tutorialStep = 6; p.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.SQUADSETUP_COMPLETE; p.starterUnitId = (int)p.AddUnit(7).ID; });
+		GameRun.PlayAgain(520, Play, "360:HUD/BottomHUD/Team", "380:UnitScene_Popup(Clone)/Menu/LevelUp", "500:General_Popup_Reward(Clone)/Button");
+		TutorialService tutorial = Service.Get<TutorialService>();
+		UILabel guide = GameHost.Find("HiroPrompt_Popup(Clone)/Dialogue/Text").GetComponent<UILabel>();
+		Unit given = tutorial.AddedSquadUnit, training = tutorial.AddedLevelUnit;
+		Assert.Equal(TutorialService.TUTORIALSTEP.LEVELUP, tutorial.CurrentTutorialStep);
+		Assert.Equal("LP_GIVEN", guide.text);
+		Assert.Equal(tutorial.ExpUnit, training.unit_id);
+
+		Tap("AllBots/List/" + GameHost.Find("AllBots/List").GetComponent<UnitDynamicListHandler>().ObjectList.IndexOf(given), 60);
+		Assert.Equal("LP_SELECT", guide.text);
+		Tap("Enhance/List/" + GameHost.Find("Enhance/List").GetComponent<UnitSellDynamicListHandler>().ObjectList.IndexOf(training), 30);
+		Assert.Equal("LP_CHOOSE", guide.text);
+		Tap("Enhance/Main/Fuse", 300);
+		Assert.Null(GameUtility.GetGamePlayer().GetUnit(training.ID));
+		Tap("Enhance/Animation", 30);
+		Tap("Enhance/Animation", 30);
+		Assert.Equal("LP_RESULT", guide.text);
+		Assert.True(given.GetCurrentLevel() >= 10);
+		Tap("HiroPrompt_Popup(Clone)", 60);
+		Assert.Equal(TutorialService.TUTORIALSTEP.LEVELUP_COMPLETE, tutorial.CurrentTutorialStep);
+		Assert.False(Service.Get<HUDService>().IsLocked());
 	}
 }

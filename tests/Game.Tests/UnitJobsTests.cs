@@ -266,8 +266,9 @@ public class UnitJobsTests
 	}
 
 	// job 16 from the unit screen's Evolve (the layer comes with its clip): the unit's materials (none of the Red
-	// Crystal, 1 of the 2 Red Shards) and its gold; Evolve with a shard short is refused with nothing spent; a tap on the shard opens where it
-	// drops; with every material the cutscene's clips (their events) play to the evolved unit, and a tap goes back
+	// Crystal, 1 of the 2 Red Shards) and its gold; Evolve with a shard short is refused with nothing spent; a tap on
+	// the shard opens where it drops; with every material the cutscene's clips (their events) play to the evolved
+	// unit, and a tap goes back
 	[Fact]
 	public void EvolveScreen_MaterialsAndWhereToGetThem()
 	{
