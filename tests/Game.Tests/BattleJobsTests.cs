@@ -1,9 +1,9 @@
 /*
- * The battle jobs (8, 11, 13 from the quest map through the game's start, as the player plays them) and the rules
- * they rest on: matches and combos, the element multiplier and damage, one status effect and one skill of each
- * family, loot rolls, the BattleData save and resume, star grading. For the rule tests the battle is entered as the
- * pre-battle step leaves it: the meta tables the server sends, a player whose battle for the quest is built
- * (GamePlayer.GetBattleForQuest), then PuzzleScene. Swipes and touches are the mouse presses the player makes.
+ * The battle jobs (8, 10, 11, 13 from the quest map, 12 from an event, through the game's start, as the player plays
+ * them) and the rules they rest on: matches and combos, the element multiplier and damage, one status effect and one
+ * skill of each family, loot rolls, the BattleData save and resume, star grading. For the rule tests the battle is
+ * entered as the pre-battle step leaves it: the meta tables the server sends, a player whose battle for the quest is
+ * built (GamePlayer.GetBattleForQuest), then PuzzleScene. Swipes and touches are the mouse presses the player makes.
  */
 using System;
 using System.Collections.Generic;
