@@ -44,6 +44,8 @@ public class BattleJobsTests
 		player.tutorialStep = 10;
 		QuestStatus.isEvent = false;
 		QuestStatus.m_currenthID = 1;
+		// the helper picked before the battle: its leader fights in the sixth slot
+		QuestStatus.m_currentaID = new SocialPlayer("npc-aria", "npc-aria", 1, new Unit(22), 0, null);
 		Service.Get<GameStateManager>().GamePlayer = player;
 		if (qid != 0)
 		{
@@ -547,6 +549,8 @@ public class BattleJobsTests
 		PuzzleMain puzzle = FromTheMap();
 		GamePlayer player = GameUtility.GetGamePlayer();
 		Assert.Equal(24000301u, player.battleData.qid);
+		// the chosen helper's leader fights in the sixth slot, as a leader
+		Assert.Contains(puzzle.battleManager.PlayerCardsList, (c) => c.unit == player.battleData.ally.leader && c._isLeader);
 
 		uint coins = player.GetCoins();
 		// monsters of every wave too weak to end the squad first

@@ -92,18 +92,25 @@ public class InfoJobsTests
 	[Fact]
 	public void MissionLogRewardIsClaimedOnlyOnce()
 	{
-		GameRun.NewPlayer((p) => { p.tutorialStep = (int)TutorialService.TUTORIALSTEP.SQUADSETUP; p.AddMissionLog(3); });
+		// the first two levels won: their chapters (the levels' hql) are reached
+		GameRun.NewPlayer((p) =>
+		{
+			ParentZone zone = p.GetParentZone(2400);
+			zone.reached_quest_id = zone.prev_reached_quest_id = zone.last_played_quest_id = 24000301;
+			zone.reached_forked_nodes = "24000101,24000301;";
+		});
 		string run = ToInfoEntry("MissionLog", 400, "380:StoryListButton(Clone)/Detail");
 		Assert.DoesNotContain("[Exception]", run);
-		Assert.Contains("MissionLogNotice\n          Label: \"1\"", GameRun.Scene);
-		Assert.Contains("Chapter: \"CHAPTER_TITLE_0003\"", GameRun.Scene);
+		Assert.Contains("MissionLogNotice\n          Label: \"2\"", GameRun.Scene);
+		Assert.Contains("Chapter: \"CHAPTER_TITLE_0002\"", GameRun.Scene);
 		GamePlayer player = GameUtility.GetGamePlayer();
-		Assert.Equal(0, player.GetNewMissionLogCount());
+		// the chapter opened is read, the other still new
+		Assert.Equal(1, player.GetNewMissionLogCount());
 		uint coins = player.GetCoins();
 
 		Tap("StoryInfo_Popup(Clone)/Details/Claim");
-		Assert.Equal(coins + 300, player.GetCoins());
-		Assert.True(player.HasClaimedMissionLogReward(3));
+		Assert.Equal(coins + 200, player.GetCoins());
+		Assert.True(player.HasClaimedMissionLogReward(2));
 		Assert.True(Active("General_Popup_Reward(Clone)"));
 		Assert.False(Active("StoryInfo_Popup(Clone)/Details/Claim"));
 		Assert.True(Active("StoryInfo_Popup(Clone)/Details/Claimed"));
@@ -111,7 +118,7 @@ public class InfoJobsTests
 		// the claim again (a second tap that reaches the handler) is refused and credits nothing
 		GameHost.Find("StoryInfo_Popup(Clone)/Details").SendMessage("OnClaimRewardsButtonClicked", null, SendMessageOptions.DontRequireReceiver);
 		EngineHost.RunFrames(5);
-		Assert.Equal(coins + 300, player.GetCoins());
+		Assert.Equal(coins + 200, player.GetCoins());
 		Assert.Equal("POPUP_MISSION_LOG_CLAIM_FAILURE_MESSAGE_CLAIMED", GameHost.Find("General_Popup(Clone)/Message").GetComponent<UILabel>().text);
 
 		// kept: the next session shows the chapter claimed
