@@ -117,7 +117,8 @@ namespace GameServer
 		readonly Meta meta;
 		readonly string folder;
 		readonly Dictionary<string, PlayerRecord> players = new Dictionary<string, PlayerRecord>();
-		readonly Random random = new Random();
+		// seeded, as the host seeds the game's: the same lines give the same draws and prizes
+		readonly Random random = new Random(1);
 		readonly object gate = new object();
 
 		public Game(Meta meta, string folder)

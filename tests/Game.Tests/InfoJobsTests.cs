@@ -372,4 +372,46 @@ public class InfoJobsTests
 		Assert.Equal(TutorialService.TUTORIALSTEP.LEVELUP_COMPLETE, tutorial.CurrentTutorialStep);
 		Assert.False(Service.Get<HUDService>().IsLocked());
 	}
+
+	// job 4: the evolve stage once its tutorial battle is won (bit 8): its gifts (items 5 and 10) evolve #7 into #8;
+	// then, the level with lvid 5 won (bit 32; the branch 24000202-24000303-24000505 done), the gacha stage's free
+	// draw gives unit 33 and closing its detail ends the tutorial
+	[Fact]
+	public void EvolveAndGachaStagesEndTheTutorial()
+	{
+		GameRun.NewPlayer((p) =>
+		{
+			p.tutorialStep = 46;
+			p.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.LEVELUP_COMPLETE;
+			Unit yellow = p.AddUnit(7);
+			yellow.level = 20;
+			p.starterUnitId = (int)yellow.ID;
+			p.GetParentZone(2400).reached_forked_nodes = "24000101,24000201;24000202,24000401;";
+		});
+		GameRun.PlayAgain(520, Play, "360:HUD/BottomHUD/Team", "380:UnitScene_Popup(Clone)/Menu/Evolve");
+		TutorialService tutorial = Service.Get<TutorialService>();
+		Unit given = tutorial.AddedSquadUnit;
+		Assert.Equal(TutorialService.TUTORIALSTEP.EVOLVE, tutorial.CurrentTutorialStep);
+		Tap("AllBots/List/" + GameHost.Find("AllBots/List").GetComponent<UnitDynamicListHandler>().ObjectList.IndexOf(given), 50);
+		Tap("General_Popup_Reward(Clone)/Button", 30);
+		Tap("Evolve/EvolveButton", 300);
+		Assert.Equal(8u, given.unit_id);
+		Tap("UnitScene_Popup(Clone)/EvolveAnimation", 40);
+		Tap("HiroPrompt_Popup(Clone)", 60);
+		// the evolve stage ended; with bit 32 the stage read next is the gacha's
+		Assert.Equal(TutorialService.TUTORIALSTEP.GACHA, tutorial.CurrentTutorialStep);
+
+		GameRun.PlayAgain(600, Play, "330:HUD/BottomHUD/Build", "400:Gacha_Popup(Clone)/Premium", "420:Confirmation/BuySingle");
+		Assert.False(Service.Get<TutorialService>().TutorialComplete);
+		UICamera.currentTouch.pos = new Vector2(0, 500);
+		EngineHost.Send("GachaAnimationPremiumPopup(Clone)", "OnPress", true);
+		UICamera.currentTouch.pos = new Vector2(0, 150);
+		EngineHost.Send("GachaAnimationPremiumPopup(Clone)", "OnPress", false);
+		EngineHost.RunFrames(280);
+		EngineHost.Send("GachaAnimationPremiumPopup(Clone)", "OnPress", false);
+		EngineHost.RunFrames(20);
+		Tap("UnitDetailDisplay(Clone)/Close", 30);
+		Assert.Equal(33u, GameUtility.GetGamePlayer().tutorialGachaUnitID);
+		Assert.True(Service.Get<TutorialService>().TutorialComplete);
+	}
 }

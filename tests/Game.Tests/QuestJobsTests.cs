@@ -62,7 +62,7 @@ public class QuestJobsTests
 		{
 			Assert.Contains("m_name: \"STAGE_1_" + i + "\"", GameRun.Scene);
 		}
-		Assert.Equal(new[] { 1, 2, 0, 0, 0 }, new[] { "1", "2", "3", "4", "5" }.Select(Lines));
+		Assert.Equal(new[] { 2, 2, 0, 0, 0 }, new[] { "1", "2", "3", "4", "5" }.Select(Lines));
 		Assert.Equal(0.3f, Find<UILabel>("Buildings/4/qst/m_name").alpha);
 		Assert.Equal(1f, Find<UILabel>("Buildings/5/qst/m_name").alpha);
 		Assert.Equal(1f, Find<UISprite>("Buildings/1/qst/m_star3").alpha);
@@ -122,13 +122,13 @@ public class QuestJobsTests
 	}
 
 	// QuestService walks from the first level along each path to its reached node: the levels before it are
-	// completed; reachable are those, the reached nodes, and a fork (1-5, off 1-2) once the level it leaves from
-	// is completed
+	// completed; reachable are those, the reached nodes, and a fork (1-5, off 1-2; the tutorial battle 24000202, off
+	// 1-1) once the level it leaves from is completed
 	[Theory]
 	[InlineData("24000101,24000101;", "", "24000101")]
-	[InlineData("24000101,24000201;", "24000101", "24000101 24000201")]
-	[InlineData("24000101,24000301;", "24000101 24000201", "24000101 24000201 24000301 24000501")]
-	[InlineData("24000101,24000401;24000501,24000401;", "24000101 24000201 24000301 24000501", "24000101 24000201 24000301 24000401 24000501")]
+	[InlineData("24000101,24000201;", "24000101", "24000101 24000201 24000202")]
+	[InlineData("24000101,24000301;", "24000101 24000201", "24000101 24000201 24000202 24000301 24000501")]
+	[InlineData("24000101,24000401;24000501,24000401;", "24000101 24000201 24000301 24000501", "24000101 24000201 24000202 24000301 24000401 24000501")]
 	[InlineData("", "", "")]
 	public void QuestUnlockWalkAndReachability(string reached, string completed, string reachable)
 	{
