@@ -43,7 +43,7 @@ public class BattleDamage : MonoBehaviour {
 			label.text = _value.ToString();
 
 			//Hide
-			HOTween.To(label, _fadeOutTime, 	new TweenParms().Prop ( "color", new Color(100f, 100f, 100f, 100f) ).Ease ( EaseType.EaseInCubic ).Delay ( _totalAnimTime - _fadeOutTime ) );
+			HOTween.To(label, _fadeOutTime, 	new TweenParms().Prop ( "color", new Color(1f, 1f, 1f, 0f) ).Ease ( EaseType.EaseInCubic ).Delay ( _totalAnimTime - _fadeOutTime ) );
 		
 			//Display
 			HOTween.To(transform, _totalAnimTime,	new TweenParms().Prop ( "localPosition", new Vector3(transform.localPosition.x, transform.localPosition.y + _displacement, transform.localPosition.z) ).Ease ( EaseType.Linear ).OnComplete(OnCompleteTween) );

@@ -31,7 +31,7 @@ public class BattleEndUnit : MonoBehaviour
 	public void SetData(Unit _unit, int _exp)
 	{
 		m_unit = _unit;
-		m_gainExp = (SecureInt)10;
+		m_gainExp = (SecureInt)_exp;
 
 		m_level.text = "Lev " + m_unit.GetCurrentLevel();
 

@@ -210,13 +210,13 @@ public class EventsVortexHandler : MonoBehaviour
 			{
 				// Counts events where the player's location equals the first location id: with
 				// locations 101 and 102, a current location of 101 counts and 102 does not. If
-				// LocationIds has fewer than two entries, location stays 0 and the event counts
+				// LocationIds is empty, location stays 0 and the event counts
 				// only when the current location is 0.
 				int show_number = 0;
 				foreach (var data in eventMainData.event_list)
 				{
 					uint location = 0;
-					if (data.LocationIds != null && data.LocationIds.Count > 1)
+					if (data.LocationIds != null && data.LocationIds.Count > 0)
 					{
 						location = data.LocationIds[0].LocationId;
 					}

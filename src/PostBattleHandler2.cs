@@ -360,10 +360,10 @@ public partial class PostBattleHandler2 : MonoBehaviour
 
         int minXP = 0;
 
-        // When prevPlayerEXP is above 1, the lower bound is the previous level's xp_to_next_level.
+        // Above level 1, the lower bound is the previous level's xp_to_next_level.
         // For example, level 5 with a level-4 threshold of 1000, a level-5 threshold of 1500 and
         // 1200 experience gives progress 200 of 500, so the bar is at 0.4.
-        if (m_battle.prevPlayerEXP > 1)
+        if (m_battle.prevPlayerLevel > 1)
         {
             MPlayerLevel metaLevel = (MPlayerLevel)GameUtility.GetMetaManager().GetMetaObject(m_battle.prevPlayerLevel - 1, "player_xp_revised");
             if (metaLevel != null)

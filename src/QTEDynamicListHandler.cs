@@ -143,14 +143,14 @@ public class QTEDynamicListHandler : DynamicListHandler<Unit> {
     }
 
     /// <summary>
-    /// Steps the order up by one and wraps back to 0 when it reaches 8. It then reinitialises the
+    /// Steps the order up by one and wraps back to 0 when it reaches 7. It then reinitialises the
     /// items so their labels follow the new order.
     /// </summary>
     private void Sort()
     {
         ++m_lastChoice;
 
-        if (m_lastChoice == 8)
+        if (m_lastChoice == 7)
         {
             m_lastChoice = 0;
         }

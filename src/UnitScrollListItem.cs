@@ -229,10 +229,10 @@ public class UnitScrollListItem : DynamicListItem<Unit>
                 break;
         }
 
-        // LEVEL, RARITY and ELEMENT show the level steadily; every other order flashes. Flash is
+        // LEVEL, NEW and ELEMENT show the level steadily; every other order flashes. Flash is
         // stopped by name before it is restarted, so only one loop drives the label. Alpha 0 lets
         // the first fade-in start from invisible.
-        if (type != OrderType.LEVEL && type != OrderType.RARITY && type != OrderType.ELEMENT)
+        if (type != OrderType.LEVEL && type != OrderType.NEW && type != OrderType.ELEMENT)
         {
             StopCoroutine("Flash");
             StartCoroutine("Flash");
