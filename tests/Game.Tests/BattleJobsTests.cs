@@ -241,6 +241,25 @@ public class BattleJobsTests
 		Assert.Equal(498, enemy._HP);
 	}
 
+	// a damage number rises and fades out in its last 0.2 s: nearly transparent when it goes
+	[Fact]
+	public void Damage_NumberFadesOutAsItsRiseEnds()
+	{
+		PuzzleMain puzzle = EnterBattle(Quest);
+		EngineHost.RunFrames(60);
+		puzzle.waveManager.CurrentWave[0].ReceiveDamage(new Damage(100, false, Tile.TileType.kRed));
+		EngineHost.RunFrames(5);
+		UILabel number = UnityEngine.Object.FindObjectOfType<BattleDamage>().GetComponent<UILabel>();
+		float alpha = number.alpha;
+		for (int f = 0; f < 90 && number != null; f++)
+		{
+			alpha = number.alpha;
+			EngineHost.Frame();
+		}
+		Assert.True(number == null);
+		Assert.InRange(alpha, 0f, 0.5f);
+	}
+
 	static MMasterLoot RollForLoot(WaveManager waves, List<MMasterLoot> table)
 	{
 		return (MMasterLoot)typeof(WaveManager).GetMethod("RollForLoot", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(waves, new object[] { table, null, false });
@@ -546,7 +565,7 @@ public class BattleJobsTests
 	[Fact]
 	public void Job_FromTheQuestMapThroughTheBattleToItsResults()
 	{
-		PuzzleMain puzzle = FromTheMap();
+		PuzzleMain puzzle = FromTheMap((p) => p.exp = 60);
 		GamePlayer player = GameUtility.GetGamePlayer();
 		Assert.Equal(24000301u, player.battleData.qid);
 		// the chosen helper's leader fights in the sixth slot, as a leader
@@ -567,6 +586,8 @@ public class BattleJobsTests
 		// the results open on the victory page; a tap once the hero stands in its win loop turns to the squad's
 		// experience, the next to the gains and the ally's page, whose No leaves for the quest map
 		Assert.NotNull(GameObject.Find("PostBattle/m_screenVictory"));
+		// the player's bar has run from 60 of level 1's 200 by the 70 gained
+		Assert.InRange(GameObject.Find("PostBattle/LevelSlider").GetComponent<UISlider>().sliderValue, 130 / 200f, 0.99f);
 		Assert.True(EngineHost.Send("PostBattle/Collider", "OnClick"));
 		EngineHost.RunFrames(30);
 		Assert.True(EngineHost.Send("PostBattle/Collider", "OnClick"));

@@ -163,7 +163,7 @@ public class SocialJobsTests
 	}
 
 	// job 28: the daily login at the hub: four chests, the one clicked opened with the rest after it, the claim,
-	// then the news (the unread broadcast); the same day's next start offers no chest
+	// then the news (the unread broadcast), the hub's events badge; the same day's next start offers no chest
 	[Fact]
 	public void DailyLoginJob()
 	{
@@ -172,6 +172,8 @@ public class SocialJobsTests
 		Assert.Contains("[Host] frame 640: OnClick to News_Popup(Clone)/Back\n", run);
 		Assert.DoesNotContain("Daily_Loging_Popup_v2", GameRun.Scene);
 		Assert.Contains("HUD", GameRun.Scene);
+		// the events badge counts the events the player stands at the first stage of: both, one of one stage
+		Assert.Equal("2", GameHost.Find("HUD/Events/m_number").GetComponent<UILabel>().text);
 		Assert.Contains("[Host] scene QuestScene", GameRun.PlayAgain(450, "150:playButton"));
 		Assert.DoesNotContain("Daily_Loging_Popup_v2", GameRun.Scene);
 		Assert.DoesNotContain("News_Popup", GameRun.Scene);

@@ -141,6 +141,35 @@ public class UnitJobsTests
 		Assert.True(GameUtility.GetGamePlayer().GetUnit(id).is_locked);
 	}
 
+	// the unit list's corner label: sorted by a stat (rarity) it shows the unit's value first, by new (as by level or
+	// element) the unit's level steadily
+	[Fact]
+	public void UnitList_SortLabelShowsTheSortedStatOrTheLevel()
+	{
+		GamePlayer player = LogIn();
+		player.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.GACHA_COMPLETE;
+		Unit rare = player.AddUnit(68);
+		Service.Get<PopupService>().ShowUnitSelect();
+		EngineHost.RunFrames(5);
+		Click("UnitScene_Popup(Clone)/Menu/Bots");
+		UnitDynamicListHandler list = Host.GameHost.Find("AllBots/List").GetComponent<UnitDynamicListHandler>();
+		// from new: level, hp, rarity
+		for (int i = 0; i < 3; i++)
+		{
+			Click("AllBots/Sort", 5);
+		}
+		Assert.Equal("BM_USL_SORT BM_UDD_RARITY", Label("AllBots/Sort/Label"));
+		Assert.Equal("3", Label("AllBots/List/" + list.ObjectList.IndexOf(rare) + "/Sort"));
+		// cost, atk, recovery, element, new
+		for (int i = 0; i < 5; i++)
+		{
+			Click("AllBots/Sort", 5);
+		}
+		UILabel label = Host.GameHost.Find("AllBots/List/" + list.ObjectList.IndexOf(rare) + "/Sort").GetComponent<UILabel>();
+		Assert.Equal("BM_USL_SORT BM_UDD_NEW", Label("AllBots/Sort/Label"));
+		Assert.Equal(("QUEST_PB_SQUAD_LEVEL1", 1f), (label.text, label.alpha));
+	}
+
 	// job 15: from the unit screen's level-up mode: tap the unit, then a material (a tier 3 unit, level 1: 600
 	// experience for 100 coins, shown before fusing); the rare unit asks for a confirmation; the fusion takes the
 	// material and the coins and gives the experience, with the chance of a 1.5 or 2 times bonus
