@@ -25,6 +25,8 @@ namespace Host
 		// a touch: the screen point and whether the finger goes down or up
 		public Vector3? touch;
 		public bool down;
+		// a --click: an NGUI tap
+		public bool tap;
 	}
 
 	public class HostOptions
@@ -44,7 +46,7 @@ namespace Host
 					case "--frames": o.frames = int.Parse(args[++i]); break;
 					case "--data": o.dataDir = args[++i]; break;
 					case "--fresh": o.fresh = true; break;
-					case "--click": o.inputs.Add(Input(args[++i] + ":OnClick")); break;
+					case "--click": o.inputs.Add(Input(args[++i] + ":OnClick", true)); break;
 					case "--send": o.inputs.Add(Input(args[++i])); break;
 					case "--press": o.inputs.Add(Touch(args[++i], true)); break;
 					case "--release": o.inputs.Add(Touch(args[++i], false)); break;
@@ -55,14 +57,14 @@ namespace Host
 		}
 
 		// "F:PATH:METHOD[:VALUE]"
-		static HostInput Input(string spec)
+		static HostInput Input(string spec, bool tap = false)
 		{
 			string[] p = spec.Split(new[] { ':' }, 4);
 			if (p.Length < 3)
 			{
 				throw new ArgumentException("expected F:PATH:METHOD[:VALUE], got " + spec);
 			}
-			return new HostInput { frame = int.Parse(p[0]), path = p[1], method = p[2], value = p.Length > 3 ? p[3] : null };
+			return new HostInput { frame = int.Parse(p[0]), path = p[1], method = p[2], value = p.Length > 3 ? p[3] : null, tap = tap };
 		}
 
 		// "F:X,Y"
@@ -135,8 +137,10 @@ namespace Host
 							continue;
 						}
 						GameObject go = Find(i.path);
-						output.WriteLine("[Host] frame " + f + ": " + i.method + (i.value != null ? "(" + i.value + ")" : "") + " to " + i.path + (go == null ? ": no such active object" : ""));
-						if (go != null)
+						// a tap reaches no object whose collider is off (NGUI's touch never hits it)
+						bool off = go != null && i.tap && go.collider != null && !go.collider.enabled;
+						output.WriteLine("[Host] frame " + f + ": " + i.method + (i.value != null ? "(" + i.value + ")" : "") + " to " + i.path + (go == null ? ": no such active object" : off ? ": its collider is off, the tap reaches nothing" : ""));
+						if (go != null && !off)
 						{
 							go.SendMessage(i.method, i.value, SendMessageOptions.DontRequireReceiver);
 						}

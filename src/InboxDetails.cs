@@ -485,7 +485,10 @@ public class InboxDetails : MonoBehaviour
 		}
 		else
 		{
-			m_inboxObject.SetRewardClaimed();
+			if(!m_inboxObject.IsRewardClaimed())
+			{
+				m_inboxObject.SetRewardClaimed();
+			}
 			CallFBInit();
 		}
 	}

@@ -234,7 +234,7 @@ public class InboxObject : StateObject
                 {
                     Unit u = player.AddUnit(unit_id, true);
 
-                    uint exp = u.GetLevelXP(level);
+                    uint exp = u.GetLevelXP(level - 1);
                     u.AddEXP((int)exp);
 
                     AnalyticsManager.trackUnit(u.unit_id, u.ID, TrackingConstants.AREA.INBOX, 1);

@@ -200,7 +200,8 @@ namespace GameServer
 					message = "bad request: " + error.Message;
 					envelope["call_data"] = Wire.EncodeCallData(new JObject());
 				}
-				if (call?.Player != null)
+				// the game adds a claimed message's gems itself (InboxObject.ClaimRewards), after the claim's reply
+				if (call?.Player != null && route != "inbox_claim")
 					envelope["sync_data"] = Sync(call.Player);
 			}
 			envelope["status_data"] = new JObject { ["status_no"] = status, ["status_message"] = message, ["time"] = Wire.Now() };
@@ -746,6 +747,9 @@ namespace GameServer
 
 		// ------------------------------------------------------------------ daily login
 
+		// the inbox gift of each prize type: gold, social points, item, material, diamonds, unit, evolution material, energy, hero power
+		static readonly string[] DailyGifts = { null, "gold", "social_currency", null, null, "premium_currency", "unit", "evo_material", "energy", "hero_power" };
+
 		JObject DailyLogin(PlayerRecord p)
 		{
 			string today = DateTime.UtcNow.ToString("yyyy-MM-dd");
@@ -760,8 +764,19 @@ namespace GameServer
 			JProperty item = choices[random.Next(choices.Count)];
 			p.daily_date = today;
 			p.daily_day = day;
-			if ((int)item.Value["type_id"] == 2)
-				p.gems_free += (int)item.Value["quantity"];
+			// the prize goes to the player's inbox as a gift of the game's kind for its type (MDailyLoginReward), claimed there
+			int type = (int)item.Value["type_id"];
+			if (DailyGifts[type] != null)
+			{
+				p.inbox.Add(new JObject
+				{
+					["message_id"] = p.inbox.Select(m => (int)m["message_id"]).DefaultIfEmpty(0).Max() + 1, ["link"] = 0, ["language"] = 0,
+					["title"] = "DAILY_LOGIN_GIFT_TITLE", ["message"] = "DAILY_LOGIN_GIFT_BODY", ["expire_time"] = Wire.Now() + 14 * 86400,
+					["image"] = "", ["unit_id"] = new JArray(), ["is_viewed"] = false, ["is_claimed"] = false,
+					["gift"] = new JArray { new JObject { ["type"] = DailyGifts[type], ["quantity"] = item.Value["quantity"],
+						["key"] = item.Value[type == 6 ? "unit_id" : "evo_mat_id"], ["level"] = 1 } }
+				});
+			}
 			return new JObject { ["can_login"] = true, ["login_day"] = day, ["item_id"] = int.Parse(item.Name), ["item"] = item.Value };
 		}
 

@@ -107,6 +107,10 @@ public class SocialJobsTests
 		Assert.DoesNotContain("Migration", GameHost.Scene());
 		Assert.True(Service.Get<InboxService>().HasRewardBeenClaimedBefore(false, 13));
 		Assert.NotEqual(TYPE_SOCIAL.FACEBOOK, GameUtility.GetGamePlayer().social_type);
+		// a second OK on its open details asks Facebook again; the message stays claimed once
+		string again = ClaimInRow(13);
+		Assert.Contains("/time/", again);
+		Assert.DoesNotContain("[Exception]", again);
 	}
 
 	// opens the inbox row of this message and claims it, as the player's taps do; returns what the server stand-in
@@ -116,8 +120,8 @@ public class SocialJobsTests
 		System.IO.StringWriter log = new System.IO.StringWriter();
 		System.IO.TextWriter console = Console.Out;
 		Console.SetOut(log);
-		InboxObjectScript row = UnityEngine.Object.FindObjectsOfType(typeof(InboxObjectScript)).Cast<InboxObjectScript>().First((r) => r.m_inboxObject.MessageID == messageId);
-		row.m_detailButton.SendMessage("OnClick");
+		// (a claimed message's row has left the list, its details left open)
+		UnityEngine.Object.FindObjectsOfType(typeof(InboxObjectScript)).Cast<InboxObjectScript>().FirstOrDefault((r) => r.m_inboxObject.MessageID == messageId)?.m_detailButton.SendMessage("OnClick");
 		EngineHost.RunFrames(10);
 		EngineHost.Send("Details/ScrollPanel/Claim", "OnClick");
 		EngineHost.RunFrames(60);
@@ -146,24 +150,30 @@ public class SocialJobsTests
 	[Fact]
 	public void InboxJob()
 	{
-		string run = Hub(1050, "680:HUD/BottomHUD/Social", "750:mainPage/InboxButton", "760:Grid/InboxObject(Clone)/Detail",
-			"770:Details/ScrollPanel/Claim", "820:General_Popup_Reward(Clone)/Button", "830:Details/Close");
+		string run = Hub(1050, "680:HUD/BottomHUD/Social", "750:mainPage/InboxButton");
 		ClicksLanded(run);
+		GamePlayer player = GameUtility.GetGamePlayer();
+		int gems = player.premium_currency;
+		ClaimInRow(1);
+		// its 2 gems counted once
+		Assert.Equal(gems + 2, player.premium_currency);
 		InboxService inbox = Service.Get<InboxService>();
 		Assert.True(inbox.HasRewardBeenClaimedBefore(true, 1));
-		GamePlayer player = GameUtility.GetGamePlayer();
+		EngineHost.Send("Details/Close", "OnClick");
 		uint coins = player.GetCoins();
-		int units = player.units.Count;
+		List<string> units = player.units.Keys.ToList();
 		ClaimInRow(11);
 		Assert.Equal(coins + 1000, player.GetCoins());
-		Assert.Equal(units + 1, player.units.Count);
+		// the gift's one unit, of level 1
+		Assert.Equal(1, player.units.Values.Single((u) => !units.Contains(u.ID.ToString())).GetCurrentLevel());
 		Assert.True(inbox.HasRewardBeenClaimedBefore(false, 11));
 		Assert.DoesNotContain(11, UnityEngine.Object.FindObjectsOfType(typeof(InboxObjectScript)).Cast<InboxObjectScript>().Select((r) => r.m_inboxObject.MessageID));
 		Assert.Contains(1, UnityEngine.Object.FindObjectsOfType(typeof(InboxObjectScript)).Cast<InboxObjectScript>().Select((r) => r.m_inboxObject.MessageID));
 	}
 
 	// job 28: the daily login at the hub: four chests, the one clicked opened with the rest after it, the claim,
-	// then the news (the unread broadcast); the same day's next start offers no chest
+	// then the news (the unread broadcast); the same day's next start offers no chest, and the prize waits in the
+	// inbox, its gift claimed there
 	[Fact]
 	public void DailyLoginJob()
 	{
@@ -172,9 +182,15 @@ public class SocialJobsTests
 		Assert.Contains("[Host] frame 640: OnClick to News_Popup(Clone)/Back\n", run);
 		Assert.DoesNotContain("Daily_Loging_Popup_v2", GameRun.Scene);
 		Assert.Contains("HUD", GameRun.Scene);
-		Assert.Contains("[Host] scene QuestScene", GameRun.PlayAgain(450, "150:playButton"));
+		Assert.Contains("[Host] scene QuestScene", GameRun.PlayAgain(450, "150:playButton", "360:HUD/BottomHUD/Social", "400:mainPage/InboxButton"));
 		Assert.DoesNotContain("Daily_Loging_Popup_v2", GameRun.Scene);
 		Assert.DoesNotContain("News_Popup", GameRun.Scene);
+		GamePlayer player = GameUtility.GetGamePlayer();
+		InboxObject prize = Service.Get<InboxService>().InboxPlayerObjectList.Last();
+		long[] Held() => new long[] { player.GetCoins(), player.premium_currency, player.GetEnergy(), player.units.Count, player.evolve_item_inventory?.Values.Sum((e) => e.amount) ?? 0 };
+		long[] held = Held();
+		ClaimInRow(prize.MessageID);
+		Assert.Equal(prize.Gift.Single().quantity, Held().Zip(held, (now, before) => now - before).Sum());
 	}
 
 	// the inbox's tutorial-skip message (job 27), as a player at the squad-setup stage reaches it: the Social tab's
@@ -201,8 +217,10 @@ public class SocialJobsTests
 	[Fact]
 	public void EventsJob()
 	{
-		string run = Hub(1400, "680:HUD/Events/Button", "730:List/1", "750:25000101/Enter/Button", "1000:Allies/AllyNode(Clone)");
+		string run = Hub(1400, "680:HUD/Events/Button", "730:List/1", "745:25000201/Enter/Button", "750:25000101/Enter/Button", "1000:Allies/AllyNode(Clone)");
 		ClicksLanded(run);
+		// the stage after the player's is locked: its Enter takes no tap
+		Assert.Contains("frame 745: OnClick to 25000201/Enter/Button: its collider is off", run);
 		Assert.Contains("[Host] scene PuzzleScene", run);
 		Assert.Contains("/event/start/", run);
 		Assert.True(QuestStatus.isEvent);
@@ -335,14 +353,14 @@ public class SocialJobsTests
 		Assert.DoesNotContain("Error_Popup", GameHost.Scene());
 	}
 
-	// the daily chests: whichever chest is clicked, after the shuffle it holds the prize the server chose, and the
-	// chests still hold the day's items once each
+	// the daily chests: whichever chest is clicked, after the shuffle it holds the prize the server chose and shows
+	// its amount, and the chests still hold the day's items once each
 	[Theory]
-	[InlineData(0, 1)]
-	[InlineData(3, 1)]
-	[InlineData(2, 3)]
-	[InlineData(1, 4)]
-	public void DailyChestClickedHoldsTheServersPrize(int chest, int prize)
+	[InlineData(0, 1, "500")]
+	[InlineData(3, 1, "500")]
+	[InlineData(2, 3, "5")]
+	[InlineData(1, 4, "1")]
+	public void DailyChestClickedHoldsTheServersPrize(int chest, int prize, string amount)
 	{
 		Started();
 		Service.Get<PopupService>().ShowDailyLogin(1, prize);
@@ -351,6 +369,7 @@ public class SocialJobsTests
 		Assert.Equal(4, items.Count);
 		list.ItemList[chest].SendMessage("OnClick");
 		Assert.Equal(prize, list.m_objectList[chest].m_id);
+		Assert.Equal(amount, list.ItemList[chest].GetComponentInChildren<UILabel>().text);
 		Assert.Equal(items, list.m_objectList.Select((o) => o.m_id).OrderBy((i) => i));
 	}
 
