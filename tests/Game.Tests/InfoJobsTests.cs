@@ -375,7 +375,7 @@ public class InfoJobsTests
 
 	// job 4: the evolve stage once its tutorial battle is won (bit 8): its gifts (items 5 and 10) evolve #7 into #8;
 	// then, the level with lvid 5 won (bit 32; the branch 24000202-24000303-24000505 done), the gacha stage's free
-	// draw gives unit 33 and closing its detail ends the tutorial
+	// draw gives unit 33 and closing its detail ends the tutorial: the Build tab's notice is gone on the next start
 	[Fact]
 	public void EvolveAndGachaStagesEndTheTutorial()
 	{
@@ -413,5 +413,9 @@ public class InfoJobsTests
 		Tap("UnitDetailDisplay(Clone)/Close", 30);
 		Assert.Equal(33u, GameUtility.GetGamePlayer().tutorialGachaUnitID);
 		Assert.True(Service.Get<TutorialService>().TutorialComplete);
+		// the next start: the content download the title asks for, then the hub
+		GameRun.PlayAgain(480, "100:General_Popup(Clone)/Button1", "300:playButton");
+		Assert.True(Active("HUD/BottomHUD/Build"));
+		Assert.False(Active("HUD/BottomHUD/Build/TutorialNotice"));
 	}
 }

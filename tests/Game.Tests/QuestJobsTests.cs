@@ -71,8 +71,8 @@ public class QuestJobsTests
 		Assert.Equal("4", Find<UILabel>("NodeDialog/LabelGroup/CostVar").text);
 	}
 
-	// job 6: the level's info (cost, star goals, rewards; loot on the second tab) and, with the energy there,
-	// Enter goes on to the helper choice without paying yet
+	// job 6: the level's info (cost, star goals, rewards; loot on the second tab: materials, then a unit drop for each
+	// of the level's mobs) and, with the energy there, Enter goes on to the helper choice without paying yet
 	[Fact]
 	public void PickALevelAndCheckIt()
 	{
@@ -81,7 +81,7 @@ public class QuestJobsTests
 		Assert.Contains("m_star2label: \"STAR_GRADING_1\"", GameRun.Scene);
 		Assert.Equal(new[] { "1", "5", "1", "100" }, GameHost.Find("Screen1/Rewards").transform.Cast<Transform>().Where((t) => t.gameObject.activeSelf).Select((t) => t.Find("RewardQuantity").GetComponent<UILabel>().text));
 		Click("LevelInfo2.0_Popup(Clone)/Tabs/2", 10);
-		Assert.Equal(new[] { "Red Shard", "Red Crystal" }, GameHost.Find("LevelInfo2.0_Popup(Clone)/Screen2").transform.Cast<Transform>().Where((t) => t.gameObject.activeSelf).Select((t) => t.Find("m_name").GetComponent<UILabel>().text));
+		Assert.Equal(new[] { "Red Shard", "Red Crystal", "Cinder Slime", "Bramble Slime", "Puddle Slime" }, GameHost.Find("LevelInfo2.0_Popup(Clone)/Screen2").transform.Cast<Transform>().Where((t) => t.gameObject.activeSelf).Select((t) => t.Find("m_name").GetComponent<UILabel>().text));
 		Click("LevelInfo2.0_Popup(Clone)/Enter", 10);
 		Assert.Contains("BattleSelectCytera2.0_Popup(Clone)", GameHost.Scene());
 		Assert.Equal(15, GameUtility.GetGamePlayer().GetEnergy());

@@ -341,18 +341,20 @@ public class UnitJobsTests
 		Assert.Empty(UnitSelectedList.selectedList);
 	}
 
-	// job 18: a team may cost up to the player level's cap (22 at level 1) and no more; a team with units but no
-	// leader is refused, an all-empty team is allowed, and a saved team marks its units as in a squad
+	// job 18: a team may cost up to the player level's cap (35 at level 1, as a new player starts) and no more; a
+	// team with units but no leader is refused, an all-empty team is allowed, and a saved team marks its units as in
+	// a squad; the next level raises the cap
 	[Fact]
 	public void Squads_CostCapAndLeaderRules()
 	{
 		GamePlayer player = LogIn();
-		Assert.Equal(22, player.getMetaPlayerLevel(player.level).team_capacity_cap);
-		Unit cheap = player.AddUnit(13), mid = player.AddUnit(14), dear = player.AddUnit(68);
+		Assert.Equal(35, player.getMetaPlayerLevel(player.level).team_capacity_cap);
+		Assert.Equal(35, player.team_capacity_cap);
+		Unit cheap = player.AddUnit(13), mid = player.AddUnit(14), dear = player.AddUnit(68), dear2 = player.AddUnit(81);
 		MethodInfo validity = typeof(SquadEditControl).GetMethod("ValidityCheck", BindingFlags.NonPublic | BindingFlags.Instance);
 		SquadEditControl edit = Script<SquadEditControl>();
-		Assert.True((bool)validity.Invoke(edit, new object[] { new List<Unit> { dear, mid } }));
-		Assert.False((bool)validity.Invoke(edit, new object[] { new List<Unit> { dear, mid, cheap } }));
+		Assert.True((bool)validity.Invoke(edit, new object[] { new List<Unit> { dear, dear2, mid } }));
+		Assert.False((bool)validity.Invoke(edit, new object[] { new List<Unit> { dear, dear2, mid, cheap } }));
 
 		MethodInfo save = typeof(SquadEditHandler).GetMethod("CheckAndSaveData", BindingFlags.NonPublic | BindingFlags.Instance);
 		SquadEditHandler squads = Script<SquadEditHandler>();
@@ -367,11 +369,14 @@ public class UnitJobsTests
 		Assert.True(cheap.isInSquad && mid.isInSquad);
 		Assert.False(dear.isInSquad);
 		Assert.Equal(5 + 8, player.GetFormationCost(1));
+
+		player.AddEXP(player.max_exp);
+		Assert.Equal(37, player.team_capacity_cap);
 	}
 
 	// job 18 as the player runs it: Team, Squad; slot 1 of team 1 taps open the picker and gets the Shade Lord (the
-	// list: remove, then the squad, then by cost); Edit picks four units (30 > 22, refused), drops the Shade Lord and
-	// confirms; Close saves the teams, which the next start reads
+	// list: remove, then the squad, then by cost); Edit picks five units (38 > 35, refused), drops the newest and the
+	// Shade Lord and confirms; Close saves the teams, which the next start reads
 	[Fact]
 	public void EditSquad_FromTheHub()
 	{
@@ -384,13 +389,14 @@ public class UnitJobsTests
 			cheap = (int)p.AddUnit(13).ID;
 			dear = (int)p.AddUnit(68).ID;
 			mid = (int)p.AddUnit(14).ID;
+			p.AddUnit(24);
 		});
 		string[] squad = GameRun.ToHub.Concat(new[] { "330:HUD/BottomHUD/Team", "360:UnitScene_Popup(Clone)/Menu/Squad" }).ToArray();
 		string run = GameRun.PlayAgain(520, squad.Concat(new[] { "400:Squads/0/1", "430:EditSquadSelectionPopup(Clone)/List/2", "460:Top/Close" }).ToArray());
 		Assert.DoesNotContain("no such active object", run);
 		Assert.Equal(new List<int> { starter, dear, 0, 0, 0 }, GameUtility.GetGamePlayer().formations[0]);
-		// the Edit page's list, newest first: 14 (cost 8), 68 (12), 13 (5), the starter (5)
-		run = GameRun.PlayAgain(600, squad.Concat(new[] { "400:Screen1/Edit", "420:Screen2/List/0", "425:Screen2/List/1", "430:Screen2/List/2", "435:Screen2/List/3", "450:Screen2/Confirm", "470:Error_Popup(Clone)/Button", "490:Screen2/List/1", "510:Screen2/Confirm", "540:Top/Close" }).ToArray());
+		// the Edit page's list, newest first: 24 (cost 8), 14 (8), 68 (12), 13 (5), the starter (5)
+		run = GameRun.PlayAgain(600, squad.Concat(new[] { "400:Screen1/Edit", "420:Screen2/List/0", "425:Screen2/List/1", "430:Screen2/List/2", "435:Screen2/List/3", "440:Screen2/List/4", "450:Screen2/Confirm", "470:Error_Popup(Clone)/Button", "490:Screen2/List/0", "495:Screen2/List/2", "510:Screen2/Confirm", "540:Top/Close" }).ToArray());
 		Assert.DoesNotContain("no such active object", run);
 		Assert.DoesNotContain("SquadEdit2.0_Popup(Clone)", run);
 		GamePlayer player = GameUtility.GetGamePlayer();
@@ -441,8 +447,8 @@ public class UnitJobsTests
 		Assert.Equal(1, player.GetTalentLevel(2));
 	}
 
-	// job 19: the unit screen's Research: a talent's detail with its gold and point price; Level up spends them and
-	// the server stand-in keeps the new level
+	// job 19: the unit screen's Research: a talent's detail with its gold and point price and its boost (5 % a level);
+	// Level up spends them and the server stand-in keeps the new level
 	[Fact]
 	public void Research_TalentDetailAndLevelUp()
 	{
@@ -458,6 +464,7 @@ public class UnitJobsTests
 		Click("Research/Talent1");
 		Assert.Equal("100", Label("Research/Detail/Price"));
 		Assert.Equal("0/1", Label("Research/Detail/From"));
+		Assert.Equal("5%", Label("Research/m_talentStatIncTo"));
 		uint coins = player.GetCoins();
 		Click("Research/Detail/LevelUp", 60);
 		Assert.Equal(coins - 100, player.GetCoins());
