@@ -299,12 +299,12 @@ public class BattleManager : MonoBehaviour
 	}
 
     /// <summary>
-    /// Calculated as (combos - 1) * cached bonus + 100. For example, 3 combos with a cached bonus
-    /// of 5 give 2 * 5 + 100 = 110, and zero combos give 100 minus the bonus.
+    /// Calculated as (combos - 1) * cached bonus + 1. For example, 4 combos with a cached bonus
+    /// of 0.1 give 3 * 0.1 + 1 = 1.3, and zero combos give 1 minus the bonus.
     /// </summary>
     public float GetComboMultiplier()
     {
-        return (_currentBonusCount - 1) * perComboBonusCached + 100.0f;
+        return (_currentBonusCount - 1) * perComboBonusCached + 1.0f;
     }
 
 	/// <summary>
