@@ -1,8 +1,9 @@
 /*
  * Hero skill that plays the cast animation and then applies the skill's configured sub-effects.
- * StartSkill may block the board and start the super animation, then removes puzzle input and sets
- * heroSkillStarted one frame later. Update waits for the skill animation to stop, then restores
- * input, applies the sub-skills, resets the skill, starts a delayed save and lifts the blocker.
+ * StartSkill may block the board and start the super animation, then stops the puzzle waiting for a
+ * move and sets heroSkillStarted one frame later. Update waits for the skill animation to stop, then
+ * applies the sub-skills, resets the skill, starts a delayed save and lifts the blocker; once the
+ * cards' attack has run it gives the board back, unless no enemy is left (the win check goes on).
  */
 using System;
 using System.Collections;
@@ -38,18 +39,29 @@ public class SkillHeroCastGeneric : SkillBase {
 	private void GenericCastAnimation()
 	{
 		skillManager.NextState = SkillManager.SkillState.CastingAnimation;
-		puzzle.RemoveInput();
+		puzzle.RemovePuzzleWaitForMove();
 		base.StartCoroutine(MagicDelay());
 	}
 	
 	private void OnCastAnimationEnd()
 	{
 		skillManager.NextState = SkillManager.SkillState.CastingAnimationEnd;
-		puzzle.AddInput();
 		ApplySkill();
 		ResetSkill();
+		base.StartCoroutine(AddInputAfterAttack());
 		
 		base.StartCoroutine(puzzle.DelayedSave());
+	}
+	
+	// the sub-skills' attack starts as their effects start, from the next frame
+	private IEnumerator AddInputAfterAttack()
+	{
+		do
+		{
+			yield return null;
+		} while (puzzle.battleManager.PlayerCardsList.Exists((c) => c.IsAttacking()));
+		if (!puzzle.waveManager.AreAllEnemiesDead())
+			puzzle.AddInput();
 	}
 	
 
