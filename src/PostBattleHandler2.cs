@@ -793,7 +793,8 @@ public partial class PostBattleHandler2 : MonoBehaviour
 
     /// <summary>
     /// Gains page (from PostBattleHandler2.2.cs): starts the ally page, plays the panels in and
-    /// brings in each reward panel 0.1 s after the one before, then sets them all idling.
+    /// brings in each reward panel 0.1 s after the one before, then sets them all idling and
+    /// takes taps again on page 2 (the star reward, then the next page).
     /// </summary>
     private IEnumerator LaunchScreen2()
     {
@@ -819,6 +820,8 @@ public partial class PostBattleHandler2 : MonoBehaviour
         {
             m_daruma_list[i].GetComponent<Animation>().PlayAnimationToEnd("idle", true, this);
         }
+        bTapped = false;
+        m_screenpage = 2;
     }
 
     /// <summary>
