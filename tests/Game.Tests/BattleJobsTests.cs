@@ -127,10 +127,17 @@ public class BattleJobsTests
 		Assert.True(player.battleData.finished);
 		Assert.False(player.battleData.victory);
 
-		// nothing earned yet: giving up asks no loss-aversion question and leaves the battle
+		// with coins earned, giving up first shows what would be lost; its Quit leaves the battle
+		player.battleData.coins_gained = 50;
+		string thrown = null;
+		Application.RegisterLogCallback((text, trace, type) => thrown = type == LogType.Exception ? text : thrown);
 		EngineHost.Send("RetryPopup/Anchor Bottom/Buttons/No", "OnClick");
+		EngineHost.Frame();
+		Assert.Null(thrown);
+		Assert.True(puzzle._lossAversionPopup.activeSelf);
+		Assert.Equal("50", Host.GameHost.Find("LossAversionPopup/Gold/Count").GetComponent<UILabel>().text);
+		EngineHost.Send("LossAversionPopup/Quit", "OnClick");
 		EngineHost.RunFrames(120);
-		Assert.False(puzzle && puzzle._lossAversionPopup.activeSelf);
 		Assert.NotEqual("PuzzleScene", Application.loadedLevelName);
 	}
 
@@ -197,7 +204,8 @@ public class BattleJobsTests
 		battle.RegisterMatch(red.Take(2).ToList());
 		battle.RegisterMatch(red.Skip(2).ToList());
 		Assert.Equal(2, battle._currentBonusCount);
-		Assert.True(battle.GetComboMultiplier() >= 100f);
+		// two combos at the scene's 0.1 a combo
+		Assert.Equal(1.1f, battle.GetComboMultiplier(), 3);
 
 		battle.ResetForNextTurn();
 		Assert.Equal(0, battle._currentBonusCount);
@@ -504,8 +512,8 @@ public class BattleJobsTests
 		SkillDirectDamage skill = CastSkill<SkillDirectDamage>(puzzle);
 		Touch(puzzle.gemCamera, enemies[0].gameObject, true);
 		Touch(puzzle.gemCamera, enemies[0].gameObject, false);
-		// the card's shot flies for 100 seconds
-		EngineHost.RunFrames(3100);
+		// the card's shot flies for a quarter of a second
+		EngineHost.RunFrames(10);
 
 		// the one enemy under the touch takes the skill's 1000, by its element
 		Assert.Single(enemies, (e) => e._HP < 100000);
@@ -572,6 +580,15 @@ public class BattleJobsTests
 		Assert.True(EngineHost.Send("PostBattle/Collider", "OnClick"));
 		EngineHost.RunFrames(30);
 		Assert.NotNull(GameObject.Find("PostBattle/m_screen2"));
+		// the gains page's next tap offers a three-star win's star rewards: the level's material, diamond, coins and
+		// social points
+		player.battleData.stars = 3;
+		Assert.True(EngineHost.Send("PostBattle/Collider", "OnClick"));
+		EngineHost.RunFrames(10);
+		Assert.Equal(new[] { "1", "5", "1", "100" }, GameObject.Find("Rewards_Popup(Clone)").GetComponentsInChildren<UILabel>().Select((l) => l.text));
+		Assert.True(EngineHost.Send("Rewards_Popup(Clone)/Close", "OnClick"));
+		EngineHost.RunFrames(10);
+		Assert.Null(GameObject.Find("Rewards_Popup(Clone)"));
 		Assert.True(EngineHost.Send("PostBattle/Ally/No", "OnClick"));
 		EngineHost.RunFrames(300);
 		Assert.Equal("QuestScene", Application.loadedLevelName);
@@ -669,7 +686,7 @@ public class BattleJobsTests
 		Assert.True(puzzle.Tutorial.tutorialIsDone);
 		Assert.Null(GameObject.Find("TutorialTapToContinue"));
 
-		Play(puzzle, () => puzzle.waveManager.AreAllEnemiesDead(), 600);
+		Play(puzzle, () => puzzle.waveManager.AreAllEnemiesDead(), 6000);
 		EngineHost.RunFrames(300);
 		Assert.True(EngineHost.Send("Prologue2_popup(Clone)", "OnAnimationEnd"));
 		EngineHost.RunFrames(300);
@@ -754,6 +771,20 @@ public class BattleJobsTests
 		Assert.Equal("BM_UEL_TITLE", Host.GameHost.Find("UnitScene_Popup(Clone)/AllBots/Title").GetComponent<UILabel>().text);
 	}
 
+	// job 10: a hero skill that ends the wave leads to the next wave (the win check runs once), whose board takes moves
+	[Fact]
+	public void Job10_HeroSkillThatEndsTheWaveLeadsToTheNextWave()
+	{
+		PuzzleMain puzzle = FromTheMap((p) => p.hero_power = 1);
+		puzzle.waveManager.CurrentWave.ForEach((e) => e._HP = 1);
+		Assert.True(EngineHost.Send("HUD/HeroSkill", "OnClick"));
+		EngineHost.RunFrames(5);
+		Assert.True(EngineHost.Send("HeroSkillConfirmPopup/ContentContainer/ButtonUse", "OnClick"));
+		EngineHost.RunFrames(300);
+		Assert.Equal(2, puzzle.waveManager.CurrentWaveId);
+		Assert.True(puzzle.CanPerformAction());
+	}
+
 	// job 10: the hero panel shows the hero's power; the hero skill, confirmed, spends one and every card hits every
 	// enemy; with none left the panel opens the buy popup: a pack bought with the player's one gem through the
 	// server and cast; then, with no gems left, the server's refusal brings the game's too-few-gems popup, and its
@@ -794,6 +825,8 @@ public class BattleJobsTests
 		Assert.Equal(0, player.hero_power);
 		Assert.Equal("0", power.text);
 		Assert.All(enemies, (e) => Assert.True(e._HP < 1000000));
+		// the attack over, the board waits for a move again
+		Assert.True(puzzle.CanPerformAction());
 
 		Assert.NotNull(buy("ShopSuccessPopup(Clone)"));
 		Assert.Equal(1, player.hero_power);

@@ -156,6 +156,29 @@ public class ServiceJobsTests
 		Assert.Contains("Label: \"BUTTON_PLAY\"", GameRun.Scene);
 	}
 
+	// job 2: a download that fails (the file gone from the server) is cancelled by a tap on the splash's cancel
+	// button: the game goes on without it, to the quest hub
+	[Fact]
+	public void Run_AFailingDownloadIsCancelledFromTheSplash()
+	{
+		ServerUp();
+		Forget();
+		GameRun.NewPlayer((p) => p.hasCompletedGachaTutorial = true);
+		string served = Path.Combine(Environment.GetEnvironmentVariable("GAME_SERVER_DATA"), "s3", "dlc", "sounds", "a", "BGM_NORMAL_BATTLE");
+		File.Move(served, served + ".away");
+		try
+		{
+			string run = GameRun.PlayAgain(500, "150:General_Popup(Clone)/Button1", "250:BH6SplashPolling(Clone)/Cancel");
+			Assert.Contains("GET /dlc/sounds/a/BGM_NORMAL_BATTLE -> 404", run);
+			Assert.Contains("[Host] scene QuestScene", run);
+			Assert.True(GameUtility.HasMissingResource());
+		}
+		finally
+		{
+			File.Move(served + ".away", served);
+		}
+	}
+
 	// jobs 43 and 39: a device with no player key polls until BasicGameLoader has logged in, with the S3
 	// credentials from the game server; a save lost on the device is then restored from its copy on S3, the lost
 	// one kept as the backup
