@@ -304,7 +304,7 @@ public class BattleManager : MonoBehaviour
     /// </summary>
     public float GetComboMultiplier()
     {
-        return (_currentBonusCount - 1) * perComboBonusCached + 100.0f;
+        return (_currentBonusCount - 1) * perComboBonusCached + 1.0f;
     }
 
 	/// <summary>

@@ -287,7 +287,7 @@ public class PlayerCard : MonoBehaviour
 	}
 	
 	public void AttackNormal(int damageValue, GameObject target) {
-		const float flightSpeed = 100f;
+		const float flightSpeed = 0.25f;
 		
 		GameObject laserTemp = Instantiate(BattlePrefabsManager.Instance.ParticleLasers[(int)_type], 
 			transform.position, transform.rotation) as GameObject;	
