@@ -17,7 +17,7 @@ public class BattleJobsTests
 {
 	const uint Quest = 24000201;
 
-	static GamePlayer NewPlayer(uint qid)
+	static GamePlayer NewPlayer(uint qid, uint ally = 22)
 	{
 		EngineHost.Reset();
 		EngineHost.assetsFile = Path.Combine(GameRun.Root, "data", "assets.txt");
@@ -45,7 +45,7 @@ public class BattleJobsTests
 		QuestStatus.isEvent = false;
 		QuestStatus.m_currenthID = 1;
 		// the helper picked before the battle: its leader fights in the sixth slot
-		QuestStatus.m_currentaID = new SocialPlayer("npc-aria", "npc-aria", 1, new Unit(22), 0, null);
+		QuestStatus.m_currentaID = new SocialPlayer("npc-aria", "npc-aria", 1, new Unit(ally), 0, null);
 		Service.Get<GameStateManager>().GamePlayer = player;
 		if (qid != 0)
 		{
@@ -54,9 +54,9 @@ public class BattleJobsTests
 		return player;
 	}
 
-	static PuzzleMain EnterBattle(uint qid)
+	static PuzzleMain EnterBattle(uint qid, uint ally = 22)
 	{
-		NewPlayer(qid);
+		NewPlayer(qid, ally);
 		Application.LoadLevel("PuzzleScene");
 		EngineHost.Frame();
 		return (PuzzleMain)UnityEngine.Object.FindObjectOfType(typeof(PuzzleMain));
@@ -204,7 +204,7 @@ public class BattleJobsTests
 	}
 
 	[Fact]
-	public void Damage_ElementMultiplierMinimumOneAndColourShield()
+	public void Damage_ElementMultiplierAndMinimumOne()
 	{
 		PuzzleMain puzzle = EnterBattle(Quest);
 		EngineHost.RunFrames(60);
@@ -224,21 +224,40 @@ public class BattleJobsTests
 		Assert.Equal(750, enemy._HP);
 		enemy.ReceiveDamage(new Damage(0, false, Tile.TileType.kGreen));
 		Assert.Equal(749, enemy._HP);
+	}
 
-		// the enemy's red shield skill, of one charge: the red hit does 1, then the shield is gone
-		SkillEnemyShield skill = enemy.gameObject.AddComponent<SkillEnemyShield>();
-		skill.initWithMMobSpecialSkill(new MMobSpecialSkill { noc = 1 }, Tile.TileType.kRed);
-		EngineHost.Frame();
-		skill.StartSkill();
+	// the quest's Cinder Slime has its mob row's special skill, a red shield of three charges: its turn come (a
+	// heal-only match leaves it standing), it raises the shield in place of its attack, the enemy skill popup naming
+	// it; then a red hit does 1 and uses a charge, the last charge the shield
+	[Fact]
+	public void SkillEnemyShield_RaisedOnItsTurnTakesRedHitsAsOne()
+	{
+		PuzzleMain puzzle = EnterBattle(Quest);
 		EngineHost.RunFrames(60);
-		Assert.NotNull(enemy.GetComponent<StatusEffectShield>());
-		enemy.ReceiveDamage(new Damage(100, false, Tile.TileType.kBlue));
-		Assert.Equal(749 - 50, enemy._HP);
-		enemy.ReceiveDamage(new Damage(100, false, Tile.TileType.kRed));
-		Assert.Equal(698, enemy._HP);
-		EngineHost.Frame();
-		enemy.ReceiveDamage(new Damage(100, false, Tile.TileType.kRed));
-		Assert.Equal(498, enemy._HP);
+		EnemyController slime = puzzle.waveManager.CurrentWave.First((e) => e.GetComponent<SkillEnemyShield>());
+		puzzle.waveManager.CurrentWave.ForEach((e) => { e._HP = e._baseHP = 100000; e._baseAP = 1; });
+		UILabel text = puzzle._enemySkillPopup.transform.Find("Label").GetComponent<UILabel>();
+
+		Play(puzzle, () => puzzle._enemySkillPopup.activeSelf, 1500);
+		Assert.Equal("ESN_2", text.text);
+		EngineHost.RunFrames(60);
+		StatusEffectShield shield = slime.GetComponent<StatusEffectShield>();
+		Assert.Equal(3, shield.CurrentShieldLeft);
+		Assert.Equal("3", slime.GetComponentInChildren<StatusEffectsIconTray>().GetComponentInChildren<UILabel>().text);
+
+		slime.Type = Tile.TileType.kBlue;
+		slime._HP = 1000;
+		slime.ReceiveDamage(new Damage(100, false, Tile.TileType.kBlue));
+		Assert.Equal(900, slime._HP);
+		for (int hit = 1; hit <= 3; hit++)
+		{
+			slime.ReceiveDamage(new Damage(100, false, Tile.TileType.kRed));
+			Assert.Equal(900 - hit, slime._HP);
+			EngineHost.Frame();
+		}
+		Assert.Null(slime.GetComponent<StatusEffectShield>());
+		slime.ReceiveDamage(new Damage(100, false, Tile.TileType.kRed));
+		Assert.Equal(897 - 50, slime._HP);
 	}
 
 	static MMasterLoot RollForLoot(WaveManager waves, List<MMasterLoot> table)
@@ -339,32 +358,44 @@ public class BattleJobsTests
 		return card.GetComponent<SkillBase>() ?? puzzle.GetComponent<SkillManager>().AttachSkillToCaster(1, card.gameObject, false);
 	}
 
+	// the helper's unit 25 has the meta's damage over time (160 percent of its attack over three turns) as its
+	// card's skill: charged by three turns, tapped on its card and confirmed, it lays the effect on every enemy of
+	// the wave, and each turn's count takes a third
 	[Fact]
-	public void StatusDamageOverTime_SplitsTheCardsAttackOverItsTurns()
+	public void SkillTappedOnItsCard_DamageOverTimeSplitsTheCardsAttackOverItsTurns()
 	{
-		PuzzleMain puzzle = EnterBattle(Quest);
+		PuzzleMain puzzle = EnterBattle(Quest, 25);
 		EngineHost.RunFrames(60);
-		EnemyController enemy = puzzle.waveManager.CurrentWave[0];
-		enemy._HP = enemy._baseHP = 100000;
-		enemy.DisableTurns = true;
-		SkillBase caster = Caster(puzzle);
-		int ap = caster.GetComponent<PlayerCard>().GetActualAP();
-		Assert.True(ap > 1);
-		// the card's own colour against the enemy: no element bonus
-		enemy.Type = caster.GetComponent<PlayerCard>().Type;
+		List<EnemyController> enemies = puzzle.waveManager.CurrentWave;
+		PlayerCard card = puzzle.battleManager.PlayerCardsList.First((c) => c.unit.unit_id == 25);
+		enemies.ForEach((e) => { e._HP = e._baseHP = 100000; e.DisableTurns = true; e.Type = card.Type; });
+		int tick = (int)(1.6f * card.GetActualAP()) / 3;
+		Assert.True(tick > 1);
+		for (int turn = 0; turn < 3; turn++)
+		{
+			puzzle.player.ChargeSkills();
+		}
+		while (!puzzle.CanPerformAction())
+		{
+			EngineHost.Frame();
+		}
 
-		caster.ApplyStatusEffectToEnemy(new SkillData(0, "StatusEffectDOT", "", ""), SubSkill(2), enemy);
-		EngineHost.Frame();
-		enemy.UpdateCounters();
-		EngineHost.RunFrames(40);
-		Assert.Equal(100000 - ap / 2, enemy._HP);
-		enemy.UpdateCounters();
-		EngineHost.RunFrames(40);
-		Assert.Equal(100000 - 2 * (ap / 2), enemy._HP);
-		enemy.UpdateCounters();
-		EngineHost.RunFrames(40);
+		Touch(Camera.main, card.gameObject, true);
+		Touch(Camera.main, card.gameObject, false);
+		Assert.Equal("SKILL_2", GameObject.Find("SkillConfirmPopup/ContentContainer/LabelSkillName").GetComponent<UILabel>().text);
+		Assert.True(EngineHost.Send("SkillConfirmPopup/ContentContainer/ButtonUse", "OnClick"));
+		EngineHost.RunFrames(100);
+		Assert.All(enemies, (e) => Assert.NotNull(e.GetComponent<StatusEffectDOT>()));
+		Assert.Equal(SkillBase.State.Charging, card.GetNonLeaderSkillBase().state);
+
+		EnemyController enemy = enemies[0];
+		for (int turn = 1; turn <= 3; turn++)
+		{
+			enemy.UpdateCounters();
+			EngineHost.RunFrames(40);
+			Assert.Equal(100000 - turn * tick, enemy._HP);
+		}
 		Assert.Null(enemy.GetComponent<StatusEffectDOT>());
-		Assert.Equal(100000 - 2 * (ap / 2), enemy._HP);
 	}
 
 	[Fact]
