@@ -4,6 +4,8 @@
  * Android back button both close the codex and then show the info popup.
  */
 using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
 
 using EvbeDor;
 
@@ -50,6 +52,22 @@ public class CodexPopupHandler : MonoBehaviour
 		}
 
 		StartCoroutine("LoadUnitThumbnails");
+	}
+
+	IEnumerator LoadUnitThumbnails()
+	{
+		List<uint> units = new List<uint>();
+		foreach (var pair in (GameUtility.GetMetaManager().GetMetaTable("unit_stats") as MetaTable<MUnit>).data)
+		{
+			units.Add(pair.Value.ID);
+		}
+		ParallelTasks loads = new ParallelTasks(this);
+		foreach (Task load in Service.Get<UnitAssetService>().generateListLoadTask(units, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB))
+		{
+			loads.addTask(load);
+		}
+		loads.Start();
+		yield return loads.UntilDone;
 	}
 	
 	private void OnAndroidBackButton()
