@@ -221,7 +221,7 @@ public class WaveManager : MonoBehaviour
                 
                 // Marks the mob's unit as seen by the player, whether or not the battle is an
                 // event.
-                GameUtility.GetGamePlayer().SetPlayerUnitKnowledge(mob.ID, UnitKnowledgeType.Seen, true);
+                GameUtility.GetGamePlayer().SetPlayerUnitKnowledge(mob.unit_id, UnitKnowledgeType.Seen, true);
                 cntEnemies++;
             }
 		}
