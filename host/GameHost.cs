@@ -1,8 +1,9 @@
 /*
  * The host's part of the Unity player: sets the engine stand-in's paths and the game-server setting, loads
  * InitScene, runs the player loop for a number of frames, delivers clicks and messages to named objects at given
- * frames (as an NGUI tap does, through SendMessage), and at the end prints the scene's active objects with the
- * text of their labels.
+ * frames (as an NGUI tap does, through SendMessage), ends the run as the player leaving the app (OnApplicationPause,
+ * the second the game's save takes, OnApplicationQuit) and prints the scene's active objects (as the last frame left
+ * them) with the text of their labels.
  * A touch on the screen (a gem swipe) is a press and a release at screen points (also NGUI's current touch).
  *   dotnet run --project host -- [--frames N] [--data DIR] [--fresh] [--click F:PATH]... [--send F:PATH:METHOD[:VALUE]]...
  *     [--press F:X,Y]... [--release F:X,Y]...
@@ -144,7 +145,14 @@ namespace Host
 					EngineHost.Frame();
 				}
 				scene = Scene();
-				output.WriteLine("[Host] scene " + Application.loadedLevelName + " after " + Time.frameCount + " frames:");
+				int frames = Time.frameCount;
+				// the player leaves the app: the scripts hear the pause, the game's once-a-second save writes what the
+				// run did in the second after it, then they hear the quit
+				output.WriteLine("[Host] frame " + frames + ": the player leaves the app");
+				EngineHost.SendToAll("OnApplicationPause", true);
+				EngineHost.RunFrames(31);
+				EngineHost.SendToAll("OnApplicationQuit");
+				output.WriteLine("[Host] scene " + Application.loadedLevelName + " after " + frames + " frames:");
 				output.Write(scene);
 			}
 			finally

@@ -1,6 +1,6 @@
 /*
  * Stand-in for the Unity engine: the player loop. The host and the tests drive it: EngineHost.Reset(), Frame(),
- * RunFrames(n), Send(objectName, method, value). Per frame: level load, Start, Update, coroutines, Invoke,
+ * RunFrames(n), Send(objectName, method, value), SendToAll(method, value). Per frame: level load, Start, Update, coroutines, Invoke,
  * the playing animation clips, LateUpdate, end-of-frame coroutines, Destroy, then Time advances by a fixed step.
  * Scripts' messages (Awake, Start, Update, ...) are methods of any visibility found by reflection; an exception in
  * one script is logged through Debug.LogException and the loop goes on.
@@ -106,6 +106,16 @@ namespace UnityEngine
 			}
 			go.SendMessage(method, value, SendMessageOptions.DontRequireReceiver);
 			return true;
+		}
+
+		// Delivers an engine message (0 or 1 parameter) to the scripts of every active object, as the engine sends
+		// OnApplicationPause and OnApplicationQuit.
+		public static void SendToAll(string method, object value = null)
+		{
+			foreach (GameObject go in Roots().SelectMany((r) => r.Subtree(false)).ToArray())
+			{
+				go.Deliver(method, value);
+			}
 		}
 
 		// The scene's root objects (not the prefab templates).

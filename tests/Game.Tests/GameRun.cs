@@ -130,6 +130,11 @@ public static class GameRun
 		}
 		StringWriter output = new StringWriter();
 		Scene = GameHost.Run(HostOptions.Parse(args.ToArray()), output);
+		// the run ended as the app quits (OnApplicationQuit); the test plays on, and the next run is a new process
+		foreach (Type t in new[] { typeof(MonoSingleton<LogService>), typeof(MonoSingleton<GemFactory>), typeof(MonoSingleton<GemEffectManager>) })
+		{
+			t.GetField("_applicationIsQuitting", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+		}
 		return output.ToString();
 	}
 }
