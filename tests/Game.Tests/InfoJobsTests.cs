@@ -99,16 +99,15 @@ public class InfoJobsTests
 			zone.reached_quest_id = zone.prev_reached_quest_id = zone.last_played_quest_id = 24000301;
 			zone.reached_forked_nodes = "24000101,24000301;";
 		});
-		string run = ToInfoEntry("MissionLog", 400, "380:StoryListButton(Clone)/Detail");
+		uint coins = GameUtility.GetGamePlayer().GetCoins();
+		// claimed in the run's last frame: the run's end (the player leaving the app) keeps it in the save
+		string run = ToInfoEntry("MissionLog", 391, "380:StoryListButton(Clone)/Detail", "390:StoryInfo_Popup(Clone)/Details/Claim");
 		Assert.DoesNotContain("[Exception]", run);
 		Assert.Contains("MissionLogNotice\n          Label: \"2\"", GameRun.Scene);
 		Assert.Contains("Chapter: \"CHAPTER_TITLE_0002\"", GameRun.Scene);
 		GamePlayer player = GameUtility.GetGamePlayer();
 		// the chapter opened is read, the other still new
 		Assert.Equal(1, player.GetNewMissionLogCount());
-		uint coins = player.GetCoins();
-
-		Tap("StoryInfo_Popup(Clone)/Details/Claim");
 		Assert.Equal(coins + 200, player.GetCoins());
 		Assert.True(player.HasClaimedMissionLogReward(2));
 		Assert.True(Active("General_Popup_Reward(Clone)"));
@@ -121,12 +120,11 @@ public class InfoJobsTests
 		Assert.Equal(coins + 200, player.GetCoins());
 		Assert.Equal("POPUP_MISSION_LOG_CLAIM_FAILURE_MESSAGE_CLAIMED", GameHost.Find("General_Popup(Clone)/Message").GetComponent<UILabel>().text);
 
-		// kept: the next session shows the chapter claimed
-		player.IsDirty = true;
-		EngineHost.RunFrames(60);
+		// kept: the next session shows the chapter claimed and the coins
 		ToInfoEntry("MissionLog", 400, "380:StoryListButton(Clone)/Detail");
 		Assert.True(Active("StoryInfo_Popup(Clone)/Details/Claimed"));
 		Assert.False(Active("StoryInfo_Popup(Clone)/Details/Claim"));
+		Assert.Equal(coins + 200, GameUtility.GetGamePlayer().GetCoins());
 	}
 
 	[Fact]
@@ -261,10 +259,11 @@ public class InfoJobsTests
 		run = ToInfoEntry("About", 400, "380:AboutPopup(Clone)/Links/Support", "390:General_Popup(Clone)/Button1");
 		Assert.Contains("[OpenURL] http", run);
 
-		// the paged information as the gacha screen's information button opens it: three pages, then closed
+		// the paged information from the gacha screen's information button: three pages, then closed
 		Service.Get<PopupService>().CloseAllPopups();
-		Service.Get<PopupService>().ShowInformationPopup(InformationPopupCategory.GACHA);
+		Service.Get<PopupService>().ShowGachaPopup();
 		EngineHost.RunFrames(5);
+		Tap("Gacha_Popup(Clone)/Information");
 		Assert.Equal("INFORMATION_GACHA_TITLE", GameHost.Find("InformationPopup(Clone)/Title").GetComponent<UILabel>().text);
 		Tap("InformationPopup(Clone)/Next");
 		Assert.Equal("INFORMATION_GACHA_2", GameHost.Find("InformationPopup(Clone)/Scroll/Content/Text").GetComponent<UILabel>().text);
@@ -288,16 +287,22 @@ public class InfoJobsTests
 		player.SetPlayerUnitKnowledge(13, UnitKnowledgeType.Seen);
 		Assert.Equal(UnitKnowledgeType.Possess, player.GetPlayerUnitKnowledge(13));
 
+		// kept; the enemies met in a battle (quest 1-1's first wave, by their units) are seen
 		EngineHost.RunFrames(60);
-		GameRun.PlayAgain(360, Play);
-		Assert.Equal(UnitKnowledgeType.Possess, GameUtility.GetGamePlayer().GetPlayerUnitKnowledge(13));
+		GameRun.PlayAgain(1000, Play, "330:Buildings/1/qst/Background", "340:NodeDialog/InfoLabel", "400:LevelInfo2.0_Popup(Clone)/Enter", "700:Allies/AllyNode(Clone)");
+		player = GameUtility.GetGamePlayer();
+		Assert.Equal(UnitKnowledgeType.Possess, player.GetPlayerUnitKnowledge(13));
+		Assert.All(player.battleData.waveList[0].mobUnits, (m) => Assert.Equal(UnitKnowledgeType.Seen, player.GetPlayerUnitKnowledge(m.unit_id)));
 	}
 
 	[Fact]
 	public void CodexListsTheUnitsInNumberOrderTheOwnedOnesInFullColour()
 	{
 		GameRun.NewPlayer((p) => p.AddUnit(13));
-		Assert.DoesNotContain("[Exception]", ToInfoEntry("Codex", 380));
+		// the codex loads every unit's thumbnail
+		string run = ToInfoEntry("Codex", 380);
+		Assert.DoesNotContain("[Exception]", run);
+		Assert.DoesNotContain("LoadUnitThumbnails", run);
 		uint last = 0;
 		foreach (Transform item in GameHost.Find("CodexPopup(Clone)/List").transform)
 		{
@@ -306,6 +311,7 @@ public class InfoJobsTests
 				uint id = uint.Parse(item.Find("Number").GetComponent<UILabel>().text.Replace("CODEX_UNIT_NUMBER", ""));
 				Assert.True(id > last);
 				Assert.Equal(GameUtility.GetGamePlayer().GetPlayerUnitKnowledge(id) == UnitKnowledgeType.Possess ? Color.white : Color.grey, item.Find("Thumb").GetComponent<UITexture>().color);
+				Assert.True(Service.Get<UnitAssetService>().isUnitLoaded(id, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB));
 				last = id;
 			}
 		}

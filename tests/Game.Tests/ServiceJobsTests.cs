@@ -100,6 +100,7 @@ public class ServiceJobsTests
 		GameRun.NewPlayer();
 		string run = GameRun.PlayAgain(260, "150:Service:OnApplicationPause:true", "200:Service:OnApplicationPause:false");
 		Assert.DoesNotMatch("PUT /game-state/(.*\\n)*.*frame 150", run);
+		Assert.Matches("frame 150: OnApplicationPause\\(true\\) to Service\n(.*\n)*.* PUT /game-state/(.*\n)*.*frame 200", run);
 		Assert.Matches("frame 200: OnApplicationPause\\(false\\) to Service\n(.*\n)*.* POST /base/player/session/.* session Success", run);
 		string token = UtilityBinding.getPlayerToken(EvbeDorUtilities.getPlayerKey());
 		string saved = Environment.GetEnvironmentVariable("GAME_S3_URL") + "/game-state/saves/" + token + "/" + token;
@@ -235,11 +236,14 @@ public class ServiceJobsTests
 		string login = Path.Combine(today, AnalyticsFileManager.getStringForDate() + "#login#" + key + ".csv");
 		Assert.Contains("\"" + key + "\"", File.ReadAllText(login));
 
-		// the day is over: its file is uploaded and deleted
+		// the day is over: its file is uploaded and deleted, about 20 s in: on the pass that starts 10 s in, each day's
+		// folder waited for 5 s (today's, listed first here; 15 s where the finished day is listed first)
 		string done = LocalPath.AnalyticsPath + "2000-01-01";
 		Directory.Move(today, done);
+		Directory.CreateDirectory(today);
 		string uploaded = Path.Combine(done, Path.GetFileName(login));
 		RunUntil(() => !File.Exists(uploaded), 2000);
+		Assert.InRange(Time.time, 14f, 21f);
 		using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
 		{
 			string url = Environment.GetEnvironmentVariable("GAME_S3_URL") + "/game-cms/analytics/" + Uri.EscapeDataString(Path.GetFileName(login));
@@ -248,6 +252,7 @@ public class ServiceJobsTests
 
 		// S3 out of reach: each failure waits longer before the next try; after 16 the uploads stop
 		Directory.Delete(done, true);
+		Directory.Delete(today, true);
 		string failing = LocalPath.AnalyticsPath + "2000-01-02";
 		Directory.CreateDirectory(failing);
 		File.WriteAllText(Path.Combine(failing, "2000-01-02#login#" + key + ".csv"), "\"row\"");
