@@ -111,11 +111,12 @@ public static class GameRun
 	{
 		Server(!Offline);
 		EngineHost.assetsFile = Path.Combine(Root, "data", "assets.txt");
-		// the game keeps its folders for the process (LocalPath); a run is a new process
+		// the game keeps its folders (LocalPath) and its error popup's flag for the process; a run is a new process
 		foreach (System.Reflection.FieldInfo f in typeof(LocalPath).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static))
 		{
 			f.SetValue(null, null);
 		}
+		typeof(GameUtility).GetField("isErrorShowing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 		// one data folder, as on a device; emptied for a new player
 		DataDir ??= Path.Combine(Path.GetTempPath(), "gamerun-" + Guid.NewGuid().ToString("N"), "data");
 		List<string> args = new List<string> { "--frames", frames.ToString(), "--data", DataDir };

@@ -178,7 +178,9 @@ public class InfoJobsTests
 	{
 		GameRun.NewPlayer();
 		GameRun.PlayAgain(360, Play);
-		// this device's profile moves on from the copy saved on S3, then the player starts on another device
+		// this device's profile moves on from the copy saved on S3 (the upload at the run's end), then the player
+		// starts on another device
+		EngineHost.RunFrames(60);
 		GameUtility.GetGamePlayer().AddCoins(500, true);
 		GameUtility.GetGamePlayer().IsDirty = true;
 		EngineHost.RunFrames(60);
