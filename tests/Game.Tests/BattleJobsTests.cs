@@ -557,7 +557,7 @@ public class BattleJobsTests
 		PuzzleMain puzzle = EnterBattle(Quest);
 		EngineHost.RunFrames(60);
 		List<EnemyController> enemies = puzzle.waveManager.CurrentWave;
-		enemies.ForEach((e) => e._HP = e._baseHP = 100000);
+		enemies.ForEach((e) => { e._HP = e._baseHP = 100000; e.Type = Tile.TileType.kGreen; });
 
 		SkillDirectDamage skill = CastSkill<SkillDirectDamage>(puzzle);
 		Touch(puzzle.gemCamera, enemies[0].gameObject, true);
@@ -565,9 +565,9 @@ public class BattleJobsTests
 		// the card's shot flies for a quarter of a second
 		EngineHost.RunFrames(10);
 
-		// the one enemy under the touch takes the skill's 1000, by its element
+		// the one enemy under the touch takes the skill's 1000, a shot of the damage's default red: double on green
 		Assert.Single(enemies, (e) => e._HP < 100000);
-		Assert.InRange(enemies.Sum((e) => 100000 - e._HP), 500, 2000);
+		Assert.Equal(100000 - 2000, enemies[0]._HP);
 	}
 
 	// from the start: a player past the tutorial picks level 1-3 on the map, its helper, and the battle begins
