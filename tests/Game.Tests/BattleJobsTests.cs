@@ -622,19 +622,18 @@ public class BattleJobsTests
 		Assert.Equal(24000401u, player.GetParentZone(2400).reached_quest_id);
 		Assert.True(player.battleData.victory);
 
-		// the results open on the victory page; a tap once the hero stands in its win loop turns to the squad's
-		// experience, the next to the gains and the ally's page, whose No leaves for the quest map
+		// the results open on the victory page, which turns by itself to the squad's experience once the hero
+		// stands in its win loop; a tap turns to the gains and the ally's page, whose No leaves for the quest map
 		Assert.NotNull(GameObject.Find("PostBattle/m_screenVictory"));
+		Assert.NotNull(GameObject.Find("PostBattle/m_screen1"));
 		// the player's bar has run from 60 of level 1's 200 by the 70 gained
 		Assert.InRange(GameObject.Find("PostBattle/LevelSlider").GetComponent<UISlider>().sliderValue, 130 / 200f, 0.99f);
-		Assert.True(EngineHost.Send("PostBattle/Collider", "OnClick"));
-		EngineHost.RunFrames(30);
-		Assert.True(EngineHost.Send("PostBattle/Collider", "OnClick"));
-		EngineHost.RunFrames(30);
-		Assert.NotNull(GameObject.Find("PostBattle/m_screen2"));
-		// the gains page's next tap offers a three-star win's star rewards: the level's material, diamond, coins and
-		// social points
+		// the gains page's first tap offers a three-star win's star rewards: the level's material, diamond, coins
+		// and social points
 		player.battleData.stars = 3;
+		Assert.True(EngineHost.Send("PostBattle/Collider", "OnClick"));
+		EngineHost.RunFrames(60);
+		Assert.NotNull(GameObject.Find("PostBattle/m_screen2"));
 		Assert.True(EngineHost.Send("PostBattle/Collider", "OnClick"));
 		EngineHost.RunFrames(10);
 		Assert.Equal(new[] { "1", "5", "1", "100" }, GameObject.Find("Rewards_Popup(Clone)").GetComponentsInChildren<UILabel>().Select((l) => l.text));
