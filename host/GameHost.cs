@@ -4,9 +4,10 @@
  * frames (as an NGUI tap does, through SendMessage), ends the run as the player leaving the app (OnApplicationPause,
  * the second the game's save takes, OnApplicationQuit) and prints the scene's active objects (as the last frame left
  * them) with the text of their labels.
- * A touch on the screen (a gem swipe) is a press and a release at screen points (also NGUI's current touch).
+ * A touch on the screen (a gem swipe) is a press and a release at screen points (also NGUI's current touch); a drag
+ * is NGUI's press on an object, its finger's moves and its release.
  *   dotnet run --project host -- [--frames N] [--data DIR] [--fresh] [--click F:PATH]... [--send F:PATH:METHOD[:VALUE]]...
- *     [--press F:X,Y]... [--release F:X,Y]...
+ *     [--press F:X,Y]... [--release F:X,Y]... [--drag F:PATH:DX,DY]...
  */
 using System;
 using System.Collections.Generic;
@@ -28,6 +29,8 @@ namespace Host
 		public bool down;
 		// a --click: an NGUI tap
 		public bool tap;
+		// a step of a --drag: the finger's move (OnDrag), or none as it goes down or up on the object (OnPress)
+		public Vector2? drag;
 	}
 
 	public class HostOptions
@@ -51,7 +54,8 @@ namespace Host
 					case "--send": o.inputs.Add(Input(args[++i])); break;
 					case "--press": o.inputs.Add(Touch(args[++i], true)); break;
 					case "--release": o.inputs.Add(Touch(args[++i], false)); break;
-					default: throw new ArgumentException("unknown argument " + args[i] + "; usage: [--frames N] [--data DIR] [--fresh] [--click F:PATH]... [--send F:PATH:METHOD[:VALUE]]... [--press F:X,Y]... [--release F:X,Y]...");
+					case "--drag": o.inputs.AddRange(Drag(args[++i])); break;
+					default: throw new ArgumentException("unknown argument " + args[i] + "; usage: [--frames N] [--data DIR] [--fresh] [--click F:PATH]... [--send F:PATH:METHOD[:VALUE]]... [--press F:X,Y]... [--release F:X,Y]... [--drag F:PATH:DX,DY]...");
 				}
 			}
 			return o;
@@ -73,6 +77,21 @@ namespace Host
 		{
 			string[] p = spec.Split(':', ',');
 			return new HostInput { frame = int.Parse(p[0]), touch = new Vector3(float.Parse(p[1]), float.Parse(p[2]), 0f), down = down };
+		}
+
+		// "F:PATH:DX,DY": the finger down on PATH at frame F, moved DX,DY screen pixels in ten steps (a frame each), lifted
+		static IEnumerable<HostInput> Drag(string spec)
+		{
+			int frame = int.Parse(spec.Substring(0, spec.IndexOf(':')));
+			string path = spec.Substring(spec.IndexOf(':') + 1, spec.LastIndexOf(':') - spec.IndexOf(':') - 1);
+			string[] d = spec.Substring(spec.LastIndexOf(':') + 1).Split(',');
+			Vector2 step = new Vector2(float.Parse(d[0]), float.Parse(d[1])) * 0.1f;
+			yield return new HostInput { frame = frame, path = path, method = "OnPress", drag = Vector2.zero, down = true };
+			for (int k = 1; k <= 10; k++)
+			{
+				yield return new HostInput { frame = frame + k, path = path, method = "OnDrag", drag = step };
+			}
+			yield return new HostInput { frame = frame + 11, path = path, method = "OnPress", drag = Vector2.zero, down = false };
 		}
 	}
 
@@ -138,6 +157,18 @@ namespace Host
 							continue;
 						}
 						GameObject go = Find(i.path);
+						if (i.drag.HasValue)
+						{
+							if (go != null)
+							{
+								Drag(go, i);
+							}
+							if (i.method == "OnPress")
+							{
+								output.WriteLine("[Host] frame " + f + ": " + (i.down ? "drag" : "drag's release") + " on " + i.path + (go == null ? ": no such active object" : " at " + UICamera.currentTouch.pos.x + "," + UICamera.currentTouch.pos.y));
+							}
+							continue;
+						}
 						// a tap reaches no object whose collider is off (NGUI's touch never hits it)
 						bool off = go != null && i.tap && go.collider != null && !go.collider.enabled;
 						output.WriteLine("[Host] frame " + f + ": " + i.method + (i.value != null ? "(" + i.value + ")" : "") + " to " + i.path + (go == null ? ": no such active object" : off ? ": its collider is off, the tap reaches nothing" : ""));
@@ -164,6 +195,28 @@ namespace Host
 				Console.SetOut(console);
 			}
 			return scene;
+		}
+
+		// NGUI's touch on an object: the press hits it at its point, seen by its popup's own camera (as PopupService finds
+		// it; else the current one) from the screen point over it; a move drags it by the finger's delta; the release
+		static void Drag(GameObject go, HostInput i)
+		{
+			if (i.method == "OnDrag")
+			{
+				UICamera.currentTouch.pos += i.drag.Value;
+				UICamera.currentTouch.delta = i.drag.Value;
+				UICamera.currentTouch.totalDelta += i.drag.Value;
+				go.SendMessage("OnDrag", i.drag.Value, SendMessageOptions.DontRequireReceiver);
+				return;
+			}
+			if (i.down)
+			{
+				UICamera.currentCamera = go.transform.root.GetComponentInChildren<Camera>() ?? UICamera.currentCamera;
+				UICamera.lastHit = new RaycastHit { point = go.transform.position };
+				UICamera.currentTouch.pos = UICamera.currentCamera.WorldToScreenPoint(go.transform.position);
+				UICamera.currentTouch.delta = UICamera.currentTouch.totalDelta = Vector2.zero;
+			}
+			go.SendMessage("OnPress", i.down, SendMessageOptions.DontRequireReceiver);
 		}
 
 		// the first active object whose name is the path's last part and whose parents carry the parts before it;

@@ -3,8 +3,9 @@
  * ports with a fresh state folder (once per test run), then the host from InitScene (a new player: the data folder
  * emptied; PlayAgain: the same player).
  *   GameRun.Play(400, "150:playButton", "300:Shop:OnClick", "310:Input:OnInput:abc")
- * An input "F:PATH" is a click at frame F; "F:PATH:METHOD[:VALUE]" a message. Returns what the host prints
- * (the engine's log, then the scene's active objects with their label texts); Scene holds the scene alone.
+ * An input "F:PATH" is a click at frame F; "F:PATH:METHOD[:VALUE]" a message; "--drag F:PATH:DX,DY" the host's drag.
+ * Returns what the host prints (the engine's log, then the scene's active objects with their label texts); Scene
+ * holds the scene alone.
  * NewPlayer makes a player who has been here before: to the quest hub, run PlayAgain(N, GameRun.ToHub).
  */
 using System;
@@ -126,8 +127,7 @@ public static class GameRun
 		}
 		foreach (string i in inputs)
 		{
-			args.Add(i.Count((c) => c == ':') == 1 ? "--click" : "--send");
-			args.Add(i);
+			args.AddRange(i.StartsWith("--") ? i.Split(' ', 2) : new[] { i.Count((c) => c == ':') == 1 ? "--click" : "--send", i });
 		}
 		StringWriter output = new StringWriter();
 		Scene = GameHost.Run(HostOptions.Parse(args.ToArray()), output);

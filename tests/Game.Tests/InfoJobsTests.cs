@@ -249,6 +249,25 @@ public class InfoJobsTests
 		Assert.True(tutorial.TutorialComplete);
 	}
 
+	// job 3: the starter dial dragged to the right turns its second starter to the front (the panel's spring snaps it
+	// there), its name shows, and Accept takes it: it leads a squad of three
+	[Fact]
+	public void StarterDialDraggedToTheSecondStarterAcceptsIt()
+	{
+		GameRun.NewPlayer((p) => p.UNIT_MANAGEMENT_TUTORIAL = 0);
+		string run = GameRun.PlayAgain(400, Play, "--drag 340:StarterDialMenu_Popup(Clone)/Dial/0:400,0");
+		Assert.DoesNotContain("[Exception]", run);
+		Assert.True(GameHost.Find("StarterDialMenu_Popup(Clone)/Dial/1").transform.position.magnitude < 0.001f);
+		Assert.Equal("Aqua Lancer", GameHost.Find("StarterDialMenu_Popup(Clone)/Labels/0").GetComponent<UILabel>().text);
+
+		Tap("StarterDialMenu_Popup(Clone)/Accept");
+		Tap("General_Popup(Clone)/Button1", 100);
+		Assert.True(EngineHost.Send("NewUnitAnimationPopup(Clone)", "OnPress", true));
+		EngineHost.RunFrames(10);
+		Assert.False(Active("StarterDialMenu_Popup(Clone)"));
+		Assert.Equal(new uint[] { 94, 13, 22, 0, 0 }, Array.ConvertAll(GameUtility.GetGamePlayer().GetSelectedFormation().ToArray(), (u) => u == null ? 0 : u.unit_id));
+	}
+
 	[Fact]
 	public void HelpShowsACategorysTipsAboutOpensItsLinkAndInformationPages()
 	{
