@@ -3,7 +3,7 @@
  * InitScene, runs the player loop for a number of frames, delivers clicks and messages to named objects at given
  * frames (as an NGUI tap does, through SendMessage), ends the run as the player leaving the app (OnApplicationPause,
  * the second the game's save takes, OnApplicationQuit) and prints the scene's active objects (as the last frame left
- * them) with the text of their labels.
+ * them) with the text of their labels; then the program quits as the player does (the objects destroyed).
  * A touch on the screen (a gem swipe) is a press and a release at screen points (also NGUI's current touch).
  *   dotnet run --project host -- [--frames N] [--data DIR] [--fresh] [--click F:PATH]... [--send F:PATH:METHOD[:VALUE]]...
  *     [--press F:X,Y]... [--release F:X,Y]...
@@ -91,6 +91,7 @@ namespace Host
 				return 2;
 			}
 			Run(o, Console.Out);
+			EngineHost.Quit();
 			return 0;
 		}
 

@@ -142,7 +142,7 @@ public class FriendRequestListControl : MonoBehaviour
 		{
 			if(GameUtility.GetGamePlayer().AcceptFriendRequest(playerKey))
 			{
-				Service.Get<PopupService>().ShowGeneralPopup(Text.Get("FRIEND_REQUEST_ACCEPTED_TITLE"),Text.Get("FRIEND_REQUEST_ACCEPTED_BODY"), ErrorType.OtherErrors, Text.Get("BUTTON_OK"), null ,string.Empty);
+				Service.Get<PopupService>().ShowGeneralPopup(Text.Get("FRIEND_REQUEST_ACCEPTED_TITLE"),Text.Get("FRIEND_REQUEST_ACCEPTED_BODY"), ErrorType.OtherErrors, Text.Get("BUTTON_OK"), null ,string.Empty, null, true);
 			}
 			else
 			{
@@ -164,7 +164,7 @@ public class FriendRequestListControl : MonoBehaviour
 	{
 		if(GameUtility.GetGamePlayer().RejectFriendRequest(playerKey))
 		{
-			Service.Get<PopupService>().ShowGeneralPopup(Text.Get("FRIEND_REQUEST_REJECTED_TITLE"),Text.Get("FRIEND_REQUEST_REJECTED_BODY"), ErrorType.OtherErrors, Text.Get("BUTTON_OK"), null, string.Empty);
+			Service.Get<PopupService>().ShowGeneralPopup(Text.Get("FRIEND_REQUEST_REJECTED_TITLE"),Text.Get("FRIEND_REQUEST_REJECTED_BODY"), ErrorType.OtherErrors, Text.Get("BUTTON_OK"), null, string.Empty, null, true);
 		}
 		else
 		{

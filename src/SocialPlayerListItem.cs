@@ -343,7 +343,7 @@ public class SocialPlayerListItem : MonoBehaviour {
                 }
 
                 Service.Get<PopupService>().ShowGeneralPopup(Text.Get("FRIEND_ADDED_TITLE"), Text.Get("FRIEND_ADDED_BODY"),
-                    ErrorType.OtherErrors, Text.Get("OK"), null);
+                    ErrorType.OtherErrors, Text.Get("OK"), null, string.Empty, null, true);
 
                 addButton.gameObject.SetActive(false);
             }

@@ -209,12 +209,12 @@ public class SocialSearchPage : MonoBehaviour
 
 		if (GameUtility.GetGamePlayer().IsFriend(p.playerKey)) {
 			Service.Get<PopupService>().ShowGeneralPopup(Text.Get("FRIEND_EXISTS_TITLE"), Text.Get("FRIEND_EXISTS_BODY"),
-                ErrorType.OtherErrors, Text.Get("BUTTON_OK"), null);
+                ErrorType.OtherErrors, Text.Get("BUTTON_OK"), null, string.Empty, null, true);
 		}
 		else if (GameUtility.GetGamePlayer().HasCapacityForNewFriend()) {
 			if (GameUtility.GetGamePlayer().AddFriend(p)) {
 				Service.Get<PopupService>().ShowGeneralPopup(Text.Get("FRIEND_ADDED_TITLE"), Text.Get("FRIEND_ADDED_BODY"),
-                    ErrorType.OtherErrors, Text.Get("BUTTON_OK"), null);
+                    ErrorType.OtherErrors, Text.Get("BUTTON_OK"), null, string.Empty, null, true);
 			} else {
 				Service.Get<PopupService>().ShowErrorPopup(Text.Get("ERROR_ADDING_FRIEND_TITLE"), Text.Get("ERROR_ADDING_FRIEND_BODY"),
                     ErrorType.OtherErrors, Text.Get("BUTTON_OK"), null);

@@ -1,8 +1,8 @@
 /*
  * Stand-in for the Unity engine: the player loop. The host and the tests drive it: EngineHost.Reset(), Frame(),
- * RunFrames(n), Send(objectName, method, value), SendToAll(method, value). Per frame: level load, Start, Update,
- * coroutines, Invoke, the playing animation clips, LateUpdate, end-of-frame coroutines, Destroy, then Time advances
- * by a fixed step.
+ * RunFrames(n), Send(objectName, method, value), SendToAll(method, value), Quit(). Per frame: level load, Start,
+ * Update, coroutines, Invoke, the playing animation clips, LateUpdate, end-of-frame coroutines, Destroy, then Time
+ * advances by a fixed step.
  * Scripts' messages (Awake, Start, Update, ...) are methods of any visibility found by reflection; an exception in
  * one script is logged through Debug.LogException and the loop goes on.
  */
@@ -116,6 +116,19 @@ namespace UnityEngine
 			foreach (GameObject go in Roots().SelectMany((r) => r.Subtree(false)).ToArray())
 			{
 				go.Deliver(method, value);
+			}
+		}
+
+		// The player quitting, after OnApplicationQuit: the scene's objects are destroyed, then those kept across
+		// levels (their OnDestroy runs).
+		public static void Quit()
+		{
+			foreach (GameObject go in Roots().OrderBy((g) => g.m_Keep))
+			{
+				if (go.alive)
+				{
+					DestroyNow(go);
+				}
 			}
 		}
 

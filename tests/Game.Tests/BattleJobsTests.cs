@@ -470,12 +470,22 @@ public class BattleJobsTests
 		EnemyController enemy = puzzle.waveManager.CurrentWave[0];
 
 		Caster(puzzle).ApplyStatusEffectToPlayerController(new SkillData(0, "StatusEffectPreventDeath", "", ""), SubSkill(3, hp: 20));
-		EngineHost.Frame();
+		EngineHost.RunFrames(3);
+		// its icon, with its turns, in the squad's tray on the board
+		StatusEffectsIconTray tray = puzzle._boardSprite.GetComponentInChildren<StatusEffectsIconTray>();
+		Assert.Equal("3", tray.GetComponentInChildren<UILabel>().text);
 		player.DealDamage(1000000, enemy.gameObject);
 		Assert.Equal(1, player.GetCurrentHP());
 		// at 1 HP the player is below 20 percent: the next lethal hit goes through
 		player.DealDamage(1000000, enemy.gameObject);
 		Assert.True(player.GetCurrentHP() <= 0);
+		// its turns run out: the icon goes
+		for (int turn = 0; turn < 3; turn++)
+		{
+			player.GetComponent<StatusEffectPreventDeath>().UpdateCounters();
+		}
+		EngineHost.Frame();
+		Assert.Null(tray.GetComponentInChildren<UILabel>());
 	}
 
 	// a card's skill of this kind, cast: it then waits for the player's touch

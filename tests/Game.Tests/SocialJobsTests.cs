@@ -59,14 +59,13 @@ public class SocialJobsTests
 	public void FriendsJob()
 	{
 		string run = Hub(1050, "680:HUD/BottomHUD/Social",
-			"710:mainPage/FriendRequestsButton", "720:npc-bram/Accept", "730:GenericSocialPopup(Clone)/OK",
-			"740:npc-cleo/Reject", "750:GenericSocialPopup(Clone)/OK", "760:requestsPage/Back",
+			"710:mainPage/FriendRequestsButton", "720:npc-bram/Accept", "730:GenericSocialPopup(Clone)/OK", "735:General_Popup(Clone)/Button1",
+			"740:npc-cleo/Reject", "750:GenericSocialPopup(Clone)/OK", "755:General_Popup(Clone)/Button1", "760:requestsPage/Back",
 			"770:mainPage/SearchButton", "780:searchField:OnInput:npc-aria", "781:searchField:OnSelect:False", "782:searchPage/searchButton",
-			"830:GenericSocialPopup(Clone)/OK", "840:searchPage/Back", "850:mainPage/FriendListButton");
+			"830:GenericSocialPopup(Clone)/OK", "835:General_Popup(Clone)/Button1", "840:searchPage/Back", "850:mainPage/FriendListButton");
 		ClicksLanded(run);
-		Assert.Contains("FRIEND_REQUEST_ACCEPTED_TITLE", GameRun.Scene);
-		Assert.Contains("FRIEND_REQUEST_REJECTED_TITLE", GameRun.Scene);
-		Assert.Contains("FRIEND_ADDED_TITLE", GameRun.Scene);
+		// the results (accepted, refused, added) each closed by its OK
+		Assert.DoesNotContain("General_Popup", GameRun.Scene);
 		Assert.Contains("AmountLabel: \"FRIEND_LIST 2/10\"", GameRun.Scene);
 		Assert.Contains("nameLabel: \"npc-aria\"", GameRun.Scene);
 		Assert.Contains("nameLabel: \"npc-bram\"", GameRun.Scene);
