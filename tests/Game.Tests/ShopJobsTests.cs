@@ -65,7 +65,7 @@ public class ShopJobsTests
 	}
 
 	// the Build tab, the premium single draw confirmed: the server draws a unit, its price leaves the gems, the unit
-	// joins the box and is revealed
+	// joins the box and is revealed, then shown in its detail
 	[Fact]
 	public void Job20_GachaDrawRevealsTheUnitAndPutsItInTheBox()
 	{
@@ -89,7 +89,12 @@ public class ShopJobsTests
 		Assert.Contains("m_rarityLabel: \"GACHA_RARITY_" + drawn.getMetaUnit().RarityTier + "\"", shown);
 		EngineHost.Send(reveal, "OnPress", false);
 		EngineHost.RunFrames(30);
-		Assert.DoesNotContain(reveal, Host.GameHost.Scene());
+		shown = Host.GameHost.Scene();
+		Assert.DoesNotContain(reveal, shown);
+		// then the unit's detail: its name, level and stats
+		Assert.Contains("Name: \"" + drawn.getMetaUnit().UnitName + "\"", shown);
+		Assert.Contains("Level: \"1/" + drawn.getMetaUnit().MaxLevel + "\"", shown);
+		Assert.Contains("HP: \"" + drawn.GetTotalHP() + "\"", shown);
 	}
 
 	// too few gems: the popup that leads to the store, no draw asked of the server; too few social points: the

@@ -203,6 +203,27 @@ public class UnitJobsTests
 		Assert.True(target.GetCurrentLevel() >= 5);
 	}
 
+	// job 15: a press held on a material's row (its list's draggable panel takes the press) opens that unit's detail: its
+	// name, level and stats
+	[Fact]
+	public void UnitList_HoldOnARowOpensTheUnitsDetail()
+	{
+		GamePlayer player = LogIn();
+		player.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.GACHA_COMPLETE;
+		Unit target = player.AddUnit(901), material = player.AddUnit(68);
+		Service.Get<PopupService>().ShowUnitSelect();
+		EngineHost.RunFrames(5);
+		Click("UnitScene_Popup(Clone)/Menu/Bots");
+		PanelControl.ACTIVATE_SCREEN.InvokeEvent(2);
+		Click("AllBots/List/" + Host.GameHost.Find("AllBots/List").GetComponent<UnitDynamicListHandler>().ObjectList.IndexOf(target));
+		UnitSellDynamicListHandler list = Host.GameHost.Find("Enhance/List").GetComponent<UnitSellDynamicListHandler>();
+		EngineHost.Send("Enhance/List/" + list.ObjectList.IndexOf(material), "OnPress", true);
+		EngineHost.RunFrames(30);
+		Assert.Equal("Shade Lord", Label("UnitDetailDisplay(Clone)/Info/Name"));
+		Assert.Equal("1/40", Label("UnitDetailDisplay(Clone)/Info/Level"));
+		Assert.Equal(material.GetTotalHP().ToString(), Label("UnitDetailDisplay(Clone)/Info/HP"));
+	}
+
 	// job 15: each material costs the target's level × 100 coins; it gives level × 100 × tier × 2 experience, the
 	// 205-219 training units a flat amount, ×1.5 for the target's element; too few coins fuses nothing
 	[Fact]
