@@ -78,13 +78,14 @@ public enum GameLanguage
 
 /// <summary>
 /// What the player knows of a unit (codex), saved as an int per unit. GetPlayerUnitKnowledge gives
-/// Unknown for a unit never met; Undiscovered is shown like it.
+/// Unknown for a unit never met, which the codex names Undiscovered: one value. Seen and Possess
+/// keep the numbers saves hold.
 /// </summary>
 public enum UnitKnowledgeType
 {
 	Unknown,
-	Undiscovered,
-	Seen,
+	Undiscovered = Unknown,
+	Seen = 2,
 	Possess
 }
 

@@ -667,7 +667,7 @@ public class BattleJobsTests
 	}
 
 	// job 11: beaten, the player asks to continue; a new player has no gems, so the server refuses the retry and
-	// the game offers the gem shop instead
+	// the game offers the gem shop instead: its popup lists the store's packs and closes
 	[Fact]
 	public void Job_DefeatedWithoutGemsTheContinueOffersGems()
 	{
@@ -690,6 +690,28 @@ public class BattleJobsTests
 		Assert.Equal("POPUP_SHOP_INSUFFICIENT_PREMIUM_CURRENCY_TITLE", Host.GameHost.Find("General_Popup(Clone)/Title").GetComponent<UILabel>().text);
 		Assert.Equal("RETRY_DIALOG_HEADER", puzzle._retryPopup.transform.Find("Anchor Top/Title/Label").GetComponent<UILabel>().text);
 		Assert.Equal(0, puzzle.player.GetCurrentHP());
+
+		// its OK: the gem shop lists the store's packs; a pack's Buy is answered unpaid, and Close leaves the retry popup
+		Assert.True(EngineHost.Send("General_Popup(Clone)/Button1", "OnClick"));
+		for (int f = 0; f < 600 && GameObject.Find("IAPItem(Clone)") == null; f++)
+		{
+			EngineHost.Frame();
+			System.Threading.Thread.Sleep(5);
+		}
+		EngineHost.RunFrames(5);
+		Assert.Equal(3, Host.GameHost.Find("ShopBuyIAPPopup(Clone)/Panel/ScrollPanel").transform.childCount);
+		Assert.True(EngineHost.Send("IAPItem(Clone)/Buy", "OnClick"));
+		for (int f = 0; f < 600 && GameObject.Find("General_Popup(Clone)") == null; f++)
+		{
+			EngineHost.Frame();
+			System.Threading.Thread.Sleep(5);
+		}
+		Assert.Equal("POPUP_SHOP_PURCHASE_IAP_FAIL_TITLE", Host.GameHost.Find("General_Popup(Clone)/Title").GetComponent<UILabel>().text);
+		Assert.True(EngineHost.Send("General_Popup(Clone)/Button1", "OnClick"));
+		Assert.True(EngineHost.Send("ShopBuyIAPPopup(Clone)/Close", "OnClick"));
+		EngineHost.RunFrames(30);
+		Assert.Null(GameObject.Find("ShopBuyIAPPopup(Clone)"));
+		Assert.True(puzzle._retryPopup.activeSelf);
 	}
 
 	// job 11: beaten with a gem, the continue is bought from the server: the hero's revive ends in its idle state,

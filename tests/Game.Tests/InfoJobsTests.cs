@@ -300,24 +300,37 @@ public class InfoJobsTests
 	[Fact]
 	public void CodexListsTheUnitsInNumberOrderTheOwnedOnesInFullColour()
 	{
-		GameRun.NewPlayer((p) => p.AddUnit(13));
+		GameRun.NewPlayer((p) => { p.AddUnit(13); p.SetPlayerUnitKnowledge(14, UnitKnowledgeType.Seen); });
 		// the codex loads every unit's thumbnail
 		string run = ToInfoEntry("Codex", 380);
 		Assert.DoesNotContain("[Exception]", run);
 		Assert.DoesNotContain("LoadUnitThumbnails", run);
 		uint last = 0;
+		int neverMet = 0;
 		foreach (Transform item in GameHost.Find("CodexPopup(Clone)/List").transform)
 		{
 			if (item.gameObject.activeSelf)
 			{
 				uint id = uint.Parse(item.Find("Number").GetComponent<UILabel>().text.Replace("CODEX_UNIT_NUMBER", ""));
 				Assert.True(id > last);
-				Assert.Equal(GameUtility.GetGamePlayer().GetPlayerUnitKnowledge(id) == UnitKnowledgeType.Possess ? Color.white : Color.grey, item.Find("Thumb").GetComponent<UITexture>().color);
+				// a unit never met shows the placeholder, a seen one its thumbnail in grey, an owned one in full colour
+				UnitKnowledgeType known = GameUtility.GetGamePlayer().GetPlayerUnitKnowledge(id);
+				UITexture thumb = item.Find("Thumb").GetComponent<UITexture>();
+				if (known == UnitKnowledgeType.Unknown)
+				{
+					Assert.Equal("avatar_undiscovered", thumb.mainTexture.name);
+					neverMet++;
+				}
+				else
+				{
+					Assert.Equal(known == UnitKnowledgeType.Possess ? Color.white : Color.grey, thumb.color);
+				}
 				Assert.True(Service.Get<UnitAssetService>().isUnitLoaded(id, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB));
 				last = id;
 			}
 		}
-		Assert.True(last > 13);
+		Assert.True(last > 14);
+		Assert.True(neverMet > 0);
 	}
 
 	[Fact]
