@@ -232,13 +232,18 @@ namespace UnityEngine
 				}
 				if (!typeof(Object).IsAssignableFrom(et))
 				{
-					// an element of a serializable class: "field:value field:value ..."; its other fields as a scene leaves them
+					// an element of a serializable class: "field:value field:value ..." (an array field's values joined by
+					// "|", a Vector2 as "x/y"); its other fields as a scene leaves them
 					object e = Activator.CreateInstance(et);
 					Fill(e, false);
 					foreach (string[] kv in path.Split(' ').Where((x) => x.Length > 0).Select((x) => x.Split(':')))
 					{
 						FieldInfo ef = et.GetField(kv[0]);
-						ef.SetValue(e, ef.FieldType == typeof(string) ? kv[1] : ef.FieldType.IsEnum ? Enum.Parse(ef.FieldType, kv[1]) : Convert.ChangeType(kv[1], ef.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+						Type vt = ef.FieldType.IsArray ? ef.FieldType.GetElementType() : ef.FieldType;
+						object[] vs = (ef.FieldType.IsArray ? kv[1].Split('|') : new[] { kv[1] }).Select((x) => vt == typeof(Vector2) ? new Vector2(float.Parse(x.Split('/')[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(x.Split('/')[1], System.Globalization.CultureInfo.InvariantCulture)) : vt == typeof(string) ? x : vt.IsEnum ? Enum.Parse(vt, x) : Convert.ChangeType(x, vt, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+						Array a = Array.CreateInstance(vt, vs.Length);
+						Array.Copy(vs, a, vs.Length);
+						ef.SetValue(e, ef.FieldType.IsArray ? a : vs[0]);
 					}
 					values.Add(e);
 					continue;

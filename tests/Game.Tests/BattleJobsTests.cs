@@ -715,32 +715,20 @@ public class BattleJobsTests
 		Assert.Equal(0, GameUtility.GetGamePlayer().premium_currency);
 	}
 
+	// README step 1 to the closing prologue: the first battle's tutorial step tapped away, then its guide's nine moves
+	static readonly string[] FirstBattle = { "160:playButton", "500:Prologue1_popup(Clone):OnAnimationEnd", "745:TutorialTapToContinue",
+		"--press 762:80,288", "--release 764:176,288", "--press 891:80,192", "--release 893:176,192", "--press 1029:464,384", "--release 1031:560,384",
+		"--press 1148:80,288", "--release 1150:176,288", "--press 1283:80,192", "--release 1285:176,192", "--press 1441:176,96", "--release 1443:176,192",
+		"--press 1610:176,384", "--release 1612:176,480", "--press 1688:176,384", "--release 1690:272,384", "--press 1774:272,288", "--release 1776:272,384" };
+
 	// job 3: a brand-new player's Play goes straight to the first battle: the prologue plays until its animation
-	// ends, then the single prologue enemy comes in over a full board; the tutorial's step is tapped away, the
-	// battle won, the closing prologue leads to the quest map, and the player comes back as a returning one
+	// ends; the tutorial's step is tapped away, the battle won by the moves its guide shows, the closing prologue
+	// leads to the quest map, and the player comes back as a returning one
 	[Fact]
 	public void Job_NewPlayerPrologueOpensTheFirstBattle()
 	{
-		string run = GameRun.Play(761, GameRun.Age.Concat(new[] { "160:playButton", "500:Prologue1_popup(Clone):OnAnimationEnd", "760:TutorialTapToContinue" }).ToArray());
-		Assert.Contains("[Host] scene PuzzleScene", run);
+		string run = GameRun.Play(2410, GameRun.Age.Concat(FirstBattle).Concat(new[] { "2210:Prologue2_popup(Clone):OnAnimationEnd" }).ToArray());
 		Assert.DoesNotContain("no such active object", run);
-		PuzzleMain puzzle = (PuzzleMain)UnityEngine.Object.FindObjectOfType(typeof(PuzzleMain));
-		Assert.Equal(0, GameUtility.GetGamePlayer().tutorialStep);
-		Assert.Equal(TutorialNode.Node0, puzzle.Tutorial.currentNode);
-		Assert.Null(GameObject.Find("Prologue1_popup(Clone)"));
-		EnemyController enemy = Assert.Single(puzzle.waveManager.CurrentWave);
-		Assert.Equal(4800, enemy._HP);
-		Assert.True(enemy.gameObject.activeSelf);
-		Assert.Equal(30, puzzle.gemArray.Cast<GameObject>().Count((g) => g != null));
-		// the one wave; the tutorial's last step tapped away frees the board
-		Assert.Equal(1, puzzle.waveManager.TotalWaves);
-		Assert.True(puzzle.Tutorial.tutorialIsDone);
-		Assert.Null(GameObject.Find("TutorialTapToContinue"));
-
-		Play(puzzle, () => puzzle.waveManager.AreAllEnemiesDead(), 6000);
-		EngineHost.RunFrames(300);
-		Assert.True(EngineHost.Send("Prologue2_popup(Clone)", "OnAnimationEnd"));
-		EngineHost.RunFrames(300);
 		Assert.Equal("QuestScene", Application.loadedLevelName);
 		GamePlayer player = GameUtility.GetGamePlayer();
 		Assert.Equal((int)TutorialService.TUTORIALSTEP.SQUADSETUP, player.tutorialStep);
@@ -765,6 +753,41 @@ public class BattleJobsTests
 		Assert.Contains("[Host] scene QuestScene", GameRun.PlayAgain(400, GameRun.ToHub));
 		Assert.Equal((int)TutorialService.TUTORIALSTEP.SQUADSETUP, GameUtility.GetGamePlayer().tutorialStep);
 		Assert.Equal(TutorialService.TUTORIALSTEP.SQUADSETUP, Service.Get<TutorialService>().CurrentTutorialStep);
+	}
+
+	// job 3's first battle: the single prologue enemy over a full board; its guide (TutorialNode0) shows each step's
+	// message at the player's turn and leaves only the step's two gems movable: a move off it is refused, its own
+	// goes through and the next turn shows the next step
+	[Fact]
+	public void FirstBattleGuide_RefusesAMoveOffItsStep()
+	{
+		GameRun.Play(762, GameRun.Age.Concat(FirstBattle.Take(3)).ToArray());
+		PuzzleMain puzzle = (PuzzleMain)UnityEngine.Object.FindObjectOfType(typeof(PuzzleMain));
+		Assert.Equal(0, GameUtility.GetGamePlayer().tutorialStep);
+		Assert.Equal(TutorialNode.Node0, puzzle.Tutorial.currentNode);
+		Assert.Null(GameObject.Find("Prologue1_popup(Clone)"));
+		EnemyController enemy = Assert.Single(puzzle.waveManager.CurrentWave);
+		Assert.Equal(1, puzzle.waveManager.TotalWaves);
+		Assert.Equal(4800, enemy._HP);
+		Assert.Equal(30, puzzle.gemArray.Cast<GameObject>().Count((g) => g != null));
+		Assert.Equal("TUTORIAL_NODE0_STEP1", GameObject.Find("TutorialMessage").GetComponent<UILabel>().text);
+		Assert.Null(GameObject.Find("TutorialTapToContinue"));
+
+		// (2,2) with (3,2) would line up three blue gems, but the step's move is (0,2) with (1,2)
+		GameObject blue = puzzle.gemArray[2, 2];
+		Touch(puzzle.gemCamera, blue, true);
+		Touch(puzzle.gemCamera, puzzle.gemArray[3, 2], false);
+		EngineHost.RunFrames(60);
+		Assert.Same(blue, puzzle.gemArray[2, 2]);
+		Assert.Equal(4800, enemy._HP);
+		Assert.Equal(1, puzzle.Tutorial.currentTutorialStepId);
+
+		Touch(puzzle.gemCamera, puzzle.gemArray[0, 2], true);
+		Touch(puzzle.gemCamera, puzzle.gemArray[1, 2], false);
+		EngineHost.RunFrames(200);
+		Assert.True(enemy._HP < 4800);
+		Assert.Equal(2, puzzle.Tutorial.currentTutorialStepId);
+		Assert.Equal("TUTORIAL_NODE0_STEP2", GameObject.Find("TutorialMessage").GetComponent<UILabel>().text);
 	}
 
 	// job 4: beaten (no HP left) while the squad setup stage waits, the player is sent back to it: on the map the

@@ -126,8 +126,8 @@ public static class GameRun
 		}
 		foreach (string i in inputs)
 		{
-			args.Add(i.Count((c) => c == ':') == 1 ? "--click" : "--send");
-			args.Add(i);
+			// a tap (F:PATH), a message (F:PATH:METHOD[:VALUE]) or a finger down or up ("--press F:X,Y", "--release F:X,Y")
+			args.AddRange(i.StartsWith("--") ? i.Split(' ') : new[] { i.Count((c) => c == ':') == 1 ? "--click" : "--send", i });
 		}
 		StringWriter output = new StringWriter();
 		Scene = GameHost.Run(HostOptions.Parse(args.ToArray()), output);
