@@ -727,6 +727,7 @@ public class BattleJobsTests
 	[Fact]
 	public void Job_NewPlayerPrologueOpensTheFirstBattle()
 	{
+		GameRun.NoOtherPlayers();
 		string run = GameRun.Play(2410, GameRun.Age.Concat(FirstBattle).Concat(new[] { "2210:Prologue2_popup(Clone):OnAnimationEnd" }).ToArray());
 		Assert.DoesNotContain("no such active object", run);
 		Assert.Equal("QuestScene", Application.loadedLevelName);
@@ -761,6 +762,7 @@ public class BattleJobsTests
 	[Fact]
 	public void FirstBattleGuide_RefusesAMoveOffItsStep()
 	{
+		GameRun.NoOtherPlayers();
 		GameRun.Play(762, GameRun.Age.Concat(FirstBattle.Take(3)).ToArray());
 		PuzzleMain puzzle = (PuzzleMain)UnityEngine.Object.FindObjectOfType(typeof(PuzzleMain));
 		Assert.Equal(0, GameUtility.GetGamePlayer().tutorialStep);

@@ -49,6 +49,17 @@ public static class GameRun
 		return port;
 	}
 
+	// the server stand-in as README's sequence starts it, with no other players: their units, listed to a new player as
+	// strangers, draw random numbers that its first battle's board is then dealt from
+	public static void NoOtherPlayers()
+	{
+		Server(false);
+		if (s_State != null && Directory.Exists(Path.Combine(s_State, "players")))
+		{
+			Directory.Delete(Path.Combine(s_State, "players"), true);
+		}
+	}
+
 	// starts the server stand-in (once) and sets GAME_SERVER_URL/GAME_S3_URL, for a test that calls the game's code itself
 	public static void StartServer()
 	{
