@@ -543,9 +543,9 @@ public partial class PuzzleMain : MonoBehaviour
     #region Wave
     /// <summary>
     /// Sets up the next wave. It saves state, resets the wave counters, queues board setup and
-    /// starts active skills the first time only, then fetches the wave and places its enemies
-    /// hidden at their slots. The last wave instead gets the boss message, boss music and boss drop
-    /// rates.
+    /// starts active and leader skills the first time only, then fetches the wave and places its
+    /// enemies hidden at their slots. The last wave instead gets the boss message, boss music and
+    /// boss drop rates.
     /// </summary>
     void TransitionWaveStart()
     {   
@@ -558,6 +558,7 @@ public partial class PuzzleMain : MonoBehaviour
         if(!activeSkillInitialized)
         {
             battleManager.InitializeActiveSkills();
+            battleManager.InitializeLeaderSkills();
             activeSkillInitialized = true;
         }
         

@@ -1,9 +1,10 @@
 /*
  * The battle jobs (8, 10, 11, 13 from the quest map, 12 from an event, through the game's start, as the player plays
  * them) and the rules they rest on: matches and combos, the element multiplier and damage, one status effect and one
- * skill of each family, loot rolls, the BattleData save and resume, star grading. For the rule tests the battle is
- * entered as the pre-battle step leaves it: the meta tables the server sends, a player whose battle for the quest is
- * built (GamePlayer.GetBattleForQuest), then PuzzleScene. Swipes and touches are the mouse presses the player makes.
+ * skill of each family, the leaders' skills, the boss wave, loot rolls, the BattleData save and resume, star grading.
+ * For the rule tests the battle is entered as the pre-battle step leaves it: the meta tables the server sends, a player
+ * whose battle for the quest is built (GamePlayer.GetBattleForQuest), then PuzzleScene. Swipes and touches are the
+ * mouse presses the player makes.
  */
 using System;
 using System.Collections.Generic;
@@ -72,21 +73,26 @@ public class BattleJobsTests
 	}
 
 	// plays: each time the board waits for a move, a press on a gem and a release on the neighbour to swap it with;
-	// until done
+	// until done. A later wave's first move waits out the wave's start (its board takes moves 1.25 s before the
+	// wave's first turn begins, and that turn's start takes them again, in the middle of a move)
 	static int Play(PuzzleMain puzzle, Func<bool> done, int maxFrames)
 	{
 		int swipes = 0;
 		int release = -1;
+		int wave = 1;
+		int waiting = 0;
 		Vector3 to = Vector3.zero;
 		for (int f = 0; f < maxFrames && !done(); f++)
 		{
+			waiting = puzzle && puzzle.updateFunctionList.Any((d) => d.Method.Name == "UpdatePuzzleWaitForMove") ? waiting + 1 : 0;
 			if (f == release)
 			{
 				Input.mousePosition = to;
 				Input.SetButton("Fire1", false);
 			}
-			else if (f > release && puzzle && puzzle.updateFunctionList.Any((d) => d.Method.Name == "UpdatePuzzleWaitForMove"))
+			else if (f > release && waiting > 0 && (puzzle.waveManager.CurrentWaveId == wave || waiting > 45))
 			{
+				wave = puzzle.waveManager.CurrentWaveId;
 				PuzzleHint.AttackTypeAndPower move = FindMove(puzzle);
 				if (move != null)
 				{
@@ -568,6 +574,36 @@ public class BattleJobsTests
 		// the one enemy under the touch takes the skill's 1000, a shot of the damage's default red: double on green
 		Assert.Single(enemies, (e) => e._HP < 100000);
 		Assert.Equal(100000 - 2000, enemies[0]._HP);
+	}
+
+	// the two leaders (the squad's in slot 0, the helper's in slot 5) cast their leader skills by themselves as the
+	// battle starts, a second apart: each raises every card's attack by its 20 percent, and a turn's reset keeps it
+	[Fact]
+	public void SkillLeader_BothLeadersRaiseTheSquadsAttackFromTheStart()
+	{
+		PuzzleMain puzzle = EnterBattle(Quest);
+		EngineHost.RunFrames(60);
+		List<PlayerCard> cards = puzzle.battleManager.PlayerCardsList;
+		Assert.All(cards, (c) => Assert.Equal(c._baseAP + Mathf.FloorToInt(c._baseAP * 0.4f), c.GetActualAP()));
+		puzzle.player.UpdateCounters();
+		Assert.All(cards, (c) => Assert.Equal(c._baseAP + Mathf.FloorToInt(c._baseAP * 0.4f), c.GetActualAP()));
+	}
+
+	// quest 1-2's last wave is its level's boss group (a Bramble Slime): the first wave beaten, the boss comes in
+	// and the battle goes on
+	[Fact]
+	public void Waves_TheLastWaveHoldsTheLevelsBoss()
+	{
+		PuzzleMain puzzle = EnterBattle(Quest);
+		GamePlayer player = GameUtility.GetGamePlayer();
+		Assert.Equal(902u, Assert.IsType<BossUnit>(Assert.Single(player.battleData.waveList.Last().mobUnits)).unit_id);
+		EngineHost.RunFrames(60);
+		puzzle.waveManager.CurrentWave.ForEach((e) => e._HP = 1);
+		Play(puzzle, () => puzzle.waveManager.CurrentWaveId == puzzle.waveManager.TotalWaves && puzzle.CanPerformAction(), 3000);
+		EnemyController boss = Assert.Single(puzzle.waveManager.CurrentWave);
+		Assert.True(boss.isBoss);
+		Assert.True(boss._HP > 0);
+		Assert.False(player.battleData.victory);
 	}
 
 	// from the start: a player past the tutorial picks level 1-3 on the map, its helper, and the battle begins
