@@ -84,6 +84,19 @@ public class UnitJobsTests
 		return go.GetComponent<UILabel>().text;
 	}
 
+	// the unit screen's level-up mode past the tutorials, the target tapped in the unit list: the materials' list
+	static UnitSellDynamicListHandler LevelUpMaterials(GamePlayer player, Unit target)
+	{
+		player.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.GACHA_COMPLETE;
+		Service.Get<PopupService>().ShowUnitSelect();
+		EngineHost.RunFrames(5);
+		Click("UnitScene_Popup(Clone)/Menu/Bots");
+		// what PanelControl.EnhanceDisplay tells the list (its first step needs the quest scene's squad frame)
+		PanelControl.ACTIVATE_SCREEN.InvokeEvent(2);
+		Click("AllBots/List/" + Host.GameHost.Find("AllBots/List").GetComponent<UnitDynamicListHandler>().ObjectList.IndexOf(target));
+		return Host.GameHost.Find("Enhance/List").GetComponent<UnitSellDynamicListHandler>();
+	}
+
 	// job 17: from the unit screen's Sell button: the squad's unit can't be picked; two picked units (tiers 1 and 3,
 	// level 1) show 200 gold; a rare unit asks for a confirmation; then they are sold and the done layer shows
 	[Fact]
@@ -177,17 +190,9 @@ public class UnitJobsTests
 	public void LevelUpByFusion_PickTargetAndMaterialThenFuse()
 	{
 		GamePlayer player = LogIn();
-		player.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.GACHA_COMPLETE;
 		Unit target = player.AddUnit(901), material = player.AddUnit(68);
-		Service.Get<PopupService>().ShowUnitSelect();
-		EngineHost.RunFrames(5);
-		Click("UnitScene_Popup(Clone)/Menu/Bots");
-		// what PanelControl.EnhanceDisplay tells the list (its first step needs the quest scene's squad frame)
-		PanelControl.ACTIVATE_SCREEN.InvokeEvent(2);
-		UnitDynamicListHandler all = Host.GameHost.Find("AllBots/List").GetComponent<UnitDynamicListHandler>();
-		Click("AllBots/List/" + all.ObjectList.IndexOf(target));
+		UnitSellDynamicListHandler list = LevelUpMaterials(player, target);
 		Assert.Same(target, UnitSoloDisplay.unitdata);
-		UnitSellDynamicListHandler list = Host.GameHost.Find("Enhance/List").GetComponent<UnitSellDynamicListHandler>();
 		Assert.DoesNotContain(target, list.ObjectList);
 		Click("Enhance/List/" + list.ObjectList.IndexOf(material));
 		Assert.Equal("100", Label("Enhance/Main/Cost"));
@@ -209,14 +214,8 @@ public class UnitJobsTests
 	public void UnitList_HoldOnARowOpensTheUnitsDetail()
 	{
 		GamePlayer player = LogIn();
-		player.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.GACHA_COMPLETE;
 		Unit target = player.AddUnit(901), material = player.AddUnit(68);
-		Service.Get<PopupService>().ShowUnitSelect();
-		EngineHost.RunFrames(5);
-		Click("UnitScene_Popup(Clone)/Menu/Bots");
-		PanelControl.ACTIVATE_SCREEN.InvokeEvent(2);
-		Click("AllBots/List/" + Host.GameHost.Find("AllBots/List").GetComponent<UnitDynamicListHandler>().ObjectList.IndexOf(target));
-		UnitSellDynamicListHandler list = Host.GameHost.Find("Enhance/List").GetComponent<UnitSellDynamicListHandler>();
+		UnitSellDynamicListHandler list = LevelUpMaterials(player, target);
 		EngineHost.Send("Enhance/List/" + list.ObjectList.IndexOf(material), "OnPress", true);
 		EngineHost.RunFrames(30);
 		Assert.Equal("Shade Lord", Label("UnitDetailDisplay(Clone)/Info/Name"));
