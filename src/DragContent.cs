@@ -74,6 +74,7 @@ public class DragContent : MonoBehaviour
         // and the later click counts as a selection.
         float m_startTime = Time.time;
         float timeElapsed = 0.0f;
+        m_active = false;
 
         while (m_pressed)
         {
@@ -92,8 +93,6 @@ public class DragContent : MonoBehaviour
             }
             yield return new WaitForEndOfFrame();
         }
-
-        m_active = false;
     }
 
     #endregion
@@ -103,8 +102,9 @@ public class DragContent : MonoBehaviour
     public virtual void OnPress(bool pressed)
     {
         m_pressed = pressed;
-        // A new timer starts on release too, but it exits at once since m_pressed is then false.
-        this.StartTask(HoldTimer());
+        // The timer starts on the press only, so the release leaves m_active as a hold set it.
+        if (pressed)
+            this.StartTask(HoldTimer());
         m_draggablePanel.Press(pressed);
     }
 

@@ -136,7 +136,7 @@ public class UnitEvolve : MonoBehaviour
                                                       ErrorType.OtherErrors,
                                                       exitButtonText,null,
                                                       forward,
-                                                      new GalnovoAction(this.OnLevelUpClick));
+                                                      new GalnovoAction(this.OnLevelUpClick), true);
             return false;
         }
 

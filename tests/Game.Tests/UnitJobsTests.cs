@@ -209,7 +209,7 @@ public class UnitJobsTests
 	}
 
 	// job 15: a press held on a material's row (its list's draggable panel takes the press) opens that unit's detail: its
-	// name, level and stats
+	// name, level and stats; its release and tap do not also pick the unit
 	[Fact]
 	public void UnitList_HoldOnARowOpensTheUnitsDetail()
 	{
@@ -221,6 +221,9 @@ public class UnitJobsTests
 		Assert.Equal("Shade Lord", Label("UnitDetailDisplay(Clone)/Info/Name"));
 		Assert.Equal("1/40", Label("UnitDetailDisplay(Clone)/Info/Level"));
 		Assert.Equal(material.GetTotalHP().ToString(), Label("UnitDetailDisplay(Clone)/Info/HP"));
+		EngineHost.Send("Enhance/List/" + list.ObjectList.IndexOf(material), "OnPress", false);
+		Click("Enhance/List/" + list.ObjectList.IndexOf(material));
+		Assert.Empty(UnitSelectedList.selectedList);
 	}
 
 	// job 15: each material costs the target's level × 100 coins; it gives level × 100 × tier × 2 experience, the
@@ -312,6 +315,21 @@ public class UnitJobsTests
 		Assert.Equal(coins, player.GetCoins());
 		Assert.Equal(2, player.GetEvolutionItemFromInventory(101).amount);
 		Assert.StartsWith("General_Popup_Misc", Service.Get<PopupService>().GetTopestPopup().name);
+	}
+
+	// job 16 as the player runs it: the refusal's level-up button closes it and opens the level-up screen's unit list
+	[Fact]
+	public void EvolveScreen_RefusalsLevelUpButtonClosesItForTheLevelUpList()
+	{
+		GameRun.NewPlayer((p) =>
+		{
+			p.tutorialStep = 63;
+			p.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.GACHA_COMPLETE;
+			p.AddUnit(13);
+		});
+		string run = GameRun.PlayAgain(500, GameRun.ToHub.Concat(new[] { "330:HUD/BottomHUD/Team", "360:UnitScene_Popup(Clone)/Menu/Evolve", "400:AllBots/List/0", "440:Evolve/EvolveButton", "460:General_Popup_Misc(Clone)/Button2" }).ToArray());
+		Assert.Contains("Title: \"BM_UEL_TITLE\"", run);
+		Assert.DoesNotContain("General_Popup_Misc", run.Substring(run.IndexOf("[Host] scene")));
 	}
 
 	// job 16 from the unit screen's Evolve (the layer comes with its clip): the unit's materials (none of the Red
