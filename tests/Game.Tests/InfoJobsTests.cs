@@ -458,4 +458,36 @@ public class InfoJobsTests
 		Assert.True(Active("HUD/BottomHUD/Build"));
 		Assert.False(Active("HUD/BottomHUD/Build/TutorialNotice"));
 	}
+
+	// job 4: the gacha stage's guide (GachaTutorial): on the gacha screen Social and the confirmation's close off, the
+	// HUD's gems 5 up until the single draw; on the drawn unit's detail its guide's tap hides the dialogue
+	[Fact]
+	public void GachaStageGuideLeavesOnlyTheSingleDraw()
+	{
+		GameRun.NewPlayer((p) =>
+		{
+			p.tutorialStep = 46;
+			p.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.EVOLVE_COMPLETE;
+			p.GetParentZone(2400).reached_forked_nodes = "24000101,24000201;24000202,24000401;";
+		});
+		GameRun.PlayAgain(400, Play, "330:HUD/BottomHUD/Build");
+		Assert.Equal("GACHA_GIVEN", GameHost.Find("HiroPrompt_Popup(Clone)/Dialogue/Text").GetComponent<UILabel>().text);
+		Assert.False(GameHost.Find("Gacha_Popup(Clone)/Social").collider.enabled);
+		Tap("Gacha_Popup(Clone)/Premium");
+		Assert.False(GameHost.Find("Confirmation/Close").collider.enabled);
+		UILabel gems = GameHost.Find("HUD/TopHUD/Diamond/DiamondCurrentLabel").GetComponent<UILabel>();
+		Assert.Equal((GameUtility.GetGamePlayer().premium_currency + 5).ToString(), gems.text);
+		Tap("Confirmation/BuySingle", 180);
+		Assert.Equal(GameUtility.GetGamePlayer().premium_currency.ToString(), gems.text);
+		UICamera.currentTouch.pos = new Vector2(0, 500);
+		EngineHost.Send("GachaAnimationPremiumPopup(Clone)", "OnPress", true);
+		UICamera.currentTouch.pos = new Vector2(0, 150);
+		EngineHost.Send("GachaAnimationPremiumPopup(Clone)", "OnPress", false);
+		EngineHost.RunFrames(280);
+		EngineHost.Send("GachaAnimationPremiumPopup(Clone)", "OnPress", false);
+		EngineHost.RunFrames(20);
+		Assert.True(Active("HiroPrompt_Popup(Clone)/Dialogue"));
+		Tap("UnitDetailDisplay(Clone)/Tutorial");
+		Assert.False(Active("HiroPrompt_Popup(Clone)/Dialogue"));
+	}
 }
