@@ -158,7 +158,8 @@ namespace UnityEngine
 			return new Vector3(local.x / unit + Screen.width * 0.5f, local.y / unit + Screen.height * 0.5f, local.z);
 		}
 
-		public Ray ScreenPointToRay(Vector3 p) { return new Ray(ScreenToWorldPoint(new Vector3(p.x, p.y, 0f)), transform.forward); }
+		// as Unity, the ray starts on the near clip plane: a UI camera's (NGUI's, near -10), 10 behind it
+		public Ray ScreenPointToRay(Vector3 p) { return new Ray(ScreenToWorldPoint(new Vector3(p.x, p.y, -10f)), transform.forward); }
 	}
 
 	public class Collider : Component

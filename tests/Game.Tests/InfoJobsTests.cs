@@ -320,7 +320,7 @@ public class InfoJobsTests
 	public void CodexListsTheUnitsInNumberOrderTheOwnedOnesInFullColour()
 	{
 		GameRun.NewPlayer((p) => { p.AddUnit(13); p.SetPlayerUnitKnowledge(14, UnitKnowledgeType.Seen); });
-		// the codex loads every unit's thumbnail
+		// the codex loads every unit's thumbnail: a texture
 		string run = ToInfoEntry("Codex", 380);
 		Assert.DoesNotContain("[Exception]", run);
 		Assert.DoesNotContain("LoadUnitThumbnails", run);
@@ -344,12 +344,31 @@ public class InfoJobsTests
 				{
 					Assert.Equal(known == UnitKnowledgeType.Possess ? Color.white : Color.grey, thumb.color);
 				}
-				Assert.True(Service.Get<UnitAssetService>().isUnitLoaded(id, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB));
+				Assert.IsAssignableFrom<Texture>(Service.Get<UnitAssetService>().getAsset(id, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB));
 				last = id;
 			}
 		}
 		Assert.True(last > 14);
 		Assert.True(neverMet > 0);
+	}
+
+	// job 31: a drag up the codex's list scrolls it (its draggable panel, as NGUI's) to its last rows: Bramble Slime,
+	// met in a battle, in grey
+	[Fact]
+	public void CodexListDraggedUpShowsItsLastRowsTheSeenOnesGrey()
+	{
+		GameRun.NewPlayer((p) => p.SetPlayerUnitKnowledge(902, UnitKnowledgeType.Seen));
+		string run = ToInfoEntry("Codex", 450, "--drag 400:CodexPopup(Clone)/List/4:0,500");
+		Assert.DoesNotContain("[Exception]", run);
+		UITexture thumb = null;
+		foreach (Transform item in GameHost.Find("CodexPopup(Clone)/List").transform)
+		{
+			if (item.Find("Number")?.GetComponent<UILabel>().text == "CODEX_UNIT_NUMBER0902")
+			{
+				thumb = item.Find("Thumb").GetComponent<UITexture>();
+			}
+		}
+		Assert.Equal(Color.grey, thumb.color);
 	}
 
 	[Fact]
