@@ -382,6 +382,22 @@ public class InfoJobsTests
 		Assert.False(Active("HiroPrompt_Popup(Clone)"));
 	}
 
+	// job 4: in the squad-setup stage only the pointed slot takes a tap, and the team menu offers only Squad
+	[Fact]
+	public void SquadSetupStageTakesOnlyItsSlot()
+	{
+		GameRun.NewPlayer();
+		string run = GameRun.PlayAgain(460, Play, "360:HUD/BottomHUD/Team", "380:UnitScene_Popup(Clone)/Menu/Squad", "420:General_Popup_Reward(Clone)/Button", "440:Squads/0/0", "450:Squads/0/2");
+		Assert.Contains("Squads/0/0: its collider is off", run);
+		Assert.Contains("Squads/0/2: its collider is off", run);
+		Assert.Equal("SSP_SLOT", GameHost.Find("HiroPrompt_Popup(Clone)/Dialogue/Text").GetComponent<UILabel>().text);
+		Assert.True(Active("UnitScene_Popup(Clone)/Menu/Squad"));
+		foreach (string entry in new[] { "LevelUp", "Evolve", "Bots", "Sell", "Research" })
+		{
+			Assert.False(Active("UnitScene_Popup(Clone)/Menu/" + entry), entry);
+		}
+	}
+
 	// job 4: the level-up stage, once its tutorial battle is won (tutorialStep bit 4; the squad setup done with unit #7):
 	// the training unit given, the guide through picking #7, the material and the fusion, a tap on the guide ends it
 	[Fact]
@@ -411,6 +427,34 @@ public class InfoJobsTests
 		Tap("HiroPrompt_Popup(Clone)", 60);
 		Assert.Equal(TutorialService.TUTORIALSTEP.LEVELUP_COMPLETE, tutorial.CurrentTutorialStep);
 		Assert.False(Service.Get<HUDService>().IsLocked());
+	}
+
+	// job 4: the level-up and evolve stages take no other unit than the given one, and a tap on the guide ends neither
+	// before its last step
+	[Fact]
+	public void LevelUpAndEvolveStagesTakeOnlyTheGivenUnit()
+	{
+		UnitSelectedList.selectedList.Clear();
+		GameRun.NewPlayer((p) => { p.tutorialStep = 6; p.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.SQUADSETUP_COMPLETE; p.starterUnitId = (int)p.AddUnit(7).ID; });
+		string run = GameRun.PlayAgain(560, Play, "360:HUD/BottomHUD/Team", "380:UnitScene_Popup(Clone)/Menu/LevelUp", "500:General_Popup_Reward(Clone)/Button", "540:HiroPrompt_Popup(Clone)");
+		Assert.Contains("HiroPrompt_Popup(Clone): its collider is off", run);
+		TapAnotherUnit(TutorialService.TUTORIALSTEP.LEVELUP, "LP_GIVEN");
+
+		GameRun.NewPlayer((p) => { p.tutorialStep = 14; p.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.LEVELUP_COMPLETE; Unit u = p.AddUnit(7); u.level = 20; p.starterUnitId = (int)u.ID; });
+		run = GameRun.PlayAgain(520, Play, "360:HUD/BottomHUD/Team", "380:UnitScene_Popup(Clone)/Menu/Evolve", "500:HiroPrompt_Popup(Clone)");
+		Assert.Contains("HiroPrompt_Popup(Clone): its collider is off", run);
+		TapAnotherUnit(TutorialService.TUTORIALSTEP.EVOLVE, "EV_GIVEN");
+	}
+
+	// the stage still runs at its first step; a tap on a unit other than the given one leaves it there
+	static void TapAnotherUnit(TutorialService.TUTORIALSTEP stage, string first)
+	{
+		TutorialService tutorial = Service.Get<TutorialService>();
+		Assert.Equal(stage, tutorial.CurrentTutorialStep);
+		Unit given = tutorial.AddedSquadUnit;
+		int other = GameHost.Find("AllBots/List").GetComponent<UnitDynamicListHandler>().ObjectList.FindIndex((u) => u != null && u.ID != given.ID && (u.unit_id < 205 || u.unit_id > 219));
+		Tap("AllBots/List/" + other, 60);
+		Assert.Equal(first, GameHost.Find("HiroPrompt_Popup(Clone)/Dialogue/Text").GetComponent<UILabel>().text);
 	}
 
 	// job 4: the evolve stage once its tutorial battle is won (bit 8): its gifts (items 5 and 10) evolve #7 into #8;
