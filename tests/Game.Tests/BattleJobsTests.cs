@@ -431,6 +431,52 @@ public class BattleJobsTests
 		Assert.Null(enemy.GetComponent<StatusEffectDOT>());
 	}
 
+	// job 4: the skill tutorial (quest 24000404, TutorialNode4): its first step makes the first card's skill charge
+	// with one energy and turns the skill popup's cancel off; one move charges the card; its tap and Use close the
+	// last two steps (the cancel refused between them), and the cast ends the guide and puts both back
+	[Fact]
+	public void SkillTutorial_OneMoveChargesTheFirstCardAndItsCastPutsTheChargeBack()
+	{
+		PuzzleMain puzzle = EnterBattle(24000404);
+		for (int f = 0; f < 600 && GameObject.Find("TutorialMessage") == null; f++)
+		{
+			EngineHost.Frame();
+		}
+		PlayerCard card = puzzle.battleManager.PlayerCardsList[0];
+		SkillBase skill = card.GetNonLeaderSkillBase();
+		SkillManager skills = puzzle.GetComponent<SkillManager>();
+		List<EnemyController> enemies = puzzle.waveManager.CurrentWave;
+		enemies.ForEach((e) => { e._HP = e._baseHP = 100000; e.DisableTurns = true; });
+		Assert.Equal(TutorialNode.Node4, puzzle.Tutorial.currentNode);
+		Assert.Equal("TUTORIAL_NODE4_STEP0", GameObject.Find("TutorialMessage").GetComponent<UILabel>().text);
+		Assert.Equal(1, skill.energyToCharge);
+		Assert.False(skills.isCancelEnabled);
+
+		Assert.True(EngineHost.Send("TutorialTapToContinue", "OnClick"));
+		EngineHost.RunFrames(30);
+		Assert.Null(GameObject.Find("TutorialMessage"));
+		PuzzleHint.AttackTypeAndPower move = FindMove(puzzle);
+		Touch(puzzle.gemCamera, move.first.gameObject, true);
+		Touch(puzzle.gemCamera, move.second.gameObject, false);
+		EngineHost.RunFrames(300);
+		Assert.Equal(SkillBase.State.FullyCharged, skill.state);
+		Assert.Equal("TUTORIAL_NODE4_STEP2", GameObject.Find("TutorialMessage").GetComponent<UILabel>().text);
+
+		Touch(Camera.main, card.gameObject, true);
+		Touch(Camera.main, card.gameObject, false);
+		Assert.Equal("TUTORIAL_NODE4_STEP3", GameObject.Find("TutorialMessage").GetComponent<UILabel>().text);
+		Assert.True(EngineHost.Send("SkillConfirmPopup/ContentContainer/ButtonExit", "OnClick"));
+		EngineHost.RunFrames(10);
+		Assert.NotNull(GameObject.Find("SkillConfirmPopup"));
+		Assert.True(EngineHost.Send("SkillConfirmPopup/ContentContainer/ButtonUse", "OnClick"));
+		EngineHost.RunFrames(100);
+		Assert.Equal(SkillBase.State.Charging, skill.state);
+		Assert.True(puzzle.Tutorial.tutorialIsDone);
+		Assert.Equal(card.unit.GetActiveSkillCooldownWithSkillLevel(), skill.energyToCharge);
+		Assert.True(skill.energyToCharge > 1);
+		Assert.True(skills.isCancelEnabled);
+	}
+
 	[Fact]
 	public void StatusStun_HoldsTheEnemysCountdown()
 	{

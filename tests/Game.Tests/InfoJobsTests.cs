@@ -477,7 +477,7 @@ public class InfoJobsTests
 	}
 
 	// job 4: the evolve stage once its tutorial battle is won (bit 8): its gifts (items 5 and 10) evolve #7 into #8;
-	// then, the level with lvid 5 won (bit 32; the branch 24000202-24000303-24000505 done), the gacha stage's free
+	// then, the level with lvid 5 won (bit 32; the branch 24000202-24000303-24000404-24000505 done), the gacha stage's free
 	// draw gives unit 33 and closing its detail ends the tutorial: the Build tab's notice is gone on the next start
 	[Fact]
 	public void EvolveAndGachaStagesEndTheTutorial()
