@@ -1,7 +1,8 @@
 /*
  * Opens the unit codex page. It counts a view in analytics on Awake, sets the title, picks the
- * long or short panel by screen height and starts loading thumbnails. The back button and the
- * Android back button both close the codex and then show the info popup.
+ * long or short panel by screen height and loads the thumbnails, then has the list fill its rows
+ * again with them. The back button and the Android back button both close the codex and then show
+ * the info popup.
  */
 using UnityEngine;
 using System.Collections;
@@ -68,6 +69,7 @@ public class CodexPopupHandler : MonoBehaviour
 		}
 		loads.Start();
 		yield return loads.UntilDone;
+		GetComponentInChildren<CodexUnitDynamicListHandler>().Refresh();
 	}
 	
 	private void OnAndroidBackButton()

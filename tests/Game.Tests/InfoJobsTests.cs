@@ -344,7 +344,13 @@ public class InfoJobsTests
 				{
 					Assert.Equal(known == UnitKnowledgeType.Possess ? Color.white : Color.grey, thumb.color);
 				}
-				Assert.IsAssignableFrom<Texture>(Service.Get<UnitAssetService>().getAsset(id, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB));
+				// once loaded, the rows are filled again: an owned unit shows its own thumbnail
+				Texture loaded = Service.Get<UnitAssetService>().getAsset(id, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB) as Texture;
+				Assert.NotNull(loaded);
+				if (known == UnitKnowledgeType.Possess)
+				{
+					Assert.Same(loaded, thumb.mainTexture);
+				}
 				last = id;
 			}
 		}
@@ -358,7 +364,7 @@ public class InfoJobsTests
 	public void CodexListDraggedUpShowsItsLastRowsTheSeenOnesGrey()
 	{
 		GameRun.NewPlayer((p) => p.SetPlayerUnitKnowledge(902, UnitKnowledgeType.Seen));
-		string run = ToInfoEntry("Codex", 450, "--drag 400:CodexPopup(Clone)/List/4:0,500");
+		string run = ToInfoEntry("Codex", 450, "--drag 400:CodexPopup(Clone)/List/4:0,700");
 		Assert.DoesNotContain("[Exception]", run);
 		UITexture thumb = null;
 		foreach (Transform item in GameHost.Find("CodexPopup(Clone)/List").transform)
@@ -369,6 +375,30 @@ public class InfoJobsTests
 			}
 		}
 		Assert.Equal(Color.grey, thumb.color);
+	}
+
+	// job 31: the list's panel clips its visible rows, so a drag past its top or its end springs back: the first
+	// row comes back to the top, the last one stays in sight
+	[Fact]
+	public void CodexListDraggedPastEitherEndSpringsBack()
+	{
+		GameRun.NewPlayer();
+		ToInfoEntry("Codex", 600, "--drag 400:CodexPopup(Clone)/List/4:0,-300");
+		Transform list = GameHost.Find("CodexPopup(Clone)/List").transform;
+		Assert.InRange(list.localPosition.y, -41f, 0f);
+
+		GameRun.NewPlayer();
+		ToInfoEntry("Codex", 600, "--drag 400:CodexPopup(Clone)/List/4:0,1000");
+		list = GameHost.Find("CodexPopup(Clone)/List").transform;
+		Transform last = null;
+		foreach (Transform item in list)
+		{
+			if (item.Find("Number")?.GetComponent<UILabel>().text == "CODEX_UNIT_NUMBER0912")
+			{
+				last = item;
+			}
+		}
+		Assert.InRange(list.localPosition.y + last.localPosition.y, -250f, 50f);
 	}
 
 	[Fact]
@@ -465,11 +495,13 @@ public class InfoJobsTests
 		TapAnotherUnit(TutorialService.TUTORIALSTEP.EVOLVE, "EV_GIVEN");
 	}
 
-	// the stage still runs at its first step; a tap on a unit other than the given one leaves it there
+	// the stage still runs at its first step; its list's Sort is off, and a tap on a unit other than the given one
+	// leaves it there
 	static void TapAnotherUnit(TutorialService.TUTORIALSTEP stage, string first)
 	{
 		TutorialService tutorial = Service.Get<TutorialService>();
 		Assert.Equal(stage, tutorial.CurrentTutorialStep);
+		Assert.False(GameHost.Find("AllBots/Sort").GetComponent<UIButton>().isEnabled);
 		Unit given = tutorial.AddedSquadUnit;
 		int other = GameHost.Find("AllBots/List").GetComponent<UnitDynamicListHandler>().ObjectList.FindIndex((u) => u != null && u.ID != given.ID && (u.unit_id < 205 || u.unit_id > 219));
 		Tap("AllBots/List/" + other, 60);

@@ -194,6 +194,17 @@ public class ShopJobsTests
 		Assert.Equal(1, player.premium_gacha_ticket);
 		Assert.Contains("General_Popup_Reward(Clone)", GameRun.Scene);
 		Assert.Contains("Label: \"10K\"", GameRun.Scene);
+		// the bundles' rewards, shown as bundle cards too, have no buy button of their own
+		int rewards = 0;
+		foreach (BundleItemOrganizer organizer in Host.GameHost.Find("Shop_Popup(Clone)").GetComponentsInChildren<BundleItemOrganizer>())
+		{
+			foreach (Transform reward in organizer.transform.Find("Grid"))
+			{
+				Assert.False(reward.Find("Buy").gameObject.activeSelf || reward.Find("BuyOnSale").gameObject.activeSelf);
+				rewards++;
+			}
+		}
+		Assert.True(rewards > 0);
 	}
 
 	// the local checks a bundle purchase passes, in their order, before it goes to the server: expiry, purchase
