@@ -364,7 +364,7 @@ public class InfoJobsTests
 	public void CodexListDraggedUpShowsItsLastRowsTheSeenOnesGrey()
 	{
 		GameRun.NewPlayer((p) => p.SetPlayerUnitKnowledge(902, UnitKnowledgeType.Seen));
-		string run = ToInfoEntry("Codex", 450, "--drag 400:CodexPopup(Clone)/List/4:0,700");
+		string run = ToInfoEntry("Codex", 450, "--drag 400:CodexPopup(Clone)/List/4:0,500");
 		Assert.DoesNotContain("[Exception]", run);
 		UITexture thumb = null;
 		foreach (Transform item in GameHost.Find("CodexPopup(Clone)/List").transform)
@@ -378,7 +378,7 @@ public class InfoJobsTests
 	}
 
 	// job 31: the list's panel clips its visible rows, so a drag past its top or its end springs back: the first
-	// row comes back to the top, the last one stays in sight
+	// row comes back to the top; two drags up bring the last row in and leave it in sight
 	[Fact]
 	public void CodexListDraggedPastEitherEndSpringsBack()
 	{
@@ -388,7 +388,7 @@ public class InfoJobsTests
 		Assert.InRange(list.localPosition.y, -41f, 0f);
 
 		GameRun.NewPlayer();
-		ToInfoEntry("Codex", 600, "--drag 400:CodexPopup(Clone)/List/4:0,1000");
+		ToInfoEntry("Codex", 600, "--drag 400:CodexPopup(Clone)/List/4:0,500", "--drag 440:CodexPopup(Clone)/List/8:0,500");
 		list = GameHost.Find("CodexPopup(Clone)/List").transform;
 		Transform last = null;
 		foreach (Transform item in list)
