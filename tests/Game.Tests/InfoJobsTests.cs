@@ -378,7 +378,7 @@ public class InfoJobsTests
 	}
 
 	// job 31: the list's panel clips its visible rows, so a drag past its top or its end springs back: the first
-	// row comes back to the top; two drags up bring the last row in and leave it in sight
+	// row comes back to the clip's soft top edge; two drags up bring the last row in and leave it in sight
 	[Fact]
 	public void CodexListDraggedPastEitherEndSpringsBack()
 	{
