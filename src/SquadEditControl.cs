@@ -89,12 +89,13 @@ public class SquadEditControl : MonoBehaviour
 	}
 
 	/// <summary>
-	/// A reused list item now showing an unchosen unit gets its white tint back and its slot label
-	/// hidden.
+	/// A reused list item now showing an unchosen unit takes it for its taps, gets its white tint
+	/// back and its slot label hidden.
 	/// </summary>
 	void RefreshToUnselected(object[] param)
 	{
 		SquadEditDragContent udc = ((UnitScrollListItem)param[0]).GetComponent<SquadEditDragContent>();
+		udc.UnitData = (Unit)param[1];
 		SetUsed(udc, false);
 		
 		if(udc.m_label != null)
@@ -102,7 +103,8 @@ public class SquadEditControl : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Finds the slot holding this unit's ID; if there is none, the item is left as it is.
+	/// The item takes the unit for its taps, then finds the slot holding its ID; if there is none,
+	/// the item is left as it is.
 	/// Otherwise, for a unit in slot 3 the label shows "3" and m_udclist[2] now points at this
 	/// item, because pooled items change which unit they show.
 	/// </summary>
@@ -111,6 +113,7 @@ public class SquadEditControl : MonoBehaviour
 		SquadEditDragContent udc = ((UnitScrollListItem)param[0]).GetComponent<SquadEditDragContent>();
 		
 		Unit unit = (Unit)param[1];
+		udc.UnitData = unit;
 
 		//unit search algorithm
 		uint key = uint.MaxValue;
