@@ -473,6 +473,33 @@ public class UnitJobsTests
 		Assert.Equal(new List<int> { mid, cheap, starter, 0, 0 }, GameUtility.GetGamePlayer().formations[0]);
 	}
 
+	// jobs 15, 17, 18 past 16 units: a unit list makes 16 rows and hands them on to later units as it scrolls; a drag
+	// up the squad edit's list (newest first) brings its last unit, the starter, into a row, drawn as that unit (its
+	// level shown, no add button), and its tap picks it: with the 17th, the team the Confirm saves
+	[Fact]
+	public void UnitListDraggedUpReachesItsLastUnitAndPicksIt()
+	{
+		int starter = 0, seventeenth = 0;
+		GameRun.NewPlayer((p) =>
+		{
+			p.tutorialStep = 63;
+			p.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.GACHA_COMPLETE;
+			starter = p.formations[0][0];
+			seventeenth = (int)p.AddUnit(901).ID;
+			for (int i = 0; i < 16; i++)
+			{
+				p.AddUnit(901);
+			}
+		});
+		string run = GameRun.PlayAgain(500, GameRun.ToHub.Concat(new[] { "330:HUD/BottomHUD/Team", "360:UnitScene_Popup(Clone)/Menu/Squad", "400:Screen1/Edit", "--drag 420:Screen2/List/4:0,300", "460:Screen2/List/1", "465:Screen2/List/0", "480:Screen2/Confirm" }).ToArray());
+		Assert.DoesNotContain("[Exception]", run);
+		// the edit page, which Confirm has left for the squads' page
+		Transform last = Host.GameHost.Find("SquadEdit2.0_Popup(Clone)").transform.Find("Screen2/List/1");
+		Assert.Equal((uint)starter, last.GetComponent<UnitScrollListItem>().UnitData.ID);
+		Assert.True(last.Find("m_sortlabel").GetComponent<UILabel>().enabled);
+		Assert.Equal(new List<int> { starter, seventeenth, 0, 0, 0 }, GameUtility.GetGamePlayer().formations[0]);
+	}
+
 	// job 19: research levels come from the server stand-in; a level-up spends the talent's point and gold cost
 	// (1, 1, 2, 2, 3 points; 100, 200, 400, 800, 1600 gold) and the server agrees; with too few points nothing is
 	// spent and the refill offer opens
