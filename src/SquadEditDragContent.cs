@@ -2,8 +2,8 @@
  * Draggable list item for squad editing that carries a Unit and stops the panel from scrolling
  * past either end of a non-looping vertical list. Its unit is read from the sibling
  * UnitScrollListItem on Start and again each time SquadEditDynamicListHandler raises
- * UPDATE_UNIT after a re-sort; SquadEditControl hands it the unit a scrolled row shows. The list position and size come through InitDragContent and
- * UpdateIndex.
+ * UPDATE_UNIT after a re-sort; SquadEditControl hands it the unit a scrolled row shows. The
+ * list position and size come through InitDragContent and UpdateIndex.
  */
 using UnityEngine;
 
