@@ -88,7 +88,7 @@ public class AnimatorTriggeredParticles : MonoBehaviour
     /// </summary>
     public void SetDirty()
     {
-        oldState = 0;
+        currentState = 0;
     }
 
     /// <summary>
