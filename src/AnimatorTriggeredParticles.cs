@@ -115,7 +115,7 @@ public class AnimatorTriggeredParticles : MonoBehaviour {
 	public void SetDirty()
 	{
 		//force the system to detect a change of state
-		oldState = 0;
+		currentState = 0;
 	}
 
 	//spawn any fx in the given state hash
