@@ -137,8 +137,9 @@ using System.Collections.Generic;
                     // the list is left as it is.
                     keys.Clear();
                 }
-                catch (System.Exception)
+                catch (System.Exception e)
                 {
+                    D.Error("Load asset items failed from " + url + "!" + e);
                     // Any exception, including one from a null keys list, drops partial results
                     // and releases the download, while m_done is still set below so waiters are
                     // not left stuck.
