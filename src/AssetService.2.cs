@@ -238,8 +238,9 @@ public sealed class AssetGroup
                 // load.
                 keys.Clear();
             }
-            catch(Exception)
+            catch(Exception e)
             {
+                D.Error("Load assets failed from " + url + "--->" + e);
                 // Any exception while loading items leaves Values null and drops the bundle, but
                 // waiters are still released.
                 m_assetsMap = null;
