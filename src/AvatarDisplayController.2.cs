@@ -170,6 +170,11 @@ public class AvatarDisplayController : MonoBehaviour
                 additiveMat.SetColor("_TintColor", new Color(1f, 1f, 1f, 0f));
             }
 
+            if (portraitGlow)
+            {
+                portraitGlow.color = new Color(1f, 1f, 1f, 0f);
+            }
+
             if (portraitBorderOverlay)
             {
                 // While not charged the filled border stays fully opaque.
@@ -270,6 +275,7 @@ public class AvatarDisplayController : MonoBehaviour
 
                     // Sets the fill at once, with no tween, for the current charge.
                     portraitBorderOverlay.fillAmount = skillFillValue;
+                    SetGlowActive(skillFillValue >= 1f);
                 }
             }
         }
