@@ -176,6 +176,7 @@ public class AvatarDisplayController : MonoBehaviour {
 				if (skill != null) {
 					skillFillValue = skill.SkillChargePercentage();
 					portraitBorderOverlay.fillAmount = skillFillValue;
+					SetGlowActive(skillFillValue >= 1f);
 				}
 			}
 		}
