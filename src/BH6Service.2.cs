@@ -103,6 +103,7 @@ public class BH6Service : Service
     {
         BasicGameLoader.OnConnectSuccess += ConnectSuccess;
         BasicGameLoader.OnConnectFail += ConnectFail;
+        int wait = delay;
 
         while(string.IsNullOrEmpty(EvbeDorUtilities.getPlayerKey()))
         {
@@ -119,14 +120,14 @@ public class BH6Service : Service
                 requesting = true;
             }
 
-            // delay doubles from 15 to 30, 60, 120, 240, then 480, where it stays. It is static,
-            // so the growth carries over to later calls.
-            if(delay < maxDelay)
+            // wait doubles from 15 to 30, 60, 120, 240, then is capped at maxDelay, where it stays.
+            // It is local, so each call starts again from delay.
+            if(wait < maxDelay)
             {
-                delay *= 2;
+                wait = Mathf.Min(wait * 2, maxDelay);
             }
 
-            yield return new WaitForSeconds(delay);
+            yield return new WaitForSeconds(wait);
         }
 
         BasicGameLoader.OnConnectSuccess -= ConnectSuccess;

@@ -82,6 +82,7 @@ public class BH6Service : Service
 	static IEnumerator request() {
 		BasicGameLoader.OnConnectSuccess += ConnectSuccess;
 		BasicGameLoader.OnConnectFail += ConnectFail;
+		int wait = delay;
 
 		while (String.IsNullOrEmpty(EvbeDorUtilities.getPlayerKey())) {
 			if(!EvbeDorUtilities.IsNetworkNotAvailable()){
@@ -92,10 +93,10 @@ public class BH6Service : Service
 					requesting = true;
 				}
 			}
-			if(delay < maxDelay){
-				delay *= 2;
+			if(wait < maxDelay){
+				wait = Mathf.Min(wait * 2, maxDelay);
 			}
-			yield return new WaitForSeconds(delay);
+			yield return new WaitForSeconds(wait);
 		}
 		BasicGameLoader.OnConnectSuccess -= ConnectSuccess;
 		BasicGameLoader.OnConnectFail -= ConnectFail;
