@@ -31,6 +31,7 @@ public class BannerAssetService : CSingleton, IDownloader
 	
 	private ResourceService m_service;
 	string base_url = "http://content-dev.example/assets_test_1/";
+	HashSet<Texture> localTextures = new HashSet<Texture>();
 
 	/// <summary>
 	/// Default banner filename
@@ -144,8 +145,13 @@ public class BannerAssetService : CSingleton, IDownloader
 
 		if(localWWW != null)
 		{
+			Texture old_texture = banner.mainTexture;
 			banner.mainTexture = localWWW.texture;
+			if(old_texture != null && localTextures.Remove(old_texture))
+				UnityEngine.Object.Destroy(old_texture);
+			localTextures.Add(banner.mainTexture);
 		}
+		localWWW.Dispose();
 	}
 
 	/// <summary>

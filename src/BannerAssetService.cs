@@ -24,6 +24,7 @@ public class BannerAssetService : EvbeDor.CSingleton, IDownloader
     private ResourceService m_service;
     private readonly string BANNER_DEFAULT = "banner_default";
     private string base_url = string.Empty;
+    private HashSet<Texture> localTextures = new HashSet<Texture>();
 
     private void Awake()
     {
@@ -166,8 +167,15 @@ public class BannerAssetService : EvbeDor.CSingleton, IDownloader
 
         if (banner != null)
         {
+            Texture old_texture = banner.mainTexture;
             banner.mainTexture = localWWW.texture;
+            if (old_texture != null && localTextures.Remove(old_texture))
+            {
+                UnityEngine.Object.Destroy(old_texture);
+            }
+            localTextures.Add(banner.mainTexture);
         }
+        localWWW.Dispose();
     }
 
     public void SetBannerTextureLocally(UITexture banner, string filename, bool skipDLC = false)
