@@ -21,7 +21,7 @@ public class BaseDynamicSizeList : MonoBehaviour
     protected int m_dataCount;
     private object[] m_data;
     /// <summary>
-    /// In loop mode indices wrap with the modulo of the created item count, and both directions
+    /// In loop mode indices wrap with the modulo of the data count, and both directions
     /// always recycle.
     /// </summary>
     private bool m_loop;
@@ -185,10 +185,10 @@ public class BaseDynamicSizeList : MonoBehaviour
         UpdateClippingPos();
         // Vertical is flipped so that a positive value means the item has moved away from the
         // start in both orientations.
-        Vector3 result = m_listType == ListType.Horizontal ? item.transform.localPosition - m_ClippingPos : m_ClippingPos
-                                                                                              - item.transform.localPosition;
+        Vector3 result = m_listType == ListType.Horizontal ? item.transform.localPosition - m_ClippingPos + m_ClippingStartPos : m_ClippingPos
+                                                                                              - item.transform.localPosition - m_ClippingStartPos;
         
-        return result - m_ClippingStartPos;
+        return result;
     }
     
     protected void UpdateClippingPos ()
@@ -292,7 +292,7 @@ public class BaseDynamicSizeList : MonoBehaviour
             item.m_dataIndex -= m_createdItemCnt;
             if (m_loop && item.m_dataIndex < 0)
             {
-                item.m_dataIndex += m_createdItemCnt;
+                item.m_dataIndex += m_dataCount;
             }
             item.UpdateItem();
             
@@ -326,7 +326,7 @@ public class BaseDynamicSizeList : MonoBehaviour
             Bounds boundingBox = NGUIMath.CalculateRelativeWidgetBounds(transform, transform);
             if (m_loop)
             {
-                item.m_dataIndex = item.m_dataIndex % m_createdItemCnt;                
+                item.m_dataIndex = item.m_dataIndex % m_dataCount;                
             }
             item.UpdateItem();
             
