@@ -227,10 +227,10 @@ public class BaseDynamicSizeList : MonoBehaviour
 	{
 		UpdateClippingPos();
 		
-		Vector3 returnVec = (m_listType != ListType.Horizontal) ? m_ClippingPos - item.transform.localPosition :
-		   item.transform.localPosition - m_ClippingPos;
+		Vector3 returnVec = (m_listType != ListType.Horizontal) ? m_ClippingPos - item.transform.localPosition - m_ClippingStartPos :
+		   item.transform.localPosition - m_ClippingPos + m_ClippingStartPos;
 		
-		return returnVec - m_ClippingStartPos;
+		return returnVec;
 		
 	}
 	
@@ -329,7 +329,7 @@ public class BaseDynamicSizeList : MonoBehaviour
 	/// Moves the last item in front of the first: its data index drops by the pool size and it
 	/// moves back by the whole content size. Without loop this only happens when the index is at
 	/// least the pool size, e.g. pool 5 turns index 7 into 2; with loop a negative result gets the
-	/// pool size added back.
+	/// data count added back.
 	/// </summary>
 	void OnListHitBottomOrRight()
 	{
@@ -341,7 +341,7 @@ public class BaseDynamicSizeList : MonoBehaviour
 
 			// 0 - 1 = 4 (array out of bound on fourth scroll left when using two sec pages)
 			if(m_loop && lastItem.m_dataIndex < 0)
-				lastItem.m_dataIndex += m_createdItemCnt;
+				lastItem.m_dataIndex += m_dataCount;
 
 			lastItem.UpdateItem();
 			Bounds selfBounds = NGUIMath.CalculateRelativeWidgetBounds(this.transform, this.transform);
@@ -362,8 +362,8 @@ public class BaseDynamicSizeList : MonoBehaviour
 	/// <summary>
 	/// The reverse case: the first item moves past the last by the whole content size and its data
 	/// index rises by the pool size, unless that would pass the end of the data. E.g. with 20 rows
-	/// and pool 5, an item at index 15 or more stays put. With loop the index wraps modulo the pool
-	/// size.
+	/// and pool 5, an item at index 15 or more stays put. With loop the index wraps modulo the data
+	/// count.
 	/// </summary>
 	void OnListHitTopOrLeft()
 	{
@@ -375,7 +375,7 @@ public class BaseDynamicSizeList : MonoBehaviour
 			Bounds selfBounds = NGUIMath.CalculateRelativeWidgetBounds(this.transform, this.transform);
 			
 			if (m_loop)
-				firstItem.m_dataIndex = firstItem.m_dataIndex % m_createdItemCnt;
+				firstItem.m_dataIndex = firstItem.m_dataIndex % m_dataCount;
 
 			firstItem.UpdateItem();
 			
