@@ -77,7 +77,7 @@ public class BaseListItem : MonoBehaviour {
 			if (currentX > upperLimit) {
 				// Without looping, entries near either end of the data stay put, so no index
 				// leaves the data range.
-				if (m_currentIndex > m_totalCreatedItem || m_loop) {
+				if (m_currentIndex >= m_totalCreatedItem || m_loop) {
 					transform.localPosition -= new Vector3 (stepX, stepY, 0);
 					m_currentIndex -= m_totalCreatedItem;
 					if (m_loop && m_currentIndex < 0) {
@@ -110,7 +110,7 @@ public class BaseListItem : MonoBehaviour {
 			float lowerLimit = m_loop ? m_itemSize * 2 + parentStartPos : m_itemSize + parentStartPos;
 			
 			if (currentX < upperLimit) {
-				if (m_currentIndex > m_totalCreatedItem || m_loop) {
+				if (m_currentIndex >= m_totalCreatedItem || m_loop) {
 					transform.localPosition += new Vector3 (stepX, stepY, 0);
 					m_currentIndex -= m_totalCreatedItem;
 					if (m_loop && m_currentIndex < 0) {
