@@ -97,9 +97,9 @@ public class BaseListItem : MonoBehaviour{
         
             if(itemLocalPos > rightBoundary)
             {
-            // Without loop, an entry jumps back only when its index is above the pool count, so
-            // the new index stays positive.
-            if(m_currentIndex > m_totalCreatedItem || m_loop)
+            // Without loop, an entry jumps back only when its index is at or above the pool count,
+            // so the new index stays non-negative.
+            if(m_currentIndex >= m_totalCreatedItem || m_loop)
                 {
                     transform.localPosition -= new Vector3(xOffset, yOffset, 0.0f);
                     m_currentIndex -= m_totalCreatedItem;
@@ -151,7 +151,7 @@ public class BaseListItem : MonoBehaviour{
             // index.
             if( itemLocalPos < leftBoundary)
             {
-            if(m_currentIndex > m_totalCreatedItem || m_loop)
+            if(m_currentIndex >= m_totalCreatedItem || m_loop)
                 {
                     transform.localPosition += new Vector3(xOffset, yOffset, 0.0f);
                     m_currentIndex -= m_totalCreatedItem;
