@@ -882,8 +882,12 @@ public class BattleData	: StateObject
 		MLevelStats levelData = Service.Get<QuestService>().GetLevelById(this.qid);
 		BattleAchievementTracker achievements = BattleAchievementTracker.Instance;
 
-		AnalyticsManager.trackMissionMaterialsGained(QuestStatus.isEvent, levelData, units[0].unit_id, materials_gained);
-		AnalyticsManager.trackMissionUnitsGained(QuestStatus.isEvent, levelData, units[0].unit_id, units_gained);
+		bool hasLeader = units != null && units[0] != null;
+		if (hasLeader)
+		{
+			AnalyticsManager.trackMissionMaterialsGained(QuestStatus.isEvent, levelData, units[0].unit_id, materials_gained);
+			AnalyticsManager.trackMissionUnitsGained(QuestStatus.isEvent, levelData, units[0].unit_id, units_gained);
+		}
 		AnalyticsManager.trackMissionHeroSkillsUsed(QuestStatus.isEvent, levelData, (int)(uint)QuestStatus.m_currenthID, achievements.HeroSkillsUsed);
 		foreach (var kv in achievements.skillUses)
 		{
@@ -894,7 +898,7 @@ public class BattleData	: StateObject
 		achievements.skillUses.Clear();
 		
 		// player-level
-		if (playerLevelUp)
+		if (playerLevelUp && hasLeader)
 		{
 			AnalyticsManager.trackPlayerLevelUp(QuestStatus.isEvent, levelData, units[0].unit_id, player.level);
 		}
@@ -905,11 +909,11 @@ public class BattleData	: StateObject
 		AnalyticsManager.trackMissionStarGrading(QuestStatus.isEvent, levelData, star_grade);
 
 		// track success/failure of level (and other stuff)
-		if(victory)
+		if(victory && hasLeader)
 		{
 			// compute hp 
 			int hp = (int)(achievements.HPRatioOnEnd * 100);
-			string hp_fullhp = ((int)(totalHP*hp)).ToString() + "/" +totalHP.ToString();
+			string hp_fullhp = (totalHP*hp/100).ToString() + "/" +totalHP.ToString();
 			
 			AnalyticsManager.trackMissionSuccess(QuestStatus.isEvent, levelData, units[0].unit_id, hp, hp_fullhp, (int)exp_gained, coins_gained);
 		}
