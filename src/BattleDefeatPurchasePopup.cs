@@ -47,7 +47,7 @@ public class BattleDefeatPurchasePopup : MonoBehaviour
 		if( obj != null && obj.Length > 0 ) {
 			m_objList = new GameObject[obj.Length];
 		}
-		for( int i = 0; i < obj.Length; i++ ) {
+		for( int i = 0; obj != null && i < obj.Length; i++ ) {
 			
 			GameObject m_objInstance = (GameObject)Instantiate((Object)m_displayObj);
 			m_objInstance.name = m_displayObj.name;
