@@ -187,7 +187,7 @@ public class BattleManager : MonoBehaviour
 
 			// Grid key for the tile; a tile already held this turn keeps its first type, so
 			// _matchedTiles records each cell at most once until ResetForNextTurn.
-			int tileIndex = tile._x*width + tile._y;
+			int tileIndex = tile._x*height + tile._y;
 			if (!_matchedTiles.ContainsKey(tileIndex))
 			{
 				_matchedTiles.Add(tileIndex, tile.Type);
@@ -660,11 +660,12 @@ public class BattleManager : MonoBehaviour
 					isLeader = (currentSlot == 0);
 				}
 				
-				// A missing unit disables the card and skips currentSlot++ through continue, so
-				// every later card reads the formation entry one slot earlier.
+				// A missing unit disables the card; currentSlot still advances so every later
+				// card reads its own formation entry.
 				if (unit == null)
 				{
 					playerCardObject.SetActive(false);
+					currentSlot += 1;
 					continue;
 				}
 				

@@ -230,9 +230,9 @@ public class BattleManager : MonoBehaviour
 		foreach (GameObject g in matchedTiles)
 		{
 			Tile t = g.GetComponent<Tile>();
-			// The key is x * width + y, and a position that is already recorded keeps its first
+			// The key is x * height + y, and a position that is already recorded keeps its first
 			// type.
-			int pos = t._x * width + t._y;
+			int pos = t._x * height + t._y;
 			if(!_matchedTiles.ContainsKey(pos))
 			{
 				_matchedTiles.Add(pos, t.Type);
@@ -782,11 +782,12 @@ public class BattleManager : MonoBehaviour
                     unit = player.units[currentFormation[i].ToString()];
                     isLeader = (i == 0);
                 }
-                // A missing unit marks the card unused and skips to the next slot, without
-                // reaching the index increment at the end of the loop.
+                // A missing unit marks the card unused and skips to the next slot; the index
+                // still advances.
                 if (unit == null)
                 {
                     pc.SetUnused();
+                    i++;
                     continue;
                 }
                 MUnit meta = unit.getMetaUnit();
