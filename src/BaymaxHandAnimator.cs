@@ -24,6 +24,7 @@ public class BaymaxHandAnimator : MonoBehaviour
 
     void OnDisable()
     {
+        iTween.Stop(this.gameObject);
         transform.localPosition = startPosition;
     }
 

@@ -3,9 +3,9 @@
  * ShakePosition adds an iTween component to the object that moves, scales or shakes it over
  * "time" after "delay" with the given ease (looping back and forth for looptype pingPong), then
  * sends "oncomplete" to "oncompletetarget" (default: the object).
- * Hash builds the argument table, StopByName ends tweens by "name", PathLength and PutOnPath
- * measure and place along a path of points (straight between them), and iTweenPath keeps the
- * named paths of the scene.
+ * Hash builds the argument table, Stop ends the object's tweens and StopByName those by "name",
+ * PathLength and PutOnPath measure and place along a path of points (straight between them), and
+ * iTweenPath keeps the named paths of the scene.
  */
 using System;
 using System.Collections;
@@ -75,6 +75,14 @@ public class iTween : MonoBehaviour
 	public static void ShakePosition(GameObject target, Vector3 amount, float time)
 	{
 		Launch(target, Kind.Shake, Hash("amount", amount, "time", time));
+	}
+
+	public static void Stop(GameObject target)
+	{
+		foreach (iTween tween in target.GetComponents<iTween>())
+		{
+			tween.Stop();
+		}
 	}
 
 	public static void StopByName(GameObject target, string name)
