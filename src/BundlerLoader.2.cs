@@ -74,6 +74,8 @@ public class BundlerLoader
 				}
 				catch (IOException)
 				{
+					try { File.Delete(path); } catch (IOException) {}
+
 					if (Service.Get<PopupService>().HasPopup() == false)
 					{
 						PopupService popupService = Service.Get<PopupService>();

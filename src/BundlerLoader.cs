@@ -81,6 +81,9 @@ public class BundlerLoader
 				}
 				catch(IOException)  
 				{
+					// A partly written file would be taken as complete on later runs, so remove it.
+					try { File.Delete(bytesPath); } catch(IOException) {}
+					
 					// An IOException here, such as a full disk, shows one popup, which is skipped
 					// when another popup is already open.
 					PopupService popupService = EvbeDor.Service.Get<PopupService>();
