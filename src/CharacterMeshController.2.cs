@@ -206,7 +206,7 @@ public class CharacterMeshController : MonoBehaviour {
 					// when that is under one frame the mesh snaps back to the idle placement
 					// before the next state starts.
 					float timeLeft = animState.length * (1 - animState.normalizedTime);
-					if (timeLeft < Time.deltaTime) {
+					if (timeLeft < Time.deltaTime && (timeLeft >= 0.0f || !animState.loop)) {
 						meshStateDict[hashStateFaceIdle].SetMeshToState(characterAnimator.transform);
 					}
 				}

@@ -301,10 +301,10 @@ public class CharacterMeshController : MonoBehaviour
                 // For example, with length 2 and normalizedTime 0.995, timeRemaining is 0.01,
                 // which is below a 60 fps deltaTime of about 0.0167, so the idle pose is set on
                 // the last frame. Once normalizedTime passes 1, the result goes negative and the
-                // condition still holds.
+                // condition still holds, except in a looping state.
                 float timeRemaining = info.length * (1f - info.normalizedTime);
 
-                if (timeRemaining < Time.deltaTime)
+                if (timeRemaining < Time.deltaTime && (timeRemaining >= 0f || !info.loop))
                 {
                     meshStateDict[hashStateFaceIdle].SetMeshToState(characterAnimator.transform);
                 }

@@ -199,6 +199,7 @@ namespace UnityEngine
 		public int nameHash { get; internal set; }
 		public float length { get; internal set; }
 		public float normalizedTime { get; internal set; }
+		public bool loop { get; internal set; }
 		public bool IsName(string name) { return Animator.StringToHash(name) == nameHash; }
 	}
 
