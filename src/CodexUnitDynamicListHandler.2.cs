@@ -50,9 +50,7 @@ public class CodexUnitDynamicListHandler : DynamicListHandler<MUnit>
 
     protected override void Init()
     {
-        // Indexes the object list directly, so the list must hold at least as many units as items
-        // created.
-        for (int ii = 0; ii < m_objcount; ++ii)
+        for (int ii = 0; ii < m_objcount && ii < m_objectList.Count; ++ii)
         {
             // init dragable completely
             InitItemData(ii, ii, m_objectList[ii]);

@@ -71,7 +71,7 @@ public class CodexUnitDynamicListHandler : DynamicListHandler<MUnit>
 
     protected override void Init()
     {
-        for (int i = 0; i < m_objcount; ++i)
+        for (int i = 0; i < m_objcount && i < m_objectList.Count; ++i)
         {
             InitItemData(i, i, m_objectList[i]);
         }
