@@ -81,6 +81,7 @@ public class CountEffect : MonoBehaviour {
 				return;
 			}
 
+			originalLocalScale = new Vector3(45f, 45f, 45f);
 			originalLocalPosition = _label.transform.localPosition;
 		}
 
