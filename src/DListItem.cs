@@ -277,9 +277,9 @@ public class DListItem : MonoBehaviour
 				float boundRight = (m_clipRange.x+m_offset.x) +(m_clipRange.z/2f) + m_itemSize;
 				if (referenceValue > boundRight)
 				{
-                    // Without looping, the index only goes back while it exceeds the created
+                    // Without looping, the index only goes back while it is at least the created
                     // count.
-                    if (m_currentIndex > m_totalCreatedItem ||
+                    if (m_currentIndex >= m_totalCreatedItem ||
 					    m_loop )
 					{
                         this.transform.localPosition -=  new Vector3(offsetX, offsetY, 0f);
@@ -336,9 +336,9 @@ public class DListItem : MonoBehaviour
 			{
 				if ( referenceValue < boundBottom )
 				{
-					// Without looping, the index only goes back while it exceeds the created
+					// Without looping, the index only goes back while it is at least the created
 					// count. With looping, a negative result wraps by adding the real count.
-					if ( m_currentIndex > m_totalCreatedItem ||
+					if ( m_currentIndex >= m_totalCreatedItem ||
 					     m_loop)
 					{
                         this.transform.localPosition +=  new Vector3(offsetX, offsetY, 0f);
