@@ -62,13 +62,14 @@ public class DailyLoginRewardItem : MonoBehaviour {
                 
             case 6: // unit
                 // Unit thumbnails may first need loading; the texture is set from the coroutine,
-                // so the null set just below comes first and is then replaced.
+                // so the null set here comes first and is then replaced.
+                m_texture.SetTexture(tex);
                 this.StartTask(_LoadTexture(tex, ((Unit)m_objectData).unit_id));
                 if (m_amount != null)
                 {
                     m_amount.text = m_amt.ToString();
                 }
-                break;
+                return;
 
             case 7: //star gem 
                 if (m_objectData != null)
