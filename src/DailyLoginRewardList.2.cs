@@ -48,11 +48,11 @@ public class DailyLoginRewardList : DynamicList
 
     void ShuffleObjects(params object[] data)
     {
-        // A swap shuffle; Random.Range with ints excludes its upper bound, so slot i-1 never swaps
-        // with itself and at i equal to 1 it stays put.
+        // A swap shuffle; Random.Range with ints excludes its upper bound, so slot i-1 may also
+        // swap with itself and stay put.
         for (int i = m_objectList.Count; i > 0; --i)
         {
-            int indexToSwitch = UnityEngine.Random.Range(0, i - 1);
+            int indexToSwitch = UnityEngine.Random.Range(0, i);
             CustomObject temp = m_objectList[indexToSwitch];
             m_objectList[indexToSwitch] = m_objectList[i-1];
             m_objectList[i - 1] = temp;

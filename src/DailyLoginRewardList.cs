@@ -49,7 +49,7 @@ public class DailyLoginRewardList : DynamicList {
 	{
 		for(int i = m_objectList.Count; i > 0; i--)
 		{
-			int j = UnityEngine.Random.Range(0, i-1);
+			int j = UnityEngine.Random.Range(0, i);
 			
 			CustomObject temp = m_objectList[j];
 			m_objectList[j] = m_objectList[i - 1];
