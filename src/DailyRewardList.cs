@@ -122,7 +122,10 @@ public class DailyRewardList : DynamicList {
 			case MDailyLoginReward.DailyLoginRewardType.Energy:
 				texName = "Textures/Generic/icon_energy";
 				rewardtexture = Resources.Load<Texture>(texName);
-				m_rewardname.text = string.Format(Text.Get("DL_ENERGY", TextSubjectVerbAgreement.SINGULAR) + " {0}", mDailyLoginReward.RewardAmount);
+				if(m_rewardname != null)
+				{
+					m_rewardname.text = string.Format(Text.Get("DL_ENERGY", TextSubjectVerbAgreement.SINGULAR) + " {0}", mDailyLoginReward.RewardAmount);
+				}
 				break;
 			
 			case MDailyLoginReward.DailyLoginRewardType.HeroPower:
