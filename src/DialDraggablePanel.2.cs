@@ -247,8 +247,8 @@ public class DialDraggablePanel : IgnoreTimeScale
 
 	public bool RestrictWithinBounds(bool instant)
 	{
-		// While a spring runs, the target captured when it began is kept, so a selection arriving
-		// mid-spring does not retarget it.
+		// While a spring runs, the offset captured when it began is kept; the spring itself is
+		// restarted toward the latest selection's target.
 		if (!this.m_isSpringing)
 		{
 			this.constraint = this.m_constraintAmount;
@@ -271,7 +271,7 @@ public class DialDraggablePanel : IgnoreTimeScale
 			}
 			else
 			{
-				this.MoveRelative(this.constraint);
+				this.MoveRelative(this.constraint - this.m_Trans.localPosition);
 				this.m_Momentum = Vector3.zero;
 				this.m_Scroll = 0f;
 			}
@@ -637,7 +637,7 @@ public class DialDraggablePanel : IgnoreTimeScale
 		{
 			this.m_Panel = base.GetComponent<UIPanel>();
 		}
-		if (this.m_Trans == null)
+		if (this.m_Trans != null)
 		{
 			if (this.m_Panel.changedLastFrame)
 			{
