@@ -376,9 +376,9 @@ public class DialDraggablePanel : IgnoreTimeScale
 			}
 			else
 			{
-				// Instant mode shifts by the offset in one step and drops momentum and wheel
+				// Instant mode moves to the target in one step and drops momentum and wheel
 				// scroll, so LateUpdate doesn't keep moving the panel.
-				MoveRelative(constraint);
+				MoveRelative(constraint - m_Trans.localPosition);
 				m_Momentum = Vector3.zero;
 				m_Scroll = 0f;
 			}
@@ -838,9 +838,9 @@ public class DialDraggablePanel : IgnoreTimeScale
 	{
         if ( this.m_Panel == null ) this.m_Panel = this.GetComponent<UIPanel>();
 
-		// Bounds-dependent values are refreshed only when m_Trans is missing and the panel changed
+		// Bounds-dependent values are refreshed only when m_Trans is set and the panel changed
 		// last frame.
-		if ( this.m_Trans == null && m_Panel.changedLastFrame )	this.UpdateScrollbars ( true );
+		if ( this.m_Trans != null && m_Panel.changedLastFrame )	this.UpdateScrollbars ( true );
 		
 		// One-shot request: the flag is cleared first, then the clip and bars move to
 		// relativePositionOnReset.
