@@ -92,9 +92,9 @@ public class DragSnapHandler : IgnoreTimeScale
                 m_calculatedBounds = true;
                 m_bounds = NGUIMath.CalculateRelativeWidgetBounds(m_trans, m_trans);
                 
-                // Widens the bounds by 97 units on each side; max takes min's y and z.
+                // Widens the bounds by 97 units on each side.
                 m_bounds.min = new Vector3(m_bounds.min.x - 97.0f, m_bounds.min.y, m_bounds.min.z);
-                m_bounds.max = new Vector3(m_bounds.max.x + 97.0f, m_bounds.min.y, m_bounds.min.z);
+                m_bounds.max = new Vector3(m_bounds.max.x + 97.0f, m_bounds.max.y, m_bounds.max.z);
             }
             return m_bounds;
         }
@@ -150,9 +150,9 @@ public class DragSnapHandler : IgnoreTimeScale
 			// Dragging left (negative x) advances to the next item.
 			if (delta.x <= -m_fastDragDis)
 			{
-				if ((m_listsize > 0 && m_moveCount + 1 < m_listsize) || m_listsize == 0)
+				if ((m_listsize > 0 && m_moveCount + m_fastMoveNum < m_listsize) || m_listsize == 0)
 				{
-					m_moveCount++;
+					m_moveCount += m_fastMoveNum;
 					this.StartTask(MoveTo(m_startRealPos - new Vector3(m_moveCellDis * m_fastMoveNum, 0, 0), m_fastMoveNum));
 				}
 				else {
@@ -162,9 +162,9 @@ public class DragSnapHandler : IgnoreTimeScale
 			}
 			else if (delta.x >= m_fastDragDis)
 			{
-				if ((m_listsize > 0 && m_moveCount - 1 >= 0) || m_listsize == 0)
+				if ((m_listsize > 0 && m_moveCount - m_fastMoveNum >= 0) || m_listsize == 0)
 				{
-					m_moveCount--;
+					m_moveCount -= m_fastMoveNum;
 					this.StartTask(MoveTo(m_startRealPos + new Vector3(m_moveCellDis * m_fastMoveNum, 0, 0), -m_fastMoveNum));
 				}
 				else {
@@ -291,6 +291,10 @@ public class DragSnapHandler : IgnoreTimeScale
             {
                 MoveAbsolute(offset * 0.5f);
                 m_momentum *= 0.5f;
+            }
+            else
+            {
+                MoveAbsolute(offset);
             }
         }
     }
