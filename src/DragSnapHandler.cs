@@ -113,7 +113,7 @@ public class DragSnapHandler : IgnoreTimeScale
 				m_calculatedBounds = true;
 				m_bounds = NGUIMath.CalculateRelativeWidgetBounds(m_trans, m_trans);
 				m_bounds.min = new Vector3(m_bounds.min.x - 97, m_bounds.min.y, m_bounds.min.z);
-				m_bounds.max = new Vector3(m_bounds.max.x + 97, m_bounds.min.y, m_bounds.min.z);
+				m_bounds.max = new Vector3(m_bounds.max.x + 97, m_bounds.max.y, m_bounds.max.z);
 			}
 			return m_bounds;
 		}
@@ -259,9 +259,9 @@ public class DragSnapHandler : IgnoreTimeScale
 	        {
 				//Fast Move Left
 				moveDir = m_fastMoveNum;
-	            if ((m_listsize > 0 && m_moveCount + 1 < m_listsize) || m_listsize == 0)
+	            if ((m_listsize > 0 && m_moveCount + m_fastMoveNum < m_listsize) || m_listsize == 0)
 	            {
-	                m_moveCount++;
+	                m_moveCount += m_fastMoveNum;
 	                CoroutineExtensions.StartTask(this, MoveTo(m_startRealPos - new Vector3(m_moveCellDis*m_fastMoveNum, 0, 0),moveDir));
 	            }
 	            else
@@ -273,9 +273,9 @@ public class DragSnapHandler : IgnoreTimeScale
 	        {
 				//Fast Move Right
 				moveDir = -m_fastMoveNum;
-	            if ((m_listsize > 0 && m_moveCount - 1 >= 0) || m_listsize == 0)
+	            if ((m_listsize > 0 && m_moveCount - m_fastMoveNum >= 0) || m_listsize == 0)
 	            {
-	                m_moveCount--;
+	                m_moveCount -= m_fastMoveNum;
 	                CoroutineExtensions.StartTask(this, MoveTo(m_startRealPos + new Vector3(m_moveCellDis*m_fastMoveNum, 0, 0),moveDir));
 	            }
 	            else
@@ -391,15 +391,19 @@ public class DragSnapHandler : IgnoreTimeScale
 
 			// Move the scroll bounds
 			{
-				// Content moves only when CalculateConstrainOffset returns a nonzero offset for
-				// the bounds, and then by half the finger offset, so it trails the finger at half
-				// speed.
+				// Content follows the finger; when CalculateConstrainOffset returns a nonzero
+				// offset for the bounds it moves by half the finger offset, so it trails the
+				// finger at half speed.
 				Vector3 constraint = m_panel.CalculateConstrainOffset(bounds.min, bounds.max);
 
 				if (constraint.magnitude > 0.001f)
 				{
 					MoveAbsolute(offset * 0.5f);
 					m_momentum *= 0.5f;
+				}
+				else
+				{
+					MoveAbsolute(offset);
 				}
 			}
 		}
