@@ -219,7 +219,7 @@ public class DynamicList : MonoBehaviour
 		{
 			GameObject.DestroyObject(gameObject);
 			
-			if (buffer > 25)
+			if (++buffer > 25)
 			{
 				buffer = 0;
 				yield return null;
