@@ -68,9 +68,8 @@ public class DynamicListItem<T> : MonoBehaviour
 
         if (listType == ListType.Vertical)
         {
-            // Integer division: 10 objects over 3 columns gives 3 rows, so a partial last row is
-            // not counted.
-            m_totalRealRowCol = totalRealItem / m_maxCol;
+            // Rounds up: 10 objects over 3 columns gives 4 rows.
+            m_totalRealRowCol = (int)Math.Ceiling(totalRealItem / (float)m_maxCol);
             // Rounds up: 10 items over 3 columns gives 4 rows.
             m_totalCreatedRowCol = (int)Math.Ceiling(totalCreatedItem / (float)m_maxCol); 
 
@@ -78,8 +77,8 @@ public class DynamicListItem<T> : MonoBehaviour
         else
         {
             m_totalRealRowCol = totalRealItem;
-            // Horizontal lists count one extra, so 6 created items allow column indices up to 6.
-            m_totalCreatedRowCol = totalCreatedItem + 1;
+            // Horizontal lists count one column per object, so 6 created items allow column indices up to 5.
+            m_totalCreatedRowCol = totalCreatedItem;
         }
         // Row and column come from the index, e.g. index 7 with 3 columns is row 2, column 1.
         m_currentRow = index / m_maxCol;
@@ -175,7 +174,7 @@ public class DynamicListItem<T> : MonoBehaviour
                 m_currentRow -= m_totalRealRowCol;
                 // With looping, a negative row wraps back into range by adding the row count.
                 if (m_loop == true && m_currentRow < 0)
-                    m_currentRow += m_totalRealRowCol;
+                    m_currentRow += m_totalCreatedRowCol;
                 m_currentIndex = m_currentRow * m_maxCol + m_currentCol;
                 UpdateItem(m_currentRow * m_maxCol + m_currentCol);
                 // Bounds are recomputed after each move so the next frame's checks use the new
@@ -216,7 +215,7 @@ public class DynamicListItem<T> : MonoBehaviour
                 transform.localPosition -= new Vector3(offsetX, offsetY);
                 m_currentCol -= m_totalRealRowCol;
                 if (m_loop == true && m_currentCol < 0)
-                    m_currentCol += m_totalRealRowCol;
+                    m_currentCol += m_totalCreatedRowCol;
                 m_currentIndex = m_currentRow * m_maxCol + m_currentCol;
                 UpdateItem(m_currentIndex);
             }
@@ -227,7 +226,7 @@ public class DynamicListItem<T> : MonoBehaviour
                     transform.localPosition += new Vector3(offsetX, offsetY);
                     m_currentCol += m_totalRealRowCol;
                     if (m_loop == true)
-                        m_currentCol /= m_totalRealRowCol;
+                        m_currentCol %= m_totalCreatedRowCol;
                     m_currentIndex = m_currentRow * m_maxCol + m_currentCol;
                     UpdateItem(m_currentIndex);
                 }
