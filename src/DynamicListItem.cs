@@ -92,14 +92,14 @@ public class DynamicListItem<T> : MonoBehaviour {
 		{
 			// Vertical counts are whole rows: 12 items in 3 columns is 4 real rows, and 10 created
 			// items in 3 columns is ceil(10/3) = 4 created rows.
-			m_totalRealRowCol = totalRealItem/m_maxCol;
+			m_totalRealRowCol = Mathf.CeilToInt((float)totalRealItem / (float)m_maxCol);
 			m_totalCreatedRowCol = Mathf.CeilToInt((float)totalCreatedItem / (float)m_maxCol);
 		}
 		else
 		{
-			// Horizontal lists count single items, with one extra slot added to the created count.
+			// Horizontal lists count single items.
 			m_totalRealRowCol = totalRealItem;
-			m_totalCreatedRowCol = totalCreatedItem + 1;
+			m_totalCreatedRowCol = totalCreatedItem;
 		}
 		
 		// Index 7 with 3 columns is row 2, column 1.
@@ -210,10 +210,10 @@ public class DynamicListItem<T> : MonoBehaviour {
 				{
 					transform.localPosition += new Vector3(offsetX, offsetY, 0);
 					m_currentRow -= m_totalRealRowCol;
-					// In a looping list, a row pushed below zero is brought back into range by one
-					// span.
+					// In a looping list, a row pushed below zero is brought back into range by the
+					// created row count.
 					if(m_loop && m_currentRow < 0)
-						m_currentRow += m_totalRealRowCol;
+						m_currentRow += m_totalCreatedRowCol;
 					m_currentIndex = m_currentRow * m_maxCol + m_currentCol;
 					UpdateItem(m_currentRow * m_maxCol + m_currentCol);
 					if (ComputeNewBounds != null)	// Compute new bound for NGUI clipping calculation
@@ -258,7 +258,7 @@ public class DynamicListItem<T> : MonoBehaviour {
 					transform.localPosition -= new Vector3(offsetX, offsetY, 0);
 					m_currentCol-= m_totalRealRowCol;
 					if (m_loop && m_currentCol < 0)
-						m_currentCol += m_totalRealRowCol;
+						m_currentCol += m_totalCreatedRowCol;
 					m_currentIndex = m_currentRow * m_maxCol + m_currentCol;
 					UpdateItem(m_currentIndex);
 				}
@@ -271,7 +271,7 @@ public class DynamicListItem<T> : MonoBehaviour {
 					transform.localPosition += new Vector3(offsetX, offsetY, 0);
 					m_currentCol += m_totalRealRowCol;
 					if (m_loop == true)
-						m_currentCol /= m_totalRealRowCol;
+						m_currentCol %= m_totalCreatedRowCol;
 					m_currentIndex = m_currentRow * m_maxCol + m_currentCol;
 					UpdateItem(m_currentIndex);
 				}
