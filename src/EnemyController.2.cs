@@ -334,7 +334,8 @@ public class EnemyController : MonoBehaviour {
 		_avatar = GetComponentInChildren<SpriteRenderer>();
 		
 		DisableTurns = false;
-		ResetUnitActionCounter();
+		if (mobUnit == null) ResetUnitActionCounter();
+		else _dirty = true;
 
 		// Boss layout applies when there is no mob data too, as with LoadEnemyWithStats.
 		if (mobUnit == null || mobUnit.GetFileName() == "boss_group") {
@@ -1093,11 +1094,16 @@ public class EnemyController : MonoBehaviour {
 		return ec;
 	}
 	
-	void OnDestory()
+	void OnDestroy()
 	{
 		if(_attackTweener != null)
 		{
+			Transform particle = _attackTweener.target as Transform;
 			_attackTweener.Kill();
+			if(particle != null)
+			{
+				Destroy(particle.gameObject);
+			}
 		}
 	}
 
