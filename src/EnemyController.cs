@@ -697,7 +697,7 @@ public class EnemyController : MonoBehaviour
         // countdown; only the first one found is queued, to the special list if it interrupts the
         // player, otherwise to the normal list.
         List<SkillEnemyBase> normalSkill = GetTriggeredSkill();
-        if (normalSkill != null)
+        if (normalSkill != null && normalSkill.Count > 0)
         {
             result = true;
 
@@ -1444,11 +1444,16 @@ public class EnemyController : MonoBehaviour
         return enemy;
     }
 
-    void OnDestory()
+    void OnDestroy()
     {
         if (_attackTweener != null)
         {
+            Transform laser = _attackTweener.target as Transform;
             _attackTweener.Kill();
+            if (laser != null)
+            {
+                Destroy(laser.gameObject);
+            }
         }
 
     }

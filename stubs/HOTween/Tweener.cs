@@ -32,7 +32,7 @@ namespace Holoville.HOTween
 			internal Vector3[] path;
 		}
 
-		internal readonly object target;
+		public readonly object target;
 		readonly List<PropTween> m_Props = new List<PropTween>();
 		bool m_Started;
 
