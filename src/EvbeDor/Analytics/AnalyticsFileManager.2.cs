@@ -108,7 +108,7 @@ namespace EvbeDor.Analytics
                     try
                     {
                         byte[] bytedata = Encoding.UTF8.GetBytes(data);
-                        fileStream.BeginWrite(bytedata, 0, bytedata.Length, new AsyncCallback(OnWriteBytesComplete), fileStream);
+                        fileStream.Write(bytedata, 0, bytedata.Length);
                     }
                     catch (Exception)
                     {
@@ -225,13 +225,14 @@ namespace EvbeDor.Analytics
 				} catch (Exception ex) {
 					D.Log ("Exception occured while saving zip");
 					D.Log (ex.ToString ());
+					return;
 				} finally {
 					zip.Dispose ();
 				}
 			}
 
-			// This runs even when saving the zip failed, so in that case the day's files are
-			// deleted without an archive.
+			// This runs only when the zip was saved, so the day's files are never deleted
+			// without an archive.
 			Directory.Delete (LocalPath.AnalyticsPath + getStringForDate (), true);
 		}
 
