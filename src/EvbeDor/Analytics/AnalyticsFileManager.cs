@@ -125,7 +125,7 @@ namespace EvbeDor.Analytics
 				try
 				{
 					byte[] fileData = Encoding.UTF8.GetBytes(data);
-					fs.BeginWrite(fileData, 0, fileData.Length, new AsyncCallback(OnWriteBytesComplete), fs);
+					fs.Write(fileData, 0, fileData.Length);
 				}
 				catch (Exception ex)
 				{
@@ -234,6 +234,7 @@ namespace EvbeDor.Analytics
 					zipArchive.AddDirectory(LocalPath.AnalyticsPath + getStringForDate());
 					zipArchive.CompressionLevel = Ionic.Zlib.CompressionLevel.BestCompression;
 					zipArchive.Save(LocalPath.AnalyticsPath + ArchiveFolder + getStringForDate() + ".zip");
+					Directory.Delete(LocalPath.AnalyticsPath + getStringForDate(), true);
 				}
 				catch (Exception ex)
 				{
@@ -245,7 +246,6 @@ namespace EvbeDor.Analytics
 					zipArchive.Dispose();
 				}
 			}
-			Directory.Delete(LocalPath.AnalyticsPath + getStringForDate(), true);
 		}
 		
 		private static void OnWriteBytesComplete(IAsyncResult AsyncResult)
