@@ -33,8 +33,8 @@ namespace EvbeDor.Analytics
 					// If s_ViewCounts were from a previous date, clear it!
 					if (! AnalyticsFileManager.getStringForDate ().Equals (PlayerPrefs.GetString ("DATE"))) {
 						s_ViewCounts.Clear ();
-						// The stored DATE is only updated here and when there is no saved data, so
-						// it marks the day the counts belong to.
+						// The stored DATE is only updated when the day changes and when there is no
+						// saved data, so it marks the day the counts belong to.
 						PlayerPrefs.SetString ("DATE", AnalyticsFileManager.getStringForDate ());
 					}
 				}
@@ -44,6 +44,12 @@ namespace EvbeDor.Analytics
 				}
 			}
             #endregion
+
+			// If the day changed while running, start the counts over for the new date.
+			if (! AnalyticsFileManager.getStringForDate ().Equals (PlayerPrefs.GetString ("DATE"))) {
+				s_ViewCounts.Clear ();
+				PlayerPrefs.SetString ("DATE", AnalyticsFileManager.getStringForDate ());
+			}
 
 			// A missing key leaves count at 0, so the first view gets recorded as 1.
 			int count = 0;
@@ -314,11 +320,11 @@ namespace EvbeDor.Analytics
         }
 
         /// <summary>
-        /// Wraps the value in double quotes; any quotes inside the value are left as they are.
+        /// Wraps the value in double quotes; any quotes inside the value are doubled.
         /// </summary>
         private static string quote(string item)
         {
-            return "\"" + item + "\"";
+            return "\"" + (item ?? string.Empty).Replace("\"", "\"\"") + "\"";
         }
     }
 }
