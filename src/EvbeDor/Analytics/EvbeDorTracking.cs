@@ -55,6 +55,11 @@ namespace EvbeDor.Analytics
 					PlayerPrefs.SetString("DATE",AnalyticsFileManager.getStringForDate());
 				}
 			}
+			else if (!(AnalyticsFileManager.getStringForDate()).Equals(PlayerPrefs.GetString("DATE")))
+			{
+				s_ViewCounts.Clear();
+				PlayerPrefs.SetString("DATE",AnalyticsFileManager.getStringForDate());
+			}
 			
 			
 			int count = 0;
@@ -273,12 +278,12 @@ namespace EvbeDor.Analytics
 		}
 
 		/// <summary>
-		/// Only adds surrounding double quotes and leaves the text inside as it is; a null item
+		/// Adds surrounding double quotes and doubles any double quote inside; a null item
 		/// gives an empty quoted field.
 		/// </summary>
 		private static string quote(string item)
 		{
-			return "\"" + item + "\"";
+			return "\"" + (item ?? string.Empty).Replace("\"", "\"\"") + "\"";
 		}
 	}
 }
