@@ -24,7 +24,7 @@ namespace EvbeDor
             int i = 0;
             if (paramsDict.Count != 0) {
                 foreach (string key in paramsDict.Keys) {
-                    string value = paramsDict[key];
+                    string value = Uri.EscapeDataString(paramsDict[key] ?? string.Empty);
                     queryString += string.Concat(key, "=", value);
                     if (i != (paramsDict.Count - 1)) {
                         queryString += "&";
@@ -186,8 +186,12 @@ namespace EvbeDor
 				if("ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789-_.~=".IndexOf(content[i]) >= 0) {
 					result = result.Insert(result.Length, content.Substring(i, 1));
 				} else {
-					string code = string.Format("%{0:X2}", Convert.ToUInt32(content[i]));
-					result = result.Insert(result.Length, code);
+					int len = (char.IsHighSurrogate(content[i]) && i + 1 < content.Length) ? 2 : 1;
+					foreach (byte b in Encoding.UTF8.GetBytes(content.Substring(i, len))) {
+						string code = string.Format("%{0:X2}", b);
+						result = result.Insert(result.Length, code);
+					}
+					i += len - 1;
 				}
 			}
 			return result;
@@ -209,12 +213,12 @@ namespace EvbeDor
 			}
 			str = str.Trim();
 			if(str.Contains(" ")) {
-				if (!str.StartsWith ("a") &&
-					!str.StartsWith ("of") &&
-					!str.StartsWith ("are") &&
-					!str.StartsWith ("is") &&
-					!str.StartsWith ("was") &&
-					!str.StartsWith ("were")) {
+				if (!str.StartsWith ("a ") &&
+					!str.StartsWith ("of ") &&
+					!str.StartsWith ("are ") &&
+					!str.StartsWith ("is ") &&
+					!str.StartsWith ("was ") &&
+					!str.StartsWith ("were ")) {
 					str = Char.ToUpper (str [0]) + str.Substring (1).ToLower ();
 				}
 				string first = str.Substring(0, str.IndexOf(" "));
