@@ -147,8 +147,8 @@ namespace EvbeDor
 		/// </summary>
 		public virtual void PersistData()
 		{
-			// The dirty flag is cleared before the write begins, so a failed write is not retried
-			// until the player changes again.
+			// The dirty flag is cleared before the write begins and set again if the write fails,
+			// so a failed write is retried on the next check.
 			if(player.IsDirty && !is_writing)
 			{
 				player.IsDirty = false;
@@ -173,15 +173,17 @@ namespace EvbeDor
 						// the older, longer one.
 						fs.SetLength(data_to_encode.Length);
 						fs.Flush();
-						// Set before BeginWrite so the next one-second check skips saving while
+						// Set while the write runs so the next one-second check skips saving while
 						// this write is still pending.
 						is_writing = true;
-						IAsyncResult result = fs.BeginWrite(data_to_encode, 0, data_to_encode.Length, new AsyncCallback(OnWriteBytesComplete), fs);
+						fs.Write(data_to_encode, 0, data_to_encode.Length);
+						is_writing = false;
 					}
                		catch (SystemException ex)
                		{
 					   D.Log("Exception occoured while writing" + ex.Message);
 					   is_writing = false;
+					   player.IsDirty = true;
                		}
 					finally
 					{
@@ -386,12 +388,22 @@ namespace EvbeDor
 					string P_Key = GameStatePath;
 					string p_reserve_key = P_Key + ".rs";
 					string p_backup_key = P_Key + ".bk";
-					Directory.CreateDirectory(LocalPath.GameStatePath);
-					// The download goes to a separate file first, then File.Replace swaps it in
-					// and keeps the previous save as the backup, so a broken download never
-					// overwrites the current save.
-					response.WriteResponseStreamToFile(p_reserve_key);
-					File.Replace(p_reserve_key, P_Key, p_backup_key);
+					using (response)
+					{
+						Directory.CreateDirectory(LocalPath.GameStatePath);
+						// The download goes to a separate file first, then it is swapped in,
+						// keeping any previous save as the backup, so a broken download never
+						// overwrites the current save.
+						response.WriteResponseStreamToFile(p_reserve_key);
+					}
+					if (File.Exists(P_Key))
+					{
+						File.Replace(p_reserve_key, P_Key, p_backup_key);
+					}
+					else
+					{
+						File.Move(p_reserve_key, P_Key);
+					}
 					GameLoader.Instance.RestoreGameStateRequestCompleted(true);
 				}
 				catch(AmazonS3Exception exc)
@@ -419,6 +431,11 @@ namespace EvbeDor
 						break;
             		}
 					GameLoader.Instance.RestoreGameStateRequestCompleted(isRemove);
+				}
+				catch(Exception exc)
+				{
+					D.Warn("Exception while restoring game state: " + exc.Message);
+					GameLoader.Instance.RestoreGameStateRequestCompleted(false);
 				}
 			}
 			else if (is_corrupt)
@@ -469,6 +486,14 @@ namespace EvbeDor
 				return;
 			}
 			string TEMP_PATH = ".temp";
+			if(player == null)
+			{
+				if(OnGameStateFetchedFromS3!=null)
+				{
+					OnGameStateFetchedFromS3.InvokeEvent(false, LocalPath.GameStatePath, EvbeDorConstants.GAME_STATE_FILE + TEMP_PATH);
+				}
+				return;
+			}
 			string tokenString = UtilityBinding.getPlayerToken(player.game_user_id);
 			
 			String s3FileName = _credentials.save_path + "/" + tokenString + "/" + tokenString;
@@ -482,11 +507,14 @@ namespace EvbeDor
 				string P_Key = LocalPath.GameStatePath + EvbeDorConstants.GAME_STATE_FILE;
 				string temp_key = P_Key + TEMP_PATH;
 
-				Directory.CreateDirectory(LocalPath.GameStatePath);
-				// Writes to a separate temp file and leaves the current save in place; the
-				// callback is given the folder and file name so it can decide what to do with the
-				// copy.
-				response.WriteResponseStreamToFile(temp_key);
+				using (response)
+				{
+					Directory.CreateDirectory(LocalPath.GameStatePath);
+					// Writes to a separate temp file and leaves the current save in place; the
+					// callback is given the folder and file name so it can decide what to do with the
+					// copy.
+					response.WriteResponseStreamToFile(temp_key);
+				}
 				if(OnGameStateFetchedFromS3!=null)
 				{
 					OnGameStateFetchedFromS3.InvokeEvent(true, LocalPath.GameStatePath, EvbeDorConstants.GAME_STATE_FILE + TEMP_PATH);
