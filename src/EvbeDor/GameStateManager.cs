@@ -209,6 +209,7 @@ namespace EvbeDor
             D.Log("Exception occoured while writing" + exc.Message);
             // Reset so that a failed start does not block all later saves.
             is_writing = false;
+            player.IsDirty = true;
           }
           finally
           {
@@ -242,6 +243,16 @@ namespace EvbeDor
         {
           Service.Get<ServerService>().GetS3GameStateAuthenticationDetails(forceRefresh,
                                                                            getS3AuthDetailsCompleted);
+        }
+        else
+        {
+          _gettingCredentials = false;
+          OnAuthenticationDone done = onAuthenticationDone;
+          onAuthenticationDone = null;
+          if (null != done)
+          {
+            done(false);
+          }
         }
       }
     }
@@ -343,9 +354,9 @@ namespace EvbeDor
           // Uploads the file exactly as PersistData wrote it, with a Content-MD5 header computed
           // from the same bytes so that S3 rejects a body that does not match.
           req.FilePath = GameStatePath;
-          req.Headers.ContentMD5 = EvbeDorUtilities.calculateMD5Checksum(File.ReadAllBytes(GameStatePath));
           try
           {
+            req.Headers.ContentMD5 = EvbeDorUtilities.calculateMD5Checksum(File.ReadAllBytes(GameStatePath));
             PutObjectResponse resp = _amazonClient.PutObject(req);
             D.Log("Amazon S3 post successful. Status code = " + resp.HttpStatusCode);
             PostReportStatus(true);
@@ -468,8 +479,11 @@ namespace EvbeDor
           string restoreFile = localSavedFile + ".rs";
           string backupFile = localSavedFile + ".bk";
 
-          Directory.CreateDirectory(LocalPath.GameStatePath);
-          response.WriteResponseStreamToFile(restoreFile);
+          using (response)
+          {
+            Directory.CreateDirectory(LocalPath.GameStatePath);
+            response.WriteResponseStreamToFile(restoreFile);
+          }
           // File.Replace needs an existing destination, so an empty file is created when there is
           // no local save yet.
           if( !File.Exists(localSavedFile))
@@ -517,6 +531,7 @@ namespace EvbeDor
             EvbeDorUtilities.RemoveFile(LocalPath.GameStatePath, EvbeDorUtilities.GameStateFileName());
             IsCorrupt = false;
           }
+          GameLoader.Instance.RestoreGameStateRequestCompleted(false);
         }
       }
       // Here we are handling the case where we are trying to restore game state from S3 after user has been logged into the game.
@@ -578,6 +593,14 @@ namespace EvbeDor
       }
 		const string tempFileExtension=".temp";
 
+      if (null == player)
+      {
+        if (null != OnGameStateFetchedFromS3)
+        {
+          OnGameStateFetchedFromS3.InvokeEvent(false, LocalPath.GameStatePath, EvbeDorConstants.GAME_STATE_FILE + tempFileExtension);
+        }
+        return;
+      }
       string encodedPlayerKey = UtilityBinding.getPlayerToken(player.game_user_id);
       string key = _credentials.save_path + "/" + encodedPlayerKey + "/" + encodedPlayerKey;
       try
@@ -592,8 +615,11 @@ namespace EvbeDor
         string localPathName = LocalPath.GameStatePath + EvbeDorConstants.GAME_STATE_FILE;
         string speShapeStatePath = localPathName + tempFileExtension;
 
-        Directory.CreateDirectory(LocalPath.GameStatePath);
-        response.WriteResponseStreamToFile(speShapeStatePath);
+        using (response)
+        {
+          Directory.CreateDirectory(LocalPath.GameStatePath);
+          response.WriteResponseStreamToFile(speShapeStatePath);
+        }
         if (null != OnGameStateFetchedFromS3)
         {
 		 OnGameStateFetchedFromS3.InvokeEvent(true,LocalPath.GameStatePath, EvbeDorConstants.GAME_STATE_FILE + tempFileExtension);
