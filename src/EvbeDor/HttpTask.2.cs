@@ -147,7 +147,7 @@ namespace EvbeDor
 					{
 						unChangeTime += Time.deltaTime;
 					}
-					yield return www;
+					yield return null;
 				}
 				m_requestTime = Time.time - startTime;
 				//Put time lag
@@ -188,6 +188,7 @@ namespace EvbeDor
 						
 					if( validResponse ){
 						bool waitForCallback = false;
+						bool parsed = true;
 						//Deserialzing your json
 						if( m_serverType == ServerType.EvbeDor ){
 							try{
@@ -222,6 +223,7 @@ namespace EvbeDor
                                 }
 
 							}catch{
+								parsed = false;
 								// An exception while decompressing, parsing or comparing versions
 								// replaces the response with an UNKNOWN status.
 								D.Log("Error deserializing " + url + " response: " + www.text);	
@@ -256,7 +258,7 @@ namespace EvbeDor
 						if( m_WaitMeta && waitForCallback ){
 							MetaManager.OnMetaUpdated += OnMetaUpdated;
 						}else{
-							EndRequest(true);
+							EndRequest(parsed);
 						}
 					
 					}else{
