@@ -178,7 +178,7 @@ namespace EvbeDor
                         unChangeTime += Time.deltaTime;
                     }
 
-                    yield return www;
+                    yield return null;
                 }
 
                 // Total elapsed time, used only to pad short requests up to m_mimTime.
@@ -227,6 +227,7 @@ namespace EvbeDor
                         // Set only by CheckMetaFiles; it delays completion only when the task was
                         // built with waitMetaUpdated.
                         bool waitForCallback = false;
+                        bool parsed = true;
                         if (m_serverType == ServerType.EvbeDor)
                         {
                             try
@@ -271,6 +272,7 @@ namespace EvbeDor
                             }
                             catch (SystemException ex)
                             {
+                                parsed = false;
                                 D.Error(ex);
                                 D.Log("Error deserializing " + url + " response: " + www.text);
                                 m_responseObj = new HttpResponse(StatusCode.UNKNOWN, "Server not available!\nPlease try again");
@@ -314,7 +316,7 @@ namespace EvbeDor
                         }
                         else
                         {
-                            EndRequest(true);
+                            EndRequest(parsed);
                         }
                     }
                     else
