@@ -152,6 +152,7 @@ namespace EvbeDor{
 					yield return pTask.UntilDone;
 				}
 
+				this.m_idle = true; //終了したのでステータスを変更
 				//終わったら終了コールバック返す
 				if (m_delegate != null) {
 					int failCount = m_failedTask != null?m_failedTask.Count:0;

@@ -209,6 +209,8 @@ namespace EvbeDor
 					yield return pTask.UntilDone;
 				}
 
+				m_idle = true;
+
 				// In this mode progress is reported from DownloadSuccess, not per batch, so a
 				// failure triggers no progress report.
 				if(null != m_delegate)
