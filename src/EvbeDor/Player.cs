@@ -460,8 +460,8 @@ namespace EvbeDor
 		}
 		/// <summary>
 		/// Only existing keys are increased; an unknown key returns false and no entry is added.
-		/// IsDirty takes the value of save, so false clears a pending dirty flag, and the sum wraps
-		/// past uint.MaxValue.
+		/// IsDirty is set only when save is true, so false leaves a pending dirty flag as it is, and
+		/// the sum wraps past uint.MaxValue.
 		/// </summary>
 		protected bool AddResource(string key, uint valToAdd, bool save = true) {
 			if (resources.ContainsKey(key))
@@ -469,7 +469,8 @@ namespace EvbeDor
 				uint toAdd = resources[key];
 				toAdd += valToAdd;
 				resources[key] = toAdd;
-				IsDirty = save;
+				if (save)
+					IsDirty = true;
 				return true;
 			}
 			return false;
