@@ -52,7 +52,7 @@ namespace EvbeDor
 		
 		public string Message 
 		{
-			get { return status_data.status_message; }
+			get { return status_data != null ? status_data.status_message : null; }
 			set {
 				if (status_data == null) {
 					status_data = new ResponseStatus();
@@ -71,7 +71,7 @@ namespace EvbeDor
 		{
 			if (status_data != null)
 			{
-				return System.Convert.ToInt64(status_data.time.ToString());
+				return (long)System.Convert.ToDouble(status_data.time.ToString());
 			}
 			else return 0;
 		}
