@@ -30,7 +30,7 @@ namespace EvbeDor
 		/// Initializes a new instance of the <see cref="EvbeDor.StateObject"/> class.
 		/// </summary>
 		/// <param name="info">Info.</param>
-		public StateObject(DictionaryExtended info){
+		public StateObject(DictionaryExtended info):this(){
 			FromDict (info);
 		}
 		

@@ -20,10 +20,10 @@ namespace EvbeDor
     }
 
     /// <summary>
-    /// Does not chain to the parameterless constructor, so objects built from a dictionary never
+    /// Chains to the parameterless constructor, so objects built from a dictionary also
     /// subscribe to OnMetaReFetched.
     /// </summary>
-    public StateObject(DictionaryExtended info)
+    public StateObject(DictionaryExtended info) : this()
     {
       FromDict(info);
     }
