@@ -155,14 +155,14 @@ public class EventNode : MonoBehaviour
 			m_lock.SetActive(false);
 		}
 		
-		// The marker starts visible and is hidden as soon as any location reports new; an empty
-		// LocationIds leaves it visible.
-		m_new.alpha = 1.0f;
+		// The marker starts hidden and is shown as soon as any location reports new; an empty
+		// LocationIds leaves it hidden.
+		m_new.alpha = 0.0f;
 		foreach (MEventLocationData locData in data.LocationIds)
 		{
 			if (data.IsLocationNew(locData))
 			{
-				m_new.alpha = 0.0f;
+				m_new.alpha = 1.0f;
 				break;
 			}
 		}
