@@ -169,14 +169,14 @@ public class EventNode : MonoBehaviour
 			m_lock.SetActive(false);
 		}
 
-		m_new.alpha = 1f;
+		m_new.alpha = 0f;
 
 		//check if event is new
 		foreach(MEventLocationData loc_data in data.LocationIds)
 		{
 			if(data.IsLocationNew(loc_data))
 			{
-				m_new.alpha = 0f;
+				m_new.alpha = 1f;
 				break;
 			}
 		}
