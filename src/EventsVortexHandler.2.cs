@@ -217,6 +217,7 @@ public class EventsVortexHandler : MonoBehaviour
 		// The badge shows only when asked to and the number is positive.
 		if (bShow && number > 0)
 		{
+			m_number.text = number.ToString();
 			m_number.alpha = 1.0f;
 			m_number_background.alpha = 1.0f;
 		}
