@@ -176,6 +176,7 @@ public class ExpandableItemList : BaseDynamicSizeList
 
     private IEnumerator UpdateItemResizing(EvbeDor.Task resizeAnimation)
     {
+        m_WaitingFramesLeft = m_WaitingFramesCnt;
         // Keeps updating while the animation runs and then for the settle frames counted down
         // after it stops.
         while (resizeAnimation.Running || m_WaitingFramesLeft > 0)

@@ -178,6 +178,7 @@ public class ExpandableItemList : BaseDynamicSizeList {
 
 	private IEnumerator UpdateItemResizing(Task resizeAnimation)
 	{
+		m_WaitingFramesLeft = m_WaitingFramesCnt;
 		// The counter only drops once the animation has stopped, so the loop runs three frames
 		// past it.
 		while( resizeAnimation.Running || m_WaitingFramesLeft > 0 )
