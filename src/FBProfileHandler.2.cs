@@ -85,5 +85,7 @@ public class FBProfileHandler : MonoBehaviour
 		}else{
 			display_picture.mainTexture = www.texture;
 		}
+		
+		www.Dispose();
 	}
 }

@@ -108,5 +108,7 @@ public class FBProfileHandler : MonoBehaviour
 		{
 			display_picture.mainTexture = www.texture;
 		}
+		
+		www.Dispose();
 	}
 }
