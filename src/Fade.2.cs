@@ -88,11 +88,13 @@ public class Fade : MonoBehaviour
       m_alpha -= m_fadeinspeed * Time.deltaTime;
       m_alphaControl.m_alpha = m_alpha;
       m_alpha_delay -= m_fadeinspeed * Time.deltaTime;
+      m_alphaControlDelayed.m_alpha = m_alpha_delay;
       yield return null;
     }
     m_alpha = 0.0f;
     m_alphaControl.m_alpha = m_alpha;
     m_alpha_delay = 0.0f;
+    m_alphaControlDelayed.m_alpha = m_alpha_delay;
 
     // Cameras are switched off only after alpha reaches 0, so the overlay stays drawn for the
     // whole fade.
@@ -124,6 +126,7 @@ public class Fade : MonoBehaviour
     {
       m_alpha_delay = m_alpha;
     }
+    m_alphaControlDelayed.m_alpha = m_alpha_delay;
     bFading = true;
   }
 
