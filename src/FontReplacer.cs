@@ -34,7 +34,7 @@ public class FontReplacer : MonoBehaviour
             InitFontReplace(Text.GetCurrentLanguage());
 	    else
 	    {
-	        if (m_fonts != null && m_fonts != null && m_fonts.Length == m_fonts.Length)
+	        if (m_fonts != null && m_default_fonts != null && m_default_fonts.Length >= m_fonts.Length)
 	            ReplaceFonts(Text.GetCurrentLanguage());
 	        else
                 D.Warn.Invoke("Replacement fonts don't tally with fonts!");
