@@ -71,15 +71,18 @@ public class FormatLine : MonoBehaviour
 		{
 			if (totalWidgetWidth > m_constraint_size)
 			{
+				float gapWidth = (wigetCount - 1) * interval;
+				float scale = (m_constraint_size - gapWidth) / (totalWidgetWidth - gapWidth);
 				foreach (UIWidget widget in widgetList)
 				{
 					// x and y scale by the same factor, so a 250 wide row with a limit of 200
-					// shrinks each widget to 0.8.
+					// shrinks the widgets' 230 of width to 180, keeping the gaps.
 					widget.transform.localScale = 
-						new Vector3( widget.transform.localScale.x * m_constraint_size / totalWidgetWidth, 
-						             widget.transform.localScale.y * m_constraint_size / totalWidgetWidth, 
+						new Vector3( widget.transform.localScale.x * scale, 
+						             widget.transform.localScale.y * scale, 
 						             widget.transform.localScale.z);
 				}
+				totalWidgetWidth = m_constraint_size;
 			}
 		}
 		
