@@ -138,6 +138,7 @@ public class GUIMenuSlide : MonoBehaviour
         }
         else if (slideType == SlideType.SLIDE_OUT)
         {
+            iTween.Stop(gameObject);
             Hashtable hash = (Hashtable)m_hash.Clone();
             hash.Add("x", slidePosX);
             hash.Add("y", slidePosY);

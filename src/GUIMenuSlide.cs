@@ -188,6 +188,8 @@ public class GUIMenuSlide : MonoBehaviour
 		}
 		else if (slideType == SlideType.SLIDE_OUT) 
 		{
+			// Any slide still pending on this object is dropped before sliding out
+			iTween.Stop(this.gameObject);
 			// Sliding out from the rest position to the offset position
 			Hashtable tempHash = (System.Collections.Hashtable)m_hash.Clone();
 			// A slide-out starts from wherever the element is now and ends at the same off-screen
