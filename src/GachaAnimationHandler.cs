@@ -37,6 +37,7 @@ public class GachaAnimationHandler : MonoBehaviour
     /// </summary>
     private float m_dragLimit = 300f;
     private int m_dragSegment;
+    private float m_handRotation;
 
     private void OnEnable()
     {
@@ -78,7 +79,7 @@ public class GachaAnimationHandler : MonoBehaviour
         m_isAnimationPlaying = true;
         m_arrow.SetActive(false);
 
-        float currentHandRotation = m_catHand.transform.localRotation.x;
+        float currentHandRotation = m_handRotation;
         float duration = (currentHandRotation / 180f) * 2.5f; // hard coded dammit. Think of it as 2.5 is the time if the hand is rotated all the way 180 degrees
 
         TweenRotation tween = TweenRotation.Begin(m_catHand, 0.5f, Quaternion.Euler(new Vector3(0, 180, 0)));
@@ -241,9 +242,8 @@ public class GachaAnimationHandler : MonoBehaviour
             // Shifts the model 180 units down from the point where it was added.
             unitObject.transform.localPosition += new Vector3(0f, -180f, 0f);
             Camera camera = unitObject.GetComponentInParent<Camera>();
-            // XOR flips the UnitDetail bit of the parent camera's mask rather than setting it, so
-            // each added model toggles that layer.
-            camera.cullingMask ^= 1 << LayerMask.NameToLayer("UnitDetail");
+            // Sets the UnitDetail bit of the parent camera's mask, so every added model is rendered.
+            camera.cullingMask |= 1 << LayerMask.NameToLayer("UnitDetail");
         }
 
         m_rarityLabel.text = Text.Get("GACHA_RARITY_" + unitMeta.RarityTier.ToString());
@@ -402,6 +402,7 @@ public class GachaAnimationHandler : MonoBehaviour
             // degrees.
             float rotation = (distance/m_dragLimit) * 180f;
             m_catHand.transform.localRotation = Quaternion.Euler(new Vector3(rotation, 180f, 0f));
+            m_handRotation = rotation;
         }
     }
 
