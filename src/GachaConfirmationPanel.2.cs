@@ -114,7 +114,7 @@ public class GachaConfirmationPanel : MonoBehaviour {
 			m_buySingleButton.transform.localPosition = new Vector3 (0, singleButtonPosition.y, singleButtonPosition.z);
 		}
 
-		m_buyMultiButton.SetActive (false);
+		m_buyMultiButton.SetActive (m_multiGacha != null);
 		// Label widths depend on the texts set above, so these calls come after them. Widget
 		// layout runs last because it measures the finished labels and buttons.
 		AdjustBuySingleButtonLabels ();
