@@ -114,7 +114,7 @@ public class GachaConfirmationPanel : MonoBehaviour
 			m_buySingleButton.transform.localPosition = new Vector3(0f, singleButtonPosition.y, singleButtonPosition.z);
 		}
 		
-		m_buyMultiButton.SetActive(false);
+		m_buyMultiButton.SetActive(m_multiGacha != null);
 		
 		// Button contents are aligned before the panel layout, which measures the whole container.
 		AdjustBuySingleButtonLabels();
