@@ -554,9 +554,10 @@ public class GachaScene : MonoBehaviour {
 				}
 			}
 
-			// This runs before the deduction check and reads gacha and unitList, which stay null
-			// when units or gacha_type is missing from the reply.
-			AnalyticsManager.trackGachaActivate(gacha.GachaDataID == 2, gacha.BannerName, unitList.Count);
+			// This runs before the deduction check and is skipped when units or gacha_type is
+			// missing from the reply.
+			if(gacha != null && unitList != null)
+				AnalyticsManager.trackGachaActivate(gacha.GachaDataID == 2, gacha.BannerName, unitList.Count);
 
 			if(!successDeductCurrency)
 			{
@@ -822,17 +823,17 @@ public class GachaScene : MonoBehaviour {
 					break;
 				}
 			}
-			// With no single social offer, the fallback below indexes -1 and throws.
-			if(m_socialSingleGacha == null)
+			// With no single social offer, m_socialSingleGacha stays null.
+			if(m_socialSingleGacha == null && socialSingleGacha.Count > 0)
 			{
 				m_socialSingleGacha = socialSingleGacha[socialSingleGacha.Count-1];
 			}
 			 
 
-			// The loop stops at index 1, so the lowest-ID multi offer is never picked. It picks
+			// The loop walks down to index 0, so every multi offer is considered. It picks
 			// the highest-ID multi offer the player can afford. If none qualifies,
 			// m_socialMultiGacha stays null.
-			for(int count = socialMultiGacha.Count-1; count >= 1 ; count--)
+			for(int count = socialMultiGacha.Count-1; count >= 0 ; count--)
 			{
 				if(socialMultiGacha[count].SocialCurrencyCost <= GameUtility.GetGamePlayer().social_currency)
 				{
