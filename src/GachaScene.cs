@@ -710,7 +710,10 @@ public class GachaScene : MonoBehaviour
             
             // Activation analytics are sent before the success check, so failed replies are
             // tracked too.
-            AnalyticsManager.trackGachaActivate(gacha.GachaDataID == 2, gacha.BannerName, unitList.Count);
+            if (gacha != null && unitList != null)
+            {
+                AnalyticsManager.trackGachaActivate(gacha.GachaDataID == 2, gacha.BannerName, unitList.Count);
+            }
             
             // Failure here covers a reply missing units or offer data, or a social balance that
             // can no longer cover the cost.
@@ -987,16 +990,16 @@ public class GachaScene : MonoBehaviour
 				}
 			}
 
-            if(m_socialSingleGacha == null)
+            if(m_socialSingleGacha == null && socialSingleGachaList.Count > 0)
             {
                 m_socialSingleGacha = socialSingleGachaList[socialSingleGachaList.Count - 1];
             }
 			
 			// Social multi draws are picked by affordability instead: the scan runs from the end
-			// down to index 1 and takes the first offer whose cost is within the current balance.
-			// Index 0 is never taken, and if none is affordable the slot stays null. For example,
+			// down to index 0 and takes the first offer whose cost is within the current balance.
+			// If none is affordable the slot stays null. For example,
 			// costs [100, 500, 1000] with a balance of 600 give the 500 offer.
-			for (int i = socialMultiGachaList.Count - 1; i >= 1; i--) 
+			for (int i = socialMultiGachaList.Count - 1; i >= 0; i--) 
 			{
                 if(socialMultiGachaList[i].SocialCurrencyCost <= GameUtility.GetGamePlayer().social_currency)
 				{
