@@ -23,13 +23,13 @@ public class GameGUIUtility : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Starts from 0 and ends at 1 whatever from and to are. The callback is never invoked.
+	/// Starts at from and ends at to, then invokes the callback.
 	/// </summary>
 	public static IEnumerator SliderInterpolation(UISlider slider, float from, float to, float time, GalnovoAction callback = null)
 	{
 		float startTime = Time.time;
 		float timeElapsed = 0f;
-		slider.sliderValue = 0f;
+		slider.sliderValue = from;
 		while(timeElapsed < time)
 		{
 			timeElapsed = Time.time - startTime;
@@ -37,7 +37,9 @@ public class GameGUIUtility : MonoBehaviour
 			slider.sliderValue = Mathf.Lerp(from, to, t);
 			yield return new WaitForEndOfFrame();
 		}
-		slider.sliderValue = 1.0f;
+		slider.sliderValue = to;
+		if(callback != null)
+			callback();
 	}
 
 	public static IEnumerator LinearInterpolateTransform(Transform trans, Vector3 to, float time)
@@ -139,9 +141,14 @@ public class GameGUIUtility : MonoBehaviour
 	public static IEnumerator TypeWriterDisplay(float timeInterval, string src, UILabel label)
 	{
 		float startTime = Time.time;
-		// Checked before src[0] is read, but an empty string still throws there.
+		// Checked before src[0] is read; an empty string is shown as is.
 		if(src == null || label == null)
 			yield break;
+		if(src.Length == 0)
+		{
+			label.text = src;
+			yield break;
+		}
 		
 		string store = src[0].ToString();
 		label.text = store;
