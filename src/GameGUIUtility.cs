@@ -42,6 +42,8 @@ public class GameGUIUtility : MonoBehaviour {
 			yield return new WaitForEndOfFrame();
         }
         slider.sliderValue = to;
+        if( callback != null )
+            callback();
     }
     
     public static IEnumerator LinearInterpolateTransform(Transform trans, Vector3 to, float time )
