@@ -781,6 +781,7 @@ public class GamePlayer : Player
 		totalGachaNormal = info.Get<int>("totalGachaNormal");
 		totalGachaPremium = info.Get<int>("totalGachaPremium");
 		jpPlayerDOB = info.Get<string>("jpPlayerDOB");
+		jpInquiryCount = info.Get<int>("jpInquiryCount");
 		// A saved null is replaced by a zeroed array of the default length, so the counters are
 		// never null after loading.
 		levelUpAchievementCount = info.Get<int[]>("levelUpAchievementCount");
@@ -1215,6 +1216,15 @@ public class GamePlayer : Player
 		dictionary.Add("evolveAchievementCount", evolveAchievementCount);
 		dictionary.Add("jpPlayerDOB", jpPlayerDOB);
 		dictionary.Add("jpInquiryCount", jpInquiryCount);
+		if (talentsUnlockedLevel != null)
+		{
+			Dictionary<string, object> dictionary20 = new Dictionary<string, object>();
+			foreach (KeyValuePair<int, int> talent in talentsUnlockedLevel)
+			{
+				dictionary20.Add(talent.Key.ToString(), talent.Value);
+			}
+			dictionary.Add("talentsUnlocked", dictionary20);
+		}
 		dictionary.Add("starter_pack_start_time", starter_pack_start_time);
 		dictionary.Add("starter_pack_purchased", starter_pack_purchased);
 		dictionary.Add("starter_pack_preDLC_started", starter_pack_preDLC_started);
@@ -1751,7 +1761,7 @@ public class GamePlayer : Player
 				}
 			}
 		}
-		if (num > 0)
+		if (num > 0 && GetUnit((uint)newFormation[0]) != null)
 		{
 			// Reports the count together with the unit type in the new first slot.
 			AnalyticsManager.trackEditTeam(GetUnit((uint)newFormation[0]).unit_id, num);
@@ -1947,9 +1957,11 @@ public class GamePlayer : Player
 			}
 			if (item.amount > count)
 			{
+				IsDirty = true;
 				return item.DeductAmount(count);
 			}
 			item_inventory.Remove(key);
+			IsDirty = true;
 			return true;
 		}
 		return false;
@@ -1991,7 +2003,10 @@ public class GamePlayer : Player
 			evolve_item_inventory.Add(key, evolutionItem);
 		}
 		evolutionItem.AddAmount(count);
-		is_dirty = save;
+		if (save)
+		{
+			is_dirty = true;
+		}
 		return evolutionItem;
 	}
 
@@ -2011,9 +2026,11 @@ public class GamePlayer : Player
 			}
 			if (evolutionItem.amount > count)
 			{
+				IsDirty = true;
 				return evolutionItem.DeductAmount(count);
 			}
 			evolve_item_inventory.Remove(key);
+			IsDirty = true;
 			return true;
 		}
 		return false;
