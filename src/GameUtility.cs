@@ -859,7 +859,7 @@ public class GameUtility
 		}
 		else
 		{
-			GameUtility.isErrorShowing = true;
+			GameUtility.isErrorShowing = code == StatusCode.UNKNOWN || code == StatusCode.UNKNOW_ERROR || code == StatusCode.MAINTANCE_MODE;
 			if (code == StatusCode.UNKNOWN || code == StatusCode.UNKNOW_ERROR)
 			{
 				PopupService popupService = Service.Get<PopupService>();

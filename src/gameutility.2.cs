@@ -717,7 +717,7 @@ public class GameUtility
 
             return false;
         }
-        isErrorShowing = true;
+        isErrorShowing = code == EvbeDor.StatusCode.UNKNOWN || code == EvbeDor.StatusCode.UNKNOW_ERROR || code == EvbeDor.StatusCode.MAINTANCE_MODE;
 
         if (code == EvbeDor.StatusCode.UNKNOWN || code == EvbeDor.StatusCode.UNKNOW_ERROR)
         {
