@@ -56,7 +56,7 @@ public class GlossaryPopupHandler : MonoBehaviour {
     void LoadGlossaryCategoryList()
     {
         if (m_glossaryCategoryList.Count > 0){
-            m_glossaryList.Clear();
+            m_glossaryCategoryList.Clear();
         }
         m_glossaryCategoryList.Add(GlossaryCategory.Terms);
         m_glossaryCategoryList.Add(GlossaryCategory.Battle);
