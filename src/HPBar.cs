@@ -169,6 +169,7 @@ public class HPBar : MonoBehaviour
 		// It grows to 1.25× and returns to the scale the label had at the time of the call.
 		if(hpRefreshSeq.isEmpty || hpRefreshSeq.isComplete)
 		{
+			hpRefreshSeq = new Sequence();
 			hpRefreshSeq.Append(HOTween.To(label.transform, 0.2f, new TweenParms().Prop("localScale", label.transform.localScale * 1.25f)));
 			hpRefreshSeq.Append(HOTween.To(label.transform, 0.2f, new TweenParms().Prop("localScale", label.transform.localScale)));
 			hpRefreshSeq.Play();
