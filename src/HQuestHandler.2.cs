@@ -451,9 +451,9 @@ public class HQuestHandler : MonoBehaviour
     {
         m_mapWidth = MAP_WIDTH;
         m_mapController.transform.localPosition = new Vector3(m_mapWidth / 2.0f - EvbeDorUtilities.RootScreenWidth() / 2, 0, 0);
-        // Slider range in pixels; 17408 here differs from MAP_LENGTH, so the slider and the camera
-        // clamp use different extents.
-        m_sliderMax = 17408 - EvbeDorUtilities.RootScreenWidth();
+        // Slider range in pixels; it uses MAP_LENGTH, so the slider and the camera
+        // clamp use the same extent.
+        m_sliderMax = MAP_LENGTH - EvbeDorUtilities.RootScreenWidth();
 
         // Parallax offsets: the foreground is shifted by 15% and the foremost layer by 33% of the
         // background's x scale, with each moved one unit nearer in z.
@@ -707,7 +707,7 @@ public class HQuestHandler : MonoBehaviour
     IEnumerator SliderFadeOut()
     {
         ChangeAlpha m_alphaControl = m_slider.gameObject.GetComponent<ChangeAlpha>();
-        float m_alpha = 0.0f;
+        float m_alpha = m_alphaControl.m_alpha;
         // Stops early if the slider was shown again during the fade.
         while (m_alphaControl.m_alpha > 0.0f)
         {
@@ -905,6 +905,13 @@ public class HQuestHandler : MonoBehaviour
             if (m_selected_node != null)
             {
                 m_selected_node.transform.parent.GetComponent<HQuestNode>().toggleSheenNode();
+                Transform prev_arrow = m_selected_node.transform.parent.parent.Find("arrow");
+                if (prev_arrow != null && prev_arrow.gameObject.activeSelf)
+                {
+                    TweenPosition prev_tp = prev_arrow.GetComponent<TweenPosition>();
+                    prev_tp.from = new Vector3(0, 90, -10);
+                    prev_tp.to = new Vector3(0, 80, -10);
+                }
             }
             m_selected_node = objClicked;
             // The dialog appears 100 above the building and 20 nearer, so it draws over the node.
