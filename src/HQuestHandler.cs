@@ -105,7 +105,7 @@ public partial class HQuestHandler : MonoBehaviour {
 	/// <summary>
 	/// Sets the lower scroll bound: the layer x can't go below -MAP_LENGTH + screen width.
 	/// </summary>
-	private readonly float MAP_LENGTH = 17708.0f;
+	private readonly float MAP_LENGTH = 17408.0f;
 	
 	/// <summary>
 	/// Name given to each cloned quest node, used later to find its Background collider.
@@ -909,7 +909,7 @@ public partial class HQuestHandler : MonoBehaviour {
 	private IEnumerator SliderFadeOut()
 	{
 		var m_alphaControl = (m_slider.gameObject.GetComponent<ChangeAlpha>());
-		float m_alpha = 0f;
+		float m_alpha = m_alphaControl.m_alpha;
 		while (m_alphaControl.m_alpha > 0f)
 		{
 			if (m_bIsShowing)
@@ -1151,6 +1151,14 @@ public partial class HQuestHandler : MonoBehaviour {
 			{
 				var is_sprite = m_selected_node.GetComponent<UISprite>(); 
 				ToggleQuestNodeHighlight(ref is_sprite);
+				
+				var prev_arrow = m_selected_node.transform.parent.parent.Find("arrow");
+				if (prev_arrow != null && prev_arrow.gameObject.activeSelf)
+				{
+					var prev_tp = prev_arrow.GetComponent<TweenPosition>();
+					prev_tp.from = new Vector3(0, 90, -10);
+					prev_tp.to = new Vector3(0, 80, -10);
+				}
 			}
 			
 			m_selected_node = objClicked;
