@@ -211,9 +211,9 @@ public class HUD : MonoBehaviour
     private void Init()
     {
         displayXP = CurrentXP;
-        // xpToNextLevel is 0 at max level, so this divides by zero and the bar gets a non-finite
-        // value instead of the 0 that SetPlayerLevelProgressBar uses.
-        playerLevelProgressBar.sliderValue = displayXP / xpToNextLevel;
+        // xpToNextLevel is 0 at max level, and then the bar gets the same 0 that
+        // SetPlayerLevelProgressBar uses.
+        playerLevelProgressBar.sliderValue = (0 == xpToNextLevel) ? 0 : displayXP / xpToNextLevel;
     }
 
     public void RefreshEnergy(GamePlayer gameplayer)
@@ -236,7 +236,7 @@ public class HUD : MonoBehaviour
 
         // This is assigned to the field rather than the property, so the CurrentXP setter below
         // draws the label and bar against the new threshold.
-        xpToNextLevel = player.getMetaPlayerLevel(player.level).xp_to_next_level;
+        xpToNextLevel = Math.Max(0, player.getMetaPlayerLevel(player.level).xp_to_next_level);
         CurrentXP = player.exp;
         CurrentLevel = player.level;
 
@@ -382,6 +382,7 @@ public class HUD : MonoBehaviour
         }
 
         // count down finished.
+        yield return null;
         RefreshHUD();
         yield break;
     }
