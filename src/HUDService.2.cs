@@ -120,8 +120,9 @@ public class HUDService : CSingleton
         {
             m_locks.Remove(id);
             D.Warn("Unlocked");
-            // Buttons are re-enabled after any one unlock, even while other locks remain.
-            m_bottom_handler.ToEnableBottomButtons(true);
+            // Buttons are re-enabled once no locks remain.
+            if(m_locks.Count == 0)
+                m_bottom_handler.ToEnableBottomButtons(true);
             return true;
         }
         return false;
