@@ -85,6 +85,12 @@ public class ImageService : CSingleton
 			// again.
 			if (www.texture.isBogus()) {
 				texture.SetTexture(DefaultIcon);
+				if(loadingSprite != null) {
+					loadingSprite.SetActive(false);
+				}
+				if (callback != null) {
+					callback.InvokeEvent();
+				}
 				yield break;
 			}
 				
@@ -119,6 +125,9 @@ public class ImageService : CSingleton
 	
 	IEnumerator DownLoadImageCoroutine (string url, GalnovoAction callback) {
 		D.Log("Loading New Image.....");
+		if (url == null) {
+			url = string.Empty;
+		}
 
 		// A cache hit still raises the event and callback, so listeners see the same sequence
 		// either way.

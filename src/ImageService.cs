@@ -94,6 +94,12 @@ public class ImageService : CSingleton
         if (www.texture != null) {
             if (www.texture.isBogus()) {
                 texture.SetTexture(DefaultIcon, false);
+                if (loadingSprite != null) {
+                    loadingSprite.SetActive (false);
+                }
+                if (callback != null) {
+                    callback.InvokeEvent ();
+                }
                 yield break;
             }
 
@@ -130,6 +136,9 @@ public class ImageService : CSingleton
     private IEnumerator DownLoadImageCoroutine(string url, GalnovoAction callback)
     {
         D.Log("Loading New Image.....");
+        if (url == null) {
+            url = string.Empty;
+        }
 
         // A cached url is answered at once, without waiting a frame.
         if (textureDict.Count !=0 && textureDict.ContainsKey(url)) {
