@@ -64,6 +64,8 @@ public class InboxDetails : MonoBehaviour
 	/// Set to true once FB.Init reports completion.
 	/// </summary>
 	private bool isInit = false;
+	private float? m_colliderBaseWidth;
+	private float? m_linkColliderBaseZ;
 	
 	private void OnEnable()
 	{
@@ -350,7 +352,7 @@ public class InboxDetails : MonoBehaviour
 	/// <summary>
 	/// Waits for the end of the frame so the widget bounds include the new content. It then sizes
 	/// the drag collider to the content height and centres it half that height below the top. For
-	/// example, content 600 high gives size y 600 and centre y -300. The width is the current width
+	/// example, content 600 high gives size y 600 and centre y -300. The width is the first width
 	/// plus 30.
 	/// </summary>
 	IEnumerator ResetScrollCollider()
@@ -359,14 +361,17 @@ public class InboxDetails : MonoBehaviour
 		Bounds scrollContentContainerBounds = NGUIMath.CalculateRelativeWidgetBounds(m_scrollContentContainer.transform);	
 				
 		float scrollContentContainerHeight = scrollContentContainerBounds.size.y; 
-		m_collider.size = new Vector3(m_collider.size.x + 30.0f, scrollContentContainerHeight, 1.0f);
+		if(!m_colliderBaseWidth.HasValue) m_colliderBaseWidth = m_collider.size.x;
+		m_collider.size = new Vector3(m_colliderBaseWidth.Value + 30.0f, scrollContentContainerHeight, 1.0f);
 		m_collider.center = new Vector3(-10.0f, -0.5f * scrollContentContainerHeight, m_collider.center.z);
 		
 		if(m_linkButton.activeSelf)
 		{
-			// Shifts the link button's collider 10 units toward negative z relative to its current
+			// Shifts the link button's collider 10 units toward negative z relative to its original
 			// centre, placing it apart in depth from the scroll collider resized above.
-			m_linkButton.GetComponent<BoxCollider>().center += new Vector3( 0.0f, 0.0f, -10.0f );
+			BoxCollider linkCollider = m_linkButton.GetComponent<BoxCollider>();
+			if(!m_linkColliderBaseZ.HasValue) m_linkColliderBaseZ = linkCollider.center.z;
+			linkCollider.center = new Vector3( linkCollider.center.x, linkCollider.center.y, m_linkColliderBaseZ.Value - 10.0f );
 		}
 	}
 	
