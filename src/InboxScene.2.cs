@@ -173,8 +173,8 @@ public class InboxScene : MonoBehaviour
         // Close grid and open detail view
         m_main.SetActive(false);
         m_details.SetActive(true);
-        // Android back now fires both this and the inbox back handler; OnDetailCloseButtonClicked
-        // removes it again.
+        // Android back now fires only this newest handler; OnDetailCloseButtonClicked and a claim
+        // remove it again.
         ADUtilServiceManager.onAndroidBackClicked += OnDetailCloseButtonClicked;
 
         // Get data for this instance of the inbox object
@@ -219,6 +219,7 @@ public class InboxScene : MonoBehaviour
         else
         {
             // Return to main scene
+            ADUtilServiceManager.onAndroidBackClicked -= OnDetailCloseButtonClicked;
             m_details.SetActive(false);
             m_main.SetActive(true);
             m_scrollPanel.GetComponent<UIDraggablePanel>().ResetPosition();
