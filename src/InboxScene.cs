@@ -89,6 +89,7 @@ public class InboxScene : MonoBehaviour
 	
 	void OnDestroy()
 	{
+		ADUtilServiceManager.onAndroidBackClicked -= OnDetailCloseButtonClicked;
 		D.Log("DEBUG_INBOX: updating server...");
 		if(null != Service.Get<InboxService>())
 			Service.Get<InboxService>().UpdateServerInboxData();
@@ -154,10 +155,11 @@ public class InboxScene : MonoBehaviour
 		bool is_read = (bool)param[0];
 		int message_id = (int)param[1];
 		
+		m_news_link = false;
 		m_main.SetActive(false);
 		m_details.SetActive(true);
-		// The Android back button now closes the details. This handler is removed only in the
-		// list-return branch of OnDetailCloseButtonClicked.
+		// The Android back button now closes the details. This handler is removed when the details
+		// close, a claim returns to the list or the scene is destroyed.
 		ADUtilServiceManager.onAndroidBackClicked += OnDetailCloseButtonClicked;
 		
 		InboxObject inbox_object = Service.Get<InboxService>().GetInboxObject(is_read, message_id);
@@ -174,14 +176,13 @@ public class InboxScene : MonoBehaviour
 	
 	private void OnDetailCloseButtonClicked(object[] param)
 	{
+		ADUtilServiceManager.onAndroidBackClicked -= OnDetailCloseButtonClicked;
 		if(m_news_link)
 		{
 			Service.Get<PopupService>().CloseTopestPopup();
 		}
 		else
 		{
-			ADUtilServiceManager.onAndroidBackClicked -= OnDetailCloseButtonClicked;
-			
 			m_main.SetActive(true);
 			m_details.SetActive(false);
 		}
@@ -225,6 +226,7 @@ public class InboxScene : MonoBehaviour
 		
 		m_details.SetActive(false);
 		m_main.SetActive(true);
+		ADUtilServiceManager.onAndroidBackClicked -= OnDetailCloseButtonClicked;
 		
 		m_scrollPanel.GetComponent<UIDraggablePanel>().ResetPosition();
 		
