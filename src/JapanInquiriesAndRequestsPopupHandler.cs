@@ -127,7 +127,7 @@ public class JapanInquiriesAndRequestsPopupHandler : MonoBehaviour
     {
         D.Log("EMAIL BUTTON CLICKED");
         GameUtility.GetGamePlayer().jpInquiryCount++;
-        GameUtility.GetGamePlayer().IsDirty = false;
+        GameUtility.GetGamePlayer().IsDirty = true;
         // The inquiry number is the current time as a whole number, a hyphen and the updated
         // inquiry count, e.g. 12345 and count 3 give 12345-3. The count is incremented first, so
         // an inquiry count starting at 0 makes the first number end in -1.
