@@ -47,7 +47,7 @@ public class LabelLocalization : MonoBehaviour
 			}
 
 			//NOTE: remove outlines for Asian languages in accordance to design team.
-			if( Text.GetCurrentLanguage() == TextLanguage.KOREAN )
+			if( m_label[i] != null && Text.GetCurrentLanguage() == TextLanguage.KOREAN )
 			{
 				m_label[i].effectStyle = UILabel.Effect.None;
 			}
