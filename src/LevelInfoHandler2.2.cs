@@ -399,10 +399,10 @@ public class LevelInfoHandler2 : MonoBehaviour {
             rewards[2].transform.localPosition = m_reward_node.transform.localPosition - (OFFSET_REWARD_NODE*2);
         }
         else if (rewards.Count == 4) {
-            rewards[0].transform.localPosition = m_reward_node.transform.localPosition + (OFFSET_REWARD_NODE*2);
-            rewards[1].transform.localPosition = m_reward_node.transform.localPosition + (OFFSET_REWARD_NODE*4);
-            rewards[2].transform.localPosition = m_reward_node.transform.localPosition - (OFFSET_REWARD_NODE*4);
-            rewards[3].transform.localPosition = m_reward_node.transform.localPosition - (OFFSET_REWARD_NODE*2);
+            rewards[0].transform.localPosition = m_reward_node.transform.localPosition + (OFFSET_REWARD_NODE*4);
+            rewards[1].transform.localPosition = m_reward_node.transform.localPosition + (OFFSET_REWARD_NODE*2);
+            rewards[2].transform.localPosition = m_reward_node.transform.localPosition - (OFFSET_REWARD_NODE*2);
+            rewards[3].transform.localPosition = m_reward_node.transform.localPosition - (OFFSET_REWARD_NODE*4);
         }
         else if (rewards.Count == 5) {
             rewards[0].transform.localPosition = m_reward_node.transform.localPosition + (OFFSET_REWARD_NODE*4);
@@ -521,9 +521,9 @@ public class LevelInfoHandler2 : MonoBehaviour {
 
         LevelInfoNode info = obj.GetComponent<LevelInfoNode>();
 
-        // Only nodes that carry a LevelInfoNode respond. A material node has no unit data, so its
-        // GetUnitData returns null.
-        if (info == null) {
+        // Only nodes that carry a LevelInfoNode with unit data respond. A material node has no unit
+        // data, so its GetUnitData returns null.
+        if (info == null || info.GetUnitData() == null) {
             return; 
         }
 
