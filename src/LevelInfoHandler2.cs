@@ -507,10 +507,10 @@ public class LevelInfoHandler2 : MonoBehaviour {
 		}
 		else if(rewards.Count == 4)
 		{
-			rewards[0].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE * 2.0f;
-			rewards[1].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE * 4.0f;
-			rewards[2].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE * 4.0f;
-			rewards[3].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE * 2.0f;
+			rewards[0].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE * 4.0f;
+			rewards[1].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE * 2.0f;
+			rewards[2].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE * 2.0f;
+			rewards[3].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE * 4.0f;
 		}
 		else if(rewards.Count == 5)
 		{
