@@ -66,11 +66,11 @@ public class LevelInfoNode : MonoBehaviour {
     private void SetRarity(int rarity) {
         // This NGUI Sprite was setup to be animatinable so set the alpha value up to the number of stars player has on unit
         if(rarity > 0) { m_star1.alpha = 1; }
-        if(rarity > 1) { m_star1.alpha = 2; }
-        if(rarity > 2) { m_star1.alpha = 3; }
-        if(rarity > 3) { m_star1.alpha = 4; }
-        if(rarity > 4) { m_star1.alpha = 5; }
-        if(rarity > 5) { m_star1.alpha = 6; }
-        if(rarity > 6) { m_star1.alpha = 7; }
+        if(rarity > 1) { m_star2.alpha = 1; }
+        if(rarity > 2) { m_star3.alpha = 1; }
+        if(rarity > 3) { m_star4.alpha = 1; }
+        if(rarity > 4) { m_star5.alpha = 1; }
+        if(rarity > 5) { m_star6.alpha = 1; }
+        if(rarity > 6) { m_star7.alpha = 1; }
     }
 }
