@@ -69,8 +69,8 @@ public class LoadingUnitDisplay : MonoBehaviour
 				}
 			}
 
-			// Reaching the limit replaces the choice with a random starter unit.
-			if(count >= limit)
+			// Finding no unit within the limit replaces the choice with a random starter unit.
+			if(!found)
 			{
 				DisplayStarterUnit();
 			}
@@ -166,6 +166,10 @@ public class LoadingUnitDisplay : MonoBehaviour
 			{
 				// Each show clones a new background from the list by element index, and hiding
 				// destroys it.
+				if(null != m_background)
+				{
+					UnityEngine.Object.Destroy(m_background.gameObject);
+				}
 				m_background = UnityEngine.Object.Instantiate (m_backgroundList[currentElement]) as UITexture;
 				if(null == m_background)
 				{
