@@ -230,7 +230,9 @@ public class LogService : MonoSingleton<LogService>
     {
         if (enableLogging && null != m_logWriter)
         {
+            Application.RegisterLogCallback(null);
             m_logWriter.Close();
+            m_logWriter = null;
         }
     }
 }
