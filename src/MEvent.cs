@@ -115,7 +115,7 @@ public class MEventProgressData
 				stage_data.Add((wave_data as WaveData).ToDict());
 			}
 
-			dict.Add("waves", stage_data);
+			dict.Add("battle_data", stage_data);
 		}
 
 		return dict;
@@ -123,7 +123,7 @@ public class MEventProgressData
 }
 
 /// <summary>
-/// Has the same fields, parsing and output as MEventProgressData, plus location_id.
+/// Has the same fields and parsing as MEventProgressData, plus location_id.
 /// </summary>
 public class MEventStartData
 {
@@ -183,8 +183,7 @@ public class MEventStartData
 				stage_data.Add((wave_data as WaveData).ToDict());
 			}
 
-			// As in MEventProgressData, the waves go out under "waves" and only when battle_data
-			// was set.
+			// The waves go out under "waves" and only when battle_data was set.
 			dict.Add("waves", stage_data);
 		}
 

@@ -22,8 +22,6 @@ public class MEventProgressData
 		event_type = info.Get<int>("event_type");
 		completed = info.Get<int>("completed");
 		current_wave = info.Get<int>("current_wave");
-		// The waves are read from "battle_data" but written under "waves", so ToDict output will
-		// not load back through FromDict.
 		object[] arr = info.Get<object[]>("battle_data");
 		if (arr != null)
 		{
@@ -52,7 +50,7 @@ public class MEventProgressData
 			{
 				wavelist.Add(wave.ToDict());
 			}
-			dict.Add("waves", wavelist);
+			dict.Add("battle_data", wavelist);
 		}
 		return dict;
 	}

@@ -24,7 +24,7 @@ public class MEventStartData
 		completed = info.Get<int>("completed");
 		current_wave = info.Get<int>("current_wave");
 		location_id = info.Get<int>("location_id");
-		// As in the progress data, waves are read from "battle_data" and written as "waves".
+		// Waves are read from "battle_data" and written as "waves".
 		object[] arr = info.Get<object[]>("battle_data");
 		if (arr != null)
 		{
