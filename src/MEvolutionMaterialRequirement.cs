@@ -62,9 +62,10 @@ public class MEvolutionMaterialRequirement : MBaseObject
 	{
 		if (element_levels != null)
 		{
-			// The element key must be present in element_levels. For example, elementMode 2 looks
+			// An element key missing from element_levels gives null. For example, elementMode 2 looks
 			// up "2".
-			var elementLevel = element_levels[elementMode.ToString()];
+			Dictionary<string, int> elementLevel;
+			element_levels.TryGetValue(elementMode.ToString(), out elementLevel);
 			if (elementLevel != null)
 			{
 				var requirementDict = new Dictionary<uint, int>();
