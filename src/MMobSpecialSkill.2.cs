@@ -111,15 +111,15 @@ public class MMobSpecialSkill
 		{
 			if (i == 0)
 			{
-				turnStart = (int)Convert.ToDouble(array[i]);
+				turnStart = (int)Convert.ToDouble(array[i], System.Globalization.CultureInfo.InvariantCulture);
 			}
 			else if (i == 1)
 			{
-				cooldown = (int)Convert.ToDouble(array[i]);
+				cooldown = (int)Convert.ToDouble(array[i], System.Globalization.CultureInfo.InvariantCulture);
 			}
 			else if (i == 2)
 			{
-				priority = (int)Convert.ToDouble(array[i]);
+				priority = (int)Convert.ToDouble(array[i], System.Globalization.CultureInfo.InvariantCulture);
 			}
 		}
 	}

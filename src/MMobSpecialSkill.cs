@@ -81,11 +81,11 @@ public class MMobSpecialSkill
         for (int i = 0; i < arr.Length; i++)
         {
             if (i == 0)
-                turnStart = (int)System.Convert.ToDouble(arr[i]);
+                turnStart = (int)System.Convert.ToDouble(arr[i], System.Globalization.CultureInfo.InvariantCulture);
             else if (i == 1)
-                cooldown = (int)System.Convert.ToDouble(arr[i]);
+                cooldown = (int)System.Convert.ToDouble(arr[i], System.Globalization.CultureInfo.InvariantCulture);
             else if (i == 2)
-                priority = (int)System.Convert.ToDouble(arr[i]);
+                priority = (int)System.Convert.ToDouble(arr[i], System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }
