@@ -78,7 +78,7 @@ public class MXListItem : MonoBehaviour
 			float num6 = (!this.m_loop) ? (-this.m_itemSize + num) : ((float)(-(float)(this.m_itemSize * 2)) + num);
 			if (num4 > num5)
 			{
-				if (this.m_currentIndex > this.m_totalCreatedItem || this.m_loop)
+				if (this.m_currentIndex >= this.m_totalCreatedItem || this.m_loop)
 				{
 					base.transform.localPosition -= new Vector3(num2, num3, 0f);
 					// The index moves back by one pool length. When looping, a negative result
@@ -116,7 +116,7 @@ public class MXListItem : MonoBehaviour
 			float num8 = (!this.m_loop) ? (this.m_itemSize + num) : ((float)this.m_itemSize * 2f + num);
 			if (num4 < num7)
 			{
-				if (this.m_currentIndex > this.m_totalCreatedItem || this.m_loop)
+				if (this.m_currentIndex >= this.m_totalCreatedItem || this.m_loop)
 				{
 					base.transform.localPosition += new Vector3(num2, num3, 0f);
 					this.m_currentIndex -= this.m_totalCreatedItem;
