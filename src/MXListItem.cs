@@ -79,7 +79,7 @@ public class MXListItem : MonoBehaviour {
         // Without looping, an item moves only while its index can shift a full span and stay in
         // range. In loop mode the index wraps instead; index 4 minus 5 with ten real items becomes
         // 9.
-        if (m_currentIndex > m_totalCreatedItem || m_loop) {
+        if (m_currentIndex >= m_totalCreatedItem || m_loop) {
           transform.localPosition -= new Vector3(offset_x, offset_y, 0);
           m_currentIndex -= m_totalCreatedItem;
           if (m_loop && (m_currentIndex < 0)) {
@@ -115,7 +115,7 @@ public class MXListItem : MonoBehaviour {
       float large_measurement = m_loop ? (m_itemSize * 2 + parentStartPos) : (m_itemSize + parentStartPos);
 
       if (curParentPos < small_measurement) {
-        if (m_currentIndex > m_totalCreatedItem || m_loop) {
+        if (m_currentIndex >= m_totalCreatedItem || m_loop) {
           transform.localPosition += new Vector3(offset_x, offset_y, 0);
           m_currentIndex -= m_totalCreatedItem;
 
