@@ -329,7 +329,7 @@ public class MigrationService : CSingleton
 			Service.Get<PopupService>().ShowErrorPopup (Text.Get("ERRORMSG_LOGINTITLE_01"), Text.Get("ERRORMSG_LOGINBODY_01"), ErrorType.OtherErrors, "OK",
                 (action) =>
 					{
-                    startScene.showButtons();
+                    if (startScene != null) startScene.showButtons();
 						});
         }
     }

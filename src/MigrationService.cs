@@ -248,10 +248,10 @@ public class MigrationService : CSingleton {
 		else {
 			StartScene callBackScene = GameLoader.Instance.M_gameLoader as StartScene;
 	
-			// On failure, OK on the error popup calls showButtons on the loader cast to
+			// On failure, OK on the error popup calls showButtons on the loader when it is a
 			// StartScene.
 			Service.Get<PopupService>().ShowErrorPopup(Text.Get("ERRORMSG_LOGINTITLE_01"), Text.Get("ERRORMSG_LOGINBODY_01"), ErrorType.OtherErrors, "OK",
-													   new GalnovoAction((object[] action) => { callBackScene.showButtons();}),
+													   new GalnovoAction((object[] action) => { if (callBackScene != null) callBackScene.showButtons();}),
 													   true);
 	
 		}
