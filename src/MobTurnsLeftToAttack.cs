@@ -57,6 +57,13 @@ public class MobTurnsLeftToAttack : MonoBehaviour {
 		}
 	}
 	
+	void OnEnable()
+	{
+		// Deactivation ends the coroutine, so a label that was flashing starts it again.
+		if(isFlashing)
+			StartCoroutine("StartFlashingCoroutine");
+	}
+	
 	void StopFlashing()
 	{
 		isFlashing = false;
