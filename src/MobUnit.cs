@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using EvbeDor;
 using UnityEngine;
@@ -41,11 +42,11 @@ public class MobUnit : Unit
 
         string[] formulaSplit = formula.Split( '^' );
         level_mod = formula;
-        // Convert.ToSingle parses using the current culture's decimal separator.
-        hp_mul = Convert.ToSingle( formulaSplit[0] ); ;
-        attack_mul = Convert.ToSingle( formulaSplit[1] );
-        def_mul = Convert.ToSingle( formulaSplit[2] );
-        recovery_mul = Convert.ToSingle( formulaSplit[3] );  
+        // Convert.ToSingle parses using the invariant culture's decimal separator.
+        hp_mul = Convert.ToSingle( formulaSplit[0], CultureInfo.InvariantCulture ); ;
+        attack_mul = Convert.ToSingle( formulaSplit[1], CultureInfo.InvariantCulture );
+        def_mul = Convert.ToSingle( formulaSplit[2], CultureInfo.InvariantCulture );
+        recovery_mul = Convert.ToSingle( formulaSplit[3], CultureInfo.InvariantCulture );  
         
         D.Log( string.Format( "Unit id is {0} and hp_gained is {1} and attack_gained is {2} and def_gained is {3} and recovery_gained is {4}"
         ,unitId, hp_mul, attack_mul, def_mul, recovery_mul ), debug : false );
