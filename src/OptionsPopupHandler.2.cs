@@ -77,6 +77,7 @@ public class OptionsPopupHandler : MonoBehaviour, EvbeDor.IGameLoader
 		GameObject	m_fbLoginButton;
 		GameObject[]	m_socialButtons = new GameObject[3];
 		string 	lastResponse = string.Empty;
+		GameObject	m_syncButton;
 
 		bool	isInit;
 		#endregion
@@ -200,7 +201,7 @@ public class OptionsPopupHandler : MonoBehaviour, EvbeDor.IGameLoader
 				if(PlayerPrefs.GetString("FB" , string.Empty).Length <= 0){
 				}
 				else{
-						CreateButton(OptionListButton.BUTTONTYPE.SYNC_DATA, "OPTIONS_SYNC_DATA" , "MIGRATION_SYNC_DATA");
+						m_syncButton = CreateButton(OptionListButton.BUTTONTYPE.SYNC_DATA, "OPTIONS_SYNC_DATA" , "MIGRATION_SYNC_DATA");
 				}
 
 				if(age >= 13){
@@ -650,9 +651,12 @@ public class OptionsPopupHandler : MonoBehaviour, EvbeDor.IGameLoader
 								break;
 				}
 
-				// A sync button is appended for every status code, including codes not handled by
-				// the switch.
-				CreateButton(OptionListButton.BUTTONTYPE.SYNC_DATA, "OPTIONS_SYNC_DATA" , "MIGRATION_SYNC_DATA");
+				// A sync button is appended once if none is shown yet, for any status code,
+				// including codes not handled by the switch.
+				if(m_syncButton == null){
+						m_syncButton = CreateButton(OptionListButton.BUTTONTYPE.SYNC_DATA, "OPTIONS_SYNC_DATA" , "MIGRATION_SYNC_DATA");
+						m_grid.GetComponent<UIGrid>().Reposition();
+				}
 		}
 
 }
