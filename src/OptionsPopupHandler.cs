@@ -689,6 +689,7 @@ public class OptionsPopupHandler : MonoBehaviour, IGameLoader
         if(FB.IsLoggedIn)
         {
             CreateButton(OptionListButton.BUTTONTYPE.SYNC_DATA, "OPTIONS_SYNC_DATA", "MIGRATION_SYNC_DATA");    
+            m_grid.GetComponent<UIGrid>().Reposition();
         }
     }
 
