@@ -12,7 +12,8 @@ public class OrbBlocker : UnityEngine.MonoBehaviour
 	public static OrbBlocker Instance {
 		get {
 			if (_instance == null) {
-				_instance = UnityEngine.GameObject.Find("white_sprite").GetComponent<OrbBlocker> ();
+				UnityEngine.GameObject blockerObject = UnityEngine.GameObject.Find("white_sprite");
+				_instance = blockerObject != null ? blockerObject.GetComponent<OrbBlocker> () : null;
 
 				if(_instance==null){
 					D.Log("Instance not found", false);
