@@ -222,6 +222,11 @@ public class PanelControl : MonoBehaviour
 				SetButtonEnable(m_buttonObj[1], true);
 				SetButtonEnable(m_buttonObj[2], true, true);
 				break;
+			case TutorialService.TUTORIALSTEP.EVOLVE_COMPLETE:
+				SetButtonEnable(m_buttonObj[0], true);
+				SetButtonEnable(m_buttonObj[1], true);
+				SetButtonEnable(m_buttonObj[2], true);
+				break;
 			}
 		}
 	}
@@ -569,6 +574,6 @@ public class PanelControl : MonoBehaviour
 	{
 		m_service.ShowSquadFrame(false);
 		m_animation.TryPlayClip("Transition_Research");
-		EvbeDor.Service.Get<HUDService>().SetHUDTitle("HUD_RESEARCH");
+		EvbeDor.Service.Get<HUDService>().SetHUDTitle(Text.Get("HUD_RESEARCH", TextSubjectVerbAgreement.SINGULAR));
 	}
 }
