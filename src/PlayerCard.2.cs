@@ -433,11 +433,15 @@ public class PlayerCard : MonoBehaviour
     }
 
     /// <summary>
-    /// True while area damage is pending or the last projectile tween is still running.
+    /// True while area damage is pending or the last head-butt sequence or projectile tween is
+    /// still running.
     /// </summary>
     public bool IsAttacking()
     {
         if (IsAOEAttacking)
+            return true;
+
+        if (attackSequence != null && !attackSequence.isComplete)
             return true;
 
         if (_attackTweener == null)
@@ -466,6 +470,11 @@ public class PlayerCard : MonoBehaviour
 
             if (attackObject == null)
             {
+                if (((object[])data.parms)[1] != null)
+                {
+                    Destroy(((object[])data.parms)[1] as GameObject);
+                }
+                Reset();
                 return;
             }
 
@@ -588,7 +597,10 @@ public class PlayerCard : MonoBehaviour
             GameObject gameObj = GameObject.Find("MainGameObject") as GameObject;
             SkillManager sk = gameObj.GetComponent<SkillManager>() as SkillManager;
             SkillBase newSkill = sk.AttachSkillToCaster((uint)System.Convert.ToUInt32(_skillId), this.gameObject, true);
-            newSkill.energyToCharge = unit.GetActiveSkillCooldownWithSkillLevel();
+            if (unit != null)
+            {
+                newSkill.energyToCharge = unit.GetActiveSkillCooldownWithSkillLevel();
+            }
         }
     }
 
