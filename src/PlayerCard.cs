@@ -395,11 +395,14 @@ public class PlayerCard : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// True while an area attack is pending or the last laser tweener is unfinished; with no laser
-	/// fired yet it is false.
+	/// True while an area attack is pending, the last head-butt sequence or the last laser tweener
+	/// is unfinished; with no attack made yet it is false.
 	/// </summary>
 	public bool IsAttacking(){
 		if(IsAOEAttacking)
+			return true;
+		
+		if(attackSequence != null && !attackSequence.isComplete)
 			return true;
 		
 		if(_attackTweener == null)
@@ -422,12 +425,17 @@ public class PlayerCard : MonoBehaviour
 			var target = data.parms[2] as GameObject;		
 			
 			if(target == null) {
+				if(data.parms[1] != null)
+					Destroy(data.parms[1] as GameObject);
 				return;
 			}
 			
 			var enemyController = target.GetComponent <EnemyController>();
-			if(enemyController == null)
+			if(enemyController == null) {
+				if(data.parms[1] != null)
+					Destroy(data.parms[1] as GameObject);
 				return;
+			}
 			
 			enemyController.ReceiveDamage(damageValue, false, true);
 			
@@ -534,8 +542,7 @@ public class PlayerCard : MonoBehaviour
 	
 	/// <summary>
 	/// Takes the skill id from the unit when one is set, otherwise keeps the serialized value; a
-	/// non-zero id attaches the skill and reads its charge target from the unit, so unit must then
-	/// be non-null.
+	/// non-zero id attaches the skill and reads its charge target from the unit when one is set.
 	/// </summary>
 	public void InitializeActiveSkill()
 	{
@@ -549,8 +556,11 @@ public class PlayerCard : MonoBehaviour
 		if(_skillId != 0)
 		{
 			var activeSkill = sm.AttachSkillToCaster(Convert.ToUInt32(_skillId), this.gameObject, true);
-			activeSkill.energyToCharge = unit.GetActiveSkillCooldownWithSkillLevel();
-			D.Log(string.Format("{0} cooldown", unit.GetActiveSkillCooldownWithSkillLevel()));
+			if(unit != null)
+			{
+				activeSkill.energyToCharge = unit.GetActiveSkillCooldownWithSkillLevel();
+				D.Log(string.Format("{0} cooldown", unit.GetActiveSkillCooldownWithSkillLevel()));
+			}
 		}
 	}
 	
