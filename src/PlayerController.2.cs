@@ -172,7 +172,7 @@ public class PlayerController : MonoBehaviour
         // example, max 500, current 20 and modifier -50 give 450 and 1.
         maxHP += modifier;
         currentHP += modifier;
-        baseHP = maxHP;
+        baseHP = Mathf.Max(maxHP, 1);
 
         if (maxHP < 1)
         {

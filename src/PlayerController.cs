@@ -165,7 +165,7 @@ public class PlayerController : MonoBehaviour
 	public void ChangeCurrentAndMaxHP(int modifier) {
 		maxHP += modifier;
 		currentHP += modifier;
-		baseHP = maxHP;
+		baseHP = Mathf.Max(maxHP, 1);
 		if(maxHP < 1)
 			maxHP = 1;
 		
