@@ -15,12 +15,15 @@ public class PointingArrowAnimator : MonoBehaviour
     [SerializeField]
     public iTween.EaseType m_easeType = iTween.EaseType.linear;
 
+    // Captured in Awake, before the first OnEnable, so the first move begins from the placed position.
+    void Awake()
+    {
+        startPosition = transform.localPosition;
+    }
+
     // Use this for initialization
     void Start () 
 	{
-		// Captured in Start, after the first OnEnable, so a move started before this runs may
-		// begin from a zero start position.
-		startPosition = transform.localPosition;
 
 	}
 	
