@@ -23,6 +23,7 @@ public class PopulateLossAversion : MonoBehaviour {
 		if(battleData.coins_gained > 0)
 		{
 			goldCount.text = battleData.coins_gained.ToString();
+			goldCount.transform.parent.gameObject.SetActive(true);
 		}
 		else
 		{

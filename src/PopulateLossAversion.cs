@@ -28,6 +28,7 @@ public class PopulateLossAversion : MonoBehaviour
 		if(battleData.coins_gained > 0u)
 		{
 			goldCount.text = battleData.coins_gained.ToString();
+			goldCount.transform.parent.gameObject.SetActive(true);
 		}else{
 			// With no coins, the label's parent row is hidden instead.
 			goldCount.transform.parent.gameObject.SetActive(false);
