@@ -133,6 +133,7 @@ public class PopupAnimation : MonoBehaviour
 	{
 		// Only x and y overshoot. For example, an original of 1 with m_maxScale 1.1 gives 1.1.
 		Vector3 targetScale = new Vector3(m_orginScale.x * m_maxScale, m_orginScale.y * m_maxScale, m_orginScale.z);
+		base.transform.localScale = m_orginScale;
 		changeScale(m_startScale);
 		m_isScaling = true;
 		// iTween calls onScaleComplete by name when the tween finishes, which clears m_isScaling
