@@ -76,7 +76,7 @@ public class PopupAnimation : MonoBehaviour
 
         if (thisWidget != null)
         {
-            m_widgetDictionary.Add(thisWidget, thisWidget.alpha);
+            m_widgetDictionary[thisWidget] = thisWidget.alpha;
         }
 
         // Captured before changeScale shrinks the transform, so it holds the full authored size.
@@ -158,7 +158,7 @@ public class PopupAnimation : MonoBehaviour
         // 1.1, 1); z is not enlarged.
         Vector3 targetScale = new Vector3(m_orginScale.x * m_maxScale, m_orginScale.y * m_maxScale, m_orginScale.z);
 
-        changeScale(m_startScale);
+        transform.localScale = new Vector3(m_orginScale.x * m_startScale, m_orginScale.y * m_startScale, m_orginScale.z);
 
         m_isScaling = true;
         // iTween calls onScaleComplete on this object when the tween ends, which clears
