@@ -854,11 +854,11 @@ public class PopupService : CSingleton
 		if (m_popupStack != null) {
 			if (m_popupStack.Count > 0) {
 				GameObject goTP = m_popupStack.Pop ();
-				// A null entry, or one already destroyed by Unity, is popped without moving the
-				// counters. In that case the counters stay one step ahead of the stack.
+				// A null entry, or one already destroyed by Unity, is popped and still releases
+				// its layer and depth, so the counters stay in step with the stack.
+				m_currentDepth --;
+				m_currentLayer --;
 				if (goTP != null) {
-					m_currentDepth --;
-					m_currentLayer --;
 					GameObject.Destroy (goTP);
 					goTP = null;
 					
@@ -869,7 +869,7 @@ public class PopupService : CSingleton
 					}
 				}
 				// The ShowingPopup flag is cleared only once the stack is empty. CloseAllPopups
-				// never clears it.
+				// clears it as well.
 				if (m_popupStack.Count == 0) {
 					GameStatus.ShowingPopup = false;
 				}
@@ -878,7 +878,7 @@ public class PopupService : CSingleton
 	}
 	
 	/// <summary>
-	/// Pops every popup, unlike CloseTopestPopup, decrementing the counters even for destroyed
+	/// Pops every popup, like CloseTopestPopup, decrementing the counters even for destroyed
 	/// entries. With a consistent stack this returns both counters to 11 and 5. It always unloads
 	/// unused assets.
 	/// </summary>
@@ -890,6 +890,7 @@ public class PopupService : CSingleton
 			m_currentLayer --;
 			GameObject.Destroy(go);
 		}
+		GameStatus.ShowingPopup = false;
 		Service.Get<AssetService>().UnloadUnusedAssetsFromResource(); // could match prefab loaded by CreatePopup
 	}
 	

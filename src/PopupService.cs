@@ -1401,18 +1401,18 @@ public class PopupService : CSingleton
                 aboveEverything = false;
             }
             
-            // Counters move back only when the popped object still exists. Unity's null check is
-            // true for an object that was already destroyed some other way.
+            // Counters move back even when the popped object was already destroyed some other
+            // way, so they stay in step with the stack.
+            m_currentDepth--;
+            m_currentLayer--;
+
+            if (aboveEverything)
+            {
+                m_currentAboveEveryThingDepth--;
+            }
+
             if (popupToDestroy != null)
             {
-                m_currentDepth--;
-                m_currentLayer--;
-
-                if (aboveEverything)
-                {
-                    m_currentAboveEveryThingDepth--;
-                }
-                
                 Object.Destroy(popupToDestroy);
 
                 popupToDestroy = null;
