@@ -774,6 +774,7 @@ public class PostBattleHandler2 : MonoBehaviour
             // Update progress based on its deltaTime
             progress += Time.deltaTime * target;
             m_coin_var.text = "+" + Mathf.FloorToInt(progress);
+            yield return null;
         }
 
         yield return null;

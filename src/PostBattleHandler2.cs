@@ -675,6 +675,7 @@ public partial class PostBattleHandler2 : MonoBehaviour
 
     bool m_showingNew = false;
     bool m_enterVictoryEnd = false;
+    bool m_capacityShopCurrencyGiven = false;
     /// <summary>
     /// Input gate shared by every step. OnScreenClick ignores taps while it is true and sets it on
     /// each accepted tap; the step that is ready for the next tap clears it.
@@ -837,6 +838,7 @@ public partial class PostBattleHandler2 : MonoBehaviour
         {
             progress += Time.deltaTime * target;
             m_coin_var.text = "+" + Mathf.FloorToInt(progress);
+            yield return null;
         }
 
         yield return null;
@@ -879,8 +881,8 @@ public partial class PostBattleHandler2 : MonoBehaviour
     {
         D.Log("LaunchScreen3()");
         // The outgoing animation must match the page that is showing: the diamond page when
-        // diamonds were awarded, otherwise screen 2.
-        if (m_battle.stage_clear_diamond > 0)
+        // it was shown, otherwise screen 2.
+        if (m_screenpage == 3)
         {
             yield return m_animated_panel.PlayAnimationToEnd("screenDiamond_out", true, this);
         }
@@ -1089,7 +1091,11 @@ public partial class PostBattleHandler2 : MonoBehaviour
 				else
 				{
 					Service.Get<ShopService>().ShopButtonIncreaseFriendCapacity(Text.Get("POSB_FRIEND_CAP_ADD_TITLE", TextSubjectVerbAgreement.SINGULAR), ShopActivityLocation.PostBattle, null, null, null);
-					GameUtility.GetGamePlayer().AddSocialCurrency(5);
+					if (!m_capacityShopCurrencyGiven)
+					{
+						m_capacityShopCurrencyGiven = true;
+						GameUtility.GetGamePlayer().AddSocialCurrency(5);
+					}
 					return;
 				}
 			}
