@@ -32,10 +32,7 @@ public class PrologueAnimationControl : PrologueStepControl
 			time += Time.deltaTime;
 			yield return null;
 		}		
-		// A positive delay leaves the object active after waiting; only a zero or negative delay
-		// hides it.
-		if (m_delay <= 0) 
-			gameObject.SetActive(false);
+		gameObject.SetActive(false);
 	}
 
 	/// <summary>

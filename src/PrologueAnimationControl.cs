@@ -35,8 +35,7 @@ public class PrologueAnimationControl : PrologueStepControl
 	}
 
 	/// <summary>
-	/// With a positive m_delay this only waits, because the object is deactivated only when m_delay
-	/// is zero or less.
+	/// Waits m_delay seconds, then deactivates the object.
 	/// </summary>
 	private IEnumerator fadeFlow()
 	{
@@ -47,8 +46,7 @@ public class PrologueAnimationControl : PrologueStepControl
 			yield return null;
 		}
 		
-		if(m_delay <= 0)
-			gameObject.SetActive(false);
+		gameObject.SetActive(false);
 	}
 
 	private void onAnimationDone()
