@@ -812,6 +812,7 @@ public partial class PuzzleMain : MonoBehaviour {
             {
                 hyperGemTargets.Clear();
                 AddFunctionToTransitionFunctionList(TransitionPreAttackAnim);
+                yield break;
             }
            
             hyperGemTargets.Remove(burstTarget);
