@@ -678,7 +678,7 @@ public partial class PuzzleMain : MonoBehaviour
                                 gemArray[i, j].GetComponent<Tile>().Moved = true;
 
                                 gemArray[i, k] = go;
-                                gemArray[i, k].GetComponent<Tile>().SetIndices(i, j);
+                                gemArray[i, k].GetComponent<Tile>().SetIndices(i, k);
                             }
                             break;
                         }
