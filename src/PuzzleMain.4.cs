@@ -146,7 +146,7 @@ public partial class PuzzleMain : MonoBehaviour
     private GameObject AttachTail(GameObject obj) 
     {
         int index = (int)obj.GetComponent<Tile>()._tileType;
-        if( index < 0 || index >= BattlePrefabsManager.Instance._particleFlyTrail.GetUpperBound(0))
+        if( index < 0 || index >= BattlePrefabsManager.Instance._particleFlyTrail.Length)
         {
             D.Log($"invalid index: {index}");
             return null;
@@ -942,6 +942,15 @@ public partial class PuzzleMain : MonoBehaviour
 
         GameObject ga = (data.parms as  object[])[0] as GameObject;
         GameObject gb = (data.parms as object[])[1] as GameObject;
+
+        // When neither gem survived the tween, nothing is resolved and the game waits for the
+        // next move.
+        if(ga == null && gb == null)
+        {
+            D.Log($"Both gems got destroyed, failing swap");
+            AddFunctionToUpdateFunctionList(this.UpdatePuzzleWaitForMove);
+            return;
+        }
 
         // When only one gem survived the tween, that gem alone is put back and nothing else is
         // resolved.
