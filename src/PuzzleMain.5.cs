@@ -570,7 +570,7 @@ public partial class PuzzleMain : MonoBehaviour {
 		SetGemState(!isEnabled);
 		
 		if(_heroSkillBlockerPopup.GetComponentInChildren<GeneralPopupOrganizer>())
-			_heroSkillBlockerPopup.GetComponent<GeneralPopupOrganizer>().Organize();
+			_heroSkillBlockerPopup.GetComponentInChildren<GeneralPopupOrganizer>().Organize();
 	}
 	
 	/// <summary>
@@ -631,7 +631,7 @@ public partial class PuzzleMain : MonoBehaviour {
 		
 		UnBindBack();
 		
-		if(GameUtility.GetGamePlayer().tutorialStep == (int)TutorialService.TUTORIALSTEP.PUZZLE_INTERACTION)
+		if(GameUtility.GetGamePlayer() != null && GameUtility.GetGamePlayer().tutorialStep == (int)TutorialService.TUTORIALSTEP.PUZZLE_INTERACTION)
 		{
 			AnalyticsManager.firstSwapTracked = false;
 			AnalyticsManager.trackFirstTimeUserQuestExperience(13, "tutorial_mission_succeed");
@@ -700,7 +700,7 @@ public partial class PuzzleMain : MonoBehaviour {
 		else {
 			// Without battleData only tutorial progress is handled, and the game state is posted
 			// at once.
-			if(GameUtility.GetGamePlayer().tutorialStep == (int)TutorialService.TUTORIALSTEP.PUZZLE_INTERACTION)
+			if(GameUtility.GetGamePlayer() != null && GameUtility.GetGamePlayer().tutorialStep == (int)TutorialService.TUTORIALSTEP.PUZZLE_INTERACTION)
 			{
 				GameUtility.GetGamePlayer().tutorialStep = (int)TutorialService.TUTORIALSTEP.SQUADSETUP;
 				
@@ -712,7 +712,7 @@ public partial class PuzzleMain : MonoBehaviour {
 			}
 			//since we're in tutorial. We will make sure that we've got the unit already, leading to be the tutorialStep is>0
 			//Therefore, we will need to update the tutorialstep manually here
-			else if(tutorialController)
+			else if(tutorialController && GameUtility.GetGamePlayer() != null)
 			{
 				GameUtility.GetGamePlayer().tutorialStep |= (int)tutorialController.currentNode;
 				GameUtility.GetGamePlayer().IsDirty = true;
@@ -735,7 +735,8 @@ public partial class PuzzleMain : MonoBehaviour {
         }
 
         _skillManager.closeSkillComfirmationPopup();
-		Service.Get<SoundService>().Play("BGM_VICTORY");
+		if(didWon)
+			Service.Get<SoundService>().Play("BGM_VICTORY");
 		
 		
 		
