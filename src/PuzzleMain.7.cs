@@ -383,9 +383,9 @@ public partial class PuzzleMain : MonoBehaviour
             yStart = 0;
         }
         int yEnd = a._y + kRowWidth;
-        if (yEnd >= TilesXBound()) // TileArrayYBound not exist use this
+        if (yEnd >= TilesYBound())
         {
-            yEnd = TilesXBound();
+            yEnd = TilesYBound();
         }
 
         for (int y = yStart; y <= yEnd; y++)

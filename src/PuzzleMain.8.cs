@@ -978,7 +978,7 @@ public class PuzzleMain : MonoBehaviour
 						gem.localScale *= this.aspectRatio.AROffset;
 						gem.position = this.GetGemPosition(i, j);
 						this.gemArray[i, j] = gem.gameObject;
-						gemTile.gameObject.AddComponent<GemMovement>();
+						gem.gameObject.AddComponent<GemMovement>();
 					}
 					else
 					{
@@ -1894,13 +1894,13 @@ public class PuzzleMain : MonoBehaviour
 					break;
 				}
 			}
-			// All remaining targets were destroyed. The attack phase is queued here, but execution
-			// still goes on to burst a null target and wait for take-off, which queues BotsAttack
-			// as well.
+			// All remaining targets were destroyed, so the attack phase is queued and this pass
+			// ends.
 			if (burstTarget == null)
 			{
 				this.hyperGemTargets.Clear();
 				this.AddFunctionToTransitionFunctionList(new PuzzleMain.PuzzleDelegate(this.TransitionPreAttackAnim), false);
+				yield break;
 			}
 			this.hyperGemTargets.Remove(burstTarget);
 			this.AddToAttackingBots(burstTarget, false);
@@ -2486,10 +2486,9 @@ public class PuzzleMain : MonoBehaviour
 								this.gemArray[i, j].GetComponent<Tile>().Moved = true;
 								// The empty tile moves up to the source cell, where the upward
 								// scan meets it again as empty and fills it on a later j. It takes
-								// the destination indices here; cells that end empty are replaced
-								// in the next loop, which leaves those indices unused.
+								// the source cell's indices.
 								this.gemArray[i, k] = gem;
-								this.gemArray[i, k].GetComponent<Tile>().SetIndices(i, j);
+								this.gemArray[i, k].GetComponent<Tile>().SetIndices(i, k);
 								break;
 							}
 						}
@@ -2660,7 +2659,7 @@ public class PuzzleMain : MonoBehaviour
 								this.gemArray[i, j].GetComponent<Tile>().SetIndices(i, j);
 								this.gemArray[i, j].GetComponent<Tile>().Moved = true;
 								this.gemArray[i, k] = gem;
-								this.gemArray[i, k].GetComponent<Tile>().SetIndices(i, j);
+								this.gemArray[i, k].GetComponent<Tile>().SetIndices(i, k);
 								break;
 							}
 						}
@@ -2924,13 +2923,12 @@ public class PuzzleMain : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Returns null for types outside the trail array. The bound check uses GetUpperBound, so the
-	/// last trail prefab is never used.
+	/// Returns null for types outside the trail array.
 	/// </summary>
 	private UnityEngine.GameObject AttachTail(UnityEngine.GameObject obj)
 	{
 		int index = (int)(obj.GetComponent(typeof(Tile)) as Tile)._tileType;
-		if (index < 0 || index >= BattlePrefabsManager.Instance._particleFlyTrail.GetUpperBound(0))
+		if (index < 0 || index > BattlePrefabsManager.Instance._particleFlyTrail.GetUpperBound(0))
 		{
 			D.Log("invalid index: " + index, false);
 			return null;
@@ -3513,6 +3511,12 @@ public class PuzzleMain : MonoBehaviour
 		}
 		UnityEngine.GameObject gemObjectA = (data.parms as object[])[0] as UnityEngine.GameObject;
 		UnityEngine.GameObject gemObjectB = (data.parms as object[])[1] as UnityEngine.GameObject;
+		if (gemObjectA == null && gemObjectB == null)
+		{
+			D.Log("Both gems got destroyed, failing swap", false);
+			this.AddFunctionToUpdateFunctionList(new PuzzleMain.PuzzleDelegate(this.UpdatePuzzleWaitForMove), false);
+			return;
+		}
 		if (gemObjectA == null && gemObjectB != null)
 		{
 			D.Log("GemA got destroyed, failing swap", false);
@@ -3955,7 +3959,7 @@ public class PuzzleMain : MonoBehaviour
 		this.SetGemState(!isActive);
 		if (this._heroSkillBlockerPopup.GetComponentInChildren<GeneralPopupOrganizer>())
 		{
-			this._heroSkillBlockerPopup.GetComponent<GeneralPopupOrganizer>().Organize();
+			this._heroSkillBlockerPopup.GetComponentInChildren<GeneralPopupOrganizer>().Organize();
 		}
 	}
 	
@@ -3994,8 +3998,8 @@ public class PuzzleMain : MonoBehaviour
 	/// <summary>
 	/// Runs once per scene; later calls return at once. It records analytics and finishes the
 	/// battle by branch: event, normal win (tutorial or regular), normal loss, or no battle data.
-	/// It then stops battle music and plays the victory theme. HOTween.Kill stops every running
-	/// tween, so no tween callback fires after quitting starts.
+	/// It then stops battle music and, after a win, plays the victory theme. HOTween.Kill stops
+	/// every running tween, so no tween callback fires after quitting starts.
 	/// </summary>
 	public void QuitScene(bool didWon = true)
 	{
@@ -4005,7 +4009,7 @@ public class PuzzleMain : MonoBehaviour
 		}
 		this.isQuitSceneCalled = true;
 		this.UnBindBack();
-		if (GameUtility.GetGamePlayer().tutorialStep == 0)
+		if (GameUtility.GetGamePlayer() != null && GameUtility.GetGamePlayer().tutorialStep == 0)
 		{
 			AnalyticsManager.firstSwapTracked = false;
 			AnalyticsManager.trackFirstTimeUserQuestExperience(13, "tutorial_mission_succeed");
@@ -4079,14 +4083,14 @@ public class PuzzleMain : MonoBehaviour
 				}
 			}
 		}
-		else if (GameUtility.GetGamePlayer().tutorialStep == 0)
+		else if (GameUtility.GetGamePlayer() != null && GameUtility.GetGamePlayer().tutorialStep == 0)
 		{
 			GameUtility.GetGamePlayer().tutorialStep = 1;
 			GameUtility.GetGamePlayer().IsDirty = true;
 			GameUtility.GetGameStateManager().PostGameStateOnS3();
 			this.StartTask(this.postPuzzlePrologueFlow());
 		}
-		else if (this.tutorialController)
+		else if (this.tutorialController && GameUtility.GetGamePlayer() != null)
 		{
 			GameUtility.GetGamePlayer().tutorialStep |= (int)this.tutorialController.currentNode;
 			GameUtility.GetGamePlayer().IsDirty = true;
@@ -4105,7 +4109,10 @@ public class PuzzleMain : MonoBehaviour
 			}
 		}
 		this._skillManager.closeSkillComfirmationPopup();
-		EvbeDor.Service.Get<SoundService>().Play("BGM_VICTORY", SoundOpt.FadeIn | SoundOpt.FadeOut | SoundOpt.IsBGM, string.Empty, true, 1f, 1f, 128, 0f, false);
+		if (didWon)
+		{
+			EvbeDor.Service.Get<SoundService>().Play("BGM_VICTORY", SoundOpt.FadeIn | SoundOpt.FadeOut | SoundOpt.IsBGM, string.Empty, true, 1f, 1f, 128, 0f, false);
+		}
 		UnityEngine.Object.Destroy(this.bgController.gameObject, 1f);
 	}
 	
@@ -4826,11 +4833,11 @@ public class PuzzleMain : MonoBehaviour
 	/// </summary>
 	private void TransitionFlyLootToHUD()
 	{
-		// With no loot OnLootHandled runs here, and again below because nothing flew, so the next
-		// transition is queued twice; the duplicate check keeps only one.
+		// With no loot OnLootHandled runs here and the method ends.
 		if (this.OnScreenLoot.Count == 0)
 		{
 			this.OnLootHandled();
+			return;
 		}
 		List<UnityEngine.GameObject> copy = new List<UnityEngine.GameObject>(this.OnScreenLoot);
 		bool didFlyAtLeastOneLoot = false;
@@ -5198,10 +5205,10 @@ public class PuzzleMain : MonoBehaviour
 			yStart = 0;
 		}
 		int yEnd = a._y + kRowWidth;
-		// Both clamps use the x upper bound, which matches the y bound only on a square board.
-		if (yEnd >= this.TilesXBound())
+		// Each clamp uses the upper bound of its own axis.
+		if (yEnd >= this.TilesYBound())
 		{
-			yEnd = this.TilesXBound();
+			yEnd = this.TilesYBound();
 		}
 		for (int y = yStart; y <= yEnd; y++)
 		{
