@@ -999,7 +999,7 @@ public partial class PuzzleMain : MonoBehaviour {
 						// marker whatever gemHolder's transform is.
 						emptyTransform.position = GetGemPosition(i, j);
 						gemArray[i, j] = emptyTransform.gameObject;
-						tileInstance.gameObject.AddComponent<GemMovement>();
+						emptyTransform.gameObject.AddComponent<GemMovement>();
 					}
 					else
 					{
