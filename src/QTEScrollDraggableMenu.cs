@@ -52,7 +52,7 @@ public class QTEScrollDraggableMenu : DraggablePanel {
             }
             else
             {
-                MoveRelative(constraint);
+                MoveRelative(constraint - transform.localPosition);
                 m_Momentum = Vector3.zero;
                 m_Scroll = 0f;
             }
