@@ -56,6 +56,10 @@ public class QTEScrollListItem : DynamicListItem<Unit>
 
     private Unit m_Unit;
 
+    private OrderType m_orderType;
+
+    private IEnumerator m_fade;
+
     public Unit UnitData
     {
         get
@@ -128,18 +132,22 @@ public class QTEScrollListItem : DynamicListItem<Unit>
             {
                 m_sortlabel.color = Color.green;
                 m_sortlabel.text = text;
-                StartCoroutine(GameGUIUtility.FadeIn(m_fadein, m_sortlabel));
+                m_fade = GameGUIUtility.FadeIn(m_fadein, m_sortlabel);
+                StartCoroutine(m_fade);
                 yield return new WaitForSeconds(m_holdTime + m_fadein);
-                StartCoroutine(GameGUIUtility.FadeOut(m_fadeout, m_sortlabel));
+                m_fade = GameGUIUtility.FadeOut(m_fadeout, m_sortlabel);
+                StartCoroutine(m_fade);
                 m_displayflag = true;
             }
             else
             {
                 m_sortlabel.color = Color.white;
                 m_sortlabel.text = "Lv." + UnitData.GetCurrentLevel();
-                StartCoroutine(GameGUIUtility.FadeIn(m_fadein, m_sortlabel));
+                m_fade = GameGUIUtility.FadeIn(m_fadein, m_sortlabel);
+                StartCoroutine(m_fade);
                 yield return new WaitForSeconds(m_holdTime + m_fadein);
-                StartCoroutine(GameGUIUtility.FadeOut(m_fadeout, m_sortlabel));
+                m_fade = GameGUIUtility.FadeOut(m_fadeout, m_sortlabel);
+                StartCoroutine(m_fade);
                 m_displayflag = false;
             }
             yield return new WaitForSeconds(m_holdTime + m_fadein + m_fadeout);
@@ -180,6 +188,11 @@ public class QTEScrollListItem : DynamicListItem<Unit>
         {
             m_sortlabel.alpha = 1;
             StopCoroutine("Flash");
+            if (m_fade != null)
+            {
+                StopCoroutine(m_fade);
+                m_fade = null;
+            }
             m_sortlabel.color = Color.white;
             m_sortlabel.text = "Lv." + UnitData.GetCurrentLevel();
         }
@@ -208,7 +221,8 @@ public class QTEScrollListItem : DynamicListItem<Unit>
                 m_sortlabel.enabled = true;
 
                 LoadTexture();
-                DisplaySort((OrderType)data[1]);
+                m_orderType = (OrderType)data[1];
+                DisplaySort(m_orderType);
 
                 // Only the quick edit list asks the control layer for the picked units and updates
                 // the row's selected look, because rows are reused for different units.
@@ -274,6 +288,9 @@ public class QTEScrollListItem : DynamicListItem<Unit>
             m_box.enabled = true;
             m_frame.enabled = true;
             m_sortlabel.enabled = true;
+
+            LoadTexture();
+            DisplaySort(m_orderType);
 
             // The row index is index / m_maxCol, so every item in the same row shares one ID.
             m_currID = index / m_maxCol;
