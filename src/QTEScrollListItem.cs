@@ -81,6 +81,10 @@ public class QTEScrollListItem : DynamicListItem<Unit> {
 
     private Unit m_Unit;
 
+    private IEnumerator m_fade;
+
+    private OrderType? m_orderType;
+
     public Unit UnitData { get { return m_Unit; } }
 
     protected override void OnEnable()
@@ -162,18 +166,22 @@ public class QTEScrollListItem : DynamicListItem<Unit> {
             {
                 m_sortlabel.color = Color.green;
                 m_sortlabel.text = text;
-                StartCoroutine(GameGUIUtility.FadeIn(m_fadein, m_sortlabel));
+                m_fade = GameGUIUtility.FadeIn(m_fadein, m_sortlabel);
+                StartCoroutine(m_fade);
                 yield return new WaitForSeconds(m_holdTime + m_fadein);
-                StartCoroutine(GameGUIUtility.FadeOut(m_fadeout, m_sortlabel));
+                m_fade = GameGUIUtility.FadeOut(m_fadeout, m_sortlabel);
+                StartCoroutine(m_fade);
                 m_displayflag = true;
             }
             else
             {
                 m_sortlabel.color = Color.white;
                 m_sortlabel.text = "Lv." + UnitData.GetCurrentLevel();
-                StartCoroutine(GameGUIUtility.FadeIn(m_fadein, m_sortlabel));
+                m_fade = GameGUIUtility.FadeIn(m_fadein, m_sortlabel);
+                StartCoroutine(m_fade);
                 yield return new WaitForSeconds(m_holdTime + m_fadein);
-                StartCoroutine(GameGUIUtility.FadeOut(m_fadeout, m_sortlabel));
+                m_fade = GameGUIUtility.FadeOut(m_fadeout, m_sortlabel);
+                StartCoroutine(m_fade);
                 m_displayflag = false;
             }
 
@@ -225,6 +233,11 @@ public class QTEScrollListItem : DynamicListItem<Unit> {
             // StopCoroutine with a name only stops coroutines that were started by name, which is
             // why Flash is started with StartCoroutine("Flash", sort) below.
             StopCoroutine("Flash");
+            if (m_fade != null)
+            {
+                StopCoroutine(m_fade);
+                m_fade = null;
+            }
             m_sortlabel.color = Color.white;
             m_sortlabel.text = "Lv." + UnitData.GetCurrentLevel();
         }
@@ -260,6 +273,7 @@ public class QTEScrollListItem : DynamicListItem<Unit> {
             m_frame.enabled = true;
             m_sortlabel.enabled = true;
             LoadTexture();
+            m_orderType = (OrderType)data[1];
             DisplaySort((OrderType)data[1]);
 
             if (m_handler.M_teamSetupListType == QTEDynamicListHandler.enumTeamSetupListType.eQuickTeamEditList)
@@ -329,6 +343,11 @@ public class QTEScrollListItem : DynamicListItem<Unit> {
         m_box.enabled = true;
         m_frame.enabled = true;
         m_sortlabel.enabled = true;
+        LoadTexture();
+        if (m_orderType.HasValue)
+        {
+            DisplaySort(m_orderType.Value);
+        }
 
         // Gives the row number: index 7 in a 3-column grid gives row 2.
         m_currID = index / m_maxCol;
