@@ -60,7 +60,7 @@ public class ResourceService : EvbeDor.CSingleton
 			string encStr = base64.Encrypt();
 			byte[] bytes = Encoding.UTF8.GetBytes(encStr);
 
-			using(FileStream fs = new FileStream(wrkPath, FileMode.OpenOrCreate))
+			FileStream fs = new FileStream(wrkPath, FileMode.OpenOrCreate);
 			{
 				try
 				{
@@ -75,9 +75,7 @@ public class ResourceService : EvbeDor.CSingleton
 				{
 					D.Log("Exception occoured while writing verion file " + systemException.Message);
 					is_writing = false;
-				}
-				finally
-				{
+					is_dirty = true;
 					fs.Close();
 				}
 			}
@@ -86,9 +84,16 @@ public class ResourceService : EvbeDor.CSingleton
 	
 	private void OnWriteBytesComplete(IAsyncResult AsyncResult)
 	{
-		is_writing = false;
 		FileStream fs = (FileStream)AsyncResult.AsyncState;
-		fs.EndWrite(AsyncResult);
+		try
+		{
+			fs.EndWrite(AsyncResult);
+		}
+		finally
+		{
+			fs.Close();
+			is_writing = false;
+		}
 	}
 	
 	private static string GetPathForKey(string key)
@@ -141,6 +146,10 @@ public class ResourceService : EvbeDor.CSingleton
 				catch(ZlibException zException)
 				{
 					D.Error("Exception while getting data from Version file" + zException.Message);
+				}
+				catch(System.Exception exception)
+				{
+					D.Error("Exception while getting data from Version file" + exception.Message);
 				}
 			}
 			if(asset_local_versions == null)
@@ -198,7 +207,7 @@ public class ResourceService : EvbeDor.CSingleton
 						
 						if(!isDLCExist)
 						{
-							string streamingAssetPath = StreamingAssetPath() + pathName + item.Key;
+							string streamingAssetPath = CheckURLValidity(StreamingAssetPath()) + pathName + item.Key;
 							bool isSAExist = System.IO.File.Exists(streamingAssetPath);
 							if(isSAExist) {return streamingAssetPath; }
 						}
@@ -235,7 +244,7 @@ public class ResourceService : EvbeDor.CSingleton
 						
 						if(!isDLCExist)
 						{
-							string streamingAssetPath = StreamingAssetPath() + pathName + item.Key;
+							string streamingAssetPath = CheckURLValidity(StreamingAssetPath()) + pathName + item.Key;
 							bool isSAExist = System.IO.File.Exists(streamingAssetPath);
 							if(isSAExist) {return true; }
 						}

@@ -63,7 +63,7 @@ public class ResourceService : CSingleton<ResourceService> {
 			string str3 = EvbeDorUtilities.EncodeBytesToBase64(dataToWrite);
 			string str4 = str3.Encrypt();
 			byte[] buffer2 = Encoding.UTF8.GetBytes(str4);
-			using(FileStream stream = new FileStream(local_path, FileMode.OpenOrCreate))
+			FileStream stream = new FileStream(local_path, FileMode.OpenOrCreate);
 			{
 				try
 				{
@@ -80,9 +80,7 @@ public class ResourceService : CSingleton<ResourceService> {
 				{
 					D.Log("Exception occoured while writing verion file " + e.Message);
 					this.is_writing = false;
-				}
-				finally
-				{
+					this.is_dirty = true;
 					stream.Close();
 				}
 			}
@@ -97,7 +95,14 @@ public class ResourceService : CSingleton<ResourceService> {
 	{
 		this.is_writing = false;
 		FileStream asyncState = (FileStream) AsyncResult.AsyncState;
-		asyncState.EndWrite(AsyncResult);
+		try
+		{
+			asyncState.EndWrite(AsyncResult);
+		}
+		finally
+		{
+			asyncState.Close();
+		}
 	}
 
 
@@ -130,8 +135,7 @@ public class ResourceService : CSingleton<ResourceService> {
 
 
 	/// <summary>
-	/// Has no trailing slash: GetAssetPathForObject appends the folder directly, while
-	/// GetMissingResources adds a slash through CheckURLValidity.
+	/// Has no trailing slash; callers add one through CheckURLValidity.
 	/// </summary>
 	public static string StreamingAssetPath()
 	{
@@ -139,9 +143,8 @@ public class ResourceService : CSingleton<ResourceService> {
 	}
 
 	/// <summary>
-	/// Loads the map on first call. If the file is missing or empty, or decompression throws a
-	/// ZlibException, an empty map is used so later calls do not reread the file. Other exceptions
-	/// propagate to the caller, and unknown keys give version 0.
+	/// Loads the map on first call. If the file is missing or empty, or reading it throws, an
+	/// empty map is used so later calls do not reread the file. Unknown keys give version 0.
 	/// </summary>
 	public int GetLocalAssetVersion(string key){
 		if(this.asset_local_versions == null)
@@ -162,6 +165,10 @@ public class ResourceService : CSingleton<ResourceService> {
 					}
 				}
 				catch(ZlibException exception)
+				{
+					D.Error("Exception while getting data from Version file" + exception.Message);
+				}
+				catch(Exception exception)
 				{
 					D.Error("Exception while getting data from Version file" + exception.Message);
 				}
@@ -223,7 +230,7 @@ public class ResourceService : CSingleton<ResourceService> {
 					}
 					if(!flag)
 					{
-						string str4 = StreamingAssetPath() + pathForKey + pair.Key;
+						string str4 = CheckURLValidity(StreamingAssetPath()) + pathForKey + pair.Key;
 						bool flag2 = File.Exists(str4);
 						if(flag2)
 						{
@@ -267,7 +274,7 @@ public class ResourceService : CSingleton<ResourceService> {
 					}
 					if(!flag)
 					{
-						string str4 = StreamingAssetPath() + pathForKey + pair.Key;
+						string str4 = CheckURLValidity(StreamingAssetPath()) + pathForKey + pair.Key;
 						bool flag2 = File.Exists(str4);
 						if(flag2)
 						{
