@@ -23,8 +23,8 @@ public partial class SceneService : CSingleton {
 	
 	private Fade m_fade;
 	/// <summary>
-	/// Set only by the TransitionScene initializer and cleared only by the StartScene initializer;
-	/// while true, LoadSceneCoroutine skips both its fade-out and its fade-in.
+	/// Set by the TransitionScene initializer and cleared by LoadSceneCoroutine after its fade-out
+	/// check; while true, LoadSceneCoroutine skips both its fade-out and its fade-in.
 	/// </summary>
 	private bool isTransitioning;
 	
@@ -227,6 +227,7 @@ public partial class SceneService : CSingleton {
 			// fade the screen to black 
 			yield return this.StartTask(m_fade.FadeOutCoroutine()).UntilDone;
 		}
+		isTransitioning = false;
 		
 		//remember the previous level 
 		m_lastScene = m_currentScene;
