@@ -26,7 +26,7 @@ public class SecureInt : IComparable, IComparable<SecureInt>
 		
 		System.Random random = new System.Random(DateTime.Now.Millisecond);
 		randomValue = random.Next();
-		checkValue = randomValue + value;
+		checkValue = (long)randomValue + value;
 		valueString = value.ToString();
 		hashedString = (valueString + randomValue.ToString()).Encrypt(); 
 	}
@@ -223,6 +223,7 @@ public class SecureInt : IComparable, IComparable<SecureInt>
 	
 	public static bool operator ==(SecureInt one, SecureInt two)
 	{
+		if (ReferenceEquals(one, null)) return ReferenceEquals(two, null);
 		if (ReferenceEquals(two, null)) return false ; 
 		if (one.isValid() && two.isValid())
 		{
@@ -233,6 +234,7 @@ public class SecureInt : IComparable, IComparable<SecureInt>
 	
 	public static bool operator !=(SecureInt one, SecureInt two)
 	{
+		if (ReferenceEquals(one, null)) return !ReferenceEquals(two, null);
 		if (ReferenceEquals(two, null)) return true ; 
 		if (one.isValid() && two.isValid())
 		{
