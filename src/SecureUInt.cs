@@ -17,7 +17,7 @@ public class SecureUInt : IComparable, IComparable<SecureUInt>
 		
 		System.Random random = new System.Random(DateTime.Now.Millisecond);
 		randomValue = (uint)random.Next();
-		checkValue = randomValue + value;
+		checkValue = (ulong)randomValue + value;
 		valueString = value.ToString();
 		hashedString = (valueString + randomValue.ToString()).Encrypt();
 	}
@@ -207,7 +207,7 @@ public class SecureUInt : IComparable, IComparable<SecureUInt>
 	
 	public static bool operator ==(SecureUInt one, SecureUInt two)
 	{
-		if (ReferenceEquals(two, null)) return false ; 
+		if (ReferenceEquals(one, null) || ReferenceEquals(two, null)) return ReferenceEquals(one, two) ; 
 		if (one.isValid() && two.isValid())
 		{
 			return one.value == two.value;
@@ -217,7 +217,7 @@ public class SecureUInt : IComparable, IComparable<SecureUInt>
 	
 	public static bool operator !=(SecureUInt one, SecureUInt two)
 	{
-		if (ReferenceEquals(two, null)) return true ; 
+		if (ReferenceEquals(one, null) || ReferenceEquals(two, null)) return !ReferenceEquals(one, two) ; 
 		if (one.isValid() && two.isValid())
 		{
 			return one.value != two.value;
