@@ -433,7 +433,7 @@ public class ShopScene : MonoBehaviour
 			return;
 		}
 		// From the main list the shop is closed and the HUD returns to the quest tab.
-		if (shopState == ShopState.ShopStateNone)
+		if (shopState == ShopState.ShopStateNone || shopState == ShopState.ShopStateMain)
 		{
 			EvbeDor.Service.Get<HUDService>().BackToQuest();
 			EvbeDor.Service.Get<PopupService>().CloseTopestPopup();
@@ -1021,6 +1021,7 @@ public class ShopScene : MonoBehaviour
 		}
 		if (EvbeDor.Service.Get<ShopService>().IsBundleListEmpty())
 		{
+			m_buttonBlock = false;
 			PopupService popupService = EvbeDor.Service.Get<PopupService>();
 			string text = Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR);
 			popupService.ShowGeneralPopup(Text.Get("POPUP_SHOP_NO_BUNDLE_ERROR_TITLE", TextSubjectVerbAgreement.SINGULAR), Text.Get("POPUP_SHOP_NO_BUNDLE_ERROR_DESCRIPTION", TextSubjectVerbAgreement.SINGULAR), ErrorType.OtherErrors, text, delegate
@@ -1083,6 +1084,10 @@ public class ShopScene : MonoBehaviour
 			SetupIAPPanel(null);
 			yield return new WaitForEndOfFrame();
 			SwitchToIAPList();
+		}
+		else
+		{
+			m_buttonBlock = false;
 		}
 		yield return null;
 	}
