@@ -1099,6 +1099,7 @@ public class ShopScene : MonoBehaviour {
         }
 
         if (Service.Get<ShopService>().IsBundleListEmpty()) {
+            m_buttonBlock = false;
             Service.Get<PopupService>().ShowGeneralPopup(Text.Get("POPUP_SHOP_NO_BUNDLE_ERROR_TITLE", TextSubjectVerbAgreement.SINGULAR), Text.Get("POPUP_SHOP_NO_BUNDLE_ERROR_DESCRIPTION", TextSubjectVerbAgreement.SINGULAR), ErrorType.OtherErrors, 
                Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR), 
                (action) => { 
@@ -1184,6 +1185,8 @@ public class ShopScene : MonoBehaviour {
             SetupIAPPanel(null);
             yield return new WaitForEndOfFrame();
             SwitchToIAPList();
+        } else {
+            m_buttonBlock = false;
         }
         yield return null;
     }
