@@ -45,7 +45,7 @@ public class ShopSuccessPopupHandler : MonoBehaviour
     public void Init(ShopConfirmationType type, int quantity, GalnovoAction okCallback = null)
     {
         m_type = type;
-        // Handlers are added with +=, so calling Init more than once stacks the OK handler.
+        UIEventListener.Get(m_okButton).onClick -= OnOKButtonClicked;
         UIEventListener.Get(m_okButton).onClick += OnOKButtonClicked;
         m_okCallback = okCallback;
 
@@ -96,6 +96,7 @@ public class ShopSuccessPopupHandler : MonoBehaviour
         m_type = ShopConfirmationType.HeroPowerAndIAP;
         // The double panel has its own OK button, so the shared handler is attached to that
         // button.
+        UIEventListener.Get(m_doublePanelOKButton).onClick -= OnOKButtonClicked;
         UIEventListener.Get(m_doublePanelOKButton).onClick += OnOKButtonClicked;
         m_okCallback = okCallback;
 

@@ -50,6 +50,7 @@ public class ShopSuccessPopupHandler : MonoBehaviour
 	{
 		m_type = type;
 		
+		UIEventListener.Get(m_okButton).onClick -= OnOKButtonClicked;
 		UIEventListener.Get(m_okButton).onClick += OnOKButtonClicked;
 		
 		m_okCallback	= okCallback;
@@ -58,6 +59,7 @@ public class ShopSuccessPopupHandler : MonoBehaviour
 		// before.
 		m_singlePanel.SetActive(true);
 		m_doublePanel.SetActive(false);
+		m_subscriptionLabel.gameObject.SetActive(false);
 		
 		m_titleLabel.text		= Text.Get("POPUP_SHOP_PURCHASE_SUCCESS_TITLE", TextSubjectVerbAgreement.SINGULAR).ToUpper();
 		
@@ -117,12 +119,14 @@ public class ShopSuccessPopupHandler : MonoBehaviour
 	{
 		m_type = shopConfType;
 		
+		UIEventListener.Get(m_doublePanelOKButton).onClick -= OnOKButtonClicked;
 		UIEventListener.Get(m_doublePanelOKButton).onClick += OnOKButtonClicked;
 		
 		m_okCallback	= okCallback;
 		
 		m_singlePanel.SetActive(false);
 		m_doublePanel.SetActive(true);
+		m_doublePanelSubscriptionLabel.gameObject.SetActive(false);
 		
 		m_doublePanelTitleLabel.text	= Text.Get("POPUP_SHOP_PURCHASE_SUCCESS_TITLE", TextSubjectVerbAgreement.SINGULAR).ToUpper();
 		m_doublePanelOKButtonLabel.text= Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR);
