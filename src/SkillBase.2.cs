@@ -322,6 +322,11 @@ public abstract class SkillBase : MonoBehaviour
 			this.confirmationPopup.SetActive(false);
 			PuzzleBlocker.Instance.SetBlockerActive(false);
 			this.puzzle.SetGemState(true);
+			ADUtilServiceManager.onAndroidBackClicked = (Action)Delegate.Remove(ADUtilServiceManager.onAndroidBackClicked, new Action(this.CancelSkill));
+			if (this.skillCastFromConfirmationDialogDelegate == null)
+			{
+				this.puzzle.BindBack();
+			}
 			PlayerCard component = base.GetComponent<PlayerCard>();
 			if (component != null)
 			{
@@ -694,7 +699,7 @@ public abstract class SkillBase : MonoBehaviour
 			StatusEffectBase statusEffectBase = this.targetProcToStatusEffectDict[current];
 			if (statusEffectBase == null || !statusEffectBase.ToPlayEffectForProc)
 			{
-				break;
+				continue;
 			}
 			PlayerCard component = current.GetComponent<PlayerCard>();
 			if (component != null)
@@ -722,7 +727,7 @@ public abstract class SkillBase : MonoBehaviour
 			StatusEffectBase statusEffectBase = this.targetProcToStatusEffectImmediateDict[current];
 			if (statusEffectBase == null || !statusEffectBase.ToPlayEffectForProc)
 			{
-				break;
+				continue;
 			}
 			PlayerCard component = current.GetComponent<PlayerCard>();
 			if (component != null)
