@@ -364,8 +364,8 @@ public abstract class SkillBase : MonoBehaviour
         if (skillCastFromConfirmationDialogDelegate != null)
         {
             skillCastFromConfirmationDialogDelegate();
-            // The back-button handler is removed here only when the delegate is set; the plain
-            // popup branch below hides the popup without touching it.
+            // When the delegate is set, the back-button handler is removed and the back button
+            // rebound here.
             ADUtilServiceManager.onAndroidBackClicked -= CancelSkill;
             if (puzzle)
             {
@@ -386,6 +386,11 @@ public abstract class SkillBase : MonoBehaviour
             confirmationPopup.SetActive(false);
             PuzzleBlocker.Instance.SetBlockerActive(false);
             puzzle.SetGemState(true);
+            ADUtilServiceManager.onAndroidBackClicked -= CancelSkill;
+            if (skillCastFromConfirmationDialogDelegate == null)
+            {
+                puzzle.BindBack();
+            }
             // Achievement counts are only recorded for skills that sit on a PlayerCard and went
             // through the popup.
             PlayerCard playerCard = GetComponent<PlayerCard>();
@@ -816,9 +821,9 @@ public abstract class SkillBase : MonoBehaviour
         foreach (GameObject go in targetProcList)
         {
             StatusEffectBase status = targetProcToStatusEffectDict[go];
-            // The first null or non-playing effect stops the whole loop, so later targets get no
-            // particle, though the sound below still plays.
-            if (status == null || !status.ToPlayEffectForProc) break;
+            // A null or non-playing effect skips only its own target, and the sound below still
+            // plays.
+            if (status == null || !status.ToPlayEffectForProc) continue;
 
             PlayerCard pc = go.GetComponent<PlayerCard>();
             if (pc != null)
@@ -845,7 +850,7 @@ public abstract class SkillBase : MonoBehaviour
         foreach (GameObject go in targetProcListImmediate)
         {
             StatusEffectBase status = targetProcToStatusEffectImmediateDict[go];
-            if (status == null || !status.ToPlayEffectForProc) break;
+            if (status == null || !status.ToPlayEffectForProc) continue;
 
             PlayerCard pc = go.GetComponent<PlayerCard>();
             if (pc != null)
