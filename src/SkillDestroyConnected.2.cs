@@ -132,6 +132,11 @@ public class SkillDestroyConnected : SkillBase
 	
 	private bool AddToTail(Tile gem)
 	{
+		if (gem == null)
+		{
+			return false;
+		}
+		
 		if (targetGems.Count == 0)
 		{
 			AddGemToList(gem);
