@@ -123,6 +123,9 @@ public class SkillDestroyConnected : SkillBase
 
 	bool AddToTail(Tile gem)
 	{
+		if(gem == null)
+			return false;
+
 		if(targetGems.Count == 0) 
 		{
 			AddGemToList(gem);
