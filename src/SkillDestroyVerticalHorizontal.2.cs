@@ -16,6 +16,8 @@ public class SkillDestroyVerticalHorizontal : SkillBase
 	
 	public override void Update()
 	{
+		base.Update();
+		
 		if (state == State.WaitingForInput)
 		{
 			if (Input.GetButtonDown("Fire1"))
@@ -31,11 +33,8 @@ public class SkillDestroyVerticalHorizontal : SkillBase
 					return;
 				}
 				
-				//After getting the touch location, move to the animation state
 				targetGem = gem;
-				// Input only moves the skill to AnimationCharacter; DestroyColumnAndRow is not
-				// called anywhere in this class.
-				state = State.AnimationCharacter;
+				DestroyColumnAndRow();
 			}
 		}
 	}
@@ -82,8 +81,8 @@ public class SkillDestroyVerticalHorizontal : SkillBase
 
 		battleManager.RegisterMatch(matchList, false, isDestroySkill:true);
 
-		// This method does not call ResetSkill itself.
 		puzzle.DropGemsAfterSkillActivation();
+		ResetSkill();
 	}
 	
 	protected override void ApplySkill()
