@@ -1,8 +1,8 @@
 /*
  * Targets both lines through a tapped gem. StartSkill waits for input; a press over a Tile stores
- * it as the target and moves the state to AnimationCharacter. DestroyColumnAndRow collects
+ * it as the target and calls DestroyColumnAndRow, which collects
  * non-empty gems across the first board index at the target's _y, then across the second index at
- * its _x. It registers them as one match and refills the board.
+ * its _x. It registers them as one match, refills the board and resets the skill.
  */
 using UnityEngine;
 using System.Collections.Generic;
@@ -19,10 +19,11 @@ public class SkillDestroyVerticalHorizontal : SkillBase
 	}
 
 	/// <summary>
-	/// Unlike the row and column skills, this Update does not call base.Update.
+	/// Like the row and column skills, this Update calls base.Update.
 	/// </summary>
 	public override void Update ()
 	{
+		base.Update ();
 		if(state == State.WaitingForInput)
 		{
 			if(Input.GetButtonDown("Fire1"))
@@ -37,7 +38,7 @@ public class SkillDestroyVerticalHorizontal : SkillBase
 
 				targetGem = gem;
 
-				state = State.AnimationCharacter;
+				DestroyColumnAndRow();
 			}
 		}
 	}
@@ -76,6 +77,8 @@ public class SkillDestroyVerticalHorizontal : SkillBase
 
 		battleManager.RegisterMatch(burstedGems, false, true);
 		puzzle.DropGemsAfterSkillActivation();
+
+		ResetSkill ();
 	}
 
 	protected override void ApplySkill ()
