@@ -77,9 +77,7 @@ public class SkillEnemyAddBoardBlocker : SkillEnemyBase
 		// Stops at _limit conversions or when no candidates remain, whichever comes first.
 		for (int i = _limit; matchList.Count > 0 && i > 0; --i)
 		{
-			// The int Range excludes its upper bound, so the last candidate is never picked unless
-			// it is the only one.
-			int randomIndex = UnityEngine.Random.Range(0, matchList.Count - 1);
+			int randomIndex = UnityEngine.Random.Range(0, matchList.Count);
 			
 			GameObject objRef = matchList[randomIndex];
 			Tile objTile = objRef.GetComponent<Tile>();
@@ -95,9 +93,8 @@ public class SkillEnemyAddBoardBlocker : SkillEnemyBase
 			if(_resultType == Tile.TileType.kEmpty){
 				int resultRandIndex;
 				do{
-					// The int Range excludes its upper bound, so the last pouch entry is never
-					// drawn; indexes equal to the target type's value are redrawn.
-					resultRandIndex = UnityEngine.Random.Range(0, randomPouch.Length - 1);
+					// Indexes equal to the target type's value are redrawn.
+					resultRandIndex = UnityEngine.Random.Range(0, randomPouch.Length);
 				}while(resultRandIndex == (int)_targetType);
 				
 				convertToGem = randomPouch[resultRandIndex];
@@ -144,6 +141,10 @@ public class SkillEnemyAddBoardBlocker : SkillEnemyBase
 		
 		yield return new WaitForSeconds(1.25f);
 		ConvertGems();
+		
+		// Wait for the new gems to be placed on the board before checking for matches.
+		yield return new WaitForSeconds(0.8f);
+		yield return null;
 		
 		PuzzleHint pHint = puzzle.GetComponent<PuzzleHint>();
 		if(pHint != null)
