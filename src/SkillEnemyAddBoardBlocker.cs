@@ -42,12 +42,11 @@ public class SkillEnemyAddBoardBlocker : SkillEnemyBase
 	{
 		base.StartSkill ();
 
-		// disable hint so it doesnt show while popup and color is changing
+		// reset hint so it doesnt show while popup is showing
 		PuzzleHint hint = puzzle.GetComponent<PuzzleHint>();
 		if(hint != null)
 		{
 			hint.MResetHint = true;
-			hint.enabled = false;
 		}
 	}
 	
@@ -65,6 +64,12 @@ public class SkillEnemyAddBoardBlocker : SkillEnemyBase
 
 	protected override void OnPopupFinished()
 	{
+		// disable hint so it doesnt show while color is changing
+		PuzzleHint hint = puzzle.GetComponent<PuzzleHint>();
+		if(hint != null)
+		{
+			hint.enabled = false;
+		}
 		StartCoroutine(ConvertGemButWaitForBoardPause());
 	}
 
@@ -101,7 +106,7 @@ public class SkillEnemyAddBoardBlocker : SkillEnemyBase
 		// candidates converts 3; int.MaxValue converts every candidate.
 		for(int i = _limit; affectedObjects.Count > 0 && i > 0; --i)
 		{
-			int randomIndex = UnityEngine.Random.Range(0, affectedObjects.Count-1);
+			int randomIndex = UnityEngine.Random.Range(0, affectedObjects.Count);
 			GameObject conversionTarget = affectedObjects[randomIndex];
 			
 			Tile tile = conversionTarget.GetComponent<Tile>();
@@ -121,7 +126,7 @@ public class SkillEnemyAddBoardBlocker : SkillEnemyBase
 			{
 				int rndPouchIndex;
 				do{
-					rndPouchIndex = UnityEngine.Random.Range(0, randomPouch.Length-1);
+					rndPouchIndex = UnityEngine.Random.Range(0, randomPouch.Length);
 				}while(rndPouchIndex == (int)_targetType);
 				
 				resultTileType = randomPouch[rndPouchIndex];
