@@ -1,8 +1,8 @@
 /*
- * Enemy skill that replaces random board gems with encrypt gems. StartSkill turns the puzzle hint
- * off. After the popup, a coroutine waits briefly and ConvertGems picks candidates, plays
- * particles, destroys each pick and schedules an encrypt gem for the same cell. The cast then
- * ends, which re-enables the hint, and the action counter is reset.
+ * Enemy skill that replaces random board gems with encrypt gems. StartSkill resets the puzzle hint
+ * and the popup handler turns it off. After the popup, a coroutine waits briefly and ConvertGems
+ * picks candidates, plays particles, destroys each pick and schedules an encrypt gem for the same
+ * cell. The cast then ends, which re-enables the hint, and the action counter is reset.
  */
 using System;
 using System.Collections;
@@ -37,8 +37,8 @@ public class SkillEnemyEncrypt : SkillEnemyBase
 	}
 	
 	/// <summary>
-	/// The hint is reset and disabled while gems are being replaced; OnCastFinished turns it back
-	/// on.
+	/// The hint is reset here and disabled after the popup while gems are being replaced;
+	/// OnCastFinished turns it back on.
 	/// </summary>
 	public override void StartSkill()
 	{
@@ -46,7 +46,6 @@ public class SkillEnemyEncrypt : SkillEnemyBase
 		PuzzleHint hint = this.puzzle.GetComponent<PuzzleHint>();
 		if (hint != null) {
 			hint.MResetHint = true;
-			hint.enabled = false;
 		}
 	}
 
@@ -61,6 +60,10 @@ public class SkillEnemyEncrypt : SkillEnemyBase
 	
 	protected override void OnPopupFinished ()
 	{
+		PuzzleHint hint = this.puzzle.GetComponent<PuzzleHint>();
+		if (hint != null) {
+			hint.enabled = false;
+		}
 		base.StartCoroutine(ConvertGemButWaitForBoardPause());
 	}
 	
