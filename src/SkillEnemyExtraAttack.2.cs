@@ -51,7 +51,7 @@ public class SkillEnemyExtraAttack : SkillEnemyBase
 				controller.IsMultiAttackActive = false;
 				puzzle.LiftInterruptState();
 				OnCastFinished();
-				break;
+				yield break;
 			}
 		}
 		controller.IsMultiAttackActive = false;
