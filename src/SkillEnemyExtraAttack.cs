@@ -56,7 +56,7 @@ public class SkillEnemyExtraAttack : SkillEnemyBase
 			{
 				this.controller.IsMultiAttackActive = false;
 				this.OnCastFinished();
-				break;
+				yield break;
 			}
 		}
 		this.controller.IsMultiAttackActive = false;
