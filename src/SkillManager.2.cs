@@ -840,7 +840,7 @@ public class SkillManager : MonoBehaviour
                     // label, so this depends on the label not having been cleared while the button
                     // is disabled.
                     string restrictHeader = string.Format( Text.Get("HERO_SKL_ACTIVE_HEADER", int.Parse(heroActivatedSkillTurnsLabel.text)), heroActivatedSkillTurnsLabel.text );
-                    _puzzleMain.ToggleHeroSkillBlockerPopup(restrictDesc, restrictHeader);
+                    _puzzleMain.ToggleHeroSkillBlockerPopup(restrictHeader, restrictDesc);
                     return false;
                 }
                 else

@@ -935,7 +935,7 @@ public class SkillManager : MonoBehaviour
 				string info = Text.Get("HERO_SKL_ACTIVE_DESC", TextSubjectVerbAgreement.SINGULAR);
 				string title = string.Format(Text.Get("HERO_SKL_ACTIVE_HEADER", int.Parse(heroActivatedSkillTurnsLabel.text)),
 				                             heroActivatedSkillTurnsLabel.text);
-				_puzzleMain.ToggleHeroSkillBlockerPopup(info, title);
+				_puzzleMain.ToggleHeroSkillBlockerPopup(title, info);
 				return false;
 			}
 			return true;
@@ -993,7 +993,7 @@ public class SkillManager : MonoBehaviour
 				string info4 = Text.Get("HERO_SKL_ACTIVE_DESC", TextSubjectVerbAgreement.SINGULAR);
 				string title4 = string.Format(Text.Get("HERO_SKL_ACTIVE_HEADER", int.Parse(heroActivatedSkillTurnsLabel.text)),
 				                             heroActivatedSkillTurnsLabel.text);
-				_puzzleMain.ToggleHeroSkillBlockerPopup(info4, title4);
+				_puzzleMain.ToggleHeroSkillBlockerPopup(title4, info4);
 				return false;
 			}
 			return true;
