@@ -256,14 +256,16 @@ public class SocialData
 			if (!friends.ContainsKey(friend.playerKey))
 			{
 				friends.Add(friend.playerKey, friend);
-				currentFriends += 1;
+				if (status != Friend.SYNC_STATUS.DELETED)
+					currentFriends += 1;
 				return true;
 			}
 			else if (friends[friend.playerKey].status == Friend.SYNC_STATUS.DELETED)
 			{
 				// special case, to readd accept back
 				friends[friend.playerKey] = friend;
-				currentFriends += 1;
+				if (status != Friend.SYNC_STATUS.DELETED)
+					currentFriends += 1;
 				return true;
 			}
 		}
@@ -365,10 +367,10 @@ public class SocialData
 		// The request is removed even when accepting fails because the player is already in the
 		// list.
 		friendRequests.Remove(request.player.playerKey);
-		if (!friends.ContainsKey(friend.playerKey))
+		if (!friends.ContainsKey(friend.playerKey) || friends[friend.playerKey].status == Friend.SYNC_STATUS.DELETED)
 		{
 			AnalyticsManager.trackFriendRequestAccepted(friend.playerKey);
-			friends.Add(friend.playerKey, friend);
+			friends[friend.playerKey] = friend;
 			currentFriends += 1;
 		}
 		else
@@ -521,6 +523,8 @@ public class SocialData
 			if (temp.Contains(friend.Value.playerKey)) {
 				continue;
 			}
+			if (friend.Value.status == Friend.SYNC_STATUS.DELETED)
+				continue;
 			if (!UnitAssetService.isUnitLoaded(friend.Value.leaderCard.unit_id))
 				continue;
 			everyone.Add(friend.Value);
