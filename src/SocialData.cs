@@ -232,7 +232,7 @@ public class SocialData
         }
 
         // The current table is copied before clearing and the count is reset to zero, so the
-        // rebuild below re-counts each entry it adds through AddFriend.
+        // rebuild below re-counts each entry it adds through AddFriend that is not DELETED.
         Dictionary<string, Friend> newFriends = new Dictionary<string, Friend>(friends);
         friends.Clear();
         currentFriends = 0;
@@ -370,21 +370,28 @@ public class SocialData
         if (player != null)
         {
             // Adding needs room under the cap; a key already present is accepted only when its
-            // entry is DELETED, which is replaced and counted again. Example: with a cap of 30 and
-            // 30 counted friends, even a DELETED entry is not replaced and false is returned.
+            // entry is DELETED, which is replaced. Only an entry not added as DELETED is counted.
+            // Example: with a cap of 30 and 30 counted friends, even a DELETED entry is not
+            // replaced and false is returned.
             if ((UInt32)currentFriends < GameUtility.GetGamePlayer().GetTotalFriendCapacityCap())
             {
                 Friend friend = new Friend(player, status);
                 if (!friends.ContainsKey(friend.playerKey))
                 {
                     friends.Add(friend.playerKey, friend);
-                    currentFriends++;
+                    if (status != Friend.SYNC_STATUS.DELETED)
+                    {
+                        currentFriends++;
+                    }
                     return true;
                 }
                 else if (friends[friend.playerKey].status == Friend.SYNC_STATUS.DELETED)
                 {
                     friends[friend.playerKey] = friend;
-                    currentFriends++;
+                    if (status != Friend.SYNC_STATUS.DELETED)
+                    {
+                        currentFriends++;
+                    }
                     return true;
                 }
             }
@@ -504,14 +511,15 @@ public class SocialData
         }
         Friend friend = new Friend(request.player);
         // The request is removed before the duplicate check, so it is consumed even when the
-        // player's key is already in the friends table and false is returned.
+        // player is already a friend (an entry not DELETED) and false is returned.
         friendRequests.Remove(request.player.playerKey);
 
-        if (!friends.ContainsKey(friend.playerKey))
+        if (!friends.ContainsKey(friend.playerKey) || friends[friend.playerKey].status == Friend.SYNC_STATUS.DELETED)
         {
-            // Acceptance is tracked only when a new entry is actually added.
+            // Acceptance is tracked only when a new entry is actually added or a DELETED one
+            // replaced.
             AnalyticsManager.trackFriendRequestAccepted(friend.playerKey);
-            friends.Add(friend.playerKey, friend);
+            friends[friend.playerKey] = friend;
             currentFriends++;
         }
         else
@@ -679,7 +687,7 @@ public class SocialData
         // loaded.
         foreach (var kvp in friends)
         {
-            if (!hashset.Contains(kvp.Value.playerKey))
+            if (kvp.Value.status != Friend.SYNC_STATUS.DELETED && !hashset.Contains(kvp.Value.playerKey))
             {
                 if (unitAsset.isUnitLoaded(kvp.Value.leaderCard.unit_id))
                 {
