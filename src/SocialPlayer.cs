@@ -29,9 +29,9 @@ public class SocialPlayer
         dict.Add("playerKey", playerKey);
         dict.Add("playerName", playerName);
         dict.Add("playerLevel", playerLevel);
-        // Throws NullReferenceException when leaderCard is null, so a player built from only a key
-        // cannot be serialized.
-        dict.Add("leaderCard", leaderCard.ToDict());
+        // Writes null when leaderCard is null, so a player built from only a key can still be
+        // serialized.
+        dict.Add("leaderCard", leaderCard != null ? leaderCard.ToDict() : null);
         dict.Add("lastLoginTime", lastLoginTime);
         dict.Add("lastUsedTime", lastUsedTime);
         dict.Add("socialId", socialId);
