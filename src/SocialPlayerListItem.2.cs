@@ -181,13 +181,16 @@ public class SocialPlayerListItem : MonoBehaviour
         if (pressed == true)
         {
             this.m_dragged = false;
+            this.m_longPressed = false;
             this.m_dragAmount = Vector2.zero;
         }
 
         this.m_pressed = pressed;
-        // Starts a new timer on every press change. The timer started on release sees m_pressed as
-        // false and only resets the long-press state.
-        this.StartTask(this.HoldTimer());
+        // Starts a new timer on every press.
+        if (pressed == true)
+        {
+            this.StartTask(this.HoldTimer());
+        }
     }
 
     private IEnumerator HoldTimer()
@@ -225,7 +228,7 @@ public class SocialPlayerListItem : MonoBehaviour
                 }
 
                 // The coroutine stops without resetting m_longPressed, so the OnClick after
-                // release still ignores this press. The reset happens on the next timer.
+                // release still ignores this press. The reset happens on the next press.
                 yield break;
             }
 
@@ -306,7 +309,7 @@ public class SocialPlayerListItem : MonoBehaviour
             return;
         }
 
-        bool success = GameUtility.GetGamePlayer().AddFriend(this.m_FacebookPlayer.socialPlayer);
+        bool success = GameUtility.GetGamePlayer().AddFriend(this.m_SocialPlayerType == enumSocialPlayerType.enumSocialPlayerTypeII ? this.m_FacebookPlayer.socialPlayer : this.m_SocialPlayer);
         if (success)
         {
             if (UpdateFriendCounter != null)
