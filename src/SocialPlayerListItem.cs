@@ -206,17 +206,20 @@ public class SocialPlayerListItem : MonoBehaviour {
     public void OnPress(bool pressed) {
         if (pressed) {
             m_dragged = false;
+            m_longPressed = false;
             m_dragAmount = Vector2.zero;
         }
         m_pressed = pressed;
-        this.StartTask(HoldTimer());
+        if (pressed) {
+            this.StartTask(HoldTimer());
+        }
     }
 
     /// <summary>
     /// Polls once per frame while the press lasts, and a drag past the threshold blocks the long
     /// press for the rest of this press. After 0.5 seconds without a drag, it opens the unit detail
-    /// for the leader card and ends without the reset below. m_longPressed then stays true until a
-    /// HoldTimer leaves its loop after a release.
+    /// for the leader card and ends without the reset below. m_longPressed then stays true until the
+    /// next press.
     /// </summary>
     IEnumerator HoldTimer() {
         float startTime = Time.time;
@@ -327,7 +330,7 @@ public class SocialPlayerListItem : MonoBehaviour {
 
     /// <summary>
     /// When the friend count has reached the cap, for example 50 of 50, the shop's capacity offer
-    /// opens instead. Otherwise the player added is m_FacebookPlayer.socialPlayer, not
+    /// opens instead. Otherwise the player added is m_FacebookPlayer.socialPlayer when linked, else
     /// m_SocialPlayer. On success, the counter event fires, a confirmation shows and the add button
     /// hides; on failure, an error popup shows.
     /// </summary>
@@ -337,7 +340,7 @@ public class SocialPlayerListItem : MonoBehaviour {
             Service.Get<ShopService>().ShopButtonIncreaseFriendCapacity(Text.Get("POSB_FRIEND_CAP_ADD_TITLE"), ShopActivityLocation.Social, new GalnovoAction(OnPurchaseSuccess));
         }
         else {
-            if (GameUtility.GetGamePlayer().AddFriend(m_FacebookPlayer.socialPlayer)) {
+            if (GameUtility.GetGamePlayer().AddFriend((m_FacebookPlayer != null && m_FacebookPlayer.socialPlayer != null) ? m_FacebookPlayer.socialPlayer : m_SocialPlayer)) {
                 if (UpdateFriendCounter != null) {
                     UpdateFriendCounter.InvokeEvent();
                 }
