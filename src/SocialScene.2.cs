@@ -125,7 +125,7 @@ public class SocialScene : MonoBehaviour
 		
 		// The page slides in first and the empty popup sits on top of it; its OK sends the player
 		// straight back to the main page.
-		if(GameUtility.GetGamePlayer().getFriends().Count <= 0)
+		if(GameUtility.GetGamePlayer() == null || GameUtility.GetGamePlayer().getFriends().Count <= 0)
 		{
 			string btnOK = Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR);
 			EvbeDor.Service.Get<PopupService>().ShowGeneralPopup( Text.Get("NO_FRIENDS_TITLE", TextSubjectVerbAgreement.SINGULAR), Text.Get("NO_FRIENDS_BODY", TextSubjectVerbAgreement.SINGULAR), ErrorType.OtherErrors, btnOK, (action) =>
@@ -150,7 +150,7 @@ public class SocialScene : MonoBehaviour
         mainPage.DoSlideOut();
         requestsPage.DoSlideIn();
 
-		if(GameUtility.GetGamePlayer().getFriendRequests().Count <= 0)
+		if(GameUtility.GetGamePlayer() == null || GameUtility.GetGamePlayer().getFriendRequests().Count <= 0)
 		{
 			string btnOK = Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR);
 			EvbeDor.Service.Get<PopupService>().ShowGeneralPopup( Text.Get("NO_FRIEND_REQUESTS_TITLE", TextSubjectVerbAgreement.SINGULAR), Text.Get("NO_FRIEND_REQUESTS_BODY", TextSubjectVerbAgreement.SINGULAR), ErrorType.OtherErrors, btnOK, (action) =>
@@ -202,8 +202,7 @@ public class SocialScene : MonoBehaviour
 				// empty and so shows the no-requests popup.
 				GameUtility.GetGamePlayer().RejectAllFriendRequests();
 				requestsPage.SetActive(false);
-				// Calling this adds the Android back handler again, so the count rises by one each
-				// time all requests are rejected.
+				ADUtilServiceManager.onAndroidBackClicked -= BackButtonPressed;
 				FriendRequestsButtonPressed();
 			}, Text.Get("BUTTON_CANCEL", TextSubjectVerbAgreement.SINGULAR), null, true, false);
 	}

@@ -181,7 +181,7 @@ public class SocialScene : MonoBehaviour
 
         // The page opens even when it is empty; with no friends a popup appears, and its OK button
         // calls BackButtonPressed to return to the main page.
-        if (GameUtility.GetGamePlayer().getFriends().Count <= 0)
+        if (GameUtility.GetGamePlayer() == null || GameUtility.GetGamePlayer().getFriends().Count <= 0)
         {
             PopupService popupService = Service.Get<PopupService>();
             string btnText = Text.Get("BUTTON_OK");
@@ -216,7 +216,7 @@ public class SocialScene : MonoBehaviour
 
         // Same empty case as the friend list: with no pending requests the popup's OK button leads
         // back to the main page.
-        if (GameUtility.GetGamePlayer().getFriendRequests().Count <= 0)
+        if (GameUtility.GetGamePlayer() == null || GameUtility.GetGamePlayer().getFriendRequests().Count <= 0)
         {
             PopupService popupService = Service.Get<PopupService>();
             string btnText = Text.Get("BUTTON_OK");
@@ -291,6 +291,7 @@ public class SocialScene : MonoBehaviour
 
                     // Update the page
                     requestsPage.SetActive(false);
+                    ADUtilServiceManager.onAndroidBackClicked -= BackButtonPressed;
                     // requestsPage was deactivated just above, so this runs the whole open path
                     // again and shows the empty popup if no requests remain.
                     FriendRequestsButtonPressed();
