@@ -43,7 +43,7 @@ public class SocialSearchPage : MonoBehaviour
 		}
 		
 		// The Facebook friend list button is kept only for players whose social type is Facebook.
-		if (GameUtility.GetGamePlayer().social_type != EvbeDor.TYPE_SOCIAL.FACEBOOK)
+		if (GameUtility.GetGamePlayer() == null || GameUtility.GetGamePlayer().social_type != EvbeDor.TYPE_SOCIAL.FACEBOOK)
 		{
 			facebookButton.gameObject.SetActive(false);
 		}
