@@ -45,7 +45,7 @@ public class SocialSearchPage : MonoBehaviour
 		}
 
 		// Toggle facebook control
-		facebookButton.gameObject.SetActive(GameUtility.GetGamePlayer().social_type == TYPE_SOCIAL.FACEBOOK);
+		facebookButton.gameObject.SetActive(GameUtility.GetGamePlayer() != null && GameUtility.GetGamePlayer().social_type == TYPE_SOCIAL.FACEBOOK);
 
 		searchIdLabel.text = Text.Get("ENTER_FRIEND_ID");
 	
