@@ -30,7 +30,8 @@ public class SoundAssetService : CSingleton {
 		// When isID is false the key is translated first, e.g. "Ambient_BG_Sound" becomes "s1" and
 		// that entry is looked up.
 		if(isID == false && SOUNDKEYS != null && SOUNDKEYS.Count > 0){
-			SOUNDKEYS.TryGetValue(key, out id);			
+			if(SOUNDKEYS.TryGetValue(key, out id) == false)
+				id = key;
 		}
 		
 		// Returns null when nothing is cached under the id.
