@@ -470,9 +470,12 @@ public class SoundService : CSingleton
             else
             {
                 UnityEngine.Object audioData = null;
-                // sound_assets is not null-checked on this path, unlike the DLC branches in Play
+                // sound_assets is null-checked on this path, as in the DLC branches in Play
                 // and PreloadSFX.
-                Service.Get<SoundAssetService>().sound_assets.TryGetValue(m_eventSoundMap[eventName].PlaySound, out audioData);
+                if(Service.Get<SoundAssetService>().sound_assets != null)
+                {
+                    Service.Get<SoundAssetService>().sound_assets.TryGetValue(m_eventSoundMap[eventName].PlaySound, out audioData);
+                }
                 clip = audioData as AudioClip;
             }
             
@@ -502,12 +505,17 @@ public class SoundService : CSingleton
             audioSource1.loop = soundEvent.Loop == 1 ? true : false;
             audioSource1.priority = soundEvent.Priority;
 
-            // Replaying a cached event object adds another AudioSourceExt each time. The Volume
-            // from the newest one is not used when setting audioSource1.volume here.
-            AudioSourceExt audioSourceExt = audioSource1.gameObject.AddComponent<AudioSourceExt>();
+            // Replaying a cached event object reuses its AudioSourceExt, and its Volume is
+            // used when setting audioSource1.volume here.
+            AudioSourceExt audioSourceExt = audioSource1.gameObject.GetComponent<AudioSourceExt>();
+            if (audioSourceExt == null)
+            {
+                audioSourceExt = audioSource1.gameObject.AddComponent<AudioSourceExt>();
+            }
             audioSourceExt.DoNotDestroy = false;
             audioSourceExt.IsBGM = soundEvent.Type == 1 ? true : false;
             audioSourceExt.Volume = soundEvent.Volume;
+            audioSource1.volume = soundEvent.Volume * (audioSourceExt.IsBGM ? Service.Get<PlayerService>().MusicVolume : Service.Get<PlayerService>().EffectsVolume) * m_MuteVolume;
 
             if (soundEvent.FadeOut > 0)
             {
@@ -544,7 +552,7 @@ public class SoundService : CSingleton
 	public bool isMusicPlaying(string musicName)
 	{
 		Transform music = m_containerBGM.transform.Find (musicName);
-		if(music != null)
+		if(music != null && music.GetComponent<AudioSource>().isPlaying)
 		{
 			return true;	
 		}
@@ -604,8 +612,8 @@ public class SoundService : CSingleton
 		{
 			float volume = 0f;
 			// The start volume is recomputed every frame so that a settings change mid-fade takes
-			// effect. m_MuteVolume is not applied here, so a fade can be heard after a mute.
-			float startVolume = audioSourceExt.Volume * (audioSourceExt.IsBGM ? Service.Get<PlayerService>().MusicVolume : Service.Get<PlayerService>().EffectsVolume);
+			// effect. m_MuteVolume is applied here too, so a mute silences the fade.
+			float startVolume = audioSourceExt.Volume * (audioSourceExt.IsBGM ? Service.Get<PlayerService>().MusicVolume : Service.Get<PlayerService>().EffectsVolume) * m_MuteVolume;
 			time += Time.deltaTime;
 			// This is a quarter-cosine curve that reaches zero when time equals the clip length.
 			// For example, with length 2 and time 1, the factor is cos(pi/4), about 0.71 of the
@@ -659,6 +667,8 @@ public class SoundService : CSingleton
             {
                 // ENHANCEMENT: it is not ideal. It would be better to store sound volume for each event.
                 var data = m_eventSoundMap.First(arg => arg.Value.PlaySound == sound.name);
+                if (data.Value.Type != 1)
+                    continue;
                 if (IsIPodMusicPlaying())
                     audio.volume = 0;
                 else
@@ -674,7 +684,7 @@ public class SoundService : CSingleton
                 if (IsIPodMusicPlaying())
                     audio.volume = 0;
                 else
-                    audio.volume = Service.Get<PlayerService>().MusicVolume * m_MuteVolume;
+                    audio.volume = child.gameObject.GetComponent<AudioSourceExt>().Volume * Service.Get<PlayerService>().MusicVolume * m_MuteVolume;
             }
         }
     }
@@ -688,6 +698,8 @@ public class SoundService : CSingleton
             {
                 // ENHANCEMENT: it is not ideal. It would be better to store sound volume for each event.
                 var data = m_eventSoundMap.First(arg => arg.Value.PlaySound == sound.name);
+                if (data.Value.Type == 1)
+                    continue;
                 audio.volume = data.Value.Volume * Service.Get<PlayerService>().EffectsVolume * m_MuteVolume;
             }
         }
@@ -697,9 +709,9 @@ public class SoundService : CSingleton
             var audio = child.gameObject.GetComponent<AudioSource>();
             if (audio != null)
             {
-                // As with BGM, the per-sound volume passed to Play is discarded here. Sounds still
+                // As with BGM, the per-sound volume passed to Play is kept here. Sounds still
                 // waiting on a delay are rescaled too.
-                audio.volume = Service.Get<PlayerService>().EffectsVolume * m_MuteVolume;
+                audio.volume = child.gameObject.GetComponent<AudioSourceExt>().Volume * Service.Get<PlayerService>().EffectsVolume * m_MuteVolume;
             }
         }
     }
