@@ -29,6 +29,7 @@ public class SplashPolling : MonoBehaviour
 	private float m_targetProgress;
 
 	private float m_alpha;
+	private int m_animId;
 	
 	void Awake()
 	{
@@ -105,7 +106,8 @@ public class SplashPolling : MonoBehaviour
 	
 	System.Collections.IEnumerator LoadAnimation()
 	{
-		while(b_animate)
+		int id = ++m_animId;
+		while(b_animate && id == m_animId)
 		{
 			frame++;
 			if(frame > 2)
@@ -133,8 +135,8 @@ public class SplashPolling : MonoBehaviour
         }
 
         int minRandomHint = 1;
-        int maxRandomHint = m_hintLength;
-        // Integer Random.Range excludes its maximum: with 5 tips only tips 01 to 04 are picked.
+        int maxRandomHint = m_hintLength + 1;
+        // Integer Random.Range excludes its maximum, hence the + 1: with 5 tips, 01 to 05 are picked.
         // The key is zero-padded, for example LOADING_TIP_04.
         int randomHint = UnityEngine.Random.Range ( minRandomHint, maxRandomHint );
 

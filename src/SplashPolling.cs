@@ -27,6 +27,7 @@ public class SplashPolling : MonoBehaviour {
 	private bool    b_animate;
 	private float   m_targetProgress;
 	private float   m_alpha;
+	private int     m_animId;
 
 	private void Awake()
 	{
@@ -118,7 +119,8 @@ public class SplashPolling : MonoBehaviour {
 	
 	IEnumerator LoadAnimation()
 	{
-		while( b_animate ) {
+		int id = ++m_animId;
+		while( b_animate && id == m_animId ) {
 			// Cycles 1, 2, 3, 1, giving one, two or three dots every half second. After
 			// EndLoading, the last text stays.
 			frame++;
@@ -141,7 +143,7 @@ public class SplashPolling : MonoBehaviour {
 			return;
 		
         int start = 1;
-        int end = m_hintLength;
+        int end = m_hintLength + 1;
         int id = Random.Range(start, end);
 
         // The id is padded to two digits, so 7 gives LOADING_TIP_07.
