@@ -19,7 +19,7 @@ public class SplineUtil {
   /// </summary>
   public static int WrapIndex(int idx, int len) {
     if (idx < 0) {
-      idx = len + (idx % len);
+      idx = (len + (idx % len)) % len;
     } else if (idx >= (len - 1)) {
       idx = idx % len;
     }
@@ -31,7 +31,7 @@ public class SplineUtil {
     case BaseSpline.SplineWrapMode.Loop:
       if (pos < 0) {
         // Loop and Repeat map pos into [0, len): pos -0.5 with len 2 takes one wrap and gives 1.5.
-        int numWraps = (int)((-pos / len)) + 1;
+        int numWraps = Mathf.CeilToInt(-pos / len);
         pos += numWraps * len;
       } else if (pos >= len) {
         int numWraps = (int)((pos / len));
@@ -58,7 +58,7 @@ public class SplineUtil {
       break;
     case BaseSpline.SplineWrapMode.Repeat:
       if (pos < 0) {
-        int numWraps = (int)((-pos / len)) + 1;
+        int numWraps = Mathf.CeilToInt(-pos / len);
         pos += numWraps * len;
       } else if (pos >= len) {
         int numWraps = (int)((pos / len));
