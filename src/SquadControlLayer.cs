@@ -130,7 +130,19 @@ public class SquadControlLayer : MonoBehaviour
 
         if( selectedUnit != null )
         {
-            cost += selectedUnit.getMetaUnit().Cost;
+            int at = currentSquad.FindIndex(u => u != null && u.ID == selectedUnit.ID);
+            if( at != -1 && at != squadindex )
+            {
+                // A unit already in another slot is swapped, so the team total stays the same.
+                if( currentSquad[squadindex] != null )
+                {
+                    cost += currentSquad[squadindex].getMetaUnit().Cost;
+                }
+            }
+            else
+            {
+                cost += selectedUnit.getMetaUnit().Cost;
+            }
         }
 
 	    GamePlayer p = GameUtility.GetGamePlayer();
