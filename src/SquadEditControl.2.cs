@@ -198,13 +198,13 @@ public class SquadEditControl : MonoBehaviour
 
         key = m_curDict.FirstOrDefault(x => x.Value == unitDragContent.UnitData.ID).Key;
         m_curDict.Remove(key);
-        m_udclist.Remove(unitDragContent);
+        m_udclist.RemoveAt((int)key - 1);
 
+        List<uint> ids = m_curDict.OrderBy(x => x.Key).Select(x => x.Value).ToList();
+        m_curDict.Clear();
         for (int i = 0; i < m_udclist.Count; i++)
         {
-            key = m_curDict.FirstOrDefault(x => x.Value == m_udclist[i].UnitData.ID).Key;
-            m_curDict.Remove(key);
-            m_curDict.Add((uint)(i + 1), m_udclist[i].UnitData.ID);
+            m_curDict.Add((uint)(i + 1), ids[i]);
         }
     }
 
