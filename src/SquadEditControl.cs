@@ -210,16 +210,17 @@ public class SquadEditControl : MonoBehaviour
         m_curDict.Remove(key);
 
         // Remove the unit from the list of SquadEditDragContent
-        m_udclist.Remove(unitDragContent);
+        m_udclist.RemoveAt((int)key - 1);
+
+        // Remaining IDs in slot order; pooled items in m_udclist may now show other units.
+        List<uint> ids = m_curDict.OrderBy(x => x.Key).Select(x => x.Value).ToList();
+        m_curDict.Clear();
 		
 		for(int i = 0; i < m_udclist.Count; i++) 
 		{
-            // Drops the unit's old slot wherever it is before adding it at i + 1, so no key is
-            // added twice.
-            key = m_curDict.FirstOrDefault(x => x.Value == m_udclist[i].UnitData.ID).Key;
-            m_curDict.Remove(key);
+            // The dictionary was cleared above, so each slot i + 1 is added once.
             
-            m_curDict.Add((uint)(i + 1), m_udclist[i].UnitData.ID);
+            m_curDict.Add((uint)(i + 1), ids[i]);
 		}
 	}
 
