@@ -429,6 +429,12 @@ public class BattleJobsTests
 			Assert.Equal(100000 - turn * tick, enemy._HP);
 		}
 		Assert.Null(enemy.GetComponent<StatusEffectDOT>());
+
+		// the used skill gave the back key back to the battle: it opens the in-game menu, the skill still charging
+		Assert.True(EngineHost.Send("ADUtilServiceManager", "OnAndroidBackClicked"));
+		EngineHost.RunFrames(5);
+		Assert.True(puzzle._inGameMenu.activeSelf);
+		Assert.Equal(SkillBase.State.Charging, card.GetNonLeaderSkillBase().state);
 	}
 
 	// job 4: the skill tutorial (quest 24000404, TutorialNode4): its first step makes the first card's skill charge
@@ -582,6 +588,26 @@ public class BattleJobsTests
 
 		Assert.All(line, (g) => Assert.False(g));
 		Assert.Contains(rest, (g) => g);
+	}
+
+	// the row-and-column skill: the touched gem's row and column both burst, and the skill charges again
+	[Fact]
+	public void SkillRowAndColumn_BurstsBothLinesOfTheTouchedGem()
+	{
+		PuzzleMain puzzle = EnterBattle(Quest);
+		EngineHost.RunFrames(60);
+		GameObject touched = puzzle.gemArray[2, 3];
+		List<GameObject> lines = Enumerable.Range(0, 6).Select((x) => puzzle.gemArray[x, 3]).Concat(Enumerable.Range(0, 5).Select((y) => puzzle.gemArray[2, y])).ToList();
+		List<GameObject> rest = puzzle.gemArray.Cast<GameObject>().Except(lines).ToList();
+
+		SkillDestroyVerticalHorizontal skill = CastSkill<SkillDestroyVerticalHorizontal>(puzzle);
+		Touch(puzzle.gemCamera, touched, true);
+		Touch(puzzle.gemCamera, touched, false);
+		EngineHost.RunFrames(40);
+
+		Assert.All(lines, (g) => Assert.False(g));
+		Assert.Contains(rest, (g) => g);
+		Assert.Equal(SkillBase.State.Charging, skill.state);
 	}
 
 	[Fact]

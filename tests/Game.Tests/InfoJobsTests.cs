@@ -401,6 +401,41 @@ public class InfoJobsTests
 		Assert.InRange(list.localPosition.y + last.localPosition.y, -250f, 50f);
 	}
 
+	// job 31: a unit table shorter than the codex's slots (4 columns, 3 visible rows and a spare: 16) fills one row
+	// per unit and leaves the other slots hidden
+	[Fact]
+	public void CodexWithFewerUnitsThanSlotsFillsARowPerUnit()
+	{
+		GameRun.NewPlayer();
+		ToInfoEntry("Codex", 450);
+		MetaTable<MUnit> table = GameUtility.GetMetaManager().GetMetaTable("unit_stats") as MetaTable<MUnit>;
+		var all = new System.Collections.Generic.Dictionary<string, MUnit>(table.data);
+		try
+		{
+			table.data = new System.Collections.Generic.Dictionary<string, MUnit>();
+			foreach (var row in System.Linq.Enumerable.Take(all, 10))
+			{
+				table.data.Add(row.Key, row.Value);
+			}
+			CodexUnitDynamicListHandler codex = GameHost.Find("CodexPopup(Clone)/List").GetComponent<CodexUnitDynamicListHandler>();
+			codex.Refresh();
+			EngineHost.RunFrames(5);
+			int rows = 0;
+			foreach (Transform item in codex.transform)
+			{
+				if (item.gameObject.activeSelf && item.Find("Number") != null)
+				{
+					rows++;
+				}
+			}
+			Assert.Equal(10, rows);
+		}
+		finally
+		{
+			table.data = all;
+		}
+	}
+
 	[Fact]
 	public void SquadSetupTutorialGivesItsUnitAndShowsTheGuide()
 	{

@@ -211,6 +211,31 @@ public class ServiceJobsTests
 		Assert.True(new GamePlayerHandler().GetPlayer().hashValid());
 	}
 
+	// job 39: a returning player's damaged save while the S3 store is out of reach: the failed restore is reported to
+	// the title, which offers its retry popup instead of waiting for ever
+	[Fact]
+	public void Run_DamagedSaveWithS3OutOfReachOffersTheRestoreAgain()
+	{
+		ServerUp();
+		Forget();
+		GameRun.NewPlayer();
+		foreach (string save in Directory.GetFiles(Path.Combine(GameRun.DataDir, "State"), "gameState*").Where((f) => Path.GetExtension(f) == ""))
+		{
+			File.WriteAllText(save, "lost");
+		}
+		string s3 = Environment.GetEnvironmentVariable("GAME_S3_URL");
+		try
+		{
+			Environment.SetEnvironmentVariable("GAME_S3_URL", "http://127.0.0.1:" + FreePort());
+			GameRun.PlayAgain(300);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("GAME_S3_URL", s3);
+		}
+		Assert.Contains("MIGRATION_DATA_CORRUPTED_MESSAGE", GameRun.Scene);
+	}
+
 	// job 39: the dirty player is written to the local file and read back as it was; a save whose hash is not the
 	// player's on this device, a changed file, or a missing file of a known player are refused
 	[Fact]
@@ -483,6 +508,19 @@ public class ServiceJobsTests
 		Assert.Empty(Popups());
 		Assert.True(GameUtility.HandleErrorMessage(StatusCode.MAINTANCE_MODE));
 		Assert.Equal(Text.Get("SERVER_ERROR_TITLE").ToUpper(), Assert.Single(Popups()));
+		Host.GameHost.Find("General_Popup(Clone)/Button1").SendMessage("OnClick");
+	}
+
+	// job 43: a status that shows no popup leaves the next connection error shown
+	[Fact]
+	public void ErrorStatus_AfterAnUnhandledStatusTheNextErrorIsShown()
+	{
+		Fresh();
+		BH6Service.Init();
+		Assert.False(GameUtility.HandleErrorMessage(StatusCode.NOT_ENOUGH_GEMS));
+		Assert.Empty(Popups());
+		Assert.True(GameUtility.HandleErrorMessage(StatusCode.UNKNOWN));
+		Assert.Equal(Text.Get("ERRORMSG_CONNECTIONTITLE_01").ToUpper(), Assert.Single(Popups()));
 		Host.GameHost.Find("General_Popup(Clone)/Button1").SendMessage("OnClick");
 	}
 

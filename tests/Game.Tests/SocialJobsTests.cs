@@ -170,6 +170,20 @@ public class SocialJobsTests
 		Assert.Contains(1, UnityEngine.Object.FindObjectsOfType(typeof(InboxObjectScript)).Cast<InboxObjectScript>().Select((r) => r.m_inboxObject.MessageID));
 	}
 
+	// job 27: a player message's gift claimed returns to the list; the back key then closes the inbox for the
+	// Social tab
+	[Fact]
+	public void InboxBackKeyAfterAClaimClosesTheInbox()
+	{
+		ClicksLanded(Hub(1050, "680:HUD/BottomHUD/Social", "750:mainPage/InboxButton"));
+		ClaimInRow(11);
+		Assert.NotNull(GameHost.Find("Inbox_Popup(Clone)"));
+		GameHost.Find("ADUtilServiceManager").SendMessage("OnAndroidBackClicked");
+		EngineHost.RunFrames(5);
+		Assert.Null(GameHost.Find("Inbox_Popup(Clone)"));
+		Assert.NotNull(GameHost.Find("mainPage/InboxButton"));
+	}
+
 	// job 28: the daily login at the hub: four chests, the one clicked opened with the rest after it, the claim,
 	// then the news (the unread broadcast), the hub's events badge; the same day's next start offers no chest, and the
 	// prize waits in the inbox, its gift claimed there
@@ -292,6 +306,21 @@ public class SocialJobsTests
 		Assert.False(social.RejectFriendRequest("y"));
 		Assert.False(social.AcceptFriendRequest("nobody"));
 		Assert.Empty(social.getFriendRequests());
+	}
+
+	// a friend deleted but not yet synced: a request from that player can still be accepted, counted once
+	[Fact]
+	public void DeletedFriendsRequestCanBeAccepted()
+	{
+		Started();
+		SocialData social = new SocialData();
+		social.AddFriend(Other("gone"), Friend.SYNC_STATUS.SYNCED);
+		Assert.True(social.DeleteFriend("gone"));
+
+		social.AddFriendRequest(new FriendRequest(Other("gone"), EvbeDorUtilities.CurrentTimeStamp() + 60));
+		Assert.True(social.AcceptFriendRequest("gone"));
+		Assert.True(social.IsFriend("gone"));
+		Assert.Equal(1u, (uint)social.currentFriends);
 	}
 
 	// the inbox as the server stand-in sends it: the expired broadcast is skipped; every message counts as unread
