@@ -41,7 +41,8 @@ public class SquadEditDragContent : DragContent
     public void OnDisable()
     {
         SquadEditDynamicListHandler.UPDATE_UNIT -= UpdateObjectData;
-        m_draggablePanel.onDragStarted -= OnDragStarted;
+        if (m_draggablePanel)
+            m_draggablePanel.onDragStarted -= OnDragStarted;
     }
 
     void Start ()
