@@ -249,9 +249,8 @@ public class SquadEditHandler : MonoBehaviour
 
         string squad = Text.Get("BM_SQUAD_TEAMNUM", TextSubjectVerbAgreement.SINGULAR);
 
-        // The team number shown is the dot position plus one, which matches the squad number only
-        // when there are DOT_COUNT squads.
-        m_squadlabel.text = squad + string.Format(" {0}", selected_dot_pos + 1);
+        // The team number shown is the selected squad index plus one.
+        m_squadlabel.text = squad + string.Format(" {0}", m_selected_squad + 1);
 
     }
 
@@ -457,7 +456,7 @@ public class SquadEditHandler : MonoBehaviour
 
                 EvbeDor.Service.Get<PopupService>().ShowErrorPopup(
                     "Team Setup Error",
-                    string.Format("Team No. {0} does not have a Leader selected", i),
+                    string.Format("Team No. {0} does not have a Leader selected", i + 1),
                     ErrorType.OtherErrors, "OK", null, true, false);
                 return false;
             }
@@ -527,18 +526,22 @@ public class SquadEditHandler : MonoBehaviour
     // Shows arrows depending on position
     private void HandleShowArrow()
     {
-        // Only the arrow at an end is hidden; the opposite arrow is turned on only by the middle
-        // branch, so with one or two squads an arrow can keep its earlier state.
+        // The arrow at an end is hidden; the opposite arrow is shown when a page exists on that
+        // side, once the tutorial is complete (until then SquadEditTutorial keeps them hidden).
         if (m_drag_handler.m_moveCount <= 0)
         {
             if (m_leftArrow != null)
                 m_leftArrow.SetActive(false);
+            if (m_rightArrow != null && m_tutorial.TutorialComplete)
+                m_rightArrow.SetActive(m_drag_handler.m_moveCount < m_drag_handler.m_listsize - 1);
         }
 
         else if (m_drag_handler.m_moveCount >= m_drag_handler.m_listsize - 1)
         {
             if (m_rightArrow != null)
                 m_rightArrow.SetActive(false);
+            if (m_leftArrow != null && m_tutorial.TutorialComplete)
+                m_leftArrow.SetActive(true);
         }
         else
         {
