@@ -259,8 +259,7 @@ public class SquadEditHandler : MonoBehaviour {
 	private void  OnUpdateScroll()
 	{
 		// Maps the formation index onto DOT_COUNT dots by proportion. With 5 formations and index
-		// 2, 2/5 × 5 = 2, so the third dot lights and the label gets " 3". The label number comes
-		// from the dot, not from the formation index.
+		// 2, 2/5 × 5 = 2, so the third dot lights. The label shows the formation index plus one.
 		int select = Mathf.RoundToInt((float)m_selected_squad/(float)(m_squadlist.Count)*DOT_COUNT);
 
 		foreach(UISprite dot in m_scroll_dots)
@@ -270,7 +269,7 @@ public class SquadEditHandler : MonoBehaviour {
 
 		m_scroll_dots[select].spriteName = SELECTED_DOT;
 		string team_string = Text.Get("BM_SQUAD_TEAMNUM",TextSubjectVerbAgreement.SINGULAR);
-		m_squadlabel.text = team_string + string.Format(" {0}", select + 1);
+		m_squadlabel.text = team_string + string.Format(" {0}", m_selected_squad + 1);
 	}
 
 	private void OnAndroidBack()
@@ -479,7 +478,7 @@ public class SquadEditHandler : MonoBehaviour {
 				}
 				Service.Get<PopupService>().ShowErrorPopup
 					("Team Setup Error", 
-					 string.Format("Team No. {0} does not have a Leader selected", i),
+					 string.Format("Team No. {0} does not have a Leader selected", i + 1),
 					 ErrorType.OtherErrors
 					);
 				return false;
@@ -537,7 +536,8 @@ public class SquadEditHandler : MonoBehaviour {
 
 	/// <summary>
 	/// Hides the left arrow on the first squad and the right arrow on the last, showing both in
-	/// between. In either edge case the other arrow keeps its current state.
+	/// between. At an edge the other arrow is shown where a squad lies that way, once the tutorial
+	/// is complete (until then SquadEditTutorial keeps the arrows hidden).
 	/// </summary>
 	private void HandleShowArrow()
 	{
@@ -545,11 +545,15 @@ public class SquadEditHandler : MonoBehaviour {
 		{
 			if(m_leftArrow != null)
 				m_leftArrow.SetActive(false);
+			if(m_rightArrow != null && m_tutorial.TutorialComplete)
+				m_rightArrow.SetActive(m_drag_handler.m_moveCount < m_drag_handler.m_listsize - 1);
 		}
 		else if(m_drag_handler.m_moveCount >= (m_drag_handler.m_listsize - 1))
 		{
 			if(m_rightArrow != null)
 				m_rightArrow.SetActive(false);
+			if(m_leftArrow != null && m_tutorial.TutorialComplete)
+				m_leftArrow.SetActive(true);
 		}
 		else
 		{

@@ -152,8 +152,7 @@ public class SquadSetup : MonoBehaviour
 					continue;
 				else
 				{
-					// The team number shown is the zero-based index.
-					Service.Get<PopupService>().ShowErrorPopup("Team Setup Error", string.Format("Team No. {0} does not have a Leader selected", i), ErrorType.OtherErrors);
+					Service.Get<PopupService>().ShowErrorPopup("Team Setup Error", string.Format("Team No. {0} does not have a Leader selected", i + 1), ErrorType.OtherErrors);
 					return false;
 				}
 			}

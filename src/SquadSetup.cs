@@ -248,7 +248,7 @@ public class SquadSetup : MonoBehaviour
                 }
 
 
-                EvbeDor.Service.Get<PopupService>().ShowErrorPopup("Team Setup Error", string.Format("Team No. {0} does not have a Leader selected", teamCount), ErrorType.OtherErrors);
+                EvbeDor.Service.Get<PopupService>().ShowErrorPopup("Team Setup Error", string.Format("Team No. {0} does not have a Leader selected", teamCount + 1), ErrorType.OtherErrors);
 
 
                 return false;
