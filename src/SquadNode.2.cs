@@ -181,6 +181,10 @@ public class SquadNode : MonoBehaviour
 			// destroy it later. The flag picks which figure this spawn replaces.
 			if(isLeader)
 			{
+				if(m_currentLeader)
+				{
+					Destroy(m_currentLeader);
+				}
 				m_currentLeader = unit_object;
 			}
 			else

@@ -203,6 +203,8 @@ public class SquadNode : MonoBehaviour
 			// later.
 			if (isLeader)
 			{
+				if (m_currentLeader)
+					Destroy(m_currentLeader);
 				m_currentLeader = unit_object;
 			}
 			else
