@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Linq;
 using EvbeDor;
 using UnityExtensions;
 
@@ -44,9 +45,9 @@ public class SquadSetup : MonoBehaviour
 	// Use this for initialization
 	void Start () 
 	{
-		// The outer list is copied, but the inner team lists are the player's own, so slot edits
-		// reach player data before any save.
-		m_formationGroups = new List<List<int>>(GameUtility.GetGamePlayer().formations);
+		// The outer list and each inner team list are copied, so slot edits stay local until
+		// the data is saved.
+		m_formationGroups = new List<List<int>>(GameUtility.GetGamePlayer().formations.Select(f => new List<int>(f)));
 		m_currentSelectedTeam = GameUtility.GetGamePlayer().curr_formation_id;
 		
 		m_teamSetupPage.SetActive(true);
