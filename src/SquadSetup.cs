@@ -116,6 +116,10 @@ public class SquadSetup : MonoBehaviour
     {
         // The team data is loaded before the page is drawn at the end of Start, which reads it.
         m_formationGroups = new List<List<int>>(GameUtility.GetGamePlayer().formations);
+        for (int teamNo = 0; teamNo < m_formationGroups.Count; teamNo++)
+        {
+            m_formationGroups[teamNo] = new List<int>(m_formationGroups[teamNo]);
+        }
         m_currentSelectedTeam = GameUtility.GetGamePlayer().curr_formation_id;
 
         m_teamSetupPage.SetActive(true);
