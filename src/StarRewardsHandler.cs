@@ -21,7 +21,7 @@ public class StarRewardsHandler : MonoBehaviour {
 	Dictionary<uint,int> m_mat_stack;
 
 	/// <summary>
-	/// Horizontal step between reward nodes; the layouts use 1, 2 or 4 steps.
+	/// Horizontal step between reward nodes; the layouts use whole multiples of it.
 	/// </summary>
 	private readonly Vector3 OFFSET_REWARD_NODE = new Vector3(50f,0f,0f);
 
@@ -158,8 +158,8 @@ public class StarRewardsHandler : MonoBehaviour {
 			}
 
 			// Spacing is in multiples of OFFSET_REWARD_NODE from the template. Three nodes sit at
-			// x +100, 0 and -100; four sit at +100, +200, -200 and -100; a list longer than five
-			// gets no position here.
+			// x +100, 0 and -100; four sit at +150, +50, -50 and -150; a list longer than five
+			// is spread the same way, two steps apart.
 			if(obj_list.Count == 1)
 				obj_list[0].transform.localPosition = m_reward_node.transform.localPosition;
 			else if(obj_list.Count == 2)
@@ -175,10 +175,10 @@ public class StarRewardsHandler : MonoBehaviour {
 			}
 			else if(obj_list.Count == 4)
 			{
-				obj_list[0].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE*2;
-				obj_list[1].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE*4;
-				obj_list[2].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE*4;
-				obj_list[3].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE*2;
+				obj_list[0].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE*3;
+				obj_list[1].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE;
+				obj_list[2].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE;
+				obj_list[3].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE*3;
 			}
 			else if(obj_list.Count == 5)
 			{
@@ -187,6 +187,11 @@ public class StarRewardsHandler : MonoBehaviour {
 				obj_list[2].transform.localPosition = m_reward_node.transform.localPosition;
 				obj_list[3].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE*2;
 				obj_list[4].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE*4;
+			}
+			else
+			{
+				for(int i = 0; i < obj_list.Count; i++)
+					obj_list[i].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE*(obj_list.Count - 1 - 2*i);
 			}
 
 		}
