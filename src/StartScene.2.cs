@@ -110,6 +110,7 @@ public class StartScene : MonoBehaviour, IGameLoader, IMultiDownloader
             else if (EvbeDorUtilities.IsHigherScreen())
             {
             }
+            _SplashBG.transform.localScale = ls;
         }
 
         _PlayLabel.SetLocalizedText("BUTTON_PLAY", true);
@@ -652,11 +653,11 @@ public class StartScene : MonoBehaviour, IGameLoader, IMultiDownloader
 	
 	public void AgeOKButtonPressed()
 	{
-		// An empty field does nothing and the age input stays open.
+		// An empty or non-numeric field does nothing and the age input stays open.
 		string age =  ageInput.GetComponent<UIInput>().text;
-		if(!string.IsNullOrEmpty(age))
+		int ageNumber;
+		if(!string.IsNullOrEmpty(age) && int.TryParse(age, out ageNumber))
 		{
-			int ageNumber = System.Convert.ToInt32(ageInput.GetComponent<UIInput>().text);
 			PlayerPrefs.SetInt("PLAYER_AGE",ageNumber);
 			PlayerPrefs.Save();
 			ageInput.SetActive(false);
@@ -671,7 +672,9 @@ public class StartScene : MonoBehaviour, IGameLoader, IMultiDownloader
 	
 	public void UpdateAge()
 	{
-		int age = System.Convert.ToInt32(GameObject.Find("Option - Age/UIInput").GetComponent<UIInput>().text);
+		int age;
+		if (!int.TryParse(GameObject.Find("Option - Age/UIInput").GetComponent<UIInput>().text, out age))
+			return;
 		PlayerPrefs.SetInt("PLAYER_AGE",age);
 		PlayerPrefs.Save();
 	}
@@ -767,7 +770,11 @@ public class StartScene : MonoBehaviour, IGameLoader, IMultiDownloader
 	
     private void BasicFacebookData(FBResult result) {
         if (result.Error != null)
+        {
             lastResponse = "Error Response:\n" + result.Error;
+            D.Log(lastResponse);
+            return;
+        }
 		
         Dictionary<string, object> json = Facebook.MiniJSON.Json.Deserialize(result.Text) as Dictionary<string, object>;
 		
@@ -776,10 +783,15 @@ public class StartScene : MonoBehaviour, IGameLoader, IMultiDownloader
 	
 	private void GetFacebookFriendsData(FBResult result) {
         if (result.Error != null)
+        {
             lastResponse = "Error Response:\n" + result.Error;
+            D.Log(lastResponse);
+            return;
+        }
 		
         Dictionary<string, object> json = Facebook.MiniJSON.Json.Deserialize(result.Text) as Dictionary<string, object>;
-		List<object> friendsList = json["data"] as List<object>;
+		List<object> friendsList = (json != null && json.ContainsKey("data")) ? json["data"] as List<object> : null;
+		if (friendsList == null) return;
 		
 		foreach(Dictionary<string, object> friend in friendsList) {
 			// Friends with no id are skipped entirely.
