@@ -212,6 +212,7 @@ public class StartScene : MonoBehaviour, IGameLoader, IMultiDownloader
 			
 			scale.x = EvbeDor.EvbeDorUtilities.RootScreenWidth();
 			scale.y = EvbeDor.EvbeDorUtilities.RootScreenHeight();
+			_SplashBG.transform.localScale = scale;
 		}
 		// Only Simplified Chinese gets a fixed play-label scale of 50 by 50.
 		if(Text.GetCurrentLanguage() == TextLanguage.SIMPLIFIEDCHINESE)
@@ -1033,8 +1034,10 @@ public class StartScene : MonoBehaviour, IGameLoader, IMultiDownloader
 		// if player doesn't input anything, DO NOTHING. The age input window should still be shown
 		if(!string.IsNullOrEmpty(ageString))
 		{
-			// Only empty text is screened. Any other text is parsed as a whole number.
-			int playerAge = Convert.ToInt32(ageInput.GetComponent<UIInput>().text);
+			// Text that is not a whole number is ignored like empty text, and the window stays shown.
+			int playerAge;
+			if (!int.TryParse(ageString, out playerAge))
+				return;
 			
 			PlayerPrefs.SetInt("PLAYER_AGE", playerAge);
 			PlayerPrefs.Save();
@@ -1057,8 +1060,10 @@ public class StartScene : MonoBehaviour, IGameLoader, IMultiDownloader
 	/// </summary>
 	public void UpdateAge()
 	{
-		// Finds the input by its scene path and saves the age on every change of the text.
-		int playerAge = Convert.ToInt32(GameObject.Find("Option - Age/UIInput").GetComponent<UIInput>().text);
+		// Finds the input by its scene path and saves the age whenever the text is a whole number.
+		int playerAge;
+		if (!int.TryParse(GameObject.Find("Option - Age/UIInput").GetComponent<UIInput>().text, out playerAge))
+			return;
 		
 		PlayerPrefs.SetInt("PLAYER_AGE", playerAge);
 		PlayerPrefs.Save();
@@ -1122,6 +1127,7 @@ public class StartScene : MonoBehaviour, IGameLoader, IMultiDownloader
 		if (result.Error != null)
 		{
 			lastResponse = "Error Response:\n" + result.Error;
+			return;
 		}
 		
 		// The profile's first_name and id are passed to GameLoader.MapSocial as a Facebook
@@ -1138,6 +1144,7 @@ public class StartScene : MonoBehaviour, IGameLoader, IMultiDownloader
 		if (result.Error != null)
 		{
 			lastResponse = "Error Response:\n" + result.Error;
+			return;
 		}
 		
 		// Each entry under "data" needs first_name and picture.data.url. Entries without an id are
