@@ -95,11 +95,11 @@ using UnityEngine;
              // A valid ID with no state added leaves a null entry here, and BeginState then
              // throws.
              m_currentState = m_States[m_iStateID_Next];
+             m_iStateID_Next = m_iStateID_Invalid;
              m_currentState.BeginState();
              m_fStateTime = 0.0f;
              // The click count starts at 1 on the switching frame, while state time starts at 0.
              m_iStateClick = 1;
-             m_iStateID_Next = m_iStateID_Invalid;
          }
  
          m_currentState.Update();

@@ -102,7 +102,7 @@ public class StateMachine : MonoBehaviour
 
         if (logStateChange)
         {
-            D.Log(string.Format("{0} has changed state from {1} to {2}", this, currentState, nextState));
+            D.Log(string.Format("{0} has changed state from {1} to {2}", this, prevState, currentState));
         }
     }
 
@@ -231,8 +231,9 @@ public class StateMachine : MonoBehaviour
         // frame.
         if (nextState != null)
         {
-            DoStateChange(nextState);
+            FiniteState next = nextState;
             nextState = null;
+            DoStateChange(next);
         }
     }
 
