@@ -172,19 +172,19 @@ public class StatusEffectAssimilate : StatusEffectBase
                 StatusEffectBase[] statusEffects = pc.gameObject.GetComponents<StatusEffectBase>();
                 foreach (StatusEffectBase statusEffect in statusEffects)
                 {
-                    damage = statusEffect.PreProcessOutGoingDamage(damageAmt);
+                    damage = statusEffect.PreProcessOutGoingDamage(damage);
                 }
 
-                Damage dmg = new Damage(damageAmt);
+                Damage dmg = new Damage(damage);
                 dmg.Type = damageType;
                 EnemyController mob = target.GetComponent<EnemyController>();
                 if (mob != null)
                 {
-                    mob.TestDamage(damageAmt, dmg.Type);
+                    mob.TestDamage(damage, dmg.Type);
                     // Quarter-second pause before the hit lands and none after it.
                     float delayBeforeDealDamage = 0.25f;
                     float delayAfterDealDamage = 0f;
-                    pc.AttackNormal(damageAmt, target, delayBeforeDealDamage, delayAfterDealDamage, damageType);
+                    pc.AttackNormal(damage, target, delayBeforeDealDamage, delayAfterDealDamage, damageType);
                 }
             }
         }
