@@ -278,6 +278,7 @@ public abstract class StatusEffectBase : MonoBehaviour
         if (!ValidateTargetEffectType())
         {
             Destroy(this);
+            return;
         }
         Init();
         initComplete = true;
