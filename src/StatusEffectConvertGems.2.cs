@@ -102,7 +102,14 @@ public class StatusEffectConvertGems : StatusEffectBase
 		// Matching resumes after 0.5 seconds, before the 0.8 second replacement tiles appear.
 		puzzleAssignee.SetStateWithDelay(PuzzleMain.PuzzleState.PuzzleWaitForMove, 0.5f);
 		
-		//Check Board Immediately after gem conversion
+		//Check Board once the replacement gems are in place
+		StartCoroutine(CheckBoardAfterConversion(0.8f));
+	}
+	
+	private IEnumerator CheckBoardAfterConversion(float waitTime)
+	{
+		yield return new WaitForSeconds(waitTime);
+		
 		PuzzleHint puzzleHint = puzzleAssignee.GetComponent<PuzzleHint>();
 		if (puzzleHint != null)
 		{
