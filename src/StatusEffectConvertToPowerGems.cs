@@ -27,6 +27,11 @@ public class StatusEffectConvertToPowerGems : StatusEffectConvertGems
 	/// </summary>
 	private List<Tile.TilePower> powerGemTypes = new List<Tile.TilePower>();
 	
+	/// <summary>
+	/// Power drawn for a tile by the first of its two lookups, returned to the second one.
+	/// </summary>
+	private Dictionary<Tile, Tile.TilePower> pendingPowers = new Dictionary<Tile, Tile.TilePower>();
+	
 	protected override Tile.TileType GetConvertingType(Tile oldTile)
 	{
 		Tile.TilePower type = GetConvertingPower(oldTile);
@@ -39,12 +44,20 @@ public class StatusEffectConvertToPowerGems : StatusEffectConvertGems
 	{
 		Tile.TilePower resultPower = Tile.TilePower.kEmpty;
 		
+		Tile.TilePower pendingPower;
+		if (pendingPowers.TryGetValue(oldTile, out pendingPower))
+		{
+			pendingPowers.Remove(oldTile);
+			return pendingPower;
+		}
+		
 		if (powerGemTypes.Count > 0)
 		{
-			// Each call draws again, so gems from a mixed set such as LineHyper get independent
-			// powers.
+			// Each tile draws once, shared by its type and power, so gems from a mixed set such
+			// as LineHyper get independent powers.
 			int index = UnityEngine.Random.Range(0, powerGemTypes.Count);
 			resultPower = powerGemTypes[index];
+			pendingPowers[oldTile] = resultPower;
 		}
 		
 		return resultPower;
