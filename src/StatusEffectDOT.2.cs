@@ -57,7 +57,7 @@ public class StatusEffectDOT : StatusEffectBase
         {
             // With a card caster, the total is the card's AP raised by attackPercentage. For
             // example, AP 200 at 50% gives 300.
-            totalDotDamage = playerCardAssignee.GetActualAP();
+            totalDotDamage = pc.GetActualAP();
             totalDotDamage = (int)((float)totalDotDamage * (1f+ (attackPercentage / 100f)));
         }
         else
