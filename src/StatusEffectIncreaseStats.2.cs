@@ -9,6 +9,8 @@ using Holoville.HOTween.Plugins;
 /// player's HP percentage.
 /// </summary>
 public class StatusEffectIncreaseStats : StatusEffectBase {
+    private bool hpIncreased;
+
     public static void ApplyStatusToTypeID(MSkillSubGroup skillSubGroup, SkillBase skillBase, SkillData skillData) {
         switch ((SkillManager.TargetType)skillSubGroup.TargetTypeId) {
             case SkillManager.TargetType.enumTargetTypeGroupMember:
@@ -42,8 +44,8 @@ public class StatusEffectIncreaseStats : StatusEffectBase {
         base.UpdateCounters();
         if (IsEffectActive(true) && isHPConditionMet()) {
             modifyAttributes();
-            // The proc animation is queued only for chance-based or HP-gated effects, not for
-            // unconditional ones.
+            // The proc animation is queued only for chance-based effects or when both HP bounds
+            // are set (as in the built copy), not for unconditional ones.
             if (skillChancePercentage != 100 || (skillSubGroup.WhenHPMoreThan != 0 && skillSubGroup.WhenHPLessThan != 0)) {
                 SkillCaster.AddToTargetProcList(this);
             }
@@ -73,11 +75,12 @@ public class StatusEffectIncreaseStats : StatusEffectBase {
             // Raises current and max HP by the card's share. Example: 10 percent of base HP 455
             // gives ceil(45.5) = 46.
             battleManager.GetPlayer().ChangeCurrentAndMaxHP(Mathf.CeilToInt(hpPercentage / 100.0f * playerCardAssignee._baseHP));
+            hpIncreased = true;
         }
     }
     
     public override void DetachStatusEffect() {
-        if(playerCardAssignee != null && hpPercentage != 0) {
+        if(playerCardAssignee != null && hpPercentage != 0 && hpIncreased) {
             // Removes the same ceiling-rounded amount that increaseHP added, keeping the totals
             // balanced.
             battleManager.GetPlayer().ChangeCurrentAndMaxHP(-Mathf.CeilToInt(hpPercentage / 100.0f * playerCardAssignee._baseHP));
