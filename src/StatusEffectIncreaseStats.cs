@@ -9,6 +9,8 @@ using UnityEngine;
 using System.Collections.Generic;
 
 public class StatusEffectIncreaseStats : StatusEffectBase {
+
+	private bool hpIncreased = false;
 	
 	public StatusEffectIncreaseStats()
 	{
@@ -100,12 +102,13 @@ public class StatusEffectIncreaseStats : StatusEffectBase {
 			// The amount is rounded up: 15 percent of a base HP of 1230 is 184.5, so 185 is added
 			// to both current and max HP.
 			battleManager.GetPlayer().ChangeCurrentAndMaxHP( Mathf.CeilToInt(hpPercentage / 100.0f * playerCardAssignee._baseHP));
+			hpIncreased = true;
 		}
 	}
 
 	public override void DetachStatusEffect ()
 	{
-		if(playerCardAssignee != null && hpPercentage != 0)
+		if(hpIncreased && playerCardAssignee != null && hpPercentage != 0)
 		{
 			// This subtracts the same rounded amount as increaseHP, so the two cancel only while
 			// hpPercentage and _baseHP stay unchanged.
