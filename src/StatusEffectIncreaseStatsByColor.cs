@@ -12,6 +12,8 @@ using System.Collections.Generic;
 
 public class StatusEffectIncreaseStatsByColor : StatusEffectBase
 {
+	private bool hpRaised;
+
 	/// <summary>
 	/// Only group-member target ids attach this effect; any other target type falls through the
 	/// switch and nothing is applied.
@@ -118,6 +120,7 @@ public class StatusEffectIncreaseStatsByColor : StatusEffectBase
 	{
 		if (playerCardAssignee != null)
 		{
+			hpRaised = true;
 			if (hpPercentage != 0)
 				battleManager.GetPlayer().ChangeCurrentAndMaxHP(Mathf.CeilToInt((hpPercentage / 100f) * playerCardAssignee._baseHP));
 		}
@@ -128,7 +131,7 @@ public class StatusEffectIncreaseStatsByColor : StatusEffectBase
 	/// </summary>
 	public override void DetachStatusEffect()
 	{
-		if (playerCardAssignee != null)
+		if (playerCardAssignee != null && hpRaised)
 		{
 			if (hpPercentage != 0)
 				battleManager.GetPlayer().ChangeCurrentAndMaxHP(-Mathf.CeilToInt((hpPercentage / 100f) * playerCardAssignee._baseHP));
