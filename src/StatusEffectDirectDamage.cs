@@ -221,7 +221,7 @@ public class StatusEffectDirectDamage : StatusEffectBase
 				StatusEffectBase[] statusEffectsOnDealer = pc.gameObject.GetComponents<StatusEffectBase>();
 				foreach (StatusEffectBase ste in statusEffectsOnDealer)
 				{
-					tempModifiedDamage = ste.PreProcessOutGoingDamage(basePower);
+					tempModifiedDamage = ste.PreProcessOutGoingDamage(tempModifiedDamage);
 				}
 
                 StatusEffectTalentBonus steTalentBonus = pc.gameObject.GetComponent<StatusEffectTalentBonus>();
@@ -232,9 +232,9 @@ public class StatusEffectDirectDamage : StatusEffectBase
 				EnemyController target = nextTarget.GetComponent<EnemyController>();
                 if (target != null)
                 {
-					// The single-target prediction and attack both use basePower, after any talent
-					// bonus.
-					target.TestDamage(basePower, pc.Type);
+					// The prediction uses the damage after the status effects, as the AOE branch does;
+					// the attack uses basePower, after any talent bonus.
+					target.TestDamage(tempModifiedDamage, pc.Type);
 
                     float delayFactor = 0.25f;
                     float delayAdd = 0;

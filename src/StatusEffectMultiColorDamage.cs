@@ -118,13 +118,13 @@ public class StatusEffectMultiColorDamage : StatusEffectBase
 				StatusEffectBase[] lists = pc.gameObject.GetComponents<StatusEffectBase>();
 				foreach (StatusEffectBase seb in lists)
 				{
-					currentAmt = seb.PreProcessOutGoingDamage(amount);
+					currentAmt = seb.PreProcessOutGoingDamage(currentAmt);
 				}
 
 				EnemyController enemy = target.GetComponent<EnemyController>();
 				if (enemy != null)
 				{
-					enemy.TestDamage(amount, pc.Type);
+					enemy.TestDamage(currentAmt, pc.Type);
 
 					float interval = 0.25f;
 					float offset = 0;
