@@ -51,11 +51,16 @@ public class StatusEffectRally : StatusEffectBase
 	
 	private void ApplyEffect()
 	{
-		if(IsEffectActive(true) && playerCardAssignee)
+		bool isActive = IsEffectActive(true);
+		if(playerCardAssignee)
 		{
-			// The handler is added again on every counter update, so the same delegate can be
-			// subscribed several times.
-			playerCardAssignee.IsRallying += IsRallying;
+			// The handler is removed before being added again on every counter update, so it is
+			// subscribed at most once and dropped when the effect is no longer active.
+			playerCardAssignee.IsRallying -= IsRallying;
+			if(isActive)
+			{
+				playerCardAssignee.IsRallying += IsRallying;
+			}
 		}		
 	}
 
