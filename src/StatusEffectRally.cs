@@ -35,8 +35,8 @@ public class StatusEffectRally : StatusEffectBase
 			{
 				SkillCaster.AddToTargetList(this);
 			}
-			// ApplyEffect runs here and again on every counter update, each time adding the
-			// handler with +=.
+			// ApplyEffect runs here and again on every counter update, each time removing the
+			// handler and adding it back with += while the effect is active.
 			ApplyEffect();
 		}
 	}
@@ -49,6 +49,10 @@ public class StatusEffectRally : StatusEffectBase
 
 	private void ApplyEffect()
 	{
+		if (playerCardAssignee)
+		{
+			playerCardAssignee.IsRallying -= IsRallying;
+		}
 		if (IsEffectActive() && playerCardAssignee)
 		{
 			playerCardAssignee.IsRallying += IsRallying;
