@@ -59,7 +59,7 @@ public class StatusEffectReflect: StatusEffectBase
 								// Rounds down, so 45 incoming damage at 0.3 reflects
 								// FloorToInt(13.5) = 13.
 								int temp = Mathf.FloorToInt (damageValue * reflectPercentage);
-								bool isBossDead = ec.TestDamage (damageValue);
+								bool isBossDead = ec.TestDamage (temp);
 
 								// The achievement flag is set only when the attacker is a boss and
 								// TestDamage reports it would die.
