@@ -37,9 +37,8 @@ public class StatusEffectResolve : StatusEffectBase
 		
 		if(playerAssignee.GetHPPercentage() < HPLeftToBeActive ) return damageValue;
 			
-		// A hit exactly equal to the current HP is not reduced, because the test is strictly
-		// greater than.
-		if(baseDamage > playerAssignee.GetCurrentHP())
+		// A hit equal to or above the current HP is cut so that 1 HP is left.
+		if(baseDamage >= playerAssignee.GetCurrentHP())
 			return playerAssignee.GetCurrentHP() - 1;
 		
 		return damageValue;

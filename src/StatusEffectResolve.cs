@@ -40,7 +40,7 @@ public class StatusEffectResolve : StatusEffectBase
 				}
 		
 				// lower hp percentage left then damage is overlimit
-				if (baseDamage > playerAssignee.GetCurrentHP ()) {
+				if (baseDamage >= playerAssignee.GetCurrentHP ()) {
 						return playerAssignee.GetCurrentHP () - 1;
 				}
 		
