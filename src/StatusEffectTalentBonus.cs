@@ -107,7 +107,7 @@ public class StatusEffectTalentBonus : StatusEffectBase
 		if (playerCardAssignee != null)
 		{
 			// Increase HP first only at beginning on start wave.
-			if (hpPercentage != 0)
+			if (hpBoost != 0)
 			{
 				// Current and max HP both rise by hpBoost percent of the card's base HP, rounded
 				// up. For example, 15 percent of 1000 adds 150.
@@ -140,9 +140,9 @@ public class StatusEffectTalentBonus : StatusEffectBase
 				SkillCaster.AddToTargetProcListImmediate(this);
 			}
 
-			// Incoming damage is cut by the lessDamage percentage and rounded down. For example,
-			// 200 damage with lessDamage 25 returns 150.
-			return Mathf.FloorToInt( (float)damageValue * (float)(100 - lessDamage) / 100f );
+			// Incoming damage is cut by the damageReduction percentage and rounded down. For example,
+			// 200 damage with damageReduction 25 returns 150.
+			return Mathf.FloorToInt( (float)damageValue * (float)(100 - damageReduction) / 100f );
 		}
 
 		// When the effect is inactive, the damage passes through unchanged.
