@@ -161,9 +161,8 @@ public class StoryInfoPopupHandler : MonoBehaviour
         {
             // Only the part of the file name before the first dot is used to find the unit.
             string[] split      =  poster.Value.Split('.');
-            // The resolved number is used as a position into the unit table's key list, not as a
-            // key, so it depends on the key order of that table.
-            uint unitId =   new List<uint>(MasterDataTable.unit.Keys)[UnitLoader.UnitResourceNameToID(split[0])];
+            // The resolved number is used directly as the unit id.
+            uint unitId =   (uint)UnitLoader.UnitResourceNameToID(split[0]);
 
             if ( unitAssetService.isUnitLoaded(unitId, UnitBundleLoader.UNIT_ASSET_TYPE.THUMBNAIL) )
             {
