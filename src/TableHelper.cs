@@ -36,7 +36,7 @@ public static class TableHelper<T>
         // Compares the cell against default(T), which is 0 for a value type such as int, so zeroed
         // cells count as empty and are skipped.
         T ddata = default(T);
-        return ddata.Equals(item);
+        return object.Equals(ddata, item);
     }
 
     /// <summary>
