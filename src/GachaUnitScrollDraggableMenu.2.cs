@@ -31,7 +31,7 @@ public class GachaUnitScrollDraggableMenu : DraggablePanel {
 			if (!instant && dragEffect == DraggablePanel.DragEffect.MomentumAndSpring) {
 				SpringPanel.Begin (m_Panel.gameObject, constraint, 13f);
 			} else {
-				MoveRelative (constraint);
+				MoveRelative (constraint - m_Panel.transform.localPosition);
 				m_Momentum = Vector3.zero;
 				m_Scroll = 0f;
 			}

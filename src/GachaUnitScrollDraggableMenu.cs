@@ -55,7 +55,7 @@ public class GachaUnitScrollDraggableMenu : DraggablePanel
 			}
 			else
 			{
-				MoveRelative(constraint);
+				MoveRelative(constraint - m_Panel.transform.localPosition);
 				m_Momentum = Vector3.zero;
 				m_Scroll = 0f;
 			}

@@ -31,7 +31,7 @@ public class TeamMenuDraggablePanel : DraggablePanel {
             }
             else
             {
-                MoveRelative(constraint);
+                MoveRelative(constraint - m_Panel.transform.localPosition);
                 m_Momentum = Vector3.zero;
                 m_Scroll = 0f;
             }
