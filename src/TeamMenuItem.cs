@@ -104,6 +104,7 @@ public class TeamMenuItem : DListItem
             {
                 m_flagHoldTimer = false;
                 OnFormationSlotHeld.InvokeEvent(m_currentIndex, m_formationSlotObject);
+                m_formationSlotObject = null;
             }
         }
     }
@@ -175,12 +176,13 @@ public class TeamMenuItem : DListItem
                 Texture unitTexture = Resources.Load("Textures/UnitThumbNails/" + unit.unit_id.ToString("D4")) as Texture;
                 UITexture frame = this.transform.Find(string.Format("Formation/{0}/Frame", i)).GetComponent<UITexture>();
                 // With no thumbnail the add icon is shown, "**" is added to the id label and the
-                // element frame is left as it was.
+                // element frame is cleared.
                 if (unitTexture == null)
                 {
                     unitTexture = Resources.Load("Textures/UnitThumbNails/btn_add") as Texture;
                     unitNumObj.GetComponent<UILabel>().text += "**";
                     unitImage.SetTexture(unitTexture);
+                    frame.SetTexture(null);
                 }
                 else
                 {
@@ -197,6 +199,7 @@ public class TeamMenuItem : DListItem
                 unitNumObj.SetActive(false);
                 Transform unitImage = this.transform.Find(string.Format("Formation/{0}/UnitThumbnail", i));
                 unitImage.gameObject.SetActive(false);
+                this.transform.Find(string.Format("Formation/{0}/Frame", i)).GetComponent<UITexture>().SetTexture(null);
             }
         }
     }
