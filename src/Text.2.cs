@@ -225,8 +225,8 @@ public static class Text
 			for (int j = 1; j < list.Count; j++)
 			{
 				string text = list[j][0].Trim();
-				// Column 1 is read for every language column.
-				string value = list[j][1].Trim();
+				// Each language reads its own column; a row too short for it gives an empty string.
+				string value = list[j].Count > i ? list[j][i].Trim() : string.Empty;
 				if (!dictionary.ContainsKey(text))
 				{
 					dictionary.Add(text, value);
