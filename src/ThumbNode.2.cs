@@ -67,9 +67,13 @@ public class ThumbNode : MonoBehaviour
 
 		m_pressed = pressed;
 
-		// A timer starts on release too. It exits at once because m_pressed is false, and it
-		// clears m_active.
-		this.StartTask(HoldTimer());
+		// A timer starts on press only, and m_active is cleared then, so a hold still
+		// suppresses the click that follows the release.
+		if(pressed)
+		{
+			m_active = false;
+			this.StartTask(HoldTimer());
+		}
 	}
 
 	void OnClick()
