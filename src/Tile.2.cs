@@ -134,8 +134,8 @@ public class Tile : MonoBehaviour
         ArrayList result = new ArrayList();
         int matchingTilesNumber = 0;
 
-        // GetUpperBound returns the last valid index, so the last column is never checked.
-        for (int i = _x + 1; i < cells.GetUpperBound(0); i++)
+        // GetUpperBound returns the last valid index, so the scan runs up to and including it.
+        for (int i = _x + 1; i <= cells.GetUpperBound(0); i++)
         {
             if (cells[i, _y] == null) break;
             if (cells[i, _y].GetComponent<Tile>()._tileType == TileType.kEmpty) break;
@@ -161,9 +161,9 @@ public class Tile : MonoBehaviour
         ArrayList result = new ArrayList();
         int matchingTilesNumber = 0;
 
-        // As in the horizontal scan, the last row is never checked because of the strict
-        // comparison with GetUpperBound.
-        for (int i = _y + 1; i < cells.GetUpperBound(1); i++)
+        // As in the horizontal scan, the last row is checked because the comparison with
+        // GetUpperBound is inclusive.
+        for (int i = _y + 1; i <= cells.GetUpperBound(1); i++)
         {
             if (cells[_x, i] == null) break;
             if (cells[_x, i].GetComponent<Tile>()._tileType == TileType.kEmpty) break;
