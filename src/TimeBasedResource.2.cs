@@ -62,7 +62,7 @@ public class TimeBasedResource : StateObject
         {
             // While full, no refill accrues, so the refill clock restarts now instead of counting
             // time already spent full.
-            if(value == max_value)
+            if(value >= max_value)
             {
                 last_save_time = EvbeDorUtilities.GetCurrentTime();
             }
