@@ -78,7 +78,7 @@ public class TimeBasedResource : StateObject
 		{	
 			// when full, the refill timer starts from now
 			// otherwise pending refills are applied first so they are not lost
-			if(this.value == this.max_value)
+			if(this.value >= this.max_value)
 			{
 				last_save_time = EvbeDorUtilities.GetCurrentTime();
 			}
