@@ -55,7 +55,7 @@ public class TutorialController : MonoBehaviour {
         
         // Blocker steps first move the step id to the last index, so the increment that follows
         // goes past every sequence and ends the tutorial.
-        if (tutorialSequences[currentTutorialStepId].endTutorialIfBlockerClicked) {
+        if (currentTutorialSequence != null && currentTutorialSequence.endTutorialIfBlockerClicked) {
             ForceEndTutorial();
             IncrementTutorialStep();
         }
@@ -119,10 +119,10 @@ public class TutorialController : MonoBehaviour {
             tutorialIsDone = true;
 
             GameObject obj;
-            // Start calls this before puzzle is assigned, so puzzle is used here before the null
-            // check below.
             foreach (GameObject cell in puzzle.gemArray)
             {
+                // At Start the board is not dealt yet, so its cells are still empty.
+                if (cell == null) continue;
                 obj = cell;
                 obj.GetComponent<Tile>().SetGemEnabled(true, false);
             }
@@ -147,6 +147,8 @@ public class TutorialController : MonoBehaviour {
             GameObject obj;
             foreach (GameObject cell in puzzle.gemArray)
             {
+                // At Start the board is not dealt yet, so its cells are still empty.
+                if (cell == null) continue;
                 obj = cell;
                 obj.GetComponent<Tile>().SetGemEnabled(true, false);
             }
@@ -342,8 +344,8 @@ public class TutorialController : MonoBehaviour {
 
         // Starts at -1 so the first increment selects step 0.
         currentTutorialStepId = -1;
-        IncrementTutorialStep();
         puzzle = FindObjectOfType(typeof(PuzzleMain)) as PuzzleMain;
+        IncrementTutorialStep();
 
         if (puzzle)
         {
@@ -436,7 +438,7 @@ public class TutorialController : MonoBehaviour {
     }
 
     public void ForceEndTutorial() {
-        HideTutorialPopup();
+        HideTutorialPopup(currentTutorialSequence != null ? currentTutorialSequence.stringTrigger : string.Empty);
         // Together with the increment in the caller, this lands past the last step id so the
         // tutorial ends.
         currentTutorialStepId = tutorialSequences.Length-1;

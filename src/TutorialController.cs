@@ -141,7 +141,7 @@ public class TutorialController : MonoBehaviour
     /// </summary>
     public void IncrementTutorialStepFromMessage()
     {
-        if (tutorialSequences[currentTutorialStepId].endTutorialIfBlockerClicked)
+        if (currentTutorialSequence != null && currentTutorialSequence.endTutorialIfBlockerClicked)
         {
             ForceEndTutorial();
             IncrementTutorialStep(true);
@@ -210,6 +210,8 @@ public class TutorialController : MonoBehaviour
             // back on.
             foreach( var go in puzzle.gemArray )
             {
+                // At Start the board is not dealt yet, so its cells are still empty.
+                if ( go == null ) continue;
                 var tile = go.GetComponent< Tile >();
                 tile.SetGemEnabled( true );
             }
@@ -232,6 +234,8 @@ public class TutorialController : MonoBehaviour
         {
             foreach( var go in puzzle.gemArray )
             {
+                // At Start the board is not dealt yet, so its cells are still empty.
+                if ( go == null ) continue;
                 var tile = go.GetComponent< Tile >();
                 tile.SetGemEnabled( true );
             }
@@ -459,8 +463,8 @@ public class TutorialController : MonoBehaviour
 		}
         // Starting from -1 makes the first advance land on step 0.
         currentTutorialStepId = -1;
-		IncrementTutorialStep(true);
         puzzle = FindObjectOfType(typeof(PuzzleMain)) as PuzzleMain;
+		IncrementTutorialStep(true);
 	}
 
 	/// <summary>
@@ -574,7 +578,7 @@ public class TutorialController : MonoBehaviour
     /// </summary>
     public void ForceEndTutorial()
     {
-        HideTutorialPopup();
+        HideTutorialPopup(currentTutorialSequence != null ? currentTutorialSequence.stringTrigger : string.Empty);
         currentTutorialStepId = tutorialSequences.Length - 1;
     }
 
