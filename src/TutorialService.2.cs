@@ -237,7 +237,7 @@ public class TutorialService : CSingleton {
 
 	void CheckLevelComplete() {
 		// Ends the level-up step early when a YELLOW unit already sits at level 10.
-		if ((int)CurrentTutorialStep > (int)TUTORIALSTEP.LEVELUP)
+		if (CurrentTutorialStep != TUTORIALSTEP.LEVELUP)
 			return;
 		
 		Dictionary<string, Unit> unit_dict = GameUtility.GetGamePlayer().units;

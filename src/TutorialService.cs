@@ -110,12 +110,11 @@ public class TutorialService : EvbeDor.CSingleton {
         }
     }
     /// <summary>
-    /// The guard lets this run only for START through LEVELUP (ordinals 0 to 4). If a unit with
-    /// unit_id 7 is at level 10, one step is ended, e.g. a player stored at LEVELUP moves to
-    /// LEVELUP_COMPLETE, while one stored at SQUADSETUP also moves just one step.
+    /// Runs only at the LEVELUP stage: if a unit with unit_id 7 is already at level 10, that stage
+    /// is ended and the player moves to LEVELUP_COMPLETE.
     /// </summary>
     void CheckLevelComplete() {
-        if ((int)CurrentTutorialStep > 4)
+        if (CurrentTutorialStep != TUTORIALSTEP.LEVELUP)
             return;
 
         Dictionary<string, Unit> units = GameUtility.GetGamePlayer().units;
