@@ -85,10 +85,9 @@ public class Unit : StateObject
     {
         level = 1;
 
-        // Random.Range with int arguments excludes the upper bound, so this picks 1 to 5
-        // (eClassTypeI to eClassTypeV). Neither eClassTypeEmpty nor eClassTypeVI is ever rolled
-        // here.
-        int randVal = UnityEngine.Random.Range(1, 6);
+        // Random.Range with int arguments excludes the upper bound, so this picks 1 to 6
+        // (eClassTypeI to eClassTypeVI). eClassTypeEmpty is never rolled here.
+        int randVal = UnityEngine.Random.Range(1, 7);
         class_type = (enumClassType)randVal;
         class_type_rank = 1;
 
@@ -148,7 +147,7 @@ public class Unit : StateObject
 
         if (class_type == enumClassType.eClassTypeEmpty)
         {
-            int randVal = UnityEngine.Random.Range(1, 6);
+            int randVal = UnityEngine.Random.Range(1, 7);
             class_type = (enumClassType)randVal;
             class_type_rank = 1;
         }
@@ -380,12 +379,12 @@ public class Unit : StateObject
 	
 	public uint GetNextLevelXP()
 	{
-		// GetLevel() also refreshes the level field as a side effect. Past MaxLevel this returns
-		// 0.
+		// GetLevel() also refreshes the level field as a side effect. Returns the current level's
+		// unit_xp value, the threshold GetLevel uses to reach the next one; past MaxLevel 0.
 		int _level = GetLevel() + 1;
 		if (_level <= this.getMetaUnit().MaxLevel)
 		{
-			return GetXPForLevel(_level);
+			return GetXPForLevel(_level - 1);
 		}
 		return 0;
 	}

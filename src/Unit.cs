@@ -123,7 +123,7 @@ public class Unit : StateObject
 		if(this.class_type == enumClassType.eClassTypeEmpty)	//This is a temporary work around for old players that already have units that lack a class type.  We need to give them a class type
 		{
 			//Random class selection
-			int r = UnityEngine.Random.Range(1, 6);
+			int r = UnityEngine.Random.Range(1, 7);
 			this.class_type = (enumClassType)r;
 			this.class_type_rank = 1;
 		}
@@ -327,13 +327,14 @@ public class Unit : StateObject
 	// The next level exp required.
 	public uint GetNextLevelXP()
 	{
-		// Returns the unit_xp value for the level after the current one, or 0 once that level
-		// would pass MaxLevel. The GetLevel call also refreshes the level field.
+		// Returns the unit_xp value of the current level, which is the threshold GetLevel uses to
+		// reach the next one, or 0 once that level would pass MaxLevel. The GetLevel call also
+		// refreshes the level field.
 		int curlevel = this.GetLevel();
 		if (curlevel + 1 > this.getMetaUnit().MaxLevel)
 			return 0;
 		else
-			return this.GetXPForLevel(curlevel+1);
+			return this.GetXPForLevel(curlevel);
 	}
 
 	// The exp required for the given level.
