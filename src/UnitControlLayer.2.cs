@@ -178,9 +178,8 @@ public class UnitControlLayer : MonoBehaviour
 
     protected void RefreshCountList ()
     {
-        // The count is shown against a fixed 10, not m_limit.
         if(m_unitCount != null)
-            m_unitCount.text = m_curDict.Count + "/" + 10;
+            m_unitCount.text = m_curDict.Count + "/" + m_limit;
     }
 
     protected void ClearList()
@@ -188,7 +187,7 @@ public class UnitControlLayer : MonoBehaviour
         m_curDict.Clear();
 
         if (m_unitCount != null)
-            m_unitCount.text = m_curDict.Count + "/" + 10;
+            m_unitCount.text = m_curDict.Count + "/" + m_limit;
 
         if (ON_LIMIT_OFF != null)
             ON_LIMIT_OFF.InvokeEvent();
@@ -227,9 +226,11 @@ public class UnitControlLayer : MonoBehaviour
             UnitSelectedList.AddUnitToList(m_cur.UnitData);
             UpdateKeys();
 
-            if (ON_LIMIT_REACHED != null && m_curDict.Count == m_limit)
-                ON_LIMIT_REACHED.InvokeEvent();
-
+            if (m_curDict.Count == m_limit)
+            {
+                if (ON_LIMIT_REACHED != null)
+                    ON_LIMIT_REACHED.InvokeEvent();
+            }
             else if (ON_LIMIT_OFF != null)
                 ON_LIMIT_OFF.InvokeEvent();
         }

@@ -192,7 +192,7 @@ public class UnitControlLayer : MonoBehaviour
     protected void RefreshCountList()
     {
         if(m_unitCount != null)
-            m_unitCount.text = string.Format("{0}/{1}", m_curDict.Count, "10"); // hardcoded 10 for now
+            m_unitCount.text = string.Format("{0}/{1}", m_curDict.Count, m_limit);
     }
 
     /// <summary>
@@ -204,7 +204,7 @@ public class UnitControlLayer : MonoBehaviour
         m_curDict.Clear();
 
         if(m_unitCount != null)
-            m_unitCount.text = string.Format("{0}/{1}", m_curDict.Count, "10"); // hardcoded 10 for now
+            m_unitCount.text = string.Format("{0}/{1}", m_curDict.Count, m_limit);
 
         if(ON_LIMIT_OFF != null)
             ON_LIMIT_OFF();
@@ -240,8 +240,11 @@ public class UnitControlLayer : MonoBehaviour
 
             // Checked after renumbering. With m_limit 5 and four picks, this pick makes 5 and
             // fires ON_LIMIT_REACHED; any lower count fires ON_LIMIT_OFF.
-            if(ON_LIMIT_REACHED != null && m_curDict.Count == m_limit)
-                ON_LIMIT_REACHED();
+            if(m_curDict.Count == m_limit)
+            {
+                if(ON_LIMIT_REACHED != null)
+                    ON_LIMIT_REACHED();
+            }
             else if(ON_LIMIT_OFF != null)
                 ON_LIMIT_OFF();
         }
