@@ -175,7 +175,7 @@ public class UnitCurrentDisplay : MonoBehaviour
     }
 
     /// <summary>
-    /// Refresh rebuilds the model but adds new stars without clearing the old ones.
+    /// Refresh rebuilds the model and replaces the old stars with new ones.
     /// </summary>
     private void Refresh(params object[] data)
     {
@@ -183,6 +183,12 @@ public class UnitCurrentDisplay : MonoBehaviour
         {
             DestroyObject(m_unitObj);
         }
+
+        foreach (GameObject star in m_starList)
+        {
+            Destroy(star);
+        }
+        m_starList.Clear();
 
         DisplayData();
     }
