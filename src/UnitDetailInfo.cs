@@ -96,9 +96,9 @@ public class UnitDetailInfo : MonoBehaviour {
 	void DisplaySkill()
 	{
 		MUnitMasterSkill skill = m_unitData.getMetaUnit().GetActiveSkill();
-		// The active skill block is skipped unless the array holds more than 11 labels, and the
+		// The active skill block is skipped unless the array holds more than 12 labels, and the
 		// leader skill block unless it holds more than 15.
-		if (m_statsDisplay.Length <= 11) {
+		if (m_statsDisplay.Length <= 12) {
 			return;
 		}
 
