@@ -95,7 +95,10 @@ public class UnitDetailListControl : MonoBehaviour
 
     private void Update()
     {
-        CheckLoading();
+        if (!m_locked2)
+        {
+            CheckLoading();
+        }
     }
 
     /// <summary>
@@ -387,7 +390,8 @@ public class UnitDetailListControl : MonoBehaviour
 		
 		LockInput(true);
 		
-        // Hides every node but the current one while its portrait plays in, then re-enables input.
+        // Hides every node but the current one while its portrait plays in, then shows them again
+        // and re-enables input.
         int current = m_currentindex % m_creatednodes;
 
         GameObject cachedNode = null;
@@ -409,6 +413,11 @@ public class UnitDetailListControl : MonoBehaviour
 		    yield return this.StartTask(cachedNode.GetComponent<UnitDetailDisplay>().displayPrefabFlow()).UntilDone;
 		
 		}
+
+        foreach (KeyValuePair<int, GameObject> units in m_unitnodes)
+        {
+            units.Value.SetActive(true);
+        }
 
         m_locked2 = false;
 

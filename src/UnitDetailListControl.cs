@@ -72,12 +72,14 @@ public class UnitDetailListControl : MonoBehaviour {
 	}
 	
 	void Update () {
-		CheckLoading();
+		if (!m_locked2) {
+			CheckLoading();
+		}
 	}
 
 	/// <summary>
-	/// Runs every frame, so the arrow buttons and page drag locks always follow whether any page's
-	/// model is still loading.
+	/// Runs every frame outside a move and its drop, so the arrow buttons and page drag locks follow
+	/// whether any page's model is still loading.
 	/// </summary>
 	bool CheckLoading()
 	{
@@ -289,8 +291,8 @@ public class UnitDetailListControl : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Hides every page, reactivates only the one keyed by the current index and waits for its
-	/// model to drop. Both lock flags are set and input stays locked until then.
+	/// Hides every page but the one keyed by the current index while its model drops, then shows
+	/// them all again. Both lock flags are set and input stays locked until then.
 	/// </summary>
 	IEnumerator DropFlow()
 	{
@@ -311,6 +313,9 @@ public class UnitDetailListControl : MonoBehaviour {
 		if (unitToDisplay != null) {
 			unitToDisplay.SetActive(true);
 			yield return this.StartTask(unitToDisplay.GetComponent<UnitDetailDisplay>().displayPrefabFlow()).UntilDone;
+		}
+		foreach(KeyValuePair<int, GameObject> units in m_unitnodes){
+			units.Value.SetActive(true);
 		}
 		m_locked2 = false;
 		m_locked = false;
