@@ -141,7 +141,7 @@ public class UnitDynamicListHandler : DynamicListHandler<Unit>
 				continue;
 			
 			// Assumes AddedSquadUnit is set and created items map one-to-one to list indexes.
-			if (m_objectList[i].ID == m_service.AddedSquadUnit.ID)
+			if (m_objectList[i].ID == m_service.AddedSquadUnit.ID && i < m_createdItems.Count)
 			{
 				m_service.ArrowPosition = m_createdItems[i].transform.position;
 			}
@@ -174,7 +174,7 @@ public class UnitDynamicListHandler : DynamicListHandler<Unit>
 		}
 		else
 		{
-			CreateList (m_objectList.Count, m_objcount, m_gap, m_maxCol, type, loop);
+			CreateList (m_objectList.Count + 1, m_objcount, m_gap, m_maxCol, type, loop);
 		}
 	}
 
@@ -188,8 +188,8 @@ public class UnitDynamicListHandler : DynamicListHandler<Unit>
 		if (RESET_POS != null)
 			RESET_POS ();
 
-		// m_disableList is not cleared here; it relies on OnDisable having emptied it, otherwise
-		// flags keep growing past the units.
+		// m_disableList is cleared together with m_objectList so flags stay aligned with the units.
+		m_disableList.Clear ();
 		m_objectList.Clear ();
 		ClearList();
 
@@ -291,6 +291,7 @@ public class UnitDynamicListHandler : DynamicListHandler<Unit>
 		m_objectList.Add (m_addbutton);
 
 		ProcessDisableList ();
+		ProcessTutorial();
 		RefreshItemList ();
 	}
 
