@@ -126,7 +126,8 @@ public class UnitDynamicListHandler : DynamicListHandler<Unit>
 
     /// <summary>
     /// Writes the world position of the created row whose unit matches the tutorial's added unit.
-    /// The lookup uses the same index in m_objectList and m_createdItems.
+    /// The lookup uses the same index in m_objectList and m_createdItems; a unit past the created
+    /// rows sets nothing.
     /// </summary>
     public void SetTutorialArrowPosition()
     {
@@ -134,7 +135,7 @@ public class UnitDynamicListHandler : DynamicListHandler<Unit>
         {
             if (this.m_objectList[i] != null)
             {
-                if (this.m_objectList[i].ID == this.m_service.AddedSquadUnit.ID)
+                if (this.m_objectList[i].ID == this.m_service.AddedSquadUnit.ID && i < this.m_createdItems.Count)
                 {
                     this.m_service.ArrowPosition = this.m_createdItems[i].transform.position;
                 }
@@ -174,7 +175,7 @@ public class UnitDynamicListHandler : DynamicListHandler<Unit>
         this.m_objcount = (this.m_visibleRowCol + 1) * this.m_maxCol;
         // When every unit fits in the pool, both counts are raised by one to hold the trailing add
         // button. For example, with 6 rows and 4 columns the pool is 7 * 4 = 28; with 20 units
-        // this calls CreateList(21, 21). With 40 units the call is CreateList(40, 28).
+        // this calls CreateList(21, 21). With 40 units the call is CreateList(41, 28).
         if (this.m_objcount >= count)
         {
             this.m_objcount = count;
@@ -182,7 +183,7 @@ public class UnitDynamicListHandler : DynamicListHandler<Unit>
         }
         else
         {
-            base.CreateList(count, this.m_objcount, this.m_gap, this.m_maxCol, type, loop);
+            base.CreateList(count + 1, this.m_objcount, this.m_gap, this.m_maxCol, type, loop);
         }
     }
 
@@ -203,6 +204,7 @@ public class UnitDynamicListHandler : DynamicListHandler<Unit>
             RESET_POS(new object[0]);
         }
         this.m_objectList.Clear();
+        this.m_disableList.Clear();
         this.m_inuseList.Clear();
         this.m_notuseList.Clear();
         base.ClearList();
@@ -297,7 +299,7 @@ public class UnitDynamicListHandler : DynamicListHandler<Unit>
     /// <summary>
     /// Advances to the next order and wraps from 7 back to 0. The add button is taken out before
     /// sorting and put back last. The existing rows are refreshed in place rather than rebuilt.
-    /// Only the screen rules are applied again here; ProcessTutorial is not called.
+    /// The screen rules and then the tutorial override are applied again.
     /// </summary>
     private void Sort()
     {
@@ -314,6 +316,7 @@ public class UnitDynamicListHandler : DynamicListHandler<Unit>
         D.Log("***********ADD ON BUTTON ADDED***********");
         this.m_objectList.Add(this.m_addbutton);
         this.ProcessDisableList();
+        this.ProcessTutorial();
         this.RefreshItemList();
     }
 
