@@ -108,7 +108,7 @@ public class UnitSellDynamicListHandler : DynamicListHandler<Unit>
 			{
 				continue;
 			}
-			else if(m_service.AddedLevelUnit != null && m_objectList[i].ID == m_service.AddedLevelUnit.ID)
+			else if(i < m_createdItems.Count && m_service.AddedLevelUnit != null && m_objectList[i].ID == m_service.AddedLevelUnit.ID)
 			{
 				m_service.ArrowPosition = m_createdItems[i].transform.position;
 			}
@@ -236,6 +236,7 @@ public class UnitSellDynamicListHandler : DynamicListHandler<Unit>
 		m_objectList.Clear();
 		m_inuseList.Clear();
 		m_notuseList.Clear();
+		m_disableList.Clear();
 		ClearList();
 		// The list is always built as a vertical, non-looping list from every unit the player
 		// owns.
