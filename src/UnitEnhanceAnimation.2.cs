@@ -61,6 +61,7 @@ public class UnitEnhanceAnimation : MonoBehaviour
 		List<Unit> selectedList = UnitSelectedList.selectedList;
 		for (int i = 0; i < selectedList.Count; i++)
 		{
+			m_slots[i].SetActive(true);
 			m_frames[i].SetTexture(selectedList[i].GetSmallFrameTexture());
 			m_portrait[i].SetTexture(selectedList[i].GetIconThumbnailTexture());
 			GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(m_smallglow, m_smallglow.transform.position, m_smallglow.transform.rotation);

@@ -57,6 +57,7 @@ public class UnitEnhanceAnimation : MonoBehaviour
 	
 		for( int i = 0; i < temp.Count; i++ )
 		{
+			m_slots[i].SetActive(true);
 			m_frames[i].SetTexture( temp[i].GetSmallFrameTexture(),false );
 			m_portrait[i].SetTexture( temp[i].GetIconThumbnailTexture(),false ); 
 
