@@ -187,7 +187,10 @@ public class UnitEnhanceAnimation_V2 : MonoBehaviour
 		{
 			EvbeDor.Service.Get<SoundService>().Play("SFX_LEVELUP_ANIM");
 			m_complete.Play();
-			m_squareGathering.Stop();
+			if (m_squareGathering != null)
+			{
+				m_squareGathering.Stop();
+			}
 			m_animation.TryPlayClip("robot_scale_final");
 			this.StartTask(PlaySlider());
 		}

@@ -173,7 +173,10 @@ public class UnitEnhanceAnimation_V2 : MonoBehaviour {
 				var ss = EvbeDor.Service.Get<SoundService>();
 				ss.Play("SFX_LEVELUP_ANIM");
 				m_complete.Play();
-				m_squareGathering.Stop();
+				if(m_squareGathering != null)
+				{
+					m_squareGathering.Stop();
+				}
 				m_animation.TryPlayClip("robot_scale_final");
 				// The slider starts only when m_complete is assigned.
 				this.StartTask(PlaySlider());
