@@ -53,6 +53,7 @@ public class UnitEvolveAnimation : MonoBehaviour
 			return;
 		}
 		
+		m_alphalist.Clear();
 		int i = 0;
 		// Assumes m_evolvemat and m_slots hold at least as many entries as the material list, or
 		// indexing throws.
@@ -65,6 +66,7 @@ public class UnitEvolveAnimation : MonoBehaviour
 			obj.transform.localScale = Vector3.one;
 			m_objlist.Add(obj);
 			m_alphalist.Add(m_slots[i].GetComponent<ChangeAlpha>());
+			m_slots[i].SetActive(true);
 		}
 		
 		// Clears the leftover material displays after the filled ones, e.g. with 3 materials
@@ -178,8 +180,7 @@ public class UnitEvolveAnimation : MonoBehaviour
 		
 		// Launch detail display
 		GameUtility.LaunchUnitDetailDisplay(UnitSoloDisplay.unitdata);
-		// Runs detached, so it does not delay anything below.
-		StartCoroutine(HoldTimer(1.0f));
+		yield return StartCoroutine(HoldTimer(1.0f));
 		if (m_nextlayer != null)
 		{
 			m_nextlayer.SetActive(true);
