@@ -73,6 +73,7 @@ public class UnitEvolveAnimation : MonoBehaviour
         // Without a material list nothing is spawned and the task chain never starts, so Evolve
         // and LoadUnit are never reached.
         if (m_evomatList == null) return;
+        m_alphalist.Clear();
         int index = 0;
         for (; index < m_evomatList.EvolveMaterialList.Count; index++)
         {
@@ -92,6 +93,7 @@ public class UnitEvolveAnimation : MonoBehaviour
             
             m_objlist.Add(def);
             m_alphalist.Add(m_slots[index].GetComponent<ChangeAlpha>());
+            m_slots[index].SetActive(true);
         }
 		
 		// Material widgets past the end of the list are cleared with null and 0; for example, with
@@ -147,7 +149,7 @@ public class UnitEvolveAnimation : MonoBehaviour
         }
         
         GameUtility.LaunchUnitDetailDisplay(UnitSoloDisplay.unitdata, null);
-        StartCoroutine(HoldTimer(1f));
+        yield return StartCoroutine(HoldTimer(1f));
 
         // Disabling this object runs OnDisable, which destroys the glows; no yield follows, so the
         // event and the tutorial step below still run in the same step.
