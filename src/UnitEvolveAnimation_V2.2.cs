@@ -36,6 +36,7 @@ public class UnitEvolveAnimation_V2 : MonoBehaviour {
 
     private bool m_playEvolve;
     private bool m_ended;
+    private bool m_layerToggled;
 
     public static GalnovoAction ON_ANIMATION_COMPLETED;
     public static GalnovoAction PLAY_EVOLVE_ANIMATION;
@@ -58,6 +59,7 @@ public class UnitEvolveAnimation_V2 : MonoBehaviour {
         // Reset so PLAY_EVOLVE_ANIMATION fires at most once per enable, however many materials
         // report ON_ANIMATION_END.
         m_playEvolve = false;
+        m_count = 0;
 
         GameUtility.OpenHUD(false, HUDService.HUDType.Bottom);
 		EvbeDor.Service.Get<SoundService>().Play("SFX_Background_Space", SoundOpt.IsBGM);
@@ -293,9 +295,10 @@ public class UnitEvolveAnimation_V2 : MonoBehaviour {
                 Camera cam = gameObject.GetComponentInParent<Camera>();
 
                 if (cam != null) {
-                    // XOR toggles the UnitDetail layer, so each toggle must be paired to restore
-                    // the mask.
+                    // XOR toggles the UnitDetail layer; the exit below skips its toggle once this
+                    // one ran, so the layer is toggled once per cutscene.
                     cam.cullingMask ^= 1 << LayerMask.NameToLayer("UnitDetail");
+                    m_layerToggled = true;
                 }
             }
 
@@ -319,7 +322,7 @@ public class UnitEvolveAnimation_V2 : MonoBehaviour {
             m_nextlayer.SetActive(true);
         }
 
-		if (gameObject.activeSelf == true) {
+		if (gameObject.activeSelf == true && !m_layerToggled) {
             Camera cam = gameObject.GetComponentInParent<Camera>();
 			
 			if(cam != null) {
@@ -327,6 +330,7 @@ public class UnitEvolveAnimation_V2 : MonoBehaviour {
 			}
 		}
 
+        m_layerToggled = false;
         gameObject.SetActive(false);
         EvbeDor.Service.Get<HUDService>().SetSlotActive(true);
     }
