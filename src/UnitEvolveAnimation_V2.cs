@@ -71,6 +71,7 @@ public class UnitEvolveAnimation_V2 : MonoBehaviour
     /// normal exit path.
     /// </summary>
     private bool    m_ended = false;
+    private bool    m_layerToggled = false;
 
     public static GalnovoAction    ON_ANIMATION_COMPLETED;
     /// <summary>
@@ -365,8 +366,9 @@ public class UnitEvolveAnimation_V2 : MonoBehaviour
                 if (parentCam != null) {
                     // The XOR toggles the UnitDetail layer in the parent camera's culling mask, so
                     // a layer hidden before the cutscene becomes visible again and vice versa.
-                    // Each path toggles it once.
+                    // The layer is toggled only once, even when the exit path runs afterwards.
                     parentCam.cullingMask ^= 1 << LayerMask.NameToLayer("UnitDetail");
+                    m_layerToggled = true;
                 }
             }
 
@@ -386,7 +388,7 @@ public class UnitEvolveAnimation_V2 : MonoBehaviour
             else {
                 m_nextlayer.SetActive(true);
             }
-            if (gameObject.activeSelf) {
+            if (gameObject.activeSelf && !m_layerToggled) {
                 Camera parentCam = gameObject.GetComponentInParent<Camera>();
                 if (parentCam != null) {
                     parentCam.cullingMask ^= 1 << LayerMask.NameToLayer("UnitDetail");
@@ -394,6 +396,7 @@ public class UnitEvolveAnimation_V2 : MonoBehaviour
             }
 		    // Deactivating triggers OnDisable, which unsubscribes the handlers, restores the HUD
 		    // and disables the collider.
+		    m_layerToggled = false;
 		    gameObject.SetActive(false);
 		    Service.Get<HUDService>().SetSlotActive(true);
         }
