@@ -157,7 +157,10 @@ public class UnitEvolveDisplay : MonoBehaviour {
     /// the third star sits 60 to the right of m_starStarPos. The template is hidden afterwards.
     /// </summary>
     void CreateRarityStars(int count) {
-        m_starList = new List<GameObject>();
+        foreach (GameObject obj in m_starList) {
+            Destroy(obj);
+        }
+        m_starList.Clear();
 
         for (int i = 0; i < count; i++) {
             GameObject star = (GameObject)Instantiate(m_star);

@@ -148,7 +148,10 @@ public class UnitEvolveDisplay : MonoBehaviour {
 	/// clones show.
 	/// </summary>
 	void CreateRarityStars(int count) {
-		m_starList = new List<GameObject>();
+		foreach (var oldStar in m_starList) {
+			Destroy(oldStar);
+		}
+		m_starList.Clear();
 		for (int i = 0; i < count; i ++) {
 			GameObject star = (GameObject)Instantiate(m_star);
 			star.transform.parent = m_starParent.transform;
