@@ -69,9 +69,8 @@ public class UnitEvolveMaterialDisplay : MonoBehaviour {
             for (int x = 0; x < m_width; x++) {
                 int count = y * m_width + x;
 
-                // The last material is left out of the grid, and the break only leaves the inner
-                // loop.
-                if (count == m_evoMatList.Count - 1) {
+                // The last material is left out of the grid; every later cell is skipped too.
+                if (count >= m_evoMatList.Count - 1) {
                     break;
                 }
 

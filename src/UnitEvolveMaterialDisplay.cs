@@ -76,9 +76,9 @@ public class UnitEvolveMaterialDisplay : UnitEvolveMaterialContainer {
 		for (int i = 0; i < m_height; i++) {
 			for (int j = 0; j < m_width; j++) {
 				// Row-major index: with m_width 4, row 1 column 2 is index 6. Reaching the last
-				// material stops the row, because that material goes to m_bestMat.
+				// material stops this row and every later one, because that material goes to m_bestMat.
 				int index = i * m_width + j;
-				if (index == m_evoMatList.Count - 1)
+				if (index >= m_evoMatList.Count - 1)
 					break;
 
 				GameObject obj = Instantiate(m_template) as GameObject; 
