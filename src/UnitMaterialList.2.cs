@@ -219,9 +219,9 @@ public class UnitMaterialList : UnitSelectedList {
 		{
 			ids.Add(unit.unit_id);
 
-			// Each material sharing the target's active skill adds one skill level, but the cap of
-			// 10 is checked against the starting level, so several matches can push past 10.
-			if(UnitSoloDisplay.unitdata.GetActiveSkillID() == unit.GetActiveSkillID() && UnitSoloDisplay.unitdata.skill_level < 10)
+			// Each material sharing the target's active skill adds one skill level, up to a cap of
+			// 10 that counts the levels already gained in this fusion.
+			if(UnitSoloDisplay.unitdata.GetActiveSkillID() == unit.GetActiveSkillID() && UnitSoloDisplay.unitdata.skill_level + skill_level < 10)
 			{
 				skill_level++;
 			}
