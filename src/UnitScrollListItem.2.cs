@@ -434,6 +434,10 @@ public class UnitScrollListItem : DynamicListItem<Unit>
 			{
 				SetDisableObject(true);
 			}
+			else
+			{
+				SetDisableObject(false);
+			}
 			
 			m_disableList = (List<bool>)data[3];
 
@@ -446,9 +450,8 @@ public class UnitScrollListItem : DynamicListItem<Unit>
 	}
 	public override void InitItem(Vector3 startPos, int index, int totalCreatedItem,  int totalRealItem, int maxCol,  int itemSize, ListType listType, bool loop)
 	{
-		// Passes the m_loop field to the base rather than the loop argument, while the drag
-		// content gets loop.
-		base.InitItem(startPos, index,  totalCreatedItem,  totalRealItem,  maxCol,  itemSize,  listType,  m_loop);
+		// Passes the loop argument to the base, as the drag content gets loop too.
+		base.InitItem(startPos, index,  totalCreatedItem,  totalRealItem,  maxCol,  itemSize,  listType,  loop);
 		m_draginput = GetComponent<UnitDragContent>();
 		
 		if(m_draginput != null)
@@ -530,13 +533,14 @@ public class UnitScrollListItem : DynamicListItem<Unit>
 	
 	public override void LateUpdate()
 	{
+		// The item's position in the grandparent's space, where the selector sits.
+		m_worldPos = transform.parent.localPosition + transform.localPosition;
 		IsSelected();
 	}
 	
 	private bool IsSelected()
 	{
-		// Compares the serialized m_worldPos, not the current position, against the selector
-		// within m_distbtwobj.
+		// Compares the current position against the selector within m_distbtwobj.
 		if( Mathf.Abs(m_worldPos.y- m_selectorObj.transform.localPosition.y) < m_distbtwobj )
 		{
 			OnUnitScrollMenuSelected.InvokeEvent(gameObject,Mathf.Abs(-transform.localPosition.y + m_selectorObj.transform.localPosition.y));
