@@ -482,9 +482,8 @@ public class UnitScrollListItem : DynamicListItem<Unit>
             return;
         }
 
-        // Only the texture tint is reset here. Frame, squad and lock keep any grey from an earlier
-        // disable.
-        m_texture.color = Color.white; //Reset the disable flag.
+        // The texture, frame, squad and lock tints are reset here.
+        SetDisableObject(false); //Reset the disable flag.
         SetDisplayObjects(true, true, true, true, true, true);
 
         LoadTexture();
@@ -505,7 +504,11 @@ public class UnitScrollListItem : DynamicListItem<Unit>
 
         UpdateSelectionIndex();
 
-        // The drag input's Disable flag is written only when the cell is disabled.
+        // The drag input's Disable flag follows the disabled state.
+        if (m_draginput != null)
+        {
+            m_draginput.Disable = (bool)data[2];
+        }
         if ((bool)data[2])//disable
         {
             D.Log("Setting Data: " + (bool)data[2]);
@@ -526,8 +529,8 @@ public class UnitScrollListItem : DynamicListItem<Unit>
     }
     public override void InitItem(Vector3 startPos, int index, int totalCreatedItem, int totalRealItem, int maxCol, int itemSize, ListType listType, bool loop)
     {
-        // The base receives the field m_loop, while the drag content receives the loop argument.
-        base.InitItem(startPos, index, totalCreatedItem, totalRealItem, maxCol, itemSize, listType, m_loop);
+        // The base and the drag content both receive the loop argument.
+        base.InitItem(startPos, index, totalCreatedItem, totalRealItem, maxCol, itemSize, listType, loop);
         if (m_draginput != null)
             m_draginput.InitDragContent(m_currentRow, m_currentCol, m_totalRealRowCol, m_totalCreatedRowCol, itemSize, listType, loop);
     }
