@@ -35,11 +35,15 @@ public class UnitSelectedList : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Adds width * height pooled visuals on every enable without removing older ones, e.g. 5 * 5
-	/// adds 25 each time.
+	/// Adds width * height pooled visuals on the first enable and reuses them afterwards, e.g. 5 * 5
+	/// adds 25 once.
 	/// </summary>
 	public virtual void Init()
 	{
+		if(m_pool.Count > 0)
+		{
+			return;
+		}
 		for(int h = 0; h < m_height; h++)
 		{
 			for(int w = 0; w < m_width; w++)

@@ -1,7 +1,7 @@
 /*
  * Keeps one static selection of units shared by all instances, along with a rareUnit flag, and
  * shows it as a grid of cloned thumbnails. On enable the template is hidden, Init builds m_width ×
- * m_height hidden clones, and DisplaySelectedList turns on one clone per selected unit in list
+ * m_height hidden clones (once), and DisplaySelectedList turns on one clone per selected unit in list
  * order and hides the rest.
  */
 using UnityEngine;
@@ -33,6 +33,11 @@ public class UnitSelectedList : MonoBehaviour {
     
 	public virtual void Init()
     {
+        // The clones are made on the first enable only and reused afterwards.
+        if (m_pool.Count > 0)
+        {
+            return;
+        }
         for(int y = 0; y < m_height; y++)
         {
             for(int x = 0; x < m_width; x++)
