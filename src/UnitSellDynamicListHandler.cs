@@ -139,6 +139,7 @@ public class UnitSellDynamicListHandler : DynamicListHandler<Unit> {
 	/// </summary>
 	public void Refresh() {		
 		m_objectList.Clear();
+		m_disableList.Clear();
 		ClearList();
 		
 		if(RESET_POS != null) {
