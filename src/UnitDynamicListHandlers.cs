@@ -421,7 +421,7 @@ public class UnitSellList : UnitSelectedList
 
 	/// <summary>
 	/// Recomputes the price first, removes each selected unit, clears the selection, and then
-	/// grants the coins once for the whole batch.
+	/// grants the coins once for the units actually removed.
 	/// </summary>
 	public void SellUnitsInList()
 	{
@@ -437,6 +437,7 @@ public class UnitSellList : UnitSelectedList
 			if(!success)
 			{
 				D.Warn.Invoke("Unable to sell units");
+				m_sale -= (uint)(unit.GetCurrentLevel() * 50 * unit.getMetaUnit().RarityTier);
 			}
 			else
 			{

@@ -58,6 +58,7 @@ public class UnitSellList : UnitSelectedList {
 			bool removed = GameUtility.GetGamePlayer().RemoveUnit(u);
 			if(!removed) {
 				D.Warn("Unable to sell units");
+				m_sale -= (uint)(u.GetCurrentLevel() * 50 * u.getMetaUnit().RarityTier);
 			}
 			else {
 				AnalyticsManager.trackUnit(unitId, UnitUniqueID, EvbeDor.Analytics.TrackingConstants.AREA.UNITS, -1);
@@ -65,7 +66,7 @@ public class UnitSellList : UnitSelectedList {
 		}
 		UnitSelectedList.ClearList();
 		
-		// The whole total is paid even for units that failed to be removed.
+		// Only units that were actually removed are paid for.
 		GameUtility.GetGamePlayer().AddCoins(m_sale);
 		Service.Get<HUDService>().RefreshHUD();
 		
