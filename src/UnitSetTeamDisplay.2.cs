@@ -201,6 +201,8 @@ public class UnitSetTeamDisplay : MonoBehaviour
 
 		private List<GameObject>			m_unitdisplay = new List<GameObject> { };
 
+		private int							m_loadVersion;
+
 		// SLIDER
 		private IEnumerator Slide(Vector3 startpos, Vector3 endpos, bool snapToEnd = false)
 		{
@@ -287,7 +289,7 @@ public class UnitSetTeamDisplay : MonoBehaviour
 			// A movable frame starts open (m_up is true), and slot colliders are only on while it
 			// is closed.
 			if(m_movable)
-				SetColliders(false);
+				SetColliders(!m_up);
 		}
 
 		private void OnDisable()
@@ -306,6 +308,9 @@ public class UnitSetTeamDisplay : MonoBehaviour
 				Destroy(g);
 
 			m_unitdisplay.Clear();
+			m_loadVersion++;
+			if(!m_reached || isMoving)
+				snap(m_up ? topPosition : topPosition + new Vector3(0, -m_limit, 0));
 			m_reached = true;
 		}
 
@@ -319,6 +324,7 @@ public class UnitSetTeamDisplay : MonoBehaviour
 				Destroy(g);
 			
 			m_unitdisplay.Clear();
+			m_loadVersion++;
 			UpdateTeamSquad();
 		}
 
@@ -373,6 +379,7 @@ public class UnitSetTeamDisplay : MonoBehaviour
 		{
 			// The prefab may only exist after its asset bundle loads, so the task waits for the
 			// download and then asks again.
+			int version = m_loadVersion;
 			GameObject prefab = unit.GetFullUnitPrefab();
 			// Run as a task in case we need to download assets
 			if( prefab == null )
@@ -382,6 +389,8 @@ public class UnitSetTeamDisplay : MonoBehaviour
 					unit.unit_id,
 					UnitBundleLoader.UNIT_ASSET_TYPE.NB, false, false)).UntilDone;
 			}
+			if(version != m_loadVersion)
+				yield break;
 			prefab = unit.GetFullUnitPrefab();
 
 			if(prefab == null)
@@ -391,7 +400,7 @@ public class UnitSetTeamDisplay : MonoBehaviour
 			else
 			{
 				// The model is only added to m_unitdisplay once it has loaded. A rebuild that runs
-				// while a load is still pending does not destroy that model.
+				// while a load is still pending drops that model.
 				GameObject unit_object = Instantiate(prefab, prefab.transform.position, prefab.transform.rotation) as GameObject;
 				unit_object.SetActive(true);
 				unit_object.transform.parent = parent;
