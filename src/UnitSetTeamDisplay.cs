@@ -94,6 +94,8 @@ public class UnitSetTeamDisplay : MonoBehaviour
 
 	private List<GameObject> m_unitdisplay = new List<GameObject>();
 
+	private int m_loadGeneration;
+
 	/// <summary>
 	/// Net drag (sum of recent deltas) that must be exceeded for the release to follow the drag
 	/// direction rather than the nearer position.
@@ -321,8 +323,8 @@ public class UnitSetTeamDisplay : MonoBehaviour
 		UpdateTeamSquad();
 		if (m_movable)
 		{
-			// The panel starts raised (m_up is true), so the cards must not take clicks yet.
-			SetColliders(false);
+			// The cards take clicks only while the panel is lowered.
+			SetColliders(!m_up);
 		}
 	}
 
@@ -342,7 +344,13 @@ public class UnitSetTeamDisplay : MonoBehaviour
 			UnityEngine.Object.Destroy(item);
 		}
 		m_unitdisplay.Clear();
+		// A slide or drag cut short by the disable ends at the position that m_up names.
+		if (!m_reached || isMoving)
+		{
+			snap(m_up ? topPosition : (topPosition + new Vector3(0f, 0f - m_limit, 0f)));
+		}
 		m_reached = true;
+		isMoving = false;
 	}
 
 	/// <summary>
@@ -356,6 +364,7 @@ public class UnitSetTeamDisplay : MonoBehaviour
 			UnityEngine.Object.Destroy(item);
 		}
 		m_unitdisplay.Clear();
+		m_loadGeneration++;
 		UpdateTeamSquad();
 	}
 
@@ -422,6 +431,7 @@ public class UnitSetTeamDisplay : MonoBehaviour
 	/// </summary>
 	private IEnumerator _LoadPrefab(Transform parent, Unit unit)
 	{
+		int generation = m_loadGeneration;
 		GameObject prefab = unit.GetFullUnitPrefab();
 		if (prefab == (UnityEngine.Object)null)
 		{
@@ -432,6 +442,10 @@ public class UnitSetTeamDisplay : MonoBehaviour
 		if (prefab == (UnityEngine.Object)null)
 		{
 			D.Error("Animation cannot be found");
+			yield break;
+		}
+		if (generation != m_loadGeneration)
+		{
 			yield break;
 		}
 		GameObject unit_object = (GameObject)UnityEngine.Object.Instantiate(prefab, prefab.transform.position, prefab.transform.rotation);
