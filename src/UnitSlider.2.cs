@@ -105,6 +105,9 @@ public class UnitSlider : MonoBehaviour
 		if( m_unit.GetCurrentLevel () == m_unit.getMetaUnit ().MaxLevel ) {
 			SliderGlow (m_glow);
 				m_expBar.sliderValue = 1;
+
+			if(ON_LEVEL_COMPLETED != null)
+				ON_LEVEL_COMPLETED.InvokeEvent(new object[0]);
 		} else {
 			int currlevel = m_unit.GetCurrentLevel ();
 
