@@ -127,6 +127,10 @@ public class UnitSlider : MonoBehaviour
 		{
 			SliderGlow(m_glow);
 			m_expBar.sliderValue = 1f;
+			if (ON_LEVEL_COMPLETED != null)
+			{
+				ON_LEVEL_COMPLETED();
+			}
 			yield break;
 		}
 		int level = m_unit.GetCurrentLevel();
