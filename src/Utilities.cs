@@ -47,6 +47,11 @@ public class Utilities
 		if (isExpiredTime)
 		{
 			num *= -1L;
+			if (num < 0)
+			{
+				num *= -1L;
+				text = " ago";
+			}
 		}
 		if (num < 60)
 		{
@@ -139,8 +144,8 @@ public class Utilities
 			spriteGUIWidth = spriteObj.transform.localScale.x;
 		}
 		
-		// spacing is not part of totalWidth; it is only added before label2.
-		float totalWidth = label1Width + label2Width + spriteGUIWidth;
+		// spacing is only added before label2, and counts in totalWidth when it is.
+		float totalWidth = label1Width + label2Width + spriteGUIWidth + ((label2Obj != null && (label1Obj != null || spriteObj != null)) ? spacing : 0f);
 		float xPosition = 0f;
 		
 		// E.g. a total of 100 gives x = -50; with centerOnScreen false and a background of 200, x
