@@ -61,7 +61,7 @@ public class WaveManager : MonoBehaviour
     
     void Start()
 	{
-
+		Init();
 	}
 	
 	void Update()
@@ -501,6 +501,7 @@ public class WaveManager : MonoBehaviour
             {
                 Destroy(CurrentWave[i].gameObject);
             }
+            CurrentWave = new List<EnemyController>();
         }
     }
 }
