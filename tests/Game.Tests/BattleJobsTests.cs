@@ -546,6 +546,34 @@ public class BattleJobsTests
 		Assert.Null(tray.GetComponentInChildren<UILabel>());
 	}
 
+	// a squad HP boost that waits for the player's HP to fall below 30 percent, at full HP, never raises the HP:
+	// when its turns run out it takes none away
+	[Fact]
+	public void StatusIncreaseStats_AnUnmetHPConditionLeavesThePlayersHPAsItWas()
+	{
+		PuzzleMain puzzle = EnterBattle(Quest);
+		EngineHost.RunFrames(60);
+		PlayerController player = puzzle.player;
+		int max = player.GetMaxHP();
+		int current = player.GetCurrentHP();
+		MSkillSubGroup sub = new MSkillSubGroup();
+		sub.FromDict(new DictionaryExtended(new Dictionary<string, object> { { "_id", 1 }, { "tr", 1 }, { "afi", 99 }, { "hp", 10 }, { "awhl", 30 }, { "skc", 100 }, { "sci", "" } }));
+
+		Caster(puzzle).ApplyStatusEffectToGroupMember(new SkillData(0, "StatusEffectIncreaseStats", "", ""), sub);
+		EngineHost.Frame();
+		List<StatusEffectIncreaseStats> boosts = puzzle.battleManager.PlayerCardsList.SelectMany((c) => c.GetComponents<StatusEffectIncreaseStats>()).Where((e) => e.skillSubGroup == sub).ToList();
+		Assert.NotEmpty(boosts);
+		for (int turn = 0; turn < 2; turn++)
+		{
+			boosts.ForEach((e) => e.UpdateCounters());
+		}
+		EngineHost.Frame();
+
+		Assert.DoesNotContain(puzzle.battleManager.PlayerCardsList.SelectMany((c) => c.GetComponents<StatusEffectIncreaseStats>()), (e) => e.skillSubGroup == sub);
+		Assert.Equal(max, player.GetMaxHP());
+		Assert.Equal(current, player.GetCurrentHP());
+	}
+
 	// a card's skill of this kind, cast: it then waits for the player's touch
 	static T CastSkill<T>(PuzzleMain puzzle) where T : SkillBase
 	{
@@ -761,6 +789,26 @@ public class BattleJobsTests
 		Assert.True(EngineHost.Send("PostBattle/Ally/No", "OnClick"));
 		EngineHost.RunFrames(300);
 		Assert.Equal("QuestScene", Application.loadedLevelName);
+	}
+
+	// job 13: a three-star win's four star rewards (hero power, social points, gems, coins) sit in a row in the order
+	// they are listed, 100 apart around the template's place
+	[Fact]
+	public void StarRewards_FourSitInTheirOrderEvenlySpaced()
+	{
+		EnterBattle(Quest);
+		EngineHost.RunFrames(5);
+		BattleData battle = GameUtility.GetGamePlayer().battleData;
+		battle.sg_hero_power = 1;
+		battle.sg_social_points = 5;
+		battle.sg_diamonds_gained = 1;
+		battle.sg_coins_gained = 100;
+		Service.Get<PopupService>().ShowStarRewardsPopup();
+		EngineHost.RunFrames(10);
+		Transform row = GameObject.Find("Rewards_Popup(Clone)").transform.Find("Rewards");
+		float centre = row.Find("Reward").localPosition.x;
+		Assert.Equal(new[] { "1", "5", "1", "100" }, row.GetComponentsInChildren<UILabel>().Select((l) => l.text));
+		Assert.Equal(new[] { 150f, 50f, -50f, -150f }, row.GetComponentsInChildren<UILabel>().Select((l) => l.transform.parent.localPosition.x - centre));
 	}
 
 	// job 12: an event battle left in mid-battle (the run ends after its wave-start save); the next start asks to

@@ -87,6 +87,12 @@ public class InfoJobsTests
 		Assert.False(energy.DeductValue(13));
 		energy.last_save_time -= 10 * energy.fill_time;
 		Assert.Equal(15, energy.Value);
+
+		// above the maximum (a gift), then spent under it: the time it sat full refills nothing
+		Assert.True(player.AddEnergy(5));
+		energy.last_save_time -= 3 * energy.fill_time;
+		Assert.True(player.DeductEnergy(10));
+		Assert.Equal(10, player.GetEnergy());
 	}
 
 	[Fact]

@@ -31,6 +31,16 @@ public class StartJobTests
 		Assert.Contains("[Host] scene PuzzleScene", run);
 	}
 
+	// an age of more digits than a whole number holds: OK takes nothing and the age field stays for another try
+	[Fact]
+	public void AgeTooLongForANumberIsNotTakenAndTheFieldStays()
+	{
+		string run = GameRun.Play(200, "150:IAP_Disclaimer_Popup(Clone)/OK", "151:ageInput:OnInput:99999999999", "152:ageInput/okButton");
+		Assert.DoesNotContain("[Exception]", run);
+		Assert.Contains("ageInput", GameRun.Scene);
+		Assert.DoesNotContain("Label: \"BUTTON_PLAY\"", GameRun.Scene);
+	}
+
 	[Fact]
 	public void FailedLoginEndsOnTheTitleWithTheErrorPopup()
 	{

@@ -154,6 +154,26 @@ public class UnitJobsTests
 		Assert.True(GameUtility.GetGamePlayer().GetUnit(id).is_locked);
 	}
 
+	// job 14: the detail's arrow steps to the next unit; while its model drops no arrow is offered, and then the units
+	// beside it are shown again (a drag brings them in)
+	[Fact]
+	public void UnitDetail_ArrowStepLocksDuringTheDropThenShowsTheNeighbours()
+	{
+		GamePlayer player = LogIn();
+		player.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.GACHA_COMPLETE;
+		player.AddUnit(13);
+		player.AddUnit(68);
+		Service.Get<PopupService>().ShowUnitSelect();
+		EngineHost.RunFrames(5);
+		Click("UnitScene_Popup(Clone)/Menu/Bots");
+		Click("AllBots/List/1", 60);
+		Click("UnitDetailPopupSwipe(Clone)/Detail/1", 7);
+		Assert.Null(Host.GameHost.Find("UnitDetailPopupSwipe(Clone)/Detail/-1"));
+		EngineHost.RunFrames(60);
+		Assert.NotNull(Host.GameHost.Find("UnitDetailPopupSwipe(Clone)/Detail/-1"));
+		Assert.NotNull(Host.GameHost.Find("UnitDetailPopupSwipe(Clone)/Detail/Page(Clone)#3"));
+	}
+
 	// the unit list's corner label: sorted by a stat (rarity) it shows the unit's value first, by new (as by level or
 	// element) the unit's level steadily
 	[Fact]
