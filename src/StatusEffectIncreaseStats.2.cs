@@ -45,7 +45,7 @@ public class StatusEffectIncreaseStats : StatusEffectBase {
         if (IsEffectActive(true) && isHPConditionMet()) {
             modifyAttributes();
             // The proc animation is queued only for chance-based effects or when both HP bounds
-            // are set (as in the built copy), not for unconditional ones.
+            // are set, not for unconditional ones.
             if (skillChancePercentage != 100 || (skillSubGroup.WhenHPMoreThan != 0 && skillSubGroup.WhenHPLessThan != 0)) {
                 SkillCaster.AddToTargetProcList(this);
             }
