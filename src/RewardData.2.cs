@@ -1,6 +1,0 @@
-using UnityEngine;
-
-public class RewardData : MonoBehaviour {
-	public uint m_unitID;
-	public uint m_matID;
-}
