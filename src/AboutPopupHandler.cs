@@ -146,108 +146,99 @@ public class AboutPopupHandler : MonoBehaviour
 		// Wide links are wrapped before the layout pass, so the stacked heights reflect the
 		// wrapped text. For example, a link measuring 320 wide at scale 2 gives 640, which exceeds
 		// 500, so its label gets lineWidth 500.
-		foreach (GameObject gameObject in this.m_linkObjectList)
+		foreach (GameObject linkObject in this.m_linkObjectList)
 		{
-			Bounds bounds = NGUIMath.CalculateRelativeWidgetBounds(gameObject.transform);
-			float num = bounds.size.x * gameObject.transform.localScale.x;
-			if (num > 500f)
+			float linkWidth = NGUIMath.CalculateRelativeWidgetBounds(linkObject.transform).size.x * linkObject.transform.localScale.x;
+			if (linkWidth > 500f)
 			{
-				gameObject.GetComponentInChildren<UILabel>().lineWidth = 500;
-				gameObject.ConstraintSize();
+				linkObject.GetComponentInChildren<UILabel>().lineWidth = 500;
+				linkObject.ConstraintSize();
 			}
 		}
-		// num2 is the running downward offset from the container origin, and num3 is the next
+		// newPos is the running downward offset from the container origin, and gapIndex is the next
 		// index into m_gapList. The first child is never moved and acts as the top anchor.
-		float num2 = 0f;
-		int num3 = 0;
+		float newPos = 0f;
+		int gapIndex = 0;
 		for (int j = 1; j < this.m_labelContainer.transform.childCount; j++)
 		{
-			Transform child = this.m_labelContainer.transform.GetChild(j - 1);
-			Transform child2 = this.m_labelContainer.transform.GetChild(j);
-			if (child2.gameObject.activeSelf)
+			Transform targetPreTransform = this.m_labelContainer.transform.GetChild(j - 1);
+			Transform targetTransform = this.m_labelContainer.transform.GetChild(j);
+			if (targetTransform.gameObject.activeSelf)
 			{
-				int num4 = j - 1;
+				int preTransformIndex = j - 1;
 				// Walks back to the nearest active earlier sibling. If there is none, the current
 				// child keeps its position and no gap entry is used.
-				while (!child.gameObject.activeSelf)
+				while (!targetPreTransform.gameObject.activeSelf)
 				{
-					num4--;
-					if (num4 < 0)
+					preTransformIndex--;
+					if (preTransformIndex < 0)
 					{
-						child = null;
+						targetPreTransform = null;
 						break;
 					}
-					child = this.m_labelContainer.transform.GetChild(num4);
+					targetPreTransform = this.m_labelContainer.transform.GetChild(preTransformIndex);
 				}
-				if (!(child == null))
+				if (!(targetPreTransform == null))
 				{
 					// Worked example: child 0 is 40 high with gap 10, so child 1 goes to y -50. If
 					// child 1 is 30 high with gap 5, child 2 goes to -85. Each height is scaled by
 					// that sibling's localScale.y, and z is forced to -1.
-					Bounds bounds2 = NGUIMath.CalculateRelativeWidgetBounds(child);
-					float num5 = bounds2.size.y * child.localScale.y;
-					float num6 = m_gapList[num3];
-					num2 -= num5 + num6;
-					child2.localPosition = new Vector3(0f, num2, -1f);
-					num3++;
+					float preTransformHeight = NGUIMath.CalculateRelativeWidgetBounds(targetPreTransform).size.y * targetPreTransform.localScale.y;
+					float currentGap = m_gapList[gapIndex];
+					newPos -= preTransformHeight + currentGap;
+					targetTransform.localPosition = new Vector3(0f, newPos, -1f);
+					gapIndex++;
 				}
 			}
 		}
 		// The container collider is 600 wide and 2.5 times the content height. Centering it at
 		// minus half its height makes the box extend downward from the container origin, matching
 		// the downward stacking above.
-		Bounds bounds3 = NGUIMath.CalculateRelativeWidgetBounds(m_labelContainer.transform);
-		float num7 = bounds3.size.y * 2.5f;
-		m_labelContainer.GetComponent<BoxCollider>().size = new Vector3(600f, num7, 0f);
-		m_labelContainer.GetComponent<BoxCollider>().center = new Vector3(0f, num7 * -0.5f, -0.25f);
+		float labelHeight = NGUIMath.CalculateRelativeWidgetBounds(m_labelContainer.transform).size.y * 2.5f;
+		m_labelContainer.GetComponent<BoxCollider>().size = new Vector3(600f, labelHeight, 0f);
+		m_labelContainer.GetComponent<BoxCollider>().center = new Vector3(0f, labelHeight * -0.5f, -0.25f);
 		// Each link gets a collider matching its wrapped bounds, also hanging below its origin. It
 		// sits at z -0.5 instead of the container's -0.25, so the two colliders are at different
 		// depths.
-		Bounds bounds4 = NGUIMath.CalculateRelativeWidgetBounds(m_visitCyteraLinkObject.transform);
-		Vector3 size = bounds4.size;
+		Vector3 size = NGUIMath.CalculateRelativeWidgetBounds(m_visitCyteraLinkObject.transform).size;
 		m_visitCyteraLinkObject.GetComponent<BoxCollider>().size = size;
 		m_visitCyteraLinkObject.GetComponent<BoxCollider>().center = new Vector3(0f, size.y * -0.5f, -0.5f);
-		Bounds bounds5 = NGUIMath.CalculateRelativeWidgetBounds(m_customerSupportLinkObject.transform);
-		size = bounds5.size;
+		size = NGUIMath.CalculateRelativeWidgetBounds(m_customerSupportLinkObject.transform).size;
 		m_customerSupportLinkObject.GetComponent<BoxCollider>().size = size;
 		m_customerSupportLinkObject.GetComponent<BoxCollider>().center = new Vector3(0f, size.y * -0.5f, -0.5f);
-		Bounds bounds6 = NGUIMath.CalculateRelativeWidgetBounds(m_termsOfUseLinkObject.transform);
-		size = bounds6.size;
+		size = NGUIMath.CalculateRelativeWidgetBounds(m_termsOfUseLinkObject.transform).size;
 		m_termsOfUseLinkObject.GetComponent<BoxCollider>().size = size;
 		m_termsOfUseLinkObject.GetComponent<BoxCollider>().center = new Vector3(0f, size.y * -0.5f, -0.5f);
-		Bounds bounds7 = NGUIMath.CalculateRelativeWidgetBounds(m_privacyPolicyLinkObject.transform);
-		size = bounds7.size;
+		size = NGUIMath.CalculateRelativeWidgetBounds(m_privacyPolicyLinkObject.transform).size;
 		m_privacyPolicyLinkObject.GetComponent<BoxCollider>().size = size;
 		m_privacyPolicyLinkObject.GetComponent<BoxCollider>().center = new Vector3(0f, size.y * -0.5f, -0.5f);
-		Bounds bounds8 = NGUIMath.CalculateRelativeWidgetBounds(m_galnovoTermsOfServiceLinkObject.transform);
-		size = bounds8.size;
+		size = NGUIMath.CalculateRelativeWidgetBounds(m_galnovoTermsOfServiceLinkObject.transform).size;
 		m_galnovoTermsOfServiceLinkObject.GetComponent<BoxCollider>().size = size;
 		m_galnovoTermsOfServiceLinkObject.GetComponent<BoxCollider>().center = new Vector3(0f, size.y * -0.5f, -0.5f);
-		Bounds bounds9 = NGUIMath.CalculateRelativeWidgetBounds(m_galnovoPrivacyPolicyLinkObject.transform);
-		size = bounds9.size;
+		size = NGUIMath.CalculateRelativeWidgetBounds(m_galnovoPrivacyPolicyLinkObject.transform).size;
 		m_galnovoPrivacyPolicyLinkObject.GetComponent<BoxCollider>().size = size;
 		m_galnovoPrivacyPolicyLinkObject.GetComponent<BoxCollider>().center = new Vector3(0f, size.y * -0.5f, -0.5f);
 		// Produces "BUILD DP-GL", then P on the live server, D on development and nothing for any
 		// other server type, then a hyphen and the numeric account type. For example, live with
 		// account type 2 gives "BUILD DP-GLP-2".
-		string text = "D";
-		string text2 = "P";
-		string text3 = string.Empty;
+		string serverStr = "D";
+		string productStr = "P";
+		string modeStr = string.Empty;
 		if (EvbeDor.EvbeDorDomain.ConnectServer == EvbeDor.EvbeDorDomain.ServerType.Live)
 		{
-			text3 = "P";
+			modeStr = "P";
 		}
 		else if (EvbeDor.EvbeDorDomain.ConnectServer == EvbeDor.EvbeDorDomain.ServerType.Development)
 		{
-			text3 = "D";
+			modeStr = "D";
 		}
 		this.m_buildLabel.text = string.Concat(new object[]
 		{
 			"BUILD ",
-			text,
-			text2,
+			serverStr,
+			productStr,
 			"-GL",
-			text3,
+			modeStr,
 			"-",
 			(int)GameUtility.GetGamePlayer().account_type
 		});
