@@ -71,9 +71,9 @@ public class AllyNode : MonoBehaviour
 
 	public void SetData(SocialPlayer data, PreBattleHandler.SortType type)
 	{
-		float num;
-		float num2;
-		float num3;
+		float pointsWidth;
+		float bonusWidth;
+		float totalWidth;
 		m_data = data;
 		m_name.text = data.getDisplayName();
 		m_id.text = data.playerKey;
@@ -151,16 +151,14 @@ public class AllyNode : MonoBehaviour
 			m_portrait.mainTexture = Resources.Load("Textures/UnitThumbNails/btn_add") as Texture;
 			m_iconText.text = DEFAULT;
 		}
-		// Centers the point icon and bonus label as a pair: num and num2 are their scaled widths,
-		// and num3 is the pair's width plus a 10-unit gap. With widths 20 and 30, num3 is 60, the
+		// Centers the point icon and bonus label as a pair: pointsWidth and bonusWidth are their scaled widths,
+		// and totalWidth is the pair's width plus a 10-unit gap. With widths 20 and 30, totalWidth is 60, the
 		// icon goes to x 30 and the bonus to 30 - 20 - 10 = 0.
-		var bounds = NGUIMath.CalculateRelativeWidgetBounds(m_pointIcon.transform);
-		num = bounds.size.x * m_pointIcon.transform.localScale.x;
-		var bounds2 = NGUIMath.CalculateRelativeWidgetBounds(m_button_bonus.transform);
-		num2 = bounds2.size.x * m_button_bonus.transform.localScale.x;
-		num3 = num + num2 + 10f;
-		m_pointIcon.transform.localPosition = new Vector3(num3 * 0.5f, m_pointIcon.transform.localPosition.y, m_pointIcon.transform.localPosition.z);
-		m_button_bonus.transform.localPosition = new Vector3(m_pointIcon.transform.localPosition.x - num - 10f, m_button_bonus.transform.localPosition.y, m_button_bonus.transform.localPosition.z);
+		pointsWidth = NGUIMath.CalculateRelativeWidgetBounds(m_pointIcon.transform).size.x * m_pointIcon.transform.localScale.x;
+		bonusWidth = NGUIMath.CalculateRelativeWidgetBounds(m_button_bonus.transform).size.x * m_button_bonus.transform.localScale.x;
+		totalWidth = pointsWidth + bonusWidth + 10f;
+		m_pointIcon.transform.localPosition = new Vector3(totalWidth * 0.5f, m_pointIcon.transform.localPosition.y, m_pointIcon.transform.localPosition.z);
+		m_button_bonus.transform.localPosition = new Vector3(m_pointIcon.transform.localPosition.x - pointsWidth - 10f, m_button_bonus.transform.localPosition.y, m_button_bonus.transform.localPosition.z);
 		// Only a friend still in cooldown keeps the authored y of the icon and bonus label; every
 		// other path sets their y to 0.
 		if (GameUtility.GetGamePlayer().IsFriend(data.player_key))
@@ -182,24 +180,24 @@ public class AllyNode : MonoBehaviour
 	private void CheckCoolTime(long lastUsedTime)
 	{
 		long ticks = DateTime.Now.Ticks - lastUsedTime;
-		TimeSpan timeSpan = new TimeSpan(ticks);
-		TimeSpan timeSpan2 = new TimeSpan(6, 0, 0);
-		m_timeSpanCountdown = timeSpan2 - timeSpan;
+		TimeSpan elapsed = new TimeSpan(ticks);
+		TimeSpan coolTime = new TimeSpan(6, 0, 0);
+		m_timeSpanCountdown = coolTime - elapsed;
 		if (m_timeSpanCountdown.TotalSeconds > 0.0)
 		{
 			m_portrait.color = Color.grey;
 			m_button_background.color = Color.grey;
 			// Both button components are disabled so the row can't be picked while cooling down;
 			// either one may be absent.
-			UIButtonMessage component = GetComponent<UIButtonMessage>();
-			if (component)
+			UIButtonMessage buttonMessage = GetComponent<UIButtonMessage>();
+			if (buttonMessage)
 			{
-				component.enabled = false;
+				buttonMessage.enabled = false;
 			}
-			UIImageButton component2 = GetComponent<UIImageButton>();
-			if (component2)
+			UIImageButton imageButton = GetComponent<UIImageButton>();
+			if (imageButton)
 			{
-				component2.enabled = false;
+				imageButton.enabled = false;
 			}
 			m_countdown.gameObject.SetActive(true);
 			m_countdown.text = string.Format("{0:00}:{1:00}:{2:00}", m_timeSpanCountdown.Hours, m_timeSpanCountdown.Minutes, m_timeSpanCountdown.Seconds);
@@ -217,8 +215,8 @@ public class AllyNode : MonoBehaviour
 	{
 		// Subtracts a fixed second per call rather than reading the clock again, so it relies on
 		// the one-second InvokeRepeating interval.
-		TimeSpan timeSpan = TimeSpan.FromSeconds(1.0);
-		m_timeSpanCountdown = m_timeSpanCountdown.Subtract(timeSpan);
+		TimeSpan oneSecond = TimeSpan.FromSeconds(1.0);
+		m_timeSpanCountdown = m_timeSpanCountdown.Subtract(oneSecond);
 		m_countdown.text = string.Format("{0:00}:{1:00}:{2:00}", m_timeSpanCountdown.Hours, m_timeSpanCountdown.Minutes, m_timeSpanCountdown.Seconds);
 		// At zero the row undoes everything CheckCoolTime did: white tint, enabled buttons, y of
 		// 0, hidden label and no further calls.
@@ -226,15 +224,15 @@ public class AllyNode : MonoBehaviour
 		{
 			m_portrait.color = Color.white;
 			m_button_background.color = Color.white;
-			UIButtonMessage component = GetComponent<UIButtonMessage>();
-			if (component)
+			UIButtonMessage buttonMessage = GetComponent<UIButtonMessage>();
+			if (buttonMessage)
 			{
-				component.enabled = true;
+				buttonMessage.enabled = true;
 			}
-			UIImageButton component2 = GetComponent<UIImageButton>();
-			if (component2)
+			UIImageButton imageButton = GetComponent<UIImageButton>();
+			if (imageButton)
 			{
-				component2.enabled = true;
+				imageButton.enabled = true;
 			}
 			m_pointIcon.transform.localPosition = new Vector3(m_pointIcon.transform.localPosition.x, 0f, m_pointIcon.transform.localPosition.z);
 			m_button_bonus.transform.localPosition = new Vector3(m_button_bonus.transform.localPosition.x, 0f, m_button_bonus.transform.localPosition.z);
