@@ -6,10 +6,10 @@ public class AspectRatio : MonoBehaviour
     private void Awake()
     {
         // Must sit directly under a UIRoot, whose manual height is then set to the screen height.
-        UIRoot component = base.transform.parent.GetComponent<UIRoot>();
-		if (component != null)
+        UIRoot uiRoot = base.transform.parent.GetComponent<UIRoot>();
+		if (uiRoot != null)
         {
-            component.manualHeight = EvbeDorUtilities.RootScreenHeight();
+            uiRoot.manualHeight = EvbeDorUtilities.RootScreenHeight();
         }
     }
 }
