@@ -16,8 +16,7 @@ public class BasicGameLoader : MonoBehaviour, IGameLoader
 
     public IGameState GetGamePlayerHandler ()
     {
-        IGameState handler = new GamePlayerHandler ();
-        return handler;
+        return new GamePlayerHandler ();
     }
 
     public string GetClientAppKey ()
