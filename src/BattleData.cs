@@ -347,8 +347,8 @@ public class BattleData : StateObject
             units_gained = new List<Unit>();
             foreach (object w in array)
             {
-                Unit enemy = new Unit(new DictionaryExtended(w as Dictionary<string, object>));
-                units_gained.Add(enemy);
+                Unit unit = new Unit(new DictionaryExtended(w as Dictionary<string, object>));
+                units_gained.Add(unit);
             }
         }
 
@@ -358,9 +358,9 @@ public class BattleData : StateObject
             sg_materials_gained = new List<MEvolutionMaterial>();
             foreach (object w in array)
             {
-                MEvolutionMaterial tmp = new MEvolutionMaterial();
-                tmp.FromDict(new DictionaryExtended(w as Dictionary<string, object>));
-                sg_materials_gained.Add(tmp);
+                MEvolutionMaterial mat = new MEvolutionMaterial();
+                mat.FromDict(new DictionaryExtended(w as Dictionary<string, object>));
+                sg_materials_gained.Add(mat);
             }
         }
 
@@ -370,8 +370,8 @@ public class BattleData : StateObject
             sg_units_gained = new List<Unit>();
             foreach (object w in array)
             {
-                Unit enemy = new Unit(new DictionaryExtended(w as Dictionary<string, object>));
-                sg_units_gained.Add(enemy);
+                Unit unit = new Unit(new DictionaryExtended(w as Dictionary<string, object>));
+                sg_units_gained.Add(unit);
             }
         }
 
@@ -622,10 +622,10 @@ public class BattleData : StateObject
     /// </summary>
     public MLevelReward GetLevelReward(uint _qid)
     {
-        MLevelStats m_levelStats = GetLevelStats(_qid);
-        if(m_levelStats!=null)
+        MLevelStats levelStats = GetLevelStats(_qid);
+        if(levelStats!=null)
         {
-            return GameLoader.Instance.MetaDataManager.GetMetaObject(m_levelStats.loi, "level_rewards") as MLevelReward;
+            return GameLoader.Instance.MetaDataManager.GetMetaObject(levelStats.loi, "level_rewards") as MLevelReward;
         }
         return null;
     }
@@ -635,10 +635,10 @@ public class BattleData : StateObject
     /// </summary>
     public MLevelReward GetLevelReward()
     {
-        MLevelStats m_levelStats = GetLevelStats();
-        if(m_levelStats!=null)
+        MLevelStats levelStats = GetLevelStats();
+        if(levelStats!=null)
         {
-            return GameLoader.Instance.MetaDataManager.GetMetaObject(m_levelStats.loi, "level_rewards") as MLevelReward;
+            return GameLoader.Instance.MetaDataManager.GetMetaObject(levelStats.loi, "level_rewards") as MLevelReward;
         }
         return null;
     }
@@ -668,7 +668,7 @@ public class BattleData : StateObject
     /// </summary>
     public void InitStarGrading()
     {
-        MLevelStats m_levelStats = GetLevelStats();
+        MLevelStats levelStats = GetLevelStats();
 
         if(star_grade == null)
         {
@@ -676,8 +676,8 @@ public class BattleData : StateObject
             star_grade.m_starProgress[0] = star_progress_1;
             star_grade.m_starProgress[1] = star_progress_2;
         }
-        star_grade.InitData(qid, (STAR_OBJECTIVE)m_levelStats.Star2Type, m_levelStats.Star2Value,
-            (STAR_OBJECTIVE)m_levelStats.Star3Type, m_levelStats.Star3Value);
+        star_grade.InitData(qid, (STAR_OBJECTIVE)levelStats.Star2Type, levelStats.Star2Value,
+            (STAR_OBJECTIVE)levelStats.Star3Type, levelStats.Star3Value);
     }
 
     /// <summary>
@@ -811,7 +811,7 @@ public class BattleData : StateObject
 
             string result = response.GetDecodedResponse();
             D.Log("Get End Events Json is " + result);
-            var m_eventEndData = JsonReader.Deserialize<MEventEndData>(result) as MEventEndData;
+            var eventEndData = JsonReader.Deserialize<MEventEndData>(result);
 
             // Locally gathered drops and the coin and diamond totals are discarded, so only
             // server-granted amounts are paid. The sg_ fields are not reset here and add to
@@ -826,7 +826,7 @@ public class BattleData : StateObject
             diamonds_gained = 0;
 
             // Any star at all marks the reward as obtained.
-            if (m_eventEndData.stars > 0)
+            if (eventEndData.stars > 0)
             {
                 GameUtility.GetGamePlayer().RewardObtained(true);
             }
@@ -836,19 +836,19 @@ public class BattleData : StateObject
             MLevelStats level = GetLevelStats();
 
             // Level Reward  = win reward
-            diamonds_gained += m_eventEndData.primary_currency;
+            diamonds_gained += eventEndData.primary_currency;
 
-            if(m_eventEndData.level_rewards!=null)
+            if(eventEndData.level_rewards!=null)
             {
-                sg_coins_gained += (uint)m_eventEndData.level_rewards.GetGold();
-                sg_diamonds_gained += m_eventEndData.level_rewards.GetDiamonds();
-                sg_social_points += m_eventEndData.level_rewards.social_points;
-                sg_hero_power += m_eventEndData.level_rewards.hero_power;
+                sg_coins_gained += (uint)eventEndData.level_rewards.GetGold();
+                sg_diamonds_gained += eventEndData.level_rewards.GetDiamonds();
+                sg_social_points += eventEndData.level_rewards.social_points;
+                sg_hero_power += eventEndData.level_rewards.hero_power;
                 // Unit entries arrive as strings, and any that do not parse as an unsigned number
                 // are skipped. Materials whose id has no metadata are skipped as well.
-                if (m_eventEndData.level_rewards.GetUnits()!=null)
+                if (eventEndData.level_rewards.GetUnits()!=null)
                 {
-                    foreach (string s in m_eventEndData.level_rewards.GetUnits())
+                    foreach (string s in eventEndData.level_rewards.GetUnits())
                     {
                         uint u = 0;
                         if(uint.TryParse(s, out u))
@@ -858,9 +858,9 @@ public class BattleData : StateObject
 
                     }
                 }
-                if (m_eventEndData.level_rewards.GetEvoMaterials()!=null)
+                if (eventEndData.level_rewards.GetEvoMaterials()!=null)
                 {
-                    foreach (string s in m_eventEndData.level_rewards.GetEvoMaterials())
+                    foreach (string s in eventEndData.level_rewards.GetEvoMaterials())
                     {
                         uint u = 0;
                         if (uint.TryParse(s, out u))
@@ -876,17 +876,17 @@ public class BattleData : StateObject
             }
 
             // Zone Reward
-            if(m_eventEndData.zone_rewards!=null)
+            if(eventEndData.zone_rewards!=null)
             {
                 // Zone rewards follow the same parsing rules but land in the plain fields, which
                 // TallyRewards pays next to the sg_ ones.
-                coins_gained += (uint)m_eventEndData.zone_rewards.GetGold();
-                diamonds_gained += m_eventEndData.zone_rewards.GetDiamonds();
-                social_points += m_eventEndData.zone_rewards.social_points;
-                hero_power += m_eventEndData.zone_rewards.hero_power;
-                if (m_eventEndData.zone_rewards.GetUnits()!=null)
+                coins_gained += (uint)eventEndData.zone_rewards.GetGold();
+                diamonds_gained += eventEndData.zone_rewards.GetDiamonds();
+                social_points += eventEndData.zone_rewards.social_points;
+                hero_power += eventEndData.zone_rewards.hero_power;
+                if (eventEndData.zone_rewards.GetUnits()!=null)
                 {
-                    foreach (string s in m_eventEndData.zone_rewards.GetUnits())
+                    foreach (string s in eventEndData.zone_rewards.GetUnits())
                     {
                         uint u = 0;
                         if(uint.TryParse(s, out u))
@@ -895,9 +895,9 @@ public class BattleData : StateObject
                         }
                     }
                 }
-                if (m_eventEndData.zone_rewards.GetEvoMaterials()!=null)
+                if (eventEndData.zone_rewards.GetEvoMaterials()!=null)
                 {
-                    foreach (string s in m_eventEndData.zone_rewards.GetEvoMaterials())
+                    foreach (string s in eventEndData.zone_rewards.GetEvoMaterials())
                     {
                         uint u = 0;
                         if (uint.TryParse(s, out u))
@@ -915,10 +915,10 @@ public class BattleData : StateObject
             // Only gold, evolution materials and unit chances are handled; other reward types are
             // logged and ignored. Gold adds the Reward amount, while materials and units use the
             // rw id.
-            if (m_eventEndData.reward_list!=null)
+            if (eventEndData.reward_list!=null)
             {
-                D.Log("Reward list --------------------- "+m_eventEndData.reward_list.Count);
-                foreach (RewardItem w in m_eventEndData.reward_list)
+                D.Log("Reward list --------------------- "+eventEndData.reward_list.Count);
+                foreach (RewardItem w in eventEndData.reward_list)
                 {
                     D.Log("Reward item: "+w.RewardType+" "+w.Reward);
                     switch (w.RewardType) {
@@ -1668,7 +1668,7 @@ public class BattleData : StateObject
             {
                 // Remaining HP is the end-of-battle ratio times the summed formation HP: 0.5 of
                 // 2000 gives 1000, reported as 1000/2000.
-                int currentCharacterHP = (int)((float)(achievementTracking.HPRatioOnEnd) * (float)totalCharacterHP);
+                int currentCharacterHP = (int)(achievementTracking.HPRatioOnEnd * (float)totalCharacterHP);
                 
                 string currentHPxTotalHP = currentCharacterHP+"/"+totalCharacterHP;
                 
