@@ -39,25 +39,25 @@ public class BattleDefeatPurchasePopup : MonoBehaviour
 		ADUtilServiceManager.onAndroidBackClicked -= OnAndroidBackButton;
 	}
 	
-	public void Init( CustomReward[] obj, GalnovoAction okAction = null, GalnovoAction cancelAction = null ) {
+	public void Init( CustomReward[] rewards, GalnovoAction okAction = null, GalnovoAction cancelAction = null ) {
 		
 		m_okAction = okAction;
 		m_cancelAction = cancelAction;
 		
-		if( obj != null && obj.Length > 0 ) {
-			m_objList = new GameObject[obj.Length];
+		if( rewards != null && rewards.Length > 0 ) {
+			m_objList = new GameObject[rewards.Length];
 		}
-		for( int i = 0; obj != null && i < obj.Length; i++ ) {
+		for( int i = 0; rewards != null && i < rewards.Length; i++ ) {
 			
-			GameObject m_objInstance = (GameObject)Instantiate((Object)m_displayObj);
-			m_objInstance.name = m_displayObj.name;
-			m_objInstance.transform.parent = m_rewardList.transform;
-			m_objInstance.transform.position = m_displayObj.transform.position;
-			m_objInstance.transform.localScale = m_displayObj.transform.localScale;
+			GameObject objInstance = (GameObject)Instantiate((Object)m_displayObj);
+			objInstance.name = m_displayObj.name;
+			objInstance.transform.parent = m_rewardList.transform;
+			objInstance.transform.position = m_displayObj.transform.position;
+			objInstance.transform.localScale = m_displayObj.transform.localScale;
 			
-			m_objList[i] = m_objInstance;
+			m_objList[i] = objInstance;
 			
-			InitItemData( i, obj[i].m_type, obj[i].m_data, obj[i].m_amt );
+			InitItemData( i, rewards[i].m_type, rewards[i].m_data, rewards[i].m_amt );
 		}
 		
 		arrangeItems();
