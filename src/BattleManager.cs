@@ -175,17 +175,17 @@ public class BattleManager : MonoBehaviour
 		player.Init();
 
 		{
-			UILabelAsNumber[] list = _healingPoint.GetComponentsInChildren<UILabelAsNumber>(true);
+			UILabelAsNumber[] comboLabels = _healingPoint.GetComponentsInChildren<UILabelAsNumber>(true);
 			// Only the first UILabelAsNumber found, inactive children included, becomes the heal
 			// label.
-			foreach (UILabelAsNumber p in list) {
+			foreach (UILabelAsNumber p in comboLabels) {
 				healLabel = p;
 				break;
 			}
 			{
-				UILabel[] list2 = _healingPoint.GetComponentsInChildren<UILabel>(true);
+				UILabel[] healPointLabels = _healingPoint.GetComponentsInChildren<UILabel>(true);
 				// Only the first UILabel under the healing point is recolored.
-				foreach (UILabel p in list2) {
+				foreach (UILabel p in healPointLabels) {
 					p.color = PuzzleConstants.Instance.HealToPlayerColor;
 					break;
 				}
@@ -479,8 +479,7 @@ public class BattleManager : MonoBehaviour
 
 	public float GetAttackElementMultiplier(Tile.TileType attackerType, Tile.TileType defenderType)
 	{
-		float retval = strengthTable[(int)attackerType, (int)defenderType];
-		return retval;
+		return strengthTable[(int)attackerType, (int)defenderType];
 	}
 
 	#region APPLY_GIVE_DAMAGE
