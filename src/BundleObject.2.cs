@@ -229,8 +229,7 @@ public class BundleObject : StateObject
 	{
 		// Goes negative if the stored count already exceeds the limit; IsOverPurchaseLimit treats
 		// that as over the limit.
-		int purchaseCountLeft = PurchaseLimit - GetPurchaseCount();
-		return purchaseCountLeft;
+		return PurchaseLimit - GetPurchaseCount();
 	}
 	
 	public bool IsOverPurchaseLimit()

@@ -287,8 +287,7 @@ public class BundleObject : StateObject
     public int GetPurchaseCount()
     {
         GamePlayer gamePlayer = GameUtility.GetGamePlayer();
-        int purchaseCount = gamePlayer.GetBundlePurchaseCount(BundleID);
-        return purchaseCount;
+        return gamePlayer.GetBundlePurchaseCount(BundleID);
     }
 
     /// <summary>
@@ -298,8 +297,7 @@ public class BundleObject : StateObject
     {
         // With a limit of 3 and 5 purchases this gives -2. With a limit of 0 it is never positive,
         // which is why IsOverPurchaseLimit handles 0 first.
-        int purchaseCountLeft = PurchaseLimit - GetPurchaseCount();
-        return purchaseCountLeft;
+        return PurchaseLimit - GetPurchaseCount();
     }
 
     /// <summary>
