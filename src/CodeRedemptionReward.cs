@@ -42,11 +42,11 @@ public class CodeRedemptionReward
     }
     public CodeRedemptionReward(DictionaryExtended info) : base(info)
     {       
-        item_coins = (int)info.Get<int>("item_coins");
-		item_hero_power = (int)info.Get<int>("item_hero_power");
-		item_energy = (int)info.Get<int>("item_energy");
-		item_social_currency = (int)info.Get<int>("item_social_currency");
-		item_inventory_space = (int)info.Get<int>("item_inventory_space");
+        item_coins = info.Get<int>("item_coins");
+		item_hero_power = info.Get<int>("item_hero_power");
+		item_energy = info.Get<int>("item_energy");
+		item_social_currency = info.Get<int>("item_social_currency");
+		item_inventory_space = info.Get<int>("item_inventory_space");
 
         //unit
 		var colUnit = info.Get<Dictionary<string, object>>("item_unit");
