@@ -56,19 +56,19 @@ public class CodexUnitDragContent : DragContent
 		
 		if(m_draggablePanel)
 		{
-			(m_draggablePanel as DraggablePanel).onDragStarted += this.OnDragStarted;
+			m_draggablePanel.onDragStarted += this.OnDragStarted;
 		}
 	}
 	
 	public void OnDisable()
 	{
-		(m_draggablePanel as DraggablePanel).onDragStarted -= this.OnDragStarted;
+		m_draggablePanel.onDragStarted -= this.OnDragStarted;
 	}
 	
 	// Use this for initialization
 	void Start () 
 	{
-		UIPanel panel = transform.parent.GetComponent<UIPanel>() as UIPanel;
+		UIPanel panel = transform.parent.GetComponent<UIPanel>();
 	       
         if(panel){		
         	// Keeps a copy of the clip range taken at start, which OnDragStarted uses as the fixed
