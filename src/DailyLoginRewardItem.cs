@@ -20,7 +20,7 @@ public class DailyLoginRewardItem : MonoBehaviour {
 
 	void LoadTexture()
 	{
-		if (m_texture == null || m_type == 0)
+		if (m_texture == null || m_type == (int)MDailyLoginReward.DailyLoginRewardType.None)
 		{
 			return;
 		}
