@@ -81,7 +81,7 @@ public class DailyLoginRewardList : DynamicList {
 		for(int i = 0; i < 9; i++)
 		{
 			CustomObject newObj = new CustomObject();
-			newObj.m_type = 1;
+			newObj.m_type = (int)MDailyLoginReward.DailyLoginRewardType.Gold;
 			newObj.m_id = 1;
 			newObj.m_amt = 1000000;
 			m_objectList.Add(newObj);
