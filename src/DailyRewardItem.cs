@@ -21,7 +21,7 @@ public class DailyRewardItem : MonoBehaviour {
 
 	void LoadTexture()
 	{
-		if (m_texture == null || m_type == 0)
+		if (m_texture == null || m_type == (int)MDailyLoginReward.DailyLoginRewardType.None)
 		{
 			return;
 		}
@@ -42,10 +42,10 @@ public class DailyRewardItem : MonoBehaviour {
 			break;
 
 		// Types 3 and 4 leave tex null, so a null texture is set below.
-		case 3:
+		case (int)MDailyLoginReward.DailyLoginRewardType.Item:
 			break;
 				
-		case 4:
+		case (int)MDailyLoginReward.DailyLoginRewardType.Material:
 			break;
 					
 		case (int)MDailyLoginReward.DailyLoginRewardType.Diamonds:                                       //  Xe
@@ -83,7 +83,7 @@ public class DailyRewardItem : MonoBehaviour {
 			m_texture.SetTexture(tex);
 		}
 
-		if(m_type == 5 && m_frame != null)
+		if(m_type == (int)MDailyLoginReward.DailyLoginRewardType.Diamonds && m_frame != null)
 		{
 			texName = "Textures/UnitUIFrame/frame_gold";
 			m_frame.SetTexture(Resources.Load<Texture>(texName));
