@@ -105,12 +105,12 @@ public class DialDraggablePanel : IgnoreTimeScale
 	{
 		get
 		{
-			float num = this.bounds.size.x;
+			float size = this.bounds.size.x;
 			if (this.m_Panel.clipping == UIDrawCall.Clipping.SoftClip)
 			{
-				num += this.m_Panel.clipSoftness.x * 2f;
+				size += this.m_Panel.clipSoftness.x * 2f;
 			}
-			return num > this.m_Panel.clipRange.z;
+			return size > this.m_Panel.clipRange.z;
 		}
 	}
 
@@ -118,12 +118,12 @@ public class DialDraggablePanel : IgnoreTimeScale
 	{
 		get
 		{
-			float num = this.bounds.size.y;
+			float size = this.bounds.size.y;
 			if (this.m_Panel.clipping == UIDrawCall.Clipping.SoftClip)
 			{
-				num += this.m_Panel.clipSoftness.y * 2f;
+				size += this.m_Panel.clipSoftness.y * 2f;
 			}
-			return num > this.m_Panel.clipRange.w;
+			return size > this.m_Panel.clipRange.w;
 		}
 	}
 
@@ -143,27 +143,27 @@ public class DialDraggablePanel : IgnoreTimeScale
 			Bounds bounds = this.bounds;
 			// A zero clip size falls back to the full screen size, so an unclipped panel only
 			// counts as needing to move when its content spills past the screen.
-			float num = (clipRange.z != 0f) ? (clipRange.z * 0.5f) : ((float)Screen.width);
-			float num2 = (clipRange.w != 0f) ? (clipRange.w * 0.5f) : ((float)Screen.height);
+			float hx = (clipRange.z != 0f) ? (clipRange.z * 0.5f) : ((float)Screen.width);
+			float hy = (clipRange.w != 0f) ? (clipRange.w * 0.5f) : ((float)Screen.height);
 			// An axis whose scale is zero is never dragged, so its overflow is ignored here.
 			if (!Mathf.Approximately(this.scale.x, 0f))
 			{
-				if (bounds.min.x < clipRange.x - num)
+				if (bounds.min.x < clipRange.x - hx)
 				{
 					return true;
 				}
-				if (bounds.max.x > clipRange.x + num)
+				if (bounds.max.x > clipRange.x + hx)
 				{
 					return true;
 				}
 			}
 			if (!Mathf.Approximately(this.scale.y, 0f))
 			{
-				if (bounds.min.y < clipRange.y - num2)
+				if (bounds.min.y < clipRange.y - hy)
 				{
 					return true;
 				}
-				if (bounds.max.y > clipRange.y + num2)
+				if (bounds.max.y > clipRange.y + hy)
 				{
 					return true;
 				}
@@ -282,10 +282,10 @@ public class DialDraggablePanel : IgnoreTimeScale
 
 	public void DisableSpring()
 	{
-		SpringPanel component = base.GetComponent<SpringPanel>();
-		if (component != null)
+		SpringPanel sp = base.GetComponent<SpringPanel>();
+		if (sp != null)
 		{
-			component.enabled = false;
+			sp.enabled = false;
 		}
 	}
 
@@ -302,50 +302,50 @@ public class DialDraggablePanel : IgnoreTimeScale
 				this.m_ShouldMove = this.shouldMove;
 			}
 			Bounds bounds = this.bounds;
-			Vector2 vector = bounds.min;
-			Vector2 vector2 = bounds.max;
+			Vector2 bmin = bounds.min;
+			Vector2 bmax = bounds.max;
 			if (this.m_Panel.clipping == UIDrawCall.Clipping.SoftClip)
 			{
 				Vector2 clipSoftness = this.m_Panel.clipSoftness;
-				vector -= clipSoftness;
-				vector2 += clipSoftness;
+				bmin -= clipSoftness;
+				bmax += clipSoftness;
 			}
-			if (this.horizontalScrollBar != null && vector2.x > vector.x)
+			if (this.horizontalScrollBar != null && bmax.x > bmin.x)
 			{
 				Vector4 clipRange = this.m_Panel.clipRange;
-				float p = clipRange.z * 0.5f;
-				float num = clipRange.x - p - bounds.min.x;
-				float num2 = bounds.max.x - p - clipRange.x;
-				float num3 = vector2.x - vector.x;
+				float hx = clipRange.z * 0.5f;
+				float lhs = clipRange.x - hx - bounds.min.x;
+				float rhs = bounds.max.x - hx - clipRange.x;
+				float range = bmax.x - bmin.x;
 				// Each side's overflow is a fraction of the padded content size, clamped to 0..1.
 				// Example: content 1000 wide, view 400, 100 hidden on the left: 0.1 left, 0.5
 				// right, bar size 0.4, value 0.1/0.6 ≈ 0.17.
-				num = Mathf.Clamp01(num / num3);
-				num2 = Mathf.Clamp01(num2 / num3);
-				float num4 = num + num2;
+				lhs = Mathf.Clamp01(lhs / range);
+				rhs = Mathf.Clamp01(rhs / range);
+				float half = lhs + rhs;
 				// Setting bar values fires onChange; the flag stops OnHorizontalBar from feeding
 				// the value back into SetDragAmount.
 				this.m_IgnoreCallBacks = true;
-				this.horizontalScrollBar.barSize = 1f - num4;
-				this.horizontalScrollBar.scrollValue = ((num4 <= 0.001f) ? 0f : (num / num4));
+				this.horizontalScrollBar.barSize = 1f - half;
+				this.horizontalScrollBar.scrollValue = ((half <= 0.001f) ? 0f : (lhs / half));
 				this.m_IgnoreCallBacks = false;
 			}
-			if (this.verticalScrollBar != null && vector2.y > vector.y)
+			if (this.verticalScrollBar != null && bmax.y > bmin.y)
 			{
-				float num5 = this.m_ListSize;
-				Vector4 clipRange2 = this.m_Panel.clipRange;
-				float p2 = clipRange2.w * 0.5f;
+				float listSize = this.m_ListSize;
+				Vector4 clipRange = this.m_Panel.clipRange;
+				float hy = clipRange.w * 0.5f;
 				// The vertical range uses m_ListSize and the top captured in Awake, so it follows
 				// the list length rather than the current bounds.
-				float num6 = clipRange2.y - p2 - this.m_boundMaxY + num5;
-				float num7 = this.m_boundMaxY - p2 - clipRange2.y;
-				num6 = Mathf.Clamp01(num6 / num5);
-				num7 = Mathf.Clamp01(num7 / num5);
-				float num8 = num6 + num7;
+				float lhs = clipRange.y - hy - this.m_boundMaxY + listSize;
+				float rhs = this.m_boundMaxY - hy - clipRange.y;
+				lhs = Mathf.Clamp01(lhs / listSize);
+				rhs = Mathf.Clamp01(rhs / listSize);
+				float bottom = lhs + rhs;
 				this.m_IgnoreCallBacks = true;
-				this.verticalScrollBar.barSize = 1f - num8;
+				this.verticalScrollBar.barSize = 1f - bottom;
 				// Inverted so a value of 0 means the top of the list.
-				this.verticalScrollBar.scrollValue = ((num8 <= 0.001f) ? 0f : (1f - num6 / num8));
+				this.verticalScrollBar.scrollValue = ((bottom <= 0.001f) ? 0f : (1f - lhs / bottom));
 				this.m_IgnoreCallBacks = false;
 			}
 		}
@@ -362,23 +362,23 @@ public class DialDraggablePanel : IgnoreTimeScale
 			return;
 		}
 		Vector4 clipRange = this.m_Panel.clipRange;
-		float num = clipRange.z * 0.5f;
-		float num2 = clipRange.w * 0.5f;
-		float num3 = bounds.min.x + num;
-		float num4 = bounds.max.x - num;
-		float num5 = this.m_ListSize;
-		float num6 = this.m_boundMaxY - num5 + num2;
-		float num7 = this.m_boundMaxY - num2;
+		float hx = clipRange.z * 0.5f;
+		float hy = clipRange.w * 0.5f;
+		float left = bounds.min.x + hx;
+		float right = bounds.max.x - hx;
+		float listSize = this.m_ListSize;
+		float bottom = this.m_boundMaxY - listSize + hy;
+		float top = this.m_boundMaxY - hy;
 		if (this.m_Panel.clipping == UIDrawCall.Clipping.SoftClip)
 		{
-			num3 -= this.m_Panel.clipSoftness.x;
-			num4 += this.m_Panel.clipSoftness.x;
-			num6 -= this.m_Panel.clipSoftness.y;
-			num7 += this.m_Panel.clipSoftness.y;
+			left -= this.m_Panel.clipSoftness.x;
+			right += this.m_Panel.clipSoftness.x;
+			bottom -= this.m_Panel.clipSoftness.y;
+			top += this.m_Panel.clipSoftness.y;
 		}
-		float num8 = Mathf.Lerp(num3, num4, x);
+		float vx = Mathf.Lerp(left, right, x);
 		// Y runs from top to bottom, matching the inverted vertical scrollbar value.
-		float num9 = Mathf.Lerp(num7, num6, y);
+		float vy = Mathf.Lerp(top, bottom, y);
 		if (!updateScrollbars)
 		{
 			// When driven by a scrollbar, the transform moves by the opposite of the clip shift so
@@ -386,16 +386,16 @@ public class DialDraggablePanel : IgnoreTimeScale
 			Vector3 localPosition = this.m_Trans.localPosition;
 			if (this.scale.x != 0f)
 			{
-				localPosition.x += clipRange.x - num8;
+				localPosition.x += clipRange.x - vx;
 			}
 			if (this.scale.y != 0f)
 			{
-				localPosition.y += clipRange.y - num9;
+				localPosition.y += clipRange.y - vy;
 			}
 			this.m_Trans.localPosition = localPosition;
 		}
-		clipRange.x = num8;
-		clipRange.y = num9;
+		clipRange.x = vx;
+		clipRange.y = vy;
 		this.m_Panel.clipRange = clipRange;
 		if (updateScrollbars)
 		{
@@ -429,9 +429,9 @@ public class DialDraggablePanel : IgnoreTimeScale
 
 	public void MoveAbsolute(Vector3 absolute)
 	{
-		Vector3 vector = this.m_Trans.InverseTransformPoint(absolute);
-		Vector3 vector2 = this.m_Trans.InverseTransformPoint(Vector3.zero);
-		this.MoveRelative(vector - vector2);
+		Vector3 a = this.m_Trans.InverseTransformPoint(absolute);
+		Vector3 b = this.m_Trans.InverseTransformPoint(Vector3.zero);
+		this.MoveRelative(a - b);
 	}
 
 	public void Press(bool pressed)
@@ -510,32 +510,32 @@ public class DialDraggablePanel : IgnoreTimeScale
 		// Subtracting the offset at the first drag frame removes the jump caused by the drag
 		// threshold.
 		Ray ray = (!this.smoothDragStart) ? UICamera.currentCamera.ScreenPointToRay(UICamera.currentTouch.pos) : UICamera.currentCamera.ScreenPointToRay(UICamera.currentTouch.pos - this.m_DragStartOffset);
-		float num = 0f;
-		if (this.m_Plane.Raycast(ray, out num))
+		float dist = 0f;
+		if (this.m_Plane.Raycast(ray, out dist))
 		{
-			Vector3 point = ray.GetPoint(num);
-			Vector3 vector = point - this.m_LastPos;
-			this.m_LastPos = point;
-			if (vector.x != 0f || vector.y != 0f)
+			Vector3 currentPos = ray.GetPoint(dist);
+			Vector3 offset = currentPos - this.m_LastPos;
+			this.m_LastPos = currentPos;
+			if (offset.x != 0f || offset.y != 0f)
 			{
-				vector = this.m_Trans.InverseTransformDirection(vector);
-				vector.Scale(this.scale);
-				vector = this.m_Trans.TransformDirection(vector);
+				offset = this.m_Trans.InverseTransformDirection(offset);
+				offset.Scale(this.scale);
+				offset = this.m_Trans.TransformDirection(offset);
 			}
 			// Each frame blends 67% toward momentum plus 0.01 × momentumAmount of the move; with
 			// 35 that adds 0.35 × delta.
-			this.m_Momentum = Vector3.Lerp(this.m_Momentum, this.m_Momentum + vector * (0.01f * this.momentumAmount), 0.67f);
-			Vector3 vector2 = this.m_Panel.CalculateConstrainOffset(this.bounds.min, this.bounds.max);
+			this.m_Momentum = Vector3.Lerp(this.m_Momentum, this.m_Momentum + offset * (0.01f * this.momentumAmount), 0.67f);
+			Vector3 constraint = this.m_Panel.CalculateConstrainOffset(this.bounds.min, this.bounds.max);
 			// Beyond the content bounds the drag moves half as far and momentum halves, for a
 			// rubber-band feel.
-			if (vector2.magnitude > 0.001f)
+			if (constraint.magnitude > 0.001f)
 			{
-				this.MoveAbsolute(vector * 0.5f);
+				this.MoveAbsolute(offset * 0.5f);
 				this.m_Momentum *= 0.5f;
 			}
 			else
 			{
-				this.MoveAbsolute(vector);
+				this.MoveAbsolute(offset);
 			}
 			if (this.restrictWithinPanel && this.m_Panel.clipping != UIDrawCall.Clipping.None && this.dragEffect != DialDraggablePanel.DragEffect.MomentumAndSpring)
 			{
@@ -565,18 +565,18 @@ public class DialDraggablePanel : IgnoreTimeScale
 		{
 			return;
 		}
-		DialMenuListControl component = base.GetComponent<DialMenuListControl>();
-		int itemCount = component.ItemCount;
+		DialMenuListControl DMLC = base.GetComponent<DialMenuListControl>();
+		int itemCount = DMLC.ItemCount;
 		// Wraps around: on the last index the next one is 0. itemCount must not be zero.
-		int num = (this.m_selectedIdx + 1) % itemCount;
-		object[] array = new object[1];
-		array[0] = component.CreatedItems[num];
+		int newRightIndex = (this.m_selectedIdx + 1) % itemCount;
+		object[] param = new object[1];
+		param[0] = DMLC.CreatedItems[newRightIndex];
 		// Pushes the panel 0.6 of a cell first so the snap computed by CalculateConstrain rounds
 		// to the next cell.
-		base.transform.localPosition = new Vector3(base.transform.localPosition.x + component.TotalCellWidthAndGap * 0.6f, base.transform.localPosition.y, base.transform.localPosition.z);
+		base.transform.localPosition = new Vector3(base.transform.localPosition.x + DMLC.TotalCellWidthAndGap * 0.6f, base.transform.localPosition.y, base.transform.localPosition.z);
 		D.Warn("Right Transform Position: " + base.transform.localPosition, false);
 		this.m_bDragDirection = true;
-		this.CalculateConstrain(array);
+		this.CalculateConstrain(param);
 		this.RestrictWithinBounds(false);
 	}
 
@@ -586,17 +586,17 @@ public class DialDraggablePanel : IgnoreTimeScale
 		{
 			return;
 		}
-		DialMenuListControl component = base.GetComponent<DialMenuListControl>();
-		int itemCount = component.ItemCount;
+		DialMenuListControl DMLC = base.GetComponent<DialMenuListControl>();
+		int itemCount = DMLC.ItemCount;
 		// Wraps to the last index when stepping left from 0.
-		int num = (this.m_selectedIdx - 1 >= 0) ? (this.m_selectedIdx - 1) : (itemCount - 1);
-		D.Warn(" Left New Index: " + num, false);
-		object[] array = new object[1];
-		array[0] = component.CreatedItems[num];
-		base.transform.localPosition = new Vector3(base.transform.localPosition.x - component.TotalCellWidthAndGap * 0.6f, base.transform.localPosition.y, base.transform.localPosition.z);
+		int newLeftIndex = (this.m_selectedIdx - 1 >= 0) ? (this.m_selectedIdx - 1) : (itemCount - 1);
+		D.Warn(" Left New Index: " + newLeftIndex, false);
+		object[] param = new object[1];
+		param[0] = DMLC.CreatedItems[newLeftIndex];
+		base.transform.localPosition = new Vector3(base.transform.localPosition.x - DMLC.TotalCellWidthAndGap * 0.6f, base.transform.localPosition.y, base.transform.localPosition.z);
 		this.m_bDragDirection = false;
 		D.Warn("Left Transform Position: " + base.transform.localPosition, false);
-		this.CalculateConstrain(array);
+		this.CalculateConstrain(param);
 		this.RestrictWithinBounds(false);
 	}
 
@@ -607,26 +607,26 @@ public class DialDraggablePanel : IgnoreTimeScale
 
 	private void CalculateConstrain(object[] param)
 	{
-		GameObject gameObject = param[0] as GameObject;
+		GameObject SelectedObject = param[0] as GameObject;
 		// Item objects are named with their index by DialItem.InitItem; any other name throws
 		// here.
-		this.m_selectedIdx = int.Parse(gameObject.name);
-		DialMenuListControl component = base.GetComponent<DialMenuListControl>();
-		int itemCount = component.ItemCount;
-		Vector3 vector = base.transform.parent.InverseTransformPoint(gameObject.transform.position);
-		float num = Mathf.Abs(vector.x / component.TotalCellWidthAndGap);
-		float num2 = Mathf.Abs(base.transform.localPosition.x / component.TotalCellWidthAndGap);
+		this.m_selectedIdx = int.Parse(SelectedObject.name);
+		DialMenuListControl DMLC = base.GetComponent<DialMenuListControl>();
+		int itemCount = DMLC.ItemCount;
+		Vector3 relativeSelectedObjectPos = base.transform.parent.InverseTransformPoint(SelectedObject.transform.position);
+		float selectedItemModAmount = Mathf.Abs(relativeSelectedObjectPos.x / DMLC.TotalCellWidthAndGap);
+		float scrollingObjectModAmount = Mathf.Abs(base.transform.localPosition.x / DMLC.TotalCellWidthAndGap);
 		// When the drag direction matches the side the panel is already on, the selected item's
 		// offset is added and the total rounded to whole cells; otherwise the current offset is
 		// only rounded to the nearest cell.
 		if ((Mathf.Sign(base.transform.localPosition.x) < 0f && !this.m_bDragDirection) || (Mathf.Sign(base.transform.localPosition.x) > 0f && this.m_bDragDirection))
 		{
-			this.m_constraintAmount = new Vector3(Mathf.Sign(base.transform.localPosition.x) * (float)Mathf.RoundToInt(num2 + num) * component.TotalCellWidthAndGap, 0f, 0f);
+			this.m_constraintAmount = new Vector3(Mathf.Sign(base.transform.localPosition.x) * (float)Mathf.RoundToInt(scrollingObjectModAmount + selectedItemModAmount) * DMLC.TotalCellWidthAndGap, 0f, 0f);
 			D.Warn("1. Constraining: " + this.m_constraintAmount, false);
 		}
 		else
 		{
-			this.m_constraintAmount = new Vector3(Mathf.Sign(base.transform.localPosition.x) * (float)Mathf.RoundToInt(num2) * component.TotalCellWidthAndGap, 0f, 0f);
+			this.m_constraintAmount = new Vector3(Mathf.Sign(base.transform.localPosition.x) * (float)Mathf.RoundToInt(scrollingObjectModAmount) * DMLC.TotalCellWidthAndGap, 0f, 0f);
 			D.Warn("2. Constraining: " + this.m_constraintAmount, false);
 		}
 	}
@@ -653,38 +653,38 @@ public class DialDraggablePanel : IgnoreTimeScale
 		{
 			return;
 		}
-		float num = this.UpdateRealTimeDelta();
+		float delta = this.UpdateRealTimeDelta();
 		if (this.showScrollBars != DialDraggablePanel.ShowCondition.Always)
 		{
-			bool flag = false;
-			bool flag2 = false;
+			bool vertical = false;
+			bool horizontal = false;
 			// With WhenDragging, bars show only while a touch owns the drag or momentum is above
 			// 0.01.
 			if (this.showScrollBars != DialDraggablePanel.ShowCondition.WhenDragging || (this.m_DragID != -10 || this.m_Momentum.magnitude > 0.01f))
 			{
-				flag = this.shouldMoveVertically;
-				flag2 = this.shouldMoveHorizontally;
+				vertical = this.shouldMoveVertically;
+				horizontal = this.shouldMoveHorizontally;
 			}
 			if (this.verticalScrollBar)
 			{
-				float num2 = this.verticalScrollBar.alpha;
+				float alpha = this.verticalScrollBar.alpha;
 				// Fades in at 6 per second and out at 3 per second of real time, since this class
 				// is built on IgnoreTimeScale.
-				num2 += ((!flag) ? (-num * 3f) : (num * 6f));
-				num2 = Mathf.Clamp01(num2);
-				if (this.verticalScrollBar.alpha != num2)
+				alpha += ((!vertical) ? (-delta * 3f) : (delta * 6f));
+				alpha = Mathf.Clamp01(alpha);
+				if (this.verticalScrollBar.alpha != alpha)
 				{
-					this.verticalScrollBar.alpha = num2;
+					this.verticalScrollBar.alpha = alpha;
 				}
 			}
 			if (this.horizontalScrollBar)
 			{
-				float num3 = this.horizontalScrollBar.alpha;
-				num3 += ((!flag2) ? (-num * 3f) : (num * 6f));
-				num3 = Mathf.Clamp01(num3);
-				if (this.horizontalScrollBar.alpha != num3)
+				float alpha = this.horizontalScrollBar.alpha;
+				alpha += ((!horizontal) ? (-delta * 3f) : (delta * 6f));
+				alpha = Mathf.Clamp01(alpha);
+				if (this.horizontalScrollBar.alpha != alpha)
 				{
-					this.horizontalScrollBar.alpha = num3;
+					this.horizontalScrollBar.alpha = alpha;
 				}
 			}
 		}
@@ -694,9 +694,9 @@ public class DialDraggablePanel : IgnoreTimeScale
 			this.m_Momentum -= this.scale * (this.m_Scroll * 0.05f);
 			if (this.m_Momentum.magnitude > 0.0001f)
 			{
-				this.m_Scroll = NGUIMath.SpringLerp(this.m_Scroll, 0f, 20f, num);
-				Vector3 vector = NGUIMath.SpringDampen(ref this.m_Momentum, 9f, num);
-				this.MoveAbsolute(vector);
+				this.m_Scroll = NGUIMath.SpringLerp(this.m_Scroll, 0f, 20f, delta);
+				Vector3 offset = NGUIMath.SpringDampen(ref this.m_Momentum, 9f, delta);
+				this.MoveAbsolute(offset);
 				if (this.restrictWithinPanel && this.m_Panel.clipping != UIDrawCall.Clipping.None)
 				{
 					this.RestrictWithinBounds(false);
@@ -711,7 +711,7 @@ public class DialDraggablePanel : IgnoreTimeScale
 		{
 			this.m_Scroll = 0f;
 		}
-		NGUIMath.SpringDampen(ref this.m_Momentum, 9f, num);
+		NGUIMath.SpringDampen(ref this.m_Momentum, 9f, delta);
 	}
 
 	public enum DragEffect
