@@ -56,8 +56,8 @@ public class DialItem : MonoBehaviour
 
 	private void TransformMenuItem()
 	{
-		Vector3 vector = this.m_OriParentPos - base.transform.parent.transform.localPosition;
-		this.m_percentage = vector.x / base.transform.parent.GetComponent<DialMenuListControl>().TotalDialMenuWidth + this.m_originalPercentageLocation;
+		Vector3 movingDelta = this.m_OriParentPos - base.transform.parent.transform.localPosition;
+		this.m_percentage = movingDelta.x / base.transform.parent.GetComponent<DialMenuListControl>().TotalDialMenuWidth + this.m_originalPercentageLocation;
 		// Keeps only the fraction so items wrap round the path; for example 1.3 becomes 0.3 and
 		// -0.2 becomes 0.8.
 		this.m_percentage -= Mathf.Floor(this.m_percentage);
@@ -65,12 +65,12 @@ public class DialItem : MonoBehaviour
 		// Items within the tolerance of either path end count as selected; with 0.15 that means
 		// below 0.15 or above 0.85.
 		bool flag = this.m_scrollToleranceTuning > this.m_percentage || this.m_percentage > 1f - this.m_scrollToleranceTuning;
-		DialMenuListControl component = base.transform.parent.GetComponent<DialMenuListControl>();
+		DialMenuListControl mlc = base.transform.parent.GetComponent<DialMenuListControl>();
 		// The event fires only when the selected ID changes, not once every frame while the item
 		// stays near the ends.
-		if (flag && component.selectedID.ToString() != base.gameObject.name && int.TryParse(base.gameObject.name, out this.m_selectedIdx))
+		if (flag && mlc.selectedID.ToString() != base.gameObject.name && int.TryParse(base.gameObject.name, out this.m_selectedIdx))
 		{
-			component.selectedID = this.m_selectedIdx;
+			mlc.selectedID = this.m_selectedIdx;
 			DialItem.OnMenuItemisSelected.InvokeEvent(new object[]
 			{
 				base.gameObject
