@@ -254,45 +254,45 @@ public class DialMenuListControl : MonoBehaviour
 			return;
 		}
 		this.m_selected = new Unit(BH6Constants.STARTER_UNITS[this.m_selectedid]);
-		string text = Text.Get("USS_TITLE", TextSubjectVerbAgreement.SINGULAR);
-		string text2 = string.Format(Text.Get("USS_CONTENT", TextSubjectVerbAgreement.SINGULAR), Text.Get(this.m_selected.getMetaUnit().UnitName, TextSubjectVerbAgreement.SINGULAR));
-		string text3 = Text.Get(this.m_selected.getMetaUnit().UnitName, TextSubjectVerbAgreement.SINGULAR);
+		string title = Text.Get("USS_TITLE", TextSubjectVerbAgreement.SINGULAR);
+		string content = string.Format(Text.Get("USS_CONTENT", TextSubjectVerbAgreement.SINGULAR), Text.Get(this.m_selected.getMetaUnit().UnitName, TextSubjectVerbAgreement.SINGULAR));
+		string unitName = Text.Get(this.m_selected.getMetaUnit().UnitName, TextSubjectVerbAgreement.SINGULAR);
 		// The unit name is wrapped in its element's colour wherever it appears in the popup text.
 		// If the localized name is empty, Replace would throw, so that case is skipped.
-		if (text3 != string.Empty)
+		if (unitName != string.Empty)
 		{
 			switch (this.m_selected.getMetaUnit().UnitElement)
 			{
 			case MUnit.enumUnitElement.eRED:
 			{
-				if (text2.Contains(text3))
+				if (content.Contains(unitName))
 				{
-					string newValue = "[F7A1B1]" + text3 + "[-]";
-					text2 = text2.Replace(text3, newValue);
+					string newValue = "[F7A1B1]" + unitName + "[-]";
+					content = content.Replace(unitName, newValue);
 				}
 				break;
 			}
 			case MUnit.enumUnitElement.eGREEN:
 			{
-				if (text2.Contains(text3))
+				if (content.Contains(unitName))
 				{
-					string newValue = "[00FF00]" + text3 + "[-]";
-					text2 = text2.Replace(text3, newValue);
+					string newValue = "[00FF00]" + unitName + "[-]";
+					content = content.Replace(unitName, newValue);
 				}
 				break;
 			}
 			case MUnit.enumUnitElement.eBLUE:
 			{
-				if (text2.Contains(text3))
+				if (content.Contains(unitName))
 				{
-					string newValue = "[00BFFF]" + text3 + "[-]";
-					text2 = text2.Replace(text3, newValue);
+					string newValue = "[00BFFF]" + unitName + "[-]";
+					content = content.Replace(unitName, newValue);
 				}
 				break;
 			}
 			}
 		}
-		EvbeDor.Service.Get<PopupService>().ShowGeneralPopup(text, text2, ErrorType.OtherErrors, Text.Get("USS_BUTTON_POSITIVE", TextSubjectVerbAgreement.SINGULAR), new GalnovoAction(this.OnConfirm), Text.Get("USS_BUTTON_NEGATIVE", TextSubjectVerbAgreement.SINGULAR), new GalnovoAction(this.OnCancel), true, true);
+		EvbeDor.Service.Get<PopupService>().ShowGeneralPopup(title, content, ErrorType.OtherErrors, Text.Get("USS_BUTTON_POSITIVE", TextSubjectVerbAgreement.SINGULAR), new GalnovoAction(this.OnConfirm), Text.Get("USS_BUTTON_NEGATIVE", TextSubjectVerbAgreement.SINGULAR), new GalnovoAction(this.OnCancel), true, true);
 	}
 
 	private void OnCancel(params object[] param)
@@ -395,11 +395,11 @@ public class DialMenuListControl : MonoBehaviour
 		// The scene objects are hidden afterwards.
 		GameUtility.UnloadOtherPrefabs();
 		GC.Collect();
-		GameObject[] array = this.m_objs;
-		for (int i = 0; i < array.Length; i++)
+		GameObject[] objs = this.m_objs;
+		for (int i = 0; i < objs.Length; i++)
 		{
-			GameObject gameObject = array[i];
-			gameObject.SetActive(false);
+			GameObject obj = objs[i];
+			obj.SetActive(false);
 		}
 
 		yield break;
