@@ -72,13 +72,13 @@ public class DragContent : MonoBehaviour
     {
         // The wait ends when the press ends or a drag clears m_pressed; m_active then stays false
         // and the later click counts as a selection.
-        float m_startTime = Time.time;
+        float startTime = Time.time;
         float timeElapsed = 0.0f;
         m_active = false;
 
         while (m_pressed)
         {
-            timeElapsed = Time.time - m_startTime;
+            timeElapsed = Time.time - startTime;
             if (timeElapsed > m_holdTimerThreshold)
             {
                 // Set before the click arrives so the release after a hold does not also select
