@@ -639,9 +639,9 @@ public class EnemyController : MonoBehaviour {
 		if(data.parms == null) return;
 		// The parameter order must match the OnComplete calls: damage int, target GameObject,
 		// flight duration float.
-		int damageValue = (int)((object[])data.parms)[0];
-		GameObject target = ((object[])data.parms)[1] as GameObject;
-		float flightDuration = (float)((object[])data.parms)[2];
+		int damageValue = (int)data.parms[0];
+		GameObject target = data.parms[1] as GameObject;
+		float flightDuration = (float)data.parms[2];
 
 		SoundService ss = EvbeDor.Service.Get<SoundService>();
 		ss.Play("White_explosion", SoundOpt.None, "White_explosion", true, 1f, 1f, 128, 0, false);
@@ -680,14 +680,14 @@ public class EnemyController : MonoBehaviour {
 
 			// Slots are damage, the particle to destroy, and the target, matching the OnComplete
 			// arguments in AttackNormal and AddAttackTweener.
-			Damage dmg = ((object[])data.parms)[0] as Damage;
+			Damage dmg = data.parms[0] as Damage;
 			
-			GameObject target = (((object[])data.parms)[2] as GameObject);
+			GameObject target = (data.parms[2] as GameObject);
 			GameObject enemyExplosion = Instantiate(BattlePrefabsManager.Instance._particleExplosions[(int)this.Type], target.transform.position, this.transform.rotation) as GameObject;
 			enemyExplosion.transform.Translate(0f, 0f, -1.3f);
 			
 			DealDamageToPlayer(dmg,target);
-			Destroy((((object[])data.parms)[1] as GameObject));
+			Destroy((data.parms[1] as GameObject));
 			
 			// The turn counter is reset only when the hit lands, so the countdown label changes
 			// after the impact, not at launch.

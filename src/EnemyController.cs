@@ -877,10 +877,10 @@ public class EnemyController : MonoBehaviour
     /// </summary>
     public void AddAttackTweener(TweenEvent data)
     {
-        if ((object[])data.parms == null) return;
-        int damageValue = (int)((object[])data.parms)[0];
-        GameObject target = ((object[])data.parms)[1] as GameObject;
-        float flightDuration = (float)((object[])data.parms)[2];
+        if (data.parms == null) return;
+        int damageValue = (int)data.parms[0];
+        GameObject target = data.parms[1] as GameObject;
+        float flightDuration = (float)data.parms[2];
         // Play enemy attack sound.
         EvbeDor.Service.Get<SoundService>().Play("White_explosion", SoundOpt.None, "White_explosion", true, 1f, 1f, 128);
         // Get screen coordinates of this enemy.
@@ -917,18 +917,18 @@ public class EnemyController : MonoBehaviour
     private void OnCompleteTweenAddExplodeParticles(TweenEvent data)
     {
         isAttacking = false;
-        if ((object[])data.parms != null)
+        if (data.parms != null)
         {
             if (this == null) {
                 return;
             }
-            Damage damage = ((object[])data.parms)[0] as Damage;
-            GameObject target = ((object[])data.parms)[2] as GameObject;
+            Damage damage = data.parms[0] as Damage;
+            GameObject target = data.parms[2] as GameObject;
             GameObject explosionParticle = Instantiate(BattlePrefabsManager.Instance._particleExplosions[(int)Type], target.transform.position, this.transform.rotation) as GameObject;
             // Moves the explosion 1.3 units along -z from the target.
             explosionParticle.transform.Translate(0, 0, -1.3f);
             this.DealDamageToPlayer(damage, target);
-            Destroy((((object[])data.parms)[1] as GameObject));
+            Destroy((data.parms[1] as GameObject));
             this.ResetUnitActionCounter();
             _dirty = true;
         }
@@ -1388,15 +1388,15 @@ public class EnemyController : MonoBehaviour
     /// </summary>
     public static EnemyController LoadFromFile(MobUnit mobInfo)
     {
-        GameObject obj = Instantiate(Resources.Load("Puzzle/mob_prefab_v3")) as GameObject;
+        GameObject mobObject = Instantiate(Resources.Load("Puzzle/mob_prefab_v3")) as GameObject;
 
-        EnemyController enemy = obj.GetComponent<EnemyController>();
+        EnemyController enemy = mobObject.GetComponent<EnemyController>();
         GameObject avatarPrefab = mobInfo.GetFullUnitPrefab();
         if (avatarPrefab)
         {
             GameObject avatar = Instantiate(avatarPrefab) as GameObject;
             avatar.SetActive(true);
-            avatar.transform.parent = obj.transform.Find ("bot").transform;
+            avatar.transform.parent = mobObject.transform.Find ("bot").transform;
             avatar.transform.localPosition = Vector3.zero;
             enemy.animatedAvatar = avatar;
             GameUtility.setBossScale(avatar, (mobInfo.GetFileName() == "boss_group"));
@@ -1413,9 +1413,9 @@ public class EnemyController : MonoBehaviour
     /// </summary>
     public static EnemyController LoadEnemyWithStats(int id, int hp, int ap, int turns, Tile.TileType type)
     {
-        GameObject obj = Instantiate(Resources.Load("Puzzle/mob_prefab_v3")) as GameObject;
+        GameObject mobObject = Instantiate(Resources.Load("Puzzle/mob_prefab_v3")) as GameObject;
 
-        EnemyController enemy = obj.GetComponent<EnemyController>();
+        EnemyController enemy = mobObject.GetComponent<EnemyController>();
         Unit unit = new Unit((uint)id);
 
         GameObject avatarPrefab = unit.GetFullUnitPrefab();
@@ -1423,7 +1423,7 @@ public class EnemyController : MonoBehaviour
         {
             GameObject avatar = Instantiate(avatarPrefab) as GameObject;
             avatar.SetActive(true);
-            avatar.transform.parent = obj.transform.Find("bot").transform;
+            avatar.transform.parent = mobObject.transform.Find("bot").transform;
             avatar.transform.localPosition = Vector3.zero;
             enemy.animatedAvatar = avatar;
             GameUtility.setBossScale(avatar, true);
@@ -1691,38 +1691,38 @@ public class EnemyController : MonoBehaviour
         {
             case MobSkillType.ExtraAttack:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyExtraAttack>();
-                component.initWithMMobSpecialSkill(skillInfo);
+                var skill = this.gameObject.AddComponent<SkillEnemyExtraAttack>();
+                skill.initWithMMobSpecialSkill(skillInfo);
                 break;
             }
             case MobSkillType.RedShield:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyShield>();
-                component.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kRed);
+                var skill = this.gameObject.AddComponent<SkillEnemyShield>();
+                skill.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kRed);
                 break;
             }
             case MobSkillType.BlueShield:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyShield>();
-                component.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kBlue);
+                var skill = this.gameObject.AddComponent<SkillEnemyShield>();
+                skill.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kBlue);
                 break;
             }
             case MobSkillType.GreenShield:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyShield>();
-                component.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kGreen);
+                var skill = this.gameObject.AddComponent<SkillEnemyShield>();
+                skill.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kGreen);
                 break;
             }
             case MobSkillType.YellowShield:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyShield>();
-                component.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kYellow);
+                var skill = this.gameObject.AddComponent<SkillEnemyShield>();
+                skill.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kYellow);
                 break;
             }
             case MobSkillType.PurpleShield:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyShield>();
-                component.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kPurple);
+                var skill = this.gameObject.AddComponent<SkillEnemyShield>();
+                skill.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kPurple);
                 break;
             }
             case MobSkillType.SelfRevive:
@@ -1732,98 +1732,98 @@ public class EnemyController : MonoBehaviour
             }
             case MobSkillType.RandomConvertGem:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyAddBoardBlocker>();
-                component.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kEmpty);
+                var skill = this.gameObject.AddComponent<SkillEnemyAddBoardBlocker>();
+                skill.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kEmpty);
                 break;
             }
             case MobSkillType.RedConvertGem:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyAddBoardBlocker>();
-                component.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kRed);
+                var skill = this.gameObject.AddComponent<SkillEnemyAddBoardBlocker>();
+                skill.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kRed);
                 break;
             }
             case MobSkillType.GreenConvertGem:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyAddBoardBlocker>();
-                component.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kGreen);
+                var skill = this.gameObject.AddComponent<SkillEnemyAddBoardBlocker>();
+                skill.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kGreen);
                 break;
             }
             case MobSkillType.BlueConvertGem:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyAddBoardBlocker>();
-                component.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kBlue);
+                var skill = this.gameObject.AddComponent<SkillEnemyAddBoardBlocker>();
+                skill.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kBlue);
                 break;
             }
             case MobSkillType.PurpleConvertGem:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyAddBoardBlocker>();
-                component.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kPurple);
+                var skill = this.gameObject.AddComponent<SkillEnemyAddBoardBlocker>();
+                skill.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kPurple);
                 break;
             }
             case MobSkillType.YellowConvertGem:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyAddBoardBlocker>();
-                component.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kYellow);
+                var skill = this.gameObject.AddComponent<SkillEnemyAddBoardBlocker>();
+                skill.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kYellow);
                 break;
             }
             case MobSkillType.HealingConvertGem:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyAddBoardBlocker>();
-                component.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kHealing);
+                var skill = this.gameObject.AddComponent<SkillEnemyAddBoardBlocker>();
+                skill.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kHealing);
                 break;
             }
             case MobSkillType.ComboShield:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyComboShield>();
-                component.initWithMMobSpecialSkill(skillInfo);
+                var skill = this.gameObject.AddComponent<SkillEnemyComboShield>();
+                skill.initWithMMobSpecialSkill(skillInfo);
                 break;
             }
             case MobSkillType.Enrage:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyEnrage>();
-                component.initWithMMobSpecialSkill(skillInfo);
+                var skill = this.gameObject.AddComponent<SkillEnemyEnrage>();
+                skill.initWithMMobSpecialSkill(skillInfo);
                 break;
             }
             case MobSkillType.Healing:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyHeal>();
-                component.initWithMMobSpecialSkill(skillInfo);
+                var skill = this.gameObject.AddComponent<SkillEnemyHeal>();
+                skill.initWithMMobSpecialSkill(skillInfo);
                 break;
             }
             case MobSkillType.RedEncrypt:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyEncrypt>();
-                component.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kRed);
+                var skill = this.gameObject.AddComponent<SkillEnemyEncrypt>();
+                skill.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kRed);
                 break;
             }
             case MobSkillType.GreenEncrypt:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyEncrypt>();
-                component.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kGreen);
+                var skill = this.gameObject.AddComponent<SkillEnemyEncrypt>();
+                skill.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kGreen);
                 break;
             }
             case MobSkillType.BlueEncrypt:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyEncrypt>();
-                component.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kBlue);
+                var skill = this.gameObject.AddComponent<SkillEnemyEncrypt>();
+                skill.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kBlue);
                 break;
             }
             case MobSkillType.PurpleEncrypt:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyEncrypt>();
-                component.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kPurple);
+                var skill = this.gameObject.AddComponent<SkillEnemyEncrypt>();
+                skill.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kPurple);
                 break;
             }
             case MobSkillType.YellowEncrypt:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyEncrypt>();
-                component.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kYellow);
+                var skill = this.gameObject.AddComponent<SkillEnemyEncrypt>();
+                skill.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kYellow);
                 break;
             }
             case MobSkillType.HealingEncrypt:
             {
-                var component = this.gameObject.AddComponent<SkillEnemyEncrypt>();
-                component.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kHealing);
+                var skill = this.gameObject.AddComponent<SkillEnemyEncrypt>();
+                skill.initWithMMobSpecialSkill(skillInfo, Tile.TileType.kHealing);
                 break;
             }
         }
