@@ -129,8 +129,8 @@ public class EventsVortexHandler : MonoBehaviour
 		if (Service.Get<TutorialService>().TutorialComplete == true && EvbeDorUtilities.IsNetworkNotAvailable() == false)
 		{
 			ResourceService service = Service.Get<ResourceService>();
-			List<MBaseObject> list = service.GetFullPackage();
-			List<Dictionary<string, object>> missing = service.GetMissingResources(list);
+			List<MBaseObject> resources = service.GetFullPackage();
+			List<Dictionary<string, object>> missing = service.GetMissingResources(resources);
 			if (missing.Count > 0)
 			{
 				AnalyticsManager.trackDLCPopup();
