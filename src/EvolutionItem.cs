@@ -28,7 +28,7 @@ public class EvolutionItem
 	{
 		
 		itemId = Convert.ToUInt32(info.Get<object>("itemId"));
-		amount = (int)info.Get<int>("amount");
+		amount = info.Get<int>("amount");
 		
 	}
 	
