@@ -281,13 +281,13 @@ public class EvoMatWherePopupHandler : MonoBehaviour
 				continue;
 			}
 
-			List<MMasterLoot> list = item.GetLootItems();
-			if (list == null)
+			List<MMasterLoot> lootItems = item.GetLootItems();
+			if (lootItems == null)
 			{
 				continue;
 			}
 
-			foreach (MMasterLoot data in list)
+			foreach (MMasterLoot data in lootItems)
 			{
 				if (m_evoMaterialID == data.EvolveMaterialId)
 				{
@@ -316,14 +316,14 @@ public class EvoMatWherePopupHandler : MonoBehaviour
 				continue;
 			}
 			
-			List<MMasterLoot> list = lkStats.GetLootItems();
+			List<MMasterLoot> lootItems = lkStats.GetLootItems();
 			
-			if (list == null)
+			if (lootItems == null)
 			{
 				continue;
 			}
 
-			foreach (MMasterLoot loot in list)
+			foreach (MMasterLoot loot in lootItems)
 			{
 				if (m_evoMaterialID == loot.EvolveMaterialId)
 				{
@@ -419,13 +419,13 @@ public class EvoMatWherePopupHandler : MonoBehaviour
 			for (int j = 0; j < data.event_list[i].LocationIds.Count; j++)
 			{
 				MLevelStats eventLevel = EvbeDor.Service.Get<QuestService>().GetLevelById(data.event_list[i].LocationIds[j].LocationId);
-				List<MMasterLoot> list = eventLevel.GetLootItems();
-				if (list == null)
+				List<MMasterLoot> lootItems = eventLevel.GetLootItems();
+				if (lootItems == null)
 				{
 					continue;
 				}
 
-				foreach (MMasterLoot item in list)
+				foreach (MMasterLoot item in lootItems)
 				{
 					if ((item.EvolveMaterialId == 0 && !item.Name.Equals(UNIT_STRING))  ||
 					    data.event_list[i].LocationIds[j].LocationId > data.event_list[i].PlayerCurrentLocation)
