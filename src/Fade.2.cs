@@ -180,14 +180,14 @@ public class Fade : MonoBehaviour
     randNum = Random.Range(min, max);
 
     //  テキスト
-    string text = Text.Get(string.Format("{0}{1:D2}", "LOADING_TIP_", randNum));
+    string hint = Text.Get(string.Format("{0}{1:D2}", "LOADING_TIP_", randNum));
     // A missing text keeps the previous tip on screen.
-    if (string.IsNullOrEmpty(text))
+    if (string.IsNullOrEmpty(hint))
     {
       return;
     }
     
-    m_hint.text = text;
+    m_hint.text = hint;
   }
 
 }
