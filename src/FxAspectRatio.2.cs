@@ -16,27 +16,27 @@ public class FxAspectRatio : MonoBehaviour
   {
     // All child particle systems get the first system's size, scaled, so their original sizes are
     // not kept.
-    List<ParticleSystem> list = transform.GetComponentsInChildren<ParticleSystem>().ToList();
-    if(list.Count < 1)
+    List<ParticleSystem> particles = transform.GetComponentsInChildren<ParticleSystem>().ToList();
+    if(particles.Count < 1)
     {
       return;
     }
-    float startSize = list[0].startSize;
+    float startSize = particles[0].startSize;
     //Iphone5を対応
     if(EvbeDor.EvbeDorUtilities.IsHigherScreen())
     {
-      startSize = list[0].startSize * m_Iphone5Ratio;
+      startSize = particles[0].startSize * m_Iphone5Ratio;
     }
     
     //Ipadを対応
     if(EvbeDor.EvbeDorUtilities.IsWiderScreen())
     {
-      startSize = list[0].startSize *m_IpadRatio;
+      startSize = particles[0].startSize *m_IpadRatio;
     }
     
-    for(int i = 0; i < list.Count; i++)
+    for(int i = 0; i < particles.Count; i++)
     {
-      list[i].startSize = startSize;
+      particles[i].startSize = startSize;
     }
   }
 }
