@@ -52,17 +52,17 @@ public class Gacha
 		// becomes a uint.
 		_id = Convert.ToUInt32(info.Get<object>("_id"));
 
-		_nm  = (string)info.Get<string>("_nm");
-		ca  = (int)info.Get<int>("ca");
-		sp  = (int)info.Get<int>("sp");
-		dc  = (int)info.Get<int>("dc");
-		e  = (bool)info.Get<bool>("e");		
-        gi = (int)info.Get<int>("gi");
-		sr = (int)info.Get<int>("sr");
-		cr = (int)info.Get<int>("cr");
-		psd = (double)info.Get<double>("psd");
-		ped = (double)info.Get<double>("ped");
-		bin = (string)info.Get<string>("bin");
+		_nm  = info.Get<string>("_nm");
+		ca  = info.Get<int>("ca");
+		sp  = info.Get<int>("sp");
+		dc  = info.Get<int>("dc");
+		e  = info.Get<bool>("e");		
+        gi = info.Get<int>("gi");
+		sr = info.Get<int>("sr");
+		cr = info.Get<int>("cr");
+		psd = info.Get<double>("psd");
+		ped = info.Get<double>("ped");
+		bin = info.Get<string>("bin");
 		
 	}
     public uint ID { get { return this._id; } }
