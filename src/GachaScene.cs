@@ -850,7 +850,7 @@ public class GachaScene : MonoBehaviour
     // This is for the first Tutorial Gacha
     private void ActivateTutorialGachaAnimation()
     {
-        // With a single entry, result % Count is always 0; for example, a roll of 57 gives 57 % 1
+        // With a single entry, roll % Count is always 0; for example, a roll of 57 gives 57 % 1
         // = 0, so the roll never changes the unit picked.
         List<uint> startingUnits = new List<uint>();
         startingUnits.Add(33);
@@ -864,8 +864,8 @@ public class GachaScene : MonoBehaviour
         if (GameUtility.GetGamePlayer().tutorialGachaUnitID == 0)
         {
             // Random.Range over floats, rounded, gives an integer from 0 to 100.
-            int result = (int) Mathf.Round(UnityEngine.Random.Range(0f, 100f));
-            GameUtility.GetGamePlayer().tutorialGachaUnitID = id = startingUnits[result % startingUnits.Count];
+            int roll = (int) Mathf.Round(UnityEngine.Random.Range(0f, 100f));
+            GameUtility.GetGamePlayer().tutorialGachaUnitID = id = startingUnits[roll % startingUnits.Count];
             GameUtility.GetGamePlayer().IsDirty = true;
             unit = GameUtility.GetGamePlayer().AddUnit(id);
         }
