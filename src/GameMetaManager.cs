@@ -144,8 +144,8 @@ public class GameMetaManager : MetaManager
         {
             // Read as text: a Base64 string holding the gzipped JSON written by SaveMetaTable or
             // copied from the bundle.
-            string str = EvbeDorUtilities.getDataFromFile(LocalPath.DataPath, tableName);
-            byte[] inputData = EvbeDorUtilities.DecodeBase64String(str);
+            string encodedData = EvbeDorUtilities.getDataFromFile(LocalPath.DataPath, tableName);
+            byte[] inputData = EvbeDorUtilities.DecodeBase64String(encodedData);
             string json = Ionic.Zlib.GZipStream.UncompressString(inputData);
 
             // An empty JSON result leaves the table as the constructor built it.
