@@ -541,7 +541,7 @@ public partial class GamePlayer : Player
 		}
 		
 		// Manual parsing.
-		event_mission_id = (int)info.Get<int> ("event_mission_id");
+		event_mission_id = info.Get<int> ("event_mission_id");
 		event_type = info.Get<int> ("event_type");
 		event_desc = info.Get<string> ("event_desc");
 		this.hero_power = info.Get<int> ("hero_power");
@@ -921,10 +921,10 @@ public partial class GamePlayer : Player
 		}
 	}
 	
-	public void ReachQuestClicked(ParentZone zone, bool flag)
+	public void ReachQuestClicked(ParentZone zone, bool clicked)
 	{
 		if (zone != null) {
-			zone.b_reached_quest_clicked = flag;
+			zone.b_reached_quest_clicked = clicked;
 			this.IsDirty = true;
 		}
 	}
@@ -981,7 +981,7 @@ public partial class GamePlayer : Player
 		
 		// Performs the EXP addition and checks if level up is needed and performs corresponding changes
 		if (amount < 0) return false;
-		if (level >= 200) {
+		if (level >= BH6Constants.PLAYER_MAX_LEVEL) {
 			return false;
 		}
 		
@@ -1019,7 +1019,7 @@ public partial class GamePlayer : Player
 		level++;
 		var pl = getMetaPlayerLevel ((int)level);
 		
-		if (level >= 200) {
+		if (level >= BH6Constants.PLAYER_MAX_LEVEL) {
 			exp = 0;
 			max_exp = 0;
 		} else {

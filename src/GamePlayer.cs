@@ -431,53 +431,53 @@ public class GamePlayer : Player
 	public GamePlayer(DictionaryExtended info)
 		: base(info)
 	{
-		Dictionary<string, object> dictionary = info.Get<Dictionary<string, object>>("pending_subscription_purchases");
+		Dictionary<string, object> savedMap = info.Get<Dictionary<string, object>>("pending_subscription_purchases");
 		// This map is created even when the key is missing, so it is never null after loading.
 		pending_subscription_purchases = new Dictionary<int, int>();
-		if (dictionary != null)
+		if (savedMap != null)
 		{
-			foreach (KeyValuePair<string, object> item in dictionary)
+			foreach (KeyValuePair<string, object> entry in savedMap)
 			{
-				pending_subscription_purchases.Add(Convert.ToInt32(item.Key), (item.Value != null) ? Convert.ToInt32(item.Value) : 0);
+				pending_subscription_purchases.Add(Convert.ToInt32(entry.Key), (entry.Value != null) ? Convert.ToInt32(entry.Value) : 0);
 			}
 		}
-		dictionary = info.Get<Dictionary<string, object>>("time_based_resources");
-		if (dictionary != null)
+		savedMap = info.Get<Dictionary<string, object>>("time_based_resources");
+		if (savedMap != null)
 		{
 			time_based_resources = new Dictionary<string, TimeBasedResource>();
-			foreach (KeyValuePair<string, object> item2 in dictionary)
+			foreach (KeyValuePair<string, object> entry in savedMap)
 			{
-				time_based_resources.Add(item2.Key, new TimeBasedResource(item2.Value as Dictionary<string, object>));
+				time_based_resources.Add(entry.Key, new TimeBasedResource(entry.Value as Dictionary<string, object>));
 			}
 		}
-		dictionary = info.Get<Dictionary<string, object>>("settings");
-		if (dictionary != null)
+		savedMap = info.Get<Dictionary<string, object>>("settings");
+		if (savedMap != null)
 		{
 			settings = new Dictionary<string, int>();
-			foreach (KeyValuePair<string, object> item3 in dictionary)
+			foreach (KeyValuePair<string, object> entry in savedMap)
 			{
-				settings.Add(item3.Key, (item3.Value != null) ? Convert.ToInt32(item3.Value) : 0);
+				settings.Add(entry.Key, (entry.Value != null) ? Convert.ToInt32(entry.Value) : 0);
 			}
 		}
-		dictionary = info.Get<Dictionary<string, object>>("units");
-		if (dictionary != null)
+		savedMap = info.Get<Dictionary<string, object>>("units");
+		if (savedMap != null)
 		{
 			units = new Dictionary<string, Unit>();
-			foreach (KeyValuePair<string, object> item4 in dictionary)
+			foreach (KeyValuePair<string, object> entry in savedMap)
 			{
-				units.Add(item4.Key, new Unit(item4.Value as Dictionary<string, object>));
+				units.Add(entry.Key, new Unit(entry.Value as Dictionary<string, object>));
 			}
 		}
 		// The "formations" key must be present, since GetLength on a null array throws. Any entry
 		// that is not an int[] becomes an empty list, so the team count always equals the saved
 		// array's length.
-		object[] array = info.Get<object[]>("formations");
-		formations = new List<List<int>>(array.GetLength(0));
-		for (int i = 0; i < array.GetLength(0); i++)
+		object[] savedFormations = info.Get<object[]>("formations");
+		formations = new List<List<int>>(savedFormations.GetLength(0));
+		for (int i = 0; i < savedFormations.GetLength(0); i++)
 		{
-			if (array[i].GetType().Equals(typeof(int[])))
+			if (savedFormations[i].GetType().Equals(typeof(int[])))
 			{
-				formations.Add(new List<int>((int[])array[i]));
+				formations.Add(new List<int>((int[])savedFormations[i]));
 			}
 			else
 			{
@@ -488,119 +488,119 @@ public class GamePlayer : Player
 		curr_formation_id = info.Get<int>("curr_formation_id");
 		// Clamps a saved index outside 0 to 4 before anything uses it to index formations.
 		validateCurrentFormationID();
-		dictionary = info.Get<Dictionary<string, object>>("zones");
-		if (dictionary != null)
+		savedMap = info.Get<Dictionary<string, object>>("zones");
+		if (savedMap != null)
 		{
 			zones = new Dictionary<string, ParentZone>();
-			foreach (KeyValuePair<string, object> item5 in dictionary)
+			foreach (KeyValuePair<string, object> entry in savedMap)
 			{
-				zones.Add(item5.Key, new ParentZone(item5.Value as Dictionary<string, object>));
+				zones.Add(entry.Key, new ParentZone(entry.Value as Dictionary<string, object>));
 			}
 		}
-		dictionary = info.Get<Dictionary<string, object>>("item_inventory");
-		if (dictionary != null)
+		savedMap = info.Get<Dictionary<string, object>>("item_inventory");
+		if (savedMap != null)
 		{
 			item_inventory = new Dictionary<string, Item>();
-			foreach (KeyValuePair<string, object> item6 in dictionary)
+			foreach (KeyValuePair<string, object> entry in savedMap)
 			{
-				item_inventory.Add(item6.Key, new Item(item6.Value as Dictionary<string, object>));
+				item_inventory.Add(entry.Key, new Item(entry.Value as Dictionary<string, object>));
 			}
 		}
-		dictionary = info.Get<Dictionary<string, object>>("evolve_item_inventory");
-		if (dictionary != null)
+		savedMap = info.Get<Dictionary<string, object>>("evolve_item_inventory");
+		if (savedMap != null)
 		{
 			evolve_item_inventory = new Dictionary<string, EvolutionItem>();
-			foreach (KeyValuePair<string, object> item7 in dictionary)
+			foreach (KeyValuePair<string, object> entry in savedMap)
 			{
-				evolve_item_inventory.Add(item7.Key, new EvolutionItem(item7.Value as Dictionary<string, object>));
+				evolve_item_inventory.Add(entry.Key, new EvolutionItem(entry.Value as Dictionary<string, object>));
 			}
 		}
 		// Social data is restored from the keychain entry that ToDict writes, not from info.
-		Dictionary<string, object> info2 = JsonReader.Deserialize<Dictionary<string, object>>(UtilityBinding.getFromKeychain("bh6", "socialData"));
-		socialData = new SocialData(info2);
+		Dictionary<string, object> socialInfo = JsonReader.Deserialize<Dictionary<string, object>>(UtilityBinding.getFromKeychain("bh6", "socialData"));
+		socialData = new SocialData(socialInfo);
 		battleData = null;
 		// battleData is rebuilt from the saved "battleData" map, which ToDict writes only when a
 		// battle exists.
 		battleData = new BattleData(info.Get<Dictionary<string, object>>("battleData"));
-		dictionary = info.Get<Dictionary<string, object>>("node_rewards");
-		if (dictionary != null)
+		savedMap = info.Get<Dictionary<string, object>>("node_rewards");
+		if (savedMap != null)
 		{
 			node_rewards = new Dictionary<uint, Rewards>();
-			foreach (KeyValuePair<string, object> item8 in dictionary)
+			foreach (KeyValuePair<string, object> entry in savedMap)
 			{
-				node_rewards.Add(Convert.ToUInt32(item8.Key), new Rewards(item8.Value as Dictionary<string, object>));
+				node_rewards.Add(Convert.ToUInt32(entry.Key), new Rewards(entry.Value as Dictionary<string, object>));
 			}
 		}
-		dictionary = info.Get<Dictionary<string, object>>("building_rewards");
-		if (dictionary != null)
+		savedMap = info.Get<Dictionary<string, object>>("building_rewards");
+		if (savedMap != null)
 		{
 			building_rewards = new Dictionary<int, Rewards>();
-			foreach (KeyValuePair<string, object> item9 in dictionary)
+			foreach (KeyValuePair<string, object> entry in savedMap)
 			{
-				building_rewards.Add(Convert.ToInt32(item9.Key), new Rewards(item9.Value as Dictionary<string, object>));
+				building_rewards.Add(Convert.ToInt32(entry.Key), new Rewards(entry.Value as Dictionary<string, object>));
 			}
 		}
-		dictionary = info.Get<Dictionary<string, object>>("bundleDictionary");
-		if (dictionary != null)
+		savedMap = info.Get<Dictionary<string, object>>("bundleDictionary");
+		if (savedMap != null)
 		{
 			bundleDictionary = new Dictionary<int, BundleObject>();
-			foreach (KeyValuePair<string, object> item10 in dictionary)
+			foreach (KeyValuePair<string, object> entry in savedMap)
 			{
-				bundleDictionary.Add(Convert.ToInt32(item10.Key), new BundleObject(item10.Value as Dictionary<string, object>));
+				bundleDictionary.Add(Convert.ToInt32(entry.Key), new BundleObject(entry.Value as Dictionary<string, object>));
 			}
 		}
-		dictionary = info.Get<Dictionary<string, object>>("bundlePurchased");
-		if (dictionary != null)
+		savedMap = info.Get<Dictionary<string, object>>("bundlePurchased");
+		if (savedMap != null)
 		{
 			bundlePurchased = new Dictionary<int, int>();
-			foreach (KeyValuePair<string, object> item11 in dictionary)
+			foreach (KeyValuePair<string, object> entry in savedMap)
 			{
-				bundlePurchased.Add(Convert.ToInt32(item11.Key), Convert.ToInt32(item11.Value));
+				bundlePurchased.Add(Convert.ToInt32(entry.Key), Convert.ToInt32(entry.Value));
 			}
 		}
-		dictionary = info.Get<Dictionary<string, object>>("eventBundleTriggerTime");
-		if (dictionary != null)
+		savedMap = info.Get<Dictionary<string, object>>("eventBundleTriggerTime");
+		if (savedMap != null)
 		{
 			eventBundleTriggerTime = new Dictionary<int, long>();
-			foreach (KeyValuePair<string, object> item12 in dictionary)
+			foreach (KeyValuePair<string, object> entry in savedMap)
 			{
-				eventBundleTriggerTime.Add(Convert.ToInt32(item12.Key), Convert.ToInt64(item12.Value));
+				eventBundleTriggerTime.Add(Convert.ToInt32(entry.Key), Convert.ToInt64(entry.Value));
 			}
 		}
-		dictionary = info.Get<Dictionary<string, object>>("inboxPlayerReadDictionary");
-		if (dictionary != null)
+		savedMap = info.Get<Dictionary<string, object>>("inboxPlayerReadDictionary");
+		if (savedMap != null)
 		{
 			inboxPlayerReadDictionary = new Dictionary<int, int>();
-			foreach (KeyValuePair<string, object> item13 in dictionary)
+			foreach (KeyValuePair<string, object> entry in savedMap)
 			{
-				inboxPlayerReadDictionary.Add(Convert.ToInt32(item13.Key), Convert.ToInt32(item13.Value));
+				inboxPlayerReadDictionary.Add(Convert.ToInt32(entry.Key), Convert.ToInt32(entry.Value));
 			}
 		}
-		dictionary = info.Get<Dictionary<string, object>>("inboxPlayerClaimedDictionary");
-		if (dictionary != null)
+		savedMap = info.Get<Dictionary<string, object>>("inboxPlayerClaimedDictionary");
+		if (savedMap != null)
 		{
 			inboxPlayerClaimedDictionary = new Dictionary<int, int>();
-			foreach (KeyValuePair<string, object> item14 in dictionary)
+			foreach (KeyValuePair<string, object> entry in savedMap)
 			{
-				inboxPlayerClaimedDictionary.Add(Convert.ToInt32(item14.Key), Convert.ToInt32(item14.Value));
+				inboxPlayerClaimedDictionary.Add(Convert.ToInt32(entry.Key), Convert.ToInt32(entry.Value));
 			}
 		}
-		dictionary = info.Get<Dictionary<string, object>>("inboxBroadcastReadDictionary");
-		if (dictionary != null)
+		savedMap = info.Get<Dictionary<string, object>>("inboxBroadcastReadDictionary");
+		if (savedMap != null)
 		{
 			inboxBroadcastReadDictionary = new Dictionary<int, int>();
-			foreach (KeyValuePair<string, object> item15 in dictionary)
+			foreach (KeyValuePair<string, object> entry in savedMap)
 			{
-				inboxBroadcastReadDictionary.Add(Convert.ToInt32(item15.Key), Convert.ToInt32(item15.Value));
+				inboxBroadcastReadDictionary.Add(Convert.ToInt32(entry.Key), Convert.ToInt32(entry.Value));
 			}
 		}
-		dictionary = info.Get<Dictionary<string, object>>("inboxBroadcastClaimedDictionary");
-		if (dictionary != null)
+		savedMap = info.Get<Dictionary<string, object>>("inboxBroadcastClaimedDictionary");
+		if (savedMap != null)
 		{
 			inboxBroadcastClaimedDictionary = new Dictionary<int, int>();
-			foreach (KeyValuePair<string, object> item16 in dictionary)
+			foreach (KeyValuePair<string, object> entry in savedMap)
 			{
-				inboxBroadcastClaimedDictionary.Add(Convert.ToInt32(item16.Key), Convert.ToInt32(item16.Value));
+				inboxBroadcastClaimedDictionary.Add(Convert.ToInt32(entry.Key), Convert.ToInt32(entry.Value));
 			}
 		}
 		// Each list starts empty. The try blocks leave it empty when the key is missing or has the
@@ -608,10 +608,10 @@ public class GamePlayer : Player
 		inboxPlayerReadServerUpdateList = new List<int>();
 		try
 		{
-			int[] array2 = info.Get<int[]>("inboxPlayerReadServerUpdateList");
-			for (int j = 0; j < array2.GetLength(0); j++)
+			int[] playerReadIds = info.Get<int[]>("inboxPlayerReadServerUpdateList");
+			for (int j = 0; j < playerReadIds.GetLength(0); j++)
 			{
-				inboxPlayerReadServerUpdateList.Add(array2[j]);
+				inboxPlayerReadServerUpdateList.Add(playerReadIds[j]);
 			}
 		}
 		catch (Exception)
@@ -620,10 +620,10 @@ public class GamePlayer : Player
 		inboxPlayerClaimedServerUpdateList = new List<int>();
 		try
 		{
-			int[] array3 = info.Get<int[]>("inboxPlayerClaimedServerUpdateList");
-			for (int k = 0; k < array3.GetLength(0); k++)
+			int[] playerClaimedIds = info.Get<int[]>("inboxPlayerClaimedServerUpdateList");
+			for (int k = 0; k < playerClaimedIds.GetLength(0); k++)
 			{
-				inboxPlayerClaimedServerUpdateList.Add(array3[k]);
+				inboxPlayerClaimedServerUpdateList.Add(playerClaimedIds[k]);
 			}
 		}
 		catch (Exception)
@@ -633,10 +633,10 @@ public class GamePlayer : Player
 		try
 		{
 			// Reward IDs are saved as strings, so each one is parsed back to uint here.
-			string[] array4 = info.Get<string[]>("hero_rewards");
-			for (int l = 0; l < array4.GetLength(0); l++)
+			string[] rewardIds = info.Get<string[]>("hero_rewards");
+			for (int l = 0; l < rewardIds.GetLength(0); l++)
 			{
-				hero_rewards.Add(Convert.ToUInt32(array4[l]));
+				hero_rewards.Add(Convert.ToUInt32(rewardIds[l]));
 			}
 		}
 		catch (Exception)
@@ -645,10 +645,10 @@ public class GamePlayer : Player
 		inboxBroadcastReadServerUpdateList = new List<int>();
 		try
 		{
-			int[] array5 = info.Get<int[]>("inboxBroadcastReadServerUpdateList");
-			for (int m = 0; m < array5.GetLength(0); m++)
+			int[] broadcastReadIds = info.Get<int[]>("inboxBroadcastReadServerUpdateList");
+			for (int m = 0; m < broadcastReadIds.GetLength(0); m++)
 			{
-				inboxBroadcastReadServerUpdateList.Add(array5[m]);
+				inboxBroadcastReadServerUpdateList.Add(broadcastReadIds[m]);
 			}
 		}
 		catch (Exception)
@@ -657,10 +657,10 @@ public class GamePlayer : Player
 		inboxBroadcastClaimedServerUpdateList = new List<int>();
 		try
 		{
-			int[] array6 = info.Get<int[]>("inboxBroadcastClaimedServerUpdateList");
-			for (int n = 0; n < array6.GetLength(0); n++)
+			int[] broadcastClaimedIds = info.Get<int[]>("inboxBroadcastClaimedServerUpdateList");
+			for (int n = 0; n < broadcastClaimedIds.GetLength(0); n++)
 			{
-				inboxBroadcastClaimedServerUpdateList.Add(array6[n]);
+				inboxBroadcastClaimedServerUpdateList.Add(broadcastClaimedIds[n]);
 			}
 		}
 		catch (Exception)
@@ -669,77 +669,77 @@ public class GamePlayer : Player
 		missionLogList = new List<int>();
 		try
 		{
-			int[] array7 = info.Get<int[]>("missionLogList");
-			for (int num = 0; num < array7.GetLength(0); num++)
+			int[] missionIds = info.Get<int[]>("missionLogList");
+			for (int i = 0; i < missionIds.GetLength(0); i++)
 			{
-				missionLogList.Add(array7[num]);
+				missionLogList.Add(missionIds[i]);
 			}
 		}
 		catch (Exception)
 		{
 		}
-		dictionary = info.Get<Dictionary<string, object>>("missionLogDict");
-		if (dictionary != null)
+		savedMap = info.Get<Dictionary<string, object>>("missionLogDict");
+		if (savedMap != null)
 		{
 			missionLogDict = new Dictionary<int, MissionLogStatus>();
-			foreach (KeyValuePair<string, object> item17 in dictionary)
+			foreach (KeyValuePair<string, object> entry in savedMap)
 			{
 				// Keys and values come back as strings or boxed numbers; the value is cast to the
 				// enum from the integer that ToDict writes.
-				int key = Convert.ToInt32(item17.Key);
-				int status = Convert.ToInt32(item17.Value);
+				int key = Convert.ToInt32(entry.Key);
+				int status = Convert.ToInt32(entry.Value);
 				missionLogDict.Add(key, (MissionLogStatus)status);
 			}
 		}
-		dictionary = info.Get<Dictionary<string, object>>("unitKnowledgeDictionary");
-		if (dictionary != null)
+		savedMap = info.Get<Dictionary<string, object>>("unitKnowledgeDictionary");
+		if (savedMap != null)
 		{
 			unitKnowledgeDictionary = new Dictionary<uint, UnitKnowledgeType>();
-			foreach (KeyValuePair<string, object> item18 in dictionary)
+			foreach (KeyValuePair<string, object> entry in savedMap)
 			{
-				uint key2 = Convert.ToUInt32(item18.Key);
-				int status2 = Convert.ToInt32(item18.Value);
-				unitKnowledgeDictionary.Add(key2, (UnitKnowledgeType)status2);
+				uint unitId = Convert.ToUInt32(entry.Key);
+				int knowledge = Convert.ToInt32(entry.Value);
+				unitKnowledgeDictionary.Add(unitId, (UnitKnowledgeType)knowledge);
 			}
 		}
 		// Always created, so the map is empty rather than null when the key is missing.
 		appStoreItemDict = new Dictionary<string, AppstoreItem>();
-		dictionary = info.Get<Dictionary<string, object>>("appStoreItemDict");
-		if (dictionary != null)
+		savedMap = info.Get<Dictionary<string, object>>("appStoreItemDict");
+		if (savedMap != null)
 		{
-			foreach (KeyValuePair<string, object> item19 in dictionary)
+			foreach (KeyValuePair<string, object> entry in savedMap)
 			{
 				// Each value is a JSON string of its own, matching ToDict, which serializes every
 				// app-store item separately.
-				AppstoreItem appstoreItem = JsonReader.Deserialize<AppstoreItem>(item19.Value.ToString());
+				AppstoreItem appstoreItem = JsonReader.Deserialize<AppstoreItem>(entry.Value.ToString());
 				int result = 0;
 				if (!int.TryParse(appstoreItem.itemId, out result))
 				{
 					appstoreItem.ID = result;
 				}
-				appStoreItemDict.Add(item19.Key, appstoreItem);
+				appStoreItemDict.Add(entry.Key, appstoreItem);
 			}
 		}
 		// Created empty first so a missing key leaves an empty map.
 		cashBundleRejected = new Dictionary<string, int>();
-		dictionary = info.Get<Dictionary<string, object>>("cashBundleRejected");
-		if (dictionary != null)
+		savedMap = info.Get<Dictionary<string, object>>("cashBundleRejected");
+		if (savedMap != null)
 		{
-			foreach (KeyValuePair<string, object> item20 in dictionary)
+			foreach (KeyValuePair<string, object> entry in savedMap)
 			{
-				int value = Convert.ToInt32(item20.Value);
-				cashBundleRejected.Add(item20.Key, value);
+				int value = Convert.ToInt32(entry.Value);
+				cashBundleRejected.Add(entry.Key, value);
 			}
 		}
 		cashBundlePurchased = new List<string>();
 		try
 		{
-			string[] array8 = info.Get<string[]>("cashBundlePurchased");
-			if (array8 != null)
+			string[] purchasedIds = info.Get<string[]>("cashBundlePurchased");
+			if (purchasedIds != null)
 			{
-				for (int num2 = 0; num2 < array8.Length; num2++)
+				for (int i = 0; i < purchasedIds.Length; i++)
 				{
-					cashBundlePurchased.Add(array8[num2]);
+					cashBundlePurchased.Add(purchasedIds[i]);
 				}
 			}
 		}
@@ -748,13 +748,13 @@ public class GamePlayer : Player
 		}
 		// Read from "talentsUnlocked"; talentsUnlockedLevel keeps its null default when the key is
 		// absent.
-		dictionary = info.Get<Dictionary<string, object>>("talentsUnlocked");
-		if (dictionary != null)
+		savedMap = info.Get<Dictionary<string, object>>("talentsUnlocked");
+		if (savedMap != null)
 		{
 			talentsUnlockedLevel = new Dictionary<int, int>();
-			foreach (KeyValuePair<string, object> item21 in dictionary)
+			foreach (KeyValuePair<string, object> entry in savedMap)
 			{
-				talentsUnlockedLevel.Add(Convert.ToInt32(item21.Key), Convert.ToInt32(item21.Value));
+				talentsUnlockedLevel.Add(Convert.ToInt32(entry.Key), Convert.ToInt32(entry.Value));
 			}
 		}
 		event_mission_id = info.Get<int>("event_mission_id");
@@ -998,58 +998,58 @@ public class GamePlayer : Player
 	/// </summary>
 	public override Dictionary<string, object> ToDict()
 	{
-		Dictionary<string, object> dictionary = base.ToDict();
-		dictionary.Add("pending_subscription_purchases", pending_subscription_purchases);
+		Dictionary<string, object> playerDict = base.ToDict();
+		playerDict.Add("pending_subscription_purchases", pending_subscription_purchases);
 		if (time_based_resources != null)
 		{
-			Dictionary<string, object> dictionary2 = new Dictionary<string, object>();
+			Dictionary<string, object> resourcesDict = new Dictionary<string, object>();
 			foreach (KeyValuePair<string, TimeBasedResource> time_based_resource in time_based_resources)
 			{
-				dictionary2.Add(time_based_resource.Key, time_based_resource.Value.ToDict());
+				resourcesDict.Add(time_based_resource.Key, time_based_resource.Value.ToDict());
 			}
-			dictionary.Add("time_based_resources", dictionary2);
+			playerDict.Add("time_based_resources", resourcesDict);
 		}
-		dictionary.Add("settings", settings);
+		playerDict.Add("settings", settings);
 		if (units != null)
 		{
-			Dictionary<string, object> dictionary3 = new Dictionary<string, object>();
+			Dictionary<string, object> unitsDict = new Dictionary<string, object>();
 			foreach (KeyValuePair<string, Unit> unit in units)
 			{
-				dictionary3.Add(unit.Key, unit.Value.ToDict());
+				unitsDict.Add(unit.Key, unit.Value.ToDict());
 			}
-			dictionary.Add("units", dictionary3);
+			playerDict.Add("units", unitsDict);
 		}
-		dictionary.Add("formations", formations);
-		dictionary.Add("curr_leader_unit", curr_leader_unit);
+		playerDict.Add("formations", formations);
+		playerDict.Add("curr_leader_unit", curr_leader_unit);
 		// Clamps before writing, so a saved curr_formation_id is always between 0 and 4.
 		validateCurrentFormationID();
-		dictionary.Add("curr_formation_id", curr_formation_id);
+		playerDict.Add("curr_formation_id", curr_formation_id);
 		if (zones != null)
 		{
-			Dictionary<string, object> dictionary4 = new Dictionary<string, object>();
+			Dictionary<string, object> zonesDict = new Dictionary<string, object>();
 			foreach (KeyValuePair<string, ParentZone> zone in zones)
 			{
-				dictionary4.Add(zone.Key, zone.Value.ToDict());
+				zonesDict.Add(zone.Key, zone.Value.ToDict());
 			}
-			dictionary.Add("zones", dictionary4);
+			playerDict.Add("zones", zonesDict);
 		}
 		if (item_inventory != null)
 		{
-			Dictionary<string, object> dictionary5 = new Dictionary<string, object>();
+			Dictionary<string, object> itemsDict = new Dictionary<string, object>();
 			foreach (KeyValuePair<string, Item> item in item_inventory)
 			{
-				dictionary5.Add(item.Key, item.Value.ToDict());
+				itemsDict.Add(item.Key, item.Value.ToDict());
 			}
-			dictionary.Add("item_inventory", dictionary5);
+			playerDict.Add("item_inventory", itemsDict);
 		}
 		if (evolve_item_inventory != null)
 		{
-			Dictionary<string, object> dictionary6 = new Dictionary<string, object>();
+			Dictionary<string, object> evolveItemsDict = new Dictionary<string, object>();
 			foreach (KeyValuePair<string, EvolutionItem> evolve_item in evolve_item_inventory)
 			{
-				dictionary6.Add(evolve_item.Key, evolve_item.Value.ToDict());
+				evolveItemsDict.Add(evolve_item.Key, evolve_item.Value.ToDict());
 			}
-			dictionary.Add("evolve_item_inventory", dictionary6);
+			playerDict.Add("evolve_item_inventory", evolveItemsDict);
 		}
 		if (socialData != null)
 		{
@@ -1060,188 +1060,188 @@ public class GamePlayer : Player
 		}
 		if (battleData != null)
 		{
-			dictionary.Add("battleData", battleData.ToDict());
+			playerDict.Add("battleData", battleData.ToDict());
 		}
 		if (node_rewards != null)
 		{
-			Dictionary<string, object> dictionary7 = new Dictionary<string, object>();
+			Dictionary<string, object> nodeRewardsDict = new Dictionary<string, object>();
 			foreach (KeyValuePair<uint, Rewards> node_reward in node_rewards)
 			{
 				// JSON object keys must be strings, so numeric keys are written with ToString and
 				// parsed back when loading.
-				dictionary7.Add(node_reward.Key.ToString(), node_reward.Value.ToDict());
+				nodeRewardsDict.Add(node_reward.Key.ToString(), node_reward.Value.ToDict());
 			}
-			dictionary.Add("node_rewards", dictionary7);
+			playerDict.Add("node_rewards", nodeRewardsDict);
 		}
 		if (building_rewards != null)
 		{
-			Dictionary<string, object> dictionary8 = new Dictionary<string, object>();
+			Dictionary<string, object> buildingRewardsDict = new Dictionary<string, object>();
 			foreach (KeyValuePair<int, Rewards> building_reward in building_rewards)
 			{
-				dictionary8.Add(building_reward.Key.ToString(), building_reward.Value.ToDict());
+				buildingRewardsDict.Add(building_reward.Key.ToString(), building_reward.Value.ToDict());
 			}
-			dictionary.Add("building_rewards", dictionary8);
+			playerDict.Add("building_rewards", buildingRewardsDict);
 		}
 		if (hero_rewards != null)
 		{
-			List<string> list = new List<string>();
+			List<string> heroRewardIds = new List<string>();
 			for (int i = 0; i < hero_rewards.Count; i++)
 			{
-				list.Add(hero_rewards[i].ToString());
+				heroRewardIds.Add(hero_rewards[i].ToString());
 			}
-			dictionary.Add("hero_rewards", list);
+			playerDict.Add("hero_rewards", heroRewardIds);
 		}
 		if (bundleDictionary != null)
 		{
-			Dictionary<string, object> dictionary9 = new Dictionary<string, object>();
-			foreach (KeyValuePair<int, BundleObject> item2 in bundleDictionary)
+			Dictionary<string, object> bundlesDict = new Dictionary<string, object>();
+			foreach (KeyValuePair<int, BundleObject> bundle in bundleDictionary)
 			{
-				dictionary9.Add(item2.Key.ToString(), item2.Value.ToDict());
+				bundlesDict.Add(bundle.Key.ToString(), bundle.Value.ToDict());
 			}
-			dictionary.Add("bundleDictionary", dictionary9);
+			playerDict.Add("bundleDictionary", bundlesDict);
 		}
 		if (bundlePurchased != null)
 		{
-			Dictionary<string, object> dictionary10 = new Dictionary<string, object>();
+			Dictionary<string, object> bundlePurchasedDict = new Dictionary<string, object>();
 			foreach (KeyValuePair<int, int> purchase in bundlePurchased)
 			{
-				dictionary10.Add(purchase.Key.ToString(), purchase.Value);
+				bundlePurchasedDict.Add(purchase.Key.ToString(), purchase.Value);
 			}
-			dictionary.Add("bundlePurchased", dictionary10);
+			playerDict.Add("bundlePurchased", bundlePurchasedDict);
 		}
 		if (eventBundleTriggerTime != null)
 		{
-			Dictionary<string, object> dictionary11 = new Dictionary<string, object>();
+			Dictionary<string, object> triggerTimesDict = new Dictionary<string, object>();
 			foreach (KeyValuePair<int, long> triggerTime in eventBundleTriggerTime)
 			{
-				dictionary11.Add(triggerTime.Key.ToString(), triggerTime.Value);
+				triggerTimesDict.Add(triggerTime.Key.ToString(), triggerTime.Value);
 			}
-			dictionary.Add("eventBundleTriggerTime", dictionary11);
+			playerDict.Add("eventBundleTriggerTime", triggerTimesDict);
 		}
 		if (inboxPlayerReadDictionary != null)
 		{
-			Dictionary<string, object> dictionary12 = new Dictionary<string, object>();
+			Dictionary<string, object> playerReadDict = new Dictionary<string, object>();
 			foreach (KeyValuePair<int, int> message in inboxPlayerReadDictionary)
 			{
-				dictionary12.Add(message.Key.ToString(), message.Value);
+				playerReadDict.Add(message.Key.ToString(), message.Value);
 			}
-			dictionary.Add("inboxPlayerReadDictionary", dictionary12);
+			playerDict.Add("inboxPlayerReadDictionary", playerReadDict);
 		}
 		if (inboxPlayerClaimedDictionary != null)
 		{
-			Dictionary<string, object> dictionary13 = new Dictionary<string, object>();
+			Dictionary<string, object> playerClaimedDict = new Dictionary<string, object>();
 			foreach (KeyValuePair<int, int> message in inboxPlayerClaimedDictionary)
 			{
-				dictionary13.Add(message.Key.ToString(), message.Value);
+				playerClaimedDict.Add(message.Key.ToString(), message.Value);
 			}
-			dictionary.Add("inboxPlayerClaimedDictionary", dictionary13);
+			playerDict.Add("inboxPlayerClaimedDictionary", playerClaimedDict);
 		}
 		if (inboxBroadcastReadDictionary != null)
 		{
-			Dictionary<string, object> dictionary14 = new Dictionary<string, object>();
+			Dictionary<string, object> broadcastReadDict = new Dictionary<string, object>();
 			foreach (KeyValuePair<int, int> message in inboxBroadcastReadDictionary)
 			{
-				dictionary14.Add(message.Key.ToString(), message.Value);
+				broadcastReadDict.Add(message.Key.ToString(), message.Value);
 			}
-			dictionary.Add("inboxBroadcastReadDictionary", dictionary14);
+			playerDict.Add("inboxBroadcastReadDictionary", broadcastReadDict);
 		}
 		if (inboxBroadcastClaimedDictionary != null)
 		{
-			Dictionary<string, object> dictionary15 = new Dictionary<string, object>();
+			Dictionary<string, object> broadcastClaimedDict = new Dictionary<string, object>();
 			foreach (KeyValuePair<int, int> message in inboxBroadcastClaimedDictionary)
 			{
-				dictionary15.Add(message.Key.ToString(), message.Value);
+				broadcastClaimedDict.Add(message.Key.ToString(), message.Value);
 			}
-			dictionary.Add("inboxBroadcastClaimedDictionary", dictionary15);
+			playerDict.Add("inboxBroadcastClaimedDictionary", broadcastClaimedDict);
 		}
-		dictionary.Add("inboxPlayerReadServerUpdateList", inboxPlayerReadServerUpdateList);
-		dictionary.Add("inboxPlayerClaimedServerUpdateList", inboxPlayerClaimedServerUpdateList);
-		dictionary.Add("inboxBroadcastReadServerUpdateList", inboxBroadcastReadServerUpdateList);
-		dictionary.Add("inboxBroadcastClaimedServerUpdateList", inboxBroadcastClaimedServerUpdateList);
-		dictionary.Add("missionLogList", missionLogList);
+		playerDict.Add("inboxPlayerReadServerUpdateList", inboxPlayerReadServerUpdateList);
+		playerDict.Add("inboxPlayerClaimedServerUpdateList", inboxPlayerClaimedServerUpdateList);
+		playerDict.Add("inboxBroadcastReadServerUpdateList", inboxBroadcastReadServerUpdateList);
+		playerDict.Add("inboxBroadcastClaimedServerUpdateList", inboxBroadcastClaimedServerUpdateList);
+		playerDict.Add("missionLogList", missionLogList);
 		if (missionLogDict != null)
 		{
-			Dictionary<string, object> dictionary16 = new Dictionary<string, object>();
+			Dictionary<string, object> missionLogsDict = new Dictionary<string, object>();
 			foreach (KeyValuePair<int, MissionLogStatus> missionLog in missionLogDict)
 			{
-				dictionary16.Add(missionLog.Key.ToString(), (int)missionLog.Value);
+				missionLogsDict.Add(missionLog.Key.ToString(), (int)missionLog.Value);
 			}
-			dictionary.Add("missionLogDict", dictionary16);
+			playerDict.Add("missionLogDict", missionLogsDict);
 		}
 		if (unitKnowledgeDictionary != null)
 		{
-			Dictionary<string, object> dictionary17 = new Dictionary<string, object>();
+			Dictionary<string, object> unitKnowledgeDict = new Dictionary<string, object>();
 			foreach (KeyValuePair<uint, UnitKnowledgeType> unitKnowledge in unitKnowledgeDictionary)
 			{
-				dictionary17.Add(unitKnowledge.Key.ToString(), (int)unitKnowledge.Value);
+				unitKnowledgeDict.Add(unitKnowledge.Key.ToString(), (int)unitKnowledge.Value);
 			}
-			dictionary.Add("unitKnowledgeDictionary", dictionary17);
+			playerDict.Add("unitKnowledgeDictionary", unitKnowledgeDict);
 		}
 		if (appStoreItemDict != null)
 		{
-			Dictionary<string, object> dictionary18 = new Dictionary<string, object>();
+			Dictionary<string, object> appStoreItemsDict = new Dictionary<string, object>();
 			foreach (KeyValuePair<string, AppstoreItem> appStoreItem in appStoreItemDict)
 			{
 				// Each app-store item is stored as its own JSON string, which the loader
 				// deserializes entry by entry.
-				string value2 = JsonWriter.Serialize(appStoreItem.Value.ToDict());
-				dictionary18.Add(appStoreItem.Key, value2);
+				string itemJson = JsonWriter.Serialize(appStoreItem.Value.ToDict());
+				appStoreItemsDict.Add(appStoreItem.Key, itemJson);
 			}
-			dictionary.Add("appStoreItemDict", dictionary18);
+			playerDict.Add("appStoreItemDict", appStoreItemsDict);
 		}
-		dictionary.Add("event_mission_id", event_mission_id);
-		dictionary.Add("event_type", event_type);
-		dictionary.Add("event_desc", event_desc);
-		dictionary.Add("agreeToEULA", agreeToEULA);
-		dictionary.Add("hero_power", hero_power);
-		dictionary.Add("social_gacha_ticket", social_gacha_ticket);
-		dictionary.Add("premium_gacha_ticket", premium_gacha_ticket);
-		dictionary.Add("energy_fill_time_reduction", energy_fill_time_reduction);
-		dictionary.Add("pushNotificationEnabled", pushNotificationEnabled);
-		dictionary.Add("playerGraphicsLevel", (int)playerGraphicsLevel);
-		dictionary.Add("playerGameLanguage", (int)playerGameLanguage);
-		dictionary.Add("tutorialStep", tutorialStep);
-		dictionary.Add("um_tutorialStep", um_tutorialStep);
-		dictionary.Add("hasCompletedAllySelectTutorial", hasCompletedAllySelectTutorial);
-		dictionary.Add("hasCompletedGachaTutorial", hasCompletedGachaTutorial);
-		dictionary.Add("tutorialGachaUnitID", tutorialGachaUnitID);
-		dictionary.Add("starterUnitId", starterUnitId);
-		dictionary.Add("paidUser", paidUser);
-		dictionary.Add("rateApp", rateApp);
-		dictionary.Add("doneDailyLogin", doneDailyLogin);
-		dictionary.Add("totalGachaNormal", totalGachaNormal);
-		dictionary.Add("totalGachaPremium", totalGachaPremium);
+		playerDict.Add("event_mission_id", event_mission_id);
+		playerDict.Add("event_type", event_type);
+		playerDict.Add("event_desc", event_desc);
+		playerDict.Add("agreeToEULA", agreeToEULA);
+		playerDict.Add("hero_power", hero_power);
+		playerDict.Add("social_gacha_ticket", social_gacha_ticket);
+		playerDict.Add("premium_gacha_ticket", premium_gacha_ticket);
+		playerDict.Add("energy_fill_time_reduction", energy_fill_time_reduction);
+		playerDict.Add("pushNotificationEnabled", pushNotificationEnabled);
+		playerDict.Add("playerGraphicsLevel", (int)playerGraphicsLevel);
+		playerDict.Add("playerGameLanguage", (int)playerGameLanguage);
+		playerDict.Add("tutorialStep", tutorialStep);
+		playerDict.Add("um_tutorialStep", um_tutorialStep);
+		playerDict.Add("hasCompletedAllySelectTutorial", hasCompletedAllySelectTutorial);
+		playerDict.Add("hasCompletedGachaTutorial", hasCompletedGachaTutorial);
+		playerDict.Add("tutorialGachaUnitID", tutorialGachaUnitID);
+		playerDict.Add("starterUnitId", starterUnitId);
+		playerDict.Add("paidUser", paidUser);
+		playerDict.Add("rateApp", rateApp);
+		playerDict.Add("doneDailyLogin", doneDailyLogin);
+		playerDict.Add("totalGachaNormal", totalGachaNormal);
+		playerDict.Add("totalGachaPremium", totalGachaPremium);
 		// The arrays are added as they are, so their lengths are saved without change.
-		dictionary.Add("levelUpAchievementCount", levelUpAchievementCount);
-		dictionary.Add("evolveAchievementCount", evolveAchievementCount);
-		dictionary.Add("jpPlayerDOB", jpPlayerDOB);
-		dictionary.Add("jpInquiryCount", jpInquiryCount);
+		playerDict.Add("levelUpAchievementCount", levelUpAchievementCount);
+		playerDict.Add("evolveAchievementCount", evolveAchievementCount);
+		playerDict.Add("jpPlayerDOB", jpPlayerDOB);
+		playerDict.Add("jpInquiryCount", jpInquiryCount);
 		if (talentsUnlockedLevel != null)
 		{
-			Dictionary<string, object> dictionary20 = new Dictionary<string, object>();
+			Dictionary<string, object> talentsDict = new Dictionary<string, object>();
 			foreach (KeyValuePair<int, int> talent in talentsUnlockedLevel)
 			{
-				dictionary20.Add(talent.Key.ToString(), talent.Value);
+				talentsDict.Add(talent.Key.ToString(), talent.Value);
 			}
-			dictionary.Add("talentsUnlocked", dictionary20);
+			playerDict.Add("talentsUnlocked", talentsDict);
 		}
-		dictionary.Add("starter_pack_start_time", starter_pack_start_time);
-		dictionary.Add("starter_pack_purchased", starter_pack_purchased);
-		dictionary.Add("starter_pack_preDLC_started", starter_pack_preDLC_started);
-		dictionary.Add("starter_pack_preDLC_expired", starter_pack_preDLC_expired);
-		dictionary.Add("starter_pack_postDLC_started", starter_pack_postDLC_started);
-		dictionary.Add("starter_pack_postDLC_expired", starter_pack_postDLC_expired);
+		playerDict.Add("starter_pack_start_time", starter_pack_start_time);
+		playerDict.Add("starter_pack_purchased", starter_pack_purchased);
+		playerDict.Add("starter_pack_preDLC_started", starter_pack_preDLC_started);
+		playerDict.Add("starter_pack_preDLC_expired", starter_pack_preDLC_expired);
+		playerDict.Add("starter_pack_postDLC_started", starter_pack_postDLC_started);
+		playerDict.Add("starter_pack_postDLC_expired", starter_pack_postDLC_expired);
 		if (cashBundleRejected != null)
 		{
-			Dictionary<string, object> dictionary19 = new Dictionary<string, object>();
+			Dictionary<string, object> rejectedDict = new Dictionary<string, object>();
 			foreach (KeyValuePair<string, int> rejected in cashBundleRejected)
 			{
-				dictionary19.Add(rejected.Key, rejected.Value);
+				rejectedDict.Add(rejected.Key, rejected.Value);
 			}
-			dictionary.Add("cashBundleRejected", dictionary19);
+			playerDict.Add("cashBundleRejected", rejectedDict);
 		}
-		dictionary.Add("cashBundlePurchased", cashBundlePurchased);
-		return dictionary;
+		playerDict.Add("cashBundlePurchased", cashBundlePurchased);
+		return playerDict;
 	}
 
 	/// <summary>
@@ -1252,34 +1252,34 @@ public class GamePlayer : Player
 	/// </summary>
 	public override Dictionary<string, object> GetCustomData()
 	{
-		Dictionary<string, object> dictionary = new Dictionary<string, object>();
-		List<int> list = formations[curr_formation_id];
-		dictionary.Add(GameConstant.KEY_CURRENT_FORMATION, list);
+		Dictionary<string, object> formationData = new Dictionary<string, object>();
+		List<int> formationIds = formations[curr_formation_id];
+		formationData.Add(GameConstant.KEY_CURRENT_FORMATION, formationIds);
 		List<Unit> activeFormation = GetActiveFormation(curr_formation_id);
 		if (activeFormation.Count > 0 && activeFormation[0] != null)
 		{
-			dictionary.Add(GameConstant.KEY_LEADER_ID, activeFormation[0].ID);
+			formationData.Add(GameConstant.KEY_LEADER_ID, activeFormation[0].ID);
 		}
 		else
 		{
 			D.Warn("No leader found in active formation");
 		}
-		List<Dictionary<string, object>> list2 = new List<Dictionary<string, object>>();
+		List<Dictionary<string, object>> unitDicts = new List<Dictionary<string, object>>();
 		foreach (Unit item in activeFormation)
 		{
 			if (item != null)
 			{
-				list2.Add(item.ToDict());
+				unitDicts.Add(item.ToDict());
 			}
 			else
 			{
-				list2.Add(null);
+				unitDicts.Add(null);
 			}
 		}
-		dictionary.Add(GameConstant.KEY_CURRENT_UNITS, list2);
-		Dictionary<string, object> dictionary2 = base.GetCustomData();
-		dictionary2.Add(GameConstant.KEY_DEFAULT_FORMATION, dictionary);
-		return dictionary2;
+		formationData.Add(GameConstant.KEY_CURRENT_UNITS, unitDicts);
+		Dictionary<string, object> customData = base.GetCustomData();
+		customData.Add(GameConstant.KEY_DEFAULT_FORMATION, formationData);
+		return customData;
 	}
 
 	/// <summary>
@@ -1385,11 +1385,11 @@ public class GamePlayer : Player
 		}
 	}
 
-	public void ReachQuestClicked(ParentZone zone, bool flag)
+	public void ReachQuestClicked(ParentZone zone, bool clicked)
 	{
 		if (zone != null)
 		{
-			zone.b_reached_quest_clicked = flag;
+			zone.b_reached_quest_clicked = clicked;
 			IsDirty = true;
 		}
 	}
@@ -1448,7 +1448,7 @@ public class GamePlayer : Player
 	{
 		level++;
 		MPlayerLevel metaPlayerLevel = getMetaPlayerLevel(level);
-		if (level >= 200)
+		if (level >= BH6Constants.PLAYER_MAX_LEVEL)
 		{
 			exp = 0;
 			max_exp = 0;
@@ -1513,12 +1513,12 @@ public class GamePlayer : Player
 			TimeBasedResource timeBasedResource = time_based_resources["energy"];
 			if (timeBasedResource != null)
 			{
-				int num = timeBasedResource.MaxValue - timeBasedResource.Value;
-				if (num < 0)
+				int gap = timeBasedResource.MaxValue - timeBasedResource.Value;
+				if (gap < 0)
 				{
-					num = 0;
+					gap = 0;
 				}
-				return timeBasedResource.AddValue(num);
+				return timeBasedResource.AddValue(gap);
 			}
 		}
 		return false;
@@ -1635,27 +1635,27 @@ public class GamePlayer : Player
 	/// </summary>
 	public bool DeductGachaTicket(GachaTicketType type, int amount)
 	{
-		int num = 0;
+		int tickets = 0;
 		if (type == GachaTicketType.Social)
 		{
-			num = social_gacha_ticket;
+			tickets = social_gacha_ticket;
 		}
 		else if (type == GachaTicketType.Premium)
 		{
-			num = premium_gacha_ticket;
+			tickets = premium_gacha_ticket;
 		}
-		if (amount > num)
+		if (amount > tickets)
 		{
 			return false;
 		}
-		num -= amount;
+		tickets -= amount;
 		if (type == GachaTicketType.Social)
 		{
-			social_gacha_ticket = num;
+			social_gacha_ticket = tickets;
 		}
 		else if (type == GachaTicketType.Premium)
 		{
-			premium_gacha_ticket = num;
+			premium_gacha_ticket = tickets;
 		}
 		IsDirty = true;
 		return true;
@@ -1667,12 +1667,12 @@ public class GamePlayer : Player
 	/// </summary>
 	public Dictionary<string, Unit> GetAllUnits()
 	{
-		Dictionary<string, Unit> dictionary = null;
+		Dictionary<string, Unit> unitsCopy = null;
 		if (units != null)
 		{
-			dictionary = new Dictionary<string, Unit>(units);
+			unitsCopy = new Dictionary<string, Unit>(units);
 		}
-		return dictionary;
+		return unitsCopy;
 	}
 
 	public List<Unit> GetSelectedFormation()
@@ -1689,22 +1689,22 @@ public class GamePlayer : Player
 	{
 		if (formations.Count > 0)
 		{
-			List<int> list = formations[idx];
-			List<Unit> list2 = new List<Unit>(formations.Count);
-			for (int i = 0; i < list.Count; i++)
+			List<int> unitIds = formations[idx];
+			List<Unit> formationUnits = new List<Unit>(formations.Count);
+			for (int i = 0; i < unitIds.Count; i++)
 			{
-				int key = list[i];
+				int key = unitIds[i];
 				Unit value = null;
 				if (key > 0 && units.TryGetValue(key.ToString(), out value))
 				{
-					list2.Add(value);
+					formationUnits.Add(value);
 				}
 				else
 				{
-					list2.Add(null);
+					formationUnits.Add(null);
 				}
 			}
-			return list2;
+			return formationUnits;
 		}
 		return null;
 	}
@@ -1715,15 +1715,15 @@ public class GamePlayer : Player
 	public int GetFormationCost(int idx)
 	{
 		List<Unit> activeFormation = GetActiveFormation(idx);
-		int num = 0;
+		int totalCost = 0;
 		foreach (Unit item in activeFormation)
 		{
 			if (item != null)
 			{
-				num += item.getMetaUnit().Cost;
+				totalCost += item.getMetaUnit().Cost;
 			}
 		}
-		return num;
+		return totalCost;
 	}
 
 	public int GetSelectedFormationCost()
@@ -1740,31 +1740,31 @@ public class GamePlayer : Player
 	/// </summary>
 	public void ChangeFormation(int idx, List<int> newFormation, bool save = true)
 	{
-		int num = 0;
+		int changedSlots = 0;
 		for (int i = 0; i < newFormation.Count; i++)
 		{
-			Unit unit = GetUnit((uint)newFormation[i]);
-			Unit unit2 = GetUnit((uint)formations[idx][i]);
-			if (unit != null || unit2 != null)
+			Unit newUnit = GetUnit((uint)newFormation[i]);
+			Unit oldUnit = GetUnit((uint)formations[idx][i]);
+			if (newUnit != null || oldUnit != null)
 			{
-				if (unit == null && unit2 != null)
+				if (newUnit == null && oldUnit != null)
 				{
-					num++;
+					changedSlots++;
 				}
-				else if (unit != null && unit2 == null)
+				else if (newUnit != null && oldUnit == null)
 				{
-					num++;
+					changedSlots++;
 				}
-				else if (unit.unit_id != unit2.unit_id)
+				else if (newUnit.unit_id != oldUnit.unit_id)
 				{
-					num++;
+					changedSlots++;
 				}
 			}
 		}
-		if (num > 0 && GetUnit((uint)newFormation[0]) != null)
+		if (changedSlots > 0 && GetUnit((uint)newFormation[0]) != null)
 		{
 			// Reports the count together with the unit type in the new first slot.
-			AnalyticsManager.trackEditTeam(GetUnit((uint)newFormation[0]).unit_id, num);
+			AnalyticsManager.trackEditTeam(GetUnit((uint)newFormation[0]).unit_id, changedSlots);
 		}
 		formations[idx] = newFormation;
 		GameUtility.UnloadOtherPrefabs();
@@ -1864,17 +1864,17 @@ public class GamePlayer : Player
 	/// </summary>
 	public bool AddUnitExp(Unit unit, int exp)
 	{
-		bool flag = false;
+		bool leveledUp = false;
 		if (unit != null)
 		{
-			flag = unit.AddEXP(exp);
+			leveledUp = unit.AddEXP(exp);
 			IsDirty = true;
-			if (flag)
+			if (leveledUp)
 			{
 				AchievementManager.UnitLevelUp(unit.level);
 			}
 		}
-		return flag;
+		return leveledUp;
 	}
 
 	/// <summary>
@@ -2070,9 +2070,9 @@ public class GamePlayer : Player
 		}
 		else
 		{
-			Rewards rewards2 = new Rewards((uint)levelStats.NodeId);
-			rewards2.stars = stars;
-			building_rewards.Add(levelStats.NodeId, rewards2);
+			Rewards newRewards = new Rewards((uint)levelStats.NodeId);
+			newRewards.stars = stars;
+			building_rewards.Add(levelStats.NodeId, newRewards);
 			result = true;
 		}
 		IsDirty = true;
@@ -2084,15 +2084,15 @@ public class GamePlayer : Player
 	/// </summary>
 	public int TotalStarsObtained()
 	{
-		int num = 0;
+		int totalStars = 0;
 		if (node_rewards != null && node_rewards.Count > 0)
 		{
 			foreach (KeyValuePair<uint, Rewards> node_reward in node_rewards)
 			{
-				num += node_reward.Value.stars;
+				totalStars += node_reward.Value.stars;
 			}
 		}
-		return num;
+		return totalStars;
 	}
 
 	/// <summary>
@@ -2120,20 +2120,20 @@ public class GamePlayer : Player
 		if (node_rewards.ContainsKey(locationID))
 		{
 			Rewards rewards = node_rewards[locationID];
-			int num = 0;
+			int conditionsMet = 0;
 			if (cond1)
 			{
-				num++;
+				conditionsMet++;
 			}
 			if (cond2)
 			{
-				num++;
+				conditionsMet++;
 			}
 			if (cond3)
 			{
-				num++;
+				conditionsMet++;
 			}
-			if (num > rewards.stars && num == 3)
+			if (conditionsMet > rewards.stars && conditionsMet == 3)
 			{
 				result = true;
 			}
@@ -2162,10 +2162,10 @@ public class GamePlayer : Player
 		}
 		else
 		{
-			Rewards rewards2 = new Rewards(locationID, cond1, cond2, cond3);
-			node_rewards.Add(locationID, rewards2);
-			result = (rewards2.CalculateStars() && cond1 && cond2 && cond3);
-			rewards2.hasRewarded = (hasRewarded || rewards2.hasRewarded);
+			Rewards newRewards = new Rewards(locationID, cond1, cond2, cond3);
+			node_rewards.Add(locationID, newRewards);
+			result = (newRewards.CalculateStars() && cond1 && cond2 && cond3);
+			newRewards.hasRewarded = (hasRewarded || newRewards.hasRewarded);
 		}
 		IsDirty = true;
 		return result;
@@ -2190,9 +2190,9 @@ public class GamePlayer : Player
 		}
 		else
 		{
-			Rewards rewards2 = new Rewards(mapId);
-			rewards2.stars = stars;
-			node_rewards.Add(mapId, rewards2);
+			Rewards newRewards = new Rewards(mapId);
+			newRewards.stars = stars;
+			node_rewards.Add(mapId, newRewards);
 			result = true;
 		}
 		IsDirty = true;
@@ -2312,10 +2312,10 @@ public class GamePlayer : Player
 		HttpResponse httpResponse = param[0] as HttpResponse;
 		if (httpResponse.IsSuccess())
 		{
-			FriendRequest[] array = JsonReader.Deserialize<FriendRequest[]>(httpResponse.GetDecodedResponse());
-			foreach (FriendRequest item in array)
+			FriendRequest[] requests = JsonReader.Deserialize<FriendRequest[]>(httpResponse.GetDecodedResponse());
+			foreach (FriendRequest request in requests)
 			{
-				socialData.AddFriendRequest(item);
+				socialData.AddFriendRequest(request);
 			}
 			IsDirty = true;
 		}
@@ -2433,8 +2433,8 @@ public class GamePlayer : Player
 		{
 			foreach (KeyValuePair<string, ParentZone> zone in zones)
 			{
-				ParentZone value2 = zone.Value;
-				value2.PrintData_DEBUG();
+				ParentZone parentZone = zone.Value;
+				parentZone.PrintData_DEBUG();
 			}
 		}
 		else
@@ -2888,15 +2888,15 @@ public class GamePlayer : Player
 	/// </summary>
 	public int GetNewMissionLogCount()
 	{
-		int num = 0;
+		int newCount = 0;
 		foreach (KeyValuePair<int, MissionLogStatus> item in missionLogDict)
 		{
 			if (item.Value == MissionLogStatus.NEW)
 			{
-				num++;
+				newCount++;
 			}
 		}
-		return num;
+		return newCount;
 	}
 
 	public bool HasClaimedMissionLogReward(int chapterID)
@@ -3005,7 +3005,7 @@ public class GamePlayer : Player
 	/// </summary>
 	public int totalExp()
 	{
-		int num2 = 0;
+		int totalXp = 0;
 		MetaTable<MPlayerLevel> metaTable = (MetaTable<MPlayerLevel>)GameUtility.GetMetaManager().GetMetaTable("player_xp_revised");
 		if (metaTable != null && metaTable.data != null && metaTable.data.Count > 0)
 		{
@@ -3015,11 +3015,11 @@ public class GamePlayer : Player
 				if (metaTable.data.ContainsKey(key))
 				{
 					MPlayerLevel mPlayerLevel = metaTable.data[key];
-					num2 += mPlayerLevel.xp;
+					totalXp += mPlayerLevel.xp;
 				}
 			}
 		}
-		return num2 += exp;
+		return totalXp += exp;
 	}
 
 	/// <summary>
@@ -3029,7 +3029,7 @@ public class GamePlayer : Player
 	/// </summary>
 	public int GetCurrentLevel()
 	{
-		int num = 0;
+		int foundLevel = 0;
 		MetaTable<MPlayerLevel> metaTable = (MetaTable<MPlayerLevel>)GameUtility.GetMetaManager().GetMetaTable("player_xp_revised");
 		if (metaTable != null && metaTable.data != null && metaTable.data.Count > 0)
 		{
@@ -3042,21 +3042,21 @@ public class GamePlayer : Player
 					MPlayerLevel mPlayerLevel = metaTable.data[key];
 					if (exp < mPlayerLevel.xp)
 					{
-						num = i;
+						foundLevel = i;
 						break;
 					}
 				}
 			}
-			if (num == 0)
+			if (foundLevel == 0)
 			{
-				num = count;
+				foundLevel = count;
 			}
 		}
 		else
 		{
 			return 1;
 		}
-		return num;
+		return foundLevel;
 	}
 
 	/// <summary>
@@ -3073,12 +3073,12 @@ public class GamePlayer : Player
 			exp += previousLevelExp;
 			Debug.LogError("Adjusting EXP ===" + exp + " === adding " + previousLevelExp);
 		}
-		int num = level;
+		int oldLevel = level;
 		if (amount < 0)
 		{
 			return false;
 		}
-		if (level >= 200)
+		if (level >= BH6Constants.PLAYER_MAX_LEVEL)
 		{
 			return false;
 		}
@@ -3096,10 +3096,10 @@ public class GamePlayer : Player
 		}
 		// Analytics gets the level before and after and the amount for every accepted gain,
 		// whether or not the level changed.
-		AnalyticsManager.trackPlayerLevel(num, level, amount);
+		AnalyticsManager.trackPlayerLevel(oldLevel, level, amount);
 		IsDirty = true;
 		setCurrentLevelProgress();
-		return currentLevel - num > 0;
+		return currentLevel - oldLevel > 0;
 	}
 
 	/// <summary>
