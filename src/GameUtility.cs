@@ -68,9 +68,9 @@ public class GameUtility
 			return;
 		}
 		// The popup receives a new Unit built from the argument, not the argument itself.
-		Unit unit2 = new Unit(unit);
+		Unit unitCopy = new Unit(unit);
 		PopupService popupService = Service.Get<PopupService>();
-		popupService.ShowUnitDetail(unit2, callback, _openHUDAfterExtraAction, showlock);
+		popupService.ShowUnitDetail(unitCopy, callback, _openHUDAfterExtraAction, showlock);
 		OpenHUD(true, HUDService.HUDType.Top);
 		OpenHUD(false, HUDService.HUDType.Bottom);
 	}
@@ -120,43 +120,43 @@ public class GameUtility
 		});
 		// Band edges in levels. The search loop starts at Count - 2, so 13 is never compared and
 		// levels above 13 keep earning the last band's delta.
-		List<int> list = new List<int>(new int[]
+		List<int> levelEdges = new List<int>(new int[]
 		{
 			1,
 			8,
 			10,
 			13
 		});
-		int num = (comboHitNumber >= values.Count) ? values[values.Count - 1] : values[comboHitNumber];
-		int num2 = 0;
+		int damage = (comboHitNumber >= values.Count) ? values[values.Count - 1] : values[comboHitNumber];
+		int bandCount = 0;
 		// Finds the highest edge the level is strictly above and stores its index + 1 as the band
-		// count; level 1 or lower leaves num2 at 0, so only the base counts. Level 12 stops at i =
-		// 2 (12 > 10), giving num2 = 3.
-		for (int i = list.Count - 2; i >= 0; i--)
+		// count; level 1 or lower leaves bandCount at 0, so only the base counts. Level 12 stops at i =
+		// 2 (12 > 10), giving bandCount = 3.
+		for (int i = levelEdges.Count - 2; i >= 0; i--)
 		{
-			if (level > list[i])
+			if (level > levelEdges[i])
 			{
-				num2 = i + 1;
+				bandCount = i + 1;
 				break;
 			}
 		}
-		if (num2 > 0)
+		if (bandCount > 0)
 		{
-			int num3 = level;
-			int num4 = 0;
+			int bandTop = level;
+			int bandBonus = 0;
 			// Walks from the top band down, adding the levels in each band times that band's
 			// delta. For level 12: (12-10)*20 = 40, (10-8)*10 = 20, (8-1)*5 = 35, total 95; combo
 			// 2 has base 45, so the result is 140.
-			for (int j = num2; j > 0; j--)
+			for (int j = bandCount; j > 0; j--)
 			{
-				int num5 = num3 - list[j - 1];
-				num4 += num5 * deltas[j];
-				num3 = list[j - 1];
+				int levelsInBand = bandTop - levelEdges[j - 1];
+				bandBonus += levelsInBand * deltas[j];
+				bandTop = levelEdges[j - 1];
 			}
-			num += num4;
+			damage += bandBonus;
 		}
-		D.Log("CalculateSingleHitDemage Result  " + num);
-		return num;
+		D.Log("CalculateSingleHitDemage Result  " + damage);
+		return damage;
 	}
 
 	/// <summary>
@@ -188,37 +188,37 @@ public class GameUtility
 			6,
 			3
 		});
-		List<int> list = new List<int>(new int[]
+		List<int> levelEdges = new List<int>(new int[]
 		{
 			1,
 			8,
 			10,
 			13
 		});
-		int num = (comboHitNumber >= values.Count) ? values[values.Count - 1] : values[comboHitNumber];
-		int num2 = 0;
-		for (int i = list.Count - 2; i >= 0; i--)
+		int damage = (comboHitNumber >= values.Count) ? values[values.Count - 1] : values[comboHitNumber];
+		int bandCount = 0;
+		for (int i = levelEdges.Count - 2; i >= 0; i--)
 		{
-			if (level > list[i])
+			if (level > levelEdges[i])
 			{
-				num2 = i + 1;
+				bandCount = i + 1;
 				break;
 			}
 		}
-		if (num2 > 0)
+		if (bandCount > 0)
 		{
-			int num3 = level;
-			int num4 = 0;
-			for (int j = num2; j > 0; j--)
+			int bandTop = level;
+			int bandBonus = 0;
+			for (int j = bandCount; j > 0; j--)
 			{
-				int num5 = num3 - list[j - 1];
-				num4 += num5 * deltas[j];
-				num3 = list[j - 1];
+				int levelsInBand = bandTop - levelEdges[j - 1];
+				bandBonus += levelsInBand * deltas[j];
+				bandTop = levelEdges[j - 1];
 			}
-			num += num4;
+			damage += bandBonus;
 		}
-		D.Log("CalculateMultiHitDemage Result  " + num);
-		return num;
+		D.Log("CalculateMultiHitDemage Result  " + damage);
+		return damage;
 	}
 
 	/// <summary>
@@ -227,13 +227,13 @@ public class GameUtility
 	/// </summary>
 	public static string formatPrefabName(uint unitId)
 	{
-		string text = unitId.ToString();
-		int num = 4 - text.Length;
-		for (int i = 0; i < num; i++)
+		string prefabName = unitId.ToString();
+		int padCount = 4 - prefabName.Length;
+		for (int i = 0; i < padCount; i++)
 		{
-			text = text.Insert(0, "0");
+			prefabName = prefabName.Insert(0, "0");
 		}
-		return text;
+		return prefabName;
 	}
 
 	/// <summary>
@@ -242,8 +242,8 @@ public class GameUtility
 	/// </summary>
 	public static string formatPrefabName(string prefabName)
 	{
-		int num = 4 - prefabName.Length;
-		for (int i = 0; i < num; i++)
+		int padCount = 4 - prefabName.Length;
+		for (int i = 0; i < padCount; i++)
 		{
 			prefabName = prefabName.Insert(0, "0");
 		}
@@ -317,28 +317,27 @@ public class GameUtility
 	/// </summary>
 	public static int CompareUnitElement(MUnit.enumUnitElement a, MUnit.enumUnitElement b)
 	{
-		Dictionary<MUnit.enumUnitElement, int> dictionary = new Dictionary<MUnit.enumUnitElement, int>();
-		dictionary.Add(MUnit.enumUnitElement.eRED, 1);
-		dictionary.Add(MUnit.enumUnitElement.eBLUE, 2);
-		dictionary.Add(MUnit.enumUnitElement.eGREEN, 3);
-		dictionary.Add(MUnit.enumUnitElement.ePURPLE, 4);
-		dictionary.Add(MUnit.enumUnitElement.eYELLOW, 5);
-		Dictionary<MUnit.enumUnitElement, int> dictionary2 = dictionary;
-		if (!dictionary2.ContainsKey(a) || !dictionary2.ContainsKey(b))
+		Dictionary<MUnit.enumUnitElement, int> elementRanks = new Dictionary<MUnit.enumUnitElement, int>();
+		elementRanks.Add(MUnit.enumUnitElement.eRED, 1);
+		elementRanks.Add(MUnit.enumUnitElement.eBLUE, 2);
+		elementRanks.Add(MUnit.enumUnitElement.eGREEN, 3);
+		elementRanks.Add(MUnit.enumUnitElement.ePURPLE, 4);
+		elementRanks.Add(MUnit.enumUnitElement.eYELLOW, 5);
+		if (!elementRanks.ContainsKey(a) || !elementRanks.ContainsKey(b))
 		{
 			return 0;
 		}
-		if (dictionary2[a] == dictionary2[b])
+		if (elementRanks[a] == elementRanks[b])
 		{
 			return 0;
 		}
 		// A larger rank for a returns -1, so a sorts before b; eYELLOW (5) against eRED (1) gives
 		// -1.
-		if (dictionary2[a] > dictionary2[b])
+		if (elementRanks[a] > elementRanks[b])
 		{
 			return -1;
 		}
-		if (dictionary2[a] < dictionary2[b])
+		if (elementRanks[a] < elementRanks[b])
 		{
 			return 1;
 		}
@@ -453,9 +452,9 @@ public class GameUtility
 	/// </summary>
 	public static void SetFX(bool value, GameObject prefab, string tag)
 	{
-		List<GameObject> list = new List<GameObject>();
-		GameUtility.AddTaggedChildRecursively(list, prefab, tag);
-		foreach (GameObject gameObject in list)
+		List<GameObject> taggedChildren = new List<GameObject>();
+		GameUtility.AddTaggedChildRecursively(taggedChildren, prefab, tag);
+		foreach (GameObject gameObject in taggedChildren)
 		{
 			gameObject.SetActive(value);
 		}
@@ -467,32 +466,32 @@ public class GameUtility
 	/// </summary>
 	public static Dictionary<uint, CustomAnchorPoint> LoadAnchorPointFromDisk()
 	{
-		Dictionary<uint, CustomAnchorPoint> dictionary = new Dictionary<uint, CustomAnchorPoint>();
+		Dictionary<uint, CustomAnchorPoint> anchorPoints = new Dictionary<uint, CustomAnchorPoint>();
 		// If the loaded asset is missing or is not a TextAsset, the as cast yields null and the
 		// next line throws.
 		TextAsset textAsset = Service.Get<AssetService>().LoadFromResource("Textures/UnitUIFrame/", "UI_AnchorPoint") as TextAsset;
-		List<List<string>> list = textAsset.text.Parse();
+		List<List<string>> rows = textAsset.text.Parse();
 		// Row 0 is skipped as a header. The columns are id, x, y, scaleX, scaleY; a short row or
 		// an unparsable cell throws, and float.Parse uses the current culture's decimal separator.
-		for (int i = 1; i < list.Count; i++)
+		for (int i = 1; i < rows.Count; i++)
 		{
-			uint key = uint.Parse(list[i][0].Trim());
+			uint key = uint.Parse(rows[i][0].Trim());
 			CustomAnchorPoint customAnchorPoint = default(CustomAnchorPoint);
-			customAnchorPoint.x = float.Parse(list[i][1].Trim());
-			customAnchorPoint.y = float.Parse(list[i][2].Trim());
-			customAnchorPoint.scaleX = float.Parse(list[i][3].Trim());
-			customAnchorPoint.scaleY = float.Parse(list[i][4].Trim());
+			customAnchorPoint.x = float.Parse(rows[i][1].Trim());
+			customAnchorPoint.y = float.Parse(rows[i][2].Trim());
+			customAnchorPoint.scaleX = float.Parse(rows[i][3].Trim());
+			customAnchorPoint.scaleY = float.Parse(rows[i][4].Trim());
 			// When ids repeat, the first row wins and later ones are only logged.
-			if (dictionary.ContainsKey(key))
+			if (anchorPoints.ContainsKey(key))
 			{
 				D.Warn("Similar Key Detected. Ensure CSV does not contain duplicate keys");
 			}
 			else
 			{
-				dictionary.Add(key, customAnchorPoint);
+				anchorPoints.Add(key, customAnchorPoint);
 			}
 		}
-		return dictionary;
+		return anchorPoints;
 	}
 
 	/// <summary>
@@ -531,95 +530,95 @@ public class GameUtility
 	/// </summary>
 	public static string ConvertLongToDateText(long time, bool login_time = true)
 	{
-		long num = EvbeDorUtilities.CurrentTimeStamp() - time;
+		long elapsed = EvbeDorUtilities.CurrentTimeStamp() - time;
 		// For login times, a timestamp in the future clamps to 0 and gives "0 SEC". Otherwise the
 		// absolute gap is used, so times the same distance ahead and behind read the same.
 		if (login_time)
 		{
-			num = (num >= 0L) ? num : 0L;
+			elapsed = (elapsed >= 0L) ? elapsed : 0L;
 		}
 		else
 		{
-			num = Math.Abs(num);
+			elapsed = Math.Abs(elapsed);
 		}
 		string result;
 		// Thresholds are in seconds: 31536000 is 365 days and 2628000 is a twelfth of that,
 		// followed by 604800, 86400, 3600 and 60 for weeks, days, hours and minutes.
-		if (num / 31536000L > 0L)
+		if (elapsed / BH6Constants.YEAR_IN_SECONDS > 0L)
 		{
 			// Each unit uses its singular key for a count of exactly 1 and its plural key above
 			// that.
-			if (num / 31536000L <= 1L)
+			if (elapsed / BH6Constants.YEAR_IN_SECONDS <= 1L)
 			{
-				result = num / 31536000L + " " + Text.Get("YEAR", TextSubjectVerbAgreement.SINGULAR);
+				result = elapsed / BH6Constants.YEAR_IN_SECONDS + " " + Text.Get("YEAR", TextSubjectVerbAgreement.SINGULAR);
 			}
 			else
 			{
-				result = num / 31536000L + " " + Text.Get("YEARS", TextSubjectVerbAgreement.SINGULAR);
+				result = elapsed / BH6Constants.YEAR_IN_SECONDS + " " + Text.Get("YEARS", TextSubjectVerbAgreement.SINGULAR);
 			}
 		}
-		else if (num / 2628000L > 0L)
+		else if (elapsed / BH6Constants.MONTH_IN_SECONDS > 0L)
 		{
-			if (num / 2628000L <= 1L)
+			if (elapsed / BH6Constants.MONTH_IN_SECONDS <= 1L)
 			{
-				result = num / 2628000L + " " + Text.Get("MONTH", TextSubjectVerbAgreement.SINGULAR);
+				result = elapsed / BH6Constants.MONTH_IN_SECONDS + " " + Text.Get("MONTH", TextSubjectVerbAgreement.SINGULAR);
 			}
 			else
 			{
-				result = num / 2628000L + " " + Text.Get("MONTHS", TextSubjectVerbAgreement.SINGULAR);
+				result = elapsed / BH6Constants.MONTH_IN_SECONDS + " " + Text.Get("MONTHS", TextSubjectVerbAgreement.SINGULAR);
 			}
 		}
-		else if (num / 604800L > 0L)
+		else if (elapsed / BH6Constants.WEEK_IN_SECONDS > 0L)
 		{
-			if (num / 604800L <= 1L)
+			if (elapsed / BH6Constants.WEEK_IN_SECONDS <= 1L)
 			{
-				result = num / 604800L + " " + Text.Get("WEEK", TextSubjectVerbAgreement.SINGULAR);
+				result = elapsed / BH6Constants.WEEK_IN_SECONDS + " " + Text.Get("WEEK", TextSubjectVerbAgreement.SINGULAR);
 			}
 			else
 			{
-				result = num / 604800L + " " + Text.Get("WEEKS", TextSubjectVerbAgreement.SINGULAR);
+				result = elapsed / BH6Constants.WEEK_IN_SECONDS + " " + Text.Get("WEEKS", TextSubjectVerbAgreement.SINGULAR);
 			}
 		}
-		else if (num / 86400L > 0L)
+		else if (elapsed / BH6Constants.DAY_IN_SECONDS > 0L)
 		{
-			if (num / 86400L <= 1L)
+			if (elapsed / BH6Constants.DAY_IN_SECONDS <= 1L)
 			{
-				result = num / 86400L + " " + Text.Get("DAY", TextSubjectVerbAgreement.SINGULAR);
+				result = elapsed / BH6Constants.DAY_IN_SECONDS + " " + Text.Get("DAY", TextSubjectVerbAgreement.SINGULAR);
 			}
 			else
 			{
-				result = num / 86400L + " " + Text.Get("DAYS", TextSubjectVerbAgreement.SINGULAR);
+				result = elapsed / BH6Constants.DAY_IN_SECONDS + " " + Text.Get("DAYS", TextSubjectVerbAgreement.SINGULAR);
 			}
 		}
-		else if (num / 3600L > 0L)
+		else if (elapsed / BH6Constants.HOUR_IN_SECONDS > 0L)
 		{
-			if (num / 3600L <= 1L)
+			if (elapsed / BH6Constants.HOUR_IN_SECONDS <= 1L)
 			{
-				result = num / 3600L + " " + Text.Get("HOUR", TextSubjectVerbAgreement.SINGULAR);
+				result = elapsed / BH6Constants.HOUR_IN_SECONDS + " " + Text.Get("HOUR", TextSubjectVerbAgreement.SINGULAR);
 			}
 			else
 			{
-				result = num / 3600L + " " + Text.Get("HOURS", TextSubjectVerbAgreement.SINGULAR);
+				result = elapsed / BH6Constants.HOUR_IN_SECONDS + " " + Text.Get("HOURS", TextSubjectVerbAgreement.SINGULAR);
 			}
 		}
-		else if (num / 60L > 0L)
+		else if (elapsed / BH6Constants.MINUTE_IN_SECONDS > 0L)
 		{
-			if (num / 60L > 1L)
+			if (elapsed / BH6Constants.MINUTE_IN_SECONDS > 1L)
 			{
-				result = num / 60L + " " + Text.Get("MINS", TextSubjectVerbAgreement.SINGULAR);
+				result = elapsed / BH6Constants.MINUTE_IN_SECONDS + " " + Text.Get("MINS", TextSubjectVerbAgreement.SINGULAR);
 			}
 			else
 			{
-				result = num / 60L + " " + Text.Get("MIN", TextSubjectVerbAgreement.SINGULAR);
+				result = elapsed / BH6Constants.MINUTE_IN_SECONDS + " " + Text.Get("MIN", TextSubjectVerbAgreement.SINGULAR);
 			}
 		}
-		else if (num <= 1L)
+		else if (elapsed <= 1L)
 		{
-			result = num + " " + Text.Get("SEC", TextSubjectVerbAgreement.SINGULAR);
+			result = elapsed + " " + Text.Get("SEC", TextSubjectVerbAgreement.SINGULAR);
 		}
 		else
 		{
-			result = num + " " + Text.Get("SECS", TextSubjectVerbAgreement.SINGULAR);
+			result = elapsed + " " + Text.Get("SECS", TextSubjectVerbAgreement.SINGULAR);
 		}
 		return result;
 	}
@@ -633,10 +632,10 @@ public class GameUtility
 		UnitAssetService unitAssetService = Service.Get<UnitAssetService>();
 		if (unitAssetService != null)
 		{
-			List<uint> list = GameUtility.LoadSquadOnlyList();
-			foreach (uint num in list)
+			List<uint> keepIds = GameUtility.LoadSquadOnlyList();
+			foreach (uint unitId in keepIds)
 			{
-				D.Log("dont remove " + num.ToString());
+				D.Log("dont remove " + unitId.ToString());
 			}
 			// Outside a battle the ally leader is not added to the keep list, so that unit's
 			// prefab is cleared like any other unlisted one.
@@ -645,17 +644,17 @@ public class GameUtility
 				SocialPlayer ally = GameUtility.GetGamePlayer().battleData.ally;
 				if (ally != null && ally.leader != null)
 				{
-					list.Add(ally.leader.unit_id);
+					keepIds.Add(ally.leader.unit_id);
 				}
 			}
 			List<uint> assetKeys = unitAssetService.getAssetKeys();
-			foreach (uint num2 in assetKeys)
+			foreach (uint assetKey in assetKeys)
 			{
 				// Only the PREFAB asset type is cleared for each unlisted unit id; other asset
 				// types stay cached.
-				if (!list.Contains(num2))
+				if (!keepIds.Contains(assetKey))
 				{
-					unitAssetService.Clear(num2, UnitBundleLoader.UNIT_ASSET_TYPE.PREFAB);
+					unitAssetService.Clear(assetKey, UnitBundleLoader.UNIT_ASSET_TYPE.PREFAB);
 				}
 			}
 		}
@@ -667,16 +666,16 @@ public class GameUtility
 	/// </summary>
 	public static List<uint> LoadSquadOnlyList()
 	{
-		List<uint> list = new List<uint>();
+		List<uint> squadUnitIds = new List<uint>();
 		GamePlayer gamePlayer = GameUtility.GetGamePlayer();
 		List<Unit> selectedFormation = gamePlayer.GetSelectedFormation();
 		if (selectedFormation != null && selectedFormation.Count > 0)
 		{
 			foreach (Unit unit in selectedFormation)
 			{
-				if (unit != null && !list.Contains(unit.unit_id))
+				if (unit != null && !squadUnitIds.Contains(unit.unit_id))
 				{
-					list.Add(unit.unit_id);
+					squadUnitIds.Add(unit.unit_id);
 				}
 			}
 		}
@@ -697,15 +696,15 @@ public class GameUtility
 						{
 							break;
 						}
-						if (!list.Contains(activeFormation[0].unit_id))
+						if (!squadUnitIds.Contains(activeFormation[0].unit_id))
 						{
-							list.Add(activeFormation[0].unit_id);
+							squadUnitIds.Add(activeFormation[0].unit_id);
 						}
 					}
 				}
 			}
 		}
-		return list;
+		return squadUnitIds;
 	}
 
 	/// <summary>
@@ -714,44 +713,44 @@ public class GameUtility
 	/// </summary>
 	public static string ShortenNumberString(int value, int decimalPlaces)
 	{
-		string text = string.Empty;
+		string format = string.Empty;
 		// Builds a format such as "{0:0.##}" for decimalPlaces 2. The '#' digits drop trailing
 		// zeros, so 1500000 gives "1.5M", not "1.50M".
 		if (decimalPlaces != 0)
 		{
-			text = "{0:0.";
+			format = "{0:0.";
 			for (int i = 0; i < decimalPlaces; i++)
 			{
-				text += "#";
+				format += "#";
 			}
-			text += "}";
+			format += "}";
 		}
 		// Negative values never pass the floor checks and come back unchanged, so -5000 gives
 		// "-5000".
-		float num = (float)value / 1000000f;
-		if (Mathf.FloorToInt(num) > 0)
+		float millions = (float)value / 1000000f;
+		if (Mathf.FloorToInt(millions) > 0)
 		{
 			// With zero decimal places the value is floored, while the format path rounds: 1999999
 			// gives "1M" with 0 places but "2M" with 1.
 			if (decimalPlaces == 0)
 			{
-				int num2 = Mathf.FloorToInt(num);
-				return num2.ToString() + "M";
+				int wholeMillions = Mathf.FloorToInt(millions);
+				return wholeMillions.ToString() + "M";
 			}
-			text += "M";
-			return string.Format(text, num);
+			format += "M";
+			return string.Format(format, millions);
 		}
 		else
 		{
-			float num3 = (float)value / 1000f;
-			if (Mathf.FloorToInt(num3) > 0)
+			float thousands = (float)value / 1000f;
+			if (Mathf.FloorToInt(thousands) > 0)
 			{
 				if (decimalPlaces == 0)
 				{
-					return Mathf.FloorToInt(num3).ToString() + "K";
+					return Mathf.FloorToInt(thousands).ToString() + "K";
 				}
-				text += "K";
-				return string.Format(text, num3);
+				format += "K";
+				return string.Format(format, thousands);
 			}
 			else
 			{
@@ -771,9 +770,9 @@ public class GameUtility
 		{
 			return originalString;
 		}
-		string text = originalString.Substring(0, lengthToDisplay);
-		text += "...";
-		return text;
+		string truncated = originalString.Substring(0, lengthToDisplay);
+		truncated += "...";
+		return truncated;
 	}
 
 	/// <summary>
@@ -782,15 +781,15 @@ public class GameUtility
 	/// </summary>
 	public static string CleanText(string originalText)
 	{
-		Dictionary<string, string> dictionary = new Dictionary<string, string>();
-		dictionary.Add("\\u2013", "-");
-		dictionary.Add("\\u00a0", " ");
-		string text = originalText;
-		foreach (KeyValuePair<string, string> keyValuePair in dictionary)
+		Dictionary<string, string> replacements = new Dictionary<string, string>();
+		replacements.Add("\\u2013", "-");
+		replacements.Add("\\u00a0", " ");
+		string cleaned = originalText;
+		foreach (KeyValuePair<string, string> keyValuePair in replacements)
 		{
-			text = text.Replace(keyValuePair.Key, keyValuePair.Value);
+			cleaned = cleaned.Replace(keyValuePair.Key, keyValuePair.Value);
 		}
-		return text;
+		return cleaned;
 	}
 
 	/// <summary>
@@ -800,12 +799,12 @@ public class GameUtility
 	/// </summary>
 	public static bool isWideScreen()
 	{
-		float num = (float)Screen.width;
-		float num2 = (float)Screen.height;
-		float num3 = num2 / num;
-		float num4 = 1.33333337f;
-		float num5 = 1.77777779f;
-		return num3 > (num4 + num5) / 2f;
+		float width = (float)Screen.width;
+		float height = (float)Screen.height;
+		float aspect = height / width;
+		float fourByThree = 1.33333337f;
+		float sixteenByNine = 1.77777779f;
+		return aspect > (fourByThree + sixteenByNine) / 2f;
 	}
 
 	/// <summary>
@@ -823,15 +822,15 @@ public class GameUtility
 			// Measures the boss's widget bounds relative to its own transform and doubles the
 			// half-height extent to get the full height.
 			Bounds bounds = NGUIMath.CalculateRelativeWidgetBounds(boss.transform, boss.transform, true);
-			float y = bounds.extents.y * 2f;
+			float bossHeight = bounds.extents.y * 2f;
 			// Lerps between (MIN_BOSS_HEIGHT, max scale) and (MAX_BOSS_HEIGHT, min scale) and
 			// keeps only y. This gives a linear height-to-scale map in which taller bosses shrink
 			// more. Vector3.Lerp clamps t to 0..1, so heights outside the range take the end
 			// scales.
-			Vector3 vector = Vector3.Lerp(new Vector3(BH6Constants.MIN_BOSS_HEIGHT, BH6Constants.WIDE_SCREEN_BOSS_MAX_SCALE, 0f), new Vector3(BH6Constants.MAX_BOSS_HEIGHT, BH6Constants.WIDE_SCREEN_BOSS_MIN_SCALE, 0f), (y - BH6Constants.MIN_BOSS_HEIGHT) / (BH6Constants.MAX_BOSS_HEIGHT - BH6Constants.MIN_BOSS_HEIGHT));
-			float y2 = vector.y;
+			Vector3 heightToScale = Vector3.Lerp(new Vector3(BH6Constants.MIN_BOSS_HEIGHT, BH6Constants.WIDE_SCREEN_BOSS_MAX_SCALE, 0f), new Vector3(BH6Constants.MAX_BOSS_HEIGHT, BH6Constants.WIDE_SCREEN_BOSS_MIN_SCALE, 0f), (bossHeight - BH6Constants.MIN_BOSS_HEIGHT) / (BH6Constants.MAX_BOSS_HEIGHT - BH6Constants.MIN_BOSS_HEIGHT));
+			float scale = heightToScale.y;
 			// Scales x and y equally and leaves z at 1.
-			boss.transform.localScale = new Vector3(y2, y2, 1f);
+			boss.transform.localScale = new Vector3(scale, scale, 1f);
 		}
 		else
 		{
@@ -863,14 +862,13 @@ public class GameUtility
 			if (code == StatusCode.UNKNOWN || code == StatusCode.UNKNOW_ERROR)
 			{
 				PopupService popupService = Service.Get<PopupService>();
-				string text = Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR);
+				string okText = Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR);
 				string title = Text.Get("ERRORMSG_CONNECTIONTITLE_01", TextSubjectVerbAgreement.SINGULAR);
 				string message = Text.Get("ERRORMSG_CONNECTIONBODY_01", TextSubjectVerbAgreement.SINGULAR);
 				ErrorType type = ErrorType.OtherErrors;
-				string data = text;
 				// Closing the popup clears the flag, the only way back to showing a new error
 				// popup.
-				popupService.ShowGeneralPopup(title, message, type, data, new GalnovoAction(delegate(object[] action)
+				popupService.ShowGeneralPopup(title, message, type, okText, new GalnovoAction(delegate(object[] action)
 				{
 					GameUtility.isErrorShowing = false;
 				}), string.Empty, null, true, true);
@@ -879,12 +877,11 @@ public class GameUtility
 			if (code == StatusCode.MAINTANCE_MODE)
 			{
 				PopupService popupService2 = Service.Get<PopupService>();
-				string text2 = Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR);
+				string okText2 = Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR);
 				string title2 = Text.Get("SERVER_ERROR_TITLE", TextSubjectVerbAgreement.SINGULAR);
 				string message2 = Text.Get("SERVER_MAINTENANCE_MSG", TextSubjectVerbAgreement.SINGULAR);
 				ErrorType type2 = ErrorType.OtherErrors;
-				string data2 = text2;
-				popupService2.ShowGeneralPopup(title2, message2, type2, data2, new GalnovoAction(delegate(object[] action)
+				popupService2.ShowGeneralPopup(title2, message2, type2, okText2, new GalnovoAction(delegate(object[] action)
 				{
 					GameUtility.isErrorShowing = false;
 				}), string.Empty, null, true, true);
@@ -940,7 +937,6 @@ public class GameUtility
 						string title = Text.Get("DLC_TITLE", TextSubjectVerbAgreement.SINGULAR);
 						string message = Text.Get("DLC_MESSAGE", TextSubjectVerbAgreement.SINGULAR);
 						ErrorType type = ErrorType.OtherErrors;
-						string data2 = data;
 						GalnovoAction leftButtonCallback = new GalnovoAction(delegate(object[] action)
 						{
 							// Offline, the confirm button closes the prompt and shows the network
@@ -958,7 +954,7 @@ public class GameUtility
 							}
 						});
 						string data3 = "Later";
-						popupService.ShowGeneralPopup2(title, message, type, data2, leftButtonCallback, data3, new GalnovoAction(delegate(object[] action)
+						popupService.ShowGeneralPopup2(title, message, type, data, leftButtonCallback, data3, new GalnovoAction(delegate(object[] action)
 						{
 							AnalyticsManager.trackDLCCancelDownload();
 							Service.Get<PopupService>().CloseTopestPopup(false);
@@ -986,16 +982,16 @@ public class GameUtility
 	}
 
 	/// <summary>
-	/// Returns true when gacha entry is blocked. flag starts as blocked and is cleared when the
+	/// Returns true when gacha entry is blocked. blocked starts true and is cleared when the
 	/// full tutorial is done, when the gacha tutorial is done, or when that tutorial can start now.
 	/// </summary>
 	public static bool CheckGachaComplete()
 	{
-		bool flag = true;
+		bool blocked = true;
 		TutorialService tutorialService = Service.Get<TutorialService>();
 		if (Service.Get<TutorialService>().TutorialComplete)
 		{
-			flag = false;
+			blocked = false;
 			// Even with the tutorial complete, being offline blocks entry at once with the network
 			// popup.
 			if (EvbeDorUtilities.IsNetworkNotAvailable())
@@ -1008,26 +1004,25 @@ public class GameUtility
 		{
 			if (Service.Get<TutorialService>().CanStartGachaTutorial())
 			{
-				flag = false;
+				blocked = false;
 			}
 		}
 		else
 		{
-			flag = false;
+			blocked = false;
 		}
-		// While a tutorial is running no popup shows and false is returned, even if flag is still
+		// While a tutorial is running no popup shows and false is returned, even if blocked is still
 		// set, so the running tutorial can open gacha.
 		if (!tutorialService.TutorialStarted)
 		{
-			if (flag)
+			if (blocked)
 			{
 				PopupService popupService = Service.Get<PopupService>();
 				string data = Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR);
 				string title = Text.Get(string.Empty, TextSubjectVerbAgreement.SINGULAR);
 				string message = Text.Get("POPUP_TUTORIAL_GACHA_NO_ENTRY", TextSubjectVerbAgreement.SINGULAR);
 				ErrorType type = ErrorType.OtherErrors;
-				string data2 = data;
-				popupService.ShowGeneralPopup(title, message, type, data2, new GalnovoAction(delegate(object[] action)
+				popupService.ShowGeneralPopup(title, message, type, data, new GalnovoAction(delegate(object[] action)
 				{
 					Service.Get<PopupService>().CloseTopestPopup(false);
 				}), string.Empty, null, false, false);
@@ -1051,8 +1046,7 @@ public class GameUtility
 			string title = Text.Get("CONTENT_LOCK_TITLE", TextSubjectVerbAgreement.SINGULAR);
 			string message = Text.Get("CONTENT_LOCK_MESSAGE", TextSubjectVerbAgreement.SINGULAR);
 			ErrorType type = ErrorType.OtherErrors;
-			string data2 = data;
-			popupService.ShowGeneralPopup(title, message, type, data2, new GalnovoAction(delegate(object[] action)
+			popupService.ShowGeneralPopup(title, message, type, data, new GalnovoAction(delegate(object[] action)
 			{
 				Service.Get<PopupService>().CloseTopestPopup(false);
 			}), string.Empty, null, false, false);
@@ -1080,8 +1074,7 @@ public class GameUtility
 			string title = Text.Get("QUEST_INSUFFICIENT_ENERGY", TextSubjectVerbAgreement.SINGULAR);
 			string message = Text.Get("QUEST_INSUFFICIENT_ENERY_MESSAGE", TextSubjectVerbAgreement.SINGULAR);
 			ErrorType type = ErrorType.OtherErrors;
-			string data2 = data;
-			popupService.ShowGeneralPopup(title, message, type, data2, new GalnovoAction(delegate(object[] action)
+			popupService.ShowGeneralPopup(title, message, type, data, new GalnovoAction(delegate(object[] action)
 			{
 				Service.Get<PopupService>().CloseTopestPopup(false);
 			}), string.Empty, null, false, false);
@@ -1119,8 +1112,7 @@ public class GameUtility
 			string title2 = Text.Get("QUEST_INSUFFICIENT_TEAMCOST_TITLE", TextSubjectVerbAgreement.SINGULAR);
 			string message2 = Text.Get("QUEST_INSUFFICIENT_TEAMCOST", TextSubjectVerbAgreement.SINGULAR);
 			ErrorType type2 = ErrorType.OtherErrors;
-			string data4 = data3;
-			popupService2.ShowGeneralPopup(title2, message2, type2, data4, new GalnovoAction(delegate(object[] action)
+			popupService2.ShowGeneralPopup(title2, message2, type2, data3, new GalnovoAction(delegate(object[] action)
 			{
 				Service.Get<PopupService>().CloseTopestPopup(false);
 			}), string.Empty, null, false, false);
@@ -1157,12 +1149,12 @@ public class GameUtility
 	/// </summary>
 	public static void ProcessLink(InboxBroadcastLinkType link, InboxObject inbox_object = null)
 	{
-		bool flag = false;
+		bool contentUnlocked = false;
 		foreach (MLevelStats mlevelStats in Service.Get<QuestService>().CompletedLevels)
 		{
 			if (mlevelStats.LevelId >= 5)
 			{
-				flag = true;
+				contentUnlocked = true;
 				break;
 			}
 		}
@@ -1188,14 +1180,13 @@ public class GameUtility
 					string title = Text.Get("DLC_TITLE", TextSubjectVerbAgreement.SINGULAR);
 					string message = Text.Get("DLC_MESSAGE", TextSubjectVerbAgreement.SINGULAR);
 					ErrorType type = ErrorType.OtherErrors;
-					string data2 = data;
 					GalnovoAction leftButtonCallback = new GalnovoAction(delegate(object[] action)
 					{
 						AnalyticsManager.trackDLCConfirmDownload();
 						Service.Get<SceneService>().EnterStartScene();
 					});
 					string data3 = Text.Get("BUTTON_LATER", TextSubjectVerbAgreement.SINGULAR);
-					popupService.ShowGeneralPopup2(title, message, type, data2, leftButtonCallback, data3, new GalnovoAction(delegate(object[] action)
+					popupService.ShowGeneralPopup2(title, message, type, data, leftButtonCallback, data3, new GalnovoAction(delegate(object[] action)
 					{
 						AnalyticsManager.trackDLCCancelDownload();
 						Service.Get<PopupService>().CloseTopestPopup(false);
@@ -1209,7 +1200,7 @@ public class GameUtility
 			{
 				Service.Get<PopupService>().ShowErrorPopup(Text.Get("EVENT_OFFLINE_TITLE", TextSubjectVerbAgreement.SINGULAR), Text.Get("EVENT_OFFLINE_MSG", TextSubjectVerbAgreement.SINGULAR), ErrorType.OtherErrors, Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR), null, false, false);
 			}
-			else if (flag)
+			else if (contentUnlocked)
 			{
 				Service.Get<HUDService>().BackToQuest();
 				Service.Get<PopupService>().CloseAllPopups();
@@ -1222,7 +1213,7 @@ public class GameUtility
 		}
 		else if (link == InboxBroadcastLinkType.Gacha)
 		{
-			if (flag)
+			if (contentUnlocked)
 			{
 				Service.Get<PopupService>().CloseTopestPopup(false);
 				Service.Get<PopupService>().ShowGachaPopup();
