@@ -160,14 +160,14 @@ public class GeneralPopupCashBundleHandler : MonoBehaviour
 		int i = 0;
 		foreach (CustomReward rewardItem in rewardList)
 		{
-	       	GameObject obj = Instantiate(this.m_displayObj) as GameObject;
-	        obj.name = this.m_displayObj.name;
-	        obj.transform.parent = this.m_rewardList.transform;
+	       	GameObject clone = Instantiate(this.m_displayObj) as GameObject;
+	        clone.name = this.m_displayObj.name;
+	        clone.transform.parent = this.m_rewardList.transform;
 	        // Parenting first keeps the clone under the grid; the template's world position and
 	        // scale are copied, and arrangeItems then overwrites the local position.
-	        obj.transform.position = this.m_displayObj.transform.position;
-	        obj.transform.localScale = this.m_displayObj.transform.localScale;
-	        m_objList[i] = obj;
+	        clone.transform.position = this.m_displayObj.transform.position;
+	        clone.transform.localScale = this.m_displayObj.transform.localScale;
+	        m_objList[i] = clone;
 	        // Passes the reward as type, data, amount, the order GeneralRewardItem.SetData
 	        // receives.
 	        this.InitItemData(i, rewardItem.m_type, rewardItem.m_data, rewardItem.m_amt);
