@@ -60,7 +60,7 @@ public class GeneralPopupOrganizer : MonoBehaviour
     float y = 0f;
     // The first placed item goes to y = 0 and each following item sits below the one before by its
     // height plus m_contentGap.
-    int num = 0;
+    int count = 0;
     foreach(GameObject itemObj in m_contentList)
     {
       Vector3 localPos = itemObj.transform.localPosition;
@@ -85,7 +85,7 @@ public class GeneralPopupOrganizer : MonoBehaviour
       }
       
       
-      if(num == 0)
+      if(count == 0)
       {
         itemObj.transform.localPosition = new Vector3(localPos.x, 0, localPos.z);
       }
@@ -97,7 +97,7 @@ public class GeneralPopupOrganizer : MonoBehaviour
       //次のY座標を計算する
       float objSizeY = NGUIMath.CalculateRelativeWidgetBounds(itemObj.transform).size.y * itemObj.transform.localScale.y;
       y -= objSizeY + m_contentGap;
-      num++;
+      count++;
     }
     
     //second method
