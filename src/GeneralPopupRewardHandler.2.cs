@@ -48,7 +48,7 @@ public class GeneralPopupRewardHandler : MonoBehaviour
 	{
 		ADUtilServiceManager.onAndroidBackClicked -= this.OnAndroidBackButton;
 	}
-	public void	Init(GalnovoAction buttonAction, string title, string message, string buttonName, CustomReward[] obj)
+	public void	Init(GalnovoAction buttonAction, string title, string message, string buttonName, CustomReward[] rewards)
 	{
 		m_labelTitle.text = title.ToUpper();
 		m_labelMessage.text = message;
@@ -65,11 +65,11 @@ public class GeneralPopupRewardHandler : MonoBehaviour
 			m_closeAction = buttonAction;
 		}		
 
-		// obj must not be null: the loop below reads obj.Length regardless of this check.
-		if (obj != null && obj.Length > 0) {
-			m_objList = new GameObject[obj.Length];
+		// rewards must not be null: the loop below reads rewards.Length regardless of this check.
+		if (rewards != null && rewards.Length > 0) {
+			m_objList = new GameObject[rewards.Length];
 		}
-		for (int i = 0; i < obj.Length; i++) {
+		for (int i = 0; i < rewards.Length; i++) {
 			GameObject item = (GameObject)GameObject.Instantiate(m_displayObj) as GameObject;
 			item.name = m_displayObj.name;
 			item.transform.parent = this.m_rewardList.transform;
@@ -78,7 +78,7 @@ public class GeneralPopupRewardHandler : MonoBehaviour
 			item.transform.position = this.m_displayObj.transform.position;
 			item.transform.localScale = this.m_displayObj.transform.localScale;
 			m_objList[i] = item;
-			this.InitItemData(i, obj[i].m_type, obj[i].m_data, obj[i].m_amt);
+			this.InitItemData(i, rewards[i].m_type, rewards[i].m_data, rewards[i].m_amt);
 		}
 
 		arrangeItems ();

@@ -73,7 +73,7 @@ public class GeneralPopupRewardHandler : MonoBehaviour
 	}
 
 	//==============================================================================
-	public void Init(GalnovoAction buttonAction, string title, string message, string buttonName, CustomReward[] obj)
+	public void Init(GalnovoAction buttonAction, string title, string message, string buttonName, CustomReward[] rewards)
     {
 		this.m_labelTitle.text = title.ToUpper();
 		this.m_labelMessage.text = message;
@@ -92,12 +92,12 @@ public class GeneralPopupRewardHandler : MonoBehaviour
 		
 		// m_objList is allocated only when there is at least one reward; with none, arrangeItems
 		// skips layout.
-		if (obj != null && obj.Length > 0)
+		if (rewards != null && rewards.Length > 0)
         {
-        	this.m_objList = new GameObject[obj.Length];
+        	this.m_objList = new GameObject[rewards.Length];
         }
 
-        for (int i = 0; i < obj.Length; i++)
+        for (int i = 0; i < rewards.Length; i++)
         {
         	GameObject item = Instantiate(this.m_displayObj) as GameObject;
 	        item.name = this.m_displayObj.name;
@@ -106,7 +106,7 @@ public class GeneralPopupRewardHandler : MonoBehaviour
 	        item.transform.localScale = this.m_displayObj.transform.localScale;
 
 	        this.m_objList[i] = item;
-	        CustomReward reward = obj[i];
+	        CustomReward reward = rewards[i];
 	        this.InitItemData(i, reward.m_type, reward.m_data, reward.m_amt);
         }
     	
