@@ -29,10 +29,10 @@ public class GlossaryCategoryButton : MonoBehaviour
 		// per click.
 		UIEventListener.Get(m_button).onClick += OnButtonClick;
 		m_category = category;
-		int num = (int)category;
+		int glossariesNumber = (int)category;
 		// The text key uses the enum value padded to four digits, e.g. category 3 reads
 		// "GLOSSARY_CATEGORY_0003".
-		m_label.text = Text.Get("GLOSSARY_CATEGORY_" + num.ToString("d4"));
+		m_label.text = Text.Get("GLOSSARY_CATEGORY_" + glossariesNumber.ToString("d4"));
 		m_buttonLabel.text = Text.Get("BUTTON_DETAIL");
 	}
 
