@@ -24,19 +24,19 @@ public class GlossaryDetail : MonoBehaviour
 	public void Init(GlossaryCategory category, List<Glossary> glossaryList)
 	{
 		m_titleLabel.text = Text.Get("HUD_GLOSSARY");
-		float num = 0f;
+		float currentY = 0f;
 		foreach (Glossary glossary in glossaryList)
 		{
 			GameObject original = Resources.Load("Info/GlossaryItem") as GameObject;
-			GameObject gameObject = NGUITools.AddChild(m_scrollPanel, original);
-			gameObject.GetComponent<GlossaryItem>().Init(glossary);
+			GameObject itemPrefab = NGUITools.AddChild(m_scrollPanel, original);
+			itemPrefab.GetComponent<GlossaryItem>().Init(glossary);
 			Vector3 localPosition = default(Vector3);
 			localPosition.x = 0f;
-			localPosition.y = num;
+			localPosition.y = currentY;
 			// z = -1 places items in front of the panel.
 			localPosition.z = -1f;
-			gameObject.transform.localPosition = localPosition;
-			num -= NGUIMath.CalculateRelativeWidgetBounds(gameObject.transform).size.y + 10f;
+			itemPrefab.transform.localPosition = localPosition;
+			currentY -= NGUIMath.CalculateRelativeWidgetBounds(itemPrefab.transform).size.y + 10f;
 		}
 		// The panel reset waits for the end of the frame so it sees the items just added.
 		StartCoroutine(PopulateList());
