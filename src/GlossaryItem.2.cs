@@ -21,9 +21,9 @@ public class GlossaryItem : MonoBehaviour
 	/// </summary>
 	public void Init(Glossary glossary)
 	{
-		int num = (int)glossary;
-		m_titleLabel.text = Text.Get("GLOSSARY_TITLE_" + num.ToString("d4"));
-		m_descriptionLabel.text = "- " + Text.Get("GLOSSARY_DESCRIPTION_" + num.ToString("d4"));
+		int glossariesNumber = (int)glossary;
+		m_titleLabel.text = Text.Get("GLOSSARY_TITLE_" + glossariesNumber.ToString("d4"));
+		m_descriptionLabel.text = "- " + Text.Get("GLOSSARY_DESCRIPTION_" + glossariesNumber.ToString("d4"));
 		m_titleLabel.ConstraintSize();
 	}
 }
