@@ -25,11 +25,11 @@ public class HelpAndTipsButton : MonoBehaviour
 	public void Init(HelpAndTipsCategory cat)
 	{
 		m_category = cat;
-		int num = (int)m_category;
+		int category = (int)m_category;
 		// The detail button text is upper-cased before the label is fitted to it.
 		m_buttonLabel.text = Text.Get("BUTTON_DETAIL").ToUpper();
 		m_buttonLabel.ConstraintSize();
-		m_label.text = Text.Get("HELP_CATEGORY_TITLE_" + num.ToString("d4"));
+		m_label.text = Text.Get("HELP_CATEGORY_TITLE_" + category.ToString("d4"));
 		m_label.ConstraintSize();
 	}
 
