@@ -18,9 +18,9 @@ public class HelpDetails : MonoBehaviour
 	public void Init(HelpAndTipsCategory category)
 	{
 		UILabel titleLabel = m_titleLabel;
-		string str = "HELP_CATEGORY_TITLE_";
-		int num = (int)category;
-		titleLabel.text = Text.Get(str + num.ToString("d4"));
+		string titleKeyPrefix = "HELP_CATEGORY_TITLE_";
+		int categoryNumber = (int)category;
+		titleLabel.text = Text.Get(titleKeyPrefix + categoryNumber.ToString("d4"));
 		m_titleLabel.transform.localScale = new Vector3(53f, 53f, 1f);
 		m_titleLabel.ConstraintSize();
 		// Old tips are removed before new ones are built when the category changes; Destroy takes
@@ -66,36 +66,36 @@ public class HelpDetails : MonoBehaviour
 	/// </summary>
 	private List<int> GetHelpTipList(HelpAndTipsCategory category)
 	{
-		int num = 0;
+		int count = 0;
 		if (category == HelpAndTipsCategory.BattleRules)
 		{
-			num = 17;
+			count = 17;
 		}
 		else if (category == HelpAndTipsCategory.TeamManagement)
 		{
-			num = 5;
+			count = 5;
 		}
 		else if (category == HelpAndTipsCategory.BuildAndConstruct)
 		{
-			num = 1;
+			count = 1;
 		}
 		else if (category == HelpAndTipsCategory.Social)
 		{
-			num = 4;
+			count = 4;
 		}
 		else if (category == HelpAndTipsCategory.CustomerSupport)
 		{
-			num = 1;
+			count = 1;
 		}
 		else if (category == HelpAndTipsCategory.MoreTips)
 		{
-			num = 2;
+			count = 2;
 		}
-		List<int> list = new List<int>();
-		for (int i = 1; i <= num; i++)
+		List<int> result = new List<int>();
+		for (int i = 1; i <= count; i++)
 		{
-			list.Add(i);
+			result.Add(i);
 		}
-		return list;
+		return result;
 	}
 }
