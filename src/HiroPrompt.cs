@@ -83,11 +83,11 @@ public class HiroPrompt : MonoBehaviour
 	{
 		// Tutorial id sent to analytics, e.g. a step value of 4 gives 4 / 2 + 5 = 7 by integer
 		// division.
-		int num = (int)this.m_tutorial.CurrentTutorialStep / 2 + 5;
-		AnalyticsManager.trackTutorial(num, this.m_progress);
+		int tutorialId = (int)this.m_tutorial.CurrentTutorialStep / 2 + 5;
+		AnalyticsManager.trackTutorial(tutorialId, this.m_progress);
 		// NGUI colour tag; "[-]" later closes it so only the unit name turns yellow.
-		string str = "[FFFF00]";
-		int num2 = 0;
+		string colourTag = "[FFFF00]";
+		int arrowIndex = 0;
 		switch (this.m_tutorial.CurrentTutorialStep)
 		{
 		case TutorialService.TUTORIALSTEP.SQUADSETUP:
@@ -118,10 +118,10 @@ public class HiroPrompt : MonoBehaviour
         case TutorialService.TUTORIALSTEP.LEVELUP:
 			// Level-up arrows start at index 3 and evolve arrows at index 6 in m_arrowPos; indexes
 			// past the end leave the arrow where it is.
-			num2 = this.m_progress + 3;
-			if (num2 < this.m_arrowPos.Length)
+			arrowIndex = this.m_progress + 3;
+			if (arrowIndex < this.m_arrowPos.Length)
 			{
-				this.m_arrowMain.transform.position = this.m_arrowPos[num2].position;
+				this.m_arrowMain.transform.position = this.m_arrowPos[arrowIndex].position;
 			}
 			if (this.m_progress == 0)
 			{
@@ -168,20 +168,20 @@ public class HiroPrompt : MonoBehaviour
 				this.m_tutoralText.text = string.Format(Text.Get(((HiroPrompt.LEVELPROGRESS)this.m_progress).ToString(), TextSubjectVerbAgreement.SINGULAR), Text.Get(this.m_tutorial.AddedSquadUnit.getMetaUnit().UnitName, TextSubjectVerbAgreement.SINGULAR));
 			}
 			{
-				string text = Text.Get(this.m_tutorial.AddedSquadUnit.getMetaUnit().UnitName, TextSubjectVerbAgreement.SINGULAR);
+				string unitName = Text.Get(this.m_tutorial.AddedSquadUnit.getMetaUnit().UnitName, TextSubjectVerbAgreement.SINGULAR);
 				// An empty name is skipped because Replace throws on an empty search string.
-				if (text != string.Empty && this.m_tutoralText.text.Contains(text))
+				if (unitName != string.Empty && this.m_tutoralText.text.Contains(unitName))
 				{
-					string newValue = str + text + "[-]";
-					this.m_tutoralText.text = this.m_tutoralText.text.Replace(text, newValue);
+					string highlightedName = colourTag + unitName + "[-]";
+					this.m_tutoralText.text = this.m_tutoralText.text.Replace(unitName, highlightedName);
 				}
 			}
 			break;
         case TutorialService.TUTORIALSTEP.EVOLVE:
-			num2 = this.m_progress + 6;
-			if (num2 < this.m_arrowPos.Length)
+			arrowIndex = this.m_progress + 6;
+			if (arrowIndex < this.m_arrowPos.Length)
 			{
-				this.m_arrowMain.transform.position = this.m_arrowPos[num2].position;
+				this.m_arrowMain.transform.position = this.m_arrowPos[arrowIndex].position;
 			}
 			if (this.m_progress == 0)
 			{
@@ -204,11 +204,11 @@ public class HiroPrompt : MonoBehaviour
 				this.m_tutoralText.text = string.Format(Text.Get(((HiroPrompt.EVOLVEPROGRESS)this.m_progress).ToString(), TextSubjectVerbAgreement.SINGULAR), Text.Get(this.m_name, TextSubjectVerbAgreement.SINGULAR), Text.Get(this.m_tutorial.AddedSquadUnit.getMetaUnit().UnitName, TextSubjectVerbAgreement.SINGULAR));
 			}
 			{
-				string text2 = Text.Get(this.m_tutorial.AddedSquadUnit.getMetaUnit().UnitName, TextSubjectVerbAgreement.SINGULAR);
-				if (text2 != string.Empty && this.m_tutoralText.text.Contains(text2))
+				string unitName = Text.Get(this.m_tutorial.AddedSquadUnit.getMetaUnit().UnitName, TextSubjectVerbAgreement.SINGULAR);
+				if (unitName != string.Empty && this.m_tutoralText.text.Contains(unitName))
 				{
-					string newValue2 = str + text2 + "[-]";
-					this.m_tutoralText.text = this.m_tutoralText.text.Replace(text2, newValue2);
+					string highlightedName = colourTag + unitName + "[-]";
+					this.m_tutoralText.text = this.m_tutoralText.text.Replace(unitName, highlightedName);
 				}
 			}
 			break;
