@@ -627,13 +627,13 @@ public partial class HQuestHandler : MonoBehaviour {
 		D.Log("---nodes[1]: " + levels[1].NodeId);
 		D.Log("---nodes[2]: " + levels[2].NodeId);
 		
-		string str = string.Empty;
+		string levelIds = string.Empty;
 		
 		foreach (var level in levels)
 		{
 			var basenode = m_buildinglist.transform.Find(level.NodeId.ToString());
 			
-			str += level.ID.ToString() + ", ";
+			levelIds += level.ID.ToString() + ", ";
 			if (basenode != null)
 			{
 				var labelNode = basenode.transform.Find("art_guide");
@@ -1139,10 +1139,10 @@ public partial class HQuestHandler : MonoBehaviour {
 			GameUtility.GetGamePlayer().ReachQuestClicked(m_service.GetZone(), true);
 		}
 		
-		var s = objClicked.GetComponent<UISprite>(); 
+		var sprite = objClicked.GetComponent<UISprite>(); 
 		// Toggled before the branch. On a second click this removes the highlight, which is why
 		// the else branch doesn't toggle again.
-		ToggleQuestNodeHighlight(ref s);
+		ToggleQuestNodeHighlight(ref sprite);
 		
 		// show popup node dialog
 		if (m_selected_node != objClicked)
