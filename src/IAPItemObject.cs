@@ -115,14 +115,14 @@ public class IAPItemObject : MonoBehaviour
 		Init(packData.ID, item.localizedTitle, item.localizedPriceString, packData.diamondAmount.ToString(), item.productId, packData);
 	}
 
-	public void Init(MInAppPurchasePackData obj)
+	public void Init(MInAppPurchasePackData packData)
 	{
 		// No name is passed, so the name label keeps its current text, and the price is the raw
 		// data value as text.
-		Init(obj.ID, string.Empty, obj.price.ToString(), obj.diamondAmount.ToString(), obj.productID, obj);
+		Init(packData.ID, string.Empty, packData.price.ToString(), packData.diamondAmount.ToString(), packData.productID, packData);
 	}
 	
-	void Init(int id, string name, string price, string quantity, string productID, MInAppPurchasePackData obj)
+	void Init(int id, string name, string price, string quantity, string productID, MInAppPurchasePackData packData)
 	{
 		if(!string.IsNullOrEmpty(name))
 			m_labelName.SetLocalizedText(name);
@@ -208,7 +208,7 @@ public class IAPItemObject : MonoBehaviour
 		}
 		
 		// Runs for every pack, so a pack without a promotion gets null here.
-		obj.PackPromotion = m_packPromotion;
+		packData.PackPromotion = m_packPromotion;
 	}
 	
 	void InitPromotionType(int id)
