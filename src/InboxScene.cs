@@ -151,8 +151,8 @@ public class InboxScene : MonoBehaviour
 	
 	private void OnDetailButtonClicked(object[] param)
 	{
-		// param must be [bool is_read, int message_id]; other types throw InvalidCastException.
-		bool is_read = (bool)param[0];
+		// param must be [bool is_broadcast, int message_id]; other types throw InvalidCastException.
+		bool is_broadcast = (bool)param[0];
 		int message_id = (int)param[1];
 		
 		m_news_link = false;
@@ -162,7 +162,7 @@ public class InboxScene : MonoBehaviour
 		// close, a claim returns to the list or the scene is destroyed.
 		ADUtilServiceManager.onAndroidBackClicked += OnDetailCloseButtonClicked;
 		
-		InboxObject inbox_object = Service.Get<InboxService>().GetInboxObject(is_read, message_id);
+		InboxObject inbox_object = Service.Get<InboxService>().GetInboxObject(is_broadcast, message_id);
 		if(inbox_object == null)
 			return ;
 		m_details.GetComponent<InboxDetails>().m_inboxObject = inbox_object;
@@ -216,12 +216,12 @@ public class InboxScene : MonoBehaviour
 	
 	private void OnDetailClaimRewardsButtonClicked(object[] param)
 	{
-		bool is_read = (bool)param[0];
+		bool is_broadcast = (bool)param[0];
 		int id = (int)param[1];
 		
-		// Read messages are ignored, and the view stays on the details. For example, [false, 7]
+		// Broadcast messages are ignored, and the view stays on the details. For example, [false, 7]
 		// returns to the list and removes message 7.
-		if(is_read)
+		if(is_broadcast)
 			return ;
 		
 		m_details.SetActive(false);
