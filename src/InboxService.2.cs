@@ -265,11 +265,11 @@ public class InboxService : CSingleton
 
     public bool RemoveInboxObjectByMessageID(bool isBroadcast, int messageID)
     {
-        InboxObject tempObj = GetInboxObject(isBroadcast, messageID);
-        if (tempObj == null)
+        InboxObject message = GetInboxObject(isBroadcast, messageID);
+        if (message == null)
             return false;
 
-        return RemoveInboxObject(tempObj);
+        return RemoveInboxObject(message);
     }
 
     public bool RemoveInboxObject(InboxObject obj)

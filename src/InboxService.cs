@@ -147,10 +147,10 @@ public class InboxService : CSingleton {
 
 			// The same response string is deserialized twice, once per wrapper type, each picking
 			// up only its own field.
-			UpdateBroadcastInboxResponse obj = JsonReader.Deserialize<UpdateBroadcastInboxResponse>(response);
-			if(obj.broadcast_inbox!=null)
+			UpdateBroadcastInboxResponse broadcastInboxResponse = JsonReader.Deserialize<UpdateBroadcastInboxResponse>(response);
+			if(broadcastInboxResponse.broadcast_inbox!=null)
 			{
-				foreach (InboxObject inbox in obj.broadcast_inbox)
+				foreach (InboxObject inbox in broadcastInboxResponse.broadcast_inbox)
 				{
 					if(inbox.IsExpire()) continue;
 					inbox.CheckLink();
@@ -162,10 +162,10 @@ public class InboxService : CSingleton {
 				}
 			}
 			
-			UpdatePlayerInboxResponse obj1 = JsonReader.Deserialize<UpdatePlayerInboxResponse>(response);
-			if(obj1.player_inbox!=null)
+			UpdatePlayerInboxResponse playerInboxResponse = JsonReader.Deserialize<UpdatePlayerInboxResponse>(response);
+			if(playerInboxResponse.player_inbox!=null)
 			{
-				foreach (InboxObject inbox in obj1.player_inbox)
+				foreach (InboxObject inbox in playerInboxResponse.player_inbox)
 				{
 					if(inbox.IsExpire()) continue;
 					inbox.CheckLink();
@@ -201,9 +201,9 @@ public class InboxService : CSingleton {
 		
 		combineList.AddRange(m_inboxBroadcastObjectList);
 		
-		foreach(InboxObject obj in m_inboxPlayerObjectList){
-			if(obj.IsRewardClaimed()) continue;
-			combineList.Add(obj);
+		foreach(InboxObject message in m_inboxPlayerObjectList){
+			if(message.IsRewardClaimed()) continue;
+			combineList.Add(message);
 		}
 		return combineList;
 	}
@@ -213,12 +213,12 @@ public class InboxService : CSingleton {
 	/// matches.
 	/// </summary>
 	public InboxObject GetInboxObject(bool isBroadcast,int messageID){
-		List<InboxObject> list;
-		if(isBroadcast) list = m_inboxBroadcastObjectList;
-		else list = m_inboxPlayerObjectList;
+		List<InboxObject> messages;
+		if(isBroadcast) messages = m_inboxBroadcastObjectList;
+		else messages = m_inboxPlayerObjectList;
 		
-		for(int i=0;i<list.Count;i++){
-			if(list[i].MessageID == messageID) return list[i];
+		for(int i=0;i<messages.Count;i++){
+			if(messages[i].MessageID == messageID) return messages[i];
 		}
 		return null;
 	}
@@ -234,8 +234,8 @@ public class InboxService : CSingleton {
 	
 	private int GetPlayerUnclaimedInboxCount(){
 		int count = 0;
-		foreach(InboxObject obj in m_inboxPlayerObjectList){
-			if(obj.IsRewardClaimed()) continue;
+		foreach(InboxObject message in m_inboxPlayerObjectList){
+			if(message.IsRewardClaimed()) continue;
 			count++;
 		}
 		return count;
@@ -246,12 +246,12 @@ public class InboxService : CSingleton {
 	/// </summary>
 	public int GetUnreadInboxCount(){
 		int count = 0;
-		foreach(InboxObject obj in m_inboxBroadcastObjectList){
-			if(obj.IsRead()) continue;
+		foreach(InboxObject message in m_inboxBroadcastObjectList){
+			if(message.IsRead()) continue;
 			count++;
 		}
-		foreach(InboxObject obj in m_inboxPlayerObjectList){
-			if(obj.IsRead()) continue;
+		foreach(InboxObject message in m_inboxPlayerObjectList){
+			if(message.IsRead()) continue;
 			count++;
 		}
 		
@@ -262,14 +262,14 @@ public class InboxService : CSingleton {
 	/// Returns false both when no message has that ID and when the removal fails.
 	/// </summary>
 	public bool RemoveInboxObjectByMessageID(bool isBroadcast, int messageID){
-		InboxObject obj = GetInboxObject(isBroadcast, messageID);
-		if(obj==null) return false;
-		else return RemoveInboxObject(obj);
+		InboxObject message = GetInboxObject(isBroadcast, messageID);
+		if(message==null) return false;
+		else return RemoveInboxObject(message);
 	}
 	
-	public bool RemoveInboxObject(InboxObject obj){
-		if(obj.IsBroadcast) return m_inboxBroadcastObjectList.Remove(obj);
-		else return m_inboxPlayerObjectList.Remove(obj);
+	public bool RemoveInboxObject(InboxObject message){
+		if(message.IsBroadcast) return m_inboxBroadcastObjectList.Remove(message);
+		else return m_inboxPlayerObjectList.Remove(message);
 	}
 	
 	/// <summary>
