@@ -99,14 +99,14 @@ public class JapanInquiriesAndRequestsPopupHandler : MonoBehaviour
         m_title3.transform.localPosition = new Vector3(0f, totalHeight, -5f);
         totalHeight -= NGUIMath.CalculateRelativeWidgetBounds(m_title3.transform).size.y * m_title3.transform.localScale.y;
         m_body3.transform.localPosition = new Vector3(0f, totalHeight, -5f);
-        Vector3 size = NGUIMath.CalculateRelativeWidgetBounds(m_scrollContentContainer.transform).size;
-        m_scrollContentContainer.GetComponent<BoxCollider>().size = size;
-        m_scrollContentContainer.GetComponent<BoxCollider>().center = new Vector3(size.x * 0.5f, size.y * -0.5f, -3f);
+        Vector3 contentSize = NGUIMath.CalculateRelativeWidgetBounds(m_scrollContentContainer.transform).size;
+        m_scrollContentContainer.GetComponent<BoxCollider>().size = contentSize;
+        m_scrollContentContainer.GetComponent<BoxCollider>().center = new Vector3(contentSize.x * 0.5f, contentSize.y * -0.5f, -3f);
         // The link's parent collider covers the link's bounds, anchored at its origin like the
         // content collider, with a depth of 1.
-        Vector3 size2 = NGUIMath.CalculateRelativeWidgetBounds(m_url.transform.parent).size;
-        m_url.transform.parent.GetComponent<BoxCollider>().size = new Vector3(size2.x, size2.y, 1f);
-        m_url.transform.parent.GetComponent<BoxCollider>().center = new Vector3(size2.x * 0.5f, size2.y * -0.5f, -5f);
+        Vector3 linkSize = NGUIMath.CalculateRelativeWidgetBounds(m_url.transform.parent).size;
+        m_url.transform.parent.GetComponent<BoxCollider>().size = new Vector3(linkSize.x, linkSize.y, 1f);
+        m_url.transform.parent.GetComponent<BoxCollider>().center = new Vector3(linkSize.x * 0.5f, linkSize.y * -0.5f, -5f);
     }
 
     private void OnAndroidBackButton()
@@ -131,19 +131,19 @@ public class JapanInquiriesAndRequestsPopupHandler : MonoBehaviour
         // The inquiry number is the current time as a whole number, a hyphen and the updated
         // inquiry count, e.g. 12345 and count 3 give 12345-3. The count is incremented first, so
         // an inquiry count starting at 0 makes the first number end in -1.
-        string text = Convert.ToInt64(EvbeDorUtilities.GetCurrentTime()).ToString();
-        string text2 = Text.Get("BH6_NAME");
-        string text3 = text + "-" + GameUtility.GetGamePlayer().jpInquiryCount.ToString();
-        string text4 = GameUtility.GetGamePlayer().game_user_id;
-        string text5 = SystemInfo.deviceModel;
-        string text6 = SystemInfo.operatingSystem;
-        string text7 = text2 + " " + text3;
-        string text8 = Text.Get("EMAIL_APP_NAME") + ": " + text2 + "\r\n" + Text.Get("EMAIL_INQUIRY_ID") + ": " + text3 + "\r\n" + Text.Get("EMAIL_USER_ID") + ": " + text4 + "\r\n" + Text.Get("EMAIL_DEVICE_AND_OS") + ": " + text5 + " " + text6 + "\r\n\r\n";
-        string arg = WWW.EscapeURL(text7).Replace("+", "%20");
-        string arg2 = WWW.EscapeURL(text8).Replace("+", "%20");
-        string arg3 = WWW.EscapeURL("support@helpdesk.example").Replace("+", "%20");
-        string text9 = "mailto:" + arg3 + "?subject=" + arg + "&body=" + arg2;
-        D.Log("Encoded mail: " + text9);
-        Application.OpenURL(text9);
+        string inquiryTime = Convert.ToInt64(EvbeDorUtilities.GetCurrentTime()).ToString();
+        string appName = Text.Get("BH6_NAME");
+        string inquiryId = inquiryTime + "-" + GameUtility.GetGamePlayer().jpInquiryCount.ToString();
+        string userId = GameUtility.GetGamePlayer().game_user_id;
+        string deviceModel = SystemInfo.deviceModel;
+        string operatingSystem = SystemInfo.operatingSystem;
+        string subject = appName + " " + inquiryId;
+        string body = Text.Get("EMAIL_APP_NAME") + ": " + appName + "\r\n" + Text.Get("EMAIL_INQUIRY_ID") + ": " + inquiryId + "\r\n" + Text.Get("EMAIL_USER_ID") + ": " + userId + "\r\n" + Text.Get("EMAIL_DEVICE_AND_OS") + ": " + deviceModel + " " + operatingSystem + "\r\n\r\n";
+        string encodedSubject = WWW.EscapeURL(subject).Replace("+", "%20");
+        string encodedBody = WWW.EscapeURL(body).Replace("+", "%20");
+        string encodedAddress = WWW.EscapeURL("support@helpdesk.example").Replace("+", "%20");
+        string mailUrl = "mailto:" + encodedAddress + "?subject=" + encodedSubject + "&body=" + encodedBody;
+        D.Log("Encoded mail: " + mailUrl);
+        Application.OpenURL(mailUrl);
     }
 }
