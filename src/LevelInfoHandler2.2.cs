@@ -517,9 +517,9 @@ public class LevelInfoHandler2 : MonoBehaviour {
         }
     }
 
-    void OnUnitHoldPress(GameObject obj) {
+    void OnUnitHoldPress(GameObject pressedNode) {
 
-        LevelInfoNode info = obj.GetComponent<LevelInfoNode>();
+        LevelInfoNode info = pressedNode.GetComponent<LevelInfoNode>();
 
         // Only nodes that carry a LevelInfoNode with unit data respond. A material node has no unit
         // data, so its GetUnitData returns null.

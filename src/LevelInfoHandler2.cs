@@ -651,9 +651,9 @@ public class LevelInfoHandler2 : MonoBehaviour {
 	/// Only nodes filled with SetUnitData open the unit detail view; material nodes and objects
 	/// without a LevelInfoNode are ignored.
 	/// </summary>
-	private void OnUnitHoldPress(GameObject obj) 
+	private void OnUnitHoldPress(GameObject pressedNode) 
 	{
-		LevelInfoNode infoNode = obj.GetComponent<LevelInfoNode>();
+		LevelInfoNode infoNode = pressedNode.GetComponent<LevelInfoNode>();
 
 		if(infoNode == null) {
 			return;
