@@ -181,8 +181,8 @@ public class LogService : MonoSingleton<LogService>
 		if (!enableLogging || null == m_logWriter || IsLogStripped(type))
 			return;
 		
-        string str = string.Format("[{0}] {1}", type, message);
-        m_logWriter.WriteLine(str);
+        string line = string.Format("[{0}] {1}", type, message);
+        m_logWriter.WriteLine(line);
 	}
 
     /// <summary>
