@@ -15,11 +15,11 @@ public class MEventMainData
 	
 	public void FromDict( EvbeDor.DictionaryExtended info )
 	{
-		object[] list = info.Get<object[]>("event_list");
-		if (list != null)
+		object[] eventList = info.Get<object[]>("event_list");
+		if (eventList != null)
 		{
 			this.event_list = new List<MEventData>();
-			foreach (object dict in list)
+			foreach (object dict in eventList)
 			{
 				MEventData data = new MEventData();
 				data.FromDict(new EvbeDor.DictionaryExtended(dict as Dictionary<string, object>));
