@@ -76,17 +76,17 @@ using UnityEngine;
 		{
 			MetaTable<MEvolutionMaterial> mtbl = GameUtility.GetMetaManager().GetMetaTable("evo_material_list") as MetaTable<MEvolutionMaterial>;
 			
-			MEvolutionMaterial result = null;
+			MEvolutionMaterial material = null;
 			// Every row is scanned without stopping early. If several rows share matid, the last
 			// one enumerated is returned, and null is returned when none match.
 			foreach ( KeyValuePair<string, MEvolutionMaterial> data in mtbl.data )
 			{
 				if ( data.Value.ID == matid )
 				{
-					result = data.Value;
+					material = data.Value;
 				}
 			}
 			
-			return result;
+			return material;
 		}
 	}
