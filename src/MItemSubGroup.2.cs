@@ -110,9 +110,9 @@ public class MItemSubGroup : MBaseObject
 	/// Parameters are keyed by their number as text, so GetParameter(2) reads key "2". A missing
 	/// entry reads as 0.
 	/// </summary>
-	public int GetParameter(int num)
+	public int GetParameter(int parameterNumber)
 	{
-		string key = num.ToString();
+		string key = parameterNumber.ToString();
 		if (parameters != null && parameters.ContainsKey(key))
 		{
 			return parameters[key];

@@ -107,11 +107,11 @@ using EvbeDor;
 		}
 		
 		//!< parameters
-		public int GetParameter( int num )
+		public int GetParameter( int parameterNumber )
 		{
-			// The number becomes a string key, so num 2 reads "2". A null table or a missing key
+			// The number becomes a string key, so parameterNumber 2 reads "2". A null table or a missing key
 			// returns 0, the same as a stored 0.
-			string key = num.ToString();
+			string key = parameterNumber.ToString();
 			
 			if (parameters != null && parameters.ContainsKey( key ))
 			{
