@@ -551,9 +551,9 @@ public class MLevelStats : MBaseObject
 	public string SerializeIntArray(int[] values, char separator) {
 		string serializedString = string.Empty;
 		if (values != null) {		
-			foreach(var str in values)
+			foreach(var value in values)
 			{
-				serializedString += str.ToString() + separator;
+				serializedString += value.ToString() + separator;
 			}
 			// delete last stuff ;
 			serializedString = serializedString.Remove( serializedString.LastIndexOf(separator));
@@ -886,9 +886,9 @@ public class MMobGroup : MBaseObject
 	/// special map or no entry for that key.
 	/// </summary>
 	public MMobSpecialSkill GetMobSpecialSkill(int number) {
-		string num = number.ToString();
-		if (special != null && special.ContainsKey(num)) {
-			return special[num];
+		string key = number.ToString();
+		if (special != null && special.ContainsKey(key)) {
+			return special[key];
 		}
 		return null;
 	}
