@@ -512,28 +512,28 @@ public class MLevelStats : MBaseObject
 	/// </summary>
 	public Dictionary<uint, int> GetRewardUnits()
 	{
-		Dictionary<uint, int> dictionary = new Dictionary<uint, int>();
+		Dictionary<uint, int> rewardUnits = new Dictionary<uint, int>();
 		if (!string.IsNullOrEmpty(RewardUnits))
 		{
-			string[] array = RewardUnits.Split('^');
-			if (array != null && array.Length > 0)
+			string[] entries = RewardUnits.Split('^');
+			if (entries != null && entries.Length > 0)
 			{
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < entries.Length; i++)
 				{
-					string[] array2 = array[i].Split(';');
-					if (array2 != null && array2.Length > 1)
+					string[] fields = entries[i].Split(';');
+					if (fields != null && fields.Length > 1)
 					{
-						uint result = 0u;
-						int result2 = 0;
-						if (uint.TryParse(array2[0], out result) && int.TryParse(array2[1], out result2))
+						uint unitId = 0u;
+						int count = 0;
+						if (uint.TryParse(fields[0], out unitId) && int.TryParse(fields[1], out count))
 						{
-							dictionary.Add(result, result2);
+							rewardUnits.Add(unitId, count);
 						}
 					}
 				}
 			}
 		}
-		return dictionary;
+		return rewardUnits;
 	}
 
 	/// <summary>
@@ -541,28 +541,28 @@ public class MLevelStats : MBaseObject
 	/// </summary>
 	public Dictionary<uint, int> GetEvoMatReward()
 	{
-		Dictionary<uint, int> dictionary = new Dictionary<uint, int>();
+		Dictionary<uint, int> evoMatRewards = new Dictionary<uint, int>();
 		if (!string.IsNullOrEmpty(RewardEvoMaterials))
 		{
-			string[] array = RewardEvoMaterials.Split('^');
-			if (array != null && array.Length > 0)
+			string[] entries = RewardEvoMaterials.Split('^');
+			if (entries != null && entries.Length > 0)
 			{
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < entries.Length; i++)
 				{
-					string[] array2 = array[i].Split(';');
-					if (array2 != null && array2.Length > 1)
+					string[] fields = entries[i].Split(';');
+					if (fields != null && fields.Length > 1)
 					{
-						uint result = 0u;
-						int result2 = 0;
-						if (uint.TryParse(array2[0], out result) && int.TryParse(array2[1], out result2))
+						uint materialId = 0u;
+						int count = 0;
+						if (uint.TryParse(fields[0], out materialId) && int.TryParse(fields[1], out count))
 						{
-							dictionary.Add(result, result2);
+							evoMatRewards.Add(materialId, count);
 						}
 					}
 				}
 			}
 		}
-		return dictionary;
+		return evoMatRewards;
 	}
 
 	/// <summary>
@@ -576,16 +576,16 @@ public class MLevelStats : MBaseObject
 			MetaTable<MMasterLoot> metaTable = (MetaTable<MMasterLoot>)(object)GameUtility.GetMetaManager().GetMetaTable("master_loot_list");
 			if (metaTable != null && metaTable.data != null)
 			{
-				List<MMasterLoot> list = new List<MMasterLoot>();
+				List<MMasterLoot> lootItems = new List<MMasterLoot>();
 				foreach (KeyValuePair<string, MMasterLoot> datum in metaTable.data)
 				{
-					MMasterLoot value = datum.Value;
-					if (value.LootId == loi)
+					MMasterLoot loot = datum.Value;
+					if (loot.LootId == loi)
 					{
-						list.Add(value);
+						lootItems.Add(loot);
 					}
 				}
-				return list;
+				return lootItems;
 			}
 		}
 		return null;
@@ -602,20 +602,20 @@ public class MLevelStats : MBaseObject
 	/// </summary>
 	public override Dictionary<string, Dictionary<string, int>> GetResourceListAndVersions()
 	{
-		Dictionary<string, Dictionary<string, int>> dictionary = new Dictionary<string, Dictionary<string, int>>();
-		string[] array = new string[3] { "bbb", "nbb", "btn" };
-		for (int i = 0; i < array.Length; i++)
+		Dictionary<string, Dictionary<string, int>> resources = new Dictionary<string, Dictionary<string, int>>();
+		string[] keys = new string[3] { "bbb", "nbb", "btn" };
+		for (int i = 0; i < keys.Length; i++)
 		{
-			string assetNameForKey = GetAssetNameForKey(array[i], "k");
-			Dictionary<string, int> dictionary2 = new Dictionary<string, int>();
-			if (!string.IsNullOrEmpty(assetNameForKey))
+			string assetName = GetAssetNameForKey(keys[i], "k");
+			Dictionary<string, int> assetVersions = new Dictionary<string, int>();
+			if (!string.IsNullOrEmpty(assetName))
 			{
-				int assetVersionForKey = GetAssetVersionForKey(array[i], EvbeDorUtilities.GetDeviceTypeKey());
-				dictionary2.Add(assetNameForKey, assetVersionForKey);
-				dictionary.Add(array[i], dictionary2);
+				int version = GetAssetVersionForKey(keys[i], EvbeDorUtilities.GetDeviceTypeKey());
+				assetVersions.Add(assetName, version);
+				resources.Add(keys[i], assetVersions);
 			}
 		}
-		return dictionary;
+		return resources;
 	}
 
 	/// <summary>
@@ -647,36 +647,36 @@ public class MLevelStats : MBaseObject
 	/// </summary>
 	public List<MUnit> GetMobList()
 	{
-		List<MUnit> list = new List<MUnit>();
-		MetaTable<MBossGroup> metaTable = (MetaTable<MBossGroup>)(object)GameUtility.GetMetaManager().GetMetaTable("boss_group");
-		if (metaTable != null && metaTable.data != null)
+		List<MUnit> mobs = new List<MUnit>();
+		MetaTable<MBossGroup> bossGroupTable = (MetaTable<MBossGroup>)(object)GameUtility.GetMetaManager().GetMetaTable("boss_group");
+		if (bossGroupTable != null && bossGroupTable.data != null)
 		{
-			foreach (KeyValuePair<string, MBossGroup> datum in metaTable.data)
+			foreach (KeyValuePair<string, MBossGroup> bossRow in bossGroupTable.data)
 			{
-				MBossGroup value = datum.Value;
-				if (value.GroupId == FinalBossGroupId && value.BossId > 0)
+				MBossGroup bossGroup = bossRow.Value;
+				if (bossGroup.GroupId == FinalBossGroupId && bossGroup.BossId > 0)
 				{
-					MUnit item = (MUnit)GameLoader.Instance.MetaDataManager.GetMetaObject(value.BossId, "unit_stats");
-					list.Add(item);
+					MUnit boss = (MUnit)GameLoader.Instance.MetaDataManager.GetMetaObject(bossGroup.BossId, "unit_stats");
+					mobs.Add(boss);
 				}
 			}
 		}
-		MetaTable<MMobGroup> metaTable2 = (MetaTable<MMobGroup>)(object)GameUtility.GetMetaManager().GetMetaTable("mob_group");
-		if (metaTable2 != null && metaTable2.data != null)
+		MetaTable<MMobGroup> mobGroupTable = (MetaTable<MMobGroup>)(object)GameUtility.GetMetaManager().GetMetaTable("mob_group");
+		if (mobGroupTable != null && mobGroupTable.data != null)
 		{
-			foreach (KeyValuePair<string, MMobGroup> datum2 in metaTable2.data)
+			foreach (KeyValuePair<string, MMobGroup> mobRow in mobGroupTable.data)
 			{
-				MMobGroup value2 = datum2.Value;
+				MMobGroup mobGroup = mobRow.Value;
 				// The boss loop tests BossId, while this one tests the raw mob_id field. Both hold
 				// the same value.
-				if (value2.GroupId == NormalMobGroupId && value2.mob_id > 0)
+				if (mobGroup.GroupId == NormalMobGroupId && mobGroup.mob_id > 0)
 				{
-					MUnit item2 = (MUnit)GameLoader.Instance.MetaDataManager.GetMetaObject(value2.MobId, "unit_stats");
-					list.Add(item2);
+					MUnit mob = (MUnit)GameLoader.Instance.MetaDataManager.GetMetaObject(mobGroup.MobId, "unit_stats");
+					mobs.Add(mob);
 				}
 			}
 		}
-		return list;
+		return mobs;
 	}
 
 	public void PrintData()
