@@ -124,15 +124,15 @@ public class MMobGroup : MBaseObject
 		mdd = info.Get<int>("mdd");
 		// Each entry of special is a nested dictionary keyed by its slot number as text. A
 		// non-dictionary value becomes null before it is wrapped.
-		Dictionary<string, object> dictionary = info.Get<Dictionary<string, object>>("special");
-		if (dictionary != null)
+		Dictionary<string, object> specialEntries = info.Get<Dictionary<string, object>>("special");
+		if (specialEntries != null)
 		{
 			special = new Dictionary<string, MMobSpecialSkill>();
-			foreach (KeyValuePair<string, object> item in dictionary)
+			foreach (KeyValuePair<string, object> item in specialEntries)
 			{
-				MMobSpecialSkill mMobSpecialSkill = new MMobSpecialSkill();
-				mMobSpecialSkill.FromDict(new DictionaryExtended(item.Value as Dictionary<string, object>));
-				special.Add(item.Key, mMobSpecialSkill);
+				MMobSpecialSkill specialSkill = new MMobSpecialSkill();
+				specialSkill.FromDict(new DictionaryExtended(item.Value as Dictionary<string, object>));
+				special.Add(item.Key, specialSkill);
 			}
 		}
 	}
@@ -155,12 +155,12 @@ public class MMobGroup : MBaseObject
 		// special is written only when it was present, so a round trip keeps its absence.
 		if (special != null)
 		{
-			Dictionary<string, object> dictionary2 = new Dictionary<string, object>();
+			Dictionary<string, object> specialEntries = new Dictionary<string, object>();
 			foreach (KeyValuePair<string, MMobSpecialSkill> item in special)
 			{
-				dictionary2.Add(item.Key, item.Value.ToDict());
+				specialEntries.Add(item.Key, item.Value.ToDict());
 			}
-			dictionary.Add("special", dictionary2);
+			dictionary.Add("special", specialEntries);
 		}
 		return dictionary;
 	}
