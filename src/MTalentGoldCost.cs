@@ -26,21 +26,21 @@ public class MTalentGoldCost : MBaseObject
 
 		goldCost = new List<int>();
 
-		var list = tgc as System.Collections.IEnumerable;
-		if (list != null)
+		var costs = tgc as System.Collections.IEnumerable;
+		if (costs != null)
 		{
-			foreach (var collection in list)
+			foreach (var element in costs)
 			{
-				int val;
+				int cost;
 				// Elements that do not parse as int, such as "x" or "1.5", are logged and skipped,
 				// so later costs shift down: [100, "x", 300] gives GoldCost(1) = 300.
-				if (int.TryParse(collection.ToString(), out val))
+				if (int.TryParse(element.ToString(), out cost))
 				{
-					goldCost.Add(val);
+					goldCost.Add(cost);
 				}
 				else
 				{
-					UnityEngine.Debug.Log(collection + " Gold Cost parse failed!");
+					UnityEngine.Debug.Log(element + " Gold Cost parse failed!");
 				}
 			}
 		}
