@@ -26,21 +26,21 @@ public class MTalentPointCost : MBaseObject
 
 		pointCost = new List<int>();
 
-		var list = tpc as System.Collections.IEnumerable;
-		if (list != null)
+		var costs = tpc as System.Collections.IEnumerable;
+		if (costs != null)
 		{
-			foreach (var collection in list)
+			foreach (var element in costs)
 			{
-				int val;
+				int cost;
 				// Elements that do not parse as int, such as "x" or "1.5", are logged and skipped,
 				// so later costs shift down: [2, "x", 4] gives PointCost(1) = 4.
-				if (int.TryParse(collection.ToString(), out val))
+				if (int.TryParse(element.ToString(), out cost))
 				{
-					pointCost.Add(val);
+					pointCost.Add(cost);
 				}
 				else
 				{
-					UnityEngine.Debug.Log(collection + " Point Cost parse failed!");
+					UnityEngine.Debug.Log(element + " Point Cost parse failed!");
 				}
 			}
 		}
