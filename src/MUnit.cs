@@ -671,8 +671,7 @@ public class MUnit : MBaseObject
             MetaManager mngr = GameLoader.Instance.MetaDataManager;
             // The table name matches MUnitMasterSkill.getTableName, so the id must be a row of
             // that table.
-            MBaseObject obj = mngr.GetMetaObject(Leadership, "unit_master_skills");
-            return (MUnitMasterSkill)obj;
+            return (MUnitMasterSkill)mngr.GetMetaObject(Leadership, "unit_master_skills");
         }
         return null;
     }
@@ -686,8 +685,7 @@ public class MUnit : MBaseObject
         if (Active > 0)
         {
             MetaManager mngr = GameLoader.Instance.MetaDataManager;
-            MBaseObject obj = mngr.GetMetaObject(Active, "unit_master_skills");
-            return (MUnitMasterSkill)obj;
+            return (MUnitMasterSkill)mngr.GetMetaObject(Active, "unit_master_skills");
         }
         return null;
     }
@@ -702,8 +700,7 @@ public class MUnit : MBaseObject
         if (pas1 > 0)
         {
             MetaManager mngr = GameLoader.Instance.MetaDataManager;
-            MBaseObject obj = mngr.GetMetaObject(pas1, "unit_master_skills");
-            return (MUnitMasterSkill)obj;
+            return (MUnitMasterSkill)mngr.GetMetaObject(pas1, "unit_master_skills");
         }
         return null;
     }
@@ -716,8 +713,7 @@ public class MUnit : MBaseObject
         if (pas2 > 0)
         {
             MetaManager mngr = GameLoader.Instance.MetaDataManager;
-            MBaseObject obj = mngr.GetMetaObject(pas2, "unit_master_skills");
-            return (MUnitMasterSkill)obj;
+            return (MUnitMasterSkill)mngr.GetMetaObject(pas2, "unit_master_skills");
         }
         return null;
     }
@@ -730,8 +726,7 @@ public class MUnit : MBaseObject
         if (pas3 > 0)
         {
             MetaManager mngr = GameLoader.Instance.MetaDataManager;
-            MBaseObject obj = mngr.GetMetaObject(pas3, "unit_master_skills");
-            return (MUnitMasterSkill)obj;
+            return (MUnitMasterSkill)mngr.GetMetaObject(pas3, "unit_master_skills");
         }
         return null;
     }
@@ -744,8 +739,7 @@ public class MUnit : MBaseObject
         if (pas4 > 0)
         {
             MetaManager mngr = GameLoader.Instance.MetaDataManager;
-            MBaseObject obj = mngr.GetMetaObject(pas4, "unit_master_skills");
-            return (MUnitMasterSkill)obj;
+            return (MUnitMasterSkill)mngr.GetMetaObject(pas4, "unit_master_skills");
         }
         return null;
     }
@@ -778,8 +772,7 @@ public class MUnit : MBaseObject
         // as cast gives null when nothing comes back or the asset is not a Texture.
         var assetService = Service.Get<UnitAssetService>();
 
-        Texture retVal = assetService.getAsset(ID, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB) as Texture;
-        return retVal;
+        return assetService.getAsset(ID, UnitBundleLoader.UNIT_ASSET_TYPE.THUMB) as Texture;
     }
 
     //-----------------------------------
@@ -939,8 +932,7 @@ public class MUnit : MBaseObject
         var assetService = Service.Get<UnitAssetService>();
 
         // The CIRCLE asset of the same unit; null if it is missing or not a Texture.
-        Texture retVal = assetService.getAsset(ID, UnitBundleLoader.UNIT_ASSET_TYPE.CIRCLE) as Texture;
-        return retVal;
+        return assetService.getAsset(ID, UnitBundleLoader.UNIT_ASSET_TYPE.CIRCLE) as Texture;
     }
 
     //Override
@@ -960,14 +952,14 @@ public class MUnit : MBaseObject
         {
             string assetName = GetAssetNameForKey(keys[i], "k");
 
-            Dictionary<string, int> list = new Dictionary<string, int>();
+            Dictionary<string, int> assetVersions = new Dictionary<string, int>();
             if (!string.IsNullOrEmpty(assetName))
             {
                 // The version read is the one stored for the current device type key.
                 int version = GetAssetVersionForKey(keys[i], EvbeDorUtilities.GetDeviceTypeKey());
-                list.Add(assetName, version);
+                assetVersions.Add(assetName, version);
 
-                retVal.Add(keys[i], list);
+                retVal.Add(keys[i], assetVersions);
             }
         }
         return retVal;
