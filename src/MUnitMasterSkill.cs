@@ -135,8 +135,7 @@ public class MUnitMasterSkill : MBaseObject
         if (sk1 > 0)
         {
             MetaManager mngr = GameLoader.Instance.MetaDataManager;
-            MBaseObject obj = mngr.GetMetaObject(sk1, "skill_sub_group");
-            return (MSkillSubGroup)obj;
+            return (MSkillSubGroup)mngr.GetMetaObject(sk1, "skill_sub_group");
         }
         return null;
     }
@@ -148,8 +147,7 @@ public class MUnitMasterSkill : MBaseObject
         if (sk2 > 0)
         {
             MetaManager mngr = GameLoader.Instance.MetaDataManager;
-            MBaseObject obj = mngr.GetMetaObject(sk2, "skill_sub_group");
-            return (MSkillSubGroup)obj;
+            return (MSkillSubGroup)mngr.GetMetaObject(sk2, "skill_sub_group");
         }
         return null;
     }
@@ -158,8 +156,7 @@ public class MUnitMasterSkill : MBaseObject
         if (sk3 > 0)
         {
             MetaManager mngr = GameLoader.Instance.MetaDataManager;
-            MBaseObject obj = mngr.GetMetaObject(sk3, "skill_sub_group");
-            return (MSkillSubGroup)obj;
+            return (MSkillSubGroup)mngr.GetMetaObject(sk3, "skill_sub_group");
         }
         return null;
     }
@@ -168,8 +165,7 @@ public class MUnitMasterSkill : MBaseObject
         if (sk4 > 0)
         {
             MetaManager mngr = GameLoader.Instance.MetaDataManager;
-            MBaseObject obj = mngr.GetMetaObject(sk4, "skill_sub_group");
-            return (MSkillSubGroup)obj;
+            return (MSkillSubGroup)mngr.GetMetaObject(sk4, "skill_sub_group");
         }
         return null;
     }
@@ -181,8 +177,7 @@ public class MUnitMasterSkill : MBaseObject
         if (sk5 > 0)
         {
             MetaManager mngr = GameLoader.Instance.MetaDataManager;
-            MBaseObject obj = mngr.GetMetaObject(sk5, "skill_sub_group");
-            return (MSkillSubGroup)obj;
+            return (MSkillSubGroup)mngr.GetMetaObject(sk5, "skill_sub_group");
         }
         return null;
     }
