@@ -89,9 +89,9 @@ public class MXList : MonoBehaviour {
 
       //Change to horizontal or vertical display.
       float pos_x = m_size * realIndex * (m_listType == ListType.Horizontal ? 1 : 0);
-      var tmp = -m_size * realIndex;
-      var val = m_listType == ListType.Horizontal ? 0 : 1;
-      float pos_y = tmp * val;
+      var offset = -m_size * realIndex;
+      var verticalFactor = m_listType == ListType.Horizontal ? 0 : 1;
+      float pos_y = offset * verticalFactor;
 
       cur.transform.parent = transform;
       cur.transform.localPosition = Vector3.zero;
