@@ -101,14 +101,14 @@ public class NewsPopupHandler : MonoBehaviour
                         data.SetIsRead();
 
                     // Add node for each
-                    GameObject obj = (Instantiate(m_news_node) as GameObject);
-                    obj.SetActive(true);
+                    GameObject newsNode = (Instantiate(m_news_node) as GameObject);
+                    newsNode.SetActive(true);
 
-                    NewsItem item = obj.GetComponent<NewsItem>();
+                    NewsItem item = newsNode.GetComponent<NewsItem>();
                     item.SetData(data);
 
-                    obj.transform.parent = m_news_node.transform.parent;
-                    obj.transform.localScale = Vector3.one;
+                    newsNode.transform.parent = m_news_node.transform.parent;
+                    newsNode.transform.localScale = Vector3.one;
 
                     // Calculating Size of GameObject to match up its position
                     Vector3 size = NGUIMath.CalculateRelativeWidgetBounds(lastGameObject.transform).size;
@@ -117,12 +117,12 @@ public class NewsPopupHandler : MonoBehaviour
                     // the previous one by that row's height plus 10. For example, a row at 0 with
                     // height 120 puts the next row at -130.
                     if (i == 0)
-                        obj.transform.localPosition = nodePosition;
+                        newsNode.transform.localPosition = nodePosition;
                     else
-                        obj.transform.localPosition = nodePosition + new Vector3(0f, -size.y, 0f) + NEWS_OFFSET;
+                        newsNode.transform.localPosition = nodePosition + new Vector3(0f, -size.y, 0f) + NEWS_OFFSET;
                     
                     // Remove panel
-                    UIPanel panel = obj.GetComponent<UIPanel>();
+                    UIPanel panel = newsNode.GetComponent<UIPanel>();
                     // With its own panel removed, the clone's widgets are drawn by the list's
                     // panel and follow its clip range.
                     if (panel != null)
@@ -133,8 +133,8 @@ public class NewsPopupHandler : MonoBehaviour
                     i++;
                     
                     // Update this
-                    lastGameObject = obj;
-                    nodePosition = obj.transform.localPosition;
+                    lastGameObject = newsNode;
+                    nodePosition = newsNode.transform.localPosition;
                 }
             }
             else
