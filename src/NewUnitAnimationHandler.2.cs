@@ -36,20 +36,20 @@ public class NewUnitAnimationHandler : MonoBehaviour
 		
 
 		int rarity = unit.getMetaUnit().RarityTier;
-		foreach(var obj in m_effectsList)
+		foreach(var effect in m_effectsList)
 		{
 			// Effects are matched by object name; tiers 1 and 2 share "FX_showing2".
-			if(obj.name == "FX_showing3" && rarity == 3)
-				obj.SetActive(true);
-			else if(obj.name == "FX_showing4" && rarity == 4)
-				obj.SetActive(true);
-			else if(obj.name == "FX_showing5" && rarity == 5)
-				obj.SetActive(true);
-			else if(obj.name == "FX_showing2")
+			if(effect.name == "FX_showing3" && rarity == 3)
+				effect.SetActive(true);
+			else if(effect.name == "FX_showing4" && rarity == 4)
+				effect.SetActive(true);
+			else if(effect.name == "FX_showing5" && rarity == 5)
+				effect.SetActive(true);
+			else if(effect.name == "FX_showing2")
 			{
 				if(rarity == 1 || rarity == 2)
 				{
-					obj.SetActive(true);
+					effect.SetActive(true);
 				}
 			}
 		}

@@ -53,24 +53,24 @@ public class NewUnitAnimationHandler : MonoBehaviour
 		// Effects are matched by object name. Rarities 3, 4 and 5 each have their own effect, and
 		// 1 and 2 share FX_showing2. Effects whose case does not match are left as they are, so
 		// rarity 4 enables only FX_showing4.
-		foreach (GameObject obj in m_effectsList)
+		foreach (GameObject effect in m_effectsList)
 		{
-			if (obj.name == "FX_showing3" && rarity == 3)
+			if (effect.name == "FX_showing3" && rarity == 3)
 			{
-				obj.SetActive(true);
+				effect.SetActive(true);
 			}
-			else if (obj.name == "FX_showing4" && rarity == 4)
+			else if (effect.name == "FX_showing4" && rarity == 4)
 			{
-				obj.SetActive(true);
+				effect.SetActive(true);
 			}
-			else if (obj.name == "FX_showing5" && rarity == 5)
+			else if (effect.name == "FX_showing5" && rarity == 5)
 			{
-				obj.SetActive(true);
+				effect.SetActive(true);
 			}
-			else if (obj.name == "FX_showing2")
+			else if (effect.name == "FX_showing2")
 			{
 				if (rarity == 1 || rarity == 2)
-					obj.SetActive(true);
+					effect.SetActive(true);
 			}
 		}
 
