@@ -554,21 +554,21 @@ public class OptionsPopupHandler : MonoBehaviour, IGameLoader
 
         // Each entry of data is one friend object. Entries without an id are skipped; for the
         // rest, first_name and picture.data.url are read without checks.
-        foreach(Dictionary<string, object> tempObj in data)
+        foreach(Dictionary<string, object> friendData in data)
         {
-            string fUserId = tempObj.ContainsKey("id") ? tempObj["id"].ToString() : null;
+            string fUserId = friendData.ContainsKey("id") ? friendData["id"].ToString() : null;
             if(fUserId != null)
             {
-                string fUserFirstName = tempObj["first_name"].ToString();
+                string fUserFirstName = friendData["first_name"].ToString();
                 
                 var fFriend = new FacebookFriend(fUserId, fUserFirstName);
-                var picture = tempObj["picture"] as Dictionary<string, object>;
-                var temp = picture["data"] as Dictionary<string, object>;
-                fFriend.pictureURL = temp["url"].ToString();
+                var picture = friendData["picture"] as Dictionary<string, object>;
+                var pictureData = picture["data"] as Dictionary<string, object>;
+                fFriend.pictureURL = pictureData["url"].ToString();
 
                 // scores is optional; without it the friend keeps the score the FacebookFriend
                 // constructor set.
-                var scores = tempObj.ContainsKey("scores") ? tempObj["scores"] as Dictionary<string, object> : null;
+                var scores = friendData.ContainsKey("scores") ? friendData["scores"] as Dictionary<string, object> : null;
                 
 
                 if(scores != null)
@@ -578,14 +578,14 @@ public class OptionsPopupHandler : MonoBehaviour, IGameLoader
                     // Only the first score whose application.id equals FB.AppId is used. Example:
                     // entries of 500 for another app and 120 for this app give a score of 120.
                     // Convert.ToInt32 accepts whichever numeric type the JSON parser produced.
-                    foreach (Dictionary<string, object> tempScore in scoreData)
+                    foreach (Dictionary<string, object> scoreEntry in scoreData)
                     {
-                        var application = tempScore["application"] as Dictionary<string, object>;
-                        string fScore = application["id"].ToString();
+                        var application = scoreEntry["application"] as Dictionary<string, object>;
+                        string applicationId = application["id"].ToString();
                         
-                        if (fScore.Equals(FB.AppId))
+                        if (applicationId.Equals(FB.AppId))
                         {
-                            fFriend.score = Convert.ToInt32(tempScore["score"]);
+                            fFriend.score = Convert.ToInt32(scoreEntry["score"]);
                             break;
                         }
 
