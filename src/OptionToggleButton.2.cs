@@ -32,9 +32,9 @@ public class OptionToggleButton : MonoBehaviour
 		m_value = (int)language;
 		UILabel uILabel = m_buttonLabel;
 		// Both labels share one key, e.g. language 1 reads "GAME_LANGUAGE_0001".
-		string text = Text.Get("GAME_LANGUAGE_" + m_value.ToString("d4"));
-		m_toggleLabel.text = text;
-		uILabel.text = text;
+		string languageName = Text.Get("GAME_LANGUAGE_" + m_value.ToString("d4"));
+		m_toggleLabel.text = languageName;
+		uILabel.text = languageName;
 		SetEnable(isEnabled);
 	}
 

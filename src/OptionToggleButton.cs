@@ -33,9 +33,9 @@ public class OptionToggleButton : MonoBehaviour
         // The language's int value is both the click payload and the text key, for example 2 gives
         // GAME_LANGUAGE_0002.
         m_value = (int)language;
-        string text = Text.Get("GAME_LANGUAGE_" + m_value.ToString("d4"), TextSubjectVerbAgreement.SINGULAR);
-        m_toggleLabel.text = text;
-        m_buttonLabel.text = text;
+        string languageName = Text.Get("GAME_LANGUAGE_" + m_value.ToString("d4"), TextSubjectVerbAgreement.SINGULAR);
+        m_toggleLabel.text = languageName;
+        m_buttonLabel.text = languageName;
         SetEnable(isEnabled);
     }
 
