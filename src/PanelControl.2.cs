@@ -185,7 +185,7 @@ public class PanelControl : MonoBehaviour {
 		AnalyticsManager.trackViewCount("EVOLVE_PAGE");
 		m_service.ShowSquadFrame(false);
 		m_Layers[0].SetActive(true);
-		//PIPE-8477 Fix sorting issue for tutorial indicator
+		//Fix sorting issue for tutorial indicator
 		if(ACTIVATE_SCREEN != null) {
 			// The argument picks the screen listeners activate: 0 for all bots, 1 for evolve, 2
 			// for level up.
@@ -213,7 +213,7 @@ public class PanelControl : MonoBehaviour {
 		else {
 			m_service.ShowSquadFrame(false);
 			m_Layers[0].SetActive(true);
-			//PIPE-8477 Fix sorting issue for tutorial indicator
+			//Fix sorting issue for tutorial indicator
 			if(ACTIVATE_SCREEN != null) {
 				ACTIVATE_SCREEN.InvokeEvent(2);
 			}
@@ -259,7 +259,7 @@ public class PanelControl : MonoBehaviour {
 		m_service.ShowSquadFrame(false);
 		m_Layers[0].SetActive(true);
 		
-		//PIPE-8477 Fix sorting issue for tutorial indicator
+		//Fix sorting issue for tutorial indicator
 		if(ACTIVATE_SCREEN != null) {
 			ACTIVATE_SCREEN.InvokeEvent(2);
 		}
@@ -287,7 +287,7 @@ public class PanelControl : MonoBehaviour {
 		AnalyticsManager.trackViewCount("BOTS_PAGE");
 		m_service.ShowSquadFrame(false);
 		m_Layers[0].SetActive(true);
-		//PIPE-8477 Fix sorting issue for tutorial indicator
+		//Fix sorting issue for tutorial indicator
 		if(ACTIVATE_SCREEN != null) {
 			ACTIVATE_SCREEN.InvokeEvent(0);
 		}
