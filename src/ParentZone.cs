@@ -92,19 +92,18 @@ public class ParentZone : StateObject
     public List<MLevelStats> GetZoneQuests(bool allQuest = false)
     {
         int levelId = allQuest? -1 : GetLevelStats().LevelId;
-        List<MLevelStats> result = GetMParentZone().GetQuests(levelId);
-        return result;
+        return GetMParentZone().GetQuests(levelId);
     }
 
     List<KeyValuePair<uint, uint>> ReachedNodes()
     {
-        var list = new List<KeyValuePair<uint, uint>>();
+        var reachedNodes = new List<KeyValuePair<uint, uint>>();
         foreach (string pair in reached_forked_nodes.Split(new[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries))
         {
             string[] ids = pair.Split(',');
-            list.Add(new KeyValuePair<uint, uint>(uint.Parse(ids[0]), uint.Parse(ids[1])));
+            reachedNodes.Add(new KeyValuePair<uint, uint>(uint.Parse(ids[0]), uint.Parse(ids[1])));
         }
-        return list;
+        return reachedNodes;
     }
 
     /// <summary>Moves the reached node of the path to locationID, starting the path if it is new.</summary>
