@@ -134,7 +134,7 @@ public class PopupService : CSingleton
     /// it to decide whether m_currentAboveEveryThingDepth must also step back. A popup with no
     /// entry is treated as ordinary.
     /// </summary>
-    private Dictionary<GameObject, bool> m_dictBool = new Dictionary<GameObject, bool>();
+    private Dictionary<GameObject, bool> m_aboveEverythingByPopup = new Dictionary<GameObject, bool>();
 
     /// <summary>
     /// Next free rendering layer, used for both the camera culling mask and the NGUI event mask.
@@ -176,11 +176,11 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowNewsPopup(GalnovoAction closeCallback = null)
     {
-        GameObject obj = CreatePopup("News_Popup", false);
+        GameObject popup = CreatePopup("News_Popup", false);
 
-        if (obj != null)
+        if (popup != null)
         {
-            NewsPopupHandler newsPopupHandler = obj.GetComponentInChildren<NewsPopupHandler>();
+            NewsPopupHandler newsPopupHandler = popup.GetComponentInChildren<NewsPopupHandler>();
             newsPopupHandler.Init(closeCallback);
         }
     }
@@ -188,22 +188,22 @@ public class PopupService : CSingleton
     public void ShowStarRewardsPopup()
     {
         // The returned object is not used; the prefab's own components drive this popup.
-        GameObject obj = CreatePopup("Rewards_Popup", false);
+        GameObject popup = CreatePopup("Rewards_Popup", false);
     }
 
     public void ShowRareUnitWarningPopup()
     {
-        GameObject obj = CreatePopup("RareUnit_Attention_Popup", false);
+        GameObject popup = CreatePopup("RareUnit_Attention_Popup", false);
     }
 
     public void ShowEvoloveAnimation(uint UnitID, int materialNumber)
     {
         // The unit id and material number are passed unchanged to the panel found inside the
         // prefab.
-        GameObject obj = CreatePopup("UnitEvolvePopUp", false);
-        if (obj != null)
+        GameObject popup = CreatePopup("UnitEvolvePopUp", false);
+        if (popup != null)
         {
-            UnitEvolveAnimationPanel unitEvolveAnimationPanel = obj.GetComponentInChildren<UnitEvolveAnimationPanel>();
+            UnitEvolveAnimationPanel unitEvolveAnimationPanel = popup.GetComponentInChildren<UnitEvolveAnimationPanel>();
             unitEvolveAnimationPanel.SetData(UnitID, materialNumber);
         }
     }
@@ -218,7 +218,7 @@ public class PopupService : CSingleton
         // configured only after the popup exists. The gacha branch sets m_forGacha and turns the
         // arrows off before choosing the gacha text, while the default branch only sets the
         // regular text.
-        GameObject obj = CreatePopup("HiroPrompt_Popup", true);
+        GameObject popup = CreatePopup("HiroPrompt_Popup", true);
 
         if (forGacha)
         {            
@@ -235,15 +235,15 @@ public class PopupService : CSingleton
     public void ShowStarterSelection()
     {
         // Uses CreatePopup's default flag, false, so this is an ordinary stacked popup.
-        GameObject obj = CreatePopup("StarterDialMenu_Popup");
+        GameObject popup = CreatePopup("StarterDialMenu_Popup");
     }
 
     public PrologueAnimationControl_v2 ShowPrePuzzleProloguePopup()
     {
         // The animation control is returned so the caller can drive the prologue. The popup stays
         // on the stack until a close method removes it.
-        GameObject obj = CreatePopup("Prologue1_popup");
-        return obj.GetComponentInChildren<PrologueAnimationControl_v2>();
+        GameObject popup = CreatePopup("Prologue1_popup");
+        return popup.GetComponentInChildren<PrologueAnimationControl_v2>();
     }
 
     /// <summary>
@@ -251,30 +251,30 @@ public class PopupService : CSingleton
     /// </summary>
     public PrologueAnimationControl_v2 ShowPostPuzzleProloguePopup()
     {
-        GameObject obj = CreatePopup("Prologue2_popup");
-        return obj.GetComponentInChildren<PrologueAnimationControl_v2>();
+        GameObject popup = CreatePopup("Prologue2_popup");
+        return popup.GetComponentInChildren<PrologueAnimationControl_v2>();
     }
 
     public void ShowUnitDetail(Unit unit, GalnovoAction callBack = null, bool _openHUDAfterExtraAction = false, bool showlock = true)
     {
-        GameObject obj = CreatePopup("UnitDetailDisplay", false);
+        GameObject popup = CreatePopup("UnitDetailDisplay", false);
         
         // Save away extra action for detail popups in heros misc widgets
-        if (obj != null && callBack != null)
+        if (popup != null && callBack != null)
         {
-            UnitRemovePopup unitRemovePopup = obj.GetComponentInChildren<UnitRemovePopup>();
+            UnitRemovePopup unitRemovePopup = popup.GetComponentInChildren<UnitRemovePopup>();
             unitRemovePopup.m_extraAction = callBack;
             unitRemovePopup.m_openHUDAfterExtraAction = _openHUDAfterExtraAction;
         }
-        else if (obj != null)
+        else if (popup != null)
         {
-            UnitRemovePopup unitRemovePopup = obj.GetComponentInChildren<UnitRemovePopup>();
+            UnitRemovePopup unitRemovePopup = popup.GetComponentInChildren<UnitRemovePopup>();
             unitRemovePopup.m_openHUDAfterExtraAction = _openHUDAfterExtraAction;
         }
 
         // ShowLock runs before the unit is assigned, and both happen only when the prefab contains
         // a UnitSoloDisplay.
-        UnitSoloDisplay unitDisplay = obj.GetComponentInChildren<UnitSoloDisplay>();
+        UnitSoloDisplay unitDisplay = popup.GetComponentInChildren<UnitSoloDisplay>();
         if (unitDisplay != null) {
             unitDisplay.ShowLock(showlock);
             unitDisplay.displayUnit = unit;
@@ -290,18 +290,18 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowUnitDetailSwipe(GalnovoAction callBack = null, bool _openHUDAfterExtraAction = false)
     {
-        GameObject obj = CreatePopup("UnitDetailPopupSwipe", false);
+        GameObject popup = CreatePopup("UnitDetailPopupSwipe", false);
 
         // Save away extra action for detail popups in heros misc widgets
-        if (obj != null && callBack != null)
+        if (popup != null && callBack != null)
         {
-            UnitRemovePopup unitRemovePopup = obj.GetComponentInChildren<UnitRemovePopup>();
+            UnitRemovePopup unitRemovePopup = popup.GetComponentInChildren<UnitRemovePopup>();
             unitRemovePopup.m_extraAction = callBack;
             unitRemovePopup.m_openHUDAfterExtraAction = _openHUDAfterExtraAction;
         }
-        else if (obj != null)
+        else if (popup != null)
         {
-            UnitRemovePopup unitRemovePopup = obj.GetComponentInChildren<UnitRemovePopup>();
+            UnitRemovePopup unitRemovePopup = popup.GetComponentInChildren<UnitRemovePopup>();
             unitRemovePopup.m_openHUDAfterExtraAction = _openHUDAfterExtraAction;
         }
 
@@ -314,24 +314,24 @@ public class PopupService : CSingleton
     public void ShowAfterDefeatPopup()
     {
         // Opened above everything, so it covers ordinary popups that are still stacked.
-        GameObject obj = CreatePopup("AfterDefeatPopup", true);
+        GameObject popup = CreatePopup("AfterDefeatPopup", true);
     }
 
     #region GachaPopup
 
     public void ShowGachaPopup()
     {
-        GameObject obj = CreatePopup("Gacha_Popup", false);
+        GameObject popup = CreatePopup("Gacha_Popup", false);
     }
     
     public void ShowGachaAnimationPopup(GachaType type, List<Unit> unitList, GalnovoAction onGachaAnimationFinishedCallback = null)
     {
         // Premium gacha uses its own prefab; every other GachaType shares GachaAnimationPopup.
         // Both prefabs are initialised with the same three arguments.
-        GameObject obj = ((type != GachaType.GachaTypePremium) ? CreatePopup("GachaAnimationPopup", false) : CreatePopup("GachaAnimationPremiumPopup", false));
-        if (obj != null)
+        GameObject popup = ((type != GachaType.GachaTypePremium) ? CreatePopup("GachaAnimationPopup", false) : CreatePopup("GachaAnimationPremiumPopup", false));
+        if (popup != null)
         {
-            GachaAnimationHandler gachaAnimationHandler = obj.GetComponentInChildren<GachaAnimationHandler>();
+            GachaAnimationHandler gachaAnimationHandler = popup.GetComponentInChildren<GachaAnimationHandler>();
             gachaAnimationHandler.Init(type, unitList, onGachaAnimationFinishedCallback);
         }
     }
@@ -339,10 +339,10 @@ public class PopupService : CSingleton
     public void ShowNewUnitAnimationPopup(Unit unit, GalnovoAction onNewUnitAnimationFinishedCallback = null, bool top = false)
     {
         // top selects the above-everything depth range for this animation.
-        GameObject obj = CreatePopup("NewUnitAnimationPopup", top);
-        if (obj != null)
+        GameObject popup = CreatePopup("NewUnitAnimationPopup", top);
+        if (popup != null)
         {
-            NewUnitAnimationHandler newUnitAnimationHandler = obj.GetComponentInChildren<NewUnitAnimationHandler>();
+            NewUnitAnimationHandler newUnitAnimationHandler = popup.GetComponentInChildren<NewUnitAnimationHandler>();
             newUnitAnimationHandler.Init(unit, onNewUnitAnimationFinishedCallback);
         }
     }
@@ -360,22 +360,22 @@ public class PopupService : CSingleton
         // Save shopstate
         m_shopState = shopState;
 
-        GameObject obj = CreatePopup("Shop_Popup", false);
+        GameObject popup = CreatePopup("Shop_Popup", false);
         // prevTab is used only by the IAP-only launch. The bundle-only launch always receives
         // QuestTab, whatever the caller passed.
-        if (obj != null && shopState == ShopState.ShopStateIAPOnly)
+        if (popup != null && shopState == ShopState.ShopStateIAPOnly)
         {
-            ShopScene shopScene = obj.GetComponentInChildren<ShopScene>();
+            ShopScene shopScene = popup.GetComponentInChildren<ShopScene>();
             shopScene.LaunchIAPOnly(prevTab);
         }
-        else if (obj != null && shopState == ShopState.ShopStateBundleOnly) {
-            ShopScene shopScene = obj.GetComponentInChildren<ShopScene>();
+        else if (popup != null && shopState == ShopState.ShopStateBundleOnly) {
+            ShopScene shopScene = popup.GetComponentInChildren<ShopScene>();
             shopScene.LaunchBundleOnly (HUDHandler.HUDTabs.QuestTab);
         }
 
-        else if (obj != null && shopState == ShopState.ShopStateInBattle)
+        else if (popup != null && shopState == ShopState.ShopStateInBattle)
         {
-            ShopScene shopScene = obj.GetComponentInChildren<ShopScene>();
+            ShopScene shopScene = popup.GetComponentInChildren<ShopScene>();
             shopScene.launchInBattle();
         }
     }
@@ -386,21 +386,21 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowShopConfirmationPopup(ShopConfirmationType type, int quantity, int totalCost, string title="", GalnovoAction cancelCallback = null, GalnovoAction buyCallback = null)
     {
-        GameObject obj = CreatePopup("ShopConfirmationPopup", false);
+        GameObject popup = CreatePopup("ShopConfirmationPopup", false);
 
-        if (obj != null)
+        if (popup != null)
         {
-            ShopConfirmationPopupHandler popupHandler = obj.GetComponentInChildren<ShopConfirmationPopupHandler>();
+            ShopConfirmationPopupHandler popupHandler = popup.GetComponentInChildren<ShopConfirmationPopupHandler>();
             popupHandler.Init(type, quantity, totalCost, title, cancelCallback, buyCallback);
         }
     }
     public void ShowShopSuccessPopup(ShopConfirmationType type, int quantity, GalnovoAction okCallback = null)
     {
-        GameObject obj = CreatePopup("ShopSuccessPopup", false);
+        GameObject popup = CreatePopup("ShopSuccessPopup", false);
 
-        if (obj != null)
+        if (popup != null)
         {
-            ShopSuccessPopupHandler popupHandler = obj.GetComponentInChildren<ShopSuccessPopupHandler>();
+            ShopSuccessPopupHandler popupHandler = popup.GetComponentInChildren<ShopSuccessPopupHandler>();
             popupHandler.Init(type, quantity, okCallback);
         }
     }
@@ -410,11 +410,11 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowShopSuccessPopupForHeroPowerAndIAP(ShopConfirmationType type, int heropowerQuantity, int iapQuantity, GalnovoAction okCallback = null)
     {
-        GameObject obj = CreatePopup("ShopSuccessPopup", false);
+        GameObject popup = CreatePopup("ShopSuccessPopup", false);
 
-        if (obj != null)
+        if (popup != null)
         {
-            ShopSuccessPopupHandler popupHandler = obj.GetComponentInChildren<ShopSuccessPopupHandler>();
+            ShopSuccessPopupHandler popupHandler = popup.GetComponentInChildren<ShopSuccessPopupHandler>();
             popupHandler.InitForHeroPowerAndIAP(type, heropowerQuantity, iapQuantity, okCallback);
         }
     }
@@ -426,8 +426,7 @@ public class PopupService : CSingleton
     public GameObject ShowShopBuyHeroPowerPopup()
     {
         // The popup is returned so the caller can configure or hold on to it.
-        GameObject obj = CreatePopup("ShopBuyHeroPowerPopup", false);
-        return obj;
+        return CreatePopup("ShopBuyHeroPowerPopup", false);
     }
 
     /// <summary>
@@ -437,17 +436,17 @@ public class PopupService : CSingleton
     /// </summary>
     public GameObject ShowShopBuyIAPPopupForHeroPower(int heroPowerKey)
     {
-        GameObject obj = CreatePopup("ShopBuyIAPPopup", false);
-        if (obj != null)
+        GameObject popup = CreatePopup("ShopBuyIAPPopup", false);
+        if (popup != null)
         {
-            IAPScrollPanel iAPScrollPanel = obj.GetComponentInChildren<IAPScrollPanel>();
-            if (iAPScrollPanel != null)
+            IAPScrollPanel scrollPanel = popup.GetComponentInChildren<IAPScrollPanel>();
+            if (scrollPanel != null)
             {
-                iAPScrollPanel.InitPurchaseForHeroPower(heroPowerKey);
+                scrollPanel.InitPurchaseForHeroPower(heroPowerKey);
             }
         }
 
-        return obj;
+        return popup;
     }
 
     /// <summary>
@@ -456,17 +455,17 @@ public class PopupService : CSingleton
     /// </summary>
     public GameObject ShowShopBuyIAPPopupForContinue()
     {
-        GameObject obj = CreatePopup("ShopBuyIAPPopup", false);
-        if (obj != null)
+        GameObject popup = CreatePopup("ShopBuyIAPPopup", false);
+        if (popup != null)
         {
-            IAPScrollPanel iAPScrollPanel = obj.GetComponentInChildren<IAPScrollPanel>();
-            if (iAPScrollPanel != null)
+            IAPScrollPanel scrollPanel = popup.GetComponentInChildren<IAPScrollPanel>();
+            if (scrollPanel != null)
             {
-                iAPScrollPanel.InitPurchaseForContinue();
+                scrollPanel.InitPurchaseForContinue();
             }
         }
 
-        return obj;
+        return popup;
     }
 
     /// <summary>
@@ -474,17 +473,17 @@ public class PopupService : CSingleton
     /// </summary>
     public GameObject ShowShopBuyIAPPopupForFriendSlot()
     {
-        GameObject obj = CreatePopup("ShopBuyIAPPopup", false);
-        if (obj != null)
+        GameObject popup = CreatePopup("ShopBuyIAPPopup", false);
+        if (popup != null)
         {
-            IAPScrollPanel iAPScrollPanel = obj.GetComponentInChildren<IAPScrollPanel>();
-            if (iAPScrollPanel != null)
+            IAPScrollPanel scrollPanel = popup.GetComponentInChildren<IAPScrollPanel>();
+            if (scrollPanel != null)
             {
-                iAPScrollPanel.InitPurchaseForFriendSlot();
+                scrollPanel.InitPurchaseForFriendSlot();
             }
         }
 
-        return obj;
+        return popup;
     }
 
     #endregion
@@ -495,11 +494,11 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowBundleInformationPopup(BundleObject bundleObject, GalnovoAction purchaseAction, GalnovoAction closeAction = null)
     {
-        GameObject obj = CreatePopup("BundleInformationPopup", false);
+        GameObject popup = CreatePopup("BundleInformationPopup", false);
 
-        if (obj != null && bundleObject != null)
+        if (popup != null && bundleObject != null)
         {
-            BundleInformationPopupHandler popupHandler = obj.GetComponentInChildren<BundleInformationPopupHandler>();
+            BundleInformationPopupHandler popupHandler = popup.GetComponentInChildren<BundleInformationPopupHandler>();
             popupHandler.Init(bundleObject, purchaseAction, closeAction);
         }
     }
@@ -510,22 +509,22 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowHeroUnlockScreen2Popup(uint hero_id)
     {
-        GameObject obj = CreatePopup("HeroReward_Popup", false);
+        GameObject popup = CreatePopup("HeroReward_Popup", false);
         
-        if (obj != null)
+        if (popup != null)
         {
-            HeroRewardHandler heroRewardHandler = obj.GetComponentInChildren<HeroRewardHandler>();
+            HeroRewardHandler heroRewardHandler = popup.GetComponentInChildren<HeroRewardHandler>();
             heroRewardHandler.SetHero(hero_id, false);
         }
     }
     
     public void ShowHeroUnlockScreen1Popup(uint hero_id)
     {
-        GameObject obj = CreatePopup("HeroReward_Popup", false);
+        GameObject popup = CreatePopup("HeroReward_Popup", false);
 
-        if (obj != null)
+        if (popup != null)
         {
-            HeroRewardHandler heroRewardHandler = obj.GetComponentInChildren<HeroRewardHandler>();
+            HeroRewardHandler heroRewardHandler = popup.GetComponentInChildren<HeroRewardHandler>();
             heroRewardHandler.SetHero(hero_id, true);
         }
     }
@@ -535,7 +534,7 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowSocialPopup()
     {
-        GameObject obj = CreatePopup("Social_Popup", false);
+        GameObject popup = CreatePopup("Social_Popup", false);
     }
 
     /// <summary>
@@ -545,11 +544,11 @@ public class PopupService : CSingleton
     public void ShowSquadEdit(int currentScreen = 0)
     {
         // currentScreen defaults to 0 and is written to the handler right after instantiation.
-        GameObject obj = CreatePopup("SquadEdit2.0_Popup", false);
+        GameObject popup = CreatePopup("SquadEdit2.0_Popup", false);
 
-        if (obj != null)
+        if (popup != null)
         {
-            SquadEditHandler squadEditHandler = obj.GetComponentInChildren<SquadEditHandler>();
+            SquadEditHandler squadEditHandler = popup.GetComponentInChildren<SquadEditHandler>();
             squadEditHandler.CurrentScreen = currentScreen;
         }
     }
@@ -559,7 +558,7 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowSquadEditSelection()
     {
-        GameObject obj = CreatePopup("EditSquadSelectionPopup", false);
+        GameObject popup = CreatePopup("EditSquadSelectionPopup", false);
     }
 
     /// <summary>
@@ -567,7 +566,7 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowSpecialEvents()
     {
-        GameObject obj = CreatePopup("SpecialEvents_Popup", false);
+        GameObject popup = CreatePopup("SpecialEvents_Popup", false);
     }
 
     /// <summary>
@@ -577,11 +576,11 @@ public class PopupService : CSingleton
     public void ShowSpecialEventsLevel(MEventData data)
     {
         // The event data is passed unchanged to EventsLevelHandler.SetData.
-        GameObject obj = CreatePopup("SpecialEventsLevel_Popup", false);
+        GameObject popup = CreatePopup("SpecialEventsLevel_Popup", false);
 
-        if (obj != null)
+        if (popup != null)
         {
-            EventsLevelHandler evnetLevelHandler = obj.GetComponentInChildren<EventsLevelHandler>();
+            EventsLevelHandler evnetLevelHandler = popup.GetComponentInChildren<EventsLevelHandler>();
             evnetLevelHandler.SetData(data);
         }
     }
@@ -591,14 +590,14 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowLevelInfo()
     {
-        GameObject obj = CreatePopup("LevelInfo2.0_Popup", false);
+        GameObject popup = CreatePopup("LevelInfo2.0_Popup", false);
     }
 
     #region HackMenu
     
     public void ShowDeveloperHack()
     {
-        GameObject obj = CreatePopup("DeveloperHack_Popup", false);
+        GameObject popup = CreatePopup("DeveloperHack_Popup", false);
     }
 
     #endregion
@@ -607,37 +606,37 @@ public class PopupService : CSingleton
     
     public void ShowUnitSelect()
     {
-        GameObject obj = CreatePopup("UnitScene_Popup", false);
+        GameObject popup = CreatePopup("UnitScene_Popup", false);
     }
     
     public void ShowQuestDetail()
     {
-        GameObject obj = CreatePopup("Quest_Popup", false);
+        GameObject popup = CreatePopup("Quest_Popup", false);
     }
 
     public void ShowLevelSelect()
     {
-        GameObject obj = CreatePopup("LevelSelect_Popup", false);
+        GameObject popup = CreatePopup("LevelSelect_Popup", false);
     }
     
     public void ShowBattleSelect()
     {
-        GameObject obj = CreatePopup("BattleSelectCytera2.0_Popup", false);
+        GameObject popup = CreatePopup("BattleSelectCytera2.0_Popup", false);
     }
 
     public void ShowBattleSelectInfo()
     {
-        GameObject obj = CreatePopup("BattleSelectCyteraInfo_Popup", false);
+        GameObject popup = CreatePopup("BattleSelectCyteraInfo_Popup", false);
     }
 
     public void ShowBattleSelectHero()
     {
-        GameObject obj = CreatePopup("BattleSelectHeroCytera_Popup", false);
+        GameObject popup = CreatePopup("BattleSelectHeroCytera_Popup", false);
     }
 
     public void ShowHeroSelect()
     {
-        GameObject obj = CreatePopup("HeroSelect_Popup", false);
+        GameObject popup = CreatePopup("HeroSelect_Popup", false);
     }
 
     /// <summary>
@@ -683,7 +682,7 @@ public class PopupService : CSingleton
     
     public void ShowInsufficientEnergy()
     {
-        GameObject obj = CreatePopup("InsufficientEnergy_Popup", false);
+        GameObject popup = CreatePopup("InsufficientEnergy_Popup", false);
     }
 
     /// <summary>
@@ -691,22 +690,22 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowSettings()
     {
-        GameObject obj = CreatePopup("Settings_Popup", false);
+        GameObject popup = CreatePopup("Settings_Popup", false);
     }
 
     public void ShowInfo()
     {
-        GameObject obj = CreatePopup("Info_Popup", false);
+        GameObject popup = CreatePopup("Info_Popup", false);
     }
 
     public void ShowOptions()
     {
-        GameObject obj = CreatePopup("Options_Popup", false);
+        GameObject popup = CreatePopup("Options_Popup", false);
     }
 
     public void ShowGlossary()
     {
-        GameObject obj = CreatePopup("Glossary_Popup", false);
+        GameObject popup = CreatePopup("Glossary_Popup", false);
     }
 
     /// <summary>
@@ -714,7 +713,7 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowStoryInfoPopup()
     {   
-        GameObject obj = CreatePopup("StoryInfo_Popup", false);
+        GameObject popup = CreatePopup("StoryInfo_Popup", false);
     } 
     
     /// <summary>
@@ -722,7 +721,7 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowUserProfilePopup()
     {
-        GameObject obj = CreatePopup("UserProfilePopup", false);
+        GameObject popup = CreatePopup("UserProfilePopup", false);
     }
 
     /// <summary>
@@ -730,7 +729,7 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowAboutPopup()
     {
-        GameObject obj = CreatePopup("AboutPopup", false);
+        GameObject popup = CreatePopup("AboutPopup", false);
     }
 
     /// <summary>
@@ -738,7 +737,7 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowHelpAndTipsPopup()
     {
-        GameObject obj = CreatePopup("HelpAndTipsPopup", false);
+        GameObject popup = CreatePopup("HelpAndTipsPopup", false);
     }
 
     /// <summary>
@@ -746,7 +745,7 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowCodexPopup()
     {
-        GameObject obj = CreatePopup("CodexPopup", false);
+        GameObject popup = CreatePopup("CodexPopup", false);
     }
 
     /// <summary>
@@ -755,11 +754,11 @@ public class PopupService : CSingleton
     public void ShowInformationPopup(InformationPopupCategory category, GalnovoAction onCloseCallback = null)
     {
         // The category and close callback are forwarded to InformationPopupHandler.Init.
-        GameObject obj = CreatePopup("InformationPopup", false);
+        GameObject popup = CreatePopup("InformationPopup", false);
 
-        if (obj != null)
+        if (popup != null)
         {
-            InformationPopupHandler informationPopupHandler = obj.GetComponentInChildren<InformationPopupHandler>();
+            InformationPopupHandler informationPopupHandler = popup.GetComponentInChildren<InformationPopupHandler>();
             informationPopupHandler.Init(category, onCloseCallback);
         }
     }
@@ -796,11 +795,11 @@ public class PopupService : CSingleton
     public void ShowCashBundlePopup(MInAppPurchasePackData cashBundlePack)
     {
         // Opened above everything, and the purchase pack data goes straight to the handler.
-        GameObject obj = CreatePopup("General_Popup_CashBundle", true);
+        GameObject popup = CreatePopup("General_Popup_CashBundle", true);
 
-        if (obj != null)
+        if (popup != null)
         {
-            GeneralPopupCashBundleHandler handler = obj.GetComponentInChildren<GeneralPopupCashBundleHandler>();
+            GeneralPopupCashBundleHandler handler = popup.GetComponentInChildren<GeneralPopupCashBundleHandler>();
             handler.Init(cashBundlePack);
         }
     }
@@ -811,11 +810,11 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowErrorPopup(string title, string message, ErrorType errorType = ErrorType.OtherErrors, string buttonName = "", GalnovoAction action = null, bool aboveEverything = false, bool closePolling = false)
     {
-        GameObject obj = CreatePopup("Error_Popup", aboveEverything);
+        GameObject popup = CreatePopup("Error_Popup", aboveEverything);
 
-        if (obj != null)
+        if (popup != null)
         {
-            BH6ErrorPopupHandler errHandler = obj.GetComponentInChildren<BH6ErrorPopupHandler>();
+            BH6ErrorPopupHandler errHandler = popup.GetComponentInChildren<BH6ErrorPopupHandler>();
             errHandler.Init(action, title, message, buttonName, errorType, closePolling);
         }
     }
@@ -826,11 +825,11 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowGeneralPopup(string title, string message, ErrorType errorType = ErrorType.OtherErrors, string buttonName1 = "", GalnovoAction buttonAction1 = null, string buttonName2 = "", GalnovoAction buttonAction2 = null, bool autoClose = false, bool top = false)
     {
-        GameObject obj = CreatePopup("General_Popup", top);
+        GameObject popup = CreatePopup("General_Popup", top);
 
-        if (obj != null)
+        if (popup != null)
         {
-            GeneralPopupHandler handler = obj.GetComponentInChildren<GeneralPopupHandler>();
+            GeneralPopupHandler handler = popup.GetComponentInChildren<GeneralPopupHandler>();
             handler.Init(title, message, errorType, buttonName1, buttonAction1, buttonName2, buttonAction2, autoClose);
         }
     }
@@ -841,11 +840,11 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowGeneralPopup2(string title, string message, ErrorType errorType = ErrorType.OtherErrors, string buttonName1 = "", GalnovoAction buttonAction1 = null, string buttonName2 = "", GalnovoAction buttonAction2 = null, bool autoClose = false)
     {
-        GameObject obj = CreatePopup("General_Popup2", false);
+        GameObject popup = CreatePopup("General_Popup2", false);
         
-        if (obj != null)
+        if (popup != null)
         {
-            GeneralPopupHandler handler = obj.GetComponentInChildren<GeneralPopupHandler>();
+            GeneralPopupHandler handler = popup.GetComponentInChildren<GeneralPopupHandler>();
             handler.Init(title, message, errorType, buttonName1, buttonAction1, " ", buttonAction2, autoClose);
         }
     }
@@ -856,11 +855,11 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowGeneraPopupMisc(string title, string message, ErrorType errorType = ErrorType.OtherErrors, string buttonName1 = "", GalnovoAction buttonAction1 = null, string buttonName2 = "", GalnovoAction buttonAction2 = null, bool autoClose = false)
     {
-        GameObject obj = CreatePopup("General_Popup_Misc", false);
+        GameObject popup = CreatePopup("General_Popup_Misc", false);
         
-        if (obj != null)
+        if (popup != null)
         {
-            GeneralPopupHandler handler = obj.GetComponentInChildren<GeneralPopupHandler>();
+            GeneralPopupHandler handler = popup.GetComponentInChildren<GeneralPopupHandler>();
             handler.Init(title, message, errorType, buttonName1, buttonAction1, buttonName2, buttonAction2, autoClose);
         }
     }
@@ -871,11 +870,11 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowGeneralPopupReward(string title, string message, CustomReward[] objList, string buttonName = "", GalnovoAction action = null, bool aboveEverything = false)
     {
-        GameObject obj = CreatePopup("General_Popup_Reward", aboveEverything);
+        GameObject popup = CreatePopup("General_Popup_Reward", aboveEverything);
 
-        if (obj != null)
+        if (popup != null)
         {
-            GeneralPopupRewardHandler errHandler = obj.GetComponentInChildren<GeneralPopupRewardHandler>();
+            GeneralPopupRewardHandler errHandler = popup.GetComponentInChildren<GeneralPopupRewardHandler>();
             errHandler.Init(action, title, message, buttonName, objList);
         }
     }
@@ -885,10 +884,10 @@ public class PopupService : CSingleton
     /// Shows the battle defeat purchase popup.  Buttons will attempt to do a price check
     /// if price check is valid invoke the FX action.
     /// </summary>
-    /// <param name="obj">inventory items to be given.</param>
+    /// <param name="rewards">inventory items to be given.</param>
     /// <param name="okAction">The Action to that will execute after a valid price check.</param>
     /// <param name="cancelAction">The action to execute when cancel is clicked.</param>
-    public void ShowBattleDefeatPurchasePopup(CustomReward[] obj, GalnovoAction okAction = null, GalnovoAction cancelAction = null)
+    public void ShowBattleDefeatPurchasePopup(CustomReward[] rewards, GalnovoAction okAction = null, GalnovoAction cancelAction = null)
     {
         // Uses CreatePopup's default flag, so it stacks at ordinary depth.
         GameObject popup = CreatePopup("BattleDefeatPurchasePopup");
@@ -896,7 +895,7 @@ public class PopupService : CSingleton
         if (popup != null)
         {
             BattleDefeatPurchasePopup handler = popup.GetComponentInChildren<BattleDefeatPurchasePopup>();
-            handler.Init(obj, okAction, cancelAction);
+            handler.Init(rewards, okAction, cancelAction);
         }
     }
 
@@ -906,11 +905,11 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowGenericSocialPopup(string title, SocialPlayer player, string okButtonName, GalnovoAction okAction, string cancelButtonName, GalnovoAction cancelAction = null, bool aboveEverything = false)
     {
-        GameObject obj = CreatePopup("GenericSocialPopup", aboveEverything);
+        GameObject popup = CreatePopup("GenericSocialPopup", aboveEverything);
 
-        if (obj != null)
+        if (popup != null)
         {
-            GenericSocialPopupHandler handler = obj.GetComponentInChildren<GenericSocialPopupHandler>();
+            GenericSocialPopupHandler handler = popup.GetComponentInChildren<GenericSocialPopupHandler>();
             handler.Init(title, player, okButtonName, okAction, cancelButtonName, cancelAction);
         }
     }
@@ -920,11 +919,11 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowFriendDetailsPopup(SocialPlayer player, GalnovoAction onPopupClosedAction, bool aboveEverything = false)
     {
-        GameObject obj = CreatePopup("FriendDetailsPopup", aboveEverything);
+        GameObject popup = CreatePopup("FriendDetailsPopup", aboveEverything);
 
-        if (obj != null)
+        if (popup != null)
         {
-            FriendDetailsPopupHandler handler = obj.GetComponentInChildren<FriendDetailsPopupHandler>();
+            FriendDetailsPopupHandler handler = popup.GetComponentInChildren<FriendDetailsPopupHandler>();
             handler.Init(player, onPopupClosedAction);
         }
     }
@@ -934,11 +933,11 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowFacebookFriendDetailsPopup(FacebookFriend fbFriend, GalnovoAction onPopupClosedAction, bool aboveEverything = false)
     {
-        GameObject obj = CreatePopup("FacebookFriendDetailsPopup", aboveEverything);
+        GameObject popup = CreatePopup("FacebookFriendDetailsPopup", aboveEverything);
 
-        if (obj != null)
+        if (popup != null)
         {
-            FacebookFriendDetailsPopupHandler handler = obj.GetComponentInChildren<FacebookFriendDetailsPopupHandler>();
+            FacebookFriendDetailsPopupHandler handler = popup.GetComponentInChildren<FacebookFriendDetailsPopupHandler>();
             handler.Init(fbFriend, onPopupClosedAction);
         }
     }
@@ -950,9 +949,9 @@ public class PopupService : CSingleton
     public void ShowStoryPopUp (int chapter)
     {
         // The chapter number is forwarded to StoryControl.Init.
-        GameObject obj = CreatePopup ("Story_PopUp", false);
-        if (obj != null) {
-            StoryControl storyControl = obj.GetComponentInChildren<StoryControl> ();
+        GameObject popup = CreatePopup ("Story_PopUp", false);
+        if (popup != null) {
+            StoryControl storyControl = popup.GetComponentInChildren<StoryControl> ();
             storyControl.Init (chapter);
         }
     }
@@ -970,10 +969,10 @@ public class PopupService : CSingleton
     {
         // Both numbers are passed to CreateDailyLoginList, which builds the list inside the
         // prefab.
-        GameObject obj = CreatePopup("Daily_Loging_Popup_v2", false);
+        GameObject popup = CreatePopup("Daily_Loging_Popup_v2", false);
 
-        if (obj != null) {
-            DailyLoginRewardList dailyLoginRewardList = obj.GetComponentInChildren<DailyLoginRewardList>();
+        if (popup != null) {
+            DailyLoginRewardList dailyLoginRewardList = popup.GetComponentInChildren<DailyLoginRewardList>();
             dailyLoginRewardList.CreateDailyLoginList (days, riggedID);
         }
     }
@@ -987,11 +986,11 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowEvoMatWherePopup(MEvolutionMaterial data = null, GalnovoAction onEventAction = null, GalnovoAction onMissionAction = null, GalnovoAction onCloseAction = null, bool autoClose = false)
     {
-        GameObject obj = CreatePopup("EvoMatWhere_Popup", false);
+        GameObject popup = CreatePopup("EvoMatWhere_Popup", false);
 
-        if (obj != null)
+        if (popup != null)
         {
-            EvoMatWherePopupHandler handler = obj.GetComponentInChildren<EvoMatWherePopupHandler>();
+            EvoMatWherePopupHandler handler = popup.GetComponentInChildren<EvoMatWherePopupHandler>();
             handler.Init(data, onEventAction, onMissionAction, onCloseAction, autoClose);
         }
     }
@@ -1014,7 +1013,7 @@ public class PopupService : CSingleton
     public void ShowSettingsPopup()
     {   
         // Opens Setting_Menu, a different prefab from the Settings_Popup used by ShowSettings.
-        GameObject obj = CreatePopup("Setting_Menu", false);
+        GameObject popup = CreatePopup("Setting_Menu", false);
     }
     
     #endregion
@@ -1026,7 +1025,7 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowLanguagePopup()
     {
-        GameObject obj = CreatePopup("Language_Menu", false);
+        GameObject popup = CreatePopup("Language_Menu", false);
     }
 
     #endregion
@@ -1037,7 +1036,7 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowTournamentHistoryPopup()
     {
-        GameObject obj = CreatePopup("Tournament_History_Menu", false);
+        GameObject popup = CreatePopup("Tournament_History_Menu", false);
     }
 
     #endregion
@@ -1050,8 +1049,8 @@ public class PopupService : CSingleton
     public void ShowInboxPopup()
     {
         // Init runs on the InboxScene after the popup has been stacked.
-        GameObject obj = CreatePopup("Inbox_Popup", false);
-        InboxScene Inboxscene = obj.GetComponentInChildren<InboxScene>();
+        GameObject popup = CreatePopup("Inbox_Popup", false);
+        InboxScene Inboxscene = popup.GetComponentInChildren<InboxScene>();
         Inboxscene.Init();
     }
 
@@ -1059,8 +1058,8 @@ public class PopupService : CSingleton
     {
         // Opens the same Inbox_Popup prefab as ShowInboxPopup, but calls OpenDetails for the given
         // message instead of Init.
-        GameObject obj = CreatePopup("Inbox_Popup", false);
-        InboxScene Inboxscene = obj.GetComponentInChildren<InboxScene>();
+        GameObject popup = CreatePopup("Inbox_Popup", false);
+        InboxScene Inboxscene = popup.GetComponentInChildren<InboxScene>();
         Inboxscene.OpenDetails(inbox_object);
     }
 
@@ -1069,14 +1068,14 @@ public class PopupService : CSingleton
     /// </summary>    
     public void ShowInboxMsgClicked()
     {
-        GameObject obj = CreatePopup("InboxMsg_Menu", false);
+        GameObject popup = CreatePopup("InboxMsg_Menu", false);
     }
 
     #endregion
 
     public void ShowAchievementMenu()
     {
-        GameObject obj = CreatePopup("Achievement_Menu", false);
+        GameObject popup = CreatePopup("Achievement_Menu", false);
     }
     
     /////////////////////////////IAP Disclaimer
@@ -1089,7 +1088,7 @@ public class PopupService : CSingleton
             Service.Get<SoundService>().Play("SFX_BAYMAX_VO_HELLO");
         }
 
-        GameObject obj = CreatePopup("IAP_Disclaimer_Popup", false);
+        GameObject popup = CreatePopup("IAP_Disclaimer_Popup", false);
     }
 
     /// <summary>
@@ -1103,13 +1102,13 @@ public class PopupService : CSingleton
     /// <param name="tab">Tab to redirect player upon successful purchase of imperative</param>
     public void ShowBaymaxPopup(string title, string message, string buttonText, GalnovoAction buttonCallback, HUDHandler.HUDTabs tab)
     {
-        GameObject obj = CreatePopup("Baymax_Popup", false);
+        GameObject popup = CreatePopup("Baymax_Popup", false);
 
-        if (obj != null)
+        if (popup != null)
         {
             // The handler lookup is checked, so a prefab without BaymaxPopupHandler opens
             // uninitialised instead of throwing.
-            BaymaxPopupHandler handler = obj.GetComponentInChildren<BaymaxPopupHandler>();
+            BaymaxPopupHandler handler = popup.GetComponentInChildren<BaymaxPopupHandler>();
 
             if (handler != null)
             {
@@ -1221,7 +1220,7 @@ public class PopupService : CSingleton
         // stack empties, and no method here sets it.
         if (!GameStatus.ShowingPopup)
         {
-            GameObject obj = CreatePopup("RateApp_Popup");
+            GameObject popup = CreatePopup("RateApp_Popup");
         }
     }
 
@@ -1231,8 +1230,7 @@ public class PopupService : CSingleton
     public GameObject ShowAchievementClaimPopup()
     {
         // Returned so the caller can fill in and manage the claim popup.
-        GameObject obj = CreatePopup("Achievement_Claim_Popup", false);
-        return obj;
+        return CreatePopup("Achievement_Claim_Popup", false);
     }
 
     /// <summary>
@@ -1240,7 +1238,7 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowVipClubMenu()
     {
-        GameObject obj = CreatePopup("Vip_Club_Menu", false);
+        GameObject popup = CreatePopup("Vip_Club_Menu", false);
     }
 
     public void ShowFrameRate()
@@ -1256,7 +1254,7 @@ public class PopupService : CSingleton
     /// </summary>
     public void ShowLeaderboard()
     {
-        GameObject obj = CreatePopup("Leaderboard_Menu", false);
+        GameObject popup = CreatePopup("Leaderboard_Menu", false);
     }
 
     public void ShowMigrationPopup(LoginResponse loginResponse, GalnovoAction onConfirmSelected, MigrationService.MigrationType migType)
@@ -1264,10 +1262,10 @@ public class PopupService : CSingleton
         // Both migration overloads open the same prefab above everything. This one stores the
         // login response, while the other stores an alternate player. onConfirmSelected is added
         // with += to the handler of a freshly instantiated popup.
-        GameObject obj = CreatePopup("Migration_Popup", true);
-        if (obj != null)
+        GameObject popup = CreatePopup("Migration_Popup", true);
+        if (popup != null)
         {
-            MigrationProfileSelection handler = obj.GetComponentInChildren<MigrationProfileSelection>();
+            MigrationProfileSelection handler = popup.GetComponentInChildren<MigrationProfileSelection>();
             handler.mLoginResponse = loginResponse;
             handler.onChooseSelected += onConfirmSelected;
             handler.mMigrationType = migType;
@@ -1276,10 +1274,10 @@ public class PopupService : CSingleton
 
     public void ShowMigrationPopup(EvbeDor.Player alternatePlayer, GalnovoAction onConfirmSelected, MigrationService.MigrationType migType)
     {
-        GameObject obj = CreatePopup("Migration_Popup", true);
-        if (obj != null)
+        GameObject popup = CreatePopup("Migration_Popup", true);
+        if (popup != null)
         {
-            MigrationProfileSelection handler = obj.GetComponentInChildren<MigrationProfileSelection>();
+            MigrationProfileSelection handler = popup.GetComponentInChildren<MigrationProfileSelection>();
             handler.mAlternatePlayer = alternatePlayer;
             handler.onChooseSelected += onConfirmSelected;
             handler.mMigrationType = migType;
@@ -1290,10 +1288,10 @@ public class PopupService : CSingleton
     {
         // Opened above everything, with all data and both button actions forwarded to the
         // confirmation handler.
-        GameObject obj = CreatePopup("Migration_Confirmation_Popup", true);
-        if (obj != null)
+        GameObject popup = CreatePopup("Migration_Confirmation_Popup", true);
+        if (popup != null)
         {
-            MigrationProfileConfirmation handler = obj.GetComponentInChildren<MigrationProfileConfirmation>();
+            MigrationProfileConfirmation handler = popup.GetComponentInChildren<MigrationProfileConfirmation>();
             handler.Init(playerData, loginResponse, migType, buttonAction1, buttonAction2, autoClose);
         }
     }
@@ -1391,10 +1389,10 @@ public class PopupService : CSingleton
             bool aboveEverything;
 
             // The entry is removed so the dictionary holds only popups that are still stacked.
-            if (m_dictBool.ContainsKey(popupToDestroy))
+            if (m_aboveEverythingByPopup.ContainsKey(popupToDestroy))
             {
-                aboveEverything = m_dictBool[popupToDestroy];
-                m_dictBool.Remove(popupToDestroy);
+                aboveEverything = m_aboveEverythingByPopup[popupToDestroy];
+                m_aboveEverythingByPopup.Remove(popupToDestroy);
             }
             else
             {
@@ -1445,10 +1443,10 @@ public class PopupService : CSingleton
 
             bool aboveEverything;
 
-            if (m_dictBool.ContainsKey(popupToDestroy))
+            if (m_aboveEverythingByPopup.ContainsKey(popupToDestroy))
             {
-                aboveEverything = m_dictBool[popupToDestroy];
-                m_dictBool.Remove(popupToDestroy);
+                aboveEverything = m_aboveEverythingByPopup[popupToDestroy];
+                m_aboveEverythingByPopup.Remove(popupToDestroy);
             }
             else
             {
@@ -1543,7 +1541,7 @@ public class PopupService : CSingleton
         m_popupStack.Push(oPopup);
         // Dictionary.Add throws on a duplicate key. Each Instantiate returns a new object, so that
         // does not happen here.
-        m_dictBool.Add(oPopup, aboveEverthing);
+        m_aboveEverythingByPopup.Add(oPopup, aboveEverthing);
 
         return oPopup;
     }
