@@ -501,19 +501,19 @@ public partial class PostBattleHandler2 : MonoBehaviour
                 continue;
             }
 
-            Transform obj = m_gain_group.transform.FindChild("Animated_Panel_" + index);
-            GameObject gameobj = obj.gameObject;
+            Transform panel = m_gain_group.transform.FindChild("Animated_Panel_" + index);
+            GameObject panelObject = panel.gameObject;
 
-            gameobj.SetActive(true);
+            panelObject.SetActive(true);
 
-            obj.Find("control_1/colored").GetComponent<UITexture>().mainTexture = memunit.GetIconThumbnailTexture();
+            panel.Find("control_1/colored").GetComponent<UITexture>().mainTexture = memunit.GetIconThumbnailTexture();
 
-            obj.Find("control_count/Count").GetComponent<UILabel>().text = unit.Value.ToString();
-            obj.GetComponent<RewardData>().m_unitID = unit.Key;
+            panel.Find("control_count/Count").GetComponent<UILabel>().text = unit.Value.ToString();
+            panel.GetComponent<RewardData>().m_unitID = unit.Key;
 
             int rarity = memunit.RarityTier;
 
-            UITexture daruma = obj.Find("control_Daruma/Daruma").GetComponent<UITexture>();
+            UITexture daruma = panel.Find("control_Daruma/Daruma").GetComponent<UITexture>();
 
             if (daruma != null)
             {
@@ -543,7 +543,7 @@ public partial class PostBattleHandler2 : MonoBehaviour
                 }
                 daruma.MakePixelPerfect();
             }
-            m_daruma_list.Add(gameobj);
+            m_daruma_list.Add(panelObject);
 
             index++;
         }
@@ -557,21 +557,21 @@ public partial class PostBattleHandler2 : MonoBehaviour
                 continue;
             }
 
-            Transform obj = m_gain_group.transform.FindChild("Animated_Panel_" + index);
-            GameObject gameobj = obj.gameObject;
+            Transform panel = m_gain_group.transform.FindChild("Animated_Panel_" + index);
+            GameObject panelObject = panel.gameObject;
 
-            gameobj.SetActive(true);
+            panelObject.SetActive(true);
 
-            obj.Find("control_1/colored").GetComponent<UITexture>().mainTexture = memitem.GetMaterialTexture();
-            obj.Find("control_count/Count").GetComponent<UILabel>().text = item.Value.ToString();
-            obj.GetComponent<RewardData>().m_matID = item.Key;
+            panel.Find("control_1/colored").GetComponent<UITexture>().mainTexture = memitem.GetMaterialTexture();
+            panel.Find("control_count/Count").GetComponent<UILabel>().text = item.Value.ToString();
+            panel.GetComponent<RewardData>().m_matID = item.Key;
 
-            UITexture daruma = obj.Find("control_Daruma/Daruma").GetComponent<UITexture>();
+            UITexture daruma = panel.Find("control_Daruma/Daruma").GetComponent<UITexture>();
             // Materials always use the crate texture instead of a rarity badge.
             daruma.mainTexture = Resources.Load<Texture>("Textures/Quest/loot_materials_crate");
             daruma.MakePixelPerfect();
 
-            m_daruma_list.Add(gameobj);
+            m_daruma_list.Add(panelObject);
 
             index++;
         }
@@ -581,9 +581,9 @@ public partial class PostBattleHandler2 : MonoBehaviour
         for (int i = index; i <= 15; i++)
         {
             D.Log("Animated_Panel_"+i);
-            Transform obj = m_gain_group.transform.FindChild("Animated_Panel_" + i);
+            Transform panel = m_gain_group.transform.FindChild("Animated_Panel_" + i);
 
-            obj.gameObject.SetActive(false);
+            panel.gameObject.SetActive(false);
         }
     }
 
