@@ -76,10 +76,10 @@ public class PuzzleBlocker : MonoBehaviour
 				spr.color = new Color(0,0,0,0);
 		}
 		
-		foreach (GameObject obj in additionalBlockers)
+		foreach (GameObject blocker in additionalBlockers)
 		{
-			if(obj)
-				obj.SetActive(isActive);
+			if(blocker)
+				blocker.SetActive(isActive);
 		}
 	}
 
