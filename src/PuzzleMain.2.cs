@@ -104,9 +104,9 @@ public class PuzzleMain : MonoBehaviour
 			this.height = highestY - lowestY + 1;
 		}
 		
-		public bool ContainsGameObject(UnityEngine.GameObject obj)
+		public bool ContainsGameObject(UnityEngine.GameObject tile)
 		{
-			return this.tileList.Contains(obj);
+			return this.tileList.Contains(tile);
 		}
 	}
 	
@@ -5214,18 +5214,18 @@ public class PuzzleMain : MonoBehaviour
 		{
 			for (int x = 0; x <= this.gemArray.GetUpperBound(0); x++)
 			{
-				UnityEngine.GameObject go = this.gemArray[x, y];
-				Tile t = go.GetComponent<Tile>();
+				UnityEngine.GameObject gem = this.gemArray[x, y];
+				Tile t = gem.GetComponent<Tile>();
 				if (t._tileType == Tile.TileType.kEmpty)
 				{
 				}
 				else
 				{
-					if (!affectedTiles.Contains(go))
+					if (!affectedTiles.Contains(gem))
 					{
 						float delay = (float)Mathf.Abs(a.X - t.X) * 0.075f;
-						base.StartCoroutine(this.AddToAttackingBotSpecial(go, delay, false, false, true, null));
-						affectedTiles.Add(go);
+						base.StartCoroutine(this.AddToAttackingBotSpecial(gem, delay, false, false, true, null));
+						affectedTiles.Add(gem);
 					}
 				}
 			}
@@ -5252,8 +5252,8 @@ public class PuzzleMain : MonoBehaviour
 		{
 			for (int y2 = 0; y2 <= this.gemArray.GetUpperBound(1); y2++)
 			{
-				UnityEngine.GameObject go2 = this.gemArray[x2, y2];
-				Tile t2 = go2.GetComponent<Tile>();
+				UnityEngine.GameObject gem = this.gemArray[x2, y2];
+				Tile t2 = gem.GetComponent<Tile>();
 				if (t2._tileType == Tile.TileType.kEmpty)
 				{
 				}
@@ -5262,8 +5262,8 @@ public class PuzzleMain : MonoBehaviour
 					// Column bursts start one step later than row bursts at equal distance; the
 					// gem's own row waits 0.075 s.
 					float delay2 = (float)(Mathf.Abs(a.Y - t2.Y) + 1) * 0.075f;
-					base.StartCoroutine(this.AddToAttackingBotSpecial(go2, delay2, false, false, true, null));
-					affectedTiles.Add(go2);
+					base.StartCoroutine(this.AddToAttackingBotSpecial(gem, delay2, false, false, true, null));
+					affectedTiles.Add(gem);
 				}
 			}
 		}
@@ -5282,28 +5282,28 @@ public class PuzzleMain : MonoBehaviour
 	/// wait only on their own gems. The grid position is read before any waiting so it is still
 	/// known if the object is destroyed meanwhile.
 	/// </summary>
-	private IEnumerator AddToAttackingBotSpecial(UnityEngine.GameObject obj, float delay, bool destroyOnEnd = false, bool generateEmpty = false, bool enableExtraAction = false, PuzzleMain.PuzzleDelegate callOnEnd = null)
+	private IEnumerator AddToAttackingBotSpecial(UnityEngine.GameObject gem, float delay, bool destroyOnEnd = false, bool generateEmpty = false, bool enableExtraAction = false, PuzzleMain.PuzzleDelegate callOnEnd = null)
 	{
 		this.gemsInAnimation++;
 		yield return new WaitForSeconds(delay);
-		Tile t = (obj.GetComponent(typeof(Tile)) as Tile);
+		Tile t = (gem.GetComponent(typeof(Tile)) as Tile);
 		int x = t.X;
 		int y = t.Y;
 		EvbeDor.Service.Get<SoundService>().PlayOnUpdate(this.orbBurstSFX[(int)t.Type]);
-		UnityEngine.GameObject effect = UnityEngine.Object.Instantiate(BattlePrefabsManager.Instance._particleMatchEffect[(int)t.Type], obj.transform.position, obj.transform.rotation) as UnityEngine.GameObject;
+		UnityEngine.GameObject effect = UnityEngine.Object.Instantiate(BattlePrefabsManager.Instance._particleMatchEffect[(int)t.Type], gem.transform.position, gem.transform.rotation) as UnityEngine.GameObject;
 		this.AddTrailEffectAfterGemBurstThenUpdateLabel(t);
 		yield return new WaitForSeconds(PuzzleConstants.Instance.GemBurstTime);
 		if (enableExtraAction && !t.ExtraActionDone)
 		{
-			this.DoTileExtraAction(obj);
+			this.DoTileExtraAction(gem);
 		}
 		yield return new WaitForEndOfFrame();
 		this.gemsInAnimation--;
 		if (generateEmpty)
 		{
-			if (obj)
+			if (gem)
 			{
-				this.gemArray[t.X, t.Y] = this.GenerateEmptyCell(obj);
+				this.gemArray[t.X, t.Y] = this.GenerateEmptyCell(gem);
 			}
 			else
 			{
@@ -5312,7 +5312,7 @@ public class PuzzleMain : MonoBehaviour
 		}
 		if (destroyOnEnd)
 		{
-			UnityEngine.Object.Destroy(obj);
+			UnityEngine.Object.Destroy(gem);
 		}
 		if (callOnEnd != null)
 		{
@@ -5411,8 +5411,8 @@ public class PuzzleMain : MonoBehaviour
 			delay = 0f;
 			for (int row = this.gemArray.GetLength(1) - 1; row >= 0; row--)
 			{
-				UnityEngine.GameObject obj = this.gemArray[col, row];
-				Tile t = (obj.GetComponent(typeof(Tile)) as Tile);
+				UnityEngine.GameObject gem = this.gemArray[col, row];
+				Tile t = (gem.GetComponent(typeof(Tile)) as Tile);
 				if (t.IsEmpty)
 				{
 				}
@@ -5421,7 +5421,7 @@ public class PuzzleMain : MonoBehaviour
 					// Delay grows by 0.1 s per gem down the column, so the top gem is hit at 0.1 s
 					// and the gem five cells down at 0.5 s.
 					delay += 0.1f;
-					base.StartCoroutine(this.ShootGems(delay, startPosition, obj, row == 0));
+					base.StartCoroutine(this.ShootGems(delay, startPosition, gem, row == 0));
 				}
 			}
 			yield return base.StartCoroutine(this.WaitForColumnToBeEmpty(col));
@@ -5477,8 +5477,8 @@ public class PuzzleMain : MonoBehaviour
 			bool allEmpty = true;
 			for (int row = this.gemArray.GetLength(1) - 1; row >= 0; row--)
 			{
-				UnityEngine.GameObject obj = this.gemArray[col, row];
-				Tile t = (obj.GetComponent(typeof(Tile)) as Tile);
+				UnityEngine.GameObject gem = this.gemArray[col, row];
+				Tile t = (gem.GetComponent(typeof(Tile)) as Tile);
 				if (!t.IsEmpty)
 				{
 					allEmpty = false;

@@ -475,7 +475,7 @@ public partial class PuzzleMain : MonoBehaviour {
 			if(gPlayer.tutorialStep == 0)
 			{
 				//Node0
-				tutorialGameObject = (GameObject)Instantiate(UnityEngine.Resources.Load("Puzzle/Tutorial/TutorialNode0")) as GameObject;
+				tutorialGameObject = (GameObject)Instantiate(UnityEngine.Resources.Load("Puzzle/Tutorial/TutorialNode0"));
 				tutorialGameObject.GetComponent<TutorialController>().currentNode = TutorialNode.Node0;
 
 				// These fixed rates are applied after the level rates above and so replace them.
@@ -504,11 +504,11 @@ public partial class PuzzleMain : MonoBehaviour {
 					switch(battleData.qid)
 					{
 					case 2400011011u:
-						tutorialGameObject = (GameObject)Instantiate(UnityEngine.Resources.Load("Puzzle/Tutorial/TutorialNode11b")) as GameObject;
+						tutorialGameObject = (GameObject)Instantiate(UnityEngine.Resources.Load("Puzzle/Tutorial/TutorialNode11b"));
 						tutorialNode = TutorialNode.Node11b;
 						break;
 					case 2400011016u:
-						tutorialGameObject = (GameObject)Instantiate(UnityEngine.Resources.Load("Puzzle/Tutorial/TutorialNode16b")) as GameObject;
+						tutorialGameObject = (GameObject)Instantiate(UnityEngine.Resources.Load("Puzzle/Tutorial/TutorialNode16b"));
 						tutorialNode = TutorialNode.Node16b;
 						break;
 					case 24000101:
@@ -524,7 +524,7 @@ public partial class PuzzleMain : MonoBehaviour {
 							};
 							gemFactory.UpdateDropRates( dropRates );
 						}
-						tutorialGameObject = (GameObject)Instantiate(UnityEngine.Resources.Load("Puzzle/Tutorial/TutorialNode1")) as GameObject;
+						tutorialGameObject = (GameObject)Instantiate(UnityEngine.Resources.Load("Puzzle/Tutorial/TutorialNode1"));
 						tutorialNode = TutorialNode.Node1;
 						break;
 
@@ -540,7 +540,7 @@ public partial class PuzzleMain : MonoBehaviour {
 							};
 							gemFactory.UpdateDropRates( dropRates );
 						}
-						tutorialGameObject = (GameObject)Instantiate(UnityEngine.Resources.Load("Puzzle/Tutorial/TutorialNode2")) as GameObject;
+						tutorialGameObject = (GameObject)Instantiate(UnityEngine.Resources.Load("Puzzle/Tutorial/TutorialNode2"));
 						tutorialNode = TutorialNode.Node2;
 						break;
 
@@ -556,7 +556,7 @@ public partial class PuzzleMain : MonoBehaviour {
 							};
 							gemFactory.UpdateDropRates( dropRates );
 						}
-						tutorialGameObject = (GameObject)Instantiate(UnityEngine.Resources.Load("Puzzle/Tutorial/TutorialNode3")) as GameObject;
+						tutorialGameObject = (GameObject)Instantiate(UnityEngine.Resources.Load("Puzzle/Tutorial/TutorialNode3"));
 						tutorialNode = TutorialNode.Node3;
 						break;
 
@@ -572,7 +572,7 @@ public partial class PuzzleMain : MonoBehaviour {
 							};
 							gemFactory.UpdateDropRates( dropRates );
 						}
-						tutorialGameObject = (GameObject)Instantiate(UnityEngine.Resources.Load("Puzzle/Tutorial/TutorialNode4")) as GameObject;
+						tutorialGameObject = (GameObject)Instantiate(UnityEngine.Resources.Load("Puzzle/Tutorial/TutorialNode4"));
 						tutorialNode = TutorialNode.Node4;
 						break;
 
@@ -619,7 +619,7 @@ public partial class PuzzleMain : MonoBehaviour {
 
 						if(!tutorial5Complete)
 						{
-							tutorialGameObject = (GameObject)Instantiate(UnityEngine.Resources.Load("Puzzle/Tutorial/TutorialNode5")) as GameObject;
+							tutorialGameObject = (GameObject)Instantiate(UnityEngine.Resources.Load("Puzzle/Tutorial/TutorialNode5"));
 						}
 						// tutorialNode is set even when no prefab was created; the null check
 						// below then skips it.
@@ -663,8 +663,8 @@ public partial class PuzzleMain : MonoBehaviour {
 	/// _gridHeight markers.
 	/// </summary>
 	private Vector3 GetGemPosition(int x, int y) {
-		Vector3 result = gemPositionsX[x].transform.position;
-		float newX = result.x;
+		Vector3 columnPosition = gemPositionsX[x].transform.position;
+		float newX = columnPosition.x;
 		float newY = gemPositionsY[y].transform.position.y;
 		
 		return new Vector3(newX, newY, -1.0f);
