@@ -47,21 +47,21 @@ public partial class PuzzleMain : MonoBehaviour
         /// </summary>
         public void MergeTileList(List<GameObject> incomingList)
         {
-            foreach (GameObject go in incomingList)
+            foreach (GameObject tile in incomingList)
             {
-                if (tileList.Contains(go) == false)
-                    tileList.Add(go);
+                if (tileList.Contains(tile) == false)
+                    tileList.Add(tile);
             }
 
             int minX, minY, maxX, maxY;
             // The minimums start high and the maximums start at 0, so the first tile replaces
             // them; this holds while coordinates are non-negative and below 1000.
             minX = 1000; minY = 1000; maxX = 0; maxY = 0;
-            foreach (GameObject go in tileList)
+            foreach (GameObject tile in tileList)
             {
                 // Every object in the list must carry a Tile component, or the field reads below
                 // fail.
-                Tile iTile = go.GetComponent<Tile>();
+                Tile iTile = tile.GetComponent<Tile>();
                 if (iTile._x < minX)
                     minX = iTile._x;
                 if (iTile._x > maxX)
@@ -77,9 +77,9 @@ public partial class PuzzleMain : MonoBehaviour
             height = maxY - minY + 1;
         }
 
-        public bool ContainsGameObject(GameObject obj)
+        public bool ContainsGameObject(GameObject tile)
         {
-            return tileList.Contains(obj);
+            return tileList.Contains(tile);
         }
     }
 
@@ -392,20 +392,20 @@ public partial class PuzzleMain : MonoBehaviour
         {
             for (int x = 0; x <= gemArray.GetUpperBound(0); x++)
             {
-                GameObject go = gemArray[x, y];
-                Tile t = go.GetComponent<Tile>();
+                GameObject gem = gemArray[x, y];
+                Tile t = gem.GetComponent<Tile>();
                 if (t._tileType == Tile.TileType.kEmpty)
                 {
                     continue;
                 }
                 // Stops a tile from bursting twice within this phase.
-                if(affectedTiles.Contains(go) == false )
+                if(affectedTiles.Contains(gem) == false )
                 {
                     // Bursts spread outward from a: a tile 3 columns away starts 0.225 s after one
                     // in a's own column.
                     float delay = Mathf.Abs(a.X - t.X) * 0.075f;
-                    StartCoroutine(AddToAttackingBotSpecial(go, delay, false, false, true));
-                    affectedTiles.Add(go);
+                    StartCoroutine(AddToAttackingBotSpecial(gem, delay, false, false, true));
+                    affectedTiles.Add(gem);
                 }
                 // Only in a's column does each row get a horizontal stripe effect that spans the
                 // whole row.
@@ -474,8 +474,8 @@ public partial class PuzzleMain : MonoBehaviour
         {
             for (int y = 0; y <= gemArray.GetUpperBound(1); y++)
             {
-                GameObject go = gemArray[x, y];
-                Tile t = go.GetComponent<Tile>();
+                GameObject gem = gemArray[x, y];
+                Tile t = gem.GetComponent<Tile>();
                 // Here the vertical stripe effects spawn only on a's row, one for each cleared
                 // column.
                 if (a.Y == t.Y)
@@ -492,8 +492,8 @@ public partial class PuzzleMain : MonoBehaviour
                 // The +1 means that even tiles on a's own row wait 0.075 s, and each extra row
                 // away adds another 0.075 s.
                 float delay = (Mathf.Abs(a.Y - t.Y) + 1) * 0.075f;
-                StartCoroutine(AddToAttackingBotSpecial(go, delay, false, false, true));
-                affectedTiles.Add(go);
+                StartCoroutine(AddToAttackingBotSpecial(gem, delay, false, false, true));
+                affectedTiles.Add(gem);
             }
         }
         battleManager.RegisterMatch(affectedTiles, false, false);
@@ -506,7 +506,7 @@ public partial class PuzzleMain : MonoBehaviour
         AddFunctionToTransitionFunctionList( TransitionRegenGems , false);
     }
 
-    private IEnumerator AddToAttackingBotSpecial(GameObject obj, float delay, bool destroyOnEnd = false,
+    private IEnumerator AddToAttackingBotSpecial(GameObject gem, float delay, bool destroyOnEnd = false,
                                                  bool generateEmpty = false,
                                                  bool enableExtraAction = false,
                                                  PuzzleDelegate callOnEnd = null)
@@ -515,7 +515,7 @@ public partial class PuzzleMain : MonoBehaviour
         // the counter raised as soon as they start the coroutine.
         gemsInAnimation++;
         yield return new WaitForSeconds(delay);
-        Tile t = obj.GetComponent<Tile>();
+        Tile t = gem.GetComponent<Tile>();
         // The coordinates are kept so that an empty cell can still be placed if the object is
         // destroyed during the burst.
         int x = t.X;
@@ -524,7 +524,7 @@ public partial class PuzzleMain : MonoBehaviour
         // The sound and particle prefab are picked by indexing with the tile type's integer value.
         Service.Get<SoundService>().PlayOnUpdate(orbBurstSFX[(int)t.Type]);
 
-        GameObject effect = Instantiate(BattlePrefabsManager.Instance._particleMatchEffect[(int)t.Type], obj.transform.position, obj.transform.rotation) as GameObject;
+        GameObject effect = Instantiate(BattlePrefabsManager.Instance._particleMatchEffect[(int)t.Type], gem.transform.position, gem.transform.rotation) as GameObject;
         AddTrailEffectAfterGemBurstThenUpdateLabel(t);
 
         yield return new WaitForSeconds(PuzzleConstants.Instance.GemBurstTime);
@@ -534,7 +534,7 @@ public partial class PuzzleMain : MonoBehaviour
         // The extra action runs at most once for each tile, guarded by ExtraActionDone.
         if(enableExtraAction && !t.ExtraActionDone)
         {
-            DoTileExtraAction(obj);
+            DoTileExtraAction(gem);
         }
 
         yield return new WaitForEndOfFrame();
@@ -544,9 +544,9 @@ public partial class PuzzleMain : MonoBehaviour
         {
             // Unity's bool conversion is false for a destroyed object, and in that case the
             // coordinates saved earlier are used.
-            if ((bool)obj)
+            if ((bool)gem)
             {
-                gemArray[t.X, t.Y] = GenerateEmptyCell(obj);
+                gemArray[t.X, t.Y] = GenerateEmptyCell(gem);
             }
             else
             {
@@ -555,7 +555,7 @@ public partial class PuzzleMain : MonoBehaviour
         }
         if (destroyOnEnd)
         {
-            GameObject.Destroy(obj);
+            GameObject.Destroy(gem);
         }
         if (callOnEnd != null)
             callOnEnd();
@@ -663,8 +663,8 @@ public partial class PuzzleMain : MonoBehaviour
             delay = 0.0f;
             for (int j = gemArray.GetLength(1) - 1; j >= 0; j--) // left to right
             {
-                GameObject obj = gemArray[i, j];
-                Tile t = obj.GetComponent<Tile>();
+                GameObject gem = gemArray[i, j];
+                Tile t = gem.GetComponent<Tile>();
 
                 if (t.IsEmpty) // skip empty spaces
                     continue;
@@ -672,7 +672,7 @@ public partial class PuzzleMain : MonoBehaviour
                 // Delays grow by 0.1 s per non-empty gem within a column, so a column with three
                 // gems fires at 0.1, 0.2 and 0.3 s.
                 delay += 0.1f;
-                StartCoroutine(ShootGems(delay, startPosition, obj, j == 0));
+                StartCoroutine(ShootGems(delay, startPosition, gem, j == 0));
             }
 
             // 3. Check for matches
@@ -736,8 +736,8 @@ public partial class PuzzleMain : MonoBehaviour
             
             for (int j = gemArray.GetLength(1) - 1; j >= 0; j--) // left to right
             {
-                GameObject obj = gemArray[col, j];
-                Tile t = obj.GetComponent<Tile>();
+                GameObject gem = gemArray[col, j];
+                Tile t = gem.GetComponent<Tile>();
 
                 if(!t.IsEmpty)
                 {
@@ -793,9 +793,9 @@ public partial class PuzzleMain : MonoBehaviour
                 // Any match sets the extra delay to one burst time, whatever the number of
                 // matches.
                 xtraDelay = PuzzleConstants.Instance.GemBurstTime;  
-                foreach (GameObject go in mc.tileList)
+                foreach (GameObject tile in mc.tileList)
                 {
-                    StartCoroutine(AddToAttackingBotSpecial(go, 0.0f, true, true ));
+                    StartCoroutine(AddToAttackingBotSpecial(tile, 0.0f, true, true ));
                 }
                 battleManager.RegisterMatch(mc.tileList,true);
                 _comboCounter.IncrementCounter();
