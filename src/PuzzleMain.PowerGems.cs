@@ -824,23 +824,23 @@ public partial class PuzzleMain : MonoBehaviour
         }
     }
 
-    public void AddToBurstingGems(GameObject obj, bool destroyObjectAfter = false)
+    public void AddToBurstingGems(GameObject gem, bool destroyObjectAfter = false)
     {
         // The coroutine runs synchronously up to its first wait. By the time this returns, the gem
         // is listed and _animHoldCount is raised, unless the gem is encrypted.
-        StartCoroutine(AddToBurstingGemsCoroutine(obj, destroyObjectAfter));
+        StartCoroutine(AddToBurstingGemsCoroutine(gem, destroyObjectAfter));
     }
 
-    private IEnumerator AddToBurstingGemsCoroutine(GameObject obj, bool destroyObjectAfter = false)
+    private IEnumerator AddToBurstingGemsCoroutine(GameObject gem, bool destroyObjectAfter = false)
     {
         // Null objects and gems already in the list are ignored, so bursting the same listed gem
         // twice does nothing the second time.
-        if (obj != null && !_burstingGems.Contains(obj)) {
-            Tile t = obj.GetComponent<Tile>();
+        if (gem != null && !_burstingGems.Contains(gem)) {
+            Tile t = gem.GetComponent<Tile>();
             // Locked gems, and gems to be destroyed afterwards, are not listed, so
             // TransitionPowerUpMyBots never grants points or trails for them.
             if (!destroyObjectAfter && !t.IsLocked()) {
-                _burstingGems.Add(obj);
+                _burstingGems.Add(gem);
             }
 
             // An encrypted gem only loses one lock and stops; it plays no effect and takes no
@@ -865,7 +865,7 @@ public partial class PuzzleMain : MonoBehaviour
             // The gem's own extra action runs after the burst time, unless a combined swap has
             // already marked it done.
             if (!t.ExtraActionDone) {
-                DoTileExtraAction(obj);
+                DoTileExtraAction(gem);
             }
 
             // force one more yield return so the gem being cleaned has a time to act
@@ -873,7 +873,7 @@ public partial class PuzzleMain : MonoBehaviour
             _animHoldCount--;
 
             if (destroyObjectAfter) {
-                Destroy(obj);
+                Destroy(gem);
             }
         }
     }
