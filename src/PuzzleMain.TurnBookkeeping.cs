@@ -44,20 +44,20 @@ public partial class PuzzleMain : MonoBehaviour
 		{
 			// Clearing first keeps the snapshot from mixing in tiles from an earlier wave.
 			this.battleData.boardStateAtStartofWave.Clear();
-			GameObject[,] array = this.gemArray;
-			int length = array.GetLength(0);
-			int length2 = array.GetLength(1);
-			for (int i = 0; i < length; i++)
+			GameObject[,] gems = this.gemArray;
+			int width = gems.GetLength(0);
+			int height = gems.GetLength(1);
+			for (int i = 0; i < width; i++)
 			{
-				for (int j = 0; j < length2; j++)
+				for (int j = 0; j < height; j++)
 				{
-					GameObject gameObject = array[i, j];
-					if (gameObject)
+					GameObject gem = gems[i, j];
+					if (gem)
 					{
-						Tile component = gameObject.GetComponent<Tile>();
-						if (component)
+						Tile tile = gem.GetComponent<Tile>();
+						if (tile)
 						{
-							this.battleData.boardStateAtStartofWave.Add(component.GetState());
+							this.battleData.boardStateAtStartofWave.Add(tile.GetState());
 						}
 					}
 				}
@@ -80,9 +80,9 @@ public partial class PuzzleMain : MonoBehaviour
 	private void UpdateCounters()
 	{
 		StatusEffectBase[] components = base.GetComponents<StatusEffectBase>();
-		foreach (StatusEffectBase obj in components)
+		foreach (StatusEffectBase statusEffect in components)
 		{
-			obj.UpdateCounters();
+			statusEffect.UpdateCounters();
 		}
 	}
 
@@ -291,20 +291,20 @@ public partial class PuzzleMain : MonoBehaviour
 					// boardState holds the per-turn snapshot, in the same X-outer order as the
 					// wave-start snapshot.
 					this.battleData.boardState.Clear();
-					GameObject[,] array = this.gemArray;
-					int length = array.GetLength(0);
-					int length2 = array.GetLength(1);
-					for (int i = 0; i < length; i++)
+					GameObject[,] gems = this.gemArray;
+					int width = gems.GetLength(0);
+					int height = gems.GetLength(1);
+					for (int i = 0; i < width; i++)
 					{
-						for (int j = 0; j < length2; j++)
+						for (int j = 0; j < height; j++)
 						{
-							GameObject gameObject = array[i, j];
-							if (gameObject)
+							GameObject gem = gems[i, j];
+							if (gem)
 							{
-								Tile component = gameObject.GetComponent<Tile>();
-								if (component)
+								Tile tile = gem.GetComponent<Tile>();
+								if (tile)
 								{
-									this.battleData.boardState.Add(component.GetState());
+									this.battleData.boardState.Add(tile.GetState());
 								}
 							}
 						}
@@ -331,24 +331,24 @@ public partial class PuzzleMain : MonoBehaviour
 	private void TransitionHyperPlusStripeActivation()
 	{
 		this.RemoveFunctionFromUpdateFunctionList(new PuzzleDelegate(this.TransitionHyperPlusStripeActivation));
-		List<GameObject> list = new List<GameObject>();
-		GameObject[,] array = this.gemArray;
-		int length = array.GetLength(0);
-		int length2 = array.GetLength(1);
-		for (int i = 0; i < length; i++)
+		List<GameObject> sameColorGems = new List<GameObject>();
+		GameObject[,] gems = this.gemArray;
+		int width = gems.GetLength(0);
+		int height = gems.GetLength(1);
+		for (int i = 0; i < width; i++)
 		{
-			for (int j = 0; j < length2; j++)
+			for (int j = 0; j < height; j++)
 			{
-				GameObject gameObject = array[i, j];
-				Tile component = gameObject.GetComponent<Tile>();
-				if (this.tileTriggerForHyperStripe.IsSameColor(component))
+				GameObject gem = gems[i, j];
+				Tile tile = gem.GetComponent<Tile>();
+				if (this.tileTriggerForHyperStripe.IsSameColor(tile))
 				{
-					this.DoTileExtraAction(gameObject);
-					list.Add(gameObject);
+					this.DoTileExtraAction(gem);
+					sameColorGems.Add(gem);
 				}
 			}
 		}
-		this.battleManager.RegisterMatch(list, false, false);
+		this.battleManager.RegisterMatch(sameColorGems, false, false);
 		// The half-second delay lets the activation play before the board waits for bursting to
 		// finish.
 		base.StartCoroutine(this.WaitForTakeOfWithDelay());
@@ -372,36 +372,36 @@ public partial class PuzzleMain : MonoBehaviour
 	/// </summary>
 	private List<GameObject> MostNumberOfGems()
 	{
-		int num = 6;
-		List<GameObject>[] array = new List<GameObject>[num];
-		for (int i = 0; i < num; i++)
+		int typeCount = 6;
+		List<GameObject>[] gemsByType = new List<GameObject>[typeCount];
+		for (int i = 0; i < typeCount; i++)
 		{
-			array[i] = new List<GameObject>();
+			gemsByType[i] = new List<GameObject>();
 		}
-		GameObject[,] array2 = this.gemArray;
-		int length = array2.GetLength(0);
-		int length2 = array2.GetLength(1);
-		for (int j = 0; j < length; j++)
+		GameObject[,] gems = this.gemArray;
+		int width = gems.GetLength(0);
+		int height = gems.GetLength(1);
+		for (int j = 0; j < width; j++)
 		{
-			for (int k = 0; k < length2; k++)
+			for (int k = 0; k < height; k++)
 			{
-				GameObject gameObject = array2[j, k];
-				Tile component = gameObject.GetComponent<Tile>();
-				if (component && (int)component.Type < num)
+				GameObject gem = gems[j, k];
+				Tile tile = gem.GetComponent<Tile>();
+				if (tile && (int)tile.Type < typeCount)
 				{
-					array[(int)component.Type].Add(gameObject);
+					gemsByType[(int)tile.Type].Add(gem);
 				}
 			}
 		}
-		List<GameObject> list = array[0];
-		for (int l = 0; l < num; l++)
+		List<GameObject> largest = gemsByType[0];
+		for (int l = 0; l < typeCount; l++)
 		{
-			if (array[l].Count > list.Count)
+			if (gemsByType[l].Count > largest.Count)
 			{
-				list = array[l];
+				largest = gemsByType[l];
 			}
 		}
-		return list;
+		return largest;
 	}
 
 	/// <summary>
@@ -617,20 +617,20 @@ public partial class PuzzleMain : MonoBehaviour
 	public void SetGemState(bool isEnabled)
 	{
 		this.currentGemState = isEnabled;
-		GameObject[,] array = this.gemArray;
-		int length = array.GetLength(0);
-		int length2 = array.GetLength(1);
-		for (int i = 0; i < length; i++)
+		GameObject[,] gems = this.gemArray;
+		int width = gems.GetLength(0);
+		int height = gems.GetLength(1);
+		for (int i = 0; i < width; i++)
 		{
-			for (int j = 0; j < length2; j++)
+			for (int j = 0; j < height; j++)
 			{
-				GameObject gameObject = array[i, j];
-				if (!(gameObject == null))
+				GameObject gem = gems[i, j];
+				if (!(gem == null))
 				{
-					Tile component = gameObject.GetComponent<Tile>();
-					if (component)
+					Tile tile = gem.GetComponent<Tile>();
+					if (tile)
 					{
-						component.SetGemEnabled(isEnabled);
+						tile.SetGemEnabled(isEnabled);
 					}
 				}
 			}
@@ -664,20 +664,20 @@ public partial class PuzzleMain : MonoBehaviour
 		int y = powerGem.Y;
 		for (int i = 0; i <= this.gemArray.GetUpperBound(0); i++)
 		{
-			GameObject gameObject = this.gemArray[i, y];
-			if (!this.hyperGemTargets.Contains(gameObject))
+			GameObject gem = this.gemArray[i, y];
+			if (!this.hyperGemTargets.Contains(gem))
 			{
-				Tile component = gameObject.GetComponent<Tile>();
-				if (component.Type != Tile.TileType.kEmpty && component.Power != Tile.TilePower.kBombChild && component.Power != Tile.TilePower.kBombChildBigger)
+				Tile tile = gem.GetComponent<Tile>();
+				if (tile.Type != Tile.TileType.kEmpty && tile.Power != Tile.TilePower.kBombChild && tile.Power != Tile.TilePower.kBombChildBigger)
 				{
-					this.AddToBurstingGems(gameObject, false);
-					affectedTiles.Add(gameObject);
+					this.AddToBurstingGems(gem, false);
+					affectedTiles.Add(gem);
 				}
 			}
 		}
 		this.battleManager.RegisterMatch(affectedTiles, false, false);
-		GameObject gameObject2 = UnityEngine.Object.Instantiate(this._stripeActivationPrefab, powerGem.transform.position, powerGem.transform.rotation) as GameObject;
-		gameObject2.GetComponent<StripeActivation>().Init(this.gemArray[0, powerGem.Y], this.gemArray[this.gemArray.GetUpperBound(0), y], null, null);
+		GameObject stripeEffect = UnityEngine.Object.Instantiate(this._stripeActivationPrefab, powerGem.transform.position, powerGem.transform.rotation) as GameObject;
+		stripeEffect.GetComponent<StripeActivation>().Init(this.gemArray[0, powerGem.Y], this.gemArray[this.gemArray.GetUpperBound(0), y], null, null);
 	}
 
 	/// <summary>
@@ -689,20 +689,20 @@ public partial class PuzzleMain : MonoBehaviour
 		int x = powerGem.X;
 		for (int i = 0; i <= this.gemArray.GetUpperBound(1); i++)
 		{
-			GameObject gameObject = this.gemArray[x, i];
-			Tile component = gameObject.GetComponent<Tile>();
-			if (!this.hyperGemTargets.Contains(gameObject))
+			GameObject gem = this.gemArray[x, i];
+			Tile tile = gem.GetComponent<Tile>();
+			if (!this.hyperGemTargets.Contains(gem))
 			{
-				if (component.Type != Tile.TileType.kEmpty && component.Power != Tile.TilePower.kBombChild && component.Power != Tile.TilePower.kBombChildBigger)
+				if (tile.Type != Tile.TileType.kEmpty && tile.Power != Tile.TilePower.kBombChild && tile.Power != Tile.TilePower.kBombChildBigger)
 				{
-					this.AddToBurstingGems(gameObject, false);
-					affectedTiles.Add(gameObject);
+					this.AddToBurstingGems(gem, false);
+					affectedTiles.Add(gem);
 				}
 			}
 		}
 		this.battleManager.RegisterMatch(affectedTiles, false, false);
-		GameObject gameObject2 = UnityEngine.Object.Instantiate(this._stripeActivationPrefab, powerGem.transform.position, powerGem.transform.rotation) as GameObject;
-		gameObject2.GetComponent<StripeActivation>().Init(null, null, this.gemArray[x, this.gemArray.GetUpperBound(1)], this.gemArray[x, 0]);
+		GameObject stripeEffect = UnityEngine.Object.Instantiate(this._stripeActivationPrefab, powerGem.transform.position, powerGem.transform.rotation) as GameObject;
+		stripeEffect.GetComponent<StripeActivation>().Init(null, null, this.gemArray[x, this.gemArray.GetUpperBound(1)], this.gemArray[x, 0]);
 	}
 
 	/// <summary>
@@ -720,21 +720,21 @@ public partial class PuzzleMain : MonoBehaviour
 				{
 					if (j >= powerGem.Y - 1 && j <= powerGem.Y + 1)
 					{
-						GameObject gameObject = this.gemArray[i, j];
-						Tile component = gameObject.GetComponent<Tile>();
-						if (component.Type != Tile.TileType.kEmpty && component.Power != Tile.TilePower.kBombChild && component.Power != Tile.TilePower.kBombChildBigger)
+						GameObject gem = this.gemArray[i, j];
+						Tile hitTile = gem.GetComponent<Tile>();
+						if (hitTile.Type != Tile.TileType.kEmpty && hitTile.Power != Tile.TilePower.kBombChild && hitTile.Power != Tile.TilePower.kBombChildBigger)
 						{
-							if (component.X != powerGem.X || component.Y != powerGem.Y)
+							if (hitTile.X != powerGem.X || hitTile.Y != powerGem.Y)
 							{
-								this.AddToBurstingGems(gameObject, false);
-								affectedTiles.Add(gameObject);
+								this.AddToBurstingGems(gem, false);
+								affectedTiles.Add(gem);
 							}
 						}
 					}
 				}
 			}
 		}
-		GameObject gameObject2 = UnityEngine.Object.Instantiate(BattlePrefabsManager.Instance._bombParticleEffect, powerGem.transform.position + new Vector3(0f, 0f, -0.5f), powerGem.transform.rotation) as GameObject;
+		GameObject bombEffect = UnityEngine.Object.Instantiate(BattlePrefabsManager.Instance._bombParticleEffect, powerGem.transform.position + new Vector3(0f, 0f, -0.5f), powerGem.transform.rotation) as GameObject;
 		this.battleManager.RegisterMatch(affectedTiles, false, false);
 		if (null != MonoSingleton<GemFactory>.instance)
 		{
@@ -762,16 +762,16 @@ public partial class PuzzleMain : MonoBehaviour
 				{
 					if (j >= powerGem.Y - 1 && j <= powerGem.Y + 1)
 					{
-						GameObject gameObject = this.gemArray[i, j];
-						Tile component = gameObject.GetComponent<Tile>();
-						if (null != component)
+						GameObject gem = this.gemArray[i, j];
+						Tile tile = gem.GetComponent<Tile>();
+						if (null != tile)
 						{
-							if (component.Type != Tile.TileType.kEmpty && component.Power != Tile.TilePower.kBombChild && component.Power != Tile.TilePower.kBombChildBigger)
+							if (tile.Type != Tile.TileType.kEmpty && tile.Power != Tile.TilePower.kBombChild && tile.Power != Tile.TilePower.kBombChildBigger)
 							{
-								if (!this.hyperGemTargets.Contains(gameObject))
+								if (!this.hyperGemTargets.Contains(gem))
 								{
-									this.AddToBurstingGems(gameObject, false);
-									affectedTiles.Add(gameObject);
+									this.AddToBurstingGems(gem, false);
+									affectedTiles.Add(gem);
 								}
 							}
 						}
@@ -780,7 +780,7 @@ public partial class PuzzleMain : MonoBehaviour
 			}
 		}
 		this.battleManager.RegisterMatch(affectedTiles, false, false);
-		GameObject gameObject2 = UnityEngine.Object.Instantiate(BattlePrefabsManager.Instance._bombParticleEffect, powerGem.transform.position + new Vector3(0f, 0f, -0.5f), powerGem.transform.rotation) as GameObject;
+		GameObject bombEffect = UnityEngine.Object.Instantiate(BattlePrefabsManager.Instance._bombParticleEffect, powerGem.transform.position + new Vector3(0f, 0f, -0.5f), powerGem.transform.rotation) as GameObject;
 	}
 
 	/// <summary>
@@ -797,12 +797,12 @@ public partial class PuzzleMain : MonoBehaviour
 				{
 					if (j >= powerGem.Y - 2 && j <= powerGem.Y + 2)
 					{
-						GameObject gameObject = this.gemArray[i, j];
-						Tile component = gameObject.GetComponent<Tile>();
-						if (component.Type != Tile.TileType.kEmpty && component.Power != Tile.TilePower.kBombChild && component.Power != Tile.TilePower.kBombChildBigger)
+						GameObject gem = this.gemArray[i, j];
+						Tile tile = gem.GetComponent<Tile>();
+						if (tile.Type != Tile.TileType.kEmpty && tile.Power != Tile.TilePower.kBombChild && tile.Power != Tile.TilePower.kBombChildBigger)
 						{
-							this.AddToBurstingGems(gameObject, false);
-							affectedTiles.Add(gameObject);
+							this.AddToBurstingGems(gem, false);
+							affectedTiles.Add(gem);
 						}
 					}
 				}
@@ -819,22 +819,22 @@ public partial class PuzzleMain : MonoBehaviour
 	{
 		for (int i = 0; i <= this.gemArray.GetUpperBound(0); i++)
 		{
-			GameObject gameObject = this.gemArray[i, powerGemA.Y];
-			if (gameObject.GetComponent<Tile>().Type != Tile.TileType.kEmpty)
+			GameObject gem = this.gemArray[i, powerGemA.Y];
+			if (gem.GetComponent<Tile>().Type != Tile.TileType.kEmpty)
 			{
-				this.AddToBurstingGems(gameObject, false);
-				affectedTiles.Add(gameObject);
+				this.AddToBurstingGems(gem, false);
+				affectedTiles.Add(gem);
 			}
 		}
 		for (int j = 0; j <= this.gemArray.GetUpperBound(1); j++)
 		{
-			GameObject gameObject2 = this.gemArray[powerGemA.X, j];
-			if (gameObject2.GetComponent<Tile>().Type != Tile.TileType.kEmpty)
+			GameObject columnGem = this.gemArray[powerGemA.X, j];
+			if (columnGem.GetComponent<Tile>().Type != Tile.TileType.kEmpty)
 			{
-				this.AddToBurstingGems(gameObject2, false);
-				if (!affectedTiles.Contains(gameObject2))
+				this.AddToBurstingGems(columnGem, false);
+				if (!affectedTiles.Contains(columnGem))
 				{
-					affectedTiles.Add(gameObject2);
+					affectedTiles.Add(columnGem);
 				}
 			}
 		}
@@ -855,14 +855,14 @@ public partial class PuzzleMain : MonoBehaviour
 				{
 					if ((j >= powerGemA.Y - 2 && j <= powerGemA.Y + 2) || (j >= powerGemB.Y - 2 && j <= powerGemB.Y + 2))
 					{
-						GameObject gameObject = this.gemArray[i, j];
-						Tile component = gameObject.GetComponent<Tile>();
-						if (component.Type != Tile.TileType.kEmpty && component.Power != Tile.TilePower.kBombChild && component.Power != Tile.TilePower.kBombChildBigger && component != powerGemA)
+						GameObject gem = this.gemArray[i, j];
+						Tile hitTile = gem.GetComponent<Tile>();
+						if (hitTile.Type != Tile.TileType.kEmpty && hitTile.Power != Tile.TilePower.kBombChild && hitTile.Power != Tile.TilePower.kBombChildBigger && hitTile != powerGemA)
 						{
-							if (component != powerGemB)
+							if (hitTile != powerGemB)
 							{
-								this.AddToBurstingGems(gameObject, false);
-								affectedTiles.Add(gameObject);
+								this.AddToBurstingGems(gem, false);
+								affectedTiles.Add(gem);
 							}
 						}
 					}
@@ -910,12 +910,12 @@ public partial class PuzzleMain : MonoBehaviour
 		}
 	}
 
-	private bool IsGettingSwap(GameObject obj)
+	private bool IsGettingSwap(GameObject gem)
 	{
 		bool result = false;
 		foreach (SwapPair swapPair in this.swapPairList)
 		{
-			if (obj == swapPair.gemA || obj == swapPair.gemB)
+			if (gem == swapPair.gemA || gem == swapPair.gemB)
 			{
 				result = true;
 				break;
@@ -941,36 +941,36 @@ public partial class PuzzleMain : MonoBehaviour
 			this.OnLootHandled();
 			return;
 		}
-		List<GameObject> list = new List<GameObject>(this.OnScreenLoot);
-		bool flag = false;
-		foreach (GameObject gameObject in list)
+		List<GameObject> lootCopy = new List<GameObject>(this.OnScreenLoot);
+		bool anyFlying = false;
+		foreach (GameObject lootObject in lootCopy)
 		{
-			BattleLoot component = gameObject.GetComponent<BattleLoot>();
-			MMasterLoot loot = component.Loot;
+			BattleLoot battleLoot = lootObject.GetComponent<BattleLoot>();
+			MMasterLoot loot = battleLoot.Loot;
 			switch (loot.RewardType)
 			{
 			case 2:
-				component.MoveLootToObject(this.lootDarumaHUD.gameObject, new BattleLoot.OnMoveLootFinished(this.TransitionGetLoot));
-				flag = true;
+				battleLoot.MoveLootToObject(this.lootDarumaHUD.gameObject, new BattleLoot.OnMoveLootFinished(this.TransitionGetLoot));
+				anyFlying = true;
 				break;
 			case 3:
-				component.MoveLootToObject(this.lootDarumaHUD.gameObject, new BattleLoot.OnMoveLootFinished(this.TransitionGetLoot));
-				flag = true;
+				battleLoot.MoveLootToObject(this.lootDarumaHUD.gameObject, new BattleLoot.OnMoveLootFinished(this.TransitionGetLoot));
+				anyFlying = true;
 				break;
 			case 4:
-				component.MoveLootToObject(this.lootCoinsHUD.gameObject, new BattleLoot.OnMoveLootFinished(this.TransitionGetLoot));
-				flag = true;
+				battleLoot.MoveLootToObject(this.lootCoinsHUD.gameObject, new BattleLoot.OnMoveLootFinished(this.TransitionGetLoot));
+				anyFlying = true;
 				break;
 			case 5:
 			default:
-				this.OnScreenLoot.Remove(gameObject.gameObject);
-				UnityEngine.Object.Destroy(gameObject.gameObject);
+				this.OnScreenLoot.Remove(lootObject.gameObject);
+				UnityEngine.Object.Destroy(lootObject.gameObject);
 				break;
 			}
 		}
 		// When nothing is flying, no TransitionGetLoot callback will arrive, so the wave is
 		// finished here instead.
-		if (!flag)
+		if (!anyFlying)
 		{
 			this.OnLootHandled();
 		}
@@ -1027,14 +1027,14 @@ public partial class PuzzleMain : MonoBehaviour
 		{
 			// A coin drop is worth the level's Money, or the loot's own ln value in events. A
 			// value of zero or less adds nothing.
-			int num = this.battleData.GetLevelStats().Money;
+			int coins = this.battleData.GetLevelStats().Money;
 			if (QuestStatus.isEvent)
 			{
-				num = loot.ln;
+				coins = loot.ln;
 			}
-			if (num > 0)
+			if (coins > 0)
 			{
-				this.battleData.coins_gained += (uint)num;
+				this.battleData.coins_gained += (uint)coins;
 				if (this.lootCoinsLabelHUD && this.lootCoinsHUD)
 				{
 					this.lootCoinsLabelHUD.text = this.battleData.coins_gained.ToString();
@@ -1086,11 +1086,11 @@ public partial class PuzzleMain : MonoBehaviour
 	/// Pulses the object to 1.25 times its size over 0.25 seconds, then back. Both targets are
 	/// taken from the scale at the moment of the call.
 	/// </summary>
-	private void OnTweenHUD(GameObject gameObject)
+	private void OnTweenHUD(GameObject hudObject)
 	{
 		Sequence sequence = new Sequence();
-		sequence.Append(HOTween.To(gameObject.transform, 0.25f, new TweenParms().Prop("localScale", gameObject.transform.localScale * 1.25f)));
-		sequence.Append(HOTween.To(gameObject.transform, 0.25f, new TweenParms().Prop("localScale", gameObject.transform.localScale)));
+		sequence.Append(HOTween.To(hudObject.transform, 0.25f, new TweenParms().Prop("localScale", hudObject.transform.localScale * 1.25f)));
+		sequence.Append(HOTween.To(hudObject.transform, 0.25f, new TweenParms().Prop("localScale", hudObject.transform.localScale)));
 		sequence.Play();
 	}
 
@@ -1120,22 +1120,22 @@ public partial class PuzzleMain : MonoBehaviour
 	{
 		GameObject[,] destinationArray = new GameObject[this._gridWidth, this._gridHeight];
 		Array.Copy(this.gemArray, destinationArray, this.gemArray.GetLength(0) * this.gemArray.GetLength(1));
-		Tile component = a.GetComponent<Tile>();
-		Tile component2 = b.GetComponent<Tile>();
-		int x = component._x;
-		int y = component._y;
-		int x2 = component2._x;
-		int y2 = component2._y;
+		Tile tileA = a.GetComponent<Tile>();
+		Tile tileB = b.GetComponent<Tile>();
+		int x = tileA._x;
+		int y = tileA._y;
+		int x2 = tileB._x;
+		int y2 = tileB._y;
 		destinationArray[x, y] = b;
 		// SetIndices changes the shared Tile components, so FindMatch sees the swapped positions.
 		destinationArray[x, y].GetComponent<Tile>().SetIndices(x, y);
 		destinationArray[x2, y2] = a;
 		destinationArray[x2, y2].GetComponent<Tile>().SetIndices(x2, y2);
-		List<PuzzleMain.MatchClass> list = this.FindMatch(destinationArray);
+		List<PuzzleMain.MatchClass> matches = this.FindMatch(destinationArray);
 		// Putting the indices back undoes that change, so the live tiles keep their real
 		// coordinates after the test.
 		destinationArray[x, y].GetComponent<Tile>().SetIndices(x2, y2);
 		destinationArray[x2, y2].GetComponent<Tile>().SetIndices(x, y);
-		return list.Count > 0;
+		return matches.Count > 0;
 	}
 }
