@@ -143,15 +143,15 @@ public partial class PuzzleMain : MonoBehaviour
     /// the method returns null when that index is out of range, so callers must handle a null
     /// result.
     /// </summary>
-    private GameObject AttachTail(GameObject obj) 
+    private GameObject AttachTail(GameObject gem) 
     {
-        int index = (int)obj.GetComponent<Tile>()._tileType;
+        int index = (int)gem.GetComponent<Tile>()._tileType;
         if( index < 0 || index >= BattlePrefabsManager.Instance._particleFlyTrail.Length)
         {
             D.Log($"invalid index: {index}");
             return null;
         }
-        var newObj = Instantiate( BattlePrefabsManager.Instance._particleFlyTrail[index], obj.transform.position,
+        var newObj = Instantiate( BattlePrefabsManager.Instance._particleFlyTrail[index], gem.transform.position,
                                 transform.rotation) as GameObject;                   
         return newObj;
     }
