@@ -82,8 +82,8 @@ public class QuestService : CSingleton<QuestService> {
 					break;
 
 				if(location.HasForkedPath()){
-					var list = location.GetForkedLocations();
-					foreach(uint item in list){
+					var forkedLocations = location.GetForkedLocations();
+					foreach(uint item in forkedLocations){
 						locationStack.Add(m_zone.GetLevelStatsByID(item));
 					}
 				}
@@ -106,8 +106,8 @@ public class QuestService : CSingleton<QuestService> {
 
 		foreach(var loc in locationList){
 			if(loc.HasForkedPath()){
-				var list = loc.GetForkedLocations();
-				foreach(uint item in list){
+				var forkedLocations = loc.GetForkedLocations();
+				foreach(uint item in forkedLocations){
 					if(m_pathNodes.ContainsKey(item)){
 						m_pathNodes[item] = loc.ID;
 					}else{
