@@ -17,23 +17,23 @@ public class RareUnitList : UnitSelectedList
 		// and list index differ; the pool must hold at least as many entries as such units.
 		if (m_pool.Count > 0)
 		{
-			int num = 0;
+			int index = 0;
 			for (int i = 0; i < selectedList.Count; i++)
 			{
 				if (selectedList[i].getMetaUnit().RarityTier > 2)
 				{
-					m_pool[num].SetActive(true);
-					UITexture component = m_pool[num].GetComponentInChildren<UITexture>();
-					if (component != null)
+					m_pool[index].SetActive(true);
+					UITexture unitTexture = m_pool[index].GetComponentInChildren<UITexture>();
+					if (unitTexture != null)
 					{
-						component.SetTexture(GameUtility.GetIconThumbnailTextureForUnit(selectedList[i]));
+						unitTexture.SetTexture(GameUtility.GetIconThumbnailTextureForUnit(selectedList[i]));
 					}
-					num++;
+					index++;
 				}
 			}
 			// Hide leftover pool entries so icons from an earlier, longer list do not stay
 			// visible.
-			for (int j = num; j < m_pool.Count; j++)
+			for (int j = index; j < m_pool.Count; j++)
 			{
 				m_pool[j].SetActive(false);
 			}
