@@ -220,8 +220,7 @@ public class ResourceService : EvbeDor.CSingleton
 
 	public int GetAssetVersion(MBaseObject obj, string key)
 	{
-		int version = obj.GetAssetVersionForKey(key, EvbeDorUtilities.GetDeviceTypeKey());
-		return version;
+		return obj.GetAssetVersionForKey(key, EvbeDorUtilities.GetDeviceTypeKey());
 	}
 	
 	public bool IsAssetExistForObject(MBaseObject obj, string key, string innerKey = "k")

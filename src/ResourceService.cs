@@ -58,23 +58,23 @@ public class ResourceService : CSingleton<ResourceService> {
 			this.is_dirty = false;
 			string local_path = LocalPath.DLCPath + "loc-ver";
 			Directory.CreateDirectory(LocalPath.DLCPath);
-			string str2 = JsonWriter.Serialize(this.asset_local_versions);
-			byte[] dataToWrite = GZipStream.CompressString(str2);
-			string str3 = EvbeDorUtilities.EncodeBytesToBase64(dataToWrite);
-			string str4 = str3.Encrypt();
-			byte[] buffer2 = Encoding.UTF8.GetBytes(str4);
+			string json = JsonWriter.Serialize(this.asset_local_versions);
+			byte[] dataToWrite = GZipStream.CompressString(json);
+			string base64 = EvbeDorUtilities.EncodeBytesToBase64(dataToWrite);
+			string encrypted = base64.Encrypt();
+			byte[] fileBytes = Encoding.UTF8.GetBytes(encrypted);
 			FileStream stream = new FileStream(local_path, FileMode.OpenOrCreate);
 			{
 				try
 				{
 					// OpenOrCreate alone would leave trailing bytes of a longer old file; setting
 					// the length trims the file to the new content.
-					stream.SetLength((long) buffer2.Length);
+					stream.SetLength((long) fileBytes.Length);
 					stream.Flush();
 					this.is_writing = true;
 					// is_writing is reset by the completion callback, or by the catch block if
 					// starting the write throws.
-					IAsyncResult ar = stream.BeginWrite(buffer2, 0, buffer2.Length, new AsyncCallback(this.OnWriteBytesComplete), stream);
+					IAsyncResult ar = stream.BeginWrite(fileBytes, 0, fileBytes.Length, new AsyncCallback(this.OnWriteBytesComplete), stream);
 				}
 				catch(SystemException e)
 				{
@@ -94,14 +94,14 @@ public class ResourceService : CSingleton<ResourceService> {
 	private void OnWriteBytesComplete(IAsyncResult AsyncResult)
 	{
 		this.is_writing = false;
-		FileStream asyncState = (FileStream) AsyncResult.AsyncState;
+		FileStream fs = (FileStream) AsyncResult.AsyncState;
 		try
 		{
-			asyncState.EndWrite(AsyncResult);
+			fs.EndWrite(AsyncResult);
 		}
 		finally
 		{
-			asyncState.Close();
+			fs.Close();
 		}
 	}
 
@@ -111,26 +111,26 @@ public class ResourceService : CSingleton<ResourceService> {
 	/// example, "g" gives "global_assets/" plus the device key plus "/".
 	/// </summary>
 	private static string GetPathForKey(string key){
-		string str = string.Empty;
+		string pathPiece = string.Empty;
 		switch(key){
 		case "u":
-			str = "units";
+			pathPiece = "units";
 			break;
 			
 		case "bbb":
 		case "nbb":
-			str = "sounds";
+			pathPiece = "sounds";
 			break;
 			
 		case "btn":
-			str = "terrain";
+			pathPiece = "terrain";
 			break;
 			
 		case "g":
-			str = "global_assets";
+			pathPiece = "global_assets";
 			break;
 		}
-		return (str + "/" + EvbeDorUtilities.GetDeviceTypeKey() + "/");
+		return (pathPiece + "/" + EvbeDorUtilities.GetDeviceTypeKey() + "/");
 	}
 
 
@@ -157,10 +157,10 @@ public class ResourceService : CSingleton<ResourceService> {
 					byte[] buffer = File.ReadAllBytes(local_path);
 					if((buffer != null) && (buffer.Length > 0))
 					{
-						string str2 = Encoding.UTF8.GetString(buffer);
-						string inString = str2.Decrypt();
-						byte[] buffer2 = EvbeDorUtilities.DecodeBase64String(inString);
-						string inputString = GZipStream.UncompressString(buffer2);
+						string encrypted = Encoding.UTF8.GetString(buffer);
+						string inString = encrypted.Decrypt();
+						byte[] compressed = EvbeDorUtilities.DecodeBase64String(inString);
+						string inputString = GZipStream.UncompressString(compressed);
 						this.asset_local_versions = JsonReader.Deserialize<Dictionary<string, string>>(inputString);
 					}
 				}
@@ -216,25 +216,25 @@ public class ResourceService : CSingleton<ResourceService> {
 		Dictionary<string, Dictionary<string, int>> resourceListAndVersions = obj.GetResourceListAndVersions();
 		if((resourceListAndVersions != null) && resourceListAndVersions.ContainsKey(key))
 		{
-			Dictionary<string, int> dictionary2 = resourceListAndVersions[key];
-			if(dictionary2 != null)
+			Dictionary<string, int> resourceVersions = resourceListAndVersions[key];
+			if(resourceVersions != null)
 			{
-				foreach(KeyValuePair<string, int> pair in dictionary2)
+				foreach(KeyValuePair<string, int> pair in resourceVersions)
 				{
 					string pathForKey = GetPathForKey(key);
 					string path = LocalPath.DLCPath + pathForKey + pair.Key;
-					bool flag = File.Exists(path);
-					if(flag)
+					bool isDLCExist = File.Exists(path);
+					if(isDLCExist)
 					{
 						return path;
 					}
-					if(!flag)
+					if(!isDLCExist)
 					{
-						string str4 = CheckURLValidity(StreamingAssetPath()) + pathForKey + pair.Key;
-						bool flag2 = File.Exists(str4);
-						if(flag2)
+						string streamingAssetPath = CheckURLValidity(StreamingAssetPath()) + pathForKey + pair.Key;
+						bool isSAExist = File.Exists(streamingAssetPath);
+						if(isSAExist)
 						{
-							return str4;
+							return streamingAssetPath;
 						}
 						continue;
 					}
@@ -246,8 +246,7 @@ public class ResourceService : CSingleton<ResourceService> {
 
 	public int GetAssetVersion(MBaseObject obj, string key)
 	{
-		int assetVersionForKey = obj.GetAssetVersionForKey(key, EvbeDorUtilities.GetDeviceTypeKey());
-		return assetVersionForKey;
+		return obj.GetAssetVersionForKey(key, EvbeDorUtilities.GetDeviceTypeKey());
 	}
 
 	/// <summary>
@@ -260,23 +259,23 @@ public class ResourceService : CSingleton<ResourceService> {
 		Dictionary<string, Dictionary<string, int>> resourceListAndVersions = obj.GetResourceListAndVersions();
 		if((resourceListAndVersions != null) && resourceListAndVersions.ContainsKey(key))
 		{
-			Dictionary<string, int> dictionary2 = resourceListAndVersions[key];
-			if(dictionary2 != null)
+			Dictionary<string, int> resourceVersions = resourceListAndVersions[key];
+			if(resourceVersions != null)
 			{
-				foreach(KeyValuePair<string, int> pair in dictionary2)
+				foreach(KeyValuePair<string, int> pair in resourceVersions)
 				{
 					string pathForKey = GetPathForKey(key);
 					string path = LocalPath.DLCPath + pathForKey + pair.Key;
-					bool flag = File.Exists(path);
-					if(flag)
+					bool isDLCExist = File.Exists(path);
+					if(isDLCExist)
 					{
 						return true;
 					}
-					if(!flag)
+					if(!isDLCExist)
 					{
-						string str4 = CheckURLValidity(StreamingAssetPath()) + pathForKey + pair.Key;
-						bool flag2 = File.Exists(str4);
-						if(flag2)
+						string streamingAssetPath = CheckURLValidity(StreamingAssetPath()) + pathForKey + pair.Key;
+						bool isSAExist = File.Exists(streamingAssetPath);
+						if(isSAExist)
 						{
 							return true;
 						}
@@ -297,24 +296,24 @@ public class ResourceService : CSingleton<ResourceService> {
 	public MultiDownloader GetDownloaderForResources(List<Dictionary<string, object>> downloadList, IMultiDownloader d = null)
 	{
 		MultiDownloader downloader = null;
-		List<string> list = new List<string>();
+		List<string> subPaths = new List<string>();
 		if(((downloadList != null) && (downloadList.Count > 0)) && (EvbeDorUtilities.getConfigData() != null))
 		{
-			string str = CheckURLValidity(EvbeDorUtilities.getConfigData().dlc_base_url);
+			string baseUrl = CheckURLValidity(EvbeDorUtilities.getConfigData().dlc_base_url);
 			List<Downloader> downloaders = new List<Downloader>(downloadList.Count);
-			foreach(Dictionary<string, object> dictionary2 in downloadList)
+			foreach(Dictionary<string, object> downloadInfo in downloadList)
 			{
-				string subURL = (string) dictionary2["DLC_SUB_PATH"];
-				string savePath = (string) dictionary2["DLC_SAVE_PATH"];
-				string fileName = (string) dictionary2["DLC_FILE_NAME"];
+				string subURL = (string) downloadInfo["DLC_SUB_PATH"];
+				string savePath = (string) downloadInfo["DLC_SAVE_PATH"];
+				string fileName = (string) downloadInfo["DLC_FILE_NAME"];
 				// GetMissingResources stores the version as a string, so it is converted here.
-				int version = Convert.ToInt32(dictionary2["DLC_VERSION"]);
-				if(list.Contains(subURL))
+				int version = Convert.ToInt32(downloadInfo["DLC_VERSION"]);
+				if(subPaths.Contains(subURL))
 				{
 					continue;
 				}
-				list.Add(subURL);
-				Downloader downloader2 = new Downloader(str + subURL, savePath, fileName, version, null);
+				subPaths.Add(subURL);
+				Downloader downloader2 = new Downloader(baseUrl + subURL, savePath, fileName, version, null);
 				downloaders.Add(downloader2);
 			}
 			downloader = new MultiDownloader(downloaders, d);
@@ -332,10 +331,10 @@ public class ResourceService : CSingleton<ResourceService> {
 	{
 		if((list != null) && (list.Count > 0))
 		{
-			List<Dictionary<string, object>> list2 = new List<Dictionary<string, object>>();
-			foreach(MBaseObject obj2 in list)
+			List<Dictionary<string, object>> missingList = new List<Dictionary<string, object>>();
+			foreach(MBaseObject baseObj in list)
 			{
-				Dictionary<string, Dictionary<string, int>> resourceListAndVersions = obj2.GetResourceListAndVersions();
+				Dictionary<string, Dictionary<string, int>> resourceListAndVersions = baseObj.GetResourceListAndVersions();
 				foreach(KeyValuePair<string, Dictionary<string, int>> pair in resourceListAndVersions)
 				{
 					foreach(KeyValuePair<string, int> pair2 in pair.Value)
@@ -343,49 +342,49 @@ public class ResourceService : CSingleton<ResourceService> {
 						// Versions are looked up by file name alone, so the same name under two
 						// keys shares one record.
 						int localAssetVersion = this.GetLocalAssetVersion(pair2.Key);
-						int num2 = pair2.Value;
-						bool flag = false;
+						int remoteVersion = pair2.Value;
+						bool isDownload = false;
 						string pathForKey = GetPathForKey(pair.Key);
 						string path = LocalPath.DLCPath + pathForKey + pair2.Key;
-						bool flag2 = File.Exists(path);
-						if(flag2)
+						bool isDLCExist = File.Exists(path);
+						if(isDLCExist)
 						{
-							if(num2 > localAssetVersion)
+							if(remoteVersion > localAssetVersion)
 							{
-								flag = true;
+								isDownload = true;
 							}
 						}
-						else if(!flag2)
+						else if(!isDLCExist)
 						{
 							string url = CheckURLValidity(StreamingAssetPath()) + pathForKey + pair2.Key;
-							bool flag3 = File.Exists(url);
-							if(!flag3 || (flag3 && (num2 > localAssetVersion)))
+							bool isSAExist = File.Exists(url);
+							if(!isSAExist || (isSAExist && (remoteVersion > localAssetVersion)))
 							{
-								flag = true;
+								isDownload = true;
 							}
 						}
-						if(flag)
+						if(isDownload)
 						{
-							Dictionary<string, object> dictionary3 = new Dictionary<string, object>();
-							string str4 = pathForKey + pair2.Key;
+							Dictionary<string, object> entry = new Dictionary<string, object>();
+							string subpath = pathForKey + pair2.Key;
 							// A positive version is appended to the server sub-path, so a file
 							// "hero" at version 4 is fetched as "hero.4" but saved under its plain
 							// name.
 							if(pair2.Value > 0)
 							{
-								str4 = str4 + "." + pair2.Value;
+								subpath = subpath + "." + pair2.Value;
 							}
-							dictionary3.Add("DLC_SUB_PATH", str4);
-							dictionary3.Add("DLC_FILE_NAME", pair2.Key);
-							dictionary3.Add("DLC_SAVE_PATH", CheckURLValidity(LocalPath.DLCPath) + pathForKey);
-							dictionary3.Add("DLC_VERSION", pair2.Value.ToString());
-							dictionary3.Add("DLC_REF", obj2);
-							list2.Add(dictionary3);
+							entry.Add("DLC_SUB_PATH", subpath);
+							entry.Add("DLC_FILE_NAME", pair2.Key);
+							entry.Add("DLC_SAVE_PATH", CheckURLValidity(LocalPath.DLCPath) + pathForKey);
+							entry.Add("DLC_VERSION", pair2.Value.ToString());
+							entry.Add("DLC_REF", baseObj);
+							missingList.Add(entry);
 						}
 					}
 				}
 			}
-			return list2;
+			return missingList;
 		}
 		// Returns null, not an empty list, for a null or empty input.
 		return null;
@@ -398,18 +397,18 @@ public class ResourceService : CSingleton<ResourceService> {
 	public List<MBaseObject> GetFullPackage()
 	{
 		List<MBaseObject> list = new List<MBaseObject>();
-		MetaTable<MUnit> table = GameUtility.GetMetaManager().GetMetaTable<MUnit>("unit_stats");
-		foreach(KeyValuePair<string, MUnit> pair in table.data)
+		MetaTable<MUnit> unitTable = GameUtility.GetMetaManager().GetMetaTable<MUnit>("unit_stats");
+		foreach(KeyValuePair<string, MUnit> pair in unitTable.data)
 		{
 			list.Add(pair.Value);
 		}
-		MetaTable<MLevelStats> table2 = GameUtility.GetMetaManager().GetMetaTable<MLevelStats>("level_stats");
-		foreach(KeyValuePair<string, MLevelStats> pair2 in table2.data)
+		MetaTable<MLevelStats> levelTable = GameUtility.GetMetaManager().GetMetaTable<MLevelStats>("level_stats");
+		foreach(KeyValuePair<string, MLevelStats> pair2 in levelTable.data)
 		{
 			list.Add(pair2.Value);
 		}
-		MetaTable<MGlobal> table3 = GameUtility.GetMetaManager().GetMetaTable<MGlobal>("dlc_global_assets");
-		foreach(KeyValuePair<string, MGlobal> pair3 in table3.data)
+		MetaTable<MGlobal> globalTable = GameUtility.GetMetaManager().GetMetaTable<MGlobal>("dlc_global_assets");
+		foreach(KeyValuePair<string, MGlobal> pair3 in globalTable.data)
 		{
 			list.Add(pair3.Value);
 		}
@@ -424,8 +423,8 @@ public class ResourceService : CSingleton<ResourceService> {
 	{
 		if(url != string.Empty)
 		{
-			char ch = url[url.Length - 1];
-			if(ch != '/')
+			char lastChar = url[url.Length - 1];
+			if(lastChar != '/')
 			{
 				url = url + "/";
 			}
