@@ -14,8 +14,8 @@ public class setPlayerAgeValue : MonoBehaviour {
         input.onSelected += onSelected;
     }
 
-    void onSelected(bool val) {
-        if(val == true) {
+    void onSelected(bool selected) {
+        if(selected == true) {
             // While the field is selected it is lifted 250 units above its starting spot;
             // deselecting restores the position cached in Awake.
             transform.localPosition = new Vector3(originalX, originalY + 250);

@@ -28,9 +28,9 @@ public class setPlayerAgeValue : MonoBehaviour
         input.onSelected += onSelected;
     }
 
-    void onSelected(bool val)
+    void onSelected(bool selected)
     {
-        if (val)
+        if (selected)
         {
             gameObject.transform.localPosition = new Vector3(originalX, originalY + 200);
         }
