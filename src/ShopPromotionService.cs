@@ -268,10 +268,10 @@ public class ShopPromotionService : CSingleton
 		IAPService iap = Service.Get<IAPService>();
 		if (mPrismPromotionType == PrismPromotionType.STARTER_PACK)
 		{
-			var list = iap.FirstTimePromoList;
-			if (list != null)
+			var promoList = iap.FirstTimePromoList;
+			if (promoList != null)
 			{
-				foreach (var pair in list)
+				foreach (var pair in promoList)
 				{
 					var s = pair.Value;
 					// The duration is in hours and is converted to seconds here, so 24 becomes
