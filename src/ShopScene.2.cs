@@ -377,8 +377,8 @@ public class ShopScene : MonoBehaviour
 				{
 					m_buttonBlock = false;
 					PopupService popupService = EvbeDor.Service.Get<PopupService>();
-					string text = Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR);
-					popupService.ShowGeneralPopup(Text.Get("POPUP_SHOP_NO_BUNDLE_ERROR_TITLE", TextSubjectVerbAgreement.SINGULAR), Text.Get("POPUP_SHOP_NO_BUNDLE_ERROR_DESCRIPTION", TextSubjectVerbAgreement.SINGULAR), ErrorType.OtherErrors, text, delegate
+					string okText = Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR);
+					popupService.ShowGeneralPopup(Text.Get("POPUP_SHOP_NO_BUNDLE_ERROR_TITLE", TextSubjectVerbAgreement.SINGULAR), Text.Get("POPUP_SHOP_NO_BUNDLE_ERROR_DESCRIPTION", TextSubjectVerbAgreement.SINGULAR), ErrorType.OtherErrors, okText, delegate
 					{
 						EvbeDor.Service.Get<PopupService>().CloseTopestPopup();
 					});
@@ -449,13 +449,13 @@ public class ShopScene : MonoBehaviour
 			EvbeDor.Service.Get<HUDService>().ChangeTab(m_prevTab);
 			// Closing the IAP-only shop on top of a gacha popup refreshes that popup so it shows
 			// the new premium currency.
-			GameObject gameObject = GameObject.Find("Gacha_Popup(Clone)");
-			if (gameObject != null)
+			GameObject gachaPopupObject = GameObject.Find("Gacha_Popup(Clone)");
+			if (gachaPopupObject != null)
 			{
-				GachaConfirmationPanel componentInChildren = gameObject.GetComponentInChildren<GachaConfirmationPanel>();
-				if (componentInChildren != null)
+				GachaConfirmationPanel gachaConfirmationPanel = gachaPopupObject.GetComponentInChildren<GachaConfirmationPanel>();
+				if (gachaConfirmationPanel != null)
 				{
-					componentInChildren.RefreshPanel();
+					gachaConfirmationPanel.RefreshPanel();
 				}
 			}
 		}
@@ -470,8 +470,8 @@ public class ShopScene : MonoBehaviour
 		}
 		// param[0] is the store product ID; an ID the IAP service does not know is ignored without
 		// any popup.
-		string text = (string)param[0];
-		AppstoreItem itemWithProductID = EvbeDor.Service.Get<IAPService>().getItemWithProductID(text);
+		string appStoreItemId = (string)param[0];
+		AppstoreItem itemWithProductID = EvbeDor.Service.Get<IAPService>().getItemWithProductID(appStoreItemId);
 		if (itemWithProductID != null)
 		{
 			D.Log("AttemptToPurchaseIAP");
@@ -596,10 +596,10 @@ public class ShopScene : MonoBehaviour
 				{
 					if (bundle.Content.Contains("|"))
 					{
-						string[] array = bundle.Content.Split('|');
-						for (int i = 0; i < array.Length; i++)
+						string[] contentEntries = bundle.Content.Split('|');
+						for (int i = 0; i < contentEntries.Length; i++)
 						{
-							string[] contentData = array[i].Split(':');
+							string[] contentData = contentEntries[i].Split(':');
 							if (contentData[0].Equals("unit"))
 							{
 								if (!unitsToLoad.Contains(uint.Parse(contentData[1].Split(':')[0])))
@@ -657,8 +657,8 @@ public class ShopScene : MonoBehaviour
 	{
 		EvbeDor.Service.Get<PopupService>().HidePolling();
 		PopupService popupService = EvbeDor.Service.Get<PopupService>();
-		string text = Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR);
-		popupService.ShowGeneralPopup(string.Empty, Text.Get("POPUP_SHOP_PURCHASE_IAP_CANCEL_DESCRIPTION", TextSubjectVerbAgreement.SINGULAR), ErrorType.OtherErrors, text, delegate
+		string okText = Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR);
+		popupService.ShowGeneralPopup(string.Empty, Text.Get("POPUP_SHOP_PURCHASE_IAP_CANCEL_DESCRIPTION", TextSubjectVerbAgreement.SINGULAR), ErrorType.OtherErrors, okText, delegate
 		{
 			EvbeDor.Service.Get<PopupService>().CloseTopestPopup();
 		});
@@ -669,8 +669,8 @@ public class ShopScene : MonoBehaviour
 		EvbeDor.Service.Get<PopupService>().HidePolling();
 		// param[0] is the success flag. On success param[1] is the IAPObject; on failure it is an
 		// error string that may be empty.
-		bool flag = (bool)param[0];
-		if (flag)
+		bool successful = (bool)param[0];
+		if (successful)
 		{
 			IAPObject iAPObject = (IAPObject)param[1];
 			int amount = iAPObject.Amount;
@@ -692,10 +692,10 @@ public class ShopScene : MonoBehaviour
 		}
 		else
 		{
-			string text = (string)param[1];
-			if (!string.IsNullOrEmpty(text))
+			string error = (string)param[1];
+			if (!string.IsNullOrEmpty(error))
 			{
-				D.Log("IAP Purchase Error: " + text);
+				D.Log("IAP Purchase Error: " + error);
 			}
 			EvbeDor.Service.Get<PopupService>().ShowGeneralPopup(Text.Get("POPUP_SHOP_PURCHASE_IAP_FAIL_TITLE", TextSubjectVerbAgreement.SINGULAR), Text.Get("POPUP_SHOP_PURCHASE_IAP_FAIL_DESCRIPTION", TextSubjectVerbAgreement.SINGULAR), ErrorType.OtherErrors, Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR), delegate
 			{
@@ -795,10 +795,10 @@ public class ShopScene : MonoBehaviour
 		{
 			GamePlayer gamePlayer = GameUtility.GetGamePlayer();
 			// The current premium currency is passed both to Text.Get and to string.Format.
-			string text = string.Format(Text.Get("POPUP_SHOP_BUNDLE_PURCHASE_FAILURE_MESSAGE_NOT_ENOUGH_PREMIUM_CURRENCY", gamePlayer.premium_currency), gamePlayer.premium_currency);
+			string message = string.Format(Text.Get("POPUP_SHOP_BUNDLE_PURCHASE_FAILURE_MESSAGE_NOT_ENOUGH_PREMIUM_CURRENCY", gamePlayer.premium_currency), gamePlayer.premium_currency);
 			PopupService popupService = EvbeDor.Service.Get<PopupService>();
 			string noText = Text.Get("BUTTON_NO", TextSubjectVerbAgreement.SINGULAR);
-			popupService.ShowGeneralPopup(Text.Get("POPUP_SHOP_BUNDLE_PURCHASE_FAILURE_TITLE", TextSubjectVerbAgreement.SINGULAR), text, ErrorType.OtherErrors, Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR), delegate
+			popupService.ShowGeneralPopup(Text.Get("POPUP_SHOP_BUNDLE_PURCHASE_FAILURE_TITLE", TextSubjectVerbAgreement.SINGULAR), message, ErrorType.OtherErrors, Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR), delegate
 			{
 				EvbeDor.Service.Get<PopupService>().CloseTopestPopup();
 				// Choosing OK offers the IAP list so the player can buy more currency, or shows a
@@ -854,21 +854,21 @@ public class ShopScene : MonoBehaviour
 		}
 		yield return new WaitForEndOfFrame();
 		List<IAPObject> IAPObjectList = EvbeDor.Service.Get<IAPService>().IAPObjectList;
-		foreach (IAPObject obj in IAPObjectList)
+		foreach (IAPObject iapObject in IAPObjectList)
 		{
-			GameObject gameObject = NGUITools.AddChild(IAPGrid.gameObject, Resources.Load("Shop/IAPItem") as GameObject);
+			GameObject iapItem = NGUITools.AddChild(IAPGrid.gameObject, Resources.Load("Shop/IAPItem") as GameObject);
 			// Store data is used when the product is known to the store; otherwise the row is
 			// built from the server IAPObject.
-			AppstoreItem itemWithProductID = EvbeDor.Service.Get<IAPService>().getItemWithProductID(obj.ProductID);
+			AppstoreItem itemWithProductID = EvbeDor.Service.Get<IAPService>().getItemWithProductID(iapObject.ProductID);
 			if (itemWithProductID != null)
 			{
-				gameObject.GetComponent<IAPItemObject>().Init(itemWithProductID);
+				iapItem.GetComponent<IAPItemObject>().Init(itemWithProductID);
 			}
 			else
 			{
-				gameObject.GetComponent<IAPItemObject>().Init(obj);
+				iapItem.GetComponent<IAPItemObject>().Init(iapObject);
 			}
-			GameUtility.SetLayerRecursively(gameObject, (BH6Constants.GameLayer)gameObject.layer);
+			GameUtility.SetLayerRecursively(iapItem, (BH6Constants.GameLayer)iapItem.layer);
 		}
 		IAPGrid.GetComponent<UIGrid>().Reposition();
 		D.Log("Product List Load Complete");
@@ -917,10 +917,10 @@ public class ShopScene : MonoBehaviour
 		{
 			if (bundle.Content.Contains("|"))
 			{
-				string[] array = bundle.Content.Split('|');
-				for (int i = 0; i < array.Length; i++)
+				string[] contentEntries = bundle.Content.Split('|');
+				for (int i = 0; i < contentEntries.Length; i++)
 				{
-					string[] contentData = array[i].Split(':');
+					string[] contentData = contentEntries[i].Split(':');
 					if (contentData[0].Equals("unit"))
 					{
 						if (!unitsToLoad.Contains(uint.Parse(contentData[1].Split(':')[0])))
@@ -971,8 +971,8 @@ public class ShopScene : MonoBehaviour
 		if (EvbeDor.Service.Get<ShopService>().IsBundleListEmpty())
 		{
 			popupService = EvbeDor.Service.Get<PopupService>();
-			string text = Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR);
-			popupService.ShowGeneralPopup(Text.Get("POPUP_SHOP_NO_BUNDLE_ERROR_TITLE", TextSubjectVerbAgreement.SINGULAR), Text.Get("POPUP_SHOP_NO_BUNDLE_ERROR_DESCRIPTION", TextSubjectVerbAgreement.SINGULAR), ErrorType.OtherErrors, text, delegate
+			string okText = Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR);
+			popupService.ShowGeneralPopup(Text.Get("POPUP_SHOP_NO_BUNDLE_ERROR_TITLE", TextSubjectVerbAgreement.SINGULAR), Text.Get("POPUP_SHOP_NO_BUNDLE_ERROR_DESCRIPTION", TextSubjectVerbAgreement.SINGULAR), ErrorType.OtherErrors, okText, delegate
 			{
 				EvbeDor.Service.Get<PopupService>().CloseTopestPopup();
 				SwitchToMainList();
@@ -995,8 +995,8 @@ public class ShopScene : MonoBehaviour
 		object value = null;
 		if (httpResponse.ResponseData != null)
 		{
-			Dictionary<string, object> dictionary = JsonReader.Deserialize<Dictionary<string, object>>(httpResponse.ResponseData);
-			dictionary.TryGetValue("time", out value);
+			Dictionary<string, object> userResult = JsonReader.Deserialize<Dictionary<string, object>>(httpResponse.ResponseData);
+			userResult.TryGetValue("time", out value);
 		}
 		if (value != null)
 		{
@@ -1023,8 +1023,8 @@ public class ShopScene : MonoBehaviour
 		{
 			m_buttonBlock = false;
 			PopupService popupService = EvbeDor.Service.Get<PopupService>();
-			string text = Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR);
-			popupService.ShowGeneralPopup(Text.Get("POPUP_SHOP_NO_BUNDLE_ERROR_TITLE", TextSubjectVerbAgreement.SINGULAR), Text.Get("POPUP_SHOP_NO_BUNDLE_ERROR_DESCRIPTION", TextSubjectVerbAgreement.SINGULAR), ErrorType.OtherErrors, text, delegate
+			string okText = Text.Get("BUTTON_OK", TextSubjectVerbAgreement.SINGULAR);
+			popupService.ShowGeneralPopup(Text.Get("POPUP_SHOP_NO_BUNDLE_ERROR_TITLE", TextSubjectVerbAgreement.SINGULAR), Text.Get("POPUP_SHOP_NO_BUNDLE_ERROR_DESCRIPTION", TextSubjectVerbAgreement.SINGULAR), ErrorType.OtherErrors, okText, delegate
 			{
 				EvbeDor.Service.Get<PopupService>().CloseTopestPopup();
 			});

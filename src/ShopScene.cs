@@ -925,9 +925,9 @@ public class ShopScene : MonoBehaviour {
 
         float currentHeight = 0;
         List<GameObject> iapItemList = new List<GameObject>();
-        foreach (MInAppPurchasePackData obj in Service.Get<IAPService>().IAPPackDataList)
+        foreach (MInAppPurchasePackData pack in Service.Get<IAPService>().IAPPackDataList)
         {
-            if (obj.type == 3) { continue; }
+            if (pack.type == 3) { continue; }
             
             GameObject IAPItem = NGUITools.AddChild(IAPGrid.gameObject, Resources.Load("Shop/IAPItem") as GameObject);
             iapItemList.Add(IAPItem);
@@ -936,9 +936,9 @@ public class ShopScene : MonoBehaviour {
         yield return new WaitForSeconds(0.3f);
 
         int index = 0;
-        foreach (MInAppPurchasePackData obj in Service.Get<IAPService>().IAPPackDataList)
+        foreach (MInAppPurchasePackData pack in Service.Get<IAPService>().IAPPackDataList)
         {
-            if (obj.type == 3) { continue; }
+            if (pack.type == 3) { continue; }
             GameObject IAPItem = iapItemList[index];
 
             index++;
@@ -946,11 +946,11 @@ public class ShopScene : MonoBehaviour {
             // wait is skipped while index still advances.
             if (IAPItem == null) { continue; }
 
-            AppstoreItem item = Service.Get<IAPService>().getItemWithProductID(obj.productID);
+            AppstoreItem item = Service.Get<IAPService>().getItemWithProductID(pack.productID);
             if (item != null) {
                 IAPItem.GetComponent<IAPItemObject>().Init(item);
             } else {
-                IAPItem.GetComponent<IAPItemObject>().Init(obj);
+                IAPItem.GetComponent<IAPItemObject>().Init(pack);
             }
 
             GameUtility.SetLayerRecursively(IAPItem, (BH6Constants.GameLayer)IAPItem.layer);
