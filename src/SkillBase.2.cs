@@ -259,21 +259,21 @@ public abstract class SkillBase : MonoBehaviour
 		ADUtilServiceManager.onAndroidBackClicked = (Action)Delegate.Combine(ADUtilServiceManager.onAndroidBackClicked, new Action(this.CancelSkill));
 		// The Use and Exit buttons are re-pointed at this object each time, because the popup
 		// prefab is shared between skills.
-		Transform transform = this.confirmationPopup.transform.Find("ContentContainer/ButtonUse");
-		if (transform)
+		Transform useButton = this.confirmationPopup.transform.Find("ContentContainer/ButtonUse");
+		if (useButton)
 		{
-			UIButtonMessage component = transform.gameObject.GetComponent<UIButtonMessage>();
-			component.target = base.gameObject;
+			UIButtonMessage useButtonMessage = useButton.gameObject.GetComponent<UIButtonMessage>();
+			useButtonMessage.target = base.gameObject;
 			// NGUI sends this message by name, so renaming StartSkill breaks the Use button.
-			component.functionName = "StartSkill";
+			useButtonMessage.functionName = "StartSkill";
 		}
-		Transform transform2 = this.confirmationPopup.transform.Find("ContentContainer/ButtonExit");
-		if (transform2)
+		Transform cancelButton = this.confirmationPopup.transform.Find("ContentContainer/ButtonExit");
+		if (cancelButton)
 		{
-			UIButtonMessage component2 = transform2.gameObject.GetComponent<UIButtonMessage>();
-			component2.target = base.gameObject;
+			UIButtonMessage cancelButtonMessage = cancelButton.gameObject.GetComponent<UIButtonMessage>();
+			cancelButtonMessage.target = base.gameObject;
 			// Likewise, renaming CancelSkill breaks the Exit button.
-			component2.functionName = "CancelSkill";
+			cancelButtonMessage.functionName = "CancelSkill";
 		}
 		if (this.confirmationPopup.GetComponentInChildren<GeneralPopupOrganizer>())
 		{
@@ -327,10 +327,10 @@ public abstract class SkillBase : MonoBehaviour
 			{
 				this.puzzle.BindBack();
 			}
-			PlayerCard component = base.GetComponent<PlayerCard>();
-			if (component != null)
+			PlayerCard playerCard = base.GetComponent<PlayerCard>();
+			if (playerCard != null)
 			{
-				BattleAchievementTracker.Instance.AddSkillUse(component.unit.unit_id);
+				BattleAchievementTracker.Instance.AddSkillUse(playerCard.unit.unit_id);
 				BattleAchievementTracker.Instance.UnitSkillsUsed++;
 			}
 		}
@@ -374,26 +374,26 @@ public abstract class SkillBase : MonoBehaviour
 		if (this.confirmationPopup != null)
 		{
 			this.confirmationPopup.SetActive(true);
-			Transform transform = this.confirmationPopup.transform.Find("ContentContainer/LabelSkillName");
-			if (transform != null)
+			Transform labelSkillName = this.confirmationPopup.transform.Find("ContentContainer/LabelSkillName");
+			if (labelSkillName != null)
 			{
-				UILabel component = transform.gameObject.GetComponent<UILabel>();
-				if (component != null)
+				UILabel skillNameLabel = labelSkillName.gameObject.GetComponent<UILabel>();
+				if (skillNameLabel != null)
 				{
-					component.text = this.skillData.Name.ToUpper();
+					skillNameLabel.text = this.skillData.Name.ToUpper();
 				}
 			}
-			Transform transform2 = this.confirmationPopup.transform.Find("ContentContainer/LabelDescription");
-			if (transform2 != null)
+			Transform label = this.confirmationPopup.transform.Find("ContentContainer/LabelDescription");
+			if (label != null)
 			{
-				UILabel component2 = transform2.gameObject.GetComponent<UILabel>();
-				if (component2 != null)
+				UILabel descriptionLabel = label.gameObject.GetComponent<UILabel>();
+				if (descriptionLabel != null)
 				{
-					component2.text = this.skillData.Description;
+					descriptionLabel.text = this.skillData.Description;
 				}
 			}
-			Transform transform3 = this.confirmationPopup.transform.Find("ContentContainer/HeroName");
-			if (transform3 != null)
+			Transform label_heroName = this.confirmationPopup.transform.Find("ContentContainer/HeroName");
+			if (label_heroName != null)
 			{
 				// Hiro is the default. Outside an invalid tutorial status, the hero from the
 				// current quest is shown instead.
@@ -402,13 +402,13 @@ public abstract class SkillBase : MonoBehaviour
 				{
 					hero = (Hero)Convert.ToInt32(QuestStatus.m_currenthID);
 				}
-				MHero hero2 = Service.Get<QuestService>().GetHero((uint)hero);
-				if (hero2 != null)
+				MHero mHero = Service.Get<QuestService>().GetHero((uint)hero);
+				if (mHero != null)
 				{
-					UILabel component3 = transform3.gameObject.GetComponent<UILabel>();
-					if (component3 != null)
+					UILabel heroNameLabel = label_heroName.gameObject.GetComponent<UILabel>();
+					if (heroNameLabel != null)
 					{
-						component3.text = Text.Get(hero2.Name, TextSubjectVerbAgreement.SINGULAR).ToUpper();
+						heroNameLabel.text = Text.Get(mHero.Name, TextSubjectVerbAgreement.SINGULAR).ToUpper();
 					}
 				}
 			}
@@ -445,9 +445,9 @@ public abstract class SkillBase : MonoBehaviour
 	{
 		// Applies to every enemy in the current wave only, not to enemies in later waves.
 		List<EnemyController> currentWave = this.puzzle.waveManager.CurrentWave;
-		foreach (EnemyController current in currentWave)
+		foreach (EnemyController enemyController in currentWave)
 		{
-			this.ApplyStatusEffectToEnemy(skillData, skillSubGroup, current);
+			this.ApplyStatusEffectToEnemy(skillData, skillSubGroup, enemyController);
 		}
 	}
 
@@ -508,9 +508,9 @@ public abstract class SkillBase : MonoBehaviour
 	public void ApplyStatusEffectToGroupMember(SkillData skillData, MSkillSubGroup skillSubGroup)
 	{
 		List<PlayerCard> playerCardsList = this.battleManager.PlayerCardsList;
-		foreach (PlayerCard current in playerCardsList)
+		foreach (PlayerCard playerCard in playerCardsList)
 		{
-			this.ApplyStatusEffectToPlayer(skillData, skillSubGroup, current);
+			this.ApplyStatusEffectToPlayer(skillData, skillSubGroup, playerCard);
 		}
 	}
 
@@ -647,22 +647,22 @@ public abstract class SkillBase : MonoBehaviour
 
 	protected virtual void StartPlayerStatusFX()
 	{
-		bool flag = false;
-		foreach (GameObject current in this.targetList)
+		bool isBounceNeeded = false;
+		foreach (GameObject targetGo in this.targetList)
 		{
-			PlayerCard component = current.GetComponent<PlayerCard>();
-			if (component != null)
+			PlayerCard pc = targetGo.GetComponent<PlayerCard>();
+			if (pc != null)
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate(BattlePrefabsManager.Instance._particlePlayerGenericSkill[0], component.transform.position, component.transform.rotation) as GameObject;
-				Vector3 localScale = gameObject.transform.localScale;
-				gameObject.transform.parent = component.transform;
-				gameObject.transform.localPosition = Vector3.zero;
-				gameObject.transform.localScale = localScale;
-				flag = true;
+				GameObject projectile = UnityEngine.Object.Instantiate(BattlePrefabsManager.Instance._particlePlayerGenericSkill[0], pc.transform.position, pc.transform.rotation) as GameObject;
+				Vector3 localScale = projectile.transform.localScale;
+				projectile.transform.parent = pc.transform;
+				projectile.transform.localPosition = Vector3.zero;
+				projectile.transform.localScale = localScale;
+				isBounceNeeded = true;
 			}
 		}
 		// The trigger sound plays once per cast, and only if at least one target is a PlayerCard.
-		if (this.targetList.Count > 0 && flag)
+		if (this.targetList.Count > 0 && isBounceNeeded)
 		{
 			this.BounceCaster();
 		}
@@ -694,21 +694,21 @@ public abstract class SkillBase : MonoBehaviour
 		{
 			yield return new WaitForSeconds(0.5f);
 		}
-		foreach (GameObject current in this.targetProcList)
+		foreach (GameObject go in this.targetProcList)
 		{
-			StatusEffectBase statusEffectBase = this.targetProcToStatusEffectDict[current];
+			StatusEffectBase statusEffectBase = this.targetProcToStatusEffectDict[go];
 			if (statusEffectBase == null || !statusEffectBase.ToPlayEffectForProc)
 			{
 				continue;
 			}
-			PlayerCard component = current.GetComponent<PlayerCard>();
-			if (component != null)
+			PlayerCard pc = go.GetComponent<PlayerCard>();
+			if (pc != null)
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate(BattlePrefabsManager.Instance._particlePlayerGenericSkill[0], component.transform.position, component.transform.rotation) as GameObject;
-				Vector3 localScale = gameObject.transform.localScale;
-				gameObject.transform.parent = component.transform;
-				gameObject.transform.localPosition = Vector3.zero;
-				gameObject.transform.localScale = localScale;
+				GameObject projectile = UnityEngine.Object.Instantiate(BattlePrefabsManager.Instance._particlePlayerGenericSkill[0], pc.transform.position, pc.transform.rotation) as GameObject;
+				Vector3 localScale = projectile.transform.localScale;
+				projectile.transform.parent = pc.transform;
+				projectile.transform.localPosition = Vector3.zero;
+				projectile.transform.localScale = localScale;
 			}
 		}
 		if (this.targetProcList.Count > 0)
@@ -722,21 +722,21 @@ public abstract class SkillBase : MonoBehaviour
 
 	private void PlayProcEffectImmediate()
 	{
-		foreach (GameObject current in this.targetProcListImmediate)
+		foreach (GameObject go in this.targetProcListImmediate)
 		{
-			StatusEffectBase statusEffectBase = this.targetProcToStatusEffectImmediateDict[current];
+			StatusEffectBase statusEffectBase = this.targetProcToStatusEffectImmediateDict[go];
 			if (statusEffectBase == null || !statusEffectBase.ToPlayEffectForProc)
 			{
 				continue;
 			}
-			PlayerCard component = current.GetComponent<PlayerCard>();
-			if (component != null)
+			PlayerCard pc = go.GetComponent<PlayerCard>();
+			if (pc != null)
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate(BattlePrefabsManager.Instance._particlePlayerGenericSkill[0], component.transform.position, component.transform.rotation) as GameObject;
-				Vector3 localScale = gameObject.transform.localScale;
-				gameObject.transform.parent = component.transform;
-				gameObject.transform.localPosition = Vector3.zero;
-				gameObject.transform.localScale = localScale;
+				GameObject projectile = UnityEngine.Object.Instantiate(BattlePrefabsManager.Instance._particlePlayerGenericSkill[0], pc.transform.position, pc.transform.rotation) as GameObject;
+				Vector3 localScale = projectile.transform.localScale;
+				projectile.transform.parent = pc.transform;
+				projectile.transform.localPosition = Vector3.zero;
+				projectile.transform.localScale = localScale;
 			}
 		}
 		if (this.targetProcListImmediate.Count > 0)
@@ -749,11 +749,11 @@ public abstract class SkillBase : MonoBehaviour
 	public bool isLeaderSkill()
 	{
 		// The ID is widened to long before the range test.
-		long num = (long)((ulong)this.mUnitMasterSkill.ID);
+		long skillId = (long)((ulong)this.mUnitMasterSkill.ID);
 		// Leader skills are those whose master skill ID falls in [10000, 20000). For example,
 		// 10500 is a leader skill, while 9999 and 20000 are not. mUnitMasterSkill must already be
 		// set or this throws.
-		return 10000L <= num && num < 20000L;
+		return 10000L <= skillId && skillId < 20000L;
 	}
 
 	/// <summary>
@@ -762,24 +762,24 @@ public abstract class SkillBase : MonoBehaviour
 	/// </summary>
 	public void AddStatusEffectToList(StatusEffectBase statusEffectBase)
 	{
-		bool flag = false;
-		foreach (StatusEffectBase current in this.statusEffectList)
+		bool found = false;
+		foreach (StatusEffectBase go in this.statusEffectList)
 		{
-			if (current.EnemyAssignee == null)
+			if (go.EnemyAssignee == null)
 			{
-				if (current.skillSubGroup.SkillTypeId == statusEffectBase.skillSubGroup.SkillTypeId)
+				if (go.skillSubGroup.SkillTypeId == statusEffectBase.skillSubGroup.SkillTypeId)
 				{
-					flag = true;
+					found = true;
 					break;
 				}
 			}
-			else if (current.skillSubGroup.SkillTypeId == statusEffectBase.skillSubGroup.SkillTypeId && current.gameObject == statusEffectBase.gameObject)
+			else if (go.skillSubGroup.SkillTypeId == statusEffectBase.skillSubGroup.SkillTypeId && go.gameObject == statusEffectBase.gameObject)
 			{
-				flag = true;
+				found = true;
 				break;
 			}
 		}
-		if (!flag)
+		if (!found)
 		{
 			this.statusEffectList.Add(statusEffectBase);
 		}
@@ -789,9 +789,9 @@ public abstract class SkillBase : MonoBehaviour
 	{
 		if (!this.isLeaderSkill())
 		{
-			foreach (StatusEffectBase current in this.statusEffectList)
+			foreach (StatusEffectBase go in this.statusEffectList)
 			{
-				current.AddIconOnTray(string.Empty);
+				go.AddIconOnTray(string.Empty);
 			}
 		}
 		// The list is cleared even for leader skills, which get no tray icons, so the Update check
