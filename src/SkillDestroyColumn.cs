@@ -57,11 +57,11 @@ public class SkillDestroyColumn : SkillBase
 		// target's _x is visited.
 		for(int y = 0; y <= puzzle.BoardGems.GetUpperBound(1); y++)
 		{
-			GameObject obj = puzzle.BoardGems[targetGem._x, y];
-			if(obj.GetComponent<Tile>()._tileType != Tile.TileType.kEmpty)
+			GameObject gem = puzzle.BoardGems[targetGem._x, y];
+			if(gem.GetComponent<Tile>()._tileType != Tile.TileType.kEmpty)
 			{
-				puzzle.AddToBurstingGems(obj, false);
-				burstedGems.Add(obj);
+				puzzle.AddToBurstingGems(gem, false);
+				burstedGems.Add(gem);
 			}
 		}
 
