@@ -25,13 +25,13 @@ public class SkillDestroyConnected : SkillBase
 		{
 			if (Input.GetButtonDown("Fire1"))
 			{
-				GameObject obj = puzzle.GetObjectUnderTouch();
-				if(obj == null){
+				GameObject tileObject = puzzle.GetObjectUnderTouch();
+				if(tileObject == null){
 					return;
 				}
 				
 				isTouchDown = true;
-				Tile gem = obj.GetComponent<Tile>();
+				Tile gem = tileObject.GetComponent<Tile>();
 
 				// A tap that cannot join the chain clears the whole chain rather than starting a
 				// new one.
@@ -48,12 +48,12 @@ public class SkillDestroyConnected : SkillBase
 			
 			else if (isTouchDown)
 			{
-				GameObject obj = puzzle.GetObjectUnderTouch();
-				if (obj == null){
+				GameObject tileObject = puzzle.GetObjectUnderTouch();
+				if (tileObject == null){
 					return;
 				}
 
-				Tile gem = obj.GetComponent<Tile>();
+				Tile gem = tileObject.GetComponent<Tile>();
 				// Dragging onto a gem that cannot join clears the chain and ends the drag until
 				// the next press.
 				if (!AddToTail(gem))
