@@ -20,12 +20,12 @@ public class SkillDestroyRow : SkillBase
 		{
 			if (Input.GetButtonDown("Fire1"))
 			{
-				GameObject obj = puzzle.GetObjectUnderTouch();
-				if(obj == null){
+				GameObject tileObject = puzzle.GetObjectUnderTouch();
+				if(tileObject == null){
 					return;
 				}
 				
-				Tile gem = obj.GetComponent<Tile>();
+				Tile gem = tileObject.GetComponent<Tile>();
 				if(gem == null)
 				{
 					return;

@@ -56,11 +56,11 @@ public class SkillDestroyRow : SkillBase
 		// row at the target's _y.
 		for(int x = 0; x <= puzzle.BoardGems.GetUpperBound(0); x++)
 		{
-			GameObject obj = puzzle.BoardGems[x, targetGem._y];
-			if(obj.GetComponent<Tile>()._tileType != Tile.TileType.kEmpty)
+			GameObject gem = puzzle.BoardGems[x, targetGem._y];
+			if(gem.GetComponent<Tile>()._tileType != Tile.TileType.kEmpty)
 			{
-				puzzle.AddToBurstingGems(obj, false);
-				burstedGems.Add(obj);
+				puzzle.AddToBurstingGems(gem, false);
+				burstedGems.Add(gem);
 			}
 		}
 
