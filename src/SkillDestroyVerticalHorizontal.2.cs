@@ -22,12 +22,12 @@ public class SkillDestroyVerticalHorizontal : SkillBase
 		{
 			if (Input.GetButtonDown("Fire1"))
 			{
-				GameObject obj = puzzle.GetObjectUnderTouch();
-				if(obj == null){
+				GameObject tileObject = puzzle.GetObjectUnderTouch();
+				if(tileObject == null){
 					return;
 				}
 				
-				Tile gem = obj.GetComponent<Tile>();
+				Tile gem = tileObject.GetComponent<Tile>();
 				if(gem == null)
 				{
 					return;

@@ -55,23 +55,23 @@ public class SkillDestroyVerticalHorizontal : SkillBase
 
 		List<GameObject> burstedGems = new List<GameObject> ();
 		
-		for(int y = 0; y <= puzzle.BoardGems.GetUpperBound(0); y++)
+		for(int x = 0; x <= puzzle.BoardGems.GetUpperBound(0); x++)
 		{
-			GameObject obj = puzzle.BoardGems[y, targetGem._y];
-			if(obj.GetComponent<Tile>()._tileType != Tile.TileType.kEmpty)
+			GameObject gem = puzzle.BoardGems[x, targetGem._y];
+			if(gem.GetComponent<Tile>()._tileType != Tile.TileType.kEmpty)
 			{
-				puzzle.AddToBurstingGems(obj, false);
-				burstedGems.Add(obj);
+				puzzle.AddToBurstingGems(gem, false);
+				burstedGems.Add(gem);
 			}
 
 		}
-		for(int x = 0; x <= puzzle.BoardGems.GetUpperBound(1); x++)
+		for(int y = 0; y <= puzzle.BoardGems.GetUpperBound(1); y++)
 		{
-			GameObject obj = puzzle.BoardGems[targetGem._x, x];
-			if(obj.GetComponent<Tile>()._tileType != Tile.TileType.kEmpty)
+			GameObject gem = puzzle.BoardGems[targetGem._x, y];
+			if(gem.GetComponent<Tile>()._tileType != Tile.TileType.kEmpty)
 			{
-				puzzle.AddToBurstingGems(obj, false);
-				burstedGems.Add(obj);
+				puzzle.AddToBurstingGems(gem, false);
+				burstedGems.Add(gem);
 			}
 		}
 
