@@ -23,13 +23,13 @@ public class SkillDirectDamage : SkillBase
 		{
 			if (Input.GetButtonDown("Fire1"))
 			{
-				GameObject obj = puzzle.GetObjectUnderTouch();
-				if(obj == null){
+				GameObject enemyObject = puzzle.GetObjectUnderTouch();
+				if(enemyObject == null){
 					return;
 				}
 				
 				// Check if its enemy
-				EnemyController enemy = obj.GetComponent<EnemyController>();
+				EnemyController enemy = enemyObject.GetComponent<EnemyController>();
 				// Taps on anything without an EnemyController are ignored and the skill keeps
 				// waiting.
 				if(enemy == null)
@@ -38,7 +38,7 @@ public class SkillDirectDamage : SkillBase
 				}
 				
 				//After getting the touch location, deal damage
-				target = obj;
+				target = enemyObject;
 				state = State.Animation;
 				DealDamageToTarget(target);
 			}
