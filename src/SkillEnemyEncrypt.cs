@@ -98,7 +98,7 @@ public class SkillEnemyEncrypt : SkillEnemyBase
 		for(int i = this._limit; convertableGems.Count > 0 && i > 0; --i)
 		{
 			int rand = UnityEngine.Random.Range(0, convertableGems.Count);
-			GameObject selectedGem = (GameObject)convertableGems[rand];
+			GameObject selectedGem = convertableGems[rand];
 			Tile tile = selectedGem.GetComponent<Tile>();
 			GameObject outEffect = BattlePrefabsManager.Instance._particleGemOutEffect[(int)tile.Type];
 			if (outEffect != null)
