@@ -541,12 +541,12 @@ public class SkillManager : MonoBehaviour
     {
         if (Input.GetButtonDown("Fire1"))
         {
-            GameObject obj = _puzzleMain.GetObjectUnderTouch();
-            if (obj == null)
+            GameObject objectUnderTouch = _puzzleMain.GetObjectUnderTouch();
+            if (objectUnderTouch == null)
             {
                 return;
             }
-            Tile t = obj.GetComponent<Tile>();
+            Tile t = objectUnderTouch.GetComponent<Tile>();
             if (t == null)
             {
                 return;
@@ -560,12 +560,12 @@ public class SkillManager : MonoBehaviour
     {
         if (Input.GetButtonDown("Fire1"))
         {
-            GameObject obj = _puzzleMain.GetObjectUnderTouch();
-            if (obj == null)
+            GameObject objectUnderTouch = _puzzleMain.GetObjectUnderTouch();
+            if (objectUnderTouch == null)
             {
                 return;
             }
-            Tile t = obj.GetComponent<Tile>();
+            Tile t = objectUnderTouch.GetComponent<Tile>();
             if (t == null)
             {
                 return;
@@ -579,19 +579,19 @@ public class SkillManager : MonoBehaviour
     {
         if (Input.GetButtonDown("Fire1"))
         {
-            GameObject obj = _puzzleMain.GetObjectUnderTouch();
-            if (obj == null)
+            GameObject objectUnderTouch = _puzzleMain.GetObjectUnderTouch();
+            if (objectUnderTouch == null)
             {
                 return;
             }
-            EnemyController e = obj.GetComponent<EnemyController>();
+            EnemyController e = objectUnderTouch.GetComponent<EnemyController>();
             if (e == null)
             {
                 return;
             }
             // _caster is null when the skill was started by id, so this throws for skills started
             // that way.
-            _caster.AttackNormal(1000, obj);
+            _caster.AttackNormal(1000, objectUnderTouch);
         }
     }
 
