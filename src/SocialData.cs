@@ -191,15 +191,15 @@ public class SocialData
     public List<SocialPlayer> getFriends()
     {
         // Friend objects are returned as SocialPlayer, and soft-deleted entries are left out.
-        List<SocialPlayer> list = new List<SocialPlayer>();
+        List<SocialPlayer> players = new List<SocialPlayer>();
         foreach (var kvp in friends)
         {
             if (kvp.Value.status != Friend.SYNC_STATUS.DELETED)
             {
-                list.Add(kvp.Value);
+                players.Add(kvp.Value);
             }
         }
-        return list;
+        return players;
     }
 
     /// <summary>
@@ -473,7 +473,7 @@ public class SocialData
     /// </summary>
     public List<SocialPlayer> getFriendRequests()
     {
-        List<SocialPlayer> list = new List<SocialPlayer>();
+        List<SocialPlayer> players = new List<SocialPlayer>();
         foreach (var kvp in friendRequests)
         {
             // Same filter as ToDict but nothing is removed here; expired requests stay in the
@@ -482,11 +482,11 @@ public class SocialData
             {
                 if (!IsFriend(kvp.Value.player.playerKey))
                 {
-                    list.Add(kvp.Value.player);
+                    players.Add(kvp.Value.player);
                 }
             }
         }
-        return list;
+        return players;
     }
 
     public bool AcceptFriendRequest(string playerKey)
@@ -762,13 +762,13 @@ public class SocialData
     {
         // Nothing is deduplicated: a player held in several tables appears once per table, and
         // friends include DELETED entries.
-        List<SocialPlayer> list = new List<SocialPlayer>();
+        List<SocialPlayer> players = new List<SocialPlayer>();
 
         if (friends != null)
         {
             foreach (var kvp in friends)
             {
-                list.Add(kvp.Value);
+                players.Add(kvp.Value);
             }
         }
 
@@ -776,7 +776,7 @@ public class SocialData
         {
             foreach (var kvp in friendRequests)
             {
-                list.Add(kvp.Value.player);
+                players.Add(kvp.Value.player);
             }
         }
 
@@ -784,7 +784,7 @@ public class SocialData
         {
             foreach (var kvp in strangers)
             {
-                list.Add(kvp.Value);
+                players.Add(kvp.Value);
             }
         }
 
@@ -793,11 +793,11 @@ public class SocialData
         {
             foreach (var kvp in bots)
             {
-                list.Add(kvp.Value);
+                players.Add(kvp.Value);
             }
         }
 
-        return list;
+        return players;
     }
 
     private long getRandomLoginTime()
