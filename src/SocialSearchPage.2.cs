@@ -158,11 +158,11 @@ public class SocialSearchPage : MonoBehaviour
 		return true;
 	}
 	
-	private void onSubmit(string val)
+	private void onSubmit(string searchText)
 	{
 		// Player keys are sent upper-case, so input is normalised here and again when the field
 		// loses focus.
-		searchField.text = val.ToUpper();
+		searchField.text = searchText.ToUpper();
 		searchButton.isEnabled = isValidKey(searchField.text);
 	}
 	

@@ -149,8 +149,8 @@ public class SocialSearchPage : MonoBehaviour
 	/// <summary>
 	/// Upper-cases the query before the button state is set, so "ab12cd" becomes "AB12CD".
 	/// </summary>
-	private void onSubmit(String val){
-		searchField.text = val.ToUpper();
+	private void onSubmit(String searchText){
+		searchField.text = searchText.ToUpper();
 		searchButton.isEnabled = isValidKey(searchField.text);
 	}
 	
