@@ -569,8 +569,7 @@ public class SoundService : CSingleton
 
     public bool IsIPodMusicPlaying()
     {
-        bool result = UtilityBinding.isNativeMusicPlaying();
-        return result;
+        return UtilityBinding.isNativeMusicPlaying();
     }
 
     #endregion  
@@ -587,10 +586,10 @@ public class SoundService : CSingleton
         List<string> strSounds = sounds.GetJsonFromTable(1);
         
         int i = 1;
-        foreach(string str in strSounds)
+        foreach(string soundJson in strSounds)
         {
-            D.Log(str);
-            SoundForEvent soundForEvent = JsonReader.Deserialize<SoundForEvent>(str);
+            D.Log(soundJson);
+            SoundForEvent soundForEvent = JsonReader.Deserialize<SoundForEvent>(soundJson);
             m_eventSoundMap.Add(sounds[i][0], soundForEvent);
             D.Log(sounds[i][0]);
             D.Log(m_eventSoundMap[sounds[i++][0]]);
