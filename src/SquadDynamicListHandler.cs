@@ -277,7 +277,7 @@ public class SquadDynamicListHandler : DynamicListHandler<Unit>{
 		// false when none is present, so m_objcount only drops when one was removed.
 		if(m_objectList.Remove(null))
 			m_objcount--;
-		SortList((int)m_lastChoice);
+		SortList(m_lastChoice);
 		
 		
 		m_objectList.Insert(0, null);
@@ -307,7 +307,7 @@ public class SquadDynamicListHandler : DynamicListHandler<Unit>{
             for (int i = 0; i < m_objectList.Count; i++)
             {
                 D.Warn(string.Format(" Index: {0}, Disable: {1}", i, m_disableList[i]));
-                InitItemData(i, i, m_objectList[i], (int)m_lastChoice, m_disableList[i]);
+                InitItemData(i, i, m_objectList[i], m_lastChoice, m_disableList[i]);
             }
         }
         else
@@ -316,7 +316,7 @@ public class SquadDynamicListHandler : DynamicListHandler<Unit>{
 
             for (int i = 0; i < m_objectList.Count; i++)
             {
-                InitItemData(i, i, m_objectList[i], (int)m_lastChoice, false);
+                InitItemData(i, i, m_objectList[i], m_lastChoice, false);
             }
         }
     }
