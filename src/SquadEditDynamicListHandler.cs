@@ -40,7 +40,7 @@ public class SquadEditDynamicListHandler : DynamicListHandler<Unit>
 		for(int i = 0; i < m_objcount; i++)
 		{
 			// the item (UnitScrollListItem) also reads a disabled flag and the list's flags; none is disabled here
-			InitItemData(i,i, m_objectList[i],(int)m_lastChoice, false, m_objectList.ConvertAll((u) => false));
+			InitItemData(i,i, m_objectList[i],m_lastChoice, false, m_objectList.ConvertAll((u) => false));
 		}
 	}
 	
@@ -127,7 +127,7 @@ public class SquadEditDynamicListHandler : DynamicListHandler<Unit>
 		if(m_lastChoice == 8)
 			m_lastChoice = 0;
 		
-		SortListOrder((int)m_lastChoice);
+		SortListOrder(m_lastChoice);
 		
 		Init();
 
