@@ -319,9 +319,9 @@ public class SquadEditHandler : MonoBehaviour {
 		m_screen2.DoSlideIn(0.25f);
 
 		m_buttons[1].SetActive(true);
-		SquadEditControl obj = m_screen2.GetComponentInChildren<SquadEditControl>();
-		if(obj)
-			obj.ClearList();
+		SquadEditControl editControl = m_screen2.GetComponentInChildren<SquadEditControl>();
+		if(editControl)
+			editControl.ClearList();
 
 		GameUtility.OpenHUD(false, HUDService.HUDType.Bottom);
 	}
@@ -516,11 +516,11 @@ public class SquadEditHandler : MonoBehaviour {
 	{
 		List<List<int>> formations = GameUtility.GetGamePlayer().formations;
 		GamePlayer gp = GameUtility.GetGamePlayer();
-		foreach(var obj in gp.GetAllUnits())
+		foreach(var unitEntry in gp.GetAllUnits())
 		{
 			// Every owned unit is cleared first, so a unit removed from all formations ends up
 			// false.
-			obj.Value.isInSquad = false;	
+			unitEntry.Value.isInSquad = false;	
 		}
 		
 		for(int i = 0; i < formations.Count; i++)
