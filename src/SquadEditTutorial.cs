@@ -45,9 +45,9 @@ public class SquadEditTutorial : MonoBehaviour
 
     private void SetArrowActive(bool value)
     {
-		foreach (GameObject obj in m_arrows)
+		foreach (GameObject arrow in m_arrows)
 		{
-			obj.SetActive(value);
+			arrow.SetActive(value);
 		}
     }
 
