@@ -14,11 +14,11 @@ public class SquadTutorialControl : MonoBehaviour
         m_tutorial = EvbeDor.Service.Get<TutorialService>();
         if (m_tutorial.CurrentTutorialStep == TutorialService.TUTORIALSTEP.SQUADSETUP)
         {
-            foreach (GameObject obj in m_buttons)
+            foreach (GameObject button in m_buttons)
             {
-                if (obj != null)
+                if (button != null)
                 {
-                    obj.SetActive(false);
+                    button.SetActive(false);
                 }
             }
         }
