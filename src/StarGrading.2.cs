@@ -33,11 +33,11 @@ public class StarGrading
 	public bool STAR_TWO { get { return star[0]; } }
 	public bool STAR_THREE { get { return star[1]; }	}
 	
-	public void InitData(	BattleData.STAR_OBJECTIVE obj2, SecureInt requiredCount2,
-						 	BattleData.STAR_OBJECTIVE obj3, SecureInt requiredCount3)
+	public void InitData(	BattleData.STAR_OBJECTIVE objective2, SecureInt requiredCount2,
+						 	BattleData.STAR_OBJECTIVE objective3, SecureInt requiredCount3)
 	{
-		this.m_objType2 = obj2;
-		this.m_objType3 = obj3;
+		this.m_objType2 = objective2;
+		this.m_objType3 = objective3;
 		
 		this.m_starReq2 = requiredCount2;
 		this.m_starReq3 = requiredCount3;	
@@ -50,9 +50,9 @@ public class StarGrading
 	/// <summary>
 	/// Any objective not listed grades as not met.
 	/// </summary>
-	bool ValidityCheck(BattleData.STAR_OBJECTIVE obj, SecureInt count)
+	bool ValidityCheck(BattleData.STAR_OBJECTIVE objective, SecureInt count)
 	{
-		switch (obj)
+		switch (objective)
 		{
 		case BattleData.STAR_OBJECTIVE.BURST_RED_GEMS:
 			List<Tile.TileType> red = new List<Tile.TileType>();

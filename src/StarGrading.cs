@@ -80,10 +80,10 @@ public class StarGrading
     /// both may touch the same tracker counter: if both goals track combos, a restore made while
     /// checking star two is already in the tracker when star three is checked.
     /// </summary>
-    public void InitData(uint locationID, STAR_OBJECTIVE obj2, SecureInt requiredCount2, STAR_OBJECTIVE obj3, SecureInt requiredCount3)
+    public void InitData(uint locationID, STAR_OBJECTIVE objective2, SecureInt requiredCount2, STAR_OBJECTIVE objective3, SecureInt requiredCount3)
     {
-        m_objType2 = obj2;
-        m_objType3 = obj3;
+        m_objType2 = objective2;
+        m_objType3 = objective3;
         m_starReq2 = requiredCount2;
         m_starReq3 = requiredCount3;
 
@@ -107,12 +107,12 @@ public class StarGrading
 
     }
 
-    private bool ValidityCheck(STAR_OBJECTIVE obj, SecureInt count)
+    private bool ValidityCheck(STAR_OBJECTIVE objective, SecureInt count)
     {
         // Maps each objective to a helper. Gem-colour goals build a list of tile types so that
         // single and multi-colour goals share BurstColorGem. Any objective not listed returns
         // false, so that star can then come only from a reward record.
-        switch (obj)
+        switch (objective)
         {
             case STAR_OBJECTIVE.BURST_RED_GEMS:
                 List<Tile.TileType> tileTypeNormRed = new List<Tile.TileType>();
