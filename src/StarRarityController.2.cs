@@ -21,24 +21,24 @@ public class StarRarityController : MonoBehaviour
 	{
 		for (int i = 0; i < m_starList.Length; i++)
 		{
-			GameObject gameObject = m_starList[i];
+			GameObject starObject = m_starList[i];
 			// Stars past maxRarity are hidden, and a currentRarity above maxRarity fills only the
 			// shown ones; with 5 slots, Init(2, 4) gives two filled, two empty and one hidden.
 			if (i < maxRarity)
 			{
-				gameObject.SetActive(true);
+				starObject.SetActive(true);
 				if (i < currentRarity)
 				{
-					gameObject.GetComponent<UISprite>().SetSprite("rarity_star");
+					starObject.GetComponent<UISprite>().SetSprite("rarity_star");
 				}
 				else
 				{
-					gameObject.GetComponent<UISprite>().SetSprite("rarity_star_empty");
+					starObject.GetComponent<UISprite>().SetSprite("rarity_star_empty");
 				}
 			}
 			else
 			{
-				gameObject.SetActive(false);
+				starObject.SetActive(false);
 			}
 		}
 	}

@@ -23,29 +23,29 @@ public class StarRarityController : MonoBehaviour
     {
         for (int star = 0; star < m_starList.Length; ++star)
         {
-            GameObject obj = m_starList[star];
+            GameObject starObject = m_starList[star];
 
             // With a maximum of 5 and a current rarity of 3, stars 0 to 2 are filled, 3 and 4 are
             // empty, and any stars after that stay hidden.
             if (star < maxRarity)
             {
-                obj.SetActive(true);
+                starObject.SetActive(true);
 
                 if (star < currentRarity)
                 {
-                    obj.GetComponent<UISprite>().SetSprite("rarity_star");
+                    starObject.GetComponent<UISprite>().SetSprite("rarity_star");
                 }
                 else
                 {
-                    obj.GetComponent<UISprite>().SetSprite("rarity_star_empty");
+                    starObject.GetComponent<UISprite>().SetSprite("rarity_star_empty");
                 }
 
                 // Every visible star gets the same shared scale, since SetSprite may resize it.
-                obj.transform.localScale = BH6Constants.STAR_TEXTURE_SCALE;
+                starObject.transform.localScale = BH6Constants.STAR_TEXTURE_SCALE;
             }
             else
             {
-                obj.SetActive(false);
+                starObject.SetActive(false);
             }
         }
     }
