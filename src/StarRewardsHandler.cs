@@ -34,7 +34,7 @@ public class StarRewardsHandler : MonoBehaviour {
 		m_mat_stack = new Dictionary<uint, int>();
 
 		int count = 0;
-		List<GameObject> obj_list = new List<GameObject>();
+		List<GameObject> node_list = new List<GameObject>();
 
 		if(m_battle != null)
 		{
@@ -62,15 +62,15 @@ public class StarRewardsHandler : MonoBehaviour {
 					if(mat_evo != null)
 					{
 						Texture mat_texture = mat_evo.GetMaterialTexture() as Texture;
-						GameObject obj = UnityEngine.GameObject.Instantiate(m_reward_node) as GameObject;
-						obj.transform.Find("RewardQuantity").GetComponent<UILabel>().text = stack.Value.ToString();
-						obj.transform.Find("RewardPortrait").GetComponent<UITexture>().mainTexture = mat_texture;
-						obj.transform.parent = m_reward_node.transform.parent;
+						GameObject node = UnityEngine.GameObject.Instantiate(m_reward_node) as GameObject;
+						node.transform.Find("RewardQuantity").GetComponent<UILabel>().text = stack.Value.ToString();
+						node.transform.Find("RewardPortrait").GetComponent<UITexture>().mainTexture = mat_texture;
+						node.transform.parent = m_reward_node.transform.parent;
 						// Scale is reset to one after reparenting so every clone matches the
 						// template's size under the shared parent.
-						obj.transform.localScale = Vector3.one;
-						obj.SetActive(true);
-						obj_list.Add(obj);
+						node.transform.localScale = Vector3.one;
+						node.SetActive(true);
+						node_list.Add(node);
 					}
 				}
 			}
@@ -99,14 +99,14 @@ public class StarRewardsHandler : MonoBehaviour {
 					MUnit unit = (MUnit)EvbeDor.GameLoader.Instance.MetaDataManager.GetMetaObject(stack.Key,"unit_stats");
 					if(unit != null)
 					{
-						Texture mat_texture = unit.GetIconThumbnailTexture() as Texture;
-						GameObject obj = UnityEngine.GameObject.Instantiate(m_reward_node) as GameObject;
-						obj.transform.Find("RewardQuantity").GetComponent<UILabel>().text = stack.Value.ToString();
-						obj.transform.Find("RewardPortrait").GetComponent<UITexture>().mainTexture = mat_texture;
-						obj.transform.parent = m_reward_node.transform.parent;
-						obj.transform.localScale = Vector3.one;
-						obj.SetActive(true);
-						obj_list.Add(obj);
+						Texture unit_texture = unit.GetIconThumbnailTexture() as Texture;
+						GameObject node = UnityEngine.GameObject.Instantiate(m_reward_node) as GameObject;
+						node.transform.Find("RewardQuantity").GetComponent<UILabel>().text = stack.Value.ToString();
+						node.transform.Find("RewardPortrait").GetComponent<UITexture>().mainTexture = unit_texture;
+						node.transform.parent = m_reward_node.transform.parent;
+						node.transform.localScale = Vector3.one;
+						node.SetActive(true);
+						node_list.Add(node);
 					}
 				}
 			}
@@ -115,83 +115,83 @@ public class StarRewardsHandler : MonoBehaviour {
 			// added decides their slot in the layout below.
 			if(m_battle.sg_hero_power > 0)
 			{
-				GameObject obj = UnityEngine.GameObject.Instantiate(m_reward_node) as GameObject;
-				obj.transform.Find("RewardQuantity").GetComponent<UILabel>().text = m_battle.sg_hero_power.ToString();
-				obj.transform.Find("RewardPortrait").GetComponent<UITexture>().mainTexture = Resources.Load<Texture>("Textures/Generic/icon_heropower");
-				obj.transform.parent = m_reward_node.transform.parent;
-				obj.transform.localScale = Vector3.one;
-				obj.SetActive(true);
-				obj_list.Add(obj);
+				GameObject node = UnityEngine.GameObject.Instantiate(m_reward_node) as GameObject;
+				node.transform.Find("RewardQuantity").GetComponent<UILabel>().text = m_battle.sg_hero_power.ToString();
+				node.transform.Find("RewardPortrait").GetComponent<UITexture>().mainTexture = Resources.Load<Texture>("Textures/Generic/icon_heropower");
+				node.transform.parent = m_reward_node.transform.parent;
+				node.transform.localScale = Vector3.one;
+				node.SetActive(true);
+				node_list.Add(node);
 			}
 
 			if(m_battle.sg_social_points > 0)
 			{
-				GameObject obj = UnityEngine.GameObject.Instantiate(m_reward_node) as GameObject;
-				obj.transform.Find("RewardQuantity").GetComponent<UILabel>().text = m_battle.sg_social_points.ToString();
-				obj.transform.Find("RewardPortrait").GetComponent<UITexture>().mainTexture = Resources.Load<Texture>("Textures/Generic/icon_social");
-				obj.transform.parent = m_reward_node.transform.parent;
-				obj.transform.localScale = Vector3.one;
-				obj.SetActive(true);
-				obj_list.Add(obj);
+				GameObject node = UnityEngine.GameObject.Instantiate(m_reward_node) as GameObject;
+				node.transform.Find("RewardQuantity").GetComponent<UILabel>().text = m_battle.sg_social_points.ToString();
+				node.transform.Find("RewardPortrait").GetComponent<UITexture>().mainTexture = Resources.Load<Texture>("Textures/Generic/icon_social");
+				node.transform.parent = m_reward_node.transform.parent;
+				node.transform.localScale = Vector3.one;
+				node.SetActive(true);
+				node_list.Add(node);
 			}
 
 			if(m_battle.sg_diamonds_gained > 0)
 			{
-				GameObject obj = UnityEngine.GameObject.Instantiate(m_reward_node) as GameObject;
-				obj.transform.Find("RewardQuantity").GetComponent<UILabel>().text = m_battle.sg_diamonds_gained.ToString();
-				obj.transform.Find("RewardPortrait").GetComponent<UITexture>().mainTexture = Resources.Load<Texture>("Textures/Generic/icon_premium");
-				obj.transform.parent = m_reward_node.transform.parent;
-				obj.transform.localScale = Vector3.one;
-				obj.SetActive(true);
-				obj_list.Add(obj);
+				GameObject node = UnityEngine.GameObject.Instantiate(m_reward_node) as GameObject;
+				node.transform.Find("RewardQuantity").GetComponent<UILabel>().text = m_battle.sg_diamonds_gained.ToString();
+				node.transform.Find("RewardPortrait").GetComponent<UITexture>().mainTexture = Resources.Load<Texture>("Textures/Generic/icon_premium");
+				node.transform.parent = m_reward_node.transform.parent;
+				node.transform.localScale = Vector3.one;
+				node.SetActive(true);
+				node_list.Add(node);
 			}
 
 			if(m_battle.sg_coins_gained > 0)
 			{
-				GameObject obj = UnityEngine.GameObject.Instantiate(m_reward_node) as GameObject;
-				obj.transform.Find("RewardQuantity").GetComponent<UILabel>().text = m_battle.sg_coins_gained.ToString();
-				obj.transform.Find("RewardPortrait").GetComponent<UITexture>().mainTexture = Resources.Load<Texture>("Textures/Generic/icon_coin");
-				obj.transform.parent = m_reward_node.transform.parent;
-				obj.transform.localScale = Vector3.one;
-				obj.SetActive(true);
-				obj_list.Add(obj);
+				GameObject node = UnityEngine.GameObject.Instantiate(m_reward_node) as GameObject;
+				node.transform.Find("RewardQuantity").GetComponent<UILabel>().text = m_battle.sg_coins_gained.ToString();
+				node.transform.Find("RewardPortrait").GetComponent<UITexture>().mainTexture = Resources.Load<Texture>("Textures/Generic/icon_coin");
+				node.transform.parent = m_reward_node.transform.parent;
+				node.transform.localScale = Vector3.one;
+				node.SetActive(true);
+				node_list.Add(node);
 			}
 
 			// Spacing is in multiples of OFFSET_REWARD_NODE from the template. Three nodes sit at
 			// x +100, 0 and -100; four sit at +150, +50, -50 and -150; a list longer than five
 			// is spread the same way, two steps apart.
-			if(obj_list.Count == 1)
-				obj_list[0].transform.localPosition = m_reward_node.transform.localPosition;
-			else if(obj_list.Count == 2)
+			if(node_list.Count == 1)
+				node_list[0].transform.localPosition = m_reward_node.transform.localPosition;
+			else if(node_list.Count == 2)
 			{
-				obj_list[0].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE;
-				obj_list[1].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE;
+				node_list[0].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE;
+				node_list[1].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE;
 			}
-			else if(obj_list.Count == 3)
+			else if(node_list.Count == 3)
 			{
-				obj_list[0].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE*2;
-				obj_list[1].transform.localPosition = m_reward_node.transform.localPosition;
-				obj_list[2].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE*2;
+				node_list[0].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE*2;
+				node_list[1].transform.localPosition = m_reward_node.transform.localPosition;
+				node_list[2].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE*2;
 			}
-			else if(obj_list.Count == 4)
+			else if(node_list.Count == 4)
 			{
-				obj_list[0].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE*3;
-				obj_list[1].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE;
-				obj_list[2].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE;
-				obj_list[3].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE*3;
+				node_list[0].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE*3;
+				node_list[1].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE;
+				node_list[2].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE;
+				node_list[3].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE*3;
 			}
-			else if(obj_list.Count == 5)
+			else if(node_list.Count == 5)
 			{
-				obj_list[0].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE*4;
-				obj_list[1].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE*2;
-				obj_list[2].transform.localPosition = m_reward_node.transform.localPosition;
-				obj_list[3].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE*2;
-				obj_list[4].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE*4;
+				node_list[0].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE*4;
+				node_list[1].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE*2;
+				node_list[2].transform.localPosition = m_reward_node.transform.localPosition;
+				node_list[3].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE*2;
+				node_list[4].transform.localPosition = m_reward_node.transform.localPosition - OFFSET_REWARD_NODE*4;
 			}
 			else
 			{
-				for(int i = 0; i < obj_list.Count; i++)
-					obj_list[i].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE*(obj_list.Count - 1 - 2*i);
+				for(int i = 0; i < node_list.Count; i++)
+					node_list[i].transform.localPosition = m_reward_node.transform.localPosition + OFFSET_REWARD_NODE*(node_list.Count - 1 - 2*i);
 			}
 
 		}
