@@ -364,8 +364,7 @@ public class StartScene : MonoBehaviour, IGameLoader, IMultiDownloader
 	
 	public IGameState GetGamePlayerHandler()
     {
-        GamePlayerHandler gameStateHandler = new GamePlayerHandler();
-        return gameStateHandler;
+        return new GamePlayerHandler();
     }
 
     public string GetClientAppKey()

@@ -597,8 +597,7 @@ public class StartScene : MonoBehaviour, IGameLoader, IMultiDownloader
 	public IGameState GetGamePlayerHandler()
 	{
 		// Each call builds a new handler. The reset paths use it to get a fresh player.
-		IGameState object_ = new GamePlayerHandler();
-		return object_;
+		return new GamePlayerHandler();
 	}
 	
 	public string GetClientAppKey()
