@@ -51,9 +51,7 @@ public class StatusEffectHealOnWaveStart : StatusEffectBase
         {
             // For example, 10% of 2000 max HP heals 200. The cast truncates the result, and with
             // no player assigned the heal is 0.
-            int val = (int)((hpPercentage / 100f) * playerAssignee.GetMaxHP());
-
-            return val;
+            return (int)((hpPercentage / 100f) * playerAssignee.GetMaxHP());
         }
 
         return 0;

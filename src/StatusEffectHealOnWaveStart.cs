@@ -48,8 +48,7 @@ public class StatusEffectHealOnWaveStart : StatusEffectBase {
 		{
 			// The amount is truncated: 5 percent of a 2400 max HP gives 120, and 5 percent of 30
 			// gives 1.
-			int healValue = (int)((float)((hpPercentage / 100.0f) * playerAssignee.GetMaxHP()));
-			return healValue;
+			return (int)((hpPercentage / 100.0f) * playerAssignee.GetMaxHP());
 		}
 		// Without a player assignee the heal is 0, even though the proc was already recorded.
 		return 0;
