@@ -56,9 +56,7 @@ public class StatusEffectHealOverTime : StatusEffectBase
     {
         if (playerAssignee)
         {
-            int val = (int)((hpPercentage / 100f) * playerAssignee.GetMaxHP());
-
-            return val;
+            return (int)((hpPercentage / 100f) * playerAssignee.GetMaxHP());
         }
 
         return 0;

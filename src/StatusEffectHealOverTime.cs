@@ -72,8 +72,7 @@ public class StatusEffectHealOverTime : StatusEffectBase {
 	{
 		if(playerAssignee)
 		{
-			int healValue = (int)((float)((hpPercentage / 100.0f) * playerAssignee.GetMaxHP()));
-			return healValue;
+			return (int)((hpPercentage / 100.0f) * playerAssignee.GetMaxHP());
 		}
 		return 0;
 	}
