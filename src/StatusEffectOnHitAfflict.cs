@@ -37,9 +37,9 @@ public class StatusEffectOnHitAfflict : StatusEffectBase
 		// Random range returns an int when passed in int values, so cast to float so we don't truncate a float before comparing them, making this a 0% chance function
 		if (target.IsAlive())
 		{
-			float val = UnityEngine.Random.Range(0.0f, 1f);
+			float roll = UnityEngine.Random.Range(0.0f, 1f);
 
-			if (val < AfflictRate)
+			if (roll < AfflictRate)
 			{
 				switch (AfflictType)
 				{
