@@ -136,15 +136,15 @@ public class StatusEffectTapToConvertGems : StatusEffectBase
 		{
 			for( int j = 0; j <= puzzleAssignee.BoardGems.GetUpperBound( 1 ); j++ )
 			{
-				GameObject obj = puzzleAssignee.BoardGems[i, j];
-				if(obj.GetComponent<Tile>()._tileType == _targetType)
+				GameObject gem = puzzleAssignee.BoardGems[i, j];
+				if(gem.GetComponent<Tile>()._tileType == _targetType)
 				{
 					targetFound = true;
 					break;
 				}
 				
 				//stasis gems are matched by power, not by type.
-				if(obj.GetComponent<Tile>()._power == Tile.TilePower.kStasis && _targetType == Tile.TileType.kStasis)
+				if(gem.GetComponent<Tile>()._power == Tile.TilePower.kStasis && _targetType == Tile.TileType.kStasis)
 				{
 					targetFound = true;
 					break;
