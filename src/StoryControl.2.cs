@@ -29,10 +29,10 @@ public class StoryControl : MonoBehaviour
 	public void Init(int chapter)
 	{
 		this.m_clicked = false;
-		string key = "CHAPTER_TITLE_" + chapter;
-		string key2 = "CHAPTER_BODY_" + chapter;
-		this.m_title.SetLocalizedText(key, true, new object[0]);
-		this.m_bodystring = Text.Get(key2, TextSubjectVerbAgreement.SINGULAR);
+		string title = "CHAPTER_TITLE_" + chapter;
+		string body = "CHAPTER_BODY_" + chapter;
+		this.m_title.SetLocalizedText(title, true, new object[0]);
+		this.m_bodystring = Text.Get(body, TextSubjectVerbAgreement.SINGULAR);
 		this.m_currentTask = this.StartTask(GameGUIUtility.TypeWriterDisplay(this.m_displayinterval, this.m_bodystring, this.m_body));
 	}
 
