@@ -44,10 +44,10 @@ public class TeamMenuDraggablePanel : DraggablePanel
 
     void CalculateConstrain(object[] param)
     {
-        GameObject obj = param[0] as GameObject;
+        GameObject item = param[0] as GameObject;
 
         // Negating the item's x moves it to the panel's origin, so an item at x = 200 gives an
         // offset of -200.
-        m_constraint = new Vector3(-obj.transform.localPosition.x, 0, 0);
+        m_constraint = new Vector3(-item.transform.localPosition.x, 0, 0);
     }
 }

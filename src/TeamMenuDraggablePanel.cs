@@ -43,8 +43,8 @@ public class TeamMenuDraggablePanel : DraggablePanel {
 
     void CalculateConstrain(object[] param)
     {
-        GameObject obj = param[0] as GameObject;
+        GameObject item = param[0] as GameObject;
         // Only x is used, so an item at local x 240 gives (-240, 0, 0).
-        m_constraint = new Vector3(-obj.transform.localPosition.x, 0, 0);
+        m_constraint = new Vector3(-item.transform.localPosition.x, 0, 0);
     }
 }
