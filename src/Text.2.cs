@@ -78,20 +78,20 @@ public static class Text
 	public static int SizeByKey(string key)
 	{
 		int result = 0;
-		string text = string.Empty;
-		int num = 0;
+		string probed = string.Empty;
+		int count = 0;
 		while (true)
 		{
 			// D2 pads to two digits; past 99 the suffix grows to three, e.g. "TIP100".
-			string key2 = string.Format("{0}{1:D2}", key, num + 1);
-			text = Get(key2);
-			if (string.Equals(text, key2))
+			string probeKey = string.Format("{0}{1:D2}", key, count + 1);
+			probed = Get(probeKey);
+			if (string.Equals(probed, probeKey))
 			{
 				break;
 			}
-			num++;
+			count++;
 		}
-		result = num;
+		result = count;
 		return result;
 	}
 
@@ -260,57 +260,57 @@ public static class Text
 	public static void LoadLocalizedTextFromDisk()
 	{
 		TextAsset textAsset = Service.Get<AssetService>().LoadFromResource("Text", "localized") as TextAsset;
-		List<List<string>> list = new List<List<string>>();
+		List<List<string>> rows = new List<List<string>>();
 		// A downloaded localized.csv takes priority over the bundled resource, which is still
 		// loaded and later unloaded either way.
 		string path = LocalPath.DLCPath + "localized.csv";
 		if (File.Exists(path))
 		{
-			list = File.ReadAllText(path).Parse();
+			rows = File.ReadAllText(path).Parse();
 		}
 		else
 		{
-			list = textAsset.text.Parse();
+			rows = textAsset.text.Parse();
 		}
-		m_textLength = list.Count;
-		for (int i = 1; i < list[0].Count; i++)
+		m_textLength = rows.Count;
+		for (int i = 1; i < rows[0].Count; i++)
 		{
-			string text = list[0][i];
+			string lang = rows[0][i];
 			// A header cell holding a carriage return, as from CRLF line ends, keeps only its
 			// first two characters, so it must be a two-letter code.
-			if (list[0][i].Contains("\r"))
+			if (rows[0][i].Contains("\r"))
 			{
-				text = list[0][i].Substring(0, 2);
+				lang = rows[0][i].Substring(0, 2);
 			}
-			TextLanguage textLanguageFromISOCode = getTextLanguageFromISOCode(text);
-			if (!s_LanguageDict.ContainsKey(textLanguageFromISOCode))
+			TextLanguage currentLanguage = getTextLanguageFromISOCode(lang);
+			if (!s_LanguageDict.ContainsKey(currentLanguage))
 			{
-				Dictionary<string, string> dictionary = new Dictionary<string, string>();
-				for (int j = 1; j < list.Count; j++)
+				Dictionary<string, string> texts = new Dictionary<string, string>();
+				for (int j = 1; j < rows.Count; j++)
 				{
-					string text2 = list[j][0].Trim();
+					string key = rows[j][0].Trim();
 					string value = string.Empty;
 					// The language's enum value is used as its column index, so the sheet's column
 					// order must follow the TextLanguage numbering; short rows give an empty
 					// string.
-					if (list[j].Count > (int)textLanguageFromISOCode)
+					if (rows[j].Count > (int)currentLanguage)
 					{
-						value = list[j][(int)textLanguageFromISOCode].Trim();
+						value = rows[j][(int)currentLanguage].Trim();
 					}
 					else
 					{
 						D.Log("parse data: empty string", false);
 					}
-					if (!dictionary.ContainsKey(text2))
+					if (!texts.ContainsKey(key))
 					{
-						dictionary.Add(text2, value);
+						texts.Add(key, value);
 					}
-					else if (!value.Equals(dictionary[text2]))
+					else if (!value.Equals(texts[key]))
 					{
-						D.Warn("Complain duplicate key: " + text2 + "with different values", false);
+						D.Warn("Complain duplicate key: " + key + "with different values", false);
 					}
 				}
-				s_LanguageDict.Add(textLanguageFromISOCode, dictionary);
+				s_LanguageDict.Add(currentLanguage, texts);
 			}
 		}
 		Resources.UnloadAsset(textAsset);
@@ -322,22 +322,22 @@ public static class Text
 		string currentLanguage = ADUtilServiceBinding.getCurrentLanguage();
 		// Only the part before the first '-' is compared, so "pt-BR" gives PORTUGUESE; other
 		// languages give ENGLISH.
-		string[] array = currentLanguage.Split('-');
-		if (array != null && array.Length > 0)
+		string[] parts = currentLanguage.Split('-');
+		if (parts != null && parts.Length > 0)
 		{
-			if (array[0].ToUpper().Equals("EN"))
+			if (parts[0].ToUpper().Equals("EN"))
 			{
 				result = TextLanguage.ENGLISH;
 			}
-			else if (array[0].ToUpper().Equals("ES"))
+			else if (parts[0].ToUpper().Equals("ES"))
 			{
 				result = TextLanguage.SPANISH;
 			}
-			else if (array[0].ToUpper().Equals("PT"))
+			else if (parts[0].ToUpper().Equals("PT"))
 			{
 				result = TextLanguage.PORTUGUESE;
 			}
-			else if (array[0].ToUpper().Equals("RU"))
+			else if (parts[0].ToUpper().Equals("RU"))
 			{
 				result = TextLanguage.RUSSIAN;
 			}
