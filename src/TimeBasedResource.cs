@@ -126,8 +126,8 @@ public class TimeBasedResource : StateObject
 			// last_save_time moves to now minus 100, so the partial period carries into the next
 			// check.
 			if (difft > 0 && difft >= this.fill_time) {
-				int filltime_mul = (int) difft / this.fill_time;
-				int leftover = (int) difft % this.fill_time;
+				int filltime_mul = difft / this.fill_time;
+				int leftover = difft % this.fill_time;
 				
 				this.value += filltime_mul;
 				if (this.value > max_value)
