@@ -22,7 +22,7 @@ public class TutorialControl : MonoBehaviour
     {
         // Buttons stay usable on screen 0, after any step value above 6, at the listed completed
         // or setup steps, and on screen 2 while evolving; otherwise they are greyed out.
-        if (m_service.CurrentTutorialStep == TutorialService.TUTORIALSTEP.EVOLVE_COMPLETE || m_service.CurrentTutorialStep == TutorialService.TUTORIALSTEP.SQUADSETUP || m_service.CurrentTutorialStep == TutorialService.TUTORIALSTEP.LEVELUP_COMPLETE || (m_service.CurrentTutorialStep == TutorialService.TUTORIALSTEP.EVOLVE && m_screen == 2) || ((int)m_service.CurrentTutorialStep > 6 || m_screen == 0))
+        if (m_service.CurrentTutorialStep == TutorialService.TUTORIALSTEP.EVOLVE_COMPLETE || m_service.CurrentTutorialStep == TutorialService.TUTORIALSTEP.SQUADSETUP || m_service.CurrentTutorialStep == TutorialService.TUTORIALSTEP.LEVELUP_COMPLETE || (m_service.CurrentTutorialStep == TutorialService.TUTORIALSTEP.EVOLVE && m_screen == 2) || ((int)m_service.CurrentTutorialStep > (int)TutorialService.TUTORIALSTEP.EVOLVE || m_screen == 0))
         {
             for (int i = 0; i < m_buttons.Length; i++)
             {
@@ -39,7 +39,7 @@ public class TutorialControl : MonoBehaviour
         }
 
         // m_disabledButtons are enabled only for step values above 6.
-        if ((int)m_service.CurrentTutorialStep > 6)
+        if ((int)m_service.CurrentTutorialStep > (int)TutorialService.TUTORIALSTEP.EVOLVE)
         {
             for (int i = 0; i < m_disabledButtons.Length; i++)
             {
