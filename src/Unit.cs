@@ -213,7 +213,7 @@ public class Unit : StateObject
 		if (currentClassTypeMeta == null)
 			multiplier = 1f;
 		else
-			multiplier = (float) currentClassTypeMeta.HP;
+			multiplier = currentClassTypeMeta.HP;
 		// Example: hm 100, class HP 1.2 and hp_gained 5 give ceil(125) = 125. The gained bonus is
 		// added after the multiplier, so it is never scaled.
 		return Mathf.CeilToInt( getMetaUnit().hm * multiplier + this.hp_gained);
@@ -230,7 +230,7 @@ public class Unit : StateObject
 		if (currentClassTypeMeta == null)
 			multiplier = 1f;
 		else
-			multiplier = (float) currentClassTypeMeta.Attack;
+			multiplier = currentClassTypeMeta.Attack;
 
 		return Mathf.CeilToInt( this.getMetaUnit().am * multiplier + this.attack_gained);
 	}
@@ -246,7 +246,7 @@ public class Unit : StateObject
 		if (currentClassTypeMeta == null)
 			multiplier = 1f;
 		else
-			multiplier = (float) currentClassTypeMeta.Recovery;
+			multiplier = currentClassTypeMeta.Recovery;
 		return Mathf.CeilToInt( getMetaUnit().rm * multiplier + this.recovery_gained);
 	}
 	
