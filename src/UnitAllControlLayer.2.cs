@@ -41,7 +41,7 @@ public class UnitAllControlLayer : MonoBehaviour
     /// True only before tutorial step 7 and outside the overview screen (m_screen 0); the getter
     /// also refreshes the cached field.
     /// </summary>
-    public bool Tutorial { get { tutorial = (int)m_tutorial.CurrentTutorialStep < 7 && m_screen != 0; return tutorial; } }  
+    public bool Tutorial { get { tutorial = (int)m_tutorial.CurrentTutorialStep < (int)TutorialService.TUTORIALSTEP.EVOLVE_COMPLETE && m_screen != 0; return tutorial; } }  
 
     void UpdateInventory()
     {

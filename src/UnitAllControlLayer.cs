@@ -58,7 +58,7 @@ public class UnitAllControlLayer : MonoBehaviour
         {
 			// Recomputed on every read, so it follows ForwardProgress at once. It is true only
 			// below tutorial step 7 and outside the overview.
-			tutorial = (int)m_tutorial.CurrentTutorialStep < 7 && m_screen != 0;
+			tutorial = (int)m_tutorial.CurrentTutorialStep < (int)TutorialService.TUTORIALSTEP.EVOLVE_COMPLETE && m_screen != 0;
 			return tutorial;
 		}
 	}
