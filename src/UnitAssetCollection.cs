@@ -44,8 +44,7 @@ public class UnitAssetCollection
 	
 	public List<uint> getAssetKeys()
 	{
-		List<uint> list = new List<uint>(m_collection.Keys);
-		return list;
+		return new List<uint>(m_collection.Keys);
 	}
 
 	//
