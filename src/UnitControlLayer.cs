@@ -136,19 +136,19 @@ public class UnitControlLayer : MonoBehaviour
     protected uint AddToDictionary(UnitDragContent unitDragContent)
     {
         UpdateKeys(); // to account for the dynamic nature of the dictionary
-        uint val = uint.MaxValue;
+        uint slot = uint.MaxValue;
 
         for(uint i = 1; i <= m_limit; i++)
         {
             if(!m_curDict.ContainsKey(i))
             {
                 m_curDict.Add(i, unitDragContent.UnitData.ID);
-                val = i;
+                slot = i;
                 break;
             }
         }
 
-        return val;
+        return slot;
     }
 
     private void RemoveFromDictionary(UnitDragContent unitDragContent)
