@@ -351,11 +351,11 @@ public class UnitDetailListControl : MonoBehaviour
 
         // Key of the node showing the current unit, using the same modulo scheme as
         // CreateUnitNodes.
-        int current = m_currentindex % m_creatednodes;
+        int currentKey = m_currentindex % m_creatednodes;
 
         foreach (KeyValuePair<int, GameObject> units in m_unitnodes)
         {
-            if (units.Key != current)
+            if (units.Key != currentKey)
             {
                 ptask.addTask(new Task(this, GameGUIUtility.FadeOut(m_timeinterval, units.Value.GetComponentInChildren<ChangeAlpha>()), true));
             }
@@ -392,13 +392,13 @@ public class UnitDetailListControl : MonoBehaviour
 		
         // Hides every node but the current one while its portrait plays in, then shows them again
         // and re-enables input.
-        int current = m_currentindex % m_creatednodes;
+        int currentKey = m_currentindex % m_creatednodes;
 
         GameObject cachedNode = null;
 
         foreach (KeyValuePair<int, GameObject> units in m_unitnodes)
         {
-            if (units.Key == current)
+            if (units.Key == currentKey)
             {
 				cachedNode = units.Value;
             }

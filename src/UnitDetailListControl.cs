@@ -213,24 +213,24 @@ public class UnitDetailListControl : MonoBehaviour {
 			}
 		}
 		else if(m_currentindex == unit_data.Count - 1){
-			// At the last index, the final num units sit to the left of the current page. With 5
+			// At the last index, the final nodeCount units sit to the left of the current page. With 5
 			// units and 3 pages, units 2, 3 and 4 go to offsets -2, -1 and 0 with keys 2, 0 and 1,
 			// and key 1 is shown.
-			int num;
+			int nodeCount;
 			int start = 0;
 			if(unit_data.Count >= m_creatednodes) {
-				num = m_creatednodes;
+				nodeCount = m_creatednodes;
 				start = unit_data.Count-m_creatednodes;
 			} else {
-				num = unit_data.Count;
+				nodeCount = unit_data.Count;
 			}
 			
-			for(int i = 0; i < num; i++){
+			for(int i = 0; i < nodeCount; i++){
 				GameObject new_unit_node = getNode(unit_data[i + start]);
-				new_unit_node.transform.localPosition += ((i - num + 1) * NODE_OFFSET);
-				m_unitnodes.Add((i + start) % num, new_unit_node);
+				new_unit_node.transform.localPosition += ((i - nodeCount + 1) * NODE_OFFSET);
+				m_unitnodes.Add((i + start) % nodeCount, new_unit_node);
 			}
-			m_unitnodes[(num - 1 + start) % num].GetComponent<UnitDetailDisplay>().ShowPrefab = true;
+			m_unitnodes[(nodeCount - 1 + start) % nodeCount].GetComponent<UnitDetailDisplay>().ShowPrefab = true;
 		}
 		else{
 			D.Error("Unable to find item ");
@@ -279,9 +279,9 @@ public class UnitDetailListControl : MonoBehaviour {
 		}
 		var ptask = new ParallelTasks (this);
 		m_locked = true;
-		int current = m_currentindex % m_creatednodes;
+		int currentKey = m_currentindex % m_creatednodes;
 		foreach(KeyValuePair<int, GameObject> units in m_unitnodes){
-			if (units.Key != current) {
+			if (units.Key != currentKey) {
 				ptask.addTask(new EvbeDor.Task(this, GameGUIUtility.FadeOut(m_timeinterval, units.Value.GetComponentInChildren<ChangeAlpha>()), true));
 			}
 		}
@@ -302,10 +302,10 @@ public class UnitDetailListControl : MonoBehaviour {
 		m_locked = true;
 		m_locked2 = true;
 		LockInput(true);
-		int current = m_currentindex % m_creatednodes;
+		int currentKey = m_currentindex % m_creatednodes;
 		GameObject unitToDisplay = null;
 		foreach(KeyValuePair<int, GameObject> units in m_unitnodes){
-			if (units.Key == current) {
+			if (units.Key == currentKey) {
 				unitToDisplay = units.Value;
 			}
 			units.Value.SetActive(false);
