@@ -153,15 +153,15 @@ public class UnitDynamicListHandler : DynamicListHandler<Unit>
         {
             while (enumerator.MoveNext())
             {
-                KeyValuePair<string, Unit> current = enumerator.Current;
-                Unit item = current.Value;
-                if (item.isInSquad)
+                KeyValuePair<string, Unit> entry = enumerator.Current;
+                Unit unit = entry.Value;
+                if (unit.isInSquad)
                 {
-                    this.m_inuseList.Add(item);
+                    this.m_inuseList.Add(unit);
                 }
                 else
                 {
-                    this.m_notuseList.Add(item);
+                    this.m_notuseList.Add(unit);
                 }
                 this.m_disableList.Add(false);
             }
@@ -235,62 +235,62 @@ public class UnitDynamicListHandler : DynamicListHandler<Unit>
     private void SortList(int order)
     {
         this.m_objectList.Clear();
-        string str = string.Empty;
+        string sortName = string.Empty;
         switch (((OrderType) order))
         {
             case OrderType.NEW:
                 this.m_inuseList.Sort(new SortUnitByNew());
                 this.m_notuseList.Sort(new SortUnitByNew());
-                str = Text.Get("BM_UDD_NEW", TextSubjectVerbAgreement.SINGULAR);
+                sortName = Text.Get("BM_UDD_NEW", TextSubjectVerbAgreement.SINGULAR);
                 break;
 
             case OrderType.LEVEL:
                 this.m_inuseList.Sort(new SortUnitByLevel());
                 this.m_notuseList.Sort(new SortUnitByLevel());
-                str = Text.Get("BM_UDD_LEVEL", TextSubjectVerbAgreement.SINGULAR);
+                sortName = Text.Get("BM_UDD_LEVEL", TextSubjectVerbAgreement.SINGULAR);
                 break;
 
             case OrderType.HP:
                 this.m_inuseList.Sort(new SortUnitByHP());
                 this.m_notuseList.Sort(new SortUnitByHP());
-                str = Text.Get("BM_UDD_HP", TextSubjectVerbAgreement.SINGULAR);
+                sortName = Text.Get("BM_UDD_HP", TextSubjectVerbAgreement.SINGULAR);
                 break;
 
             case OrderType.RARITY:
                 this.m_inuseList.Sort(new SortUnitByRarity());
                 this.m_notuseList.Sort(new SortUnitByRarity());
-                str = Text.Get("BM_UDD_RARITY", TextSubjectVerbAgreement.SINGULAR);
+                sortName = Text.Get("BM_UDD_RARITY", TextSubjectVerbAgreement.SINGULAR);
                 break;
 
             case OrderType.COST:
                 this.m_inuseList.Sort(new SortUnitByCost());
                 this.m_notuseList.Sort(new SortUnitByCost());
-                str = Text.Get("BM_UDD_COST", TextSubjectVerbAgreement.SINGULAR);
+                sortName = Text.Get("BM_UDD_COST", TextSubjectVerbAgreement.SINGULAR);
                 break;
 
             case OrderType.ATK:
                 this.m_inuseList.Sort(new SortUnitByAtk());
                 this.m_notuseList.Sort(new SortUnitByAtk());
-                str = Text.Get("BM_UDD_ATK", TextSubjectVerbAgreement.SINGULAR);
+                sortName = Text.Get("BM_UDD_ATK", TextSubjectVerbAgreement.SINGULAR);
                 break;
 
             case OrderType.RECOVERY:
                 this.m_inuseList.Sort(new SortyUnitByRecovery());
                 this.m_notuseList.Sort(new SortyUnitByRecovery());
-                str = Text.Get("BM_UDD_REC", TextSubjectVerbAgreement.SINGULAR);
+                sortName = Text.Get("BM_UDD_REC", TextSubjectVerbAgreement.SINGULAR);
                 break;
 
             case OrderType.ELEMENT:
                 this.m_inuseList.Sort(new SortUnitByElement());
                 this.m_notuseList.Sort(new SortUnitByElement());
-                str = Text.Get("BM_UDD_ELE", TextSubjectVerbAgreement.SINGULAR);
+                sortName = Text.Get("BM_UDD_ELE", TextSubjectVerbAgreement.SINGULAR);
                 break;
         }
         this.m_lastChoice = order;
         if (this.m_sortlabel != null)
         {
-            string str2 = Text.Get("BM_USL_SORT", TextSubjectVerbAgreement.SINGULAR);
-            this.m_sortlabel.SetLocalizedText(str2 + " " + str, true, new object[0]);
+            string sortPrefix = Text.Get("BM_USL_SORT", TextSubjectVerbAgreement.SINGULAR);
+            this.m_sortlabel.SetLocalizedText(sortPrefix + " " + sortName, true, new object[0]);
         }
         this.m_objectList.AddRange(this.m_inuseList);
         this.m_objectList.AddRange(this.m_notuseList);
@@ -419,13 +419,13 @@ internal class SortUnitByLevel : IComparer<Unit>
 {
     public int Compare(Unit lhs, Unit rhs)
     {
-        int currentLevel = lhs.GetCurrentLevel();
-        int num2 = rhs.GetCurrentLevel();
-        if (currentLevel < num2)
+        int lhsLevel = lhs.GetCurrentLevel();
+        int rhsLevel = rhs.GetCurrentLevel();
+        if (lhsLevel < rhsLevel)
         {
             return 1;
         }
-        if (currentLevel > num2)
+        if (lhsLevel > rhsLevel)
         {
             return -1;
         }
