@@ -634,8 +634,8 @@ public class SquadControlLayer : MonoBehaviour
                 D.Warn.Invoke("I'M HERE");
 				string header = Text.Get("BM_SQUAD_ERROR", TextSubjectVerbAgreement.SINGULAR);
 				string desc = Text.Get("BM_SQUAD_ERROR_LEADER", TextSubjectVerbAgreement.SINGULAR);
-				string text = Text.Get("BM_SQUAD_ERROR_OK", TextSubjectVerbAgreement.SINGULAR);
-				EvbeDor.Service.Get<PopupService>().ShowErrorPopup(header, desc, ErrorType.OtherErrors,text,null, true, false);
+				string buttonName = Text.Get("BM_SQUAD_ERROR_OK", TextSubjectVerbAgreement.SINGULAR);
+				EvbeDor.Service.Get<PopupService>().ShowErrorPopup(header, desc, ErrorType.OtherErrors,buttonName,null, true, false);
 				return -1;
 			}
 				currentSquad[i] = currentSquad[SquadIndex];
@@ -661,12 +661,12 @@ public class SquadControlLayer : MonoBehaviour
 		Unit Selected_Unit  = (Unit)param[1];
 		string header = Text.Get("BM_SQUAD_ERROR", TextSubjectVerbAgreement.SINGULAR);
 		string desc = string.Empty;
-		string text = Text.Get("BM_SQUAD_ERROR_OK", TextSubjectVerbAgreement.SINGULAR);
+		string buttonName = Text.Get("BM_SQUAD_ERROR_OK", TextSubjectVerbAgreement.SINGULAR);
 		// A null selection means clearing the slot, which the leader slot does not allow.
 		if(SquadIndex == 0 && Selected_Unit == null)
 		{
 			desc = Text.Get("BM_SQUAD_ERROR_LEADER", TextSubjectVerbAgreement.SINGULAR);
-			EvbeDor.Service.Get<PopupService>().ShowErrorPopup(header, desc, ErrorType.OtherErrors,text, null, true, false);
+			EvbeDor.Service.Get<PopupService>().ShowErrorPopup(header, desc, ErrorType.OtherErrors,buttonName, null, true, false);
 			return;
 		}
 
@@ -683,7 +683,7 @@ public class SquadControlLayer : MonoBehaviour
 			else
 			{
 				desc = string.Format(Text.Get("BM_SQUAD_ERROR_TEAM_CAP", TextSubjectVerbAgreement.SINGULAR),Text.Get(Selected_Unit.getMetaUnit().UnitName, TextSubjectVerbAgreement.SINGULAR),Selected_Unit.getMetaUnit().Cost);
-				EvbeDor.Service.Get<PopupService>().ShowErrorPopup(header, desc, ErrorType.OtherErrors,text, null, true, false);
+				EvbeDor.Service.Get<PopupService>().ShowErrorPopup(header, desc, ErrorType.OtherErrors,buttonName, null, true, false);
 				return;
 			}
 		}
@@ -694,16 +694,16 @@ public class SquadControlLayer : MonoBehaviour
 
 		// One id per slot, with 0 for an empty slot, which is the same encoding
 		// ChangeInsSquadDisplay reads back.
-		List<int> temp = new List<int>();
+		List<int> slotIds = new List<int>();
 		foreach(var unit in currentSquad)
 		{
 			if(unit != null)
 			{
-				temp.Add((int)unit.ID);
+				slotIds.Add((int)unit.ID);
 			}
 			else
 			{
-				temp.Add(0);
+				slotIds.Add(0);
 			}
 		}
 
@@ -711,11 +711,11 @@ public class SquadControlLayer : MonoBehaviour
 		if(tutorialservice.CurrentTutorialStep == TutorialService.TUTORIALSTEP.SQUADSETUP)
 		{
 			tutorialservice.ForwardProgress();
-			player.ChangeFormation(player.curr_formation_id,temp,false);
+			player.ChangeFormation(player.curr_formation_id,slotIds,false);
 		}
 		else
 		{
-			player.ChangeFormation(player.curr_formation_id,temp,false);
+			player.ChangeFormation(player.curr_formation_id,slotIds,false);
 		}
 		// Rebuilds squad membership so the unit lists show the new squad flags.
 		ChangeInsSquadDisplay();
