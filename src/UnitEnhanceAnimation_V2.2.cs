@@ -331,11 +331,11 @@ public class UnitEnhanceAnimation_V2 : MonoBehaviour
 			m_isSliderPlaying = false;
 			m_currentdisplay.SetData(UnitSoloDisplay.unitdata);
 			m_currentdisplay.DisplayData();
-			int num = UnitSoloDisplay.unitdata.GetCurrentLevel() - m_initiallvl;
+			int lvlleft = UnitSoloDisplay.unitdata.GetCurrentLevel() - m_initiallvl;
 			// Shows the full gained-level total only if the bar count had not reached it yet.
-			if (num > 0 && m_lvlcount < num)
+			if (lvlleft > 0 && m_lvlcount < lvlleft)
 			{
-				m_lvllabel.text = string.Format(Text.Get("BM_UTM_LEVEL_BTN") + "+{0}", num);
+				m_lvllabel.text = string.Format(Text.Get("BM_UTM_LEVEL_BTN") + "+{0}", lvlleft);
 				m_lvlAnimation.gameObject.SetActive(true);
 				m_lvlAnimation.TryPlayClip("label_in");
 			}
