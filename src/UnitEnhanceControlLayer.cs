@@ -144,8 +144,8 @@ public class UnitEnhanceControlLayer : UnitControlLayer
     private void InitCurrentDisplay()
     {
         Unit unitdata = UnitSoloDisplay.unitdata;
-        Unit unit2 = new Unit(unitdata);
-        this.m_curstats.displayUnit = unit2;
+        Unit displayCopy = new Unit(unitdata);
+        this.m_curstats.displayUnit = displayCopy;
         this.m_curstats.DisplayData();
     }
 
@@ -159,8 +159,8 @@ public class UnitEnhanceControlLayer : UnitControlLayer
         this.m_selectedunit = unit;
         if (this.m_lvllabel != null)
         {
-            int num = this.m_selectedunit.GetCurrentLevel();
-            this.m_lvllabel.text = (num != this.m_selectedunit.getMetaUnit().MaxLevel) ? (Text.Get("QUEST_PB_SQUAD_LEVEL", TextSubjectVerbAgreement.SINGULAR) + this.m_selectedunit.GetCurrentLevel()) : Text.Get("THUMB_MAXLEVEL", TextSubjectVerbAgreement.SINGULAR);
+            int currentLevel = this.m_selectedunit.GetCurrentLevel();
+            this.m_lvllabel.text = (currentLevel != this.m_selectedunit.getMetaUnit().MaxLevel) ? (Text.Get("QUEST_PB_SQUAD_LEVEL", TextSubjectVerbAgreement.SINGULAR) + this.m_selectedunit.GetCurrentLevel()) : Text.Get("THUMB_MAXLEVEL", TextSubjectVerbAgreement.SINGULAR);
             this.m_lvllabel.SetLocalizedText(this.m_lvllabel.text, true, new object[0]);
         }
         this.InitCurrentDisplay();
@@ -378,14 +378,14 @@ public class UnitEnhanceControlLayer : UnitControlLayer
                 }
                 j++;
             }
-            string str2 = "Textures/UnitThumbNails/avatar_empty";
-            Texture texture2 = Resources.Load<Texture>(str2);
+            string path = "Textures/UnitThumbNails/avatar_empty";
+            Texture texture = Resources.Load<Texture>(path);
             for (int k = j; k < this.m_tframe.Length; k++)
             {
                 if (this.m_tframe[k] != null)
                 {
                     this.m_tframe[k].gameObject.SetActive(false);
-                    this.m_portrait[k].SetTexture(texture2, false);
+                    this.m_portrait[k].SetTexture(texture, false);
                 }
             }
         }
