@@ -74,13 +74,13 @@ public class UnitEvolveMaterialDisplay : MonoBehaviour {
                     break;
                 }
 
-                GameObject newitem = (GameObject) Instantiate(m_template) as GameObject;
+                GameObject newitem = (GameObject) Instantiate(m_template);
                 newitem.transform.parent = this.transform;
                 newitem.transform.localPosition = m_startpos.localPosition + new Vector3(x * m_gap, y * m_hgap, 0.0f);
                 newitem.transform.localScale = Vector3.one;
 
-                UnitEvolveMaterial component = newitem.GetComponent<UnitEvolveMaterial>() as UnitEvolveMaterial;
-                component.SetMaterialData(m_evoMatList[count]);
+                UnitEvolveMaterial mat = newitem.GetComponent<UnitEvolveMaterial>();
+                mat.SetMaterialData(m_evoMatList[count]);
 
             }
         }

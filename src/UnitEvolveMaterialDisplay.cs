@@ -81,13 +81,13 @@ public class UnitEvolveMaterialDisplay : UnitEvolveMaterialContainer {
 				if (index >= m_evoMatList.Count - 1)
 					break;
 
-				GameObject obj = Instantiate(m_template) as GameObject; 
-				obj.transform.parent = transform;
+				GameObject newitem = Instantiate(m_template) as GameObject; 
+				newitem.transform.parent = transform;
 				// Columns are m_gap apart on x, and rows are m_hgap apart on y.
-				obj.transform.localPosition = m_startpos.localPosition + new Vector3(j * m_gap, i * m_hgap, 0);
-				obj.transform.localScale = Vector3.one;
+				newitem.transform.localPosition = m_startpos.localPosition + new Vector3(j * m_gap, i * m_hgap, 0);
+				newitem.transform.localScale = Vector3.one;
 
-				UnitEvolveMaterial mat = obj.GetComponent<UnitEvolveMaterial>();
+				UnitEvolveMaterial mat = newitem.GetComponent<UnitEvolveMaterial>();
 				mat.SetMaterialData(m_evoMatList[index]);
 			}
 		}
