@@ -453,11 +453,11 @@ public class UnitSetTeamDisplay : MonoBehaviour
 		unit_object.transform.parent = parent;
 		// A PrefabAnchorPoint on the prefab supplies the scale and offset for this card; without
 		// one the instance keeps the transform it was created with.
-		PrefabAnchorPoint componentInChildren = unit_object.GetComponent<PrefabAnchorPoint>();
-		if ((bool)componentInChildren)
+		PrefabAnchorPoint anchor = unit_object.GetComponent<PrefabAnchorPoint>();
+		if ((bool)anchor)
 		{
-			unit_object.transform.localScale = new Vector3(componentInChildren.scaleX, componentInChildren.scaleY, 1f);
-			unit_object.transform.localPosition = new Vector3(componentInChildren.x, componentInChildren.y, 0f);
+			unit_object.transform.localScale = new Vector3(anchor.scaleX, anchor.scaleY, 1f);
+			unit_object.transform.localPosition = new Vector3(anchor.x, anchor.y, 0f);
 		}
 		// Tracked so that OnSquadEdited and OnDisable can destroy it later.
 		m_unitdisplay.Add(unit_object);
@@ -466,9 +466,9 @@ public class UnitSetTeamDisplay : MonoBehaviour
 	public void SetActiveSlots(bool value)
 	{
 		GameObject[] slots = m_slots;
-		foreach (GameObject gameObject in slots)
+		foreach (GameObject slot in slots)
 		{
-			gameObject.SetActive(value);
+			slot.SetActive(value);
 		}
 	}
 
@@ -514,9 +514,9 @@ public class UnitSetTeamDisplay : MonoBehaviour
 				break;
 			}
 			Unit unit = m_squaddata[k];
-			UITexture uITexture = m_movingbackground[k];
-			UITexture uITexture2 = m_movingbackground1[k];
-			if (null == uITexture || null == uITexture2)
+			UITexture bg = m_movingbackground[k];
+			UITexture bg1 = m_movingbackground1[k];
+			if (null == bg || null == bg1)
 			{
 				D.Error("null == bg || null == bg1");
 				continue;
@@ -526,9 +526,9 @@ public class UnitSetTeamDisplay : MonoBehaviour
 				D.Error("i >= m_bgpath.Length || i >= m_bgpath2.Length");
 				break;
 			}
-			string pathname = m_bgpath[k];
-			string pathname2 = m_bgpath2[k];
-			if (pathname == null || pathname2 == null)
+			string bgPath = m_bgpath[k];
+			string bgPath2 = m_bgpath2[k];
+			if (bgPath == null || bgPath2 == null)
 			{
 				D.Error("null == bgPath || null == bgPath2");
 				continue;
@@ -538,21 +538,21 @@ public class UnitSetTeamDisplay : MonoBehaviour
 				D.Error("i >= m_frame.Length || i >= m_logo.Length");
 				break;
 			}
-			UITexture uITexture3 = m_frame[k];
-			UITexture uITexture4 = m_logo[k];
+			UITexture frame = m_frame[k];
+			UITexture logo = m_logo[k];
 			// An empty slot keeps a gray frame and hides both moving backgrounds.
 			if (unit == null)
 			{
-				uITexture3.color = F_GRAY;
-				LoadTexture(uITexture, pathname);
-				uITexture.gameObject.SetActive(false);
-				uITexture2.gameObject.SetActive(false);
+				frame.color = F_GRAY;
+				LoadTexture(bg, bgPath);
+				bg.gameObject.SetActive(false);
+				bg1.gameObject.SetActive(false);
 				continue;
 			}
-			uITexture.gameObject.SetActive(true);
-			uITexture2.gameObject.SetActive(true);
-			LoadTexture(uITexture, pathname2);
-			if (null == uITexture3 || null == uITexture4)
+			bg.gameObject.SetActive(true);
+			bg1.gameObject.SetActive(true);
+			LoadTexture(bg, bgPath2);
+			if (null == frame || null == logo)
 			{
 				D.Error("null == frame || null == logo");
 				continue;
@@ -562,39 +562,39 @@ public class UnitSetTeamDisplay : MonoBehaviour
 			switch (unit.getMetaUnit().UnitElement)
 			{
 			case MUnit.enumUnitElement.eBLUE:
-				uITexture3.color = F_BLUE;
-				uITexture.color = BG_BLUE;
-				LoadTexture(uITexture4, "icon_blue", true);
-				uITexture.color = BK_BLUE;
-				uITexture2.color = BK_BLUE;
+				frame.color = F_BLUE;
+				bg.color = BG_BLUE;
+				LoadTexture(logo, "icon_blue", true);
+				bg.color = BK_BLUE;
+				bg1.color = BK_BLUE;
 				break;
 			case MUnit.enumUnitElement.eGREEN:
-				uITexture3.color = F_GREEN;
-				uITexture.color = BG_GREEN;
-				LoadTexture(uITexture4, "icon_green", true);
-				uITexture.color = BK_GREEN;
-				uITexture2.color = BK_GREEN;
+				frame.color = F_GREEN;
+				bg.color = BG_GREEN;
+				LoadTexture(logo, "icon_green", true);
+				bg.color = BK_GREEN;
+				bg1.color = BK_GREEN;
 				break;
 			case MUnit.enumUnitElement.ePURPLE:
-				uITexture3.color = F_PURPLE;
-				uITexture.color = BG_PURPLE;
-				LoadTexture(uITexture4, "icon_purple", true);
-				uITexture.color = BK_PURPLE;
-				uITexture2.color = BK_PURPLE;
+				frame.color = F_PURPLE;
+				bg.color = BG_PURPLE;
+				LoadTexture(logo, "icon_purple", true);
+				bg.color = BK_PURPLE;
+				bg1.color = BK_PURPLE;
 				break;
 			case MUnit.enumUnitElement.eRED:
-				uITexture3.color = F_RED;
-				uITexture.color = BG_RED;
-				LoadTexture(uITexture4, "icon_red", true);
-				uITexture.color = BK_RED;
-				uITexture2.color = BK_RED;
+				frame.color = F_RED;
+				bg.color = BG_RED;
+				LoadTexture(logo, "icon_red", true);
+				bg.color = BK_RED;
+				bg1.color = BK_RED;
 				break;
 			case MUnit.enumUnitElement.eYELLOW:
-				uITexture3.color = F_YELLOW;
-				uITexture.color = BG_YELLOW;
-				LoadTexture(uITexture4, "icon_yellow", true);
-				uITexture.color = BK_YELLOW;
-				uITexture2.color = BK_YELLOW;
+				frame.color = F_YELLOW;
+				bg.color = BG_YELLOW;
+				LoadTexture(logo, "icon_yellow", true);
+				bg.color = BK_YELLOW;
+				bg1.color = BK_YELLOW;
 				break;
 			}
 			if (m_dispparent != null && k < m_dispparent.Length)
@@ -615,10 +615,10 @@ public class UnitSetTeamDisplay : MonoBehaviour
 	private void OnDragPressed(params object[] data)
 	{
 		// data[0] is the drag delta, and only its y part moves the panel.
-		float num = ((Vector2)data[0]).y;
+		float deltaY = ((Vector2)data[0]).y;
 		Vector3 localPosition = base.transform.localPosition;
 		Vector3 localPosition2 = base.transform.localPosition;
-		localPosition.y += num;
+		localPosition.y += deltaY;
 		// Dragging past the top clamps the panel there; Slide with identical endpoints takes zero
 		// time and just snaps, which also flips m_Image.
 		if (localPosition.y >= topPosition.y)
@@ -649,7 +649,7 @@ public class UnitSetTeamDisplay : MonoBehaviour
 		{
 			m_Deltas.Dequeue();
 		}
-		m_Deltas.Enqueue(num);
+		m_Deltas.Enqueue(deltaY);
 	}
 
 	/// <summary>
@@ -661,16 +661,16 @@ public class UnitSetTeamDisplay : MonoBehaviour
 	{
 		if (isMoving)
 		{
-			float num = 0f;
-			foreach (float m_Delta in m_Deltas)
+			float totalDelta = 0f;
+			foreach (float delta in m_Deltas)
 			{
-				num += m_Delta;
+				totalDelta += delta;
 			}
-			if (num > m_threshold)
+			if (totalDelta > m_threshold)
 			{
 				dragUp = true;
 			}
-			else if (num < 0f - m_threshold)
+			else if (totalDelta < 0f - m_threshold)
 			{
 				dragUp = false;
 			}
@@ -680,8 +680,8 @@ public class UnitSetTeamDisplay : MonoBehaviour
 			}
 			m_up = dragUp;
 			SetColliders(!dragUp);
-			Vector3 vector = ((!dragUp) ? (topPosition + new Vector3(0f, 0f - m_limit, 0f)) : topPosition);
-			StartCoroutine(Slide(base.transform.localPosition, vector, Mathf.Abs(num) > m_largeMovementThreshold));
+			Vector3 target = ((!dragUp) ? (topPosition + new Vector3(0f, 0f - m_limit, 0f)) : topPosition);
+			StartCoroutine(Slide(base.transform.localPosition, target, Mathf.Abs(totalDelta) > m_largeMovementThreshold));
 		}
 		m_Deltas.Clear();
 	}
@@ -754,10 +754,10 @@ public class UnitSetTeamDisplay : MonoBehaviour
 	public void EnableSquadFrameClick(bool bEnable)
 	{
 		SetColliders(bEnable);
-		BoxCollider component = m_Image.GetComponent<BoxCollider>();
-		if ((bool)component)
+		BoxCollider boxCollider = m_Image.GetComponent<BoxCollider>();
+		if ((bool)boxCollider)
 		{
-			component.enabled = bEnable;
+			boxCollider.enabled = bEnable;
 		}
 	}
 }
