@@ -80,11 +80,11 @@ public class UnitSlider : MonoBehaviour
 	{
 		D.Warn("Preview Slider");
 		int exp = unit.exp + _exp;
-		int num = unit.GetLevel(exp);
-		if (num < (int)unit.getMetaUnit().MaxLevel)
+		int level = unit.GetLevel(exp);
+		if (level < unit.getMetaUnit().MaxLevel)
 		{
-			progress = exp - unit.GetXPForLevel(num - 1);
-			slider_max = unit.GetXPForLevel(num) - unit.GetXPForLevel(num - 1);
+			progress = exp - unit.GetXPForLevel(level - 1);
+			slider_max = unit.GetXPForLevel(level) - unit.GetXPForLevel(level - 1);
 			m_expBar.sliderValue = progress / slider_max;
 			if ((bool)m_percent)
 			{
@@ -123,7 +123,7 @@ public class UnitSlider : MonoBehaviour
 	private IEnumerator LevelUp()
 	{
 		float overall_progress = 0f;
-		if (m_unit.GetCurrentLevel() == (int)m_unit.getMetaUnit().MaxLevel)
+		if (m_unit.GetCurrentLevel() == m_unit.getMetaUnit().MaxLevel)
 		{
 			SliderGlow(m_glow);
 			m_expBar.sliderValue = 1f;
@@ -174,7 +174,7 @@ public class UnitSlider : MonoBehaviour
 				}
 				progress = 0f;
 				slider_max = m_unit.GetXPForLevel(level) - m_unit.GetXPForLevel(level - 1);
-				if (slider_max == 0f || level == (int)m_unit.getMetaUnit().MaxLevel)
+				if (slider_max == 0f || level == m_unit.getMetaUnit().MaxLevel)
 				{
 					SliderGlow(true);
 					EvbeDor.Service.Get<SoundService>().Play("SFX_CARD_LEVELUP_ANIM");
