@@ -425,9 +425,9 @@ public class UnitSoloDisplay : MonoBehaviour
             var child = m_statsDisplay[ctr + 2].gameObject.transform.parent.Find("Bonus");
             if (child)
             {
-                UILabel text = child.GetComponent<UILabel>();
-                if (text)
-                    text.text = string.Format("(+{0}%)", bonusPercent[ctr]);
+                UILabel bonusLabel = child.GetComponent<UILabel>();
+                if (bonusLabel)
+                    bonusLabel.text = string.Format("(+{0}%)", bonusPercent[ctr]);
             }
         }
         
