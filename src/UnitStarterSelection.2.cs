@@ -97,13 +97,13 @@ public class UnitStarterSelection : MonoBehaviour
 			GameObject unit_object = UnityEngine.Object.Instantiate(prefab, prefab.transform.position, prefab.transform.rotation) as GameObject;
 			unit_object.SetActive(true);
 			unit_object.transform.parent = parent.transform;
-			PrefabAnchorPoint component = unit_object.GetComponent<PrefabAnchorPoint>();
-			if (component != null)
+			PrefabAnchorPoint anchorpoint = unit_object.GetComponent<PrefabAnchorPoint>();
+			if (anchorpoint != null)
 			{
 				// PrefabAnchorPoint supplies the per-unit scale and offset inside its slot.
 				// Without one, the world pose of the prefab is kept.
-				unit_object.transform.localScale = new Vector3(component.scaleX, component.scaleY, 1f);
-				unit_object.transform.localPosition = new Vector3(component.x, component.y, 0f);
+				unit_object.transform.localScale = new Vector3(anchorpoint.scaleX, anchorpoint.scaleY, 1f);
+				unit_object.transform.localPosition = new Vector3(anchorpoint.x, anchorpoint.y, 0f);
 			}
 		}
 		yield break;
@@ -142,46 +142,46 @@ public class UnitStarterSelection : MonoBehaviour
 		{
 			return;
 		}
-		string text = Text.Get("USS_TITLE", TextSubjectVerbAgreement.SINGULAR);
-		string text2 = string.Format(Text.Get("USS_CONTENT", TextSubjectVerbAgreement.SINGULAR), Text.Get(this.m_selected.getMetaUnit().UnitName, TextSubjectVerbAgreement.SINGULAR));
-		string text3 = Text.Get(this.m_selected.getMetaUnit().UnitName, TextSubjectVerbAgreement.SINGULAR);
-		if (text3 != string.Empty)
+		string title = Text.Get("USS_TITLE", TextSubjectVerbAgreement.SINGULAR);
+		string content = string.Format(Text.Get("USS_CONTENT", TextSubjectVerbAgreement.SINGULAR), Text.Get(this.m_selected.getMetaUnit().UnitName, TextSubjectVerbAgreement.SINGULAR));
+		string unitName = Text.Get(this.m_selected.getMetaUnit().UnitName, TextSubjectVerbAgreement.SINGULAR);
+		if (unitName != string.Empty)
 		{
 			switch (this.m_selected.getMetaUnit().UnitElement)
 			{
 			case MUnit.enumUnitElement.eRED:
 			{
-				if (text2.Contains(text3))
+				if (content.Contains(unitName))
 				{
 					// The red highlight colour here differs from the one used in
 					// DialMenuListControl.
-					string newValue = "[DC143C]" + text3 + "[-]";
-					text2 = text2.Replace(text3, newValue);
+					string newValue = "[DC143C]" + unitName + "[-]";
+					content = content.Replace(unitName, newValue);
 				}
 				break;
 			}
 			case MUnit.enumUnitElement.eGREEN:
 			{
-				if (text2.Contains(text3))
+				if (content.Contains(unitName))
 				{
-					string newValue = "[00FF00]" + text3 + "[-]";
-					text2 = text2.Replace(text3, newValue);
+					string newValue = "[00FF00]" + unitName + "[-]";
+					content = content.Replace(unitName, newValue);
 				}
 				break;
 			}
 			case MUnit.enumUnitElement.eBLUE:
 			{
-				if (text2.Contains(text3))
+				if (content.Contains(unitName))
 				{
-					string newValue = "[00BFFF]" + text3 + "[-]";
-					text2 = text2.Replace(text3, newValue);
+					string newValue = "[00BFFF]" + unitName + "[-]";
+					content = content.Replace(unitName, newValue);
 				}
 				break;
 			}
 			}
 		}
 		// No cancel callback is passed, and nothing here blocks repeated presses.
-		EvbeDor.Service.Get<PopupService>().ShowGeneralPopup(text, text2, ErrorType.OtherErrors, Text.Get("USS_BUTTON_POSITIVE", TextSubjectVerbAgreement.SINGULAR), new GalnovoAction(this.OnConfirm), Text.Get("USS_BUTTON_NEGATIVE", TextSubjectVerbAgreement.SINGULAR), null, true, false);
+		EvbeDor.Service.Get<PopupService>().ShowGeneralPopup(title, content, ErrorType.OtherErrors, Text.Get("USS_BUTTON_POSITIVE", TextSubjectVerbAgreement.SINGULAR), new GalnovoAction(this.OnConfirm), Text.Get("USS_BUTTON_NEGATIVE", TextSubjectVerbAgreement.SINGULAR), null, true, false);
 	}
 
 	private void OnConfirm(params object[] param)
@@ -190,7 +190,7 @@ public class UnitStarterSelection : MonoBehaviour
 		// is no capture animation in this flow.
 		this.m_HUD.Unlock(this.KEY);
 		GamePlayer gamePlayer = GameUtility.GetGamePlayer();
-		List<int> list = new List<int>
+		List<int> formation = new List<int>
 		{
 			0,
 			0,
@@ -200,59 +200,59 @@ public class UnitStarterSelection : MonoBehaviour
 		};
 		int[] unitIds = new int[3];
 		gamePlayer.units.Clear();
-		Unit unit;
-		Unit unit2;
-		Unit unit3;
+		Unit unit_0;
+		Unit unit_1;
+		Unit unit_2;
 		// This is the same squad setup as in DialMenuListControl.OnConfirm, and both copies must
 		// be kept identical.
 		if (this.m_selected.unit_id == 61u)
 		{
-			unit = gamePlayer.AddUnit(BH6Constants.STARTER_UNITS[0], true);
-			unit2 = gamePlayer.AddUnit(22u, true);
-			unit3 = gamePlayer.AddUnit(25u, true);
+			unit_0 = gamePlayer.AddUnit(BH6Constants.STARTER_UNITS[0], true);
+			unit_1 = gamePlayer.AddUnit(22u, true);
+			unit_2 = gamePlayer.AddUnit(25u, true);
 			AnalyticsManager.trackTutorial(0, 11);
 		}
 		else if (this.m_selected.unit_id == 94u)
 		{
-			unit = gamePlayer.AddUnit(BH6Constants.STARTER_UNITS[1], true);
-			unit2 = gamePlayer.AddUnit(13u, true);
-			unit3 = gamePlayer.AddUnit(22u, true);
+			unit_0 = gamePlayer.AddUnit(BH6Constants.STARTER_UNITS[1], true);
+			unit_1 = gamePlayer.AddUnit(13u, true);
+			unit_2 = gamePlayer.AddUnit(22u, true);
 			AnalyticsManager.trackTutorial(0, 12);
 		}
 		else
 		{
-			unit = gamePlayer.AddUnit(BH6Constants.STARTER_UNITS[2], true);
-			unit2 = gamePlayer.AddUnit(13u, true);
-			unit3 = gamePlayer.AddUnit(25u, true);
+			unit_0 = gamePlayer.AddUnit(BH6Constants.STARTER_UNITS[2], true);
+			unit_1 = gamePlayer.AddUnit(13u, true);
+			unit_2 = gamePlayer.AddUnit(25u, true);
 			AnalyticsManager.trackTutorial(0, 13);
 		}
 		AnalyticsManager.trackStarterBotSelection(this.m_selected.unit_id);
 		AnalyticsManager.trackFirstTimeUserQuestExperience(14, "starter_bot_selected");
-		unit.isInSquad = true;
-		unit2.isInSquad = true;
-		unit3.isInSquad = true;
-		unit.is_locked = true;
-		unit2.is_locked = true;
-		unit3.is_locked = true;
-		unitIds[0] = System.Convert.ToInt32(unit.ID);
-		unitIds[1] = System.Convert.ToInt32(unit2.ID);
-		unitIds[2] = System.Convert.ToInt32(unit3.ID);
-		list[0] = unitIds[0];
-		list[1] = unitIds[1];
-		list[2] = unitIds[2];
+		unit_0.isInSquad = true;
+		unit_1.isInSquad = true;
+		unit_2.isInSquad = true;
+		unit_0.is_locked = true;
+		unit_1.is_locked = true;
+		unit_2.is_locked = true;
+		unitIds[0] = System.Convert.ToInt32(unit_0.ID);
+		unitIds[1] = System.Convert.ToInt32(unit_1.ID);
+		unitIds[2] = System.Convert.ToInt32(unit_2.ID);
+		formation[0] = unitIds[0];
+		formation[1] = unitIds[1];
+		formation[2] = unitIds[2];
 		gamePlayer.formations.Clear();
 		for (int i = 0; i < 5; i++)
 		{
 			gamePlayer.formations.Add(new List<int>
 			{
-				(int)unit.ID,
+				(int)unit_0.ID,
 				0,
 				0,
 				0,
 				0
 			});
 		}
-		gamePlayer.ChangeFormation(gamePlayer.curr_formation_id, list, true);
+		gamePlayer.ChangeFormation(gamePlayer.curr_formation_id, formation, true);
 		if (UnitStarterSelection.ON_SQUAD_EDITED != null)
 		{
 			UnitStarterSelection.ON_SQUAD_EDITED.InvokeEvent(new object[0]);
