@@ -15,8 +15,8 @@ public static class WidgetExtensions
 	/// </summary>
 	public static void SetLocalizedText(this UILabel label, string key, bool fit = false, params object[] args)
 	{
-		string text = Text.Get(key);
-		label.text = (args != null && args.Length > 0) ? string.Format(text, args) : text;
+		string localized = Text.Get(key);
+		label.text = (args != null && args.Length > 0) ? string.Format(localized, args) : localized;
 		if (fit)
 		{
 			label.ConstraintSize();
