@@ -39,57 +39,57 @@ public class Utilities
     }
     public static string FormattedTimeSince(long timestamp, bool isExpiredTime)
 	{
-		DateTime result = EvbeDor.EvbeDorUtilities.ConvertFromUnixTimestamp(timestamp);
+		DateTime moment = EvbeDor.EvbeDorUtilities.ConvertFromUnixTimestamp(timestamp);
 		DateTime utcNow = DateTime.UtcNow;
 		// For an expiry time the sign is flipped, so a future moment counts as positive.
-		long num = (long)(utcNow - result).TotalSeconds;
-		string text = ((!isExpiredTime) ? " ago" : " later");
+		long elapsed = (long)(utcNow - moment).TotalSeconds;
+		string suffix = ((!isExpiredTime) ? " ago" : " later");
 		if (isExpiredTime)
 		{
-			num *= -1L;
-			if (num < 0)
+			elapsed *= -1L;
+			if (elapsed < 0)
 			{
-				num *= -1L;
-				text = " ago";
+				elapsed *= -1L;
+				suffix = " ago";
 			}
 		}
-		if (num < 60)
+		if (elapsed < 60)
 		{
-			if (num == 0)
+			if (elapsed == 0)
 			{
 				return "Just now";
 			}
-			return num + " second" + ((num <= 1) ? string.Empty : "s") + text;
+			return elapsed + " second" + ((elapsed <= 1) ? string.Empty : "s") + suffix;
 		}
 		// E.g. 150 s: 150 / 60 truncates to 2, giving "2 minutes ago".
-		if (num < 3600)
+		if (elapsed < 3600)
 		{
-			num /= 60;
-			return num + " minute" + ((num <= 1) ? string.Empty : "s") + text;
+			elapsed /= 60;
+			return elapsed + " minute" + ((elapsed <= 1) ? string.Empty : "s") + suffix;
 		}
-		if (num < 86400)
+		if (elapsed < 86400)
 		{
-			num /= 3600;
-			return num + " hour" + ((num <= 1) ? string.Empty : "s") + text;
+			elapsed /= 3600;
+			return elapsed + " hour" + ((elapsed <= 1) ? string.Empty : "s") + suffix;
 		}
-		if (num < 604800)
+		if (elapsed < 604800)
 		{
-			num /= 86400;
-			return num + " day" + ((num <= 1) ? string.Empty : "s") + text;
+			elapsed /= 86400;
+			return elapsed + " day" + ((elapsed <= 1) ? string.Empty : "s") + suffix;
 		}
 		// Months count as 30 days, so weeks top out at "4 weeks"; past 180 days the date is shown
 		// instead.
-		if (num < 2592000L)
+		if (elapsed < 2592000L)
 		{
-			num /= 604800;
-			return num + " week" + ((num <= 1) ? string.Empty : "s") + text;
+			elapsed /= 604800;
+			return elapsed + " week" + ((elapsed <= 1) ? string.Empty : "s") + suffix;
 		}
-		if (num < 15552000L)
+		if (elapsed < 15552000L)
 		{
-			num /= 2592000;
-			return num + " month" + ((num <= 1) ? string.Empty : "s") + text;
+			elapsed /= 2592000;
+			return elapsed + " month" + ((elapsed <= 1) ? string.Empty : "s") + suffix;
 		}
-		return result.ToString("dd/MM/yyyy");
+		return moment.ToString("dd/MM/yyyy");
 	}
 	
 	/// <summary>
