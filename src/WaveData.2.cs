@@ -25,15 +25,15 @@ public class WaveData : StateObject
     {
         base.FromDict(info);
 
-        object[] array = info.Get<object[]>("mobUnits");
-        if (array != null)
+        object[] mobUnitsArray = info.Get<object[]>("mobUnits");
+        if (mobUnitsArray != null)
         {
             mobUnits = new List<MobUnit>();
-            foreach (object obj in array)
+            foreach (object mobUnit in mobUnitsArray)
             {
                 // Null slots stay null so that unit positions match the saved order.
-                if(obj != null)
-                    this.mobUnits.Add(new MobUnit(obj as Dictionary<string, object>));
+                if(mobUnit != null)
+                    this.mobUnits.Add(new MobUnit(mobUnit as Dictionary<string, object>));
                 else
                     this.mobUnits.Add(null);
             }
@@ -44,18 +44,18 @@ public class WaveData : StateObject
 	{
 		Dictionary<string, object> dict = base.ToDict();	
 		
-		List<Dictionary<string, object>> array = new List<Dictionary<string, object>>();
+		List<Dictionary<string, object>> mob_units_dict = new List<Dictionary<string, object>>();
         // When mobUnits is null the key is left out, and loading then leaves mobUnits null.
         if (this.mobUnits != null)
         {
             foreach (Unit unit in this.mobUnits)
             {
                 if(unit != null)
-                    array.Add(unit.ToDict());
+                    mob_units_dict.Add(unit.ToDict());
                 else
-                    array.Add(null);
+                    mob_units_dict.Add(null);
             }
-			dict.Add("mobUnits", array);
+			dict.Add("mobUnits", mob_units_dict);
 		}
 		
 		return dict;
