@@ -377,7 +377,7 @@ public class BattleJobsTests
 		Assert.True(grade.STAR_THREE);
 	}
 
-	static MSkillSubGroup SubSkill(int turns, int affect = 99, int others = 0, int hp = 0)
+	static MSkillSubGroup SubSkill(int turns, int affect = (int)SkillManager.TargetEffectType.enumTargetEffectTypeAllElements, int others = 0, int hp = 0)
 	{
 		MSkillSubGroup sub = new MSkillSubGroup();
 		sub.FromDict(new DictionaryExtended(new Dictionary<string, object> { { "_id", 1 }, { "tr", turns }, { "afi", affect }, { "ot", others }, { "hp", hp }, { "skc", 100 }, { "sci", "" } }));
@@ -557,7 +557,7 @@ public class BattleJobsTests
 		int max = player.GetMaxHP();
 		int current = player.GetCurrentHP();
 		MSkillSubGroup sub = new MSkillSubGroup();
-		sub.FromDict(new DictionaryExtended(new Dictionary<string, object> { { "_id", 1 }, { "tr", 1 }, { "afi", 99 }, { "hp", 10 }, { "awhl", 30 }, { "skc", 100 }, { "sci", "" } }));
+		sub.FromDict(new DictionaryExtended(new Dictionary<string, object> { { "_id", 1 }, { "tr", 1 }, { "afi", (int)SkillManager.TargetEffectType.enumTargetEffectTypeAllElements }, { "hp", 10 }, { "awhl", 30 }, { "skc", 100 }, { "sci", "" } }));
 
 		Caster(puzzle).ApplyStatusEffectToGroupMember(new SkillData(0, "StatusEffectIncreaseStats", "", ""), sub);
 		EngineHost.Frame();
@@ -985,7 +985,7 @@ public class BattleJobsTests
 	[Fact]
 	public void ForcedTutorial_ADefeatAtTheSquadSetupStagePointsTheMapAtTheTeamTab()
 	{
-		PuzzleMain puzzle = FromTheMap((p) => { p.tutorialStep = 2; p.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.START_COMPLETE; });
+		PuzzleMain puzzle = FromTheMap((p) => { p.tutorialStep = (int)TutorialService.TUTORIALSTEP.SQUADSETUP; p.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.START_COMPLETE; });
 		Play(puzzle, () => { puzzle.waveManager.CurrentWave.ForEach((e) => { e._baseAP = 1000000; e._HP = e._baseHP = 1000000; }); return puzzle._retryPopup.activeSelf; }, 3000);
 		EngineHost.RunFrames(60);
 		Assert.True(EngineHost.Send("RetryPopup/Anchor Bottom/Buttons/No", "OnClick"));
