@@ -229,7 +229,7 @@ public class InfoJobsTests
 	[Fact]
 	public void TutorialStagesAdvanceFromTheStarterToTheSquadSetup()
 	{
-		GameRun.NewPlayer((p) => p.UNIT_MANAGEMENT_TUTORIAL = 0);
+		GameRun.NewPlayer((p) => p.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.START);
 		GameRun.PlayAgain(360, Play);
 		TutorialService tutorial = Service.Get<TutorialService>();
 		GamePlayer player = GameUtility.GetGamePlayer();
@@ -260,7 +260,7 @@ public class InfoJobsTests
 	[Fact]
 	public void StarterDialDraggedToTheSecondStarterAcceptsIt()
 	{
-		GameRun.NewPlayer((p) => p.UNIT_MANAGEMENT_TUTORIAL = 0);
+		GameRun.NewPlayer((p) => p.UNIT_MANAGEMENT_TUTORIAL = (int)TutorialService.TUTORIALSTEP.START);
 		string run = GameRun.PlayAgain(400, Play, "--drag 340:StarterDialMenu_Popup(Clone)/Dial/0:400,0");
 		Assert.DoesNotContain("[Exception]", run);
 		Assert.True(GameHost.Find("StarterDialMenu_Popup(Clone)/Dial/1").transform.position.magnitude < 0.001f);
