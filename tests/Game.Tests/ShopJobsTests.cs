@@ -228,12 +228,12 @@ public class ShopJobsTests
 			Service.Get<ShopService>().PurchaseBundle(bundle, now, null, (p) => failure = p[1]);
 			return failure;
 		}
-		Assert.Equal(ShopPurchaseFailureType.ItemExpired, Try(1, 1, 0, now - 60, 0));
-		Assert.Equal(ShopPurchaseFailureType.OverPurchaseLimit, Try(1, 2, 2, now + 3600, 0));
-		Assert.Equal(ShopPurchaseFailureType.EventTriggeredConditionNotFulfilled, Try(2, 0, 0, 0, 0, 10));
-		Assert.Equal(ShopPurchaseFailureType.NotEnoughPremiumCurrency, Try(0, 0, 0, 0, now + 3600));
-		Assert.Equal(ShopPurchaseFailureType.NotEnoughPremiumCurrency, Try(1, 0, 0, now + 3600, now));
-		Assert.Null(Try(1, 0, 0, now + 3600, now + 3600));
+		Assert.Equal(ShopPurchaseFailureType.ItemExpired, Try((int)BundleType.Event, 1, 0, now - 60, 0));
+		Assert.Equal(ShopPurchaseFailureType.OverPurchaseLimit, Try((int)BundleType.Event, 2, 2, now + 3600, 0));
+		Assert.Equal(ShopPurchaseFailureType.EventTriggeredConditionNotFulfilled, Try((int)BundleType.EventTriggered, 0, 0, 0, 0, 10));
+		Assert.Equal(ShopPurchaseFailureType.NotEnoughPremiumCurrency, Try((int)BundleType.Permanent, 0, 0, 0, now + 3600));
+		Assert.Equal(ShopPurchaseFailureType.NotEnoughPremiumCurrency, Try((int)BundleType.Event, 0, 0, now + 3600, now));
+		Assert.Null(Try((int)BundleType.Event, 0, 0, now + 3600, now + 3600));
 		// an unlimited bundle stays purchasable past its end; a limited one does not
 		Assert.True(new BundleObject { end_date = now - 60 }.CanPurchaseBundle());
 		Assert.False(new BundleObject { bundle_id = 71, purchase_limit = 5, end_date = now - 60 }.CanPurchaseBundle());
