@@ -405,10 +405,10 @@ public class EnemyController : MonoBehaviour {
 		
 		// The fill uses _baseHP, not GetActualMaxHP, so HP modifiers do not change the bar. A
 		// _baseHP of zero gives NaN (0/0) or infinity here.
-		float fillAmount = (float)this._HP / this._baseHP;
+		float fillValue = (float)this._HP / this._baseHP;
 
 		if(_HPFillBar)
-			_HPFillBar.fillAmount = (float)fillAmount;
+			_HPFillBar.fillAmount = fillValue;
 	}
 
 
