@@ -287,11 +287,11 @@ namespace EvbeDor.Analytics
 
         public static void TrackUnitEquipment(int unitID, bool attach)
         {
-            string flag = (attach) ? "1" : "0";
+            string attachEvent = (attach) ? "1" : "0";
             string item = quote(AnalyticsFileManager.getStringForTime())
                 + "," + quote(EvbeDorUtilities.getPlayerKey())
                 + "," + quote(unitID.ToString())
-                + "," + quote(flag);
+                + "," + quote(attachEvent);
 
             AnalyticsFileManager.Append("equ_unit_attach", item);
         }
