@@ -240,12 +240,12 @@ public class FriendListControl : MonoBehaviour {
 		
 		node.SetActive(true);
 
-		SocialPlayerListItem result = node.GetComponent<SocialPlayerListItem>();
-		if(result)
+		SocialPlayerListItem socialPlayerListItem = node.GetComponent<SocialPlayerListItem>();
+		if(socialPlayerListItem)
 		{
 			// The sort type is stored before SetData, because SetData uses it to choose which stat
 			// appears in the row.
-			result.m_socialPlayerOrderType = this.sortType;
+			socialPlayerListItem.m_socialPlayerOrderType = this.sortType;
 		}
 		node.GetComponent<SocialPlayerListItem>().SetData(friend);
 	}
