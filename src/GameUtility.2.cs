@@ -16,8 +16,8 @@ public class GameUtility
 	/// <param name="bOpen">If set to <c>true</c> b open.</param>
 	public static void OpenHUD(bool bOpen, HUDService.HUDType type = HUDService.HUDType.Both)
 	{
-        HUDService hUDService = EvbeDor.Service.Get<HUDService>();
-        hUDService.OpenHUD(bOpen, type);
+        HUDService hudSrvc = EvbeDor.Service.Get<HUDService>();
+        hudSrvc.OpenHUD(bOpen, type);
 	}
 
     public static void LaunchUnitDetailDisplay(uint unit_id, int level, GalnovoAction callback = null, bool _openHUDAfterExtraAction = false, bool showlock = true)
@@ -484,36 +484,36 @@ public class GameUtility
             timePassed = Math.Abs(timePassed);
         }
 
-        if (timePassed / (3600 * 24 * 365) > 0)
+        if (timePassed / BH6Constants.YEAR_IN_SECONDS > 0)
         {
-            long temp = timePassed / (3600 * 24 * 365);
+            long temp = timePassed / BH6Constants.YEAR_IN_SECONDS;
             ret = temp > 1 ? temp.ToString() + " " + Text.Get("YEARS") : temp.ToString() + " " + Text.Get("YEAR");
         }
-        else if (timePassed / (3600 * 24 * 365 / 12) > 0)
+        else if (timePassed / BH6Constants.MONTH_IN_SECONDS > 0)
         {
-            long temp = timePassed / (3600 * 24 * 365 / 12);
+            long temp = timePassed / BH6Constants.MONTH_IN_SECONDS;
             ret = temp > 1 ? temp.ToString() + " " + Text.Get("MONTHS") : temp.ToString() + " " + Text.Get("MONTH");
         }
-        else if (timePassed / (3600 * 24 * 7) > 0)
+        else if (timePassed / BH6Constants.WEEK_IN_SECONDS > 0)
         {
-            long temp = timePassed /(3600 * 24 * 7);
+            long temp = timePassed / BH6Constants.WEEK_IN_SECONDS;
             ret = temp > 1 ? temp.ToString() + " " + Text.Get("WEEKS") : temp.ToString() + " " + Text.Get("WEEK");
         }
-        else if (timePassed / (3600 * 24) > 0)
+        else if (timePassed / BH6Constants.DAY_IN_SECONDS > 0)
         {
-            long temp = timePassed / (3600 * 24);
+            long temp = timePassed / BH6Constants.DAY_IN_SECONDS;
             ret = temp > 1 ? temp.ToString() + " " + Text.Get("DAYS") : temp.ToString() + " " + Text.Get("DAY");
 
         }
-        else if (timePassed / 3600 > 0)
+        else if (timePassed / BH6Constants.HOUR_IN_SECONDS > 0)
         {
-            long temp = timePassed / 3600;
+            long temp = timePassed / BH6Constants.HOUR_IN_SECONDS;
             ret = temp > 1 ? temp.ToString() + " " + Text.Get("HOURS") : temp.ToString() + " " + Text.Get("HOUR");
         }
         else
         {
             // Minutes always use the plural key, even for 0 or 1.
-            ret = (timePassed / 60).ToString() + " " + Text.Get("MINS");
+            ret = (timePassed / BH6Constants.MINUTE_IN_SECONDS).ToString() + " " + Text.Get("MINS");
         }
         return ret;
     }
@@ -682,8 +682,8 @@ public class GameUtility
 			// Only the y of the interpolated vector is used. It runs from the max scale at
 			// MIN_BOSS_HEIGHT to the min scale at MAX_BOSS_HEIGHT. Vector3.Lerp clamps t to 0..1,
 			// so heights outside that range keep the end scales.
-			Bounds b = NGUIMath.CalculateRelativeWidgetBounds(boss.transform, boss.transform, true);
-			float height = b.extents.y * 2f;
+			Bounds bounds = NGUIMath.CalculateRelativeWidgetBounds(boss.transform, boss.transform, true);
+			float height = bounds.extents.y * 2f;
 			Vector3 newScale = Vector3.Lerp(new Vector3(BH6Constants.MIN_BOSS_HEIGHT,BH6Constants.WIDE_SCREEN_BOSS_MAX_SCALE,0)
 			                                ,new Vector3(BH6Constants.MAX_BOSS_HEIGHT,BH6Constants.WIDE_SCREEN_BOSS_MIN_SCALE,0)
 			                                ,(height - BH6Constants.MIN_BOSS_HEIGHT)/(BH6Constants.MAX_BOSS_HEIGHT - BH6Constants.MIN_BOSS_HEIGHT));
