@@ -106,28 +106,28 @@ public class GeneralPopupOrganizer : MonoBehaviour
       if(m_buttonArrangement == ButtonArrangement.HORIZONTAL)
       {
         //置くのウインドのY座標を決める
-        float obj1SizeY = NGUIMath.CalculateRelativeWidgetBounds(m_buttonList[0].transform).size.y * m_buttonList[0].transform.localScale.y;
+        float buttonSizeY = NGUIMath.CalculateRelativeWidgetBounds(m_buttonList[0].transform).size.y * m_buttonList[0].transform.localScale.y;
         // Every button in a row shares the first button's height for its y position.
-        float buttonY = y - m_buttonGap - obj1SizeY * 0.5f;
+        float buttonY = y - m_buttonGap - buttonSizeY * 0.5f;
         
-        foreach(GameObject obj1 in m_buttonList)
+        foreach(GameObject button in m_buttonList)
         {
-          Vector3 localPos = obj1.transform.localPosition;
-          obj1.transform.localPosition = new Vector3(localPos.x, buttonY, localPos.z);
+          Vector3 localPos = button.transform.localPosition;
+          button.transform.localPosition = new Vector3(localPos.x, buttonY, localPos.z);
         }
       }
       else if(m_buttonArrangement == ButtonArrangement.VERTICAL)
       {
         for(int i = 0; i < m_buttonList.Count; i++)
         {
-          GameObject obj1 = m_buttonList[i];
-          Vector3 localPos = obj1.transform.localPosition;
+          GameObject button = m_buttonList[i];
+          Vector3 localPos = button.transform.localPosition;
           
-          float obj1SizeY = NGUIMath.CalculateRelativeWidgetBounds(obj1.transform).size.y * obj1.transform.localScale.y;
+          float buttonSizeY = NGUIMath.CalculateRelativeWidgetBounds(button.transform).size.y * button.transform.localScale.y;
           // Button positions are centered, so each one drops by half its height before being
           // placed.
-          obj1.transform.localPosition = new Vector3(localPos.x, y - obj1SizeY * 0.5f, localPos.z);
-          y -= obj1SizeY + m_buttonGap;
+          button.transform.localPosition = new Vector3(localPos.x, y - buttonSizeY * 0.5f, localPos.z);
+          y -= buttonSizeY + m_buttonGap;
         }
       }
     }
