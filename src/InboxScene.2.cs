@@ -178,16 +178,16 @@ public class InboxScene : MonoBehaviour
         ADUtilServiceManager.onAndroidBackClicked += OnDetailCloseButtonClicked;
 
         // Get data for this instance of the inbox object
-        var temp = EvbeDor.Service.Get<InboxService>().GetInboxObject(unitMessage, id);
+        var inbox_object = EvbeDor.Service.Get<InboxService>().GetInboxObject(unitMessage, id);
 
         // If the lookup fails, the detail view stays open showing whatever it held before.
-        if(null == temp)
+        if(null == inbox_object)
         {
             return;
         }
         
         //// Inject data into the detail view
-        m_details.GetComponent<InboxDetails>().m_inboxObject = temp; 
+        m_details.GetComponent<InboxDetails>().m_inboxObject = inbox_object; 
         m_details.GetComponent<InboxDetails>().Refresh();
     }
 
