@@ -84,27 +84,27 @@ public class MXList : MonoBehaviour
 		int i;
 		for (i = 0; i < count; i++)
 		{
-			GameObject gameObject = null;
+			GameObject cur = null;
 			this.SwitchItemTemplate(this.m_listItemTemplate, i);
 			if (this.m_createdItems.Count > i)
 			{
-				gameObject = this.m_createdItems[i];
+				cur = this.m_createdItems[i];
 			}
 			else
 			{
-				gameObject = (UnityEngine.Object.Instantiate(this.m_listItemTemplate) as GameObject);
-				this.m_createdItems.Add(gameObject);
+				cur = (UnityEngine.Object.Instantiate(this.m_listItemTemplate) as GameObject);
+				this.m_createdItems.Add(cur);
 			}
 			// HorizontalRight steps +size on x. Every other list type steps -size on y. For
 			// example, with size 100, index 2 sits at x=200 or at y=-200.
-			float num = (float)(this.m_size * i) * (float)((this.m_listType != ListType.HorizontalRight) ? 0 : 1);
-			float num2 = (float)(-(float)this.m_size) * (float)i * (float)((this.m_listType != ListType.HorizontalRight) ? 1 : 0);
-			gameObject.transform.parent = base.transform;
-			gameObject.transform.localPosition = Vector3.zero;
-			gameObject.transform.localPosition += new Vector3(num, num2, 0f);
-			gameObject.transform.localScale = Vector3.one;
-			gameObject.SetActive(true);
-			gameObject.name = i.ToString();
+			float pos_x = (float)(this.m_size * i) * (float)((this.m_listType != ListType.HorizontalRight) ? 0 : 1);
+			float pos_y = (-(float)this.m_size) * (float)i * (float)((this.m_listType != ListType.HorizontalRight) ? 1 : 0);
+			cur.transform.parent = base.transform;
+			cur.transform.localPosition = Vector3.zero;
+			cur.transform.localPosition += new Vector3(pos_x, pos_y, 0f);
+			cur.transform.localScale = Vector3.one;
+			cur.SetActive(true);
+			cur.name = i.ToString();
 			this.RefreshListContent(i);
 		}
 		for (int j = i; j < this.m_createdItems.Count; j++)
