@@ -60,27 +60,27 @@ public class MXListItem : MonoBehaviour
 	private void Update()
 	{
 		this.UpdateTransformPos();
-		float num = 0f;
-		float num2 = 0f;
-		float num3 = 0f;
-		float num4 = 0f;
+		float parentStartPos = 0f;
+		float offset_x = 0f;
+		float offset_y = 0f;
+		float curParentPos = 0f;
 		if (this.m_listType == ListType.HorizontalRight)
 		{
-			num4 = base.transform.parent.localPosition.x + base.transform.localPosition.x;
+			curParentPos = base.transform.parent.localPosition.x + base.transform.localPosition.x;
 			// The jump distance is the span of all created items. For example, 5 items of size 100
 			// jump 500.
-			num2 = (float)this.m_totalCreatedItem * this.m_itemSize;
-			num3 = 0f;
-			num = this.m_parentStartPos.x;
+			offset_x = (float)this.m_totalCreatedItem * this.m_itemSize;
+			offset_y = 0f;
+			parentStartPos = this.m_parentStartPos.x;
 			// Upper bound: size*(created-2) from the start position. A looping list also allows a
 			// second item of slack on the lower side.
-			float num5 = this.m_itemSize * (float)(this.m_totalCreatedItem - 2) + num;
-			float num6 = (!this.m_loop) ? (-this.m_itemSize + num) : ((float)(-(float)(this.m_itemSize * 2)) + num);
-			if (num4 > num5)
+			float large_measurement = this.m_itemSize * (float)(this.m_totalCreatedItem - 2) + parentStartPos;
+			float small_measurement = (!this.m_loop) ? (-this.m_itemSize + parentStartPos) : (-(float)(this.m_itemSize * 2) + parentStartPos);
+			if (curParentPos > large_measurement)
 			{
 				if (this.m_currentIndex >= this.m_totalCreatedItem || this.m_loop)
 				{
-					base.transform.localPosition -= new Vector3(num2, num3, 0f);
+					base.transform.localPosition -= new Vector3(offset_x, offset_y, 0f);
 					// The index moves back by one pool length. When looping, a negative result
 					// wraps to the end of the real data, so -2 with 10 real items becomes 8.
 					this.m_currentIndex -= this.m_totalCreatedItem;
@@ -91,9 +91,9 @@ public class MXListItem : MonoBehaviour
 					this.UpdateItem(this.m_currentIndex);
 				}
 			}
-			else if (num4 < num6 && (this.m_currentIndex < this.m_totalRealItem - this.m_totalCreatedItem || this.m_loop))
+			else if (curParentPos < small_measurement && (this.m_currentIndex < this.m_totalRealItem - this.m_totalCreatedItem || this.m_loop))
 			{
-				base.transform.localPosition += new Vector3(num2, num3, 0f);
+				base.transform.localPosition += new Vector3(offset_x, offset_y, 0f);
 				this.m_currentIndex += this.m_totalCreatedItem;
 				if (this.m_loop)
 				{
@@ -106,19 +106,19 @@ public class MXListItem : MonoBehaviour
 		}
 		else
 		{
-			num4 = base.transform.parent.localPosition.y + base.transform.localPosition.y;
-			num2 = 0f;
-			num3 = (float)this.m_totalCreatedItem * this.m_itemSize;
-			num = this.m_parentStartPos.y;
+			curParentPos = base.transform.parent.localPosition.y + base.transform.localPosition.y;
+			offset_x = 0f;
+			offset_y = (float)this.m_totalCreatedItem * this.m_itemSize;
+			parentStartPos = this.m_parentStartPos.y;
 			// The vertical version mirrors the horizontal logic, with signs reversed because items
 			// stack downwards on y.
-			float num7 = -this.m_itemSize * (float)(this.m_totalCreatedItem - 2) + num;
-			float num8 = (!this.m_loop) ? (this.m_itemSize + num) : ((float)this.m_itemSize * 2f + num);
-			if (num4 < num7)
+			float small_measurement = -this.m_itemSize * (float)(this.m_totalCreatedItem - 2) + parentStartPos;
+			float large_measurement = (!this.m_loop) ? (this.m_itemSize + parentStartPos) : ((float)this.m_itemSize * 2f + parentStartPos);
+			if (curParentPos < small_measurement)
 			{
 				if (this.m_currentIndex >= this.m_totalCreatedItem || this.m_loop)
 				{
-					base.transform.localPosition += new Vector3(num2, num3, 0f);
+					base.transform.localPosition += new Vector3(offset_x, offset_y, 0f);
 					this.m_currentIndex -= this.m_totalCreatedItem;
 					if (this.m_loop && this.m_currentIndex < 0)
 					{
@@ -127,9 +127,9 @@ public class MXListItem : MonoBehaviour
 					this.UpdateItem(this.m_currentIndex);
 				}
 			}
-			else if (num4 >= num8 && (this.m_currentIndex < this.m_totalRealItem - this.m_totalCreatedItem || this.m_loop))
+			else if (curParentPos >= large_measurement && (this.m_currentIndex < this.m_totalRealItem - this.m_totalCreatedItem || this.m_loop))
 			{
-				base.transform.localPosition -= new Vector3(num2, num3, 0f);
+				base.transform.localPosition -= new Vector3(offset_x, offset_y, 0f);
 				this.m_currentIndex += this.m_totalCreatedItem;
 				if (this.m_loop)
 				{
