@@ -42,10 +42,10 @@ public class OptionListButton : MonoBehaviour
 		m_buttonType = type;
 		m_labelButton.SetLocalizedText(buttonName, true);
 		m_labelDescription.SetLocalizedText(name, true);
-		string text = ((!GameUtility.GetGamePlayer().pushNotificationEnabled) ? Text.Get("OPTIONS_NOTIFICATION_OFF") : Text.Get("OPTIONS_NOTIFICATION_ON"));
+		string notificationToggle = ((!GameUtility.GetGamePlayer().pushNotificationEnabled) ? Text.Get("OPTIONS_NOTIFICATION_OFF") : Text.Get("OPTIONS_NOTIFICATION_ON"));
 		if (type == BUTTONTYPE.NOTIFICATION)
 		{
-			m_labelButton.SetLocalizedText(text.ToUpper(), true);
+			m_labelButton.SetLocalizedText(notificationToggle.ToUpper(), true);
 		}
 		LoadSprites();
 	}
