@@ -726,15 +726,15 @@ public class PostBattleHandler2 : MonoBehaviour
             {
                 m_level_slider.sliderValue = 1.0f;
             }
-            float temp = 5.0f;
+            float fillSpeed = 5.0f;
 
             // The fill speed scales with total EXP, so large totals still finish quickly. For
             // example, 40 previous plus 30 gained, times 5, over slider_max 100 gives 3.5
             // bar-lengths per second. With no previous EXP the speed stays at 5 / slider_max.
             if (m_battle.prevPlayerEXP != 0)
-                temp *= (m_battle.player_exp_gained + m_battle.prevPlayerEXP);
+                fillSpeed *= (m_battle.player_exp_gained + m_battle.prevPlayerEXP);
 
-            m_level_slider.sliderValue += Time.deltaTime * temp / slider_max;
+            m_level_slider.sliderValue += Time.deltaTime * fillSpeed / slider_max;
             // With no previous EXP, the level-up screen is scheduled once, 0.2 s into the fill.
             // bantarget stops it from being queued again on every frame.
             if (m_battle.prevPlayerEXP == 0 && bantarget == false)
