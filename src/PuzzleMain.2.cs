@@ -871,13 +871,11 @@ public class PuzzleMain : MonoBehaviour
 		EvbeDor.Service.Get<HUDService>().OpenHUD(false, HUDService.HUDType.Both);
 		if (this.lootCoinsLabelHUD)
 		{
-			string text = this.lootCoinsCount.ToString();
-			this.lootCoinsLabelHUD.text = text;
+			this.lootCoinsLabelHUD.text = this.lootCoinsCount.ToString();
 		}
 		if (this.lootDarumaLabelHUD)
 		{
-			string text2 = this.lootDarumaCount.ToString();
-			this.lootDarumaLabelHUD.text = text2;
+			this.lootDarumaLabelHUD.text = this.lootDarumaCount.ToString();
 		}
 		this._skillManager = (base.gameObject.GetComponent(typeof(SkillManager)) as SkillManager);
 		this._playerHp = this._playerBaseHp;
@@ -2764,33 +2762,33 @@ public class PuzzleMain : MonoBehaviour
 	/// triggered by powers. A gem already queued is ignored, which stops a stripe or bomb from
 	/// bursting the same gem twice.
 	/// </summary>
-	private IEnumerator AddToAttackingBotsCO(UnityEngine.GameObject obj, bool destroyObjectAfter = false)
+	private IEnumerator AddToAttackingBotsCO(UnityEngine.GameObject gem, bool destroyObjectAfter = false)
 	{
-		if (obj != null && !this._attackingBots.Contains(obj))
+		if (gem != null && !this._attackingBots.Contains(gem))
 		{
-			Tile t = (obj.GetComponent(typeof(Tile)) as Tile);
+			Tile t = (gem.GetComponent(typeof(Tile)) as Tile);
 			// With destroyObjectAfter the gem is not added to _attackingBots, so
 			// TransitionBotsAttack leaves its cell alone; the gem is destroyed here after the
 			// burst instead.
 			if (!destroyObjectAfter)
 			{
-				this._attackingBots.Add(obj);
+				this._attackingBots.Add(gem);
 			}
 			// orbBurstSFX and the particle array are indexed by tile type, so the type's int value
 			// must lie within both arrays.
 			EvbeDor.Service.Get<SoundService>().PlayOnUpdate(this.orbBurstSFX[(int)t.Type]);
-			UnityEngine.GameObject effect = UnityEngine.Object.Instantiate(BattlePrefabsManager.Instance._particleMatchEffect[(int)t.Type], obj.transform.position, obj.transform.rotation) as UnityEngine.GameObject;
+			UnityEngine.GameObject effect = UnityEngine.Object.Instantiate(BattlePrefabsManager.Instance._particleMatchEffect[(int)t.Type], gem.transform.position, gem.transform.rotation) as UnityEngine.GameObject;
 			this._animHoldCount++;
 			yield return new WaitForSeconds(PuzzleConstants.Instance.GemBurstTime);
 			if (!t.ExtraActionDone)
 			{
-				this.DoTileExtraAction(obj);
+				this.DoTileExtraAction(gem);
 			}
 			yield return new WaitForFixedUpdate();
 			this._animHoldCount--;
 			if (destroyObjectAfter)
 			{
-				UnityEngine.Object.Destroy(obj);
+				UnityEngine.Object.Destroy(gem);
 			}
 		}
 		yield break;
@@ -2925,15 +2923,15 @@ public class PuzzleMain : MonoBehaviour
 	/// <summary>
 	/// Returns null for types outside the trail array.
 	/// </summary>
-	private UnityEngine.GameObject AttachTail(UnityEngine.GameObject obj)
+	private UnityEngine.GameObject AttachTail(UnityEngine.GameObject gem)
 	{
-		int index = (int)(obj.GetComponent(typeof(Tile)) as Tile)._tileType;
+		int index = (int)(gem.GetComponent(typeof(Tile)) as Tile)._tileType;
 		if (index < 0 || index > BattlePrefabsManager.Instance._particleFlyTrail.GetUpperBound(0))
 		{
 			D.Log("invalid index: " + index, false);
 			return null;
 		}
-		UnityEngine.GameObject effect = UnityEngine.Object.Instantiate(BattlePrefabsManager.Instance._particleFlyTrail[index], obj.transform.position, base.transform.rotation) as UnityEngine.GameObject;
+		UnityEngine.GameObject effect = UnityEngine.Object.Instantiate(BattlePrefabsManager.Instance._particleFlyTrail[index], gem.transform.position, base.transform.rotation) as UnityEngine.GameObject;
 		return effect;
 	}
 	
@@ -4528,12 +4526,12 @@ public class PuzzleMain : MonoBehaviour
 		}
 	}
 	
-	private bool IsGettingSwap(UnityEngine.GameObject obj)
+	private bool IsGettingSwap(UnityEngine.GameObject gem)
 	{
 		bool inSwap = false;
 		foreach (PuzzleMain.SwapPair pair in this.swapPairList)
 		{
-			if (obj == pair.gemA || obj == pair.gemB)
+			if (gem == pair.gemA || gem == pair.gemB)
 			{
 				inSwap = true;
 				break;
@@ -4893,8 +4891,7 @@ public class PuzzleMain : MonoBehaviour
 				this.battleData.materials_gained.Add(material);
 				if (this.lootDarumaLabelHUD && this.lootDarumaHUD)
 				{
-					string text = (this.battleData.materials_gained.Count + this.battleData.units_gained.Count).ToString();
-					this.lootDarumaLabelHUD.text = text;
+					this.lootDarumaLabelHUD.text = (this.battleData.materials_gained.Count + this.battleData.units_gained.Count).ToString();
 					this.OnTweenHUD(this.lootDarumaHUD.gameObject);
 					this.OnTweenHUD(this.lootDarumaLabelHUD.gameObject);
 				}
@@ -4909,8 +4906,7 @@ public class PuzzleMain : MonoBehaviour
 				this.battleData.units_gained.Add(newUnit);
 				if (this.lootDarumaLabelHUD && this.lootDarumaHUD)
 				{
-					string text2 = (this.battleData.materials_gained.Count + this.battleData.units_gained.Count).ToString();
-					this.lootDarumaLabelHUD.text = text2;
+					this.lootDarumaLabelHUD.text = (this.battleData.materials_gained.Count + this.battleData.units_gained.Count).ToString();
 					this.OnTweenHUD(this.lootDarumaHUD.gameObject);
 					this.OnTweenHUD(this.lootDarumaLabelHUD.gameObject);
 				}
@@ -4929,8 +4925,7 @@ public class PuzzleMain : MonoBehaviour
 				this.battleData.coins_gained += (uint)newCoin;
 				if (this.lootCoinsLabelHUD && this.lootCoinsHUD)
 				{
-					string text3 = this.battleData.coins_gained.ToString();
-					this.lootCoinsLabelHUD.text = text3;
+					this.lootCoinsLabelHUD.text = this.battleData.coins_gained.ToString();
 					this.OnTweenHUD(this.lootCoinsLabelHUD.gameObject);
 					this.OnTweenHUD(this.lootCoinsHUD.gameObject);
 				}
