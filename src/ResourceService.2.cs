@@ -309,21 +309,21 @@ public class ResourceService : EvbeDor.CSingleton
 				Dictionary<string, Dictionary<string,int>> rdict = base_obj.GetResourceListAndVersions();
 				foreach(var item in rdict)
 				{
-					foreach (var item1 in item.Value) 
+					foreach (var fileEntry in item.Value) 
 		            {
-						int versionLocal = GetLocalAssetVersion(item1.Key);
-						int versionRemote = item1.Value;
+						int versionLocal = GetLocalAssetVersion(fileEntry.Key);
+						int versionRemote = fileEntry.Value;
 						bool isDownload = false;
 						
 						string pathName = GetPathForKey(item.Key);
-						string filepath = LocalPath.DLCPath + pathName + item1.Key;
+						string filepath = LocalPath.DLCPath + pathName + fileEntry.Key;
 						bool isDLCExist = System.IO.File.Exists(filepath);
 						// A downloaded file is fetched again only when the remote version is newer
 						// than the recorded one.
 						if(isDLCExist && versionRemote > versionLocal){ isDownload = true; }
 						else if(!isDLCExist)
 						{
-							string streamingAssetPath = CheckURLValidity(StreamingAssetPath()) + pathName + item1.Key;
+							string streamingAssetPath = CheckURLValidity(StreamingAssetPath()) + pathName + fileEntry.Key;
 							bool isSAExist = System.IO.File.Exists(streamingAssetPath);
 							// A bundled asset with no recorded version reads as 0, so any remote
 							// version above 0 forces a download.
@@ -333,17 +333,17 @@ public class ResourceService : EvbeDor.CSingleton
 						if(isDownload)
 						{	
 							Dictionary<string,object> dItem = new Dictionary<string, object>();
-							string subpath = pathName + item1.Key;
-							if(item1.Value > 0)
+							string subpath = pathName + fileEntry.Key;
+							if(fileEntry.Value > 0)
 							{
 								// Versioned files are fetched as "name.version" but saved under
 								// the plain name.
-								subpath += "." + item1.Value;
+								subpath += "." + fileEntry.Value;
 							}
 							dItem.Add("DLC_SUB_PATH", subpath);
-							dItem.Add("DLC_FILE_NAME", item1.Key);
+							dItem.Add("DLC_FILE_NAME", fileEntry.Key);
 							dItem.Add("DLC_SAVE_PATH", CheckURLValidity(LocalPath.DLCPath) + pathName);
-							dItem.Add("DLC_VERSION", item1.Value.ToString());
+							dItem.Add("DLC_VERSION", fileEntry.Value.ToString());
 							dItem.Add("DLC_REF", base_obj);
 							returnList.Add(dItem);
 						}
