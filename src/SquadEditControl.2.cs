@@ -59,8 +59,8 @@ public class SquadEditControl : MonoBehaviour
         GamePlayer player = GameUtility.GetGamePlayer();
         if (m_teamcap != null)
         {
-            string text = Text.Get("BM_SQUAD_SELECT_COST", TextSubjectVerbAgreement.SINGULAR);
-            m_teamcap.text = text + string.Format("{0}/{1}", 0, player.getMetaPlayerLevel(player.level).team_capacity_cap);
+            string squadselect_cost = Text.Get("BM_SQUAD_SELECT_COST", TextSubjectVerbAgreement.SINGULAR);
+            m_teamcap.text = squadselect_cost + string.Format("{0}/{1}", 0, player.getMetaPlayerLevel(player.level).team_capacity_cap);
         }
     }
 
@@ -284,8 +284,8 @@ public class SquadEditControl : MonoBehaviour
         GamePlayer player = GameUtility.GetGamePlayer();
         if (m_teamcap != null)
         {
-            string text = Text.Get("BM_SQUAD_SELECT_COST", TextSubjectVerbAgreement.SINGULAR);
-            m_teamcap.text = text + string.Format("{0}/{1}",cost,player.getMetaPlayerLevel(player.level).team_capacity_cap);
+            string squadselect_cost = Text.Get("BM_SQUAD_SELECT_COST", TextSubjectVerbAgreement.SINGULAR);
+            m_teamcap.text = squadselect_cost + string.Format("{0}/{1}",cost,player.getMetaPlayerLevel(player.level).team_capacity_cap);
         }
     }
 
