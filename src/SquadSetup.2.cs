@@ -196,13 +196,13 @@ public class SquadSetup : MonoBehaviour
 		for(int i = 0; i < m_formationGroups.Count; i++)
 			for(int j = 0; j < TEAM_SIZE; j++)
 			{
-				int temp = m_formationGroups[i][j];
-				if(temp == 0)
+				int unitID = m_formationGroups[i][j];
+				if(unitID == 0)
 					continue;
 				
 				// Unit IDs are looked up by their string form, for example 42 as "42"; an ID
 				// missing from player.units throws here.
-				player.units[temp.ToString()].isInSquad = true;
+				player.units[unitID.ToString()].isInSquad = true;
 			}
 		
 		for(int i = 0; i < m_formationGroups.Count; i++)
@@ -257,10 +257,10 @@ public class SquadSetup : MonoBehaviour
 	
 	public void UnitSelectedAtEditTeamPage(uint ID)
 	{
-		List<int> temp = m_formationGroups[m_currentSelectedTeam];
+		List<int> selectedTeamFormation = m_formationGroups[m_currentSelectedTeam];
 		// Writes into the list held in m_formationGroups, so no reassignment is needed; a uint
 		// above int.MaxValue throws in Convert.ToInt32.
-		temp[m_currentSelectedSlot] = System.Convert.ToInt32(ID);;
+		selectedTeamFormation[m_currentSelectedSlot] = System.Convert.ToInt32(ID);;
 		
 		CreateTeamSetupPage();
 		onCreatePageDone(m_editTeamPage, m_teamSetupPage);
