@@ -176,19 +176,19 @@ public static class Text
 	/// </summary>
 	public static void LoadLocalizedTextFromDisk(TextAsset textDatasheet)
 	{
-		List<List<string>> list = textDatasheet.text.Parse();
-		m_textLength = list.Count;
-		for (int i = 1; i < list.Count; i++)
+		List<List<string>> rows = textDatasheet.text.Parse();
+		m_textLength = rows.Count;
+		for (int i = 1; i < rows.Count; i++)
 		{
-			string text = list[i][0].Trim();
-			string value = list[i][1].Trim();
-			if (!s_TextDict.ContainsKey(text))
+			string keys = rows[i][0].Trim();
+			string localized = rows[i][1].Trim();
+			if (!s_TextDict.ContainsKey(keys))
 			{
-				s_TextDict.Add(text, value);
+				s_TextDict.Add(keys, localized);
 			}
 			else
 			{
-				Debug.LogWarning("Complain duplicate key: " + text);
+				Debug.LogWarning("Complain duplicate key: " + keys);
 			}
 		}
 	}
@@ -199,44 +199,44 @@ public static class Text
 	/// </summary>
 	public static void LoadLocalizedTextFromDLC(bool overWrite)
 	{
-		TextAsset textAsset = Service.Get<GlobalAssetService>().getAsset("g4", "localized") as TextAsset;
-		if (textAsset == null)
+		TextAsset textDatasheet = Service.Get<GlobalAssetService>().getAsset("g4", "localized") as TextAsset;
+		if (textDatasheet == null)
 		{
 			LoadLocalizedTextFromDisk();
 			return;
 		}
-		List<List<string>> list = textAsset.text.Parse();
-		m_textLength = list.Count;
-		for (int i = 1; i < list[0].Count; i++)
+		List<List<string>> rows = textDatasheet.text.Parse();
+		m_textLength = rows.Count;
+		for (int i = 1; i < rows[0].Count; i++)
 		{
-			TextLanguage textLanguageFromISOCode = getTextLanguageFromISOCode(list[0][i]);
+			TextLanguage currentLanguage = getTextLanguageFromISOCode(rows[0][i]);
 			// With overWrite, a language already present is replaced by this sheet's text;
 			// otherwise the existing entry is kept.
-			if (overWrite && s_LanguageDict.ContainsKey(textLanguageFromISOCode))
+			if (overWrite && s_LanguageDict.ContainsKey(currentLanguage))
 			{
-				s_LanguageDict[textLanguageFromISOCode] = null;
-				s_LanguageDict.Remove(textLanguageFromISOCode);
+				s_LanguageDict[currentLanguage] = null;
+				s_LanguageDict.Remove(currentLanguage);
 			}
-			if (s_LanguageDict.ContainsKey(textLanguageFromISOCode))
+			if (s_LanguageDict.ContainsKey(currentLanguage))
 			{
 				continue;
 			}
-			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			for (int j = 1; j < list.Count; j++)
+			Dictionary<string, string> s_TextDictRef = new Dictionary<string, string>();
+			for (int j = 1; j < rows.Count; j++)
 			{
-				string text = list[j][0].Trim();
+				string keys = rows[j][0].Trim();
 				// Each language reads its own column; a row too short for it gives an empty string.
-				string value = list[j].Count > i ? list[j][i].Trim() : string.Empty;
-				if (!dictionary.ContainsKey(text))
+				string localized = rows[j].Count > i ? rows[j][i].Trim() : string.Empty;
+				if (!s_TextDictRef.ContainsKey(keys))
 				{
-					dictionary.Add(text, value);
+					s_TextDictRef.Add(keys, localized);
 				}
-				else if (!value.Equals(dictionary[text]))
+				else if (!localized.Equals(s_TextDictRef[keys]))
 				{
-					Debug.LogWarning("Complain duplicate key: " + text + "with different values");
+					Debug.LogWarning("Complain duplicate key: " + keys + "with different values");
 				}
 			}
-			s_LanguageDict.Add(textLanguageFromISOCode, dictionary);
+			s_LanguageDict.Add(currentLanguage, s_TextDictRef);
 		}
 	}
 
@@ -259,7 +259,7 @@ public static class Text
 
 	public static void LoadLocalizedTextFromDisk()
 	{
-		TextAsset textAsset = Service.Get<AssetService>().LoadFromResource("Text", "localized") as TextAsset;
+		TextAsset textDatasheet = Service.Get<AssetService>().LoadFromResource("Text", "localized") as TextAsset;
 		List<List<string>> rows = new List<List<string>>();
 		// A downloaded localized.csv takes priority over the bundled resource, which is still
 		// loaded and later unloaded either way.
@@ -270,7 +270,7 @@ public static class Text
 		}
 		else
 		{
-			rows = textAsset.text.Parse();
+			rows = textDatasheet.text.Parse();
 		}
 		m_textLength = rows.Count;
 		for (int i = 1; i < rows[0].Count; i++)
@@ -313,7 +313,7 @@ public static class Text
 				s_LanguageDict.Add(currentLanguage, texts);
 			}
 		}
-		Resources.UnloadAsset(textAsset);
+		Resources.UnloadAsset(textDatasheet);
 	}
 
 	public static TextLanguage GetCurrentLanguage()
