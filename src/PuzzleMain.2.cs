@@ -5190,7 +5190,6 @@ public class PuzzleMain : MonoBehaviour
 	/// </summary>
 	private IEnumerator DoAnimForStripeAndBomb(Tile a, Tile b)
 	{
-		this.gemsInAnimation = 0;
 		UnityEngine.GameObject bombEffect = UnityEngine.Object.Instantiate(BattlePrefabsManager.Instance._bombParticleEffect, a.gameObject.transform.position + new UnityEngine.Vector3(0f, 0f, -0.5f), Quaternion.identity) as UnityEngine.GameObject;
 		List<UnityEngine.GameObject> affectedTiles = new List<UnityEngine.GameObject>();
 		int kRowWidth = 1;

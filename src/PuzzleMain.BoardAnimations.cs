@@ -367,11 +367,9 @@ public partial class PuzzleMain : MonoBehaviour
     /* Special Gem Animator Members*/
     private IEnumerator DoAnimForStripeAndBomb(Tile a, Tile b)
     {
-        // Resets the counter so the waits below count only this combo's bursts. Phase one clears
-        // the three rows centred on a's row (clamped at 0), and phase two clears the three columns
-        // centred on a's column. Each phase registers its tiles as a match, waits for the bursts
-        // and then destroys them.
-        gemsInAnimation = 0;
+        // Phase one clears the three rows centred on a's row (clamped at 0), and phase two clears
+        // the three columns centred on a's column. Each phase registers its tiles as a match, waits
+        // for the bursts and then destroys them.
         GameObject bombEffect;
         bombEffect = Instantiate(BattlePrefabsManager.Instance._bombParticleEffect, a.gameObject.transform.position + new Vector3(0.0f, 0.0f, -0.5f), Quaternion.identity) as GameObject;
         List<GameObject> affectedTiles = new List<GameObject>();

@@ -217,6 +217,28 @@ public class BattleJobsTests
 		Assert.Equal(0, battle._currentBonusCount);
 	}
 
+	// a stripe swapped with a bomb bursts the three rows about the bomb, then its three columns; each band goes only
+	// once its own bursts are over, though other gems were still bursting as it began
+	[Fact]
+	public void StripeAndBomb_ABandGoesOnceItsOwnBurstsAreOver()
+	{
+		PuzzleMain puzzle = EnterBattle(Quest);
+		EngineHost.RunFrames(60);
+		System.Reflection.BindingFlags hidden = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+		// eight gems of rows 3 and 4, in neither band, start bursting (0.6 s)
+		foreach (GameObject gem in Enumerable.Range(2, 4).SelectMany((x) => new[] { puzzle.gemArray[x, 3], puzzle.gemArray[x, 4] }))
+		{
+			puzzle.StartCoroutine((System.Collections.IEnumerator)typeof(PuzzleMain).GetMethod("AddToAttackingBotSpecial", hidden).Invoke(puzzle, new object[] { gem, 0f, false, false, false, null }));
+		}
+		// the bomb at (0,0): rows 0 and 1 burst, the farthest gem (5,0) 0.375 s after the bomb's column, until 0.975 s
+		GameObject farthest = puzzle.gemArray[5, 0];
+		puzzle.StartCoroutine((System.Collections.IEnumerator)typeof(PuzzleMain).GetMethod("DoAnimForStripeAndBomb", hidden).Invoke(puzzle, new object[] { puzzle.gemArray[0, 0].GetComponent<Tile>(), puzzle.gemArray[1, 0].GetComponent<Tile>() }));
+		EngineHost.RunFrames(30);
+		Assert.True(farthest);
+		EngineHost.RunFrames(30);
+		Assert.False(farthest);
+	}
+
 	[Fact]
 	public void Damage_ElementMultiplierAndMinimumOne()
 	{
