@@ -725,6 +725,7 @@ public class PostBattleHandler2 : MonoBehaviour
             if (m_level_slider.sliderValue >= 1.0f)
             {
                 m_level_slider.sliderValue = 1.0f;
+                break;
             }
             float fillSpeed = 5.0f;
 
@@ -735,9 +736,9 @@ public class PostBattleHandler2 : MonoBehaviour
                 fillSpeed *= (m_battle.player_exp_gained + m_battle.prevPlayerEXP);
 
             m_level_slider.sliderValue += Time.deltaTime * fillSpeed / slider_max;
-            // With no previous EXP, the level-up screen is scheduled once, 0.2 s into the fill.
-            // bantarget stops it from being queued again on every frame.
-            if (m_battle.prevPlayerEXP == 0 && bantarget == false)
+            // With no previous EXP and a level gained, the level-up screen is scheduled once, 0.2 s
+            // into the fill. bantarget stops it from being queued again on every frame.
+            if (m_battle.prevPlayerEXP == 0 && dest >= 1 && bantarget == false)
             {
                 bantarget = true;
                 vp_Timer.In(0.2f, () =>
@@ -751,8 +752,9 @@ public class PostBattleHandler2 : MonoBehaviour
         }
 
         // The level-up screen also runs when slider_max is 1, which is set only for players at
-        // level 200 or above, so those players always see it.
-        if ((slider_max != 1 && (m_battle.prevPlayerEXP + m_battle.player_exp_gained) / slider_max >= 1) || (slider_max == 1))//The user has leveled up
+        // level 200 or above, so those players always see it. It runs once: not again when the
+        // fill already scheduled it.
+        if (!bantarget && ((slider_max != 1 && (m_battle.prevPlayerEXP + m_battle.player_exp_gained) / slider_max >= 1) || (slider_max == 1)))//The user has leveled up
         {
             this.StartTask(LaunchLevelUp());
         }
