@@ -3,8 +3,8 @@ using UnityExtensions;
 
 
 /// <summary>
-/// Locks the squad edit screen during squad setup so only the slot named "3" and the arrows guide
-/// the player.
+/// Locks the squad edit screen during squad setup so only the slot named "3" takes a tap; the squad
+/// arrows stay hidden until the tutorial is complete, keeping the player on the first squad.
 /// </summary>
 public class SquadEditTutorial : MonoBehaviour
 {

@@ -128,7 +128,8 @@ public class StoryInfoPopupHandler : MonoBehaviour
 
     /// <summary>
     /// Collects the five unit ids of a chapter and loads each unit's thumbnail unless it is already
-    /// loaded; duplicate ids are skipped by the loaded check once the first load finishes.
+    /// loaded; duplicate ids are skipped by the loaded check once the first load finishes. The
+    /// chapter's details then replace the list.
     /// </summary>
     IEnumerator PreloadUnitThumbnail(int chapter)
     {
@@ -170,5 +171,9 @@ public class StoryInfoPopupHandler : MonoBehaviour
             }
             yield return this.StartTask(unitAssetService.loadSingleUnitFlow(unitId, UnitBundleLoader.UNIT_ASSET_TYPE.THUMBNAIL)).UntilDone;
         }
+
+        m_main.SetActive(false);
+        m_details.SetActive(true);
+        m_details.GetComponent<StoryDetails>().Init(chapter);
     }
 }

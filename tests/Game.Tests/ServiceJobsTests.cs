@@ -490,6 +490,23 @@ public class ServiceJobsTests
 		Assert.Equal("TransitionScene", scenes.LastScene);
 	}
 
+	// a popup already destroyed when CloseTopestPopup pops it still gives its layer back: the next popup is drawn
+	// and takes input on the same layer
+	[Fact]
+	public void PopupDestroyedBeforeItIsPopped_GivesItsLayerBack()
+	{
+		Fresh();
+		PopupService popups = Service.Get<PopupService>();
+		popups.ShowBaymaxPopup("title", "message", "OK", null, HUDHandler.HUDTabs.QuestTab);
+		int mask = popups.GetTopestPopup().GetComponent<Camera>().cullingMask;
+		UnityEngine.Object.Destroy(popups.GetTopestPopup());
+		EngineHost.RunFrames(1);
+		popups.CloseTopestPopup();
+		popups.ShowBaymaxPopup("title", "message", "OK", null, HUDHandler.HUDTabs.QuestTab);
+		Assert.Equal(mask, popups.GetTopestPopup().GetComponent<Camera>().cullingMask);
+		popups.CloseTopestPopup();
+	}
+
 	// job 43: an error status is shown as the game's popup, the connection or the maintenance one; while it shows,
 	// another error adds none; its button closes it and the next error shows again
 	[Fact]
