@@ -352,7 +352,8 @@ public class ShopPromotionService : CSingleton
 				SetPromotionCD();
 			
 			
-				if (mRunningCountdownCoroutine == false)
+				// Only counted sales start a countdown; with none, its end would start the next one at once.
+				if (mRunningCountdownCoroutine == false && mPrismPromotionDict.Count > 0)
 				{
 					mRunningCountdownCoroutine = true;
 					StartCoroutine("PromotionTimerCDCoroutine");
@@ -413,8 +414,10 @@ public class ShopPromotionService : CSingleton
 		}
 		
 		// Also runs right away if the dictionary was already empty when the coroutine started.
-		OnPromotionExpired();
+		// The flag is cleared first, so a sale that InitializePromotionType finds there starts its
+		// own countdown.
 		mRunningCountdownCoroutine = false;
+		OnPromotionExpired();
 	}	
 	
 	/// <summary>

@@ -327,6 +327,30 @@ public class ShopJobsTests
 		}
 	}
 
+	// a sale that starts while another counts down takes over when that one runs out, and counts down in turn
+	[Fact]
+	public void ShopPromotionNextSaleCountsDown()
+	{
+		GameRun.NewPlayer();
+		GameRun.PlayAgain(350, GameRun.ToHub);
+		ShopPromotionService promotions = Service.Get<ShopPromotionService>();
+		promotions.SetStarterPackPurchased();
+		PrismPromotion first = Service.Get<IAPService>().SalePromoList.Values.Single();
+		double now = EvbeDorUtilities.GetCurrentTime() + GameUtility.GetGamePlayer().server_time_difference;
+		first.sd = now - 60;
+		first.ed = now + 2;
+		PrismPromotion next = new PrismPromotion { dpi = 3, nodpd = 0, sd = now + 3600, ed = now + 7200 };
+		Service.Get<IAPService>().SalePromoList["3"] = next;
+		promotions.InitializePromotionType();
+		// the next sale's start comes (moved back rather than waited for) before the first runs out
+		next.sd = now - 1;
+		EngineHost.RunFrames(90);
+		Assert.Equal(ShopPromotionService.PrismPromotionType.PRISM_SALES, promotions.GetPromotionType());
+		TimeSpan left = promotions.mPrismPromotionDict[3].timespan;
+		EngineHost.RunFrames(60);
+		Assert.True(promotions.mPrismPromotionDict[3].timespan < left);
+	}
+
 	// a promotion needs both dates; it runs from its start up to, not including, its end
 	[Theory]
 	[InlineData(0, 0, 5, false)]
