@@ -342,6 +342,11 @@ public class StoryDetails : MonoBehaviour {
 				AnalyticsManager.trackResourceEarning(EvbeDor.Analytics.TrackingConstants.EARN_EVENT.MISSION_LOG, EvbeDor.Analytics.TrackingConstants.RESOURCE_TYPE.SOCIAL_POINTS, int.Parse(pair.Value));
 				rewards[i] = new CustomReward(2 , int.Parse(pair.Value),null);
 			}
+			else if (pair.Key.Equals("energy", StringComparison.OrdinalIgnoreCase))
+			{
+				player.AddEnergy(int.Parse(pair.Value));
+				rewards[i] = new CustomReward(4 , int.Parse(pair.Value),null);
+			}
 			else if (pair.Key.Equals("unit", StringComparison.OrdinalIgnoreCase))
 			{
 				string[] ss = pair.Value.Split(new char[]{':'});

@@ -379,6 +379,13 @@ public class StoryDetails : MonoBehaviour
 				rewards[i] = new CustomReward(
 					BundleItemType.SocialCurrency, int.Parse(pair.Value));
 			}
+			else if (pair.Key.Equals("energy", System.StringComparison.OrdinalIgnoreCase))
+			{
+				player.AddEnergy(int.Parse(pair.Value));
+				
+				rewards[i] = new CustomReward(
+					BundleItemType.Energy, int.Parse(pair.Value));
+			}
 			else if (pair.Key.Equals("unit", System.StringComparison.OrdinalIgnoreCase))
 			{
 				string[] ss = pair.Value.Split(':');
