@@ -41,8 +41,8 @@ namespace EvbeDor
 					// A non-dictionary entry becomes null here and may fail inside FromDict.
 					metaObj.FromDict(new DictionaryExtended(kv.Value as Dictionary<string, object>));
 					// Set after FromDict, so the raw JSON holds the whole entry as received from
-					// the server.
-					metaObj._raw_data = JsonWriter.Serialize(kv.Value);
+					// the server; an entry saved with ToDict keeps the raw data it was saved with.
+					metaObj._raw_data = metaObj._raw_data ?? JsonWriter.Serialize(kv.Value);
 					data.Add(kv.Key, metaObj);
 				}
 			}
