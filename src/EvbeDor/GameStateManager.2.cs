@@ -535,7 +535,7 @@ namespace EvbeDor
 						D.Log("Fetching failed from Amazon S3 because user don't exist on Amazon S3");
 						if(is_corrupt)
 						{
-							EvbeDorUtilities.RemoveFile(LocalPath.GameStatePath,EvbeDorConstants.GAME_STATE_FILE + TEMP_PATH);
+							EvbeDorUtilities.RemoveFile(LocalPath.GameStatePath,EvbeDorUtilities.GameStateFileName());
 							is_corrupt = false;
 							isRemove = true;
 						}

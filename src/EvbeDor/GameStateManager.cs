@@ -630,8 +630,7 @@ namespace EvbeDor
       {
         bool status_to_return = false;
         D.Warn("AmazonS3Exception is " + exception.Message + " and code is " + exception.ErrorCode);
-        // Handles errors the same way as restore, except that a 404 with IsCorrupt deletes the
-        // temp file.
+        // Handles errors the same way as restore: a 404 with IsCorrupt deletes the corrupt save.
         switch ((int)(exception.StatusCode))
         {
           case 401:
@@ -643,7 +642,7 @@ namespace EvbeDor
             D.Log("Fetching failed from Amazon S3 because user don't exist on Amazon S3");
             if (IsCorrupt)
             {
-              EvbeDorUtilities.RemoveFile(LocalPath.GameStatePath,EvbeDorConstants.GAME_STATE_FILE + tempFileExtension);
+              EvbeDorUtilities.RemoveFile(LocalPath.GameStatePath,EvbeDorUtilities.GameStateFileName());
               IsCorrupt = false;
               status_to_return = true;
             }

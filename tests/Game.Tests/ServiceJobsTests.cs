@@ -268,6 +268,40 @@ public class ServiceJobsTests
 		Assert.Throws<SystemException>(() => new GamePlayerHandler().GetPlayer());
 	}
 
+	// job 39: a fetch for a device migration finds no copy of the player on S3 while the local save is marked
+	// corrupt: as a restore does, the corrupt save is deleted before the fetch reports success
+	[Fact]
+	public void SaveFetch_NoCopyOnS3DeletesTheCorruptSave()
+	{
+		LogIn();
+		GameStateManager state = GameUtility.GetGameStateManager();
+		string file = LocalPath.GameStatePath + "gameState";
+		RunUntil(() => File.Exists(file) && new FileInfo(file).Length > 0);
+		File.WriteAllText(file, "lost");
+		state.IsCorrupt = true;
+		bool? fetched = null;
+		state.FetchGameStateOnS3((data) => fetched = (bool)data[0]);
+		RunUntil(() => fetched != null);
+		Assert.True(fetched);
+		Assert.False(state.IsCorrupt);
+		Assert.NotEqual("lost", File.Exists(file) ? File.ReadAllText(file) : null);
+	}
+
+	// job 43 (meta tables): a table written with ToDict, as the game saves it, and read back keeps each entry's raw
+	// data as the server sent it, however often it is saved and loaded
+	[Fact]
+	public void MetaTable_RawDataKeptThroughSaveAndLoad()
+	{
+		Dictionary<string, object> entry = new Dictionary<string, object> { { "_id", 1 }, { "_nm", "CLASS_1_0" } };
+		MetaTable<MClassType> table = new MetaTable<MClassType>(new Dictionary<string, object> { { "data", new Dictionary<string, object> { { "1", entry } } }, { "key", "k" } });
+		string raw = table.data["1"]._raw_data;
+		for (int i = 0; i < 2; i++)
+		{
+			table = new MetaTable<MClassType>(JsonFx.Json.JsonReader.Deserialize<Dictionary<string, object>>(JsonFx.Json.JsonWriter.Serialize(table.ToDict())));
+		}
+		Assert.Equal(raw, table.data["1"]._raw_data);
+	}
+
 	// job 40: the login row lands in the day's file; the files of a finished day go to the S3 stand-in and are
 	// deleted; failed uploads are retried after a growing delay, up to 16 failures, then no more
 	[Fact]
