@@ -242,11 +242,8 @@ public static class Text
 
 	public static void ReloadLocalizedTextFromDisk()
 	{
-		// Only an existing table is reset; if it is still null, the load below fails.
-		if (s_LanguageDict != null)
-		{
-			s_LanguageDict = new Dictionary<TextLanguage, Dictionary<string, string>>();
-		}
+		// The cache, if any, is replaced with an empty one, so every language is parsed again.
+		s_LanguageDict = new Dictionary<TextLanguage, Dictionary<string, string>>();
 		LoadLocalizedTextFromDisk();
 		// Cleared first so a failed lookup does not leave the previous language's map active.
 		s_TextDict = null;
@@ -290,12 +287,11 @@ public static class Text
 				{
 					string key = rows[j][0].Trim();
 					string value = string.Empty;
-					// The language's enum value is used as its column index, so the sheet's column
-					// order must follow the TextLanguage numbering; short rows give an empty
-					// string.
-					if (rows[j].Count > (int)currentLanguage)
+					// The cell is read from the column whose header named this language; short
+					// rows give an empty string.
+					if (rows[j].Count > i)
 					{
-						value = rows[j][(int)currentLanguage].Trim();
+						value = rows[j][i].Trim();
 					}
 					else
 					{

@@ -20,8 +20,8 @@ public static class Text
 {
 
     /// <summary>
-    /// The cache of per-language tables. It is null until ChangeLanguage creates it; the DLC and
-    /// disk loaders index it without a null check.
+    /// The cache of per-language tables. It is null until ChangeLanguage or
+    /// ReloadLocalizedTextFromDisk creates it; the DLC and disk loaders index it without a null check.
     /// </summary>
     static Dictionary<TextLanguage, Dictionary<string, string>> s_LanguageDict;
     /// <summary>
@@ -331,12 +331,9 @@ public static class Text
 	}
 	public static void ReloadLocalizedTextFromDisk()
 	{
-		// Replaces an existing cache with an empty one, so every language is parsed again, then
+		// Replaces the cache, if any, with an empty one, so every language is parsed again, then
 		// reselects the active table with the English fallback.
-		if(s_LanguageDict != null )
-        {
-			s_LanguageDict = new Dictionary<TextLanguage, Dictionary<string, string> > ();
-		}
+		s_LanguageDict = new Dictionary<TextLanguage, Dictionary<string, string> > ();
 		//currently only the base game language are cached for some reason
 		LoadLocalizedTextFromDisk ();
 		s_TextDict = null;
@@ -388,12 +385,10 @@ public static class Text
 				{
 				string keys = rows[row][0].Trim();
 					string localized = string.Empty;
-					// The cell is read from the column whose index equals the numeric value of the
-					// TextLanguage enum, not from the header loop position. The sheet's column
-					// order must therefore follow the enum's order.
-					if (rows[row].Count > (int)currentLanguage)
+					// The cell is read from the column whose header named this language.
+					if (rows[row].Count > language)
 					{
-						localized = rows[row][(int)currentLanguage].Trim();
+						localized = rows[row][language].Trim();
 					}
 					else
 					{

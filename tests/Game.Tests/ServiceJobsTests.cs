@@ -463,7 +463,8 @@ public class ServiceJobsTests
 	}
 
 	// job 2 (localized text): the server's connect names its dlc_base_url; a text file of a newer version there is
-	// fetched by TextDownloader from the S3 stand-in, unpacked where Text reads it, and its version recorded
+	// fetched by TextDownloader from the S3 stand-in, unpacked where Text reads it, its version recorded and its
+	// texts served
 	[Fact]
 	public void LocalizedText_NewerFileFetchedFromTheServersDlcUrl()
 	{
@@ -486,6 +487,20 @@ public class ServiceJobsTests
 		RunUntil(() => !fetch.Running);
 		Assert.Equal(sheet, File.ReadAllText(LocalPath.DLCPath + "localized.csv"));
 		Assert.Equal(1, Service.Get<ResourceService>().GetLocalAssetVersion("localized.csv"));
+		Assert.Equal("Downloaded text", Text.Get("DOWNLOADED_KEY"));
+	}
+
+	// job 2 (localized text): the texts on disk reloaded before any language was chosen (no table cached yet)
+	[Fact]
+	public void LocalizedText_ReloadedFromDiskBeforeAnyLanguageIsChosen()
+	{
+		Fresh();
+		BH6Service.Init();
+		Directory.CreateDirectory(LocalPath.DLCPath);
+		File.WriteAllText(LocalPath.DLCPath + "localized.csv", "KEY,EN\nRELOADED_KEY,Reloaded text\n");
+		typeof(Text).GetField("s_LanguageDict", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		Text.ReloadLocalizedTextFromDisk();
+		Assert.Equal("Reloaded text", Text.Get("RELOADED_KEY"));
 	}
 
 	// job 44: a scene change goes through TransitionScene behind the fade and closes the open popups; a change
