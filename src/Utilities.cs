@@ -21,14 +21,14 @@ public class Utilities
 
     public static Dictionary<string, string> GetDictionaryFromQueryString(string sParams)
     {
-        string[] sPars = sParams.Split('&');
+        string[] sPars = sParams.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
         Dictionary<string, string> params_ = new Dictionary<string, string>();
         for (int i = 0; i < sPars.Length; i++)
         {
-            // A pair without '=' makes sObj[1] throw, and so does an empty input string.
-            string[] sObj = sPars[i].Split('=');
-            // Add throws on a repeated key; values are stored as given and are not URL-decoded.
-            params_.Add(sObj[0], sObj[1]);
+            // Split at the first '=' only, so a value keeps its own '='; a pair without one gets an empty value.
+            string[] sObj = sPars[i].Split(new char[] { '=' }, 2);
+            // A repeated key takes the last value; values are stored as given and are not URL-decoded.
+            params_[sObj[0]] = sObj.Length > 1 ? sObj[1] : string.Empty;
         }
         return params_;
     }

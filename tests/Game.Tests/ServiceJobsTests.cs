@@ -638,6 +638,17 @@ public class ServiceJobsTests
 		}
 	}
 
+	// a query string's pairs: a value keeps its own '=', a flag without one has an empty value, a repeated key takes
+	// the last value, an empty string has no pairs
+	[Theory]
+	[InlineData("a=1&b=x==", "a:1,b:x==")]
+	[InlineData("flag&a=1&a=2", "a:2,flag:")]
+	[InlineData("", "")]
+	public void QueryString_ReadIntoItsPairs(string query, string expected)
+	{
+		Assert.Equal(expected, string.Join(",", Utilities.GetDictionaryFromQueryString(query).OrderBy((p) => p.Key, StringComparer.Ordinal).Select((p) => p.Key + ":" + p.Value)));
+	}
+
 	// a tiny server on a free port that answers every call with a success envelope signed with the salt
 	static HttpListener Answering(string salt, int httpStatus, string httpCode)
 	{
