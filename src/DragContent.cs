@@ -102,9 +102,13 @@ public class DragContent : MonoBehaviour
     public virtual void OnPress(bool pressed)
     {
         m_pressed = pressed;
-        // The timer starts on the press only, so the release leaves m_active as a hold set it.
+        // The timer starts on the press only, so the release leaves m_active as a hold set it; OnDrag
+        // measures the finger's drift from where it went down.
         if (pressed)
+        {
+            m_touchStartDragLocation = calculateTouchPositionFromScreenPoint(UICamera.currentTouch.pos);
             this.StartTask(HoldTimer());
+        }
         m_draggablePanel.Press(pressed);
     }
 

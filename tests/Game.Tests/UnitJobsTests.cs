@@ -236,6 +236,8 @@ public class UnitJobsTests
 		GamePlayer player = LogIn();
 		Unit target = player.AddUnit(901), material = player.AddUnit(68);
 		UnitSellDynamicListHandler list = LevelUpMaterials(player, target);
+		// NGUI's camera, which every press has
+		UICamera.currentCamera = list.transform.root.GetComponentInChildren<Camera>();
 		EngineHost.Send("Enhance/List/" + list.ObjectList.IndexOf(material), "OnPress", true);
 		EngineHost.RunFrames(30);
 		Assert.Equal("Shade Lord", Label("UnitDetailDisplay(Clone)/Info/Name"));
@@ -244,6 +246,27 @@ public class UnitJobsTests
 		EngineHost.Send("Enhance/List/" + list.ObjectList.IndexOf(material), "OnPress", false);
 		Click("Enhance/List/" + list.ObjectList.IndexOf(material));
 		Assert.Empty(UnitSelectedList.selectedList);
+	}
+
+	// job 15: a hold on a row lower in the list (its third row) whose finger drifts a little (10 pixels) from where
+	// it went down, as NGUI delivers it, still opens the unit's detail
+	[Fact]
+	public void UnitList_HoldWithASmallDriftOpensTheUnitsDetail()
+	{
+		GamePlayer player = LogIn();
+		Unit target = player.AddUnit(901), material = player.AddUnit(68);
+		for (int i = 0; i < 4; i++)
+		{
+			player.AddUnit(206);
+		}
+		GameObject row = Host.GameHost.Find("Enhance/List/" + LevelUpMaterials(player, target).ObjectList.IndexOf(material));
+		UICamera.currentCamera = row.transform.root.GetComponentInChildren<Camera>();
+		UICamera.currentTouch.pos = UICamera.currentCamera.WorldToScreenPoint(row.transform.position);
+		row.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+		UICamera.currentTouch.pos += new Vector2(0, 10);
+		row.SendMessage("OnDrag", new Vector2(0, 10), SendMessageOptions.DontRequireReceiver);
+		EngineHost.RunFrames(30);
+		Assert.Equal("Shade Lord", Label("UnitDetailDisplay(Clone)/Info/Name"));
 	}
 
 	// job 15: each material costs the target's level × 100 coins; it gives level × 100 × tier × 2 experience, the
