@@ -39,9 +39,9 @@ public class GachaUnitDragContent : DragContent
 			D.Log("m_draggablePanel: " + m_draggablePanel);
 		}
 		
+		m_unitSize = m_draggablePanel.GetComponent<GachaUnitDynamicListHandler>().m_unitSize;
 		if(m_texture != null)
 		{
-			m_unitSize = m_draggablePanel.GetComponent<GachaUnitDynamicListHandler>().m_unitSize;
 			m_texture.transform.localScale = new Vector3(m_unitSize, m_unitSize, 1);
 		}
 		

@@ -7,6 +7,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using EvbeDor;
 using Newtonsoft.Json.Linq;
@@ -95,6 +96,28 @@ public class ShopJobsTests
 		Assert.Contains("Name: \"" + drawn.getMetaUnit().UnitName + "\"", shown);
 		Assert.Contains("Level: \"1/" + drawn.getMetaUnit().MaxLevel + "\"", shown);
 		Assert.Contains("HP: \"" + drawn.GetTotalHP() + "\"", shown);
+	}
+
+	// the gacha's unit carousel, an item with no picture of its own: a swipe on it is let go, and the release (the
+	// snap to a whole unit of the list's size) ends
+	[Fact]
+	public void GachaUnitCarouselSwipeOnAnItemWithoutAPictureIsLetGo()
+	{
+		EngineHost.Reset();
+		GameObject carousel = new GameObject("Carousel");
+		carousel.SetActive(false);
+		GachaUnitScrollDraggableMenu menu = carousel.AddComponent<GachaUnitScrollDraggableMenu>();
+		typeof(GachaUnitScrollDraggableMenu).GetField("m_panel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(menu, menu.GetComponent<UIPanel>());
+		carousel.AddComponent<GachaUnitDynamicListHandler>().m_draggablePanel = menu;
+		GameObject item = new GameObject("Item");
+		item.transform.parent = carousel.transform;
+		GachaUnitDragContent content = item.AddComponent<GachaUnitDragContent>();
+		carousel.SetActive(true);
+		EngineHost.RunFrames(1);
+		UICamera.currentCamera = new GameObject("Camera").AddComponent<Camera>();
+		content.OnPress(true);
+		content.OnDrag(new Vector2(-300, 0));
+		Assert.True(System.Threading.Tasks.Task.Run(() => content.OnPress(false)).Wait(5000), "the release never ends");
 	}
 
 	// too few gems: the popup that leads to the store, no draw asked of the server; too few social points: the
