@@ -87,7 +87,7 @@ public class DynamicListItem<T> : MonoBehaviour
 
     public virtual void UpdateItem(int index)
     {
-        m_object = m_dynamicListHandler.ObjectList[index];
+        m_object = index < m_dynamicListHandler.ObjectList.Count ? m_dynamicListHandler.ObjectList[index] : default(T);
     }
 
     public virtual void UpdateClippingRange()

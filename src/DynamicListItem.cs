@@ -110,8 +110,9 @@ public class DynamicListItem<T> : MonoBehaviour {
 	
 	public virtual void UpdateItem(int index)
 	{
-		// Requires the handler found in OnEnable and an index within its ObjectList.
-		m_object = m_dynamicListHandler.ObjectList[index];
+		// Requires the handler found in OnEnable; an index past the end of its ObjectList (a cell of a
+		// partly filled last row) leaves the item with no object.
+		m_object = index < m_dynamicListHandler.ObjectList.Count ? m_dynamicListHandler.ObjectList[index] : default(T);
 	}
 	
 	public virtual void UpdateClippingRange()
