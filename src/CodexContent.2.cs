@@ -32,7 +32,7 @@ public class CodexContent : MonoBehaviour {
 
         // Units with no knowledge show only the number and keep whatever thumbnail and colour they
         // had.
-        if (m_type == UnitKnowledgeType.None)
+        if (m_type == UnitKnowledgeType.Unknown)
         {
             return;
         }

@@ -46,7 +46,7 @@ public class CodexUnitScrollListItem : DynamicListItem<MUnit>
 		m_knowledgeType = GameUtility.GetGamePlayer().GetPlayerUnitKnowledge(m_MUnit.ID);
 		// Undiscovered units get a placeholder so the real thumbnail is never shown before
 		// discovery.
-		if (m_knowledgeType == UnitKnowledgeType.None)
+		if (m_knowledgeType == UnitKnowledgeType.Undiscovered)
 		{
 			Texture tex = Resources.Load<Texture>("Textures/UnitThumbNails/avatar_undiscovered");
 			m_texture.SetTexture(tex);
