@@ -792,7 +792,6 @@ public class PostBattleHandler2 : MonoBehaviour
     /// <returns></returns>
     private IEnumerator LaunchScreen2()
     {
-        this.StartTask(LaunchScreen3());
         Animation note_panel = m_gain_group.transform.Find("control_ingameitem_1").GetComponent<Animation>();
         Animation reward_panel = m_gain_group.transform.Find("Reward_Panel").GetComponent<Animation>();
         Animation button_panel = m_gain_group.transform.Find("button_talk_advice_1").GetComponent<Animation>();
@@ -864,6 +863,8 @@ public class PostBattleHandler2 : MonoBehaviour
             Animation ani = daruma.GetComponent<Animation>();
             ani.PlayAnimationToEnd("idle", true, this);
         }
+        bTapped = false;
+        m_screenpage = 2;
         yield return null;
     }
 

@@ -793,13 +793,12 @@ public partial class PostBattleHandler2 : MonoBehaviour
     }
 
     /// <summary>
-    /// Gains page (from PostBattleHandler2.2.cs): starts the ally page, plays the panels in and
-    /// brings in each reward panel 0.1 s after the one before, then sets them all idling and
-    /// takes taps again on page 2 (the star reward, then the next page).
+    /// Gains page (from PostBattleHandler2.2.cs): plays the panels in and brings in each reward
+    /// panel 0.1 s after the one before, then sets them all idling and takes taps again on
+    /// page 2 (the star reward, then the next page, which starts the ally page).
     /// </summary>
     private IEnumerator LaunchScreen2()
     {
-        this.StartTask(LaunchScreen3());
         foreach (string panel in new string[] { "control_ingameitem_1", "Reward_Panel", "button_talk_advice_1" })
         {
             m_gain_group.transform.Find(panel).GetComponent<ChangeAlpha>().m_alpha = 1.0f;

@@ -813,6 +813,27 @@ public class BattleJobsTests
 		Assert.Equal("QuestScene", Application.loadedLevelName);
 	}
 
+	// the results' ally page comes in once, on the tap that leaves the gains page, not as the gains page opens
+	[Fact]
+	public void Results_TheAllyPageComesInOnTheTapThatLeavesTheGains()
+	{
+		PuzzleMain puzzle = EnterBattle(Quest);
+		EngineHost.RunFrames(5);
+		GameUtility.GetGamePlayer().battleData.prevUnitEXP = new List<int>(new int[6]);
+		List<object> logged = new List<object>();
+		D.Log = (message, debug) => { logged.Add(message); Debug.Log(message); };
+		puzzle.ShowPostBattle();
+		EngineHost.RunFrames(300);
+		Assert.True(EngineHost.Send("PostBattle/Collider", "OnClick"));
+		EngineHost.RunFrames(60);
+		Assert.NotNull(GameObject.Find("PostBattle/m_screen2"));
+		Assert.DoesNotContain("LaunchScreen3()", logged);
+		Assert.True(EngineHost.Send("PostBattle/Collider", "OnClick"));
+		Assert.True(EngineHost.Send("PostBattle/Collider", "OnClick"));
+		EngineHost.RunFrames(10);
+		Assert.Single(logged, "LaunchScreen3()");
+	}
+
 	// job 13: a three-star win's four star rewards (hero power, social points, gems, coins) sit in a row in the order
 	// they are listed, 100 apart around the template's place
 	[Fact]
