@@ -1014,7 +1014,7 @@ public class PostBattleHandler2 : MonoBehaviour
     {
         if (GameUtility.GetGamePlayer().IsFriend(QuestStatus.m_currentaID.playerKey))
         {
-            GameUtility.GetGamePlayer().AddSocialCurrency(5);
+            GameUtility.GetGamePlayer().AddSocialCurrency(10);
         }
         else
         {
@@ -1029,7 +1029,7 @@ public class PostBattleHandler2 : MonoBehaviour
             }
 
             GameUtility.GetGamePlayer().AddFriend(QuestStatus.m_currentaID);
-            GameUtility.GetGamePlayer().AddSocialCurrency(10);
+            GameUtility.GetGamePlayer().AddSocialCurrency(5);
         }
 
         // First-time-user analytics are sent only before the tutorial is complete, and only for
