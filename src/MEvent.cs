@@ -183,8 +183,8 @@ public class MEventStartData
 				stage_data.Add((wave_data as WaveData).ToDict());
 			}
 
-			// The waves go out under "waves" and only when battle_data was set.
-			dict.Add("waves", stage_data);
+			// The waves go out under "battle_data", the key FromDict reads, and only when battle_data was set.
+			dict.Add("battle_data", stage_data);
 		}
 
 		return dict;

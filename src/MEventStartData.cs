@@ -24,7 +24,7 @@ public class MEventStartData
 		completed = info.Get<int>("completed");
 		current_wave = info.Get<int>("current_wave");
 		location_id = info.Get<int>("location_id");
-		// Waves are read from "battle_data" and written as "waves".
+		// Waves are read from and written as "battle_data".
 		object[] arr = info.Get<object[]>("battle_data");
 		if (arr != null)
 		{
@@ -53,7 +53,7 @@ public class MEventStartData
 			{
 				wavelist.Add(wave.ToDict());
 			}
-			dict.Add("waves", wavelist);
+			dict.Add("battle_data", wavelist);
 		}
 		return dict;
 	}

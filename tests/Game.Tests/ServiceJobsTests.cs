@@ -302,6 +302,17 @@ public class ServiceJobsTests
 		Assert.Equal(raw, table.data["1"]._raw_data);
 	}
 
+	// job 12 (an interrupted event battle): the event's start data written with ToDict, as BattleData saves it, reads back with its waves
+	[Fact]
+	public void EventStartData_WavesKeptThroughSaveAndLoad()
+	{
+		MEventStartData data = new MEventStartData();
+		data.FromDict(new DictionaryExtended(new Dictionary<string, object> { { "event_mission_id", 1 }, { "battle_data", new object[] { new Dictionary<string, object>(), new Dictionary<string, object>() } } }));
+		MEventStartData back = new MEventStartData();
+		back.FromDict(new DictionaryExtended(JsonFx.Json.JsonReader.Deserialize<Dictionary<string, object>>(JsonFx.Json.JsonWriter.Serialize(data.ToDict()))));
+		Assert.Equal(2, back.battle_data?.Count);
+	}
+
 	// job 40: the login row lands in the day's file; the files of a finished day go to the S3 stand-in and are
 	// deleted; failed uploads are retried after a growing delay, up to 16 failures, then no more
 	[Fact]
