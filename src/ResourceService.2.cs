@@ -307,6 +307,10 @@ public class ResourceService : EvbeDor.CSingleton
 			foreach(MBaseObject base_obj in list)
 			{
 				Dictionary<string, Dictionary<string,int>> rdict = base_obj.GetResourceListAndVersions();
+				if(rdict == null)
+				{
+					continue;
+				}
 				foreach(var item in rdict)
 				{
 					foreach (var fileEntry in item.Value) 

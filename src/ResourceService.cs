@@ -335,6 +335,10 @@ public class ResourceService : CSingleton<ResourceService> {
 			foreach(MBaseObject baseObj in list)
 			{
 				Dictionary<string, Dictionary<string, int>> resourceListAndVersions = baseObj.GetResourceListAndVersions();
+				if(resourceListAndVersions == null)
+				{
+					continue;
+				}
 				foreach(KeyValuePair<string, Dictionary<string, int>> pair in resourceListAndVersions)
 				{
 					foreach(KeyValuePair<string, int> pair2 in pair.Value)
