@@ -240,7 +240,7 @@ public class SecureInt : IComparable, IComparable<SecureInt>
 		{
 			return one.value != two.value;
 		}
-		return false;
+		return true;
 	}
 	
 	public static bool operator >=(SecureInt one, SecureInt two)
@@ -319,7 +319,7 @@ public class SecureInt : IComparable, IComparable<SecureInt>
 		{
 			return one.value != two;
 		}
-		return false;
+		return true;
 	}
 	
 	public static bool operator >=(SecureInt one, int two)
