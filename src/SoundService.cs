@@ -22,6 +22,7 @@ public class SoundService : CSingleton
     List<string> m_onUpdatePlayList = new List<string>();
 
 	float m_MuteVolume = 1f;
+	float m_MusicMuteVolume = 1f;
 
 
     void Awake()
@@ -142,8 +143,8 @@ public class SoundService : CSingleton
 
 	public void lowerAllSoundVolume()
 	{
-		// m_MuteVolume is one shared factor for music and effects. muteMusic sets it to 0 but only
-		// rescales music, so the next SFX Play is silent too.
+		// m_MuteVolume is one shared factor for music and effects; muteMusic uses m_MusicMuteVolume,
+		// which scales music only.
 		m_MuteVolume = 0.3f;
 		this.OnMusicVolumeChanged ();
 		this.OnSFXVolumeChanged ();
@@ -151,8 +152,7 @@ public class SoundService : CSingleton
 
 	public void muteMusic()
 	{
-		// Effects already playing keep their volume until OnSFXVolumeChanged runs.
-		m_MuteVolume = 0f;
+		m_MusicMuteVolume = 0f;
 		this.OnMusicVolumeChanged ();
 	}
 
@@ -166,6 +166,7 @@ public class SoundService : CSingleton
 	public void unMuteAllSound()
 	{
 		m_MuteVolume = 1f;
+		m_MusicMuteVolume = 1f;
 		this.OnMusicVolumeChanged ();
 		this.OnSFXVolumeChanged ();
 	}
@@ -294,7 +295,7 @@ public class SoundService : CSingleton
                 }
                 else
                 {
-                    audioSource.volume = volume * Service.Get<PlayerService>().MusicVolume * m_MuteVolume;
+                    audioSource.volume = volume * Service.Get<PlayerService>().MusicVolume * m_MusicMuteVolume * m_MuteVolume;
                 }
             }
             else
@@ -515,7 +516,7 @@ public class SoundService : CSingleton
             audioSourceExt.DoNotDestroy = false;
             audioSourceExt.IsBGM = soundEvent.Type == 1 ? true : false;
             audioSourceExt.Volume = soundEvent.Volume;
-            audioSource1.volume = soundEvent.Volume * (audioSourceExt.IsBGM ? Service.Get<PlayerService>().MusicVolume : Service.Get<PlayerService>().EffectsVolume) * m_MuteVolume;
+            audioSource1.volume = soundEvent.Volume * (audioSourceExt.IsBGM ? Service.Get<PlayerService>().MusicVolume * m_MusicMuteVolume : Service.Get<PlayerService>().EffectsVolume) * m_MuteVolume;
 
             if (soundEvent.FadeOut > 0)
             {
@@ -612,7 +613,7 @@ public class SoundService : CSingleton
 			float volume = 0f;
 			// The start volume is recomputed every frame so that a settings change mid-fade takes
 			// effect. m_MuteVolume is applied here too, so a mute silences the fade.
-			float startVolume = audioSourceExt.Volume * (audioSourceExt.IsBGM ? Service.Get<PlayerService>().MusicVolume : Service.Get<PlayerService>().EffectsVolume) * m_MuteVolume;
+			float startVolume = audioSourceExt.Volume * (audioSourceExt.IsBGM ? Service.Get<PlayerService>().MusicVolume * m_MusicMuteVolume : Service.Get<PlayerService>().EffectsVolume) * m_MuteVolume;
 			time += Time.deltaTime;
 			// This is a quarter-cosine curve that reaches zero when time equals the clip length.
 			// For example, with length 2 and time 1, the factor is cos(pi/4), about 0.71 of the
@@ -671,7 +672,7 @@ public class SoundService : CSingleton
                 if (IsIPodMusicPlaying())
                     audio.volume = 0;
                 else
-                    audio.volume = data.Value.Volume * Service.Get<PlayerService>().MusicVolume * m_MuteVolume;
+                    audio.volume = data.Value.Volume * Service.Get<PlayerService>().MusicVolume * m_MusicMuteVolume * m_MuteVolume;
             }
         }
 
@@ -683,7 +684,7 @@ public class SoundService : CSingleton
                 if (IsIPodMusicPlaying())
                     audio.volume = 0;
                 else
-                    audio.volume = child.gameObject.GetComponent<AudioSourceExt>().Volume * Service.Get<PlayerService>().MusicVolume * m_MuteVolume;
+                    audio.volume = child.gameObject.GetComponent<AudioSourceExt>().Volume * Service.Get<PlayerService>().MusicVolume * m_MusicMuteVolume * m_MuteVolume;
             }
         }
     }
