@@ -79,7 +79,7 @@ public class EventNode : MonoBehaviour
 					{
 						if( endTime > 0 )
 						{
-							m_time_left.text = GameUtility.ConvertLongToDateText( data.GetTimeRemaining( endTime ) );
+							m_time_left.text = GameUtility.ConvertLongToDateText( data.GetTimeRemaining( endTime ), false );
 							// Dropping the row here depends on comparing the remaining time with
 							// the current timestamp, so any change to the GetTimeRemaining units
 							// changes which rows vanish.
@@ -108,14 +108,14 @@ public class EventNode : MonoBehaviour
 		{
 			if (data.GetTimeRemaining() > 0)
 			{
-				m_time_left.text =  GameUtility.ConvertLongToDateText( data.GetTimeRemaining() );
+				m_time_left.text =  GameUtility.ConvertLongToDateText( data.GetTimeRemaining(), false );
 			}
 			else
 			{
 				D.Log( "--------------- " + data.GetTimeRemaining() );
 				// A non-positive remaining time is shown as its absolute value followed by "
 				// left".
-				m_time_left.text = GameUtility.ConvertLongToDateText( System.Math.Abs( data.GetTimeRemaining() ) ) + " left";
+				m_time_left.text = GameUtility.ConvertLongToDateText( System.Math.Abs( data.GetTimeRemaining() ), false ) + " left";
 			}
 		}
 
