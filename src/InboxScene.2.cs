@@ -99,6 +99,7 @@ public class InboxScene : MonoBehaviour
     // Update inbox when application is paused/quit/destroyed
     private void OnDestroy()
     {
+        ADUtilServiceManager.onAndroidBackClicked -= OnDetailCloseButtonClicked;
         D.Log("DEBUG_INBOX: updating server...");
         EvbeDor.Service.Get<InboxService>().UpdateServerInboxData();
     }	
