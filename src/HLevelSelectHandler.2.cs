@@ -76,7 +76,7 @@ public class HLevelSelectHandler : MonoBehaviour {
         if (this.m_service.CheckLevelCompleted(level) || this.m_service.IsReachedQuest(level))
         {
             QuestStatus.m_currentlID = level;
-            Service.Get<HUDService>().OpenHUD();
+            Service.Get<HUDService>().OpenHUD(false, HUDService.HUDType.Bottom);
             Service.Get<PopupService>().ShowBattleSelect();
         }
         
