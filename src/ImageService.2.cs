@@ -73,6 +73,9 @@ public class ImageService : CSingleton
 				if(loadingSprite != null) {
 					loadingSprite.SetActive(false);
 				}
+				if (callback != null) {
+					callback.InvokeEvent();
+				}
 				yield break;
 			}
 		
